@@ -1,0 +1,9 @@
+namespace MIBEZO.Analysis
+{
+    public enum AnalysisRunMode
+    {
+        Full,
+        FrameStaticLinear,
+        FrameAndShellStaticLinear
+    }
+}

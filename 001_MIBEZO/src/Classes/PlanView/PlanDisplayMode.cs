@@ -1,0 +1,10 @@
+namespace MIBEZO.Classes.PlanView
+{
+    public enum PlanDisplayMode
+    {
+        Auto,
+        Draft,
+        Presentation,
+        Analysis
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using MIBEZO.Core.Model;
+
+namespace MIBEZO.Classes
+{
+    /// <summary>
+    /// Arch wall face polygon limited to 100 vertices; PointNumbers gives the used count.
+    /// </summary>
+    public class StructuralSurfaceArchWallFace : IStructuralEntity
+    {
+        public int Index { get; set; }
+        public int Order { get; set; }
+        public int InShellArch { get; set; }       /// Same as shell arch Index
+        public int Selected { get; set; }          /// === Input faces loop ===
+        public int PointNumbers { get; set; }      /// Number of nodes.
+        /// === 2D & 3D coordinates ===
+        public double[] XReal { get; set; } = new double[100];   /// Real world coordinate (m)
+        public double[] YReal { get; set; } = new double[100];   /// Real world coordinate (m)
+        public double[] ZReal { get; set; } = new double[100];   /// Real world coordinate (m)
+        public int[] X2d { get; set; } = new int[100];           /// Target to 2 dimensional plan view
+        public int[] Y2d { get; set; } = new int[100];           /// Result of RealToPixel2D function. Int pixel coordinate after transformation to 2D coords.
+        public int[] X3d { get; set; } = new int[100];           /// Target to 3 dimensional view
+        public int[] Y3d { get; set; } = new int[100];           /// Transform all 3d joints by using RealToPixel3D function
+        public int[] Xelev { get; set; } = new int[100];         /// Target to elevation or elevation Y+
+        public int[] Yelev { get; set; } = new int[100];         /// Transform by RealToPixelElev function
+        /// === Faces visibility ===
+        public int Visible { get; set; }           /// Do the faces visible or not
+        /// === Texture label ===
+        public int Texture { get; set; }
+        /// === Color of shell arch faces ===
+        public int ColorR { get; set; }            /// Color of Red in RGB
+        public int ColorG { get; set; } 
+        public int ColorB { get; set; }
+        /// === Transparency (0 to 255) ===
+        public int Transparency { get; set; }      /// Transparency of color
+        /// === Static/Dynamic ===
+        public int Type { get; set; }              /// Static (1) or Dynamic (2) or Static and Dynamic (3)
+        /// <summary>
+        /// Unlike shell and frame faces, this face also carries a texture and an elevation flag.
+        /// </summary>
+        public int InElev { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace MIBEZO
+{
+    public partial class ColumnDesignerForm : Form
+    {
+    }
+}
