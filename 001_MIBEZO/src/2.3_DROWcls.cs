@@ -9,7 +9,7 @@ namespace MIBEZO
 {
     internal partial class DROWcls
     {
-        private Form F = MainForm.TryGetMainForm();
+        private MainForm F = MainForm.TryGetMainForm();
         private double tollerance = 0.001;
         double PowerScaleElev = 1;
         double PowerScale2d = 1;
@@ -685,7 +685,7 @@ namespace MIBEZO
             }
         }
 
-        private bool ccp(int faceIdx)
+        private bool IsFaceSelected(int faceIdx)
         {
             // Codes 1 and 5 count as selected for faces, frames and shells. Arches, stairs and
             // roofs below accept only 1.
@@ -730,7 +730,7 @@ namespace MIBEZO
             return false;
         }
 
-        private float ccr(int faceIdx, int vertIdx)
+        private float FaceDepthAtVertex(int faceIdx, int vertIdx)
         {
             // Falls back to the single face depth when no per-vertex depths exist.
             if (FaceHasVertexDepth[faceIdx] != 0)

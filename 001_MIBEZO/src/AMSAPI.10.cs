@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.IntegratedDesigner.Unbraced;
 using ETABSv1;
 
 namespace MIBEZO

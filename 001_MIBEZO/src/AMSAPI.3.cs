@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows.Forms;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Graphics;
 
 namespace MIBEZO
 {

@@ -177,7 +177,7 @@ namespace MIBEZO
                 rows.Sort((a, b) => a.CaseIndex.CompareTo(b.CaseIndex));
                 foreach (var row in rows)
                 {
-                    var kind = row.IsRs ? OutputItemKind.CaseRs : OutputItemKind.CaseSingle;
+                    var kind = row.IsRs ? OutputItemKind.ResponseSpectrumCase : OutputItemKind.LinearStaticCase;
                     list.Add(new OutputItemInfo
                     {
                         Name = row.Name,

@@ -3,14 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
-using MIBEZO.ApiModels;
 using MIBEZO.Classes;
-using MIBEZO.Core.Analysis;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Rendering;
-using MIBEZO.Modeling;
-using MIBEZO.Sections;
-using MIBEZO.SectionsEdit;
 using ST = ShadowEngine.Structure;
 
 namespace MIBEZO
@@ -402,7 +396,7 @@ namespace MIBEZO
                     // A member only counts as passed when the strength check passes and deflection
                     // is within its limit. Unsupported and insufficient-data members count as
                     // failed.
-                    bool ok = r.Status == MIBEZO.SteelDesign.SteelCheckStatus.Pass && !r.DeflectionExceeded;
+                    bool ok = r.Status == MIBEZO.SteelDesign.SteelCheckStatus.Ok && !r.DeflectionExceeded;
                     if (ok) passed++;
                     rows.Add(new MIBEZO.SteelDesign.SteelFrameResult { FrameIndex = p.FrameIndex, FrameName = p.Name, SectionName = p.SectionName, SectionIndex = p.SectionIndex, Role = p.Role, Group = p.Group, Source = p.Source, InputSummary = p.InputSummary, CodeId = code.Id, Design = r });
                 }
@@ -551,7 +545,7 @@ namespace MIBEZO
             p.Input.Section = prof;
             // An earlier skip reason set by the inputs is kept; the profile's reason only fills an
             // empty one.
-            if (prof.Kind == MIBEZO.SteelDesign.SteelSectionKind.Unsupported && string.IsNullOrEmpty(p.Skip))
+            if (prof.Kind == MIBEZO.SteelDesign.SteelShapeKind.Unsupported && string.IsNullOrEmpty(p.Skip))
                 p.Skip = string.IsNullOrEmpty(prof.Reason) ? "SIZE" : prof.Reason;
             return p;
         }

@@ -121,7 +121,7 @@ namespace MIBEZO {
                     if (row != null) AddName(names, seen, row.Name);
             if (names.Count == 0)
                 foreach (OutputItemInfo item in GetOutputItems()) {
-                    if (item.Kind != OutputItemKind.LoadCombination
+                    if (item.Kind != OutputItemKind.Combination
                         && item.Kind != OutputItemKind.ResponseSpectrumCase) continue;
                     // Output names containing '~' are skipped in the last fallback.
                     if (item.Name != null && item.Name.IndexOf('~') >= 0) continue;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DRADEREX.Analysis;
-using MIBEZO.Api;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
 
@@ -310,40 +309,40 @@ public partial class AMSAPI {
 
         // === Cable definitions (CSI-style: one section + one pretension per definition; cables point to it) ===
 
-        private static MIBEZO.Api.CableDefinitionException CdErr(MIBEZO.Api.CableDefinitionErrorCode code, string param, string msg) {
-            return new MIBEZO.Api.CableDefinitionException(code, param, msg);
+        private static MIBEZO.CableDefinitionException CdErr(MIBEZO.CableDefinitionErrorCode code, string param, string msg) {
+            return new MIBEZO.CableDefinitionException(code, param, msg);
         }
 
         private static MIBEZO.Classes.StructuralCableDefinition CdRequire(int i) {
             int n = MIBEZO.Core.Model.StructuralModelStore.Instance.Model.CableDefinitions.Count;
             MIBEZO.Classes.StructuralCableDefinition d;
             if (i < 1 || i > n || !MIBEZO.Core.Model.CableDefinitionStoreAccess.TryGet(i, out d) || d == null)
-                throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.DefinitionNotFound, "definitionIndex", "Cable definition " + i + " must be 1.." + n + ".");
+                throw CdErr(MIBEZO.CableDefinitionErrorCode.DefinitionNotFound, "definitionIndex", "Cable definition " + i + " must be 1.." + n + ".");
             return d;
         }
 
         /// <summary>CableStore.FindSection with a validated result (throws if <paramref name="section"/> is not a usable section).</summary>
         private static string CdRequireSection(string section, string param) {
-            if (string.IsNullOrWhiteSpace(section)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidSection, param, "The section name must not be empty.");
+            if (string.IsNullOrWhiteSpace(section)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidSection, param, "The section name must not be empty.");
             int si = CableStore.FindSection(section.Trim());
-            if (si <= 0) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidSection, param, "Section '" + section + "' was not found.");
+            if (si <= 0) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidSection, param, "Section '" + section + "' was not found.");
             MIBEZO.Classes.StructuralSection sec; MIBEZO.Core.Model.SectionStoreAccess.TryGetSection(si, out sec);
             // The name stored in the model is preferred, so cables get the stored spelling rather
             // than the input as typed.
             string canon = (sec != null && !string.IsNullOrEmpty(sec.Name)) ? sec.Name : section.Trim();
             // A section counts as a cable section only when CableStore.Props accepts it.
-            double E, A; if (!CableStore.Props(canon, out E, out A)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidSection, param, "Section '" + section + "' has no valid E / area / unit weight for a cable.");
+            double E, A; if (!CableStore.Props(canon, out E, out A)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidSection, param, "Section '" + section + "' has no valid E / area / unit weight for a cable.");
             return canon;
         }
 
         private static System.Collections.Generic.List<CableDef> CdRequireCables(int[] cables) {
-            if (cables == null || cables.Length == 0) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidCableList, "cables", "The cable list must not be empty.");
+            if (cables == null || cables.Length == 0) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidCableList, "cables", "The cable list must not be empty.");
             System.Collections.Generic.List<CableDef> all = CableStore.All();
             System.Collections.Generic.HashSet<int> seen = new System.Collections.Generic.HashSet<int>();
             System.Collections.Generic.List<CableDef> outList = new System.Collections.Generic.List<CableDef>();
             foreach (int i in cables) {
-                if (i < 1 || i > all.Count) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidCableList, "cables", "Cable index " + i + " must be 1.." + all.Count + ".");
-                if (!seen.Add(i)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidCableList, "cables", "Cable " + i + " is listed more than once.");
+                if (i < 1 || i > all.Count) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidCableList, "cables", "Cable index " + i + " must be 1.." + all.Count + ".");
+                if (!seen.Add(i)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidCableList, "cables", "Cable " + i + " is listed more than once.");
                 outList.Add(all[i - 1]);
             }
             return outList;
@@ -373,13 +372,13 @@ public partial class AMSAPI {
 
         public int AddCableDefinition(string name, string section, double breakingStrength, double safetyFactor) {
           return Invoke(() => {
-            if (string.IsNullOrWhiteSpace(name)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidName, "name", "The definition name must not be empty.");
+            if (string.IsNullOrWhiteSpace(name)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidName, "name", "The definition name must not be empty.");
             string nm = name.Trim();
             // Names are unique after trimming and ignoring case.
-            if (CdFind(nm) > 0) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.DuplicateName, "name", "A cable definition named '" + nm + "' already exists.");
+            if (CdFind(nm) > 0) throw CdErr(MIBEZO.CableDefinitionErrorCode.DuplicateName, "name", "A cable definition named '" + nm + "' already exists.");
             string secName = CdRequireSection(section, "section");
-            if (!(breakingStrength >= 0) || !CdFinite(breakingStrength)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidValue, "breakingStrength", "Breaking strength must be >= 0 (0 = not set).");
-            if (!(safetyFactor > 0) || !CdFinite(safetyFactor)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidValue, "safetyFactor", "Safety factor must be > 0.");
+            if (!(breakingStrength >= 0) || !CdFinite(breakingStrength)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidValue, "breakingStrength", "Breaking strength must be >= 0 (0 = not set).");
+            if (!(safetyFactor > 0) || !CdFinite(safetyFactor)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidValue, "safetyFactor", "Safety factor must be > 0.");
             MIBEZO.Core.Model.IndexedEntityCollection<MIBEZO.Classes.StructuralCableDefinition> defs = MIBEZO.Core.Model.StructuralModelStore.Instance.Model.CableDefinitions;
             // New definitions are added at the end, so the returned index is the old count plus
             // one.
@@ -445,8 +444,8 @@ public partial class AMSAPI {
 
         public int SetCableDefinitionPretension(int definitionIndex, double tension, int end) {
             // Validate up front: a zero/NaN tension is not a pretension, and a NaN one would poison every cable it is applied to.
-            if (!(tension > 0) || double.IsInfinity(tension)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidValue, "tension", "Tension must be > 0.");
-            if (end != 0 && end != 1) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidValue, "end", "end must be 0 (I) or 1 (J).");
+            if (!(tension > 0) || double.IsInfinity(tension)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidValue, "tension", "Tension must be > 0.");
+            if (end != 0 && end != 1) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidValue, "end", "end must be 0 (I) or 1 (J).");
             int changed = 0;
             // Throws on an unknown definition before deciding which path to take.
             bool unused = Invoke(() => { CdRequire(definitionIndex); return CdUsing(definitionIndex).Count == 0; });
@@ -464,7 +463,7 @@ public partial class AMSAPI {
                     // Every L0 is solved before the commit; a cable with no solution becomes a
                     // NoSolution error and nothing is written.
                     try { L0s[i] = L0ForTension(list[i], tension, end); }
-                    catch (System.ArgumentException ex) { throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.NoSolution, "tension", ex.Message); }
+                    catch (System.ArgumentException ex) { throw CdErr(MIBEZO.CableDefinitionErrorCode.NoSolution, "tension", ex.Message); }
                 }
                 changed = list.Count;
                 return () => {
@@ -490,11 +489,11 @@ public partial class AMSAPI {
         private static bool CdSame(double a, double b) { return System.Math.Abs(a - b) <= GraphicDegenerateEps * System.Math.Max(System.Math.Abs(a), System.Math.Abs(b)) + 1e-300; }
 
         public int EnsureCableSection(string name, double area, double elasticModulus, double weightPerLength, double diameter) {
-            if (string.IsNullOrWhiteSpace(name)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidName, "name", "The section name must not be empty.");
-            if (!(area > 0) || !CdFinite(area)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidValue, "area", "Area must be > 0.");
-            if (!(elasticModulus > 0) || !CdFinite(elasticModulus)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidValue, "elasticModulus", "E must be > 0.");
-            if (!(weightPerLength >= 0) || !CdFinite(weightPerLength)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidValue, "weightPerLength", "Weight per length must be >= 0.");
-            if (!(diameter > 0) || !CdFinite(diameter)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.InvalidValue, "diameter", "Diameter must be > 0.");
+            if (string.IsNullOrWhiteSpace(name)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidName, "name", "The section name must not be empty.");
+            if (!(area > 0) || !CdFinite(area)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidValue, "area", "Area must be > 0.");
+            if (!(elasticModulus > 0) || !CdFinite(elasticModulus)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidValue, "elasticModulus", "E must be > 0.");
+            if (!(weightPerLength >= 0) || !CdFinite(weightPerLength)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidValue, "weightPerLength", "Weight per length must be >= 0.");
+            if (!(diameter > 0) || !CdFinite(diameter)) throw CdErr(MIBEZO.CableDefinitionErrorCode.InvalidValue, "diameter", "Diameter must be > 0.");
             string nm = name.Trim();
             string matName = "CBL_" + nm;
             // The incoming modulus is taken as N/m^2 and stored in MPa, so dividing by 1e6 gives
@@ -509,14 +508,14 @@ public partial class AMSAPI {
                     StructuralSection ss; StructuralMaterial ms;
                     bool ok = SectionStoreAccess.TryGetSection(sec, out ss) && ss != null && MaterialStoreAccess.TryGetMaterial(ss.Material, out ms) && ms != null
                               && CdSame(ss.A, area) && CdSame(ms.Elastisity, eMpa) && CdSame(ss.A * ms.WperV * 1000d, weightPerLength);
-                    if (!ok) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.NameConflict, "name", "Section '" + nm + "' already exists with a different area, E or weight.");
+                    if (!ok) throw CdErr(MIBEZO.CableDefinitionErrorCode.NameConflict, "name", "Section '" + nm + "' already exists with a different area, E or weight.");
                     return sec;
                 } else {
                     // A section name is never reused for different data, so a material of that name must also be this exact one.
                     int mexist = FindMaterialByName(matName);
                     // An existing material named after the section must carry the same E and unit
                     // weight, otherwise creation stops before anything is written.
-                    if (mexist > 0) { StructuralMaterial mm; if (!(MaterialStoreAccess.TryGetMaterial(mexist, out mm) && mm != null && CdSame(mm.Elastisity, eMpa)) || !CdSame(mm.WperV, wperV)) throw CdErr(MIBEZO.Api.CableDefinitionErrorCode.NameConflict, "name", "Material '" + matName + "' already exists with a different E or unit weight."); }
+                    if (mexist > 0) { StructuralMaterial mm; if (!(MaterialStoreAccess.TryGetMaterial(mexist, out mm) && mm != null && CdSame(mm.Elastisity, eMpa)) || !CdSame(mm.WperV, wperV)) throw CdErr(MIBEZO.CableDefinitionErrorCode.NameConflict, "name", "Material '" + matName + "' already exists with a different E or unit weight."); }
                     return 0;
                 }
             });
@@ -525,7 +524,7 @@ public partial class AMSAPI {
             if (prepared > 0) return prepared; // exact match: idempotent, nothing dirtied
             // Mass per volume is unit weight divided by 9.81, the same value written again below.
             int mat = EnsureMaterial(matName, eMpa, 0.3, wperV / 9.81, 0d, 0d);
-            int sid = EnsureFrameSection(nm, MIBEZO.Api.FrameSectionShape.Circle, new MIBEZO.Api.FrameSectionDimensions { Depth = diameter }, mat);
+            int sid = EnsureFrameSection(nm, MIBEZO.FrameSectionShape.Circle, new MIBEZO.FrameSectionDimensions { Depth = diameter }, mat);
             // E, unit weight and area are written again after creation so that the stored values
             // are the exact requested ones, then copied to the draft and the stores are marked
             // dirty.

@@ -4,19 +4,9 @@ using System.Drawing.Drawing2D;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using MIBEZO.Classes;
-using MIBEZO.Core.Cable;
-using MIBEZO.Core.Catalog;
-using MIBEZO.Core.Forms;
-using MIBEZO.Core.Graphics;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Results;
-using MIBEZO.Core.Transactions;
-using MIBEZO.I18n;
 using MIBEZO.Properties;
-using Rebar;
-using Elements;
-using Point3 = MIBEZO.Core.Point3;
-using Strip = MIBEZO.Core.Strip;
+using Strip = MIBEZO.Strip;
 
 namespace MIBEZO;
 

@@ -14,7 +14,7 @@ namespace MIBEZO
         //  POLYLINES
         // ------------------------------------------------------------------
 
-        public int AddClosedRectangle(GraphicSpace space,
+        public int AddClosedRectangle(GraphicViewSpace space,
                                       double x1, double y1, double z1,
                                       double x2, double y2, double z2,
                                       int layer = 0)
@@ -82,7 +82,7 @@ namespace MIBEZO
             });
         }
 
-        public int AddPolyLine(GraphicSpace space, IReadOnlyList<GraphicPoint3> vertices,
+        public int AddPolyLine(GraphicViewSpace space, IReadOnlyList<GraphicPoint3> vertices,
                                bool closed, int layer = 0)
         {
             if (vertices == null) throw new ArgumentNullException("vertices");
@@ -98,7 +98,7 @@ namespace MIBEZO
             return Invoke<int>(() => AddPolyLineCore(space, vertices, closed, layer));
         }
 
-        public bool TryGetPolyLine(int index, GraphicSpace space, out GraphicPolyLineData data)
+        public bool TryGetPolyLine(int index, GraphicViewSpace space, out GraphicPolyLineData data)
         {
             RequireGraphicSpace(space);
             GraphicPolyLineData local = null;
@@ -111,14 +111,14 @@ namespace MIBEZO
             return found;
         }
 
-        public IReadOnlyList<GraphicPolyLineData> GetPolyLineList(GraphicSpace space)
+        public IReadOnlyList<GraphicPolyLineData> GetPolyLineList(GraphicViewSpace space)
         {
             RequireGraphicSpace(space);
             return Invoke<IReadOnlyList<GraphicPolyLineData>>(() =>
             {
                 // Iterates 1-based up to the current count. Entries that cannot be built are left
                 // out, so list positions need not match polyline Index values.
-                int count = (space == GraphicSpace.Elevation)
+                int count = (space == GraphicViewSpace.Elevation)
                     ? PolyLineObjectE.Number
                     : PolyLineObject.Number;
                 List<GraphicPolyLineData> result = new List<GraphicPolyLineData>();
@@ -131,18 +131,18 @@ namespace MIBEZO
             });
         }
 
-        public bool DeletePolyLine(int index, GraphicSpace space)
+        public bool DeletePolyLine(int index, GraphicViewSpace space)
         {
             RequireGraphicSpace(space);
             return Invoke<bool>(() => DeletePolyLineCore(index, space));
         }
 
-        public bool TrySetContourElevation(int index, GraphicSpace space, double elevation)
+        public bool TrySetContourElevation(int index, GraphicViewSpace space, double elevation)
         {
             RequireGraphicSpace(space);
             return Invoke(() =>
             {
-                bool inE = space == GraphicSpace.Elevation;
+                bool inE = space == GraphicViewSpace.Elevation;
                 int count = inE ? PolyLineObjectE.Number : PolyLineObject.Number;
                 if (index < 1 || index > count) return false;
 
@@ -159,7 +159,7 @@ namespace MIBEZO
             });
         }
 
-        public int DeletePolyLines(GraphicSpace space, IEnumerable<int> indices)
+        public int DeletePolyLines(GraphicViewSpace space, IEnumerable<int> indices)
         {
             if (indices == null) throw new ArgumentNullException("indices");
             RequireGraphicSpace(space);
@@ -186,7 +186,7 @@ namespace MIBEZO
             });
         }
 
-        private int AddClosedRectangleCore(GraphicSpace space,
+        private int AddClosedRectangleCore(GraphicViewSpace space,
                                            double x1, double y1, double z1,
                                            double x2, double y2, double z2,
                                            int layer)
@@ -210,7 +210,7 @@ namespace MIBEZO
             return AddPolyLineCore(space, corners, true, layer);
         }
 
-        private int AddPolyLineCore(GraphicSpace space, IReadOnlyList<GraphicPoint3> vertices,
+        private int AddPolyLineCore(GraphicViewSpace space, IReadOnlyList<GraphicPoint3> vertices,
                                     bool closed, int layer)
         {
             int vertexCount = vertices.Count;
@@ -220,7 +220,7 @@ namespace MIBEZO
             if (closed && vertexCount < 3)
                 throw new ArgumentException("A closed polyline needs at least 3 vertices.", "vertices");
 
-            bool inE = space == GraphicSpace.Elevation;
+            bool inE = space == GraphicViewSpace.Elevation;
             int polyCount = inE ? PolyLineObjectE.Number : PolyLineObject.Number;
             int lineCount = inE ? Myglobals.LineObjectNumberE : Myglobals.LineObjectNumber;
             // A closed polyline gets one segment per vertex and an open one gets one fewer. The
@@ -326,9 +326,9 @@ namespace MIBEZO
             return polyIndex;
         }
 
-        private bool DeletePolyLineCore(int index, GraphicSpace space)
+        private bool DeletePolyLineCore(int index, GraphicViewSpace space)
         {
-            bool inE = space == GraphicSpace.Elevation;
+            bool inE = space == GraphicViewSpace.Elevation;
             int count = inE ? PolyLineObjectE.Number : PolyLineObject.Number;
             if (index < 1 || index > count) return false;
 
@@ -408,9 +408,9 @@ namespace MIBEZO
             return true;
         }
 
-        private static GraphicPolyLineData BuildPolyLineDataOrNull(int index, GraphicSpace space)
+        private static GraphicPolyLineData BuildPolyLineDataOrNull(int index, GraphicViewSpace space)
         {
-            bool inE = space == GraphicSpace.Elevation;
+            bool inE = space == GraphicViewSpace.Elevation;
             int count = inE ? PolyLineObjectE.Number : PolyLineObject.Number;
             if (index < 1 || index > count) return null;
 
@@ -442,9 +442,9 @@ namespace MIBEZO
             };
         }
 
-        private static void RequireGraphicSpace(GraphicSpace space)
+        private static void RequireGraphicSpace(GraphicViewSpace space)
         {
-            if (space != GraphicSpace.Plan && space != GraphicSpace.Elevation)
+            if (space != GraphicViewSpace.Plan && space != GraphicViewSpace.Elevation)
                 throw new ArgumentOutOfRangeException("space", "GraphicSpace must be Plan or Elevation.");
         }
 

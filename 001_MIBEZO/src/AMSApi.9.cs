@@ -1,6 +1,5 @@
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.PluginApi;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using MIBEZO.Analysis;
-using MIBEZO.Services;
 using Microsoft.Web.WebView2.WinForms;
 using System;
 using System.Collections.Generic;
@@ -9,12 +8,6 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using static MIBEZO.ClassICalculateDimensiones;
-using static MIBEZO.ClassIModelFrameSectionIO;
-using static MIBEZO.Forms2.AutomaticReinforcement.ClassIAutomaticReinforcement;
-using static MIBEZO.Forms2.FrameSSTrabajoEditRFPrimeroTryouts.ClassIFormDrawStressStrain;
-using static MIBEZO.Forms2.FrameSSTrabajoEditRFPrimeroTryouts.ClassIFormDrawUltimateStressStrain;
-using static MIBEZO.SapTableReader;
 
 using MIBEZO.Core.Model;
 

@@ -1,12 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using MIBEZO.Core.Etabs;
 using MIBEZO.Core.Model;
 using ETABSv1;
 using System.Windows.Forms;
 using System.Drawing;
-using static MIBEZO.Digitization;
 using static MIBEZO.DROWcls;
 using static MIBEZO.Form1Modules;
 using Path = System.IO.Path;

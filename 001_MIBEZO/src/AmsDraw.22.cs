@@ -2,11 +2,7 @@ using System;
 using System.Windows.Forms;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Linking;
-using MIBEZO.Models;
-using MIBEZO.WinForms.Results;
 using Tao.OpenGl;
-using static MIBEZO.frmSetReinfLayers;
 
 namespace MIBEZO
 {

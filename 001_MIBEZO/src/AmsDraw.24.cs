@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using MIBEZO.Core.Drawing;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.State;
 using MIBEZO.Classes;
-using MIBEZO.Reports;
 
 namespace MIBEZO
 {

@@ -1,7 +1,3 @@
-using MIBEZO.Core.Drawing.Public;
-using MIBEZO.Core.Export.Public;
-using MIBEZO.Core.Model.Public;
-using MIBEZO.Options;
 using System;
 using System.Management.Instrumentation;
 using System.Windows.Forms;

@@ -1,15 +1,8 @@
 using System;
 using System.Windows.Forms;
-using static MIBEZO.GetSetStatic;
 using Autodesk.AutoCAD.Interop;
-using static MIBEZO.Event;
 using System.Windows.Forms.DataVisualization.Charting;
-using MIBEZO.Chart.Db;
-using MIBEZO.Member;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
-using MIBEZO.Black;
-using SKM_ShearWall;
-using MIBEZO.Shadow;
 
 namespace MIBEZO
 {

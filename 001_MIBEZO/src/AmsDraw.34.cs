@@ -2,9 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using NetTopologySuite.Geometries;
-using static MIBEZO.Ams;
 using Point = System.Drawing.Point;
-using Point2 = MIBEZO.Vector3.Point2;
 using Size = System.Drawing.Size;
 
 namespace MIBEZO

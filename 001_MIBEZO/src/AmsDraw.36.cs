@@ -9,7 +9,7 @@ namespace MIBEZO
     /// Static helper class for drafting edits; RotateElement is its only member here and works
     /// directly on the arrays held by the main form and the counters in Myglobals.
     /// </summary>
-    public class AmsDraw
+    public partial class AmsDraw
     {
 
         /// <summary>

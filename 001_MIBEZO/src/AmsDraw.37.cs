@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using MIBEZO.Model;
-using GuaFEM.DXFPro;
 namespace MIBEZO
 {
     public partial class AmsDraw

@@ -3,11 +3,10 @@ using System.CodeDom;
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using MIBEZO.My;
 
 namespace MIBEZO
 {
-	public class AmsDraw
+	public partial class AmsDraw
 	{
 		public static void AddTieToRecRotation(int i, double CenterX, double CenterY, double Angle, int InRecShape, int InFlangedWallShape, int InTeeShape, int hala)
 		{

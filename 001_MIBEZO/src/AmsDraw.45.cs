@@ -579,7 +579,7 @@ namespace MIBEZO
                     return;
                 }
 
-                CommitShellDivideRings(ioh, rings, curZ, suppressModelEditNotification: true);
+                CommitShellDivideRings(ioh, rings, curZ, true);
             }
             catch (OverflowException)
             {

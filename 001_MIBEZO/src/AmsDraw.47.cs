@@ -6,6 +6,7 @@ using System.Linq;
 using ETABSv1;
 using NetTopologySuite.Algorithm;
 using NetTopologySuite.Geometries;
+using Point = NetTopologySuite.Geometries.Point;
 using MIBEZO.Core;
 namespace MIBEZO
 {

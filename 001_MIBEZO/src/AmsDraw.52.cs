@@ -9,6 +9,7 @@ using NetTopologySuite.Geometries;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
 using Point = NetTopologySuite.Geometries.Point;
+using Polygon = NetTopologySuite.Geometries.Polygon;
 namespace MIBEZO
 {
     public partial class AmsDraw

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-using MIBEZO.Utilities;
 using MIBEZO.Classes;
 using MIBEZO.Core;
 using MIBEZO.Core.Model;

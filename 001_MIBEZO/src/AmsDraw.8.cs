@@ -896,7 +896,7 @@ public partial class AmsDraw
                         AAAZ2 = BEGINZ;
                         // Section, rotation angle and the secondary setting are copied from the
                         // trimmed beam so the new outer piece carries the same properties.
-                        string SECName = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSection(any);
+                        int SECName = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSection(any);
                         double BetaAngle = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameRotateAngle(any);
                         int SecL = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSecondary(any);
                         addbeams(1, any, AAAX1, AAAY1, AAAZ1, AAAX2, AAAY2, AAAZ2, SECName, BetaAngle, SecL);

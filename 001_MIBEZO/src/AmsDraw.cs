@@ -5,9 +5,6 @@ using System.Windows.Forms;
 using MIBEZO.Classes;
 using Tao.OpenGl;
 using MIBEZO.Classes.View3D;
-using MIBEZO.Classes.DividePolyMod;
-using MIBEZO.Classes.ShellEngine;
-using MIBEZO.Core.Analysis;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO

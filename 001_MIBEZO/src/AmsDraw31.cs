@@ -2,23 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using ETABSv1;
-using MIBEZO.Core.Types;
-using MIBEZO.Core.Geometry;
-using MIBEZO.Core.Runtime;
-using MIBEZO.Core.Ui;
-using MIBEZO.Core.Entity;
-using MIBEZO.Core.Analysis;
-using MIBEZO.Core.Design;
-using MIBEZO.Core.Export;
-using MIBEZO.Core.Inject;
-using MIBEZO.Core.Report;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.UI;
-using MIBEZO.Core.UI.Widgets;
-using MIBEZO.Core.Build;
-using MIBEZO.Core.Math;
-using MIBEZO.Core.Spatial;
-using MIBEZO.Core.Io;
 
 namespace MIBEZO;
 

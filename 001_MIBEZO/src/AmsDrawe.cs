@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using MIBEZO.Classes.ViewHosting;
 using System.Drawing;
 using System.Linq;
-using Vertex3D_Navigating;
 
 namespace MIBEZO
 {

@@ -12,7 +12,7 @@ namespace MIBEZO
         /// case; Globals and Modals counters are reset at the start, so calling it again does not
         /// accumulate.
         /// </summary>
-        private void GetCases()
+        private static void GetCases()
         {
             Globals.CasesNumberAll = 0;
             for (int i = 1; i <= Loads.Number; i++)

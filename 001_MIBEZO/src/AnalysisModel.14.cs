@@ -1,11 +1,6 @@
 using System;
 using System.Windows.Forms;
-using MIBEZO.Core.Analysis;
-using MIBEZO.Core.Formatting;
-using MIBEZO.Core.Services;
-using MIBEZO.Core.TimeHistory;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Solver;
 
 namespace MIBEZO
 {

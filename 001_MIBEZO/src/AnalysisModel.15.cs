@@ -2,27 +2,8 @@ using System;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using ShadowEngine;
-using UICore;
-using FormsDataSourceType = System.Windows.Forms.DataSourceType;
-using SeData = MIBEZO.SeData;
-using MIBEZO.Core.Access;
-using MIBEZO.Core.Etabs;
-using MIBEZO.Core.App;
-using MIBEZO.Core.ResultsExport;
 using ETABSv1;
-using MIBEZO.Core.Logic;
-using MIBEZO.Core.Analysis;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Shadow;
-using MIBEZO.Core.ModelPreparation;
-using MIBEZO.Core.Results;
-using MIBEZO.Core.DesignPostProcessing;
-using CliRep = MIBEZO.Core.Reports.ClientTables;
-using MIBEZO.Core.Sections;
-using MIBEZO.Core.UI;
-using MIBEZO.Core.Calculations;
-using MIBEZO.Core.VectorMath;
-using MIBEZO.Core.Tables;
 namespace MIBEZO
 {
 	internal partial class AnalysisModel

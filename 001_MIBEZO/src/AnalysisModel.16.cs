@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using MIBEZO.Core.Analysis.Integration;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO

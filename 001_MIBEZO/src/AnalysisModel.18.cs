@@ -11,7 +11,6 @@ using MIBEZO.Core.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MIBEZO.Classes;
-using Shadow_Engine;
 
 
 namespace MIBEZO

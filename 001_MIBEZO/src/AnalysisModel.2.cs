@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Tao.OpenGl;
 using System.Linq;
 using MIBEZO.Classes;
-using MIBEZO.Core.DxfGeometry;
 using System.Resources;
 using System.Windows.Forms.VisualStyles;
 

@@ -1,38 +1,12 @@
-using MIBEZO.Core.Integrations;
-using MIBEZO.Core.Integrations.Generic;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Model.Plans;
-using MIBEZO.Core.Results;
-using MIBEZO.Core.TaskManagement;
-using MIBEZO.Core.Tools;
-using MIBEZO.Core.Structural;
 using System;
 using System.Linq;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using System.Windows.Forms.DataVisualization.Charting;
 using Tao.OpenGl;
-using MIBEZO.Core.FacadeEngine;
-using MIBEZO.Core.Structural.BiaxialInteraction;
-using MIBEZO.Core.Geometry;
-using MIBEZO.Core.Structural.RCBeamAxial;
-using MIBEZO.Core.Structural.LargeDeflection;
-using MIBEZO.Core.Display;
-using MIBEZO.Core.Structural.Torsion;
-using MIBEZO.Core.Support;
-using MIBEZO.Core.Structural.BeamColumn;
-using MIBEZO.Core.Structural.SectionDesign;
-using MIBEZO.Core.Structural.ModalAnalysis;
-using MIBEZO.Core.Structural.RSA;
-using MIBEZO.Core.B31;
-using MIBEZO.Core.Structural.PostTension;
-using MIBEZO.Core.Structural.AreaColumn;
-using MIBEZO.Core.Model.Seismic;
-using MIBEZO.Model.Integrations;
 
 
-using SFC.asc;
-using SFC;
 
 namespace MIBEZO
 {

@@ -4,9 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using MIBEZO;
 using MIBEZO.Analysis;
-using MIBEZO.Api;
 using MIBEZO.Classes;
-using MIBEZO.Core.Analysis;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO

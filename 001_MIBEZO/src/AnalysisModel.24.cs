@@ -4,9 +4,7 @@ using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Settings;
 using ETABSv1;
-using static MIBEZO.Functions;
 
 namespace MIBEZO
 {

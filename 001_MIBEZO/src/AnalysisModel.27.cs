@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using CsvHelper;
 using MIBEZO.Properties;
 using MIBEZO.Classes;
-using MIBEZO.ExternalApi;
 using System.Globalization;
 using System.Linq;
 

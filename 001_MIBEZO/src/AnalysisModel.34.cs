@@ -1,5 +1,4 @@
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Tables;
 using System;
 
 namespace MIBEZO

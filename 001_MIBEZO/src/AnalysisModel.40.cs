@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Windows.Forms;
-using DataGridViewTools;
 using System.IO;
 using ETABSv1;
-using MIBEZO.Core.DesignCheck.MemberDesign;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Model.Geometry;
-using MIBEZO.Core.Model.Results;
 using Engine = MIBEZO.Core.Model.StructuralModelAnalysisBridge;
 namespace MIBEZO
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using MIBEZO;
 using MIBEZO.Core.Model;
-using MIBEZO.Presentation.WinForms;
 
 namespace MIBEZO
 {

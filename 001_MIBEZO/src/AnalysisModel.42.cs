@@ -1,10 +1,7 @@
 using System;
 using System.Runtime;
 using System.Security.Principal;
-using MIBEZO.Graphics;
 using MIBEZO.Analysis;
-using MIBEZO.Classes.GL;
-using MIBEZO.Classes.NonLinear;
 using System.Windows.Forms;
 using MIBEZO.Core.Model;
 using MIBEZO.Classes;
@@ -525,7 +522,7 @@ namespace MIBEZO
             // diagrams are then invalidated so they redraw with the new forces.
             Globals.ShellForceDisp = uDispSh;
             int count = MIBEZO.Analysis.ShellForceRecovery.ComputeAll(uDispSh);
-            MIBEZO.Classes.GL.GlAnalysisDiagram.InvalidateCaches();
+            MIBEZO.GlAnalysisDiagram.InvalidateCaches();
             return count;
         }
 

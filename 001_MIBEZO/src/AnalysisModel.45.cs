@@ -3,16 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using ETABSv1;
-using AmsCalc = MIBEZO.Core.Calc.StructuralCalculations;
-using MIBEZO.Core.Header;
-using MIBEZO.Core.Utils;
-using MIBEZO.Core.Drawing;
-using MIBEZO.Core.Output;
-using MIBEZO.Core.UI;
-using MIBEZO.Core.Diagnostics;
 using MIBEZO.Core.Model;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement.Window;
-using PreCheck = MIBEZO.Core.Design.PreCheck;
 
 namespace MIBEZO
 {

@@ -1,8 +1,5 @@
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Forms;
-using MIBEZO.Dalverix.DbOperations;
-using MIBEZO.Utilities;
 using CsvHelper;
 using CsvHelper.Configuration;
 using ETABSv1;
@@ -16,9 +13,6 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Metadata.W3cXsd2001;
 using System.Security.Cryptography;
 using System.Windows.Forms;
-using ILCalculationService = MIBEZO.Services.ILCalculationService;
-using Shape = MIBEZO.Classes.Shape;
-using SpecialParametrics = MIBEZO.Forms.SpecialParametrics;
 
 namespace MIBEZO
 {

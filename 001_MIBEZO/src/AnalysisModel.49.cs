@@ -1,16 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AutoCadControl;
 using MIBEZO.Classes;
-using MIBEZO.ModelMaker;
-using VDrawing;
-using MIBEZO.History;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Configuration;
-using MIBEZO.Core.History;
-using MIBEZO.Core.Draw;
-using MIBEZO.Core.Undo;
 
 namespace MIBEZO
 {

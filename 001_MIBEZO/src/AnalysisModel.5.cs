@@ -4,18 +4,9 @@ using System.Windows.Forms;
 using System.IO;
 using System.Management;
 using MIBEZO.Analysis;
-using MIBEZO.Analysis.Matrix;
-using MIBEZO.Core.Elements;
 
 using MIBEZO.Classes;
-using MIBEZO.Core.Load;
-using MIBEZO.Core.Mesh;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Results;
-using MIBEZO.Formats.Etabs;
-using MIBEZO.MaterialLibrary;
-using MIBEZO.Core.Analysis;
-using TaskDialog = MIBEZO.TaskDialog;
 
 namespace MIBEZO
 {

@@ -4,15 +4,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using MIBEZO.Core.Loads;
-using MIBEZO.Engines.Analysis;
-using MIBEZO.Helpers;
-using MIBEZO.Contracts.Constraints;
 using MIBEZO.Classes;
-using MIBEZO.SpaceNetTypes.Constraints;
-using MIBEZO.Engines.SpaceNet;
-using MIBEZO.Windows;
-using MIBEZO.Review;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO

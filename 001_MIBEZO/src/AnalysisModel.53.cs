@@ -13,7 +13,7 @@ namespace MIBEZO
         private double cbWScale = 1.0;
         private int cbMech0 = -1;
         private int tcLastPat = -1;
-        private System.Windows.Forms.Form F = MainForm.TryGetMainForm();
+        private MainForm F = MainForm.TryGetMainForm();
         int Nwk = 0;
         double ShellAnalyse = 0.0;
         int rounding = AmsDraw.rounding;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using One_Pager_Design.BearingCapacityMat;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Forms;
@@ -9,23 +8,10 @@ using Tao.OpenGl;
 using System.IO;
 using System.Globalization;
 using MIBEZO.Classes;
-using MIBEZO.Core.Drawing;
-using MIBEZO.Core.Diagnostics;
-using MIBEZO.Core.Invariants;
-using MIBEZO.Core.Interactive;
 using MIBEZO.Core.Model;
 using MIBEZO.Analysis;
-using MIBEZO.Core.Mesh;
-using MIBEZO.Core.Modeling;
-using MIBEZO.Core.Numerical;
-using MIBEZO.Core.Results;
-using MIBEZO.Core.UI;
-using MIBEZO.Core.Workflow;
-using MIBEZO.Forms;
-using MIBEZO.Overlap;
 using CsvHelper;
 using ETABSv1;
-using DRADEREX_STAND;
 using NetTopologySuite.Geometries;
 
 namespace MIBEZO

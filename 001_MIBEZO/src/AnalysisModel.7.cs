@@ -388,7 +388,7 @@ namespace MIBEZO
             List<int> sortedOrder = order.OrderBy(x => k_list[x]).ToList();
 
             // Breadth-first numbering from the chosen root
-            int j_min = minLevelJoints[sortedOrder[0]];
+            int j_min = sortedOrder.Count > 0 ? minLevelJoints[sortedOrder[0]] : 1;
             int order_val = 0;
             int[] ordered = new int[jointCount + 1];
 

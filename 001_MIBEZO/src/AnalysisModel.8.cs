@@ -1,4 +1,3 @@
-using MIBEZO.Core.Services.Interfaces;
 using System;
 using MIBEZO.Classes;
 using System.Windows.Forms;

@@ -2,12 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using MIBEZO.Core;
-using MIBEZO.Core.Component;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Utility;
-using static MIBEZO.Core.Stairs.StairStore;
-using static MIBEZO.Core.Diaphragm.DiaphragmStore;
-using static MIBEZO.Core.JointManager.JointLoadManager;
 
 namespace MIBEZO
 {

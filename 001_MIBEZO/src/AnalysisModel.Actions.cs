@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using MIBEZO.Core.Model;
-using MIBEZO.Substructuring.Solver.ThreeD;
 using MIBEZO.Classes;
 
 namespace MIBEZO

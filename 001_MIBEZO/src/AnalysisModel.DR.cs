@@ -25,12 +25,7 @@ using LibTessDotNet.Double;
 using Newtonsoft.Json.Converters;
 using Tao.OpenGl;
 using Timer = System.Windows.Forms.Timer;
-using MIBEZO.Core.CoreGeometry;
-using MIBEZO.Core.Settings;
 using MIBEZO.Classes;
-using MIBEZO.Form;
-using MIBEZO.Runtime;
-using MIBEZO.Solver.Analysis;
 namespace MIBEZO
 {
     internal partial class AnalysisModel

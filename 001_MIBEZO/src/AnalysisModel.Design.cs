@@ -1,5 +1,4 @@
 using MIBEZO;
-using MIBEZO.Forms;
 using System;
 using System.Windows.Forms;
 using static MIBEZO.Program;

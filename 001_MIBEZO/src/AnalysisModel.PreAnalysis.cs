@@ -37,17 +37,17 @@ namespace MIBEZO
                         int st = StructuralModelAnalysisBridge.GetShellType(inShell);
                         // Only walls, slabs, footings and shells of unknown type (0) get rotation
                         // packs. Any other shell type is skipped.
-                        if (st != 0 && st != (int)MIBEZO.Model.Classes.eShellType.ShellWall && st != (int)MIBEZO.Model.Classes.eShellType.ShellSlab && st != (int)MIBEZO.Model.Classes.eShellType.ShellFooting)
+                        if (st != 0 && st != (int)MIBEZO.Classes.eShellType.ShellWall && st != (int)MIBEZO.Classes.eShellType.ShellSlab && st != (int)MIBEZO.Classes.eShellType.ShellFooting)
                             continue;
                         int section = StructuralModelAnalysisBridge.GetShellSection(inShell);
                         int mt = 1;
-                        if (st == (int)MIBEZO.Model.Classes.eShellType.ShellWall && MIBEZO.Core.Model.WallStoreAccess.TryGetWall(section, out MIBEZO.Classes.StructuralWall wa) && wa != null)
+                        if (st == (int)MIBEZO.Classes.eShellType.ShellWall && MIBEZO.Core.Model.WallStoreAccess.TryGetWall(section, out MIBEZO.Classes.StructuralWall wa) && wa != null)
                             mt = wa.MType;
-                        else if (st == (int)MIBEZO.Model.Classes.eShellType.ShellFooting && MIBEZO.Core.Model.FootingStoreAccess.TryGetFooting(section, out MIBEZO.Classes.StructuralFooting fa) && fa != null)
+                        else if (st == (int)MIBEZO.Classes.eShellType.ShellFooting && MIBEZO.Core.Model.FootingStoreAccess.TryGetFooting(section, out MIBEZO.Classes.StructuralFooting fa) && fa != null)
                             mt = fa.MType > 0 ? fa.MType : 1;
-                        else if (st == (int)MIBEZO.Model.Classes.eShellType.ShellSlab && MIBEZO.Core.Model.SlabStoreAccess.TryGetSlab(section, out MIBEZO.Classes.StructuralSlab sa) && sa != null)
+                        else if (st == (int)MIBEZO.Classes.eShellType.ShellSlab && MIBEZO.Core.Model.SlabStoreAccess.TryGetSlab(section, out MIBEZO.Classes.StructuralSlab sa) && sa != null)
                             mt = sa.MType > 0 ? sa.MType : 1;
-                        else if (st == (int)MIBEZO.Model.Classes.eShellType.ShellSlab)
+                        else if (st == (int)MIBEZO.Classes.eShellType.ShellSlab)
                             mt = 1;
                         // MType 3 is skipped here. WallMTypeIncludesPlate also treats 3 as the one
                         // type without plate action.
@@ -341,7 +341,7 @@ namespace MIBEZO
                     int inShell = ShellMesh.InShell[k];
                     if (inShell <= 0) continue;
                     int st = StructuralModelAnalysisBridge.GetShellType(inShell);
-                    if (st != (int)MIBEZO.Model.Classes.eShellType.ShellSlab && st != (int)MIBEZO.Model.Classes.eShellType.ShellFooting) continue;
+                    if (st != (int)MIBEZO.Classes.eShellType.ShellSlab && st != (int)MIBEZO.Classes.eShellType.ShellFooting) continue;
 
                     int j1 = ShellMesh.JointNo[k, 1], j2 = ShellMesh.JointNo[k, 2], j3 = ShellMesh.JointNo[k, 3], j4 = ShellMesh.JointNo[k, 4];
                     if (j1 <= 0 || j2 <= 0 || j3 <= 0 || j4 <= 0) continue;

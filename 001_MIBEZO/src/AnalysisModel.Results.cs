@@ -6,10 +6,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using MIBEZO;
 using MIBEZO.Classes;
-using MIBEZO.Core.Coord;
-using MIBEZO.Core.Guids;
 using MIBEZO.Core.Model;
-using MIBEZO.Pier.Section;
 using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
@@ -17,9 +14,6 @@ using ETABSv1;
 using MIBEZO.Classes.ViewHosting;
 using LibTessDotNet;
 using Newtonsoft.Json;
-using MIBEZO.Design;
-using MIBEZO.Wall.Deck;
-using DV;
 
 namespace MIBEZO
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using AMS;
 using DRADEREX.Analysis;
 using MIBEZO.Core.Model;
 using Clipper2Lib;

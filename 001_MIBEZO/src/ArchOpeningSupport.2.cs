@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using MIBEZO.Classes;
-using MIBEZO.Core.Cad;
 using MIBEZO.Core.Model;
 using MIBEZO.OpenGL.Enhanced;
-using MIBEZO.Surfaces;
 
 namespace MIBEZO
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Drawing;
 
 namespace MIBEZO
 {

@@ -87,7 +87,7 @@ namespace MIBEZO
                     var selected = OpeningIsSelected(op);
                     // Fills the cut with the elevation clear colour first, so the wall hatch
                     // behind the opening is covered before frames and glass are drawn over it.
-                    using (var clearBrush = new SolidBrush(ElevationView.ElevVisualStyle.ClearColor))
+                    using (var clearBrush = new SolidBrush(Classes.ElevationView.ElevVisualStyle.ClearColor))
                     {
                         // A shaped slice loop, when one exists, replaces the plain rectangle so
                         // arched or round windows cut only their real outline.

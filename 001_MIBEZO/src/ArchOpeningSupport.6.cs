@@ -287,7 +287,7 @@ namespace MIBEZO
         {
             // This overload collapses the kind to a bool. A selected void reports isDoor false,
             // the same as a window, so callers cannot tell the two apart.
-            if (!TryGetSingleSelectedOpening(out var kind, out index))
+            if (!TryGetSingleSelectedOpening(out ArchOpeningKind kind, out index))
             {
                 isDoor = false;
                 return false;

@@ -382,7 +382,7 @@ namespace MIBEZO
             ToggleOpeningSelected(kind, index);
             // Toggling can leave zero or several items selected. Gadgets are shown only while
             // exactly one opening is selected.
-            if (!TryGetSingleSelectedOpening(out _, out _))
+            if (!TryGetSingleSelectedOpening(out ArchOpeningKind _, out _))
             {
                 PreferOffsetEditOnElev = false;
                 HasOpeningEditGadgets = false;
@@ -398,7 +398,7 @@ namespace MIBEZO
             // cleared again if the toggle leaves no single selection.
             PreferOffsetEditOnElev = true;
             ToggleOpeningSelected(kind, index);
-            if (!TryGetSingleSelectedOpening(out _, out _))
+            if (!TryGetSingleSelectedOpening(out ArchOpeningKind _, out _))
             {
                 PreferOffsetEditOnElev = false;
                 OpeningOffsetGadgetsOnElev = false;
@@ -414,7 +414,7 @@ namespace MIBEZO
             PreferOffsetEditOnElev = false;
             OpeningOffsetGadgetsOnElev = false;
             ToggleOpeningSelected(kind, index);
-            if (!TryGetSingleSelectedOpening(out _, out _))
+            if (!TryGetSingleSelectedOpening(out ArchOpeningKind _, out _))
                 HasOpeningEditGadgets = false;
             return true;
         }

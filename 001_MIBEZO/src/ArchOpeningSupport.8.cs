@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
 using Tao.OpenGl;
-using static MIBEZO.Opnl.ShearSupport;
 
 namespace MIBEZO
 {

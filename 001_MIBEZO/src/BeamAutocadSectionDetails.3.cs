@@ -1,6 +1,6 @@
 namespace MIBEZO
 {
-    public static class BeamAutocadSectionDetails
+    public static partial class BeamAutocadSectionDetails
     {
         public static void DrawStirrupCopy(
             dynamic modelSpace,

@@ -1,6 +1,5 @@
 using System;
 using MIBEZO;
-using FrameDesignModel;
 using ShadowEngine;
 
 namespace MIBEZO

@@ -431,7 +431,7 @@ namespace MIBEZO
                     double my2m = bottomBarEnd + (my2 - topBarEnd);
                     double ty = (my1m + my2m) * 0.5;
                     // Bent bars have their label only slightly raised (0.02 vs 0.05).
-                    double yOff = (br.Kind == BarRebar.Bent) ? 0.02 : 0.05;
+                    double yOff = BeamBentBarGeometry.IsBentDetailingBar(br) ? 0.02 : 0.05;
                     doc.AddText(LLabels, dxfColor, txt, tx, ty + yOff, 0.12);
                 }
             }

@@ -96,10 +96,10 @@ namespace MIBEZO
             // When the route points to strength design, the active code picks the routine: ACI 318
             // goes to its own strength routine and SP 63 to the local one. Any other route uses
             // the general routine.
-            if (shearRoute.Source == BeamDesignCodeSource.Sp63Strength
+            if (shearRoute.Source == BeamFormulaSource.CodeEquation
                 && kind == ColumnDesignCodeKind.Aci318)
                 return Aci318BeamStrength.ShearAndTorsion(input, bentUpVbKN);
-            if (shearRoute.Source == BeamDesignCodeSource.Sp63Strength
+            if (shearRoute.Source == BeamFormulaSource.CodeEquation
                 && kind == ColumnDesignCodeKind.Sp63)
                 return Sp63ShearWithLiveTorsion(input, bentUpVbKN);
             return AmsLiveBeamRc.ShearAndTorsion(input, bentUpVbKN);

@@ -1,5 +1,4 @@
 using MIBEZO.Classes;
-using MIBEZO.Core.Api;
 using MIBEZO.OpenGL.Enhanced;
 using ShadowEngine;
 using System;
@@ -7,7 +6,6 @@ using System.Windows.Forms;
 using MIBEZO.GeometryCore;
 using System.Collections.Generic;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Api.Numerics;
 using Tao.OpenGl;
 using Math = System.Math;
 

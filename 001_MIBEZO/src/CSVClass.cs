@@ -1384,10 +1384,10 @@ namespace MIBEZO
                         csv.WriteField(j);
                         csv.NextRecord();
 
-                        csv.WriteField(MIBEZO.Core.Model.ArchWallStoreAccess.GetLayerFunction(archWallSection, j));
-                        csv.WriteField(MIBEZO.Core.Model.ArchWallStoreAccess.GetLayerMaterial(archWallSection, j));
-                        csv.WriteField(MIBEZO.Core.Model.ArchWallStoreAccess.GetLayerThickness(archWallSection, j));
-                        csv.WriteField(MIBEZO.Core.Model.ArchWallStoreAccess.GetLayerStructural(archWallSection, j));
+                        csv.WriteField(MIBEZO.Core.Model.ArchWallStoreAccess.GetLayerFunction(archWallSection, j, false));
+                        csv.WriteField(MIBEZO.Core.Model.ArchWallStoreAccess.GetLayerMaterial(archWallSection, j, false));
+                        csv.WriteField(MIBEZO.Core.Model.ArchWallStoreAccess.GetLayerThickness(archWallSection, j, false));
+                        csv.WriteField(MIBEZO.Core.Model.ArchWallStoreAccess.GetLayerStructural(archWallSection, j, false));
 
                         csv.NextRecord();
                     }

@@ -118,22 +118,22 @@ namespace MIBEZO
 
     public interface IAMSGraphicsApi
     {
-        int AddClosedRectangle(GraphicSpace space, double x1, double y1, double z1, double x2, double y2, double z2, int layer = 0);
+        int AddClosedRectangle(Core.Model.GraphicViewSpace space, double x1, double y1, double z1, double x2, double y2, double z2, int layer = 0);
         /// <summary>
         /// Batch form of AddClosedRectangle that can be cancelled; progress receives two integer
         /// counts.
         /// </summary>
         GraphicBatchResult AddClosedRectangles(IEnumerable<ClosedRectangleRequest> rectangles, CancellationToken cancellationToken = default, Action<int, int> progress = null);
-        int AddPolyLine(GraphicSpace space, IReadOnlyList<GraphicPoint3> vertices, bool closed, int layer = 0);
-        bool TryGetPolyLine(int index, GraphicSpace space, out GraphicPolyLineData data);
-        IReadOnlyList<GraphicPolyLineData> GetPolyLineList(GraphicSpace space);
-        bool DeletePolyLine(int index, GraphicSpace space);
+        int AddPolyLine(Core.Model.GraphicViewSpace space, IReadOnlyList<GraphicPoint3> vertices, bool closed, int layer = 0);
+        bool TryGetPolyLine(int index, Core.Model.GraphicViewSpace space, out GraphicPolyLineData data);
+        IReadOnlyList<GraphicPolyLineData> GetPolyLineList(Core.Model.GraphicViewSpace space);
+        bool DeletePolyLine(int index, Core.Model.GraphicViewSpace space);
         /// <summary>
         /// Returns an int for the whole set of indices, unlike DeletePolyLine, which reports one
         /// deletion as a bool.
         /// </summary>
-        int DeletePolyLines(GraphicSpace space, IEnumerable<int> indices);
-        bool TrySetContourElevation(int index, GraphicSpace space, double elevation);
+        int DeletePolyLines(Core.Model.GraphicViewSpace space, IEnumerable<int> indices);
+        bool TrySetContourElevation(int index, Core.Model.GraphicViewSpace space, double elevation);
     }
 
     public interface IAMSLoadQueryApi

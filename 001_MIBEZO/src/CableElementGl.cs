@@ -4,7 +4,6 @@ using Tao.OpenGl;
 using ShadowEngine;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Themes;
 
 namespace MIBEZO
 {
@@ -146,7 +145,7 @@ namespace MIBEZO
                 {
                     float sx, sy;
                     double[] p = kv.Value;
-                    if (!GlPick.TryProjectAmsToClient(p[0], p[1], (float)p[2], out sx, out sy)) continue;
+                    if (!GlPick.TryProjectDraderexToClient(p[0], p[1], (float)p[2], out sx, out sy)) continue;
                     // Labels projected beyond a margin of 200 px horizontally and 40 px vertically
                     // outside the view are skipped; nearer ones still draw partly clipped.
                     if (sx < -200 || sy < -40 || sx > vw + 200 || sy > vh + 40) continue;

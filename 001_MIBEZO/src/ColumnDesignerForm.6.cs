@@ -1,4 +1,3 @@
-using MIBEZO.Core.Services;
 using MIBEZO.Core.Model;
 using MIBEZO.Classes.ViewHosting;
 using System;

@@ -10,7 +10,6 @@ using Autodesk.AutoCAD.Interop;
 using Autodesk.AutoCAD.Interop.Common;
 using MIBEZO.Classes;
 using System.Windows.Forms.DataVisualization.Charting;
-using MIBEZO.Core.Interactive.Visualization;
 using Microsoft.Web.WebView2.Core;
 
 namespace MIBEZO

@@ -767,12 +767,12 @@ namespace MIBEZO
         else if (DetailingOnlyMode)
         {
             try { resizeme(); } catch { }
-            RenderDetailing2dFitted(resetAutoFit: false);
-            ScheduleDetailingAutoFit(resetFirstPaint: false);
+            RenderDetailing2dFitted(forceFit: false);
+            ScheduleDetailingAutoFit(forceFit: false);
         }
         else
         {
-            RenderDetailing2dFitted(resetAutoFit: false);
+            RenderDetailing2dFitted(forceFit: false);
         }
     }
 

@@ -8,7 +8,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Linq;
 using IOPath = System.IO.Path;
-using LocalLanguage;
 namespace MIBEZO
 {
     public partial class ColumnDesignerForm : Form
@@ -102,7 +101,7 @@ namespace MIBEZO
 
 
 
-        Form F = MainForm.TryGetMainForm();
+        MainForm F = MainForm.TryGetMainForm();
 
 
         int[] storyOrder;

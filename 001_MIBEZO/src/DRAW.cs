@@ -1,6 +1,5 @@
 using MIBEZO.Classes;
 using MIBEZO.Classes.ViewHosting;
-using StructuralLibrary.Addons.ArchShape;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -9,7 +8,6 @@ using System.Linq;
 using System.Windows.Forms;
 using static MIBEZO.MainForm;
 using Tao.OpenGl;
-using MIBEZO.Definitions.Output;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO

@@ -3,12 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Tao.OpenGl;
-using MIBEZO.UI.Drawing3D;
 using MIBEZO.Classes;
-using MIBEZO.Classes.FacePlanRenderer;
-using MIBEZO.Classes.ViewLead;
-using MIBEZO.UI.Drawing3D.Overlays;
-using MIBEZO.UI.Rendering;
 using MIBEZO.Classes.View3D;
 
 namespace MIBEZO

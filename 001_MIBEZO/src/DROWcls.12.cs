@@ -12,15 +12,10 @@ namespace MIBEZO
 {
     internal partial class DROWcls
     {
-        public static double[] levelValue;
-        private Form F;
-        private double tollerance;
-        private double[] PointXReal;
-        private double[] PointYReal;
 
         private void DrawSurfaces2dMergedCorners()
         {
-            PlanVisualStyle ps = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics ps = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
             Pen pen1 = new Pen(Color.Brown, 2);
             // T is the fill alpha. A transparency degree of 3 gives 10 + 90 = 100. Color.FromArgb
             // throws for alpha above 255, so degrees above 8 are out of range.
@@ -102,7 +97,7 @@ namespace MIBEZO
                 WallCornerMerge.CollectFullCrossingCuts(j, crossCuts);
                 var combinedGaps = new List<(double lo, double hi, bool isCross)>();
                 foreach (var g in gaps)
-                    combinedGaps.Add((g.lo, g.hi, false));
+                    combinedGaps.Add((g.s0, g.s1, false));
                 foreach (var cc in crossCuts)
                     combinedGaps.Add((cc.lo, cc.hi, true));
 
@@ -155,6 +150,21 @@ namespace MIBEZO
                     // the end is not mitred.
                     bool afterLastClippedCross = curS > 1e-6 && IsCrossingStation(curS, crossCuts);
                     DrawRun(curS, len, false, !joinEnd, afterLastClippedCross);
+                }
+
+                // One solid piece of the wall between stations s0 and s1 (ccn).
+                void DrawRun(double s0, double s1, bool startCap, bool endCap, bool clipStart)
+                {
+                    var target = new arh { g = bmd.g, T = bmd.T };
+                    var piece = new ari
+                    {
+                        x1 = x1, y1 = y1, x2 = x2, y2 = y2, len = len, half = half,
+                        ux = ux, uy = uy, nx = nx, ny = ny, joinStart = joinStart, joinEnd = joinEnd,
+                        lx1 = lx1, ly1 = ly1, rx1 = rx1, ry1 = ry1, lx2 = lx2, ly2 = ly2, rx2 = rx2, ry2 = ry2,
+                        crossCuts = crossCuts, leftFaceGaps = leftFaceGaps, rightFaceGaps = rightFaceGaps,
+                        R = R, G = G, B = B, pen = pen
+                    };
+                    ccn(s0, s1, startCap, endCap, clipStart, ref target, ref piece);
                 }
 
                 pen.Dispose();

@@ -8,23 +8,8 @@ namespace MIBEZO
     /// Draws elliptical arcs in the plan and elevation views and projects arc and dimension points
     /// to screen space. All object data is read from and written back to the arrays on the form.
     /// </summary>
-    internal class DROWcls
+    internal partial class DROWcls
     {
-        /// <summary>
-        /// Static, so every instance shares the storey levels. It is indexed by
-        /// Myglobals.SelectedStory.
-        /// </summary>
-        public static double[] levelValue;
-
-        /// <summary>
-        /// Cast to MainForm on every access, so it must hold a MainForm or each draw throws
-        /// InvalidCastException.
-        /// </summary>
-        System.Windows.Forms.Form F;
-        /// <summary>
-        /// Height tolerance, in model units, for matching an arc to the selected storey.
-        /// </summary>
-        double tollerance;
 
         /// <summary>
         /// Draws every visible elliptical arc of the selected storey onto the plan base image, with

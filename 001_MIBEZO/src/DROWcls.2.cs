@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using MIBEZO.Core.App2;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.View3d;
 using MIBEZO.Classes.PlanView;
 using MIBEZO.Classes.View3D;
 using MIBEZO.Classes.ViewHosting;
-using MIBEZO.Classes.ModelView;
 using Math3DP;
 
 namespace MIBEZO

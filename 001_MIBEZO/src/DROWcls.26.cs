@@ -93,7 +93,7 @@ namespace MIBEZO
                 string text = "";
                 // All drawing goes onto the elevation view's image rather than directly onto a
                 // control.
-                Graphics g = Classes.ElevationView.ElevVisualStyle.FromElevImage(ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+                Graphics g = Classes.ElevationView.ElevVisualStyle.FromElevImage(Classes.ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
                 Pen Pen1 = new Pen(Color.Blue, 1);
                 Pen Pen2 = new Pen(Color.Green, 1);
                 Pen Pen3 = new Pen(Color.Green, 2);

@@ -285,7 +285,7 @@ namespace MIBEZO
 			out double a2x, out double a2y, out double a2z,
 			out double a3x, out double a3y, out double a3z)
 		{
-			JointLoadOrientationMode orientMode = StructuralModelAnalysisBridge.GetLoadCoordinateSystem(jn, lcn);
+			int orientMode = StructuralModelAnalysisBridge.GetLoadCoordinateSystem(jn, lcn);
 			int laMode = StructuralModelAnalysisBridge.GetLocalAxesMode(jn);
 			double lax = StructuralModelAnalysisBridge.GetLocalAngleX(jn);
 			double lay = StructuralModelAnalysisBridge.GetLocalAngleY(jn);

@@ -2,7 +2,6 @@ using MIBEZO.Classes;
 using MIBEZO.Classes.PlanView;
 using MIBEZO.Classes.ViewHosting;
 using MIBEZO.Core.Model;
-using MIBEZO.Gh;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -14,14 +13,8 @@ namespace MIBEZO
     /// Draws shell overlays onto the 3D view and fills the shared face buffers with wall and shell
     /// surfaces for rendering.
     /// </summary>
-    internal class DROWcls
+    internal partial class DROWcls
     {
-        /// <summary>
-        /// Cast to MainForm without a check, so it must hold one before drawing is called.
-        /// </summary>
-        Form F;
-        double[] PointXReal;
-        double[] PointYReal;
         // ------------------------------ 3dشیل ------------------------------ 
         public void DrawNotationsAndAxesShells3d()
         {

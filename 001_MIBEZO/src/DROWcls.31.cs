@@ -5,12 +5,6 @@ using MIBEZO.Classes;
 using MIBEZO.Classes.View3D;
 using MIBEZO.Core;
 using MIBEZO.Core.Model;
-using MIBEZO.Plaxis.Comparison;
-using MIBEZO.Features.Design.Beams.Services;
-using MIBEZO.Features.Design.Columns;
-using MIBEZO.Features.Design.GradeBeams.Services;
-using MIBEZO.Structures.Bridge;
-using MIBEZO.UI;
 
 namespace MIBEZO
 {

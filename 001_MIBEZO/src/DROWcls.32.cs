@@ -524,6 +524,20 @@ namespace MIBEZO
                 }
 
                 g.Dispose();
+
+                // Fills one face through the depth buffer when it is active, else with GDI (cco).
+                void DrawDepthFace(Color col, Point[] poly, int faceIdx)
+                {
+                    var state = new ars { zbuf = zb, gFill = gFill };
+                    cco(col, poly, faceIdx, ref state);
+                }
+
+                // Draws one edge unless the retained depth hides it (ccs).
+                void DrawDepth3dLine(Pen pen, Point a, Point b, float depthA, float depthB)
+                {
+                    var state = new ars { zbuf = zb, g = g };
+                    ccs(pen, a, b, depthA, depthB, ref state);
+                }
             }
         }
 

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.Operation.Polygonize;
 using MIBEZO.Core.Model;
-using AMS.Analytical;
 using MIBEZO.Classes;
 using MIBEZO.Classes.ViewHosting;
 using Newtonsoft.Json;

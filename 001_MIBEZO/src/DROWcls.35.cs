@@ -1,5 +1,4 @@
 using MIBEZO.Analysis;
-using MIBEZO.AsemAdapter;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
 using System;

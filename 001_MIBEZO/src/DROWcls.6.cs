@@ -6,14 +6,6 @@ using MIBEZO.Classes;
 using MIBEZO.Classes.ElevationView;
 using MIBEZO.Classes.ViewHosting;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Settings;
-using MIBEZO.Globalization;
-using MIBEZO.Models.LoadPatterns;
-using MIBEZO.Models.LoadCases;
-using MIBEZO.Models.Sections;
-using MIBEZO.Models.Analysis;
-using MIBEZO.Models.Environment.LoadCombinations;
-using MIBEZO.Models.Environment.Localization;
 
 namespace MIBEZO
 {

@@ -24,7 +24,7 @@ namespace MIBEZO
             // lines and 4 points give 15 + 2*4 + 3 = 26. The Max with Num3Dgl never asks for fewer
             // slots than the plan grid already uses.
             int legacyCap3d = AllLevels * Num3Dgl + Math.Max(0, AllLevels - 1) * GridPoint.Number2d + 3;
-            if (!LegacyGridLineAllocator.EnsureCapacity(Math.Max(legacyCap3d, Num3Dgl), note: true))
+            if (!LegacyGridLineAllocator.EnsureCapacity(Math.Max(legacyCap3d, Num3Dgl), showError: true))
                 return;
             for (j = 1; j <= AllLevels; j++)
             {
@@ -36,7 +36,7 @@ namespace MIBEZO
                     // below the requested capacity.
                     if (cls.Visible == 0)
                     {
-                        if (!LegacyGridLineAllocator.TryAllocateNext3d(note: true))
+                        if (!LegacyGridLineAllocator.TryAllocateNext3d(showError: true))
                             return;
                         Xi = cls.X1Real;
                         // Plan Y is negated and the level value becomes a negated Z, matching the
@@ -77,7 +77,7 @@ namespace MIBEZO
                 for (i = 1; i <= GridPoint.Number2d; i++)
                 {
                     var cls = GridStoreAccess.EnsureGridPoint(i);
-                    if (!LegacyGridLineAllocator.TryAllocateNext3d(note: true))
+                    if (!LegacyGridLineAllocator.TryAllocateNext3d(showError: true))
                         return;
                     Xi = cls.XReal;
                     Yi = -1 * cls.YReal;
@@ -108,7 +108,7 @@ namespace MIBEZO
             // drawn as an axis.
             for (i = 1; i < 4; i++)
             {
-                if (!LegacyGridLineAllocator.TryAllocateNext3d(note: true))
+                if (!LegacyGridLineAllocator.TryAllocateNext3d(showError: true))
                     return;
                 if (i == 1)
                 {
@@ -182,7 +182,7 @@ namespace MIBEZO
                 // Bounds AllLevels level lines plus at most elevNumbers-1 crossings, since the
                 // selected elevation itself is skipped.
                 int legacyCapElev = AllLevels + Myglobals.elevNumbers + 1;
-                if (!LegacyGridLineAllocator.EnsureCapacity(legacyCapElev, note: true))
+                if (!LegacyGridLineAllocator.EnsureCapacity(legacyCapElev, showError: true))
                     return;
                 Graphics g = MIBEZO.Classes.ElevationView.ElevVisualStyle.FromElevImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
                 var pen = new Pen(Color.LightGray, 1.3f);
@@ -205,7 +205,7 @@ namespace MIBEZO
                 float dn = Convert.ToSingle(0.5 * Myglobals.Zoomelev);
                 for (int levelId = 1; levelId <= AllLevels; levelId++)
                 {
-                    if (!LegacyGridLineAllocator.TryAllocateNextElev(note: true))
+                    if (!LegacyGridLineAllocator.TryAllocateNextElev(showError: true))
                         return;
                     float X1 = Myglobals.startXelev;
                     // Screen Y grows downward, so higher levels are drawn higher. Example:
@@ -232,7 +232,7 @@ namespace MIBEZO
                         TwoLinesIntersection2D(MainX1, MainY1, MainX2, MainY2, mPointX1, mPointY1, mPointX2, mPointY2);
                         if (INTERSECTION == 1)
                         {
-                            if (!LegacyGridLineAllocator.TryAllocateNextElev(note: true))
+                            if (!LegacyGridLineAllocator.TryAllocateNextElev(showError: true))
                                 return;
                             // The crossing is placed at its distance along the main line from the
                             // line's first end, scaled like the level lines.

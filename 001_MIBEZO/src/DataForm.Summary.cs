@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
-using MIBEZO.Core.Rc;
-using MIBEZO.Core.Steel;
-using MIBEZO.Core.Seismic;
 
 namespace MIBEZO
 {

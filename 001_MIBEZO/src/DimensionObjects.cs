@@ -1,8 +1,4 @@
-using MIBEZO.Core.Geometry;
-using MIBEZO.Core.Commands;
 using MIBEZO.Core.Model;
-using MIBEZO.Drawing;
-using MIBEZO.UI.Main;
 using ETABSv1;
 using Microsoft.Win32;
 using System;
@@ -10,8 +6,7 @@ using System.Linq;
 using System.Security.Policy;
 using System.Windows;
 using System.Windows.Forms;
-using static MIBEZO.Core.Main;
-using static MIBEZO.frmMain;
+using static MIBEZO.MainForm;
 namespace MIBEZO
 {
     /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Forms;
 using MIBEZO.Classes;
-using MIBEZO.Core.Bridges;
-using MIBEZO.Core.Elements;
 using MIBEZO.Core.Model;
 using MIBEZO.ShearWallDesigner;
 

@@ -1,7 +1,6 @@
 using MIBEZO.Core.Model;
 using MIBEZO.Classes;
 
-using EtabsSlabAxisReference;
 
 using System;
 using System.Collections.Generic;
@@ -10,7 +9,7 @@ using System.Windows.Forms;
 
 namespace MIBEZO
 {
-    public partial class DraderexDraw
+    public partial class AmsDraw
     {
         /// <summary>
         /// For each stair run, places its load cases as uniform partial line loads on one group of

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace MIBEZO
 {
-	public partial class DraderexDraw
+	public partial class AmsDraw
 	{
 		public static void MirrorElementDraw(double X1, double Y1, double X2, double Y2)
 		{

@@ -8,7 +8,7 @@ using CsvHelper;
 
 namespace MIBEZO
 {
-    public partial class DraderexDraw
+    public partial class AmsDraw
     {
         /// <summary>
         /// Moves every selected joint by (dX, dY, dZ) and returns 1 if any joint was handled,

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using MIBEZO.Core.Drawing;
-using DxfExport = MIBEZO.Core.Export.AmsAutoCadDxfExporter;
 using Microsoft.Web.WebView2.WinForms;
 using Microsoft.Web.WebView2.Core;
 using System.Runtime.InteropServices;
@@ -178,7 +176,6 @@ namespace MIBEZO
             public double MeshDistance { get; set; }
         }
 
-        public enum PlanColumnCut { None, EndsAtStory, CrossesStory }
 
         private struct WallJoinSpoke
         {

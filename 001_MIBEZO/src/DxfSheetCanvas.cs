@@ -1,5 +1,4 @@
 using System.Drawing;
-using MIBEZO.Core.Dxf;
 
 namespace MIBEZO
 {

@@ -8,7 +8,6 @@ using System.Drawing.Drawing2D;
 using MIBEZO.Properties;
 using MIBEZO.Core.Model;
 using MIBEZO.Classes;
-using MIBEZO.FormLoad;
 
 namespace MIBEZO
 {

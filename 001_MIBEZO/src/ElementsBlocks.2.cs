@@ -1,8 +1,5 @@
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Services;
-using MIBEZO.Core.Settings;
-using MIBEZO.Core.Shell;
 using System;
 using System.IO;
 using System.Windows.Forms;

@@ -11,7 +11,7 @@ namespace MIBEZO
     /// file, one value per line. The reader must consume the same sequence, so every count precedes
     /// its records and sections come in a fixed order.
     /// </summary>
-    public class ElementsBlocks
+    public partial class ElementsBlocks
     {
         /// <summary>
         /// Returns 1 once the file is written and closed, and 0 when nothing is selected. In that

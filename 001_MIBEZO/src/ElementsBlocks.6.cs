@@ -17,7 +17,7 @@ using System.Windows.Forms;
 namespace MIBEZO
 {
 #pragma warning disable CA1416 // Validate platform compatibility
-    public class ElementsBlocks
+    public partial class ElementsBlocks
     {
         /// <summary>
         /// The hala argument is not read anywhere in this method. Only the end coordinates decide

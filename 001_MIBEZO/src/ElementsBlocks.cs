@@ -1,8 +1,5 @@
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Forms.DrawingEngine;
-using MIBEZO.Forms.MainForm;
-using ConsoleApp1;
 using System;
 using System.IO;
 using System.Windows.Forms;

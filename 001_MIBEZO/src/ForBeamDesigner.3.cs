@@ -3,10 +3,7 @@ using System;
 namespace MIBEZO
 {
     using MIBEZO.Classes;
-    using MIBEZO.Core.Concrete.Complete;
-    using MIBEZO.Core.Geometry;
     using MIBEZO.Core.Model;
-    using MIBEZO.Core.Rebar;
     using System.Windows.Forms;
 
     internal partial class ForBeamDesigner

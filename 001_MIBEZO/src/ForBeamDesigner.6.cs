@@ -3,8 +3,6 @@ using System.Runtime.Remoting;
 using System.Windows.Forms;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using Link;
-using Section;
 
 namespace MIBEZO
 {
@@ -177,7 +175,7 @@ namespace MIBEZO
 							num13 = num17;
 						}
 						double fy;
-						int fc;
+						double fc;
 						ResolveSpanFyFc(i, out fy, out fc);
 						// An interior support bar extends into both adjacent spans by the same
 						// length, based on the longer clear span. Example: for clear spans 4.2 and
@@ -299,7 +297,7 @@ namespace MIBEZO
 							num23 = array3[i + 1];
 						}
 						double fy2;
-						int fc2;
+						double fc2;
 						ResolveSpanFyFc(i, out fy2, out fc2);
 						double num24 = array[i];
 						double num25 = array2[i];

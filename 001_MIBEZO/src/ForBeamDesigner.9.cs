@@ -1,5 +1,4 @@
 using System;
-using MIBEZO.RebarMerge;
 
 namespace MIBEZO
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MIBEZO.Core.Model;
-using MIBEZO.Domain.Tekla;
 using ETABSv1;
 
 namespace MIBEZO

@@ -8,27 +8,8 @@ namespace MIBEZO
     /// form's arrays. All per-edge and per-corner arrays here are indexed from 1, and slot 0 is
     /// never used.
     /// </summary>
-    internal class FrameConcreteDesignModel
+    internal partial class FrameConcreteDesignModel
     {
-        public static double TheZ;
-        public static double BarsDistance;
-        public static int BarsNumberGet;
-
-        public static double CenterX;
-        public static double CenterY;
-        public static double RotationAngle;
-        public static double WidthRec;
-        public static double HeightRec;
-        public static double BarDR;
-        public static double BarDRCorner;
-        public static double TIEDR;
-        public static double[] BarXRget;
-        public static double[] BarYRget;
-        public static int[] BarEDget;
-        public static double[] EDCoverR;
-        public static double[] EDX1R;
-        public static double[] EDY1R;
-        public static int[] EDBarsNumbers;
         
         /// <summary>
         /// Takes its input from the static fields above, which must be set first. Covers, bar

@@ -14,7 +14,7 @@ namespace MIBEZO
             ColumnDesignCodeKind designCode = ColumnDesignCodeKind.Syrian;
             try { designCode = (ColumnDesignCodeKind)Globals.codeNo; } catch { designCode = ColumnDesignCodeKind.Syrian; }
 
-            if (designCode == ColumnDesignCodeKind.ACI_318_19_Build_513_23 && AmsLiveBeamRc.IsFlexureSupported(sec))
+            if (designCode == ColumnDesignCodeKind.Aci318 && AmsLiveBeamRc.IsFlexureSupported(sec))
                 ApplyAciSupportedFlexure(isbeam, sec);
             else if (designCode == ColumnDesignCodeKind.Sp63 && AmsLiveBeamRc.IsFlexureSupported(sec))
                 ApplySp63UsualFlexure(sec);

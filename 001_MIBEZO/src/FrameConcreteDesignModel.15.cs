@@ -1,5 +1,4 @@
 using System;
-using MIBEZO.Core.Engine;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO

@@ -9,7 +9,6 @@ using System.Security.Policy;
 using Microsoft.Win32.SafeHandles;
 
 using MIBEZO;
-using Log;
 using System.Security.Cryptography.X509Certificates;
 using MIBEZO.Core.Model;
 using MIBEZO.Classes;

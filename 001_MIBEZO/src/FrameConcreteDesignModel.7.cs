@@ -191,6 +191,20 @@ namespace MIBEZO
             Mom3Angle[0] = 0;
 
 
+            // Factored axial force and moments about the bar axes for a neutral axis at depth
+            // cDepth below the extreme compression fibre of the rotated section.
+            void bzw(double cDepth, out double pN, out double mN2, out double mN3)
+            {
+                InteractionState st = new InteractionState
+                {
+                    beta = beta, yExt = yExt, sina = sina, cosa = cosa, secPointNo = secPointNo, secCoor2 = secCoor2,
+                    tol = tol, strainSy = strainSy, strainS = strainS, strainC = strainC, ds = ds, EBar = EBar,
+                    FyBar = FyBar, Fsi = Fsi, AriaBar = AriaBar, Coor1 = Coor1, SectionBarsNumber = SectionBarsNumber,
+                    concMPa = concMPa, phic = phic, phit = phit
+                };
+                CalculateFactoredForces(cDepth, out pN, out mN2, out mN3, ref st);
+            }
+
             //  N.A. Depth increa se
             n = d / (Globals.InteractionPointNO - 2);
             // This is the depth where concrete reaches strainC as the extreme bar reaches

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using static MIBEZO.FrmSaveLoad;
 using static MIBEZO.MainForm;
 
 namespace MIBEZO

@@ -80,7 +80,7 @@ namespace MIBEZO
 
     /// <summary>Thrown when a frame-release request is rejected.</summary>
     [Serializable]
-    public class FrameReleaseException : Exception
+    public partial class FrameReleaseException : Exception
     {
         public FrameReleaseErrorCode Code { get; private set; }
         /// <summary>Stable frame ID (DRADEREX Index), 0 when the error is model-wide.</summary>

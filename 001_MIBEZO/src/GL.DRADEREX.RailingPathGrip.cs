@@ -311,7 +311,7 @@ namespace MIBEZO
             if (!geomHit)
             {
                 double ox, oy;
-                if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, pickZ, out ox, out oy))
+                if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, pickZ, out ox, out oy))
                     return true;
 
                 res = new GlFrameOsnap.Result
@@ -522,7 +522,7 @@ namespace MIBEZO
             bool[] vis = new bool[count + 1];
             for (int i = 1; i <= count; i++)
             {
-                vis[i] = GlPick.TryProjectAmsToClient(r.PointX[i], r.PointY[i], r.PointZ[i],
+                vis[i] = GlPick.TryProjectDraderexToClient(r.PointX[i], r.PointY[i], r.PointZ[i],
                     out sx[i], out sy[i]);
             }
 
@@ -621,7 +621,7 @@ namespace MIBEZO
             try
             {
                 float pvx, pvy;
-                if (GlPick.TryProjectAmsToClient(_previewX, _previewY, _previewZ, out pvx, out pvy)
+                if (GlPick.TryProjectDraderexToClient(_previewX, _previewY, _previewZ, out pvx, out pvy)
                     && pvx > -8f && pvy > -8f && pvx < vpW + 8f && pvy < vpH + 8f)
                     DrawEndGripScreen(pvx, pvy, EndGripPx, true);
             }
@@ -704,7 +704,7 @@ namespace MIBEZO
             for (int i = 1; i <= count; i++)
             {
                 float sx, sy;
-                if (!GlPick.TryProjectAmsToClient(r.PointX[i], r.PointY[i], r.PointZ[i], out sx, out sy))
+                if (!GlPick.TryProjectDraderexToClient(r.PointX[i], r.PointY[i], r.PointZ[i], out sx, out sy))
                     continue;
                 float dx = sx - mouseX;
                 float dy = sy - mouseY;

@@ -189,7 +189,7 @@ namespace MIBEZO
 					GlShellForceContour.GetMeshJointWorld(gm, out jx, out jy, out jz);
 					if (!GlExplorerSectionNav.PassesElevationPlanePointFilter(jx, jy, jz)) { ok = false; break; }
 					float sx, sy;
-					if (!GlPick.ProjectAmsToClient(jx, jy, jz, model, proj, vp, out sx, out sy)) { ok = false; break; }
+					if (!GlPick.ProjectDraderexToClient(jx, jy, jz, model, proj, vp, out sx, out sy)) { ok = false; break; }
 					qx[k - 1] = sx;
 					qy[k - 1] = sy;
 				}
@@ -308,7 +308,7 @@ namespace MIBEZO
 				GlShellForceContour.GetMeshJointWorld(j, out jx, out jy, out jz);
 				if (!GlExplorerSectionNav.PassesElevationPlanePointFilter(jx, jy, jz)) continue;
 				float sx, sy;
-				if (!GlPick.ProjectAmsToClient(jx, jy, jz, model, proj, vp, out sx, out sy)) continue;
+				if (!GlPick.ProjectDraderexToClient(jx, jy, jz, model, proj, vp, out sx, out sy)) continue;
 				double dx = mouseX - sx;
 				double dy = mouseY - sy;
 				double dist = dx * dx + dy * dy;
@@ -505,7 +505,7 @@ namespace MIBEZO
 					PointAlongPolyline(xs, ys, zs, relS, out wx, out wy, out wz);
 
 					float sx, sy;
-					if (!GlPick.TryProjectAmsToClient(wx, wy, wz, out sx, out sy)) continue;
+					if (!GlPick.TryProjectDraderexToClient(wx, wy, wz, out sx, out sy)) continue;
 
 					_pushHingeHits.Add(new PushHingeHit
 					{
@@ -563,7 +563,7 @@ namespace MIBEZO
 						// joints. This keeps them inside the frame, away from the joint itself.
 						PointAlongPolyline(xs, ys, zs, 0.08, out wx, out wy, out wz);
 						float sx, sy;
-						if (GlPick.TryProjectAmsToClient(wx, wy, wz, out sx, out sy))
+						if (GlPick.TryProjectDraderexToClient(wx, wy, wz, out sx, out sy))
 						{
 							_pushHingeHits.Add(new PushHingeHit
 							{
@@ -591,7 +591,7 @@ namespace MIBEZO
 						double wx, wy, wz;
 						PointAlongPolyline(xs, ys, zs, 0.92, out wx, out wy, out wz);
 						float sx, sy;
-						if (GlPick.TryProjectAmsToClient(wx, wy, wz, out sx, out sy))
+						if (GlPick.TryProjectDraderexToClient(wx, wy, wz, out sx, out sy))
 						{
 							_pushHingeHits.Add(new PushHingeHit
 							{
@@ -652,7 +652,7 @@ namespace MIBEZO
 			double ax, double ay, double az, int level, int radius)
 		{
 			float sx, sy;
-			if (!GlPick.TryProjectAmsToClient(ax, ay, az, out sx, out sy)) return;
+			if (!GlPick.TryProjectDraderexToClient(ax, ay, az, out sx, out sy)) return;
 
 			Color fill = PushOverAsce41.LevelColor(level);
 			using (var br = new SolidBrush(fill))
@@ -748,7 +748,7 @@ namespace MIBEZO
 						MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(i))) continue;
 
 					float sxF, syF;
-					if (!GlPick.TryProjectAmsToClient(
+					if (!GlPick.TryProjectDraderexToClient(
 						MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(i),
 						MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(i),
 						MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(i), out sxF, out syF)) continue;
@@ -817,7 +817,7 @@ namespace MIBEZO
 				for (int j = 0; j <= nSec; j++)
 				{
 					float sx, sy;
-					if (!GlPick.TryProjectAmsToClient(tipWx[j], tipWy[j], tipWz[j], out sx, out sy))
+					if (!GlPick.TryProjectDraderexToClient(tipWx[j], tipWy[j], tipWz[j], out sx, out sy))
 					{
 						tipPts[j] = Point.Empty;
 						continue;
@@ -848,7 +848,7 @@ namespace MIBEZO
 
 				// Pier name at the first station.
 				float bx, by;
-				if (GlPick.TryProjectAmsToClient(tipX[0], tipY[0], tipZ[0], out bx, out by))
+				if (GlPick.TryProjectDraderexToClient(tipX[0], tipY[0], tipZ[0], out bx, out by))
 					g.DrawString(dd.Name, font, brush, bx + 4, by - 14);
 
 				if (!showValues) continue;
@@ -939,7 +939,7 @@ namespace MIBEZO
 			double tipY = diagram.Cy - val * powerScale * dy;
 
 			float sx, sy;
-			if (!GlPick.TryProjectAmsToClient(tipX, tipY, z, out sx, out sy)) return;
+			if (!GlPick.TryProjectDraderexToClient(tipX, tipY, z, out sx, out sy)) return;
 
 			int px = (int)Math.Round((double)sx);
 			int py = (int)Math.Round((double)sy);
@@ -1078,7 +1078,7 @@ namespace MIBEZO
 					if (!GlExplorerSectionNav.PassesElevationPlanePointFilter(jx, jy, jz)) continue;
 
 					float sx, sy;
-					if (!GlPick.TryProjectAmsToClient(jx, jy, jz, out sx, out sy)) continue;
+					if (!GlPick.TryProjectDraderexToClient(jx, jy, jz, out sx, out sy)) continue;
 
 					double val = GlShellForceContour.CornerDisplay(e, k);
 					string label = MIBEZO.Analysis.ShellForceKernel.FormatDisplay(
@@ -1582,8 +1582,8 @@ namespace MIBEZO
 				for (int k = 0; k < nPts; k++)
 				{
 					pointOk[k] =
-						GlPick.TryProjectAmsToClient(tipX[k], tipY[k], tipZ[k], out tipSx[k], out tipSy[k]) &&
-						GlPick.TryProjectAmsToClient(s1X[k], s1Y[k], s1Z[k], out s1Sx[k], out s1Sy[k]);
+						GlPick.TryProjectDraderexToClient(tipX[k], tipY[k], tipZ[k], out tipSx[k], out tipSy[k]) &&
+						GlPick.TryProjectDraderexToClient(s1X[k], s1Y[k], s1Z[k], out s1Sx[k], out s1Sy[k]);
 				}
 
 				for (int k = 0; k < nPts - 1; k++)
@@ -1670,8 +1670,8 @@ namespace MIBEZO
 				GlAnalysisDiagram.GetFrameWorldEnds(f, out fx1, out fy1, out fz1, out fx2, out fy2, out fz2);
 
 				float sx1F, sy1F, sx2F, sy2F;
-				if (!GlPick.TryProjectAmsToClient(fx1, fy1, fz1, out sx1F, out sy1F)) continue;
-				if (!GlPick.TryProjectAmsToClient(fx2, fy2, fz2, out sx2F, out sy2F)) continue;
+				if (!GlPick.TryProjectDraderexToClient(fx1, fy1, fz1, out sx1F, out sy1F)) continue;
+				if (!GlPick.TryProjectDraderexToClient(fx2, fy2, fz2, out sx2F, out sy2F)) continue;
 
 				double sLenX = sx2F - sx1F;
 				double sLenY = sy2F - sy1F;
@@ -1820,7 +1820,7 @@ namespace MIBEZO
 				}
 
 				float sxF, syF;
-				if (!GlPick.TryProjectAmsToClient(wx, wy, wz, out sxF, out syF)) continue;
+				if (!GlPick.TryProjectDraderexToClient(wx, wy, wz, out sxF, out syF)) continue;
 
 				double dx = mouseX - sxF;
 				double dy = mouseY - syF;
@@ -1855,7 +1855,7 @@ namespace MIBEZO
 				if (!GlExplorerSectionNav.PassesElevationPlanePointFilter(wx, wy, wz)) continue;
 
 				float sxF, syF;
-				if (!GlPick.TryProjectAmsToClient(wx, wy, wz, out sxF, out syF)) continue;
+				if (!GlPick.TryProjectDraderexToClient(wx, wy, wz, out sxF, out syF)) continue;
 
 				double dx = mouseX - sxF;
 				double dy = mouseY - syF;

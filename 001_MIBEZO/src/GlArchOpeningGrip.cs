@@ -222,7 +222,7 @@ namespace MIBEZO {
             double hitX, hitY;
             // If the cursor ray misses the plane, the last preview is kept. This still returns
             // true, so the caller treats the edit as handled.
-            if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, zRef, out hitX, out hitY))
+            if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, zRef, out hitX, out hitY))
                 return true;
 
             // The order matters. Projection gives the raw offset, snapping may adjust it, and a
@@ -534,7 +534,7 @@ namespace MIBEZO {
                 return false;
 
             float gx, gy;
-            if (!GlPick.TryProjectAmsToClient(ax, ay, az, out gx, out gy))
+            if (!GlPick.TryProjectDraderexToClient(ax, ay, az, out gx, out gy))
                 return false;
 
             float dx = gx - mouseX;
@@ -551,7 +551,7 @@ namespace MIBEZO {
                 return;
 
             float gx, gy;
-            if (!GlPick.TryProjectAmsToClient(ax, ay, az, out gx, out gy))
+            if (!GlPick.TryProjectDraderexToClient(ax, ay, az, out gx, out gy))
                 return;
 
             float vpW, vpH;

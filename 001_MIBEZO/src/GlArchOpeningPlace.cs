@@ -357,7 +357,7 @@ namespace MIBEZO
         {
             left = top = 0;
             float sx, sy;
-            if (!GlPick.TryProjectAmsToClient(dimMidX, dimMidY, dimMidZ, out sx, out sy))
+            if (!GlPick.TryProjectDraderexToClient(dimMidX, dimMidY, dimMidZ, out sx, out sy))
                 return false;
 
             // The cell is centred on the projected anchor and then held at least 4 px inside each
@@ -762,7 +762,7 @@ namespace MIBEZO
             try
             {
                 var mf = MainForm.TryGetMainForm();
-                double typed;
+                double typed = 0;
                 var hasTyped = mf != null && !mf.IsDisposed
                                && mf.TryGetGlOpeningPlaceTypedOffset(out typed);
                 if (!hasTyped)
@@ -931,7 +931,7 @@ namespace MIBEZO
 
             if (!fromHit)
             {
-                if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, storyZ, out worldX, out worldY))
+                if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, storyZ, out worldX, out worldY))
                     return false;
             }
 
@@ -1066,7 +1066,7 @@ namespace MIBEZO
             ref float best, ref double snapped)
         {
             float sx, sy;
-            if (!GlPick.TryProjectAmsToClient(ax, ay, az, out sx, out sy))
+            if (!GlPick.TryProjectDraderexToClient(ax, ay, az, out sx, out sy))
                 return;
             var dx = sx - mouseX;
             var dy = sy - mouseY;
@@ -1103,7 +1103,7 @@ namespace MIBEZO
                     continue;
                 var wz = wall.PointZReal[1];
                 double worldX, worldY;
-                if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, wz, out worldX, out worldY))
+                if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, wz, out worldX, out worldY))
                     continue;
                 double off;
                 if (!ClickIsOnWall(w, worldX, worldY, out off))

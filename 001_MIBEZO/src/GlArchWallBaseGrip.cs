@@ -731,8 +731,8 @@ namespace MIBEZO
             if (!_editing)
             {
                 // Screen-space matches TryHitEnd (view-offset projector), not the stale GL matrices.
-                bool p1 = GlPick.TryProjectAmsToClient(probeX, probeY, probeZ, out float s1x, out float s1y);
-                bool p2 = GlPick.TryProjectAmsToClient(probeX2, probeY2, probeZ2, out float s2x, out float s2y);
+                bool p1 = GlPick.TryProjectDraderexToClient(probeX, probeY, probeZ, out float s1x, out float s1y);
+                bool p2 = GlPick.TryProjectDraderexToClient(probeX2, probeY2, probeZ2, out float s2x, out float s2y);
                 if ((p1 || p2) && TryBeginScreenOverlay(out float vpW, out float vpH))
                 {
                     try

@@ -216,7 +216,7 @@ namespace MIBEZO
                 _snapType = wt;
                 _snapEntity = 0;
                 // If the projection fails, the previous screen position is kept for the marker.
-                if (GlPick.TryProjectAmsToClient(wex, wey, wez, out float wsx, out float wsy))
+                if (GlPick.TryProjectDraderexToClient(wex, wey, wez, out float wsx, out float wsy))
                 {
                     _snapScreenX = wsx;
                     _snapScreenY = wsy;
@@ -263,7 +263,7 @@ namespace MIBEZO
                 _hoverZ = pgz;
                 _snapType = "WorkPlane";
                 _snapEntity = 0;
-                if (GlPick.TryProjectAmsToClient(pgx, pgy, pgz, out float wsx, out float wsy))
+                if (GlPick.TryProjectDraderexToClient(pgx, pgy, pgz, out float wsx, out float wsy))
                 {
                     _snapScreenX = wsx;
                     _snapScreenY = wsy;

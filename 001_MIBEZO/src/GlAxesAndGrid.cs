@@ -1,8 +1,6 @@
 using System;
 using MIBEZO.Classes;
 using MIBEZO.Classes.View3D;
-using MIBEZO.Core.Analysis.ETABS;
-using MIBEZO.Core.Domain.Calculations;
 using MIBEZO.Core.Model;
 using Tao.OpenGl;
 

@@ -2,7 +2,6 @@ using System;
 using Tao.OpenGl;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Themes;
 
 namespace MIBEZO
 {
@@ -124,7 +123,7 @@ namespace MIBEZO
             // this is the displaced Z of a first joint.
             double hoverZ = hasStart ? startZ : 0;
             if (hasStart &&
-                GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, hoverZ,
+                GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, hoverZ,
                     out double hx, out double hy))
             {
                 SetFreeTip(hx, hy, hoverZ, default(GlFrameOsnap.Result), false);
@@ -168,7 +167,7 @@ namespace MIBEZO
                 _snapScreenX = snap.ScreenX;
                 _snapScreenY = snap.ScreenY;
             }
-            else if (GlPick.TryProjectAmsToClient(_hx, _hy, _hz, out float jx, out float jy))
+            else if (GlPick.TryProjectDraderexToClient(_hx, _hy, _hz, out float jx, out float jy))
             {
                 _snapScreenX = jx;
                 _snapScreenY = jy;
@@ -188,7 +187,7 @@ namespace MIBEZO
             _geomSnap = true;
             _snapType = "Joints";
             _snapEntity = joint;
-            if (GlPick.TryProjectAmsToClient(_hx, _hy, _hz, out float jx, out float jy))
+            if (GlPick.TryProjectDraderexToClient(_hx, _hy, _hz, out float jx, out float jy))
             {
                 _snapScreenX = jx;
                 _snapScreenY = jy;

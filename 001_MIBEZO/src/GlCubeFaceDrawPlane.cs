@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Text;
 using MIBEZO.Classes;
 using MIBEZO.Classes.View3D;
-using MIBEZO.Core.Main;
 using Tao.OpenGl;
 
 namespace MIBEZO

@@ -1,5 +1,4 @@
 using System;
-using AMS;
 using MIBEZO.Core.Model;
 using Tao.OpenGl;
 

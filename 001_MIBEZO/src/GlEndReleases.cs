@@ -1,4 +1,3 @@
-using AMS;
 using MIBEZO.Core.Model;
 using System;
 using Tao.OpenGl;

@@ -805,7 +805,7 @@ namespace MIBEZO
             if (!TryGetElevationCutPlaneDefinition(out px, out py, out pz, out nx, out ny, out nz))
                 return false;
 
-            return GlPick.TryRayHitAmsPlane(
+            return GlPick.TryRayHitDraderexPlane(
                 mouseX, mouseY, viewW, viewH,
                 px, py, pz, nx, ny, nz,
                 out wx, out wy, out wz);
@@ -1014,7 +1014,7 @@ namespace MIBEZO
                 float storyzIgnored;
                 // The radius returned here is passed on to SnapCamera as the camera distance. It
                 // is not used as a height.
-                Camara.ComputeOrbitCenterFromModel(out storyzIgnored, useCurrentPan: true);
+                Camara.ComputeOrbitCenterFromModel(out storyzIgnored, false);
                 if (Camara.HasModelCenter)
                 {
                     // The orbit centre is raised to 1 m above the level. For a level at 3.00 the
@@ -1155,7 +1155,7 @@ namespace MIBEZO
         {
             float minX, minY, minZ, maxX, maxY, maxZ;
             // Without a model AABB the normal is left unchanged.
-            if (!Camara.TryGetModelAabb(out minX, out minY, out minZ, out maxX, out maxY, out maxZ, resolveStoreBounds: false))
+            if (!Camara.TryGetModelAabb(out minX, out minY, out minZ, out maxX, out maxY, out maxZ, false))
                 return;
             double xc = 0.5 * (minX + maxX);
             double yc = -0.5 * (minZ + maxZ);

@@ -193,7 +193,7 @@ namespace MIBEZO
             float labelCx, labelCy;
             // The label is anchored at the projected segment start. If the start does not project,
             // the guide has been drawn but no label is shown.
-            if (!GlPick.TryProjectAmsToClient(x1, y1, z1, out labelCx, out labelCy))
+            if (!GlPick.TryProjectDraderexToClient(x1, y1, z1, out labelCx, out labelCy))
                 return;
 
             int shownL = 3;
@@ -225,8 +225,8 @@ namespace MIBEZO
 
             double zAngle = (z1 + z2) * 0.5;
             float cx1, cy1, cx2, cy2;
-            if (!GlPick.TryProjectAmsToClient(ox1, oy1, zAngle, out cx1, out cy1) ||
-                !GlPick.TryProjectAmsToClient(ox2, oy2, zAngle, out cx2, out cy2))
+            if (!GlPick.TryProjectDraderexToClient(ox1, oy1, zAngle, out cx1, out cy1) ||
+                !GlPick.TryProjectDraderexToClient(ox2, oy2, zAngle, out cx2, out cy2))
                 return false;
 
             // The box is centred on the screen midpoint of the offset line, not of the segment

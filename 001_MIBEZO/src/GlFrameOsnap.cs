@@ -167,7 +167,7 @@ namespace MIBEZO
                     float s1x, s1y, s2x, s2y;
                     // A frame is kept as a segment only when both ends project to screen. Its
                     // endpoints were still offered above.
-                    if (GlPick.TryProjectAmsToClient(X1, Y1, Z1, out s1x, out s1y) && GlPick.TryProjectAmsToClient(X2, Y2, Z2, out s2x, out s2y))
+                    if (GlPick.TryProjectDraderexToClient(X1, Y1, Z1, out s1x, out s1y) && GlPick.TryProjectDraderexToClient(X2, Y2, Z2, out s2x, out s2y))
                         frameSegs.Add(new FrameSeg { Entity = g, X1 = X1, Y1 = Y1, Z1 = Z1, X2 = X2, Y2 = Y2, Z2 = Z2, S1x = s1x, S1y = s1y, S2x = s2x, S2y = s2y });
                 }
 
@@ -254,14 +254,14 @@ namespace MIBEZO
             {
                 if (_planeFilterActive)
                 {
-                    if (GlPick.TryRayHitAmsPlane(mouseX, mouseY, viewW, viewH, _planePx, _planePy, _planePz, _planeNx, _planeNy, _planeNz, out double hx, out double hy, out double hz))
+                    if (GlPick.TryRayHitDraderexPlane(mouseX, mouseY, viewW, viewH, _planePx, _planePy, _planePz, _planeNx, _planeNy, _planeNz, out double hx, out double hy, out double hz))
                     {
                         result.Hit = true;
                         result.X = hx;
                         result.Y = hy;
                         result.Z = hz;
                         result.LegacyType = "WorkPlane";
-                        GlPick.TryProjectAmsToClient(hx, hy, hz, out result.ScreenX, out result.ScreenY);
+                        GlPick.TryProjectDraderexToClient(hx, hy, hz, out result.ScreenX, out result.ScreenY);
                         return true;
                     }
                 }
@@ -274,7 +274,7 @@ namespace MIBEZO
                         result.Y = ey;
                         result.Z = ez;
                         result.LegacyType = "WorkPlane";
-                        GlPick.TryProjectAmsToClient(ex, ey, ez, out result.ScreenX, out result.ScreenY);
+                        GlPick.TryProjectDraderexToClient(ex, ey, ez, out result.ScreenX, out result.ScreenY);
                         return true;
                     }
 
@@ -287,7 +287,7 @@ namespace MIBEZO
                     else
                     {
                         sz = StoryZ();
-                        planeHit = GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, sz, out sx, out sy);
+                        planeHit = GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, sz, out sx, out sy);
                     }
 
                     if (planeHit)
@@ -297,7 +297,7 @@ namespace MIBEZO
                         result.Y = sy;
                         result.Z = sz;
                         result.LegacyType = "WorkPlane";
-                        GlPick.TryProjectAmsToClient(sx, sy, sz, out result.ScreenX, out result.ScreenY);
+                        GlPick.TryProjectDraderexToClient(sx, sy, sz, out result.ScreenX, out result.ScreenY);
                         return true;
                     }
                 }
@@ -405,7 +405,7 @@ namespace MIBEZO
                 result.Y = oy;
                 result.Z = oz;
                 result.LegacyType = "Prallels";
-                GlPick.TryProjectAmsToClient(ox, oy, oz, out result.ScreenX, out result.ScreenY);
+                GlPick.TryProjectDraderexToClient(ox, oy, oz, out result.ScreenX, out result.ScreenY);
                 return true;
             }
 
@@ -514,7 +514,7 @@ namespace MIBEZO
 
             result.LegacyType = "Prallels";
 
-            GlPick.TryProjectAmsToClient(result.X, result.Y, result.Z, out result.ScreenX, out result.ScreenY);
+            GlPick.TryProjectDraderexToClient(result.X, result.Y, result.Z, out result.ScreenX, out result.ScreenY);
             return true;
         }
 
@@ -699,8 +699,8 @@ namespace MIBEZO
                         continue;
 
                     float s1x, s1y, s2x, s2y;
-                    if (!GlPick.TryProjectAmsToClient(x1, y1, zLev, out s1x, out s1y) ||
-                        !GlPick.TryProjectAmsToClient(x2, y2, zLev, out s2x, out s2y))
+                    if (!GlPick.TryProjectDraderexToClient(x1, y1, zLev, out s1x, out s1y) ||
+                        !GlPick.TryProjectDraderexToClient(x2, y2, zLev, out s2x, out s2y))
                         continue;
 
                     // Grid line entities are offset by 200000, and vertical grid-point segments
@@ -761,8 +761,8 @@ namespace MIBEZO
                             continue;
 
                         float s1x, s1y, s2x, s2y;
-                        if (!GlPick.TryProjectAmsToClient(x, y, za, out s1x, out s1y) ||
-                            !GlPick.TryProjectAmsToClient(x, y, zb, out s2x, out s2y))
+                        if (!GlPick.TryProjectDraderexToClient(x, y, za, out s1x, out s1y) ||
+                            !GlPick.TryProjectDraderexToClient(x, y, zb, out s2x, out s2y))
                             continue;
 
                         frameSegs.Add(new FrameSeg
@@ -814,14 +814,14 @@ namespace MIBEZO
 
             if (_planeFilterActive)
             {
-                if (!GlPick.TryRayHitAmsPlane(mouseX, mouseY, viewW, viewH, _planePx, _planePy, _planePz, _planeNx, _planeNy, _planeNz, out double hx, out double hy, out double hz))
+                if (!GlPick.TryRayHitDraderexPlane(mouseX, mouseY, viewW, viewH, _planePx, _planePy, _planePz, _planeNx, _planeNy, _planeNz, out double hx, out double hy, out double hz))
                     return false;
                 result.Hit = true;
                 result.X = hx;
                 result.Y = hy;
                 result.Z = hz;
                 result.LegacyType = "WorkPlane";
-                GlPick.TryProjectAmsToClient(hx, hy, hz, out result.ScreenX, out result.ScreenY);
+                GlPick.TryProjectDraderexToClient(hx, hy, hz, out result.ScreenX, out result.ScreenY);
                 return true;
             }
 
@@ -832,7 +832,7 @@ namespace MIBEZO
                 result.Y = ey;
                 result.Z = ez;
                 result.LegacyType = "WorkPlane";
-                GlPick.TryProjectAmsToClient(ex, ey, ez, out result.ScreenX, out result.ScreenY);
+                GlPick.TryProjectDraderexToClient(ex, ey, ez, out result.ScreenX, out result.ScreenY);
                 return true;
             }
 
@@ -845,20 +845,20 @@ namespace MIBEZO
                     result.Y = sy;
                     result.Z = sz;
                     result.LegacyType = "WorkPlane";
-                    GlPick.TryProjectAmsToClient(sx, sy, sz, out result.ScreenX, out result.ScreenY);
+                    GlPick.TryProjectDraderexToClient(sx, sy, sz, out result.ScreenX, out result.ScreenY);
                     return true;
                 }
             }
 
             double z = StoryZ();
-            if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, z, out double hx2, out double hy2))
+            if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, z, out double hx2, out double hy2))
                 return false;
             result.Hit = true;
             result.X = hx2;
             result.Y = hy2;
             result.Z = z;
             result.LegacyType = "WorkPlane";
-            GlPick.TryProjectAmsToClient(hx2, hy2, z, out result.ScreenX, out result.ScreenY);
+            GlPick.TryProjectDraderexToClient(hx2, hy2, z, out result.ScreenX, out result.ScreenY);
             return true;
         }
 
@@ -881,8 +881,8 @@ namespace MIBEZO
                 double Z2 = StructuralModelAnalysisBridge.GetZ(nj);
 
                 float s1x, s1y, s2x, s2y;
-                if (!GlPick.TryProjectAmsToClient(X1, Y1, Z1, out s1x, out s1y) ||
-                    !GlPick.TryProjectAmsToClient(X2, Y2, Z2, out s2x, out s2y))
+                if (!GlPick.TryProjectDraderexToClient(X1, Y1, Z1, out s1x, out s1y) ||
+                    !GlPick.TryProjectDraderexToClient(X2, Y2, Z2, out s2x, out s2y))
                     continue;
 
                 frameSegs.Add(new FrameSeg { Entity = g, X1 = X1, Y1 = Y1, Z1 = Z1, X2 = X2, Y2 = Y2, Z2 = Z2, S1x = s1x, S1y = s1y, S2x = s2x, S2y = s2y });
@@ -1001,7 +1001,7 @@ namespace MIBEZO
         {
             if (!PassesPlaneFilter(wx, wy, wz)) return;
             float fx, fy;
-            if (!GlPick.TryProjectAmsToClient(wx, wy, wz, out fx, out fy)) return;
+            if (!GlPick.TryProjectDraderexToClient(wx, wy, wz, out fx, out fy)) return;
 
             collector.Offer(fx, fy, kind, legacy, wx, wy, wz, entity, captureOverride);
         }
@@ -1014,8 +1014,8 @@ namespace MIBEZO
             if (!PassesPlaneFilter(wx, wy, wz)) return;
 
             float a1x, a1y, a2x, a2y;
-            if (!GlPick.TryProjectAmsToClient(x1, y1, z1, out a1x, out a1y) ||
-                !GlPick.TryProjectAmsToClient(x2, y2, z2, out a2x, out a2y)) return;
+            if (!GlPick.TryProjectDraderexToClient(x1, y1, z1, out a1x, out a1y) ||
+                !GlPick.TryProjectDraderexToClient(x2, y2, z2, out a2x, out a2y)) return;
 
             // The screen midpoint averages the projected ends, not the projection of the world
             // midpoint. Under perspective the two differ, and this keeps the marker centered on
@@ -1229,7 +1229,7 @@ namespace MIBEZO
         {
             result = default(Result);
             float sx, sy;
-            if (!GlPick.TryProjectAmsToClient(ax, ay, az, out sx, out sy)) return false;
+            if (!GlPick.TryProjectDraderexToClient(ax, ay, az, out sx, out sy)) return false;
 
             float tAngRaw = (float)AmsDraw.Angulo(sx, sy, cursorX, cursorY);
 
@@ -1244,9 +1244,9 @@ namespace MIBEZO
             if (!withinBand) return false;
 
             float a100, b100, a010, b010, a001, b001;
-            GlPick.TryProjectAmsToClient(ax + 1.0, ay, az, out a100, out b100);
-            GlPick.TryProjectAmsToClient(ax, ay + 1.0, az, out a010, out b010);
-            GlPick.TryProjectAmsToClient(ax, ay, az + 1.0, out a001, out b001);
+            GlPick.TryProjectDraderexToClient(ax + 1.0, ay, az, out a100, out b100);
+            GlPick.TryProjectDraderexToClient(ax, ay + 1.0, az, out a010, out b010);
+            GlPick.TryProjectDraderexToClient(ax, ay, az + 1.0, out a001, out b001);
 
             double ux = a100 - sx, uy = b100 - sy;
             double vx = a010 - sx, vy = b010 - sy;
@@ -1281,7 +1281,7 @@ namespace MIBEZO
             result.Z = winningAxis == 2 ? az + dist : az;
             result.LegacyType = "Prallels";
 
-            GlPick.TryProjectAmsToClient(result.X, result.Y, result.Z, out result.ScreenX, out result.ScreenY);
+            GlPick.TryProjectDraderexToClient(result.X, result.Y, result.Z, out result.ScreenX, out result.ScreenY);
 
             // The ortho result is dropped when its projection lands more than twice the capture
             // radius from the cursor. This keeps the assist from jumping far along a steeply
@@ -1333,8 +1333,8 @@ namespace MIBEZO
             if (!offerNear) return;
 
             float s1x, s1y, s2x, s2y;
-            if (!GlPick.TryProjectAmsToClient(x1, y1, z1, out s1x, out s1y) ||
-                !GlPick.TryProjectAmsToClient(x2, y2, z2, out s2x, out s2y))
+            if (!GlPick.TryProjectDraderexToClient(x1, y1, z1, out s1x, out s1y) ||
+                !GlPick.TryProjectDraderexToClient(x2, y2, z2, out s2x, out s2y))
                 return;
 
             FrameSeg seg = new FrameSeg

@@ -6,7 +6,7 @@ namespace MIBEZO
 {
     /// <summary>
     /// Screen-space hit test and rectangle selection for model graphics (lines, circles, arcs, ellipses, texts).
-    /// Uses <see cref="GlPick.TryProjectAmsToClient"/> to project model points to client coordinates.
+    /// Uses <see cref="GlPick.TryProjectDraderexToClient"/> to project model points to client coordinates.
     /// </summary>
     internal static class GlGraphicPick
     {
@@ -203,7 +203,7 @@ namespace MIBEZO
 
         static bool Project(double x, double y, double z, out float sx, out float sy)
         {
-            return GlPick.TryProjectAmsToClient(x, y, z, out sx, out sy);
+            return GlPick.TryProjectDraderexToClient(x, y, z, out sx, out sy);
         }
 
         /// <summary>

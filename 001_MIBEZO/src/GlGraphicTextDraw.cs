@@ -146,7 +146,7 @@ namespace MIBEZO
             {
             }
 
-            if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, zPlane, out x, out y))
+            if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, zPlane, out x, out y))
                 return false;
             z = zPlane;
             return true;

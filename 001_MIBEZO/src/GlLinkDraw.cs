@@ -1,7 +1,6 @@
 using System;
 using Tao.OpenGl;
 using MIBEZO.Core.Model;
-using MIBEZO.Themes;
 
 namespace MIBEZO
 {
@@ -137,7 +136,7 @@ namespace MIBEZO
             // drawn level.
             double hoverZ = hasStart ? startZ : 0;
             if (hasStart &&
-                GlPick.TryRayHitAmsZPlane(
+                GlPick.TryRayHitDraderexZPlane(
                     mouseX, mouseY, viewW, viewH, hoverZ,
                     out double hx, out double hy))
             {
@@ -185,7 +184,7 @@ namespace MIBEZO
                 _snapScreenX = snap.ScreenX;
                 _snapScreenY = snap.ScreenY;
             }
-            else if (GlPick.TryProjectAmsToClient(_hx, _hy, _hz,
+            else if (GlPick.TryProjectDraderexToClient(_hx, _hy, _hz,
                          out float jx, out float jy))
             {
                 _snapScreenX = jx;
@@ -208,7 +207,7 @@ namespace MIBEZO
             _geomSnap = true;
             _snapType = "Joints";
             _snapEntity = joint;
-            if (GlPick.TryProjectAmsToClient(_hx, _hy, _hz, out float jx, out float jy))
+            if (GlPick.TryProjectDraderexToClient(_hx, _hy, _hz, out float jx, out float jy))
             {
                 _snapScreenX = jx;
                 _snapScreenY = jy;

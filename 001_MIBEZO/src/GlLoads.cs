@@ -221,7 +221,7 @@ namespace MIBEZO
                         for (int i = 0; i < _labels.Count; i++)
                         {
                             LoadLabel L = _labels[i];
-                            if (!GlPick.TryProjectAmsToClient(L.Ax, L.Ay, L.Az, out float px, out float py))
+                            if (!GlPick.TryProjectDraderexToClient(L.Ax, L.Ay, L.Az, out float px, out float py))
                                 continue;
                             // Labels more than 40 px outside the viewport are skipped. A label
                             // anchored just off screen can still be drawn partly.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AMS;
 using DRADEREX.Analysis;
 using MIBEZO.Core.Model;
 using Tao.OpenGl;

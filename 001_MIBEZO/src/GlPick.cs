@@ -975,7 +975,7 @@ namespace MIBEZO
                 // Only shell types 1 to 4 are drawn in the diagram views, so other types cannot be
                 // picked.
                 if (t != 1 && t != 2 && t != 3 && t != 4) continue;
-                if ((t == 1 || t == 2 || t == 4) && !DraderexDraw.IsShellEffectivelyShown(si)) continue;
+                if ((t == 1 || t == 2 || t == 4) && !AmsDraw.IsShellEffectivelyShown(si)) continue;
 
                 int n = StructuralModelAnalysisBridge.GetShellPointNumbers(si);
                 // Three points are needed for a face.
@@ -2190,16 +2190,16 @@ namespace MIBEZO
         /// Rubber-band selection: window = fully inside, crossing = intersects.
         /// Clears the prior selection unless additive (shift).
         /// </summary>
-        public static int SelectInScreenRect(int x0, int y0, int x1, int y1, bool additive)
+        public static int SelectInScreenRect(int x0, int y0, int xb, int yb, bool additive)
         {
             MIBEZO.Classes.PlanView.PlanSelectionRect.Mode mode =
-                MIBEZO.Classes.PlanView.PlanSelectionRect.Classify(x0, y0, x1, y1);
+                MIBEZO.Classes.PlanView.PlanSelectionRect.Classify(x0, y0, xb, yb);
             if (mode == MIBEZO.Classes.PlanView.PlanSelectionRect.Mode.None)
                 return 0;
 
             bool windowMode = mode == MIBEZO.Classes.PlanView.PlanSelectionRect.Mode.Window;
             int minX, maxX, minY, maxY;
-            MIBEZO.Classes.PlanView.PlanSelectionRect.Normalize(x0, y0, x1, y1, out minX, out maxX, out minY, out maxY);
+            MIBEZO.Classes.PlanView.PlanSelectionRect.Normalize(x0, y0, xb, yb, out minX, out maxX, out minY, out maxY);
 
             double[] model, proj;
             int[] viewport;
@@ -2334,7 +2334,7 @@ namespace MIBEZO
                     if (!GlExplorerSectionNav.PassesElevationPlaneShellFilter(si)) continue;
                     int st = StructuralModelAnalysisBridge.GetShellType(si);
                     if (st != 1 && st != 2 && st != 3 && st != 4) continue;
-                    if ((st == 1 || st == 2 || st == 4) && !DraderexDraw.IsShellEffectivelyShown(si)) continue;
+                    if ((st == 1 || st == 2 || st == 4) && !AmsDraw.IsShellEffectivelyShown(si)) continue;
 
                     pxl.Clear();
                     pyl.Clear();

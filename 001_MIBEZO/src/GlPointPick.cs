@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using MIBEZO.Core.OpenGl;
-using MIBEZO.Core.Geometry;
 using Tao.OpenGl;
 
 namespace MIBEZO
@@ -170,7 +168,7 @@ namespace MIBEZO
             }
             catch { }
 
-            if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, storyLevel, out x, out y))
+            if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, storyLevel, out x, out y))
                 return false;
 
             // The story plane is horizontal, so only x and y come from the ray and z is pinned to
@@ -215,7 +213,7 @@ namespace MIBEZO
                 _snapScreenX = sx;
                 _snapScreenY = sy;
             }
-            else if (GlPick.TryProjectAmsToClient(x, y, z, out float px, out float py))
+            else if (GlPick.TryProjectDraderexToClient(x, y, z, out float px, out float py))
             {
                 _snapScreenX = px;
                 _snapScreenY = py;

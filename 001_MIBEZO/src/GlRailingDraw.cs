@@ -1000,8 +1000,8 @@ namespace MIBEZO
             if (dWorld > 0.48) return double.MaxValue;
 
             float sx1, sy1, sx2, sy2;
-            if (!GlPick.TryProjectAmsToClient(x1, y1, z1, out sx1, out sy1) ||
-                !GlPick.TryProjectAmsToClient(x2, y2, z2, out sx2, out sy2))
+            if (!GlPick.TryProjectDraderexToClient(x1, y1, z1, out sx1, out sy1) ||
+                !GlPick.TryProjectDraderexToClient(x2, y2, z2, out sx2, out sy2))
             {
                 // If either endpoint fails to project, only the world tolerance (0.12 m) applies.
                 return dWorld > HostHitWorld ? double.MaxValue : dWorld;

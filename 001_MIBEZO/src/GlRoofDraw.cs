@@ -4,7 +4,6 @@ using static MIBEZO.Classes.RoofFootprintSolver;
 using MIBEZO.Core.Model;
 using MIBEZO.GeometryCore;
 using MIBEZO.Classes.ViewHosting;
-using MIBEZO.ModelerRuntime;
 using Tao.OpenGl;
 
 namespace MIBEZO
@@ -437,7 +436,7 @@ namespace MIBEZO
 
                     float wallSx;
                     float wallSy;
-                    if (GlPick.TryProjectAmsToClient(
+                    if (GlPick.TryProjectDraderexToClient(
                             edgeX, edgeY, edgeZ, out wallSx, out wallSy))
                     {
                         _snapScreenX = wallSx;
@@ -531,7 +530,7 @@ namespace MIBEZO
 
                 float wallSx;
                 float wallSy;
-                if (GlPick.TryProjectAmsToClient(outX, outY, outZ, out wallSx, out wallSy))
+                if (GlPick.TryProjectDraderexToClient(outX, outY, outZ, out wallSx, out wallSy))
                 {
                     _snapScreenX = wallSx;
                     _snapScreenY = wallSy;

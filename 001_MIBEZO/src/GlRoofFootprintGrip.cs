@@ -269,7 +269,7 @@ namespace MIBEZO
             if (!pointFound)
             {
                 double px, py;
-                if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, _baseZ, out px, out py))
+                if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, _baseZ, out px, out py))
                     return true;
                 snap = new GlFrameOsnap.Result { Hit = true, X = px, Y = py, Z = _baseZ, LegacyType = "WorkPlane" };
                 pointFound = true;
@@ -482,7 +482,7 @@ namespace MIBEZO
             for (int i = 1; i <= n; i++)
             {
                 float px, py;
-                okPt[i] = GlPick.TryProjectAmsToClient(roof.PointX[i], roof.PointY[i], baseZ, out px, out py);
+                okPt[i] = GlPick.TryProjectDraderexToClient(roof.PointX[i], roof.PointY[i], baseZ, out px, out py);
                 sx[i] = px;
                 sy[i] = py;
             }
@@ -565,7 +565,7 @@ namespace MIBEZO
             Gl.glPopAttrib();
 
             float gx, gy;
-            if (GlPick.TryProjectAmsToClient(_previewX, _previewY, _baseZ, out gx, out gy)
+            if (GlPick.TryProjectDraderexToClient(_previewX, _previewY, _baseZ, out gx, out gy)
                 && TryBeginScreenOverlay(out float vpW, out float vpH))
             {
                 try
@@ -743,7 +743,7 @@ namespace MIBEZO
             for (int i = 1; i <= n; i++)
             {
                 float sx, sy;
-                if (!GlPick.TryProjectAmsToClient(roof.PointX[i], roof.PointY[i], baseZ, out sx, out sy))
+                if (!GlPick.TryProjectDraderexToClient(roof.PointX[i], roof.PointY[i], baseZ, out sx, out sy))
                     continue;
                 float dx = sx - mouseX;
                 float dy = sy - mouseY;

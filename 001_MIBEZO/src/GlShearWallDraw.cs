@@ -314,7 +314,7 @@ namespace MIBEZO
                 // Nodes at other XY positions never take over the snap.
                 if (Math.Abs(sgp.XReal - snap.X) > 0.02 || Math.Abs(sgp.YReal - snap.Y) > 0.02)
                     continue;
-                if (!GlPick.TryProjectAmsToClient(sgp.XReal, sgp.YReal, sgp.ZReal, out float sx, out float sy))
+                if (!GlPick.TryProjectDraderexToClient(sgp.XReal, sgp.YReal, sgp.ZReal, out float sx, out float sy))
                     continue;
                 double dm2 = (sx - mouseX) * (sx - mouseX) + (sy - mouseY) * (sy - mouseY);
                 // A stacked node may win only if it lies within 3 pixels of the original snap's
@@ -421,7 +421,7 @@ namespace MIBEZO
             {
                 // As a last resort the mouse ray is intersected with the plane Z=drawPlaneZ. This
                 // yields a "WorkPlane" result, so polar/ortho assist still applies to it.
-                if (GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, drawPlaneZ, out double wallX, out double wallY))
+                if (GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, drawPlaneZ, out double wallX, out double wallY))
                     snap = new GlFrameOsnap.Result { Hit = true, X = wallX, Y = wallY, Z = drawPlaneZ, LegacyType = "WorkPlane" };
                 else
                 {

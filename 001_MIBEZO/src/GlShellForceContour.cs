@@ -1363,7 +1363,7 @@ namespace MIBEZO
                 double ndx = (m[0] * wx + m[4] * wy + m[8] * wzR + m[12]) / cw;
                 double ndy = (m[1] * wx + m[5] * wy + m[9] * wzR + m[13]) / cw;
                 if (ndx < -1 - normX || ndx > 1 + normX || ndy < -1 - normY || ndy > 1 + normY) continue;
-                if (!GlPick.ProjectAmsToClient(_lblX[c], _lblY[c], _lblZ[c], mv, pr, vp, out float px, out float py)) continue;
+                if (!GlPick.ProjectDraderexToClient(_lblX[c], _lblY[c], _lblZ[c], mv, pr, vp, out float px, out float py)) continue;
                 kept.Add(c); kx.Add(px); ky.Add(py);
             }
             if (kept.Count == 0) return;

@@ -561,7 +561,7 @@ namespace MIBEZO
 
             double x;
             double y;
-            if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, _baseZ, out x, out y))
+            if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, _baseZ, out x, out y))
                 return false;
 
             snap = new GlFrameOsnap.Result
@@ -578,7 +578,7 @@ namespace MIBEZO
         private static float ScreenDist2ToAms(int mouseX, int mouseY, double ax, double ay, double az)
         {
             float px, py;
-            if (!GlPick.TryProjectAmsToClient(ax, ay, az, out px, out py))
+            if (!GlPick.TryProjectDraderexToClient(ax, ay, az, out px, out py))
                 return float.MaxValue;
             float dx = px - mouseX;
             float dy = py - mouseY;
@@ -1079,7 +1079,7 @@ namespace MIBEZO
             {
                 if (isVerticalWall && i != vA && i != vB)
                     continue;
-                ok[i] = GlPick.TryProjectAmsToClient(wx[i], wy[i], wz[i], out sxs[i], out sys[i]);
+                ok[i] = GlPick.TryProjectDraderexToClient(wx[i], wy[i], wz[i], out sxs[i], out sys[i]);
             }
 
             float vpW, vpH;
@@ -1171,10 +1171,10 @@ namespace MIBEZO
             Gl.glPopAttrib();
 
             if (ShouldDrawOsnapMarker())
-                GlSnapMarkers.Draw(_previewX, _previewY, _baseZ, _snapType, isFreeHole: true);
+                GlSnapMarkers.Draw(_previewX, _previewY, _baseZ, _snapType, true);
 
             float psx, psy;
-            if (GlPick.TryProjectAmsToClient(_previewX, _previewY, _baseZ, out psx, out psy))
+            if (GlPick.TryProjectDraderexToClient(_previewX, _previewY, _baseZ, out psx, out psy))
             {
                 float vpW, vpH;
                 if (TryBeginScreenOverlay(out vpW, out vpH))
@@ -1404,10 +1404,10 @@ namespace MIBEZO
             Gl.glPopAttrib();
 
             if (ShouldDrawOsnapMarker())
-                GlSnapMarkers.Draw(_previewX, _previewY, _baseZ, _snapType, isFreeHole: true);
+                GlSnapMarkers.Draw(_previewX, _previewY, _baseZ, _snapType, true);
 
             float psx, psy;
-            if (GlPick.TryProjectAmsToClient(_previewX, _previewY, _baseZ, out psx, out psy))
+            if (GlPick.TryProjectDraderexToClient(_previewX, _previewY, _baseZ, out psx, out psy))
             {
                 float vpW, vpH;
                 if (TryBeginScreenOverlay(out vpW, out vpH))
@@ -1634,7 +1634,7 @@ namespace MIBEZO
                     continue;
                 int jn = StructuralModelAnalysisBridge.GetShellJointNo(shell, i);
                 float spx, spy;
-                if (!GlPick.TryProjectAmsToClient(
+                if (!GlPick.TryProjectDraderexToClient(
                         StructuralModelAnalysisBridge.GetX(jn) + dx,
                         StructuralModelAnalysisBridge.GetY(jn) + dy,
                         StructuralModelAnalysisBridge.GetZ(jn) + dz,

@@ -22,7 +22,7 @@ namespace MIBEZO
           string legacyType, bool geomSnap)
         {
             float sx, sy;
-            if (!GlPick.TryProjectAmsToClient(x, y, z, out sx, out sy)) return;
+            if (!GlPick.TryProjectDraderexToClient(x, y, z, out sx, out sy)) return;
 
             int[] vp = new int[4];
             Gl.glGetIntegerv(Gl.GL_VIEWPORT, vp);

@@ -109,7 +109,7 @@ namespace MIBEZO
             _hoverZ = Myglobals.PointZTemp[Myglobals.PointNumbersTemp];
             // The snap marker's screen position is reprojected because Z changed after the snap
             // was resolved.
-            GlPick.TryProjectAmsToClient(_hoverX, _hoverY, _hoverZ, out _snapScreenX, out _snapScreenY);
+            GlPick.TryProjectDraderexToClient(_hoverX, _hoverY, _hoverZ, out _snapScreenX, out _snapScreenY);
         }
 
         /// <summary>Never allow dr≈0 with dz≠0 (vertical slope).</summary>
@@ -135,7 +135,7 @@ namespace MIBEZO
             // A rise over a near-zero run would produce a vertical stair, so the hover drops to
             // the last point's elevation.
             _hoverZ = lz;
-            GlPick.TryProjectAmsToClient(_hoverX, _hoverY, _hoverZ, out _snapScreenX, out _snapScreenY);
+            GlPick.TryProjectDraderexToClient(_hoverX, _hoverY, _hoverZ, out _snapScreenX, out _snapScreenY);
         }
 
         private static bool WouldCreateVerticalSlope(double x, double y, double z)
@@ -263,7 +263,7 @@ namespace MIBEZO
             n = Myglobals.PointNumbersTemp;
             if (n < 1)
                 return false;
-            if (!GlPick.TryProjectAmsToClient(Myglobals.PointXTemp[n], Myglobals.PointYTemp[n],
+            if (!GlPick.TryProjectDraderexToClient(Myglobals.PointXTemp[n], Myglobals.PointYTemp[n],
                     Myglobals.PointZTemp[n], out sx, out sy))
                 return false;
 
@@ -341,7 +341,7 @@ namespace MIBEZO
                 return;
             double baseZ = Myglobals.PointZTemp[Myglobals.PointNumbersTemp];
             _hoverZ = baseZ + _relativeDz;
-            GlPick.TryProjectAmsToClient(_hoverX, _hoverY, _hoverZ, out _snapScreenX, out _snapScreenY);
+            GlPick.TryProjectDraderexToClient(_hoverX, _hoverY, _hoverZ, out _snapScreenX, out _snapScreenY);
         }
 
         public static bool TryGetSnapOverlay(out string legacyType, out int entityIndex,
@@ -586,7 +586,7 @@ namespace MIBEZO
                 snap.Y = sy;
             }
 
-            GlPick.TryProjectAmsToClient(snap.X, snap.Y, snap.Z, out snap.ScreenX, out snap.ScreenY);
+            GlPick.TryProjectDraderexToClient(snap.X, snap.Y, snap.Z, out snap.ScreenX, out snap.ScreenY);
         }
 
         private static bool IsGeomSnap(string legacyType)

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
 using MIBEZO.OpenGL.Enhanced;
-using MIBEZO.OpenGL.Core;
 using Tao.OpenGl;
 
 namespace MIBEZO
@@ -361,7 +360,7 @@ namespace MIBEZO
                 double wx, wy;
                 // The ray missed the Z plane (e.g. view edge-on to it); keep the previous preview
                 // and report handled.
-                if (!GlPick.TryRayHitAmsZPlane(mouseX, mouseY, viewW, viewH, _origZ, out wx, out wy))
+                if (!GlPick.TryRayHitDraderexZPlane(mouseX, mouseY, viewW, viewH, _origZ, out wx, out wy))
                     return true;
                 hit = new GlFrameOsnap.Result
                 {
@@ -408,7 +407,7 @@ namespace MIBEZO
                     _geomSnap = IsGeomSnap(_snapType);
                 }
                 _snapEntity = hit.EntityIndex;
-                GlPick.TryProjectAmsToClient(_previewX, _previewY, _previewZ, out _snapScreenX, out _snapScreenY);
+                GlPick.TryProjectDraderexToClient(_previewX, _previewY, _previewZ, out _snapScreenX, out _snapScreenY);
             }
 
             UpdateLiveSolidPreview(stair);
@@ -916,7 +915,7 @@ namespace MIBEZO
             var ok = new bool[n + 1];
             for (var i = 1; i <= n; i++)
             {
-                ok[i] = GlPick.TryProjectAmsToClient(
+                ok[i] = GlPick.TryProjectDraderexToClient(
                     stair.PointXR[i], stair.PointYR[i], stair.PointZR[i], out pxs[i], out pys[i]);
             }
 
@@ -994,7 +993,7 @@ namespace MIBEZO
             Gl.glPopAttrib();
 
             float sx = 0, sy = 0;
-            if (GlPick.TryProjectAmsToClient(_previewX, _previewY, _previewZ, out sx, out sy))
+            if (GlPick.TryProjectDraderexToClient(_previewX, _previewY, _previewZ, out sx, out sy))
             {
                 float vpW, vpH;
                 if (TryBeginScreenOverlay(out vpW, out vpH))
@@ -1225,7 +1224,7 @@ namespace MIBEZO
             for (var i = 1; i <= n; i++)
             {
                 float sx, sy;
-                if (!GlPick.TryProjectAmsToClient(stair.PointXR[i], stair.PointYR[i], stair.PointZR[i], out sx, out sy))
+                if (!GlPick.TryProjectDraderexToClient(stair.PointXR[i], stair.PointYR[i], stair.PointZR[i], out sx, out sy))
                     continue;
                 var gx = sx - mouseX;
                 var gy = sy - mouseY;

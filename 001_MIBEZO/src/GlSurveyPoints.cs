@@ -33,7 +33,7 @@ namespace MIBEZO
                     double[] p = marker.Value;
                     // Points that fail to project are skipped, for example when they lie behind
                     // the camera.
-                    if (!GlPick.TryProjectAmsToClient(p[0], p[1], (float)p[2], out float sx, out float sy))
+                    if (!GlPick.TryProjectDraderexToClient(p[0], p[1], (float)p[2], out float sx, out float sy))
                         continue;
                     // A 20-pixel margin keeps crosses and labels whose anchor is just off-screen,
                     // so they don't pop at the edges.

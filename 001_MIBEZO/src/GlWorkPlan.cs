@@ -416,7 +416,7 @@ namespace MIBEZO
             try
             {
                 GlPick.Hit hit;
-                if (GlPick.TryHit(mouseX, mouseY, viewW, viewH, out hit) && hit.Kind != GlPick.HitKind.None)
+                if (GlPick.TryHit(mouseX, mouseY, viewW, viewH, out hit) && hit.Kind != GlPick.Kind.None)
                     return true;
             }
             catch { }

@@ -15,7 +15,7 @@ namespace MIBEZO
     public sealed class GraphicPolyLineData
     {
         public int Index { get; set; }              // stable DRADEREX index
-        public GraphicSpace Space { get; set; }
+        public Core.Model.GraphicViewSpace Space { get; set; }
         public bool IsClosed { get; set; }
         /// <summary>
         /// When IsClosed is true, the last vertex is joined back to the first. The vertices are not

@@ -1,11 +1,5 @@
-using MIBEZO.Core.Geometry;
-using MIBEZO.ClipperLib;
 using MIBEZO.Classes;
-using MIBEZO.Core.Commands;
 using MIBEZO.Core.Model;
-using MIBEZO.Drawing;
-using MIBEZO.Legacy;
-using MIBEZO.UI.Main;
 using LibTessDotNet;
 using System;
 using System.Linq;

@@ -1,6 +1,5 @@
 using System;
 using MIBEZO.Core.Model;
-using MIBEZO.Themes;
 using ShadowEngine;
 using Tao.OpenGl;
 

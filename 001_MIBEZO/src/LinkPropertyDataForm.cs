@@ -235,7 +235,7 @@ namespace MIBEZO
             // Nothing is written to the draft until every field has passed validation, so a
             // rejected OK leaves the draft unchanged. Line breaks in the notes become spaces so
             // they are stored as a single line.
-            _draft.Name = name; _draft.Type = StructuralLinkProperty.LinkType.Linear; _draft.Notes = (_notes.Text ?? string.Empty).Replace("\r", " ").Replace("\n", " ").Trim();
+            _draft.Name = name; _draft.Type = 0 /* Linear */; _draft.Notes = (_notes.Text ?? string.Empty).Replace("\r", " ").Replace("\n", " ").Trim();
             _draft.Mass = mass; _draft.Weight = weight; _draft.RotationalInertia1 = i1; _draft.RotationalInertia2 = i2; _draft.RotationalInertia3 = i3;
             _draft.DampingModificationFactor = factor; _draft.LineSpringLength = lineLength; _draft.AreaSpringArea = area;
             // These writes assume the draft arrays already hold at least six entries. Fixed is

@@ -15,7 +15,7 @@ namespace MIBEZO
             if (g == null || bounds.Width < 8 || bounds.Height < 8) return;
             // Needs at least two points. PointX and PointZ must hold indices 1..PointCount, or the
             // loops below go out of range.
-            if (row == null || row.Kind != ProjectBarScheduleRowKind.Rebar || row.PointCount < 2 || row.PointX == null || row.PointZ == null) return;
+            if (row == null || row.Kind != ProjectBarScheduleRowKind.Bar || row.PointCount < 2 || row.PointX == null || row.PointZ == null) return;
             // The graphics state is saved and restored because the caller's Graphics is shared, so
             // the clip and smoothing set here must not leak out.
             GraphicsState state = g.Save();

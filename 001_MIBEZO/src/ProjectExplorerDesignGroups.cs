@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using MIBEZO.Classes;
-using MIBEZO.Core.Elements;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO

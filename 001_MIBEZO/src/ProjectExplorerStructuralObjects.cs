@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Forms;
 using MIBEZO.Classes;
-using MIBEZO.Core.Elements;
-using MIBEZO.Core.Enums;
-using MIBEZO.Core.Geometry;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO

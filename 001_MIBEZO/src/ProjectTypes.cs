@@ -43,7 +43,8 @@ namespace MIBEZO
         Cancelled,
         ModelClosed,
         Superseded,
-        CancelledByAddIn
+        CancelledByAddIn,
+        NoPoints
     }
 
     public enum PointPickErrorCode

@@ -2,7 +2,6 @@ using System;
 using Tao.OpenGl;
 using System.Drawing;
 using System.Windows.Forms;
-using MIBEZO.Classes.View;
 using MIBEZO.OpenGL;
 using MIBEZO.OpenGL.Enhanced;
 

@@ -1,10 +1,4 @@
 using MIBEZO.Classes;
-using MIBEZO.Classes.Scene;
-using MIBEZO.Classes.Geometry;
-using MIBEZO.Forms;
-using MIBEZO.Classes.Presentation;
-using MIBEZO.Classes.Interaction;
-using MIBEZO.Classes.Analysis;
 using System;
 using System.Linq;
 using System.Windows.Forms;

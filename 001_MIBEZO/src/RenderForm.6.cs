@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using MIBEZO.ProMemberScripts;
-using AutoCAD_20112026;
 using ETABSv1;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
@@ -10,8 +8,6 @@ using Newtonsoft.Json;
 
 using Tao.OpenGl;
 using MIBEZO.Classes.ViewHosting;
-using static OpenGL.Analysis.AnalsisFormClass;
-using OpenGL;
 using System.Linq;
 
 namespace MIBEZO

@@ -1,22 +1,5 @@
 using MIBEZO.Classes;
-using MIBEZO.Classes.Infrastructure;
-using MIBEZO.Classes.UI;
 using MIBEZO.Classes.View3D;
-using MIBEZO.scbr.MyRectangle;
-using MIBEZO.scbr.MyTriangle;
-using MIBEZO.scbr.MyCircle;
-using MIBEZO.scbr.MyArc;
-using MIBEZO.scbr.MyPolyline;
-using MIBEZO.scbr.MyDimension;
-using MIBEZO.scbr.MyHatch;
-using MIBEZO.scbr.MyText;
-using MIBEZO.scbr.MyImage;
-using MIBEZO.scbr.MyDetail.MyRebar;
-using MIBEZO.scbr.MyDetail.MyLShape;
-using MIBEZO.Engine.Shapes;
-using MIBEZO.Engine;
-using MIBEZO.Libraries;
-using MIBEZO.Classes.Geometry;
 using Microsoft.Win32;
 using System;
 using System.Windows.Forms;
@@ -840,7 +823,7 @@ namespace MIBEZO
                     // moving onto an overlay cell does not drop the preview.
                     if (this.ClientRectangle.Contains(clientPos)) cursorOnLenBox = true;
 
-                    var main = Classes.Infrastructure.MainForm.TryGetMainForm();
+                    var main = MainForm.TryGetMainForm();
                     var tb = main != null ? main.LengthInputBoxForGlGrip : null;
                     // A focused length box keeps the preview even when the pointer is outside it,
                     // so typing is not interrupted.
@@ -865,7 +848,7 @@ namespace MIBEZO
                     var clientPos = PointToClient(screenPos);
                     if (this.ClientRectangle.Contains(clientPos)) cursorOnLenBox = true;
 
-                    var main = Classes.Infrastructure.MainForm.TryGetMainForm();
+                    var main = MainForm.TryGetMainForm();
                     var tb = main != null ? main.LengthInputBoxForGlGrip : null;
                     if (tb != null && tb.Visible && (tb.Focused || tb.Bounds.Contains(clientPos))) cursorOnLenBox = true;
                 }
@@ -896,7 +879,7 @@ namespace MIBEZO
                     var clientPos = PointToClient(screenPos);
                     if (this.ClientRectangle.Contains(clientPos)) cursorOnStairOverlay = true;
 
-                    var main = Classes.Infrastructure.MainForm.TryGetMainForm();
+                    var main = MainForm.TryGetMainForm();
                     var tb = main != null ? main.LengthInputBoxForGlGrip : null;
                     if (tb != null && tb.Visible && (tb.Focused || tb.Bounds.Contains(clientPos))) cursorOnStairOverlay = true;
                     var tbDz = main != null ? main.StairDzInputBoxForGl : null;
@@ -928,7 +911,7 @@ namespace MIBEZO
                     System.Drawing.Point screenPos = System.Windows.Forms.Cursor.Position;
                     System.Drawing.Point clientPos = PointToClient(screenPos);
                     if (this.ClientRectangle.Contains(clientPos)) cursorOnShearLenBox = true;
-                    MainForm main = Classes.Infrastructure.MainForm.TryGetMainForm();
+                    MainForm main = MainForm.TryGetMainForm();
                     System.Windows.Forms.TextBox tb = main != null ? main.LengthInputBoxForGlGrip : null;
                     if (tb != null && tb.Visible && (tb.Focused || tb.Bounds.Contains(clientPos))) cursorOnShearLenBox = true;
                 }

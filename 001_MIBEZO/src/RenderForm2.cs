@@ -5,8 +5,6 @@ using MIBEZO.Classes;
 using MIBEZO.Classes.ViewHosting;
 using MIBEZO.Core.Model;
 using MIBEZO.OpenGL;
-using MIBEZO.OpenGL.UI;
-using MIBEZO.Shear;
 using MIBEZO.ShearWallDesigner;
 using Tao.OpenGl;
 
@@ -260,7 +258,7 @@ namespace MIBEZO
             int vh = Math.Max(pictureBox1.ClientSize.Height, 1);
             // The interactive preview and the paint timer are stopped first, so the drag's
             // low-detail frame does not overwrite the final selection redraw.
-            MIBEZO.OpenGL.MainClass.InteractivePreview = false;
+            MIBEZO.MainClass.InteractivePreview = false;
             try { tmrPaint.Enabled = false; } catch { /* ignore */ }
             PreparePickMatrices(vw, vh);
             if (!ctrl)
@@ -637,7 +635,7 @@ namespace MIBEZO
                     selRectActive = false;
                     selRectMoved = false;
                     DocumentViewService.SuppressSiblingRefreshForSelectionDrag = false;
-                    MIBEZO.OpenGL.MainClass.InteractivePreview = false;
+                    MIBEZO.MainClass.InteractivePreview = false;
                     try { tmrPaint.Enabled = false; } catch { /* ignore */ }
                     pictureBox1.Capture = false;
                     this.Cursor = navMode == ViewNavMode.Manipulate ? System.Windows.Forms.Cursors.Hand
@@ -845,7 +843,7 @@ namespace MIBEZO
 
                 // Camera mode leaves movement to the paint timer, which runs repeated frames while
                 // the key is held. Manipulate mode redraws once per key event.
-                OpenGL.MainClass.InteractivePreview = true;
+                MainClass.InteractivePreview = true;
                 if (navMode == ViewNavMode.Camera)
                     tmrPaint.Enabled = true;
                 else

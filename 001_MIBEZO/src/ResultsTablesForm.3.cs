@@ -7,7 +7,6 @@ namespace MIBEZO
 {
     public partial class ResultsTablesForm : System.Windows.Forms.Form
     {
-        private System.Windows.Forms.DataGridView MSFlex1;
 
         /// <summary>
         /// Lists every frame that has a line spring assigned, grouped by the story it belongs to. A

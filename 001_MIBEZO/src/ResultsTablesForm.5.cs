@@ -1,13 +1,7 @@
 using MIBEZO.Classes;
-using MIBEZO.Core.Primitives;
-using MIBEZO.Core.Runtime;
-using MIBEZO.Core.Services;
-using MIBEZO.Core.UI.Models;
 using System;
 using System.Windows;
 using System.Windows.Forms;
-using static MIBEZO.Core.Model.ModelCatalog;
-using static MIBEZO.Core.Stability.ModelStability;
 
 namespace MIBEZO
 {

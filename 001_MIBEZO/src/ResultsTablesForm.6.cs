@@ -5,9 +5,8 @@ using System.Windows.Forms;
 
 namespace MIBEZO
 {
-    public class ResultsTablesForm : Form
+    public partial class ResultsTablesForm : Form
     {
-        private DataGridView MSFlex1;
 
         private void Concrete_Beam_Rebar_Data()
         {

@@ -1,10 +1,8 @@
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Globals;
 using System;
 using System.Windows.Forms;
 using ETABSv1;
-using MIBEZO.Code;
 
 
 namespace MIBEZO

@@ -1,8 +1,6 @@
 using System;
 using MIBEZO.Classes;
 using System.Windows.Forms;
-using MIBEZO.Core.Analysis;
-using MIBEZO.Core.Export;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO

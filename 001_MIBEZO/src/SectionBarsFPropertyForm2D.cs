@@ -1,5 +1,3 @@
-using MIBEZO.Polygon3D;
-using MIBEZO.SapFunc;
 using ETABSv1;
 using LibTessDotNet;
 using Microsoft.Web.WebView2.Core;
@@ -37,10 +35,6 @@ using DataGridViewCellValueEventArgs = System.Windows.Forms.DataGridViewCellValu
 using DataGridViewCellValueEventHandler = System.Windows.Forms.DataGridViewCellValueEventHandler;
 using DataGridViewContentAlignment = System.Windows.Forms.DataGridViewContentAlignment;
 using DataGridViewHeaderBorderStyle = System.Windows.Forms.DataGridViewHeaderBorderStyle;
-using DataGridViewLeftRightColumnHeaderStyle = System.Windows.Forms.DataGridViewLeftRightColumnHeaderStyle;
-using DataGridViewLeftRightHeaderPaintPart = System.Windows.Forms.DataGridViewLeftRightHeaderPaintPart;
-using DataGridViewTopBottomColumnHeaderStyle = System.Windows.Forms.DataGridViewTopBottomColumnHeaderStyle;
-using DataGridViewTopBottomHeaderPaintPart = System.Windows.Forms.DataGridViewTopBottomHeaderPaintPart;
 using DialogResult = System.Windows.Forms.DialogResult;
 using DockStyle = System.Windows.Forms.DockStyle;
 using DragAction = System.Windows.Forms.DragAction;
@@ -61,14 +55,11 @@ using PaintEventArgs = System.Windows.Forms.PaintEventArgs;
 using PaintEventHandler = System.Windows.Forms.PaintEventHandler;
 using Panel = System.Windows.Forms.Panel;
 using PictureBox = System.Windows.Forms.PictureBox;
-using Polygon = MIBEZO.Polygon3D.Polygon;
 using Rectangle = System.Drawing.Rectangle;
 using RichTextBox = System.Windows.Forms.RichTextBox;
-using RowHeaderSelectionMode = System.Windows.Forms.DataGridViewRowHeaderSelectionMode;
 using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 using ScrollBars = System.Windows.Forms.ScrollBars;
 using SearchOption = System.IO.SearchOption;
-using SectionData = MIBEZO.SapFunc.SectionData;
 using SelectionMode = System.Windows.Forms.DataGridViewSelectionMode;
 using Size = System.Drawing.Size;
 using SmoothingMode = System.Drawing.Drawing2D.SmoothingMode;
@@ -76,10 +67,8 @@ using StringFormat = System.Drawing.StringFormat;
 using TabControl = System.Windows.Forms.TabControl;
 using TabPage = System.Windows.Forms.TabPage;
 using TextBox = System.Windows.Forms.TextBox;
-using TextRenderingHint = System.Drawing.Drawing2D.TextRenderingHint;
 using Timer = System.Windows.Forms.Timer;
 using ToolTip = System.Windows.Forms.ToolTip;
-using Triangle = MIBEZO.Polygon3D.Triangle;
 using View = System.Windows.Forms.View;
 
 namespace MIBEZO
@@ -363,7 +352,7 @@ namespace MIBEZO
         private Label label611;
         private TextBox RotationTxt;
 
-        Form F = MainForm.TryGetMainForm();
+        MainForm F = MainForm.TryGetMainForm();
         int SelectedFlangedWallShape = 0;
         int[] kx = new int[5];
         int[] ky = new int[5];

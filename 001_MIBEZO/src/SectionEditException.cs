@@ -4,7 +4,7 @@ namespace MIBEZO
 {
     /// <summary>Typed error for section dimension/material edits.</summary>
     [Serializable]
-    public class SectionEditException : Exception
+    public partial class SectionEditException : Exception
     {
         /// <summary>
         /// Each message property carries the same error in one language, so the UI can pick one

@@ -7,9 +7,7 @@ using ETABSv1;
 
 
 using Tao.OpenGl;
-using OpenGlApp1;
 using Newtonsoft.Json;
-using TaoOpenGL;
 using System.Numerics;
 using Autodesk.AutoCAD.Interop.Common;
 namespace MIBEZO

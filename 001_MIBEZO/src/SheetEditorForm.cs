@@ -35,7 +35,7 @@ namespace MIBEZO
         // (which makes the centerline jump sideways) and during drag (which
         // collapses the model coordinates when the viewport is resized by hand).
         Guid _mapId = Guid.Empty;
-        Classes.ViewHosting.SheetViewGeom _mapGeom;
+        SheetViewGeom _mapGeom;
         bool _mapFrozen;
 
         double _hoverX, _hoverY;
@@ -1737,7 +1737,7 @@ namespace MIBEZO
             {
                 int bvp; SheetBeamPart bPart; int bIdx;
                 if (SheetBeamPartLayout.TryHitPartOnSheet(s, bpx, bpy,
-                        preferredVp: hit >= 0 ? hit : _sel, out bvp, out bPart, out bIdx))
+                        preferredViewportIndex: hit >= 0 ? hit : _sel, out bvp, out bPart, out bIdx))
                 {
                     _sel = bvp;
                     _selBeamPart = bPart;
@@ -2013,7 +2013,7 @@ namespace MIBEZO
             {
                 int hvp; SheetBeamPart hPart; int hIdx;
                 if (SheetBeamPartLayout.TryHitPartOnSheet(s, hvx, hvy,
-                        preferredVp: hit >= 0 ? hit : _sel, out hvp, out hPart, out hIdx))
+                        preferredViewportIndex: hit >= 0 ? hit : _sel, out hvp, out hPart, out hIdx))
                 {
                     _canvas.Cursor = Cursors.SizeAll;
                     return;

@@ -1,10 +1,8 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using static MIBEZO.DAProject;
 using static ETABSv1.cSapModel;
 using MIBEZO.Core.Model;
-using AccessParts;
 
 namespace MIBEZO
 {

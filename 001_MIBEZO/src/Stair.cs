@@ -1,18 +1,9 @@
-using MIBEZO.Core.Geometry;
-using MIBEZO.ClipperLib;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Drawing;
-using MIBEZO.Interop.CAD;
-using MIBEZO.Legacy;
-using MIBEZO.UI.Main;
 using Tao.OpenGl;
-using MIBEZO.Core.Enums;
-using MIBEZO.Core.Controllers;
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using static MIBEZO.Core.Main;
 namespace MIBEZO
 {
     /// <summary>

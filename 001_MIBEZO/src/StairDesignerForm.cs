@@ -159,14 +159,6 @@ namespace MIBEZO
 
         #endregion
 
-        private struct LongBarSeg
-        {
-            public int Bar;
-            public float X1;
-            public float Y1;
-            public float X2;
-            public float Y2;
-        }
     }
 
     public sealed class StairCalcReportData

@@ -5,7 +5,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Ui.Code;
 
 namespace MIBEZO
 {

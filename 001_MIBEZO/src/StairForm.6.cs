@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using MIBEZO;
 using MIBEZO.Classes;
 using MIBEZO.Core;
-using MIBEZO.Forms;
 
 namespace MIBEZO
 {

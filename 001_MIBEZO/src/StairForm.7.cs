@@ -1,6 +1,4 @@
 using MIBEZO.Classes;
-using AmsShadowEngine;
-using Stark.MarchingSquares.ContourGeneration;
 using System;
 using System.Collections.Generic;             // ← برای List<T>
 using System.Drawing.Drawing2D;               // ← برای SmoothingMode, InterpolationMode
@@ -20,114 +18,8 @@ namespace MIBEZO
     /// is 1-based, and index 0 is left unused. The one exception is the bar-position column of the
     /// ShearBar arrays, which starts at 0.
     /// </summary>
-    public class StairForm : Form
+    public partial class StairForm : Form
     {
-        /// <summary>
-        /// AllZ is the total rise, split evenly over the steps. MinZ is subtracted from every
-        /// profile height, so heights are measured above it.
-        /// </summary>
-        private double AllZ = 0.0;
-        private double MinZ = 0.0;
-
-        private double[] SpanLength2d;
-        private double[] SpanLength3d;
-        /// <summary>
-        /// Total horizontal run, split evenly over the steps.
-        /// </summary>
-        private double MaidaLength = 0.0;
-
-        private int LongitudinalBarsNumber = 0;
-
-        /// <summary>
-        /// For each output segment 1..NDamj, the start (X1,Y1) and end (X2,Y2) of the bottom face.
-        /// This line lies the slab thickness away from the top surface.
-        /// </summary>
-        private double[] ThicknessLineX1;
-        private double[] ThicknessLineY1;
-        private double[] ThicknessLineX2;
-        private double[] ThicknessLineY2;
-
-        /// <summary>
-        /// Suffix T is the top cover line and T1 the top bar centreline. B is the bottom cover line
-        /// and B1 the bottom bar centreline. All four run parallel to the same segment.
-        /// </summary>
-        private double[] ReinforcementLineX1T;
-        private double[] ReinforcementLineY1T;
-        private double[] ReinforcementLineX2T;
-        private double[] ReinforcementLineY2T;
-
-        private double[] ReinforcementLineX1T1;
-        private double[] ReinforcementLineY1T1;
-        private double[] ReinforcementLineX2T1;
-        private double[] ReinforcementLineY2T1;
-
-        private double[] ReinforcementLineX1B;
-        private double[] ReinforcementLineY1B;
-        private double[] ReinforcementLineX2B;
-        private double[] ReinforcementLineY2B;
-
-        private double[] ReinforcementLineX1B1;
-        private double[] ReinforcementLineY1B1;
-        private double[] ReinforcementLineX2B1;
-        private double[] ReinforcementLineY2B1;
-
-        private double StepsBarsD = 0.0;
-        private double StepsBarsDSh = 0.0;
-
-        /// <summary>
-        /// Distribution bars per segment: the count placed, the spacing input and the diameter.
-        /// Each bar's position and diameter are stored in columns 0..99.
-        /// </summary>
-        private int[] ShearBarsT;
-        private int[] ShearBarsNT;
-        private double[] ShearBarsDT;
-        private double[,] ShearBarXT;
-        private double[,] ShearBarYT;
-        private double[,] ShearBarDT;
-
-        private int[] ShearBarsB;
-        private int[] ShearBarsNB;
-        private double[] ShearBarsDB;
-        private double[,] ShearBarXB;
-        private double[,] ShearBarYB;
-        private double[,] ShearBarDB;
-
-        /// <summary>
-        /// Number of segments that CalculatBars000000 writes to the line arrays.
-        /// </summary>
-        private int NDamj = 0;
-        private double DiameterUP = 0.0;
-        private double DiameterDN = 0.0;
-
-        private int BarNumUP = 0;
-        private int BarNumDN = 0;
-
-        private TextBox textBox2;  // StepsSlideBarsQuant
-        private TextBox textBox5;  // ConcreteOverlap
-
-        private Form F;
-        /// <summary>
-        /// Bent main bars, 1-based. Each has type 0, 1 or 2, set by the branch that built it, and 3
-        /// or 4 points in columns 1..4. CalculatBars000000 does not size these arrays, so they must
-        /// already hold every bar it adds.
-        /// </summary>
-        private int[] LongitudinalBarType;
-        private int[] LongitudinalBarPoints;
-        private double[,] LongitudinalBarX;
-        private double[,] LongitudinalBarY;
-
-        /// <summary>
-        /// Step bars per step 1..NumberOfParts, with three points in columns 1..3. The Sh arrays
-        /// keep the corner point of each bar.
-        /// </summary>
-        private int[] StepsBarPoints;
-        private double[] StepBarD;
-        private double[,] StepsBarPointX;
-        private double[,] StepsBarPointY;
-
-        private double[] StepBarDSh;
-        private double[] StepsBarPointXSh;
-        private double[] StepsBarPointYSh;
         //=================
         private void CalculatBars000000()
         {//<<<Subroutine CalculatBars000000

@@ -4,10 +4,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 
-using MIBEZO.Common;
 
 using MIBEZO.Classes;
-using MIBEZO.Services;
 using Tao.OpenGl;
 using Autodesk.AutoCAD.Interop.Common;
 
@@ -24,7 +22,7 @@ namespace MIBEZO
             int TotalSection = 0;
             for (int I = 1; (I <= Material.Number); I++)
             {
-                if ((MIBEZO.Core.Model.MaterialStoreAccess.EnsureMaterial(I).MType == DesignTyps.Concrete))
+                if ((MIBEZO.Core.Model.MaterialStoreAccess.EnsureMaterial(I).MType == (int)MaterialKind.Concrete))
                 {
                     TotalSection++;
                     ISNumber[TotalSection] = I;

@@ -3,8 +3,6 @@ using System.Globalization;
 using System.Windows.Forms;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Side;
-using MIBEZO.Ui.Forms;
 
 namespace MIBEZO
 {
@@ -307,7 +305,7 @@ namespace MIBEZO
                 angle = StructuralModelAnalysisBridge.GetFrameRotateAngle(colFrame) * Math.PI / 180.0;
 
             // Four temp points are needed, one per corner. Existing contents are kept on resize.
-            if (!LegacyPointTempAllocator.EnsureCapacity(4, preserveExisting: true))
+            if (!LegacyPointTempAllocator.EnsureCapacity(4))
                 return false;
             Myglobals.PointNumbersTemp = 4;
 

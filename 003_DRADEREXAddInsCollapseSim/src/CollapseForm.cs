@@ -332,7 +332,7 @@ namespace DRADEREX.AddIns.CollapseSim
             if (stay.Detail == "NOLOAD") { _status.Text = _text.NoGravity; _view.ShowMarker(_point); return; }
             if (stay.Detail == "SOLVER") { _status.Text = _text.SolverZone; ShowZoneOnly(stay, radius); SetPlayCaption(); return; }
             if (stay.Detail != null && stay.Detail.StartsWith("RESTORE")) { _status.Text = _text.RestoreFailed; return; }
-            if (stay.Verdict == StayVerdict.Undetermined) { _status.Text = string.IsNullOrEmpty(stay.Detail) ? _text.CheckFailed : stay.Detail; _view.ShowMarker(_point); return; }
+            if (stay.Verdict == StayVerdict.Error) { _status.Text = string.IsNullOrEmpty(stay.Detail) ? _text.CheckFailed : stay.Detail; _view.ShowMarker(_point); return; }
             ShowZoneOnly(stay, radius);
             // A negative MaxRatio means no ratio was found, and a dash is shown in its place.
             string ratio = stay.MaxRatio < 0 ? "—" : stay.MaxRatio.ToString("0.00", CultureInfo.InvariantCulture);

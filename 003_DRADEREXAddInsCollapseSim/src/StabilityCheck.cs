@@ -383,9 +383,9 @@ namespace DRADEREX.AddIns.CollapseSim
         private static bool Solve(IAMSAnalysisApi analysis, StayResult result, bool first)
         {
             AnalysisRunResult run = analysis.RunAnalysis(null, default(System.Threading.CancellationToken));
-            // ConfigurationRequired gets one retry after clearing the analysis; a second one ends
+            // AlreadyCurrent gets one retry after clearing the analysis; a second one ends
             // as an error.
-            if (run != null && run.Status == AnalysisRunStatus.ConfigurationRequired)
+            if (run != null && run.Status == AnalysisRunStatus.AlreadyCurrent)
             {
                 analysis.InvalidateAnalysis();
                 run = analysis.RunAnalysis(null, default(System.Threading.CancellationToken));
@@ -420,7 +420,7 @@ namespace DRADEREX.AddIns.CollapseSim
                 double drop = Math.Abs(CombinedUz(resultsApi, joint, cases));
                 if (drop > maxDrop) maxDrop = drop;
                 JointData data = new JointData();
-                if (drop > result.DropLimit && api.TryGetJointData(joint, ref data))
+                if (drop > result.DropLimit && api.TryGetJointData(joint, out data))
                 {
                     double dx = data.X - point.X, dy = data.Y - point.Y;
                     // A joint that drops too far, lies more than 0.5 beyond the radius in plan and
@@ -1002,7 +1002,7 @@ namespace DRADEREX.AddIns.CollapseSim
             IReadOnlyList<FrameForceRange> ranges = null;
             for (int c = 0; c < cases.Count; c++)
             {
-                if (!results.TryGetFrameForces(frame, cases[c].Name, ref ranges) || ranges == null || ranges.Count == 0) continue;
+                if (!results.TryGetFrameForces(frame, cases[c].Name, out ranges) || ranges == null || ranges.Count == 0) continue;
                 // The first case that returns forces fixes the number of stations; later cases
                 // with more stations are cut to that count.
                 if (n < 0) { n = ranges.Count; for (int i = 0; i < n; i++) { ps.Add(0); m2s.Add(0); m3s.Add(0); } }
@@ -1038,7 +1038,7 @@ namespace DRADEREX.AddIns.CollapseSim
             JointResultRange range = null;
             for (int c = 0; c < cases.Count; c++)
             {
-                if (!results.TryGetJointDisplacement(joint, cases[c].Name, ref range) || range == null) continue;
+                if (!results.TryGetJointDisplacement(joint, cases[c].Name, out range) || range == null) continue;
                 double worst = 0;
                 // Index 2 is the vertical displacement; the larger-magnitude extreme is kept with
                 // its sign, then scaled and summed.
@@ -1060,7 +1060,7 @@ namespace DRADEREX.AddIns.CollapseSim
                 for (int i = 0; i < outputs.Count; i++)
                 {
                     OutputItemInfo o = outputs[i];
-                    if (o == null || o.Kind != OutputItemKind.LoadCase || string.IsNullOrEmpty(o.Name)) continue;
+                    if (o == null || o.Kind != OutputItemKind.LinearStaticCase || string.IsNullOrEmpty(o.Name)) continue;
                     // Output names containing '~' are skipped; only plain load case names are
                     // used.
                     if (o.Name.IndexOf('~') >= 0) continue;

@@ -147,7 +147,7 @@ namespace DRADEREX.AddIns.CollapseSim
                         if (polyArea < 0.02) continue;
 
                         MemberSolid member = new MemberSolid();
-                        member.Kind = wall ? MemberKind.PlainWall : MemberKind.Slab;
+                        member.Kind = wall ? MemberKind.Wall : MemberKind.Slab;
                         // Shell ids are negated so they never collide with frame ids, which share
                         // the SourceId field.
                         member.SourceId = -shell.Index;

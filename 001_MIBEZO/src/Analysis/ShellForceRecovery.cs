@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using MIBEZO.Core;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Nonlinear;
-using MIBEZO.Drawing;
-using MIBEZO.UI;
 
 namespace MIBEZO.Analysis
 {

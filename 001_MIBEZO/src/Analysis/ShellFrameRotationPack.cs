@@ -11,7 +11,7 @@ namespace MIBEZO.Analysis
     /// G for solver assembly is registered by analysis joint id. Display ShellCsi12 uses ETABS local
     /// (G^T·F_phys) — do not fold that into the solver congruence.
     /// </summary>
-    public static class ShellFrameRotationPack
+    public static partial class ShellFrameRotationPack
     {
         /// <summary>Solver congruence G with plate pack signs chosen by kirchhoffThin.</summary>
         public static double[,] BuildPackCongruence(

@@ -5,7 +5,6 @@ using System.IO;
 using MIBEZO;
 using MIBEZO.Analysis;
 using MIBEZO.Core.Model;
-using MIBEZO.FormDesign;
 
 namespace MIBEZO.Analysis
 {

@@ -79,7 +79,7 @@ namespace MIBEZO.Classes
                 var nRebar = aamood.ReinforcementBarNumberD;
                 for (var bar = 1; bar <= nRebar; bar++)
                 {
-                    var diam = aamood.ReinforcementDiameterD[bar];
+                    double diam = aamood.ReinforcementDiameterD[bar];
                     // A diameter under 1 mm is treated as 8 mm; the same default applies to every
                     // bar and stirrup below.
                     if (diam < 1) diam = 8.0;
@@ -113,7 +113,7 @@ namespace MIBEZO.Classes
                 var nStir = aamood.stirrupsNumber;
                 for (var s = 1; s <= nStir; s++)
                 {
-                    var diam = aamood.stirrupDiameter[s];
+                    double diam = aamood.stirrupDiameter[s];
                     if (diam < 1) diam = 8.0;
                     var nPts = aamood.stirrupPointNumbers[s];
                     if (nPts < 2) continue;
@@ -161,7 +161,7 @@ namespace MIBEZO.Classes
                 var nBars = jaez.ReinforcementBarNumberD;
                 for (var bar = 1; bar <= nBars; bar++)
                 {
-                    var diam = jaez.ReinforcementDiameterD[bar];
+                    double diam = jaez.ReinforcementDiameterD[bar];
                     if (diam < 1) diam = 8.0;
                     var nPts = 2;
                     // A missing point-count array means two nodes per bar; a stored count under 2
@@ -185,7 +185,7 @@ namespace MIBEZO.Classes
                 var nStir = jaez.stirrupsNumber;
                 for (var s = 1; s <= nStir; s++)
                 {
-                    var diam = jaez.stirrupDiameter[s];
+                    double diam = jaez.stirrupDiameter[s];
                     if (diam < 1) diam = 8.0;
                     var nPts = jaez.stirrupPointNumbers[s];
                     if (nPts < 2) continue;

@@ -331,6 +331,14 @@ namespace MIBEZO.Classes
             List<Face> best = null;
             double bestScore = -1;
             double poly = Math.Abs(PolygonArea(outX, outY, outN));
+            // Scores a candidate roof against the outline (ckg) and keeps the best one.
+            void Keep(List<Face> candidate, int rank)
+            {
+                var state = new azy { poly = poly, bestScore = bestScore, px = outX, py = outY, n = outN, best = best };
+                ckg(candidate, rank, ref state);
+                bestScore = state.bestScore;
+                best = state.best;
+            }
 
             // Builds up to three candidate roofs and keeps the best by score through Keep. The
             // orthogonal hip builder runs only for non-convex outlines. Results scoring below 980

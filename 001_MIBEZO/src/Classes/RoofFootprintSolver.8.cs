@@ -609,8 +609,8 @@ namespace MIBEZO.Classes
             if (sc > state.bestScore + 1e-9) { state.bestScore = sc; state.best = candidate; }
         }
 
-        private static void ckh(double[] qx, double[] qy, bool[] qh, double[] qt,
-            bool flipNormals, ref azu state)
+        private static void TrySkeletonCandidate(double[] qx, double[] qy, bool[] qh, double[] qt,
+            bool flipNormals, ref SkeletonSearch state)
         {
             var nx = new double[state.n];
             var ny = new double[state.n];

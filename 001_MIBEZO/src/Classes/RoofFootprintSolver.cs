@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using MIBEZO.Application;
 using MIBEZO.Core;
-using MIBEZO.Core.Geometry;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Structural;
 using MIBEZO.GeometryCore;
-using MIBEZO.Interop;
 
 namespace MIBEZO.Classes
 {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Services;
-using MIBEZO.Forms;
 
 namespace MIBEZO.Classes
 {

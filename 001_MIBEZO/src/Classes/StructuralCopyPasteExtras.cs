@@ -444,12 +444,14 @@ namespace MIBEZO.Classes
             return added;
         }
 
-        private static int ClampCount(int n, Array target)
+        private static int ClampCount(int n, object target)
         {
             if (n < 0) return 0;
+            // The stair facades grow on write and have no capacity to clamp to.
+            if (!(target is Array arr)) return n;
             // Slot 0 is never used, so the capacity is Length - 1. For example, a 21-element array
             // allows at most 20 entries.
-            return Math.Min(n, Math.Max(target.Length - 1, 0));
+            return Math.Min(n, Math.Max(arr.Length - 1, 0));
         }
 
         /// <returns>1-based global stair-section index of the matching or newly added section</returns>

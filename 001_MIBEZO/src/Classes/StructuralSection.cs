@@ -1,4 +1,3 @@
-using MIBEZO.Core.Section;
 using MIBEZO.Core.Model;
 using System.Collections.Generic;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using MIBEZO.Core.Model;
-using AmsProjectFileIO;
+using static MIBEZO.AmsProjectFileIO;
 
 namespace MIBEZO.Classes
 {

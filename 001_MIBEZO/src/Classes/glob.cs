@@ -9,7 +9,7 @@ using ShadowEngine;
 using Clipper2Lib;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
-using static MIBEZO.Main_Form;
+using static MIBEZO.MainForm;
 using System.Windows.Forms.VisualStyles;
 using Autodesk.AutoCAD.Interop.Common;
 using Autodesk.AutoCAD.Interop;

@@ -38,6 +38,7 @@ namespace MIBEZO.Licensing
         Active,
         Expired,
         DeclinedOffer,
-        Tampered
+        Tampered,
+        NotStarted
     }
 }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Text;
 using MIBEZO.Analysis;
 using MIBEZO.Classes;
-using MIBEZO.Core.File;
 
 namespace MIBEZO.ShearWallDesigner
 {

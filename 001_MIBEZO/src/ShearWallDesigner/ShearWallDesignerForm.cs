@@ -646,8 +646,8 @@ namespace MIBEZO.ShearWallDesigner
                     {
                         foreach (double y in SwSteel.BoundaryY(geo, sp))
                         {
-                            float p1 = x0 + (float)(y / 1000.0 * sc), p2 = x0 + (float)((geo.Lw - y) / 1000.0 * sc);
-                            g.DrawLine(be, p1, yT + 2, p1, yB - 2); g.DrawLine(be, p2, yT + 2, p2, yB - 2);
+                            float p1 = x0 + (float)(y / 1000.0 * sc), q2 = x0 + (float)((geo.Lw - y) / 1000.0 * sc);
+                            g.DrawLine(be, p1, yT + 2, p1, yB - 2); g.DrawLine(be, q2, yT + 2, q2, yB - 2);
                         }
                         float beW = (float)(sp.BeLen / 1000.0 * sc);
                         g.DrawLine(lap, x0 + beW, yT, x0 + beW, yB); g.DrawLine(lap, x0 + (float)(lw * sc) - beW, yT, x0 + (float)(lw * sc) - beW, yB);

@@ -723,19 +723,6 @@ namespace MIBEZO.ShearWallDesigner
         }
     }
 
-    /// <summary>One load case or combo in a run's selection list.</summary>
-    public sealed class SwLoadItem
-    {
-        public bool IsCombo;
-        public int Index;
-        public string Name = "";
-        /// <summary>
-        /// The prefix keeps a combo and a load case with the same name from sharing a key.
-        /// </summary>
-        public string Key { get { return (IsCombo ? "C:" : "L:") + Name; } }
-        public bool Spectrum;
-        public bool Selected;
-    }
 
     /// <summary>Design state of one story.</summary>
     public sealed class SwStoryRecord

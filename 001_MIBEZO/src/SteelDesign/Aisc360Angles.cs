@@ -185,7 +185,7 @@ namespace MIBEZO.SteelDesign
 
             bool singleAngleExpression = false;
             s.LoadEccentricity = 0;
-            if (s.Kind == SteelShapeKind.SingleAngle && input.Connection != AngleConnectionKind.TwoBolts)
+            if (s.Kind == SteelShapeKind.SingleAngle && input.Connection != AngleConnectionKind.Principal)
             {
                 bool connectedVertical = ConnectedLegIsVertical(s, input.ConnectedLeg);
                 double rConnected = connectedVertical ? s.R22 : s.R33;
@@ -369,7 +369,7 @@ namespace MIBEZO.SteelDesign
             notes.Add(s.RzFromLibrary ? "RZ_LIBRARY" : "RZ_CALC");
             notes.Add("ANGLE_SHEAR");
 
-            if (s.Kind == SteelShapeKind.SingleAngle && input != null && input.Connection != AngleConnectionKind.TwoBolts)
+            if (s.Kind == SteelShapeKind.SingleAngle && input != null && input.Connection != AngleConnectionKind.Principal)
             {
                 if (compression != null && compression.Clause == "E5") notes.Add("E5_ASSUMED");
                 else notes.Add("E5_NA");

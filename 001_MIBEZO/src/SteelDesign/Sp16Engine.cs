@@ -120,7 +120,7 @@ namespace MIBEZO.SteelDesign
             if (useGc) result.NoteKeys.Add("SP16_GC_TAG");
             double gamma = 1.0;
             if (useGc) gamma = input.GammaC;
-            else if (s.Kind == SteelShapeKind.SingleAngle && input.Connection != LineConnection.Continuous)
+            else if (s.Kind == SteelShapeKind.SingleAngle && input.Connection != AngleConnectionKind.Principal)
             { gamma = Sp16Tables.GcItem8SingleAngleOneLeg; result.NoteKeys.Add("SP16_GC_ITEM8"); }
             else if (s.Kind == SteelShapeKind.DoubleAngle && SteelRoles.IsWeb(role) && lambda >= Sp16Tables.GcItem4Lambda)
             { gamma = Sp16Tables.GcItem4TrussWeb; result.NoteKeys.Add("SP16_GC_ITEM4"); }

@@ -62,7 +62,6 @@ namespace MIBEZO.SteelDesign
             switch (kind)
             {
                 case SteelShapeKind.WideFlange:
-                case SteelShapeKind.Channel:
                     return hotRolled ? Sp16Curve.A : Sp16Curve.B;
                 case SteelShapeKind.Pipe:
                 case SteelShapeKind.Box:

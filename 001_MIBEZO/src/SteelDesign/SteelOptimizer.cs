@@ -353,7 +353,7 @@ namespace MIBEZO.SteelDesign
             if (result == null) return false;
             // A status other than Ok, or exceeded deflection, fails the candidate whatever its
             // ratio.
-            if (result.Status != DesignStatus.Ok) return false;
+            if (result.Status != SteelCheckStatus.Ok) return false;
             if (result.DeflectionExceeded) return false;
             return result.Ratio <= target + 1e-9;
         }

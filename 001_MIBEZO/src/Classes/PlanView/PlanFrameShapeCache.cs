@@ -92,8 +92,8 @@ namespace MIBEZO.Classes.PlanView
             // Shape points are 1-based on the bridge.
             for (int k = 1; k <= n; k++)
             {
-                float xr = StructuralModelAnalysisBridge.GetFrameShapePointXR(i, k);
-                float yr = StructuralModelAnalysisBridge.GetFrameShapePointYR(i, k);
+                float xr = (float)StructuralModelAnalysisBridge.GetFrameShapePointXR(i, k);
+                float yr = (float)StructuralModelAnalysisBridge.GetFrameShapePointYR(i, k);
                 StructuralModelAnalysisBridge.SetFrameShapePointX2D(i, k, (float)(ox + xr * z));
                 StructuralModelAnalysisBridge.SetFrameShapePointY2D(i, k, (float)(oy - yr * z));
             }

@@ -243,7 +243,7 @@ namespace MIBEZO.Classes.View3D
             if (navMode)
             {
                 // Fast level-of-detail draw while navigating.
-                _draw.DrawNavigationLod(fillBackground: true);
+                _draw.DrawNavigationLod(true);
                 var hostForm = MainForm.TryGetMainForm();
                 // The base box is invalidated so the navigation draw reaches the screen. If
                 // View3DBaseOr returns null, this throws.
@@ -326,7 +326,7 @@ namespace MIBEZO.Classes.View3D
                 {
                     // Any failure while preparing label joints is ignored, and mesh joint labels
                     // are still attempted.
-                    try { MIBEZO.Classes.View3D.GlShellMesh.EnsureJointsForLabels(); } catch { }
+                    try { MIBEZO.GlShellMesh.EnsureJointsForLabels(); } catch { }
                     _draw.CalculateMeshJoint3d();
                     _draw.DrawJointMesh3d();
                 }

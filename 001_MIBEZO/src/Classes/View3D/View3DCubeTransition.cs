@@ -150,7 +150,7 @@ namespace MIBEZO.Classes.View3D
                 // every path that ends a transition.
                 Myglobals.TahreekMaskat3d = 0.0;
                 Classes.ViewHosting.DocumentViewService.SyncSessionsOfKindFromMyglobals(
-                    Classes.ViewHosting.ViewKind.View3D, raiseViewPaint: true);
+                    Classes.ViewHosting.ViewKind.View3D);
                 View3DRenderer.RenderOnce();
                 View3DGlPreview.SyncFromAuthoringIfOpen();
                 return;
@@ -202,7 +202,7 @@ namespace MIBEZO.Classes.View3D
                 Myglobals.TahreekMaskat3d = 0.0;
                 RestorePose(_yaw1, _pitch1, _zoom1, _sx1, _sy1, _px1, _py1, _pz1);
                 Classes.ViewHosting.DocumentViewService.SyncSessionsOfKindFromMyglobals(
-                    Classes.ViewHosting.ViewKind.View3D, raiseViewPaint: true);
+                    Classes.ViewHosting.ViewKind.View3D);
                 View3DRenderer.RenderOnce();
                 View3DGlPreview.SyncFromAuthoringIfOpen();
                 return;

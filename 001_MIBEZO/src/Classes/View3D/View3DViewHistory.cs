@@ -42,7 +42,7 @@ namespace MIBEZO.Classes.View3D
             Myglobals.startY3d = p.StartY;
             // Angles go last, after pivot, zoom and origin are set, so the eye is repositioned
             // from the restored values.
-            View3DOrbitCamera.ApplyAngles(p.Yaw, p.Pitch, 8f, repositionEye: true, applyVertWindow: true);
+            View3DOrbitCamera.ApplyAngles(p.Yaw, p.Pitch, 8f, updateEye: true, pushToAmsDraw: true);
         }
 
         /// <summary>

@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using MIBEZO.Classes.ViewHosting;
-using MIBEZO.Core.Controllers;
-using MIBEZO.Core.Elements;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO.Classes.View3D

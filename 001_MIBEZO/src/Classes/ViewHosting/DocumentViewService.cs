@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using MIBEZO.Core.Drawing.Gl;
-using MIBEZO.Classes.Enhanced.Metrics;
 using MIBEZO.Core.Model;
-using MIBEZO.Core.Math;
 using MIBEZO.Classes.ViewHosting;
 using MIBEZO.Classes.View3D;
 using MIBEZO.OpenGL.Enhanced;
-using MIBEZO.Forms.DesignerForms;
 
 namespace MIBEZO.Classes.ViewHosting
 {

@@ -193,7 +193,7 @@ namespace MIBEZO.Classes.ViewHosting
                         s.SelectedElev < Myglobals.elevGridLine.Length)
                         gid = Myglobals.elevGridLine[s.SelectedElev];
 
-                    MIBEZO.Core.Model.StructuralGridLine grid;
+                    MIBEZO.Classes.StructuralGridLine grid;
                     // If the grid line lookup fails, the title ends after "Elevation View - " with
                     // no name.
                     if (gid > 0 && MIBEZO.Core.Model.GridStoreAccess.TryGetGridLine(gid, out grid) && grid != null)

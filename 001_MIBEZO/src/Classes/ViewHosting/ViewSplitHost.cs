@@ -757,7 +757,7 @@ namespace MIBEZO.Classes.ViewHosting
 
             // The final fallback puts XY views in the first pane and every other kind in the last
             // one.
-            return kind == ViewKind.XY ? LeftHost : _panes[_panes.Count - 1];
+            return kind == ViewKind.Plan ? LeftHost : _panes[_panes.Count - 1];
         }
 
         public void LayoutBitmaps()

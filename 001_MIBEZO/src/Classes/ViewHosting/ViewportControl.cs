@@ -126,7 +126,7 @@ namespace MIBEZO.Classes.ViewHosting
                 _toolForm = new SheetEditorForm();
             else if (Session.Kind == ViewKind.View3DRendered)
             {
-                var rf = new RenderForm(preferEmbeddedViewportHost: true);
+                var rf = new RenderForm(embedded: true);
                 rf.HostedSession = Session;
                 _toolForm = rf;
             }

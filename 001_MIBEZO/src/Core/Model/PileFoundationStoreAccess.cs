@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using MIBEZO.Classes;
-using MIBEZO.UI;
 
 namespace MIBEZO.Core.Model
 {

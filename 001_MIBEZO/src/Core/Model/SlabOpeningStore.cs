@@ -165,7 +165,7 @@ namespace MIBEZO.Core.Model
             // store.
             if (ShellStoreAccess.TryGetShell(shellIndex, out shell) && shell != null)
             {
-                if (shell.Type != StructuralShellType.SlabShell)
+                if (shell.Type != ShellType.Slab)
                 {
                     error = "Openings can only be added to slab shells.";
                     return false;

@@ -690,14 +690,14 @@ namespace MIBEZO.Core.Model
                 return;
 
             frame.LegacyType = legacyType;
-            // Only legacy codes 2 and 3 map to Cable and Tendon; every other code, including 0 and
-            // 1, becomes Frame. LegacyType keeps the exact code given, so GetFrameType returns it
+            // Only legacy codes 2 and 3 map to Column and Brace; every other code, including 0 and
+            // 1, becomes Beam. LegacyType keeps the exact code given, so GetFrameType returns it
             // unchanged.
             frame.Type = legacyType switch
             {
-                2 => ElementType.Cable,
-                3 => ElementType.Tendon,
-                _ => ElementType.Frame
+                2 => ElementType.Column,
+                3 => ElementType.Brace,
+                _ => ElementType.Beam
             };
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MIBEZO.Classes;
-using MIBEZO.Core.AMS;
 
 namespace MIBEZO.Core.Model
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using MIBEZO.Classes;
-using MIBEZO.Core.Classes;
 
 namespace MIBEZO.Core.Model
 {

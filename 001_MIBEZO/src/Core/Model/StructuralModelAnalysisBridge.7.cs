@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MIBEZO.Classes;
-using MIBEZO.Core.Services;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO.Core.Model
@@ -137,15 +136,15 @@ if (TryGetShellDomain(shellIndex, out var _p)) return _p.SectionIndex;
                 { if (TryGetShell(shellIndex, out var _s1)) ShellStoreAccess.SetSelectedLineFlag(_s1, lineIndex, value); }
 
         /// <summary>
-        /// The legacy integer code is kept alongside the enum; only 2 maps to SlabMat, and every
-        /// other code, including unknown ones, becomes Wall.
+        /// The legacy integer code is kept alongside the enum; only 2 maps to Wall, and every
+        /// other code, including unknown ones, becomes Slab.
         /// </summary>
         public static void SetShellType(int shellIndex, int value)
                 {
             if (TryGetShell(shellIndex, out var _s1))
             {
                 _s1.LegacyType = value;
-                _s1.Type = value == 2 ? ShellType.SlabMat : ShellType.Wall;
+                _s1.Type = value == 2 ? ShellType.Wall : ShellType.Slab;
             }
         }
 

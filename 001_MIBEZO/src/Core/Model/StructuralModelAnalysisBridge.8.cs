@@ -5,8 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using MIBEZO;
 using MIBEZO.Classes;
-using MIBEZO.ETABSInterface;
-using MIBEZO.FormsUi;
 
 namespace MIBEZO.Core.Model
 {

@@ -1,6 +1,5 @@
 using System.Linq;
 using MIBEZO.Classes;
-using MIBEZO.Core.Snapshots;
 
 namespace MIBEZO.Core.Model
 {
@@ -1157,14 +1156,14 @@ namespace MIBEZO.Core.Model
             StructuralModelStore.Instance.MarkDirty();
         }
 
-        private static MIBEZO.Classes.JaezElements CreateEmptyStoreJaez(int index)
+        private static MIBEZO.JaezElements CreateEmptyStoreJaez(int index)
         {
-            return new MIBEZO.Classes.JaezElements { Index = index };
+            return new MIBEZO.JaezElements { Index = index };
         }
 
-        private static MIBEZO.Classes.AamoodElements CreateEmptyStoreAamood(int index)
+        private static MIBEZO.AamoodElements CreateEmptyStoreAamood(int index)
         {
-            return new MIBEZO.Classes.AamoodElements { Index = index };
+            return new MIBEZO.AamoodElements { Index = index };
         }
 
         /// <summary>
@@ -1184,9 +1183,9 @@ namespace MIBEZO.Core.Model
             StructuralModelStore.Instance.MarkDirty();
         }
 
-        private static MIBEZO.Classes.StripElements CreateEmptyStoreStrip(int index)
+        private static MIBEZO.StripElements CreateEmptyStoreStrip(int index)
         {
-            return new MIBEZO.Classes.StripElements { Index = index };
+            return new MIBEZO.StripElements { Index = index };
         }
 
         /// <summary>

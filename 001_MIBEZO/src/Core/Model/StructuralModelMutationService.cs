@@ -23,7 +23,7 @@ namespace MIBEZO.Core.Model
             StructuralModel model = StructuralModelStore.Instance.Model;
 
             // Two regimes. When the domain store is authoritative, legacy counts are forced to the
-            // domain counts and legacy storage is resized without keeping old entries. Otherwise,
+            // domain counts and legacy capacity is grown without a message. Otherwise,
             // counts are reconciled one entity kind at a time.
             if (StructuralModelStore.Instance.UseAsAuthoritativeSource)
             {
@@ -31,14 +31,14 @@ namespace MIBEZO.Core.Model
                 {
                     Joint.Number = model.Joints.Count;
                     if (Joint.Number > 0)
-                        LegacyJointAllocator.EnsureCapacity(Joint.Number, preserveExisting: false);
+                        LegacyJointAllocator.EnsureCapacity(Joint.Number, showError: false);
                 }
 
                 if (Frame.Number != model.FrameElements.Count)
                 {
                     Frame.Number = model.FrameElements.Count;
                     if (Frame.Number > 0)
-                        LegacyFrameAllocator.EnsureCapacity(Frame.Number, preserveExisting: false);
+                        LegacyFrameAllocator.EnsureCapacity(Frame.Number, showError: false);
                 }
 
                 // The order differs from joints and frames: capacity is ensured before
@@ -46,7 +46,7 @@ namespace MIBEZO.Core.Model
                 if (Shell.Number != model.ShellElements.Count)
                 {
                     if (model.ShellElements.Count > 0)
-                        LegacyShellAllocator.EnsureCapacity(model.ShellElements.Count, preserveExisting: false);
+                        LegacyShellAllocator.EnsureCapacity(model.ShellElements.Count, showError: false);
                     Shell.Number = model.ShellElements.Count;
                 }
 
@@ -58,7 +58,7 @@ namespace MIBEZO.Core.Model
             if (model.Joints.Count > Joint.Number)
             {
                 Joint.Number = model.Joints.Count;
-                LegacyJointAllocator.EnsureCapacity(Joint.Number, preserveExisting: false);
+                LegacyJointAllocator.EnsureCapacity(Joint.Number, showError: false);
                 for (int i = 1; i <= model.Joints.Count; i++)
                     LegacyModelBridge.ExportJoint(i);
                 return;
@@ -79,7 +79,7 @@ namespace MIBEZO.Core.Model
             if (model.FrameElements.Count > Frame.Number)
             {
                 Frame.Number = model.FrameElements.Count;
-                LegacyFrameAllocator.EnsureCapacity(Frame.Number, preserveExisting: false);
+                LegacyFrameAllocator.EnsureCapacity(Frame.Number, showError: false);
                 return;
             }
 
@@ -324,7 +324,7 @@ namespace MIBEZO.Core.Model
             if (jointIndex <= 0)
                 return;
 
-            LegacyJointAllocator.EnsureCapacity(jointIndex, preserveExisting: false);
+            LegacyJointAllocator.EnsureCapacity(jointIndex, showError: false);
             CommitJoint(jointIndex);
         }
 
@@ -534,7 +534,7 @@ namespace MIBEZO.Core.Model
                 Frame.Number = model.FrameElements.Count;
 
             int newFrameIndex = model.FrameElements.Count + 1;
-            if (!LegacyFrameAllocator.EnsureCapacity(newFrameIndex, preserveExisting: true))
+            if (!LegacyFrameAllocator.EnsureCapacity(newFrameIndex, showError: true))
                 return false;
 
             frameIndex = newFrameIndex;
@@ -598,7 +598,7 @@ namespace MIBEZO.Core.Model
             StructuralModel model = StructuralModelStore.Instance.Model;
             Shell.Number = model.ShellElements.Count;
 
-            if (!LegacyShellAllocator.EnsureCapacity(model.ShellElements.Count + 1, preserveExisting: true))
+            if (!LegacyShellAllocator.EnsureCapacity(model.ShellElements.Count + 1, showError: true))
                 return false;
 
             int newIndex = model.ShellElements.Count + 1;
@@ -734,8 +734,8 @@ namespace MIBEZO.Core.Model
                 if (!shells.TryGet(i, out StructuralShellElement s) || s == null) continue;
                 s.SectionIndex = snap.SectionIndex[i];
                 s.LegacyType = snap.LegacyType[i];
-                // A legacy type of 2 maps to Membrane. Any other value maps to ShellType.
-                s.Type = snap.LegacyType[i] == 2 ? ShellType.Membrane : ShellType.ShellType;
+                // A legacy type of 2 maps to Wall. Any other value maps to Slab.
+                s.Type = snap.LegacyType[i] == 2 ? ShellType.Wall : ShellType.Slab;
                 if (snap.Name[i] != null) s.Name = snap.Name[i];
                 s.MaterialIndex = snap.MaterialIndex[i];
                 s.RotationAngle = snap.RotationAngle[i];

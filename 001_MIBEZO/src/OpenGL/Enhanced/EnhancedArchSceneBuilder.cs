@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MIBEZO.Classes;
 using MIBEZO.Core.Model;
 using MIBEZO.GeometryCore;
-using MIBEZO.Interop.ETABS;
 
 namespace MIBEZO.OpenGL.Enhanced
 {

@@ -1,0 +1,221 @@
+using System;
+using System.Windows.Forms;
+using MIBEZO.Analysis;
+using MIBEZO.Core.Model;
+
+namespace MIBEZO
+{
+    internal partial class AnalysisModel
+    {
+        /// <summary>
+        /// Totals the analysis cases, modal cases and modes after the load case table was edited,
+        /// so the counters match the cases now in the store.
+        /// </summary>
+        public static void ArrangeCases()
+        {
+            GetCases();
+        }
+
+        /// <summary>
+        /// Analyses the whole model. The steps run in the order their data needs: checks on the
+        /// drawn model, the analysis copy of joints and frames (divided at intersections), the shell
+        /// mesh joints, diaphragm masters and restraints, then the equation numbering, element
+        /// matrices, loads and the solve, and last the results file. A failed check stops the run
+        /// before anything is written; the results are saved only when every step finished.
+        /// </summary>
+        internal void AnalysisRun(AnalysisRunMode mode = AnalysisRunMode.Full)
+        {
+            preAnalysisAborted = false;
+            preAnalysisWarnings.Clear();
+            StaticLinearOnly = mode != AnalysisRunMode.Full;
+            FrameStaticLinearOnly = mode == AnalysisRunMode.FrameStaticLinear;
+            itIsBeamAnalysis = 0;
+            // Each progress step moves the bar by an equal share: one per load pattern and case
+            // plus the fixed stages of the run.
+            ProgressBarValue = Math.Max(1, 90 / (Loads.Number + LoadsCase.Number + 10));
+
+            DiagReset();
+            DiagLog("RUN mode=" + mode);
+            StructuralModelAnalysisBridge.EnsureAnalysisReady();
+            if (!PreAnalysisCapacityOk(0))
+            {
+                PreAnalysisStopped();
+                return;
+            }
+
+            try
+            {
+                RunWholeModel();
+            }
+            catch (Exception ex)
+            {
+                DiagLog("RUN_EXCEPTION " + ex);
+                PreAnalysisAbortUi();
+                if (IsSilentUi()) throw;
+                MessageBox.Show("The analysis stopped: " + ex.Message, "AMS - analysis stopped", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            if (preAnalysisAborted)
+            {
+                PreAnalysisStopped();
+                return;
+            }
+
+            SaveResaults();
+            if (!StaticLinearOnly && Modals.NumberAll > 0) SaveResaultsModal();
+            WriteHeadlessJointDump("done");
+            DiagLog("RUN done joints=" + JointNumber + " elements=" + ElementNumberALL + " cases=" + Globals.CasesNumberAll);
+            if (!IsSilentUi()) DrawMeAfterAnalysis();
+        }
+
+        // A stopped run writes no results; the dump and the status bar report the stop.
+        private void PreAnalysisStopped()
+        {
+            WriteHeadlessJointDump("precheck-abort");
+            PreAnalysisAbortUi();
+        }
+
+        private void RunWholeModel()
+        {
+            bool withShells = !FrameStaticLinearOnly;
+
+            // Model edits the analysis copy must see: automatic end offsets and beam group
+            // releases are written to the store frames before they are copied and divided.
+            GetFramesEndOffsets();
+            PrepareAnalysisBeamGroupReleases();
+            if (withShells) EnsureWallMeshExists();
+
+            // Joints: the bandwidth numbering is set in the store first, then every store joint
+            // is copied with its order, restraints, spring, diaphragm and loads.
+            ReOrderingJoints();
+            int storeJoints = StructuralModelAnalysisBridge.GetJointCount();
+            JointNumber = storeJoints;
+            for (int i = 1; i <= storeJoints; i++)
+            {
+                StructuralModelAnalysisBridge.CopyJointToAnalysisWorkspace(i, JointOrder, JointXReal, JointYReal, JointZReal,
+                    JointFixX, JointFixY, JointFixZ, JointFixRX, JointFixRY, JointFixRZ, JointSpring, JointDiaphindex,
+                    JointPowerX, JointPowerY, JointPowerZ, JointMomentXX, JointMomentYY, JointMomentZZ,
+                    JointTranslationX, JointTranslationY, JointTranslationZ, JointRotationX, JointRotationY, JointRotationZ,
+                    JointLocalAxesMode, JointLocalAngleX, JointLocalAngleY, JointLocalAngleZ);
+            }
+            StampJointDiaphragmsFromStore(storeJoints);
+
+            // Frames: every store frame is cut at crossings, point loads and rigid zones, and each
+            // part becomes one analysis frame (FrameElement 1..FrameNumber).
+            FrameNumber = 0;
+            DivideBeamsByIntersections();
+            int frames = StructuralModelAnalysisBridge.GetFrameCount();
+            for (int frame = 1; frame <= frames; frame++)
+            {
+                int parts = FrameintersectionsN[frame];
+                double[] partLength = new double[PreCheckMaxCases];
+                for (int p = 1; p <= parts; p++) partLength[p] = FrameintersectionsL[frame, p];
+                DivideBeamBySections(frame, parts, partLength);
+            }
+            for (int j = 1; j <= FrameNumber; j++) RLSetElementOffsets(j);
+            ElementNumberALL = FrameNumber;
+            // Joints made where a frame was cut are not in the store numbering; they follow it.
+            for (int j = storeJoints + 1; j <= JointNumber; j++)
+                if (JointOrder[j] == 0) JointOrder[j] = j;
+            joJoint();
+            GetJointsConnections();
+
+            // Shells: analysis copies, divided panels and slab load transfer, then the mesh
+            // joints joined to the frame joints.
+            if (withShells)
+            {
+                BuildAnalysisShellCopies();
+                ArrangeDivideShells();
+                AddShellMeshJoints();
+            }
+            DiagModelSummary("after-mesh");
+            if (!PreAnalysisCapacityOk(1)) return;
+
+            // Masses feed the diaphragm masters, which are appended after the last joint. Free
+            // joints are restrained before the masters exist, so the masters keep their own DOFs.
+            CalculateJointsMasses();
+            JointsRestriction();
+            AddDiaphramsJoints(JointNumber);
+            if (!PreAnalysisCapacityOk(1)) return;
+
+            GetCases();
+            DefineResaultsVariables();
+            CheckIfLoadexists();
+            BeamsVariableSet();
+            JointsArrangeForSolution();
+
+            AllocateWholeModelElementArrays();
+            // Element properties, transforms and local stiffness; ends with the location matrix.
+            BasicMatrices1(0);
+            if (withShells)
+            {
+                PreRegisterShellFrameSolverPacks();
+                ShearWallAnalysis3();
+            }
+            ConvertAssignedJointDisplacementToJointLoads();
+            if (withShells)
+            {
+                ApplyWallMeshSelfWeightToJointPower();
+                ApplyShellSurfaceLoadsToJointPower();
+                ApplyShellTemperatureLoadsToJointPower();
+            }
+            ShowPreAnalysisWarnings();
+            WriteHeadlessJointDump("before-solve");
+
+            if (!StaticLinearOnly && Pdelta.Do != 0) MakePDeltaLoads();
+            SolveLinearCasesWithOptionalPDelta();
+            if (StaticLinearOnly) return;
+
+            FootingAnalys();
+            if (Modals.NumberAll > 0) ModalSolver();
+            bool anySeismic = false;
+            for (int n = 1; n <= Loads.Number; n++)
+                if (LoadsStoreAccess.EnsureLoadPattern(n).Type == "Seismic") anySeismic = true;
+            if (anySeismic) Quake_Static_Codecal();
+            if (PushOver.Do == 1) pushOver();
+        }
+
+        // Sizes the per-element arrays of the whole model as the strip and stair runs do for
+        // theirs: element numbers are 0-based, release arrays 1-based.
+        private void AllocateWholeModelElementArrays()
+        {
+            int n = ElementNumberALL;
+            anyFrame = new int[n + 1];
+            ElementInode = new int[n];
+            ElementJnode = new int[n];
+            ElementA = new double[n];
+            FaiY = new double[n];
+            FaiZ = new double[n];
+            ElementE = new double[n];
+            ElementG = new double[n];
+            ElementWperV = new double[n];
+            ElementI33 = new double[n];
+            ElementI22 = new double[n];
+            ElementAS22 = new double[n];
+            ElementAS33 = new double[n];
+            ElementJ = new double[n];
+            ElementType = new int[n];
+            ElementRigidzonefactor = new double[n];
+            ElementEndOffsetI = new double[n];
+            ElementEndOffsetJ = new double[n];
+            ElementSelfWeightOption = new int[n];
+            ElementAnalisesSecNumbers = new int[n];
+            ElementL = new double[n];
+            ReleaseAxialI = new double[n + 1];
+            ReleaseAxialJ = new double[n + 1];
+            ReleaseShear2I = new double[n + 1];
+            ReleaseShear2J = new double[n + 1];
+            ReleaseShear3I = new double[n + 1];
+            ReleaseShear3J = new double[n + 1];
+            ReleaseMoment22I = new double[n + 1];
+            ReleaseMoment22J = new double[n + 1];
+            ReleaseMoment33I = new double[n + 1];
+            ReleaseMoment33J = new double[n + 1];
+            ReleaseTorsionI = new double[n + 1];
+            ReleaseTorsionJ = new double[n + 1];
+            TLineElement = new double[n, 12, 12];
+            KLineElement_L0 = new double[n, 12, 12];
+            for (int i = 1; i <= n; i++) anyFrame[i] = i;
+        }
+    }
+}

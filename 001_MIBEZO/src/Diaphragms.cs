@@ -1,0 +1,61 @@
+using System;
+
+namespace MIBEZO
+{
+    /// <summary>
+    /// Floor diaphragms, 1-based. Name and Rigid (1 rigid, 2 semi rigid) are the definition; the
+    /// analysis fills the rest for each assigned diaphragm from its master joint: position,
+    /// in-plane displacements (DX, DY, RZ), centre of rigidity (CrX, CrY) and mass (MassX,
+    /// MassY). Setting Number grows every array so that index Number is valid.
+    /// </summary>
+    class Diaphragms
+    {
+        private static int _number;
+
+        public static int Number
+        {
+            get => _number;
+            set
+            {
+                _number = value < 0 ? 0 : value;
+                int len = _number + 1;
+                Grow(ref Name, len);
+                Grow(ref Rigid, len);
+                Grow(ref Assigned, len);
+                Grow(ref Joint, len);
+                Grow(ref X, len);
+                Grow(ref Y, len);
+                Grow(ref Z, len);
+                Grow(ref DX, len);
+                Grow(ref DY, len);
+                Grow(ref RZ, len);
+                Grow(ref CrX, len);
+                Grow(ref CrY, len);
+                Grow(ref MassX, len);
+                Grow(ref MassY, len);
+            }
+        }
+
+        public static string[] Name = new string[1];
+        public static int[] Rigid = new int[1];
+        public static int[] Assigned = new int[1];
+        /// <summary>Master joint (model joint number).</summary>
+        public static int[] Joint = new int[1];
+        public static double[] X = new double[1];
+        public static double[] Y = new double[1];
+        public static double[] Z = new double[1];
+        public static double[] DX = new double[1];
+        public static double[] DY = new double[1];
+        public static double[] RZ = new double[1];
+        public static double[] CrX = new double[1];
+        public static double[] CrY = new double[1];
+        public static double[] MassX = new double[1];
+        public static double[] MassY = new double[1];
+
+        private static void Grow<T>(ref T[] items, int length)
+        {
+            if (items == null) items = new T[length];
+            else if (items.Length < length) Array.Resize(ref items, length);
+        }
+    }
+}

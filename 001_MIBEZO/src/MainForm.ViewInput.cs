@@ -1,0 +1,627 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+using MIBEZO.Classes.PlanView;
+using MIBEZO.Classes.View3D;
+using MIBEZO.Classes.ViewHosting;
+using MIBEZO.Core.Model;
+
+namespace MIBEZO
+{
+    /// <summary>
+    /// Mouse input of the hosted plan, elevation and 3D viewports: coordinates in the status
+    /// strip, wheel zoom about the pointer, pan with the middle button, and in plan the pick /
+    /// window / crossing selection of joints and frames of the shown story.
+    /// </summary>
+    public partial class MainForm
+    {
+        const double WheelZoomStep = 1.2;
+        const int PickTolerancePx = 6;
+
+        Point panLast;
+        bool panning;
+        bool rubberBandPending;
+        Point rubberStart, rubberEnd;
+        PictureBox rubberBox;
+
+        // ---- Plan ----
+
+        public void DocumentView_PlanMouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Middle)
+            {
+                BeginPan(e, 1);
+                return;
+            }
+            if (e.Button == MouseButtons.Left && PlanToolMouse(sender, e, true))
+                return;
+            if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0)
+            {
+                rubberBandPending = true;
+                rubberStart = rubberEnd = e.Location;
+                rubberBox = sender as PictureBox;
+            }
+        }
+
+        public void DocumentView_PlanMouseMove(object sender, MouseEventArgs e)
+        {
+            ShowCursorCoordinates(GraphicCurveMath.PlanToWorldX(e.X), GraphicCurveMath.PlanToWorldY(e.Y), CurrentPlanLevel());
+            if (panning)
+            {
+                Myglobals.startX2d = (int)Math.Round(Myglobals.startX2d + (double)(e.X - panLast.X));
+                Myglobals.startY2d = (int)Math.Round(Myglobals.startY2d + (double)(e.Y - panLast.Y));
+                panLast = e.Location;
+                new DROWcls().Render2d();
+                return;
+            }
+            if (PlanToolMouse(sender, e, false))
+                return;
+            if (rubberBandPending)
+            {
+                rubberEnd = e.Location;
+                bool band = PlanSelectionRect.Classify(rubberStart.X, rubberStart.Y, rubberEnd.X, rubberEnd.Y) != PlanSelectionRect.Mode.None;
+                DocumentSelectionRubberBandActive = band;
+                if (band) (sender as Control)?.Invalidate();
+            }
+        }
+
+        public void DocumentView_PlanMouseUp(object sender, MouseEventArgs e)
+        {
+            if (panning)
+            {
+                EndPan();
+                return;
+            }
+            if (!rubberBandPending) return;
+            rubberBandPending = false;
+            rubberEnd = e.Location;
+            var mode = PlanSelectionRect.Classify(rubberStart.X, rubberStart.Y, rubberEnd.X, rubberEnd.Y);
+            bool additive = (ModifierKeys & Keys.Shift) == Keys.Shift || (ModifierKeys & Keys.Control) == Keys.Control;
+            if (mode == PlanSelectionRect.Mode.None)
+                PickInView(PlanProjector(), e.X, e.Y, additive);
+            else
+                SelectInViewRect(PlanProjector(), mode, additive);
+            DocumentSelectionRubberBandActive = false;
+            (sender as Control)?.Invalidate();
+            FillSellectedList();
+            new DROWcls().Render2d();
+            DocumentViewService.RefreshAuthoringViewsAfterGlSelection();
+        }
+
+        public void DocumentView_PlanMouseClick(object sender, MouseEventArgs e)
+        {
+            // Picking is done on mouse-up, which also sees drags.
+        }
+
+        public void DocumentView_PlanMouseDoubleClick(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Middle) return;
+            MakeViewAtCenter(0);
+            new DROWcls().Render2d();
+        }
+
+        public void DocumentView_PlanMouseWheel(PictureBox box, MouseEventArgs e)
+        {
+            double factor = e.Delta > 0 ? WheelZoomStep : 1.0 / WheelZoomStep;
+            double old = Myglobals.Zoom2d;
+            if (old <= 1e-12) return;
+            double wx = (e.X - Myglobals.startX2d) / old;
+            double wy = (Myglobals.startY2d - e.Y) / old;
+            double zoom = old * factor;
+            Myglobals.Zoom2d = zoom;
+            // The world point under the pointer stays under it.
+            Myglobals.startX2d = (int)Math.Round(e.X - wx * zoom);
+            Myglobals.startY2d = (int)Math.Round(e.Y + wy * zoom);
+            new DROWcls().Render2d();
+        }
+
+        public void DocumentView_PlanMouseLeave(object sender, EventArgs e)
+        {
+            HideCursorCoordinates();
+        }
+
+        public void DocumentView_PlanPaint(object sender, PaintEventArgs e)
+        {
+            PaintPlanToolRubber(sender, e.Graphics);
+            PaintRubberBand(sender, e.Graphics);
+        }
+
+        /// <summary>Repaints the overlay of the active plan view (rubber band, previews).</summary>
+        public void DocumentView_RefreshPlanOverlay()
+        {
+            ViewRenderTargets.PlanOverlayOr(this)?.Invalidate();
+        }
+
+        /// <summary>Repaints the plan overlay (the classic name of the same refresh).</summary>
+        public void pictureBox3Draw()
+        {
+            DocumentView_RefreshPlanOverlay();
+        }
+
+        /// <summary>Keeps the plan pointer in step with the world hover point of the live GL draw.</summary>
+        public void SyncPlanPointerFromWorldHover()
+        {
+            double x, y, z;
+            if (!TryGetActiveGlHover(out x, out y, out z)) return;
+            ShowCursorCoordinates(x, y, z);
+            // The rubber line of the GL draw is painted on the active plan overlay as well.
+            rubberBox = ViewRenderTargets.PlanOverlayOr(this);
+        }
+
+        // ---- Elevation ----
+
+        public void DocumentView_ElevMouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Middle)
+            {
+                BeginPan(e, 2);
+                return;
+            }
+            if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0 && glDrawTool == GlDrawTool.None)
+            {
+                rubberBandPending = true;
+                rubberStart = rubberEnd = e.Location;
+                rubberBox = sender as PictureBox;
+            }
+        }
+
+        public void DocumentView_ElevMouseMove(object sender, MouseEventArgs e)
+        {
+            try
+            {
+                if (Myglobals.Zoomelev > 1e-12)
+                {
+                    AmsDraw.getRealFromElevationPoint(e.X, e.Y);
+                    ShowCursorCoordinates(AmsDraw.Xdouble, AmsDraw.Ydouble, AmsDraw.Zdouble);
+                }
+            }
+            catch { HideCursorCoordinates(); }
+            if (panning)
+            {
+                Myglobals.startXelev = (int)Math.Round(Myglobals.startXelev + (double)(e.X - panLast.X));
+                Myglobals.startYelev = (int)Math.Round(Myglobals.startYelev + (double)(e.Y - panLast.Y));
+                panLast = e.Location;
+                new DROWcls().Renderelev();
+                return;
+            }
+            if (rubberBandPending)
+            {
+                rubberEnd = e.Location;
+                bool band = PlanSelectionRect.Classify(rubberStart.X, rubberStart.Y, rubberEnd.X, rubberEnd.Y) != PlanSelectionRect.Mode.None;
+                DocumentSelectionRubberBandActive = band;
+                if (band) (sender as Control)?.Invalidate();
+            }
+        }
+
+        public void DocumentView_ElevMouseUp(object sender, MouseEventArgs e)
+        {
+            if (panning)
+            {
+                EndPan();
+                return;
+            }
+            if (!rubberBandPending) return;
+            rubberBandPending = false;
+            rubberEnd = e.Location;
+            var mode = PlanSelectionRect.Classify(rubberStart.X, rubberStart.Y, rubberEnd.X, rubberEnd.Y);
+            bool additive = (ModifierKeys & Keys.Shift) == Keys.Shift || (ModifierKeys & Keys.Control) == Keys.Control;
+            var project = ElevProjector();
+            if (mode == PlanSelectionRect.Mode.None)
+                PickInView(project, e.X, e.Y, additive);
+            else
+                SelectInViewRect(project, mode, additive);
+            DocumentSelectionRubberBandActive = false;
+            (sender as Control)?.Invalidate();
+            FillSellectedList();
+            new DROWcls().Renderelev();
+            DocumentViewService.RefreshAuthoringViewsAfterGlSelection();
+        }
+
+        public void DocumentView_ElevMouseClick(object sender, MouseEventArgs e)
+        {
+        }
+
+        public void DocumentView_ElevMouseDoubleClick(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Middle) return;
+            MakeViewAtCenter(1);
+            new DROWcls().Renderelev();
+        }
+
+        public void DocumentView_ElevMouseWheel(PictureBox box, MouseEventArgs e)
+        {
+            double factor = e.Delta > 0 ? WheelZoomStep : 1.0 / WheelZoomStep;
+            double old = Myglobals.Zoomelev;
+            if (old <= 1e-12) return;
+            double wx = (e.X - Myglobals.startXelev) / old;
+            double wy = (Myglobals.startYelev - e.Y) / old;
+            double zoom = old * factor;
+            Myglobals.Zoomelev = zoom;
+            Myglobals.startXelev = (int)Math.Round(e.X - wx * zoom);
+            Myglobals.startYelev = (int)Math.Round(e.Y + wy * zoom);
+            new DROWcls().Renderelev();
+        }
+
+        public void DocumentView_ElevMouseLeave(object sender, EventArgs e)
+        {
+            HideCursorCoordinates();
+        }
+
+        public void DocumentView_ElevPaint(object sender, PaintEventArgs e)
+        {
+            PaintRubberBand(sender, e.Graphics);
+        }
+
+        /// <summary>Repaints the overlay of the active elevation view.</summary>
+        public void DocumentView_RefreshElevOverlay()
+        {
+            ViewRenderTargets.ElevOverlayOr(this)?.Invalidate();
+        }
+
+        // ---- 3D ----
+
+        public void DocumentView_View3DMouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Middle) BeginPan(e, 3);
+        }
+
+        public void DocumentView_View3DMouseMove(object sender, MouseEventArgs e)
+        {
+            if (!panning) return;
+            Myglobals.startX3d = (int)Math.Round(Myglobals.startX3d + (double)(e.X - panLast.X));
+            Myglobals.startY3d = (int)Math.Round(Myglobals.startY3d + (double)(e.Y - panLast.Y));
+            panLast = e.Location;
+            new DROWcls().Render3d();
+        }
+
+        public void DocumentView_View3DMouseUp(object sender, MouseEventArgs e)
+        {
+            if (panning) EndPan();
+        }
+
+        public void DocumentView_View3DMouseClick(object sender, MouseEventArgs e)
+        {
+        }
+
+        public void DocumentView_View3DMouseDoubleClick(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Middle) return;
+            View3DCubeTransition.FitExtents3d(this);
+            new DROWcls().Render3d();
+        }
+
+        public void DocumentView_View3DMouseWheel(PictureBox box, MouseEventArgs e)
+        {
+            double factor = View3DZoom.FactorFromWheelDelta(e.Delta, WheelZoomStep);
+            if (View3DZoom.ZoomAtScreenPoint(factor, e.X, e.Y))
+                new DROWcls().Render3d();
+        }
+
+        public void DocumentView_View3DMouseLeave(object sender, EventArgs e)
+        {
+            HideCursorCoordinates();
+        }
+
+        public void DocumentView_View3DPaint(object sender, PaintEventArgs e)
+        {
+            View3DZoom.DrawZoomWindowOverlay(e.Graphics);
+        }
+
+        /// <summary>Repaints the overlay of the active 3D view.</summary>
+        public void DocumentView_RefreshView3DOverlay()
+        {
+            ViewRenderTargets.View3DOverlayOr(this)?.Invalidate();
+        }
+
+        /// <summary>
+        /// Draws the view cube on the 3D overlay only, leaving the base picture as it is (used
+        /// while the view is navigated, when the base is not redrawn).
+        /// </summary>
+        public void DrawView3dCubeOnOverlayOnly()
+        {
+            var overlay = ViewRenderTargets.View3DOverlayOr(this);
+            if (overlay == null || overlay.IsDisposed) return;
+            int w = overlay.ClientSize.Width, h = overlay.ClientSize.Height;
+            // Viewports under 40 px draw no cube.
+            if (w < 40 || h < 40) return;
+            var bmp = new Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            using (var g = Graphics.FromImage(bmp))
+            {
+                g.Clear(Color.Transparent);
+                g.SmoothingMode = SmoothingMode.AntiAlias;
+                View3DViewCube.Draw(g, w, h, ViewCamera3D.Shared.OrbitYaw, ViewCamera3D.Shared.OrbitPitch);
+            }
+            // The new image is set before the old one is disposed, so a repaint never sees a
+            // disposed image.
+            var old = overlay.Image;
+            overlay.Image = bmp;
+            old?.Dispose();
+        }
+
+        /// <summary>Redraws the view cube of the 3D view after the camera changed.</summary>
+        public void RefreshView3dCubeOverlay()
+        {
+            DrawView3dCubeOnOverlayOnly();
+            DocumentView_RefreshView3DOverlay();
+        }
+
+        /// <summary>Repaints the overlays that show the copy / paste preview.</summary>
+        public void RefreshCopyPasteOverlay()
+        {
+            DocumentView_RefreshPlanOverlay();
+            DocumentView_RefreshElevOverlay();
+            DocumentView_RefreshView3DOverlay();
+        }
+
+        // ---- Helpers ----
+
+        void BeginPan(MouseEventArgs e, int view)
+        {
+            panning = true;
+            panLast = e.Location;
+            if (view == 1) Myglobals.TahreekMaskat2d = 1;
+            else if (view == 2) Myglobals.TahreekMaskatelev = 1;
+            else Myglobals.TahreekMaskat3d = 1;
+        }
+
+        void EndPan()
+        {
+            panning = false;
+            Myglobals.TahreekMaskat2d = 0;
+            Myglobals.TahreekMaskatelev = 0;
+            Myglobals.TahreekMaskat3d = 0;
+            DocumentViewService.RefreshAllOpenViews();
+        }
+
+        /// <summary>
+        /// Draw tools in the plan: two-click tools (beam, shear wall, arch wall) take a segment
+        /// per click; slab and roof outlines take a vertex per click and close on the first
+        /// vertex. Points snap to joints of the shown story.
+        /// </summary>
+        bool PlanToolMouse(object sender, MouseEventArgs e, bool down)
+        {
+            if (glDrawTool == GlDrawTool.None) return false;
+            double z = CurrentPlanLevel();
+            if (double.IsNaN(z)) return false;
+            double wx = GraphicCurveMath.PlanToWorldX(e.X), wy = GraphicCurveMath.PlanToWorldY(e.Y);
+            SnapToPlanJoint(e.X, e.Y, z, ref wx, ref wy);
+            rubberBox = sender as PictureBox;
+            bool handled = InjectSegmentTool(wx, wy, z, down);
+            if (!handled && (glDrawTool == GlDrawTool.ShellPolygon || glDrawTool == GlDrawTool.Roof))
+            {
+                handled = true;
+                SetGlHover(wx, wy, z);
+                if (down)
+                {
+                    int n = Myglobals.PointNumbersTemp;
+                    if (Myglobals.drowclick == 0 || n == 0)
+                        BeginTempPoints(wx, wy, z);
+                    else if (n >= 3 && Math.Abs(wx - Myglobals.PointXTemp[1]) < 1e-3 && Math.Abs(wy - Myglobals.PointYTemp[1]) < 1e-3)
+                    {
+                        if (glDrawTool == GlDrawTool.Roof) GlRoofDrawCommitPolygon();
+                        else GlShellDrawCommitPolygon();
+                        RefreshView();
+                    }
+                    else
+                        AppendTempPoint(wx, wy, z);
+                }
+            }
+            if (!handled) return false;
+            if (down && Myglobals.drowclick == 1) new DROWcls().Render2d();
+            (sender as Control)?.Invalidate();
+            return true;
+        }
+
+        /// <summary>Moves a plan point onto the joint of the shown story within the pick tolerance.</summary>
+        static void SnapToPlanJoint(int sx, int sy, double level, ref double wx, ref double wy)
+        {
+            double best = PickTolerancePx;
+            int nj = StructuralModelAnalysisBridge.GetJointCount();
+            for (int j = 1; j <= nj; j++)
+            {
+                if (!OnPlanLevel(StructuralModelAnalysisBridge.GetZ(j), level)) continue;
+                int px, py;
+                PlanSelectionRect.WorldToScreen(StructuralModelAnalysisBridge.GetX(j), StructuralModelAnalysisBridge.GetY(j), out px, out py);
+                double d = Math.Sqrt((px - sx) * (double)(px - sx) + (py - sy) * (double)(py - sy));
+                if (d > best) continue;
+                best = d;
+                wx = StructuralModelAnalysisBridge.GetX(j);
+                wy = StructuralModelAnalysisBridge.GetY(j);
+            }
+        }
+
+        /// <summary>Rubber line of the plan draw tool: start → pointer, or the clicked outline → pointer.</summary>
+        void PaintPlanToolRubber(object sender, Graphics g)
+        {
+            if (glDrawTool == GlDrawTool.None || Myglobals.drowclick != 1 || !glHasHover || !ReferenceEquals(sender, rubberBox)) return;
+            int hx, hy;
+            PlanSelectionRect.WorldToScreen(glHoverX, glHoverY, out hx, out hy);
+            using (var pen = new Pen(Color.OrangeRed, 1.5f) { DashStyle = DashStyle.Dash })
+            {
+                if (glDrawTool == GlDrawTool.ShellPolygon || glDrawTool == GlDrawTool.Roof)
+                {
+                    int n = Myglobals.PointNumbersTemp;
+                    var pts = new Point[n + 1];
+                    for (int i = 1; i <= n; i++)
+                    {
+                        int px, py;
+                        PlanSelectionRect.WorldToScreen(Myglobals.PointXTemp[i], Myglobals.PointYTemp[i], out px, out py);
+                        pts[i - 1] = new Point(px, py);
+                    }
+                    pts[n] = new Point(hx, hy);
+                    if (pts.Length >= 2) g.DrawLines(pen, pts);
+                    return;
+                }
+                int sx, sy;
+                PlanSelectionRect.WorldToScreen(glStartX, glStartY, out sx, out sy);
+                g.DrawLine(pen, sx, sy, hx, hy);
+            }
+        }
+
+        void PaintRubberBand(object sender, Graphics g)
+        {
+            if (!rubberBandPending || !DocumentSelectionRubberBandActive || !ReferenceEquals(sender, rubberBox)) return;
+            int minX, maxX, minY, maxY;
+            PlanSelectionRect.Normalize(rubberStart.X, rubberStart.Y, rubberEnd.X, rubberEnd.Y, out minX, out maxX, out minY, out maxY);
+            var mode = PlanSelectionRect.Classify(rubberStart.X, rubberStart.Y, rubberEnd.X, rubberEnd.Y);
+            // Window: solid blue; crossing: dashed green.
+            Color c = mode == PlanSelectionRect.Mode.Window ? Color.RoyalBlue : Color.SeaGreen;
+            using (var fill = new SolidBrush(Color.FromArgb(40, c)))
+            using (var pen = new Pen(c, 1f))
+            {
+                if (mode == PlanSelectionRect.Mode.Crossing) pen.DashStyle = DashStyle.Dash;
+                g.FillRectangle(fill, minX, minY, maxX - minX, maxY - minY);
+                g.DrawRectangle(pen, minX, minY, maxX - minX, maxY - minY);
+            }
+        }
+
+        void ShowCursorCoordinates(double x, double y, double z)
+        {
+            if (LBLX == null) return;
+            int roundN = 3;
+            LBLX.Text = double.IsNaN(x) ? "" : "X= " + Math.Round(x, roundN);
+            LBLY.Text = double.IsNaN(y) ? "" : "Y= " + Math.Round(y, roundN);
+            LBLZ.Text = double.IsNaN(z) ? "" : "Z= " + Math.Round(z, roundN);
+            LBLX.Visible = LBLY.Visible = LBLZ.Visible = true;
+        }
+
+        void HideCursorCoordinates()
+        {
+            if (LBLX == null) return;
+            LBLX.Visible = LBLY.Visible = LBLZ.Visible = false;
+        }
+
+        static double CurrentPlanLevel()
+        {
+            var levels = DROWcls.levelValue;
+            int s = Myglobals.SelectedStory;
+            return levels != null && s >= 0 && s < levels.Length ? levels[s] : double.NaN;
+        }
+
+        static bool OnPlanLevel(double z, double level)
+        {
+            return !double.IsNaN(level) && Math.Abs(z - level) < 1e-4;
+        }
+
+        /// <summary>
+        /// Screen point of a model point in a 2D view; false when the point does not lie in the
+        /// view's plane (the story level of a plan, the grid line of an elevation).
+        /// </summary>
+        delegate bool ScreenProjector(double x, double y, double z, out double sx, out double sy);
+
+        static ScreenProjector PlanProjector()
+        {
+            double level = CurrentPlanLevel();
+            return (double x, double y, double z, out double sx, out double sy) =>
+            {
+                sx = Myglobals.startX2d + x * Myglobals.Zoom2d;
+                sy = Myglobals.startY2d - y * Myglobals.Zoom2d;
+                return OnPlanLevel(z, level);
+            };
+        }
+
+        /// <summary>Projector of the shown elevation; null when its grid line is missing.</summary>
+        static ScreenProjector ElevProjector()
+        {
+            Classes.StructuralGridLine grid;
+            if (!GridStoreAccess.TryGetGridLine(Myglobals.SelectedelevN, out grid) || grid == null) return null;
+            return (double x, double y, double z, out double sx, out double sy) =>
+            {
+                AmsDraw.getElevationPoint(x, y, z);
+                sx = AmsDraw.Xdouble;
+                sy = AmsDraw.Ydouble;
+                return Math.Abs(AmsDraw.Distance) <= 0.01;
+            };
+        }
+
+        /// <summary>Selects (or with Shift/Ctrl toggles) the joint or frame of the view nearest to the pointer.</summary>
+        static void PickInView(ScreenProjector project, int sx, int sy, bool additive)
+        {
+            if (project == null) return;
+            int bestJoint = 0, bestFrame = 0;
+            double bestJointD = PickTolerancePx, bestFrameD = PickTolerancePx;
+            int nj = StructuralModelAnalysisBridge.GetJointCount();
+            for (int j = 1; j <= nj; j++)
+            {
+                if (StructuralModelAnalysisBridge.GetVisible(j) == 0) continue;
+                double px, py;
+                if (!project(StructuralModelAnalysisBridge.GetX(j), StructuralModelAnalysisBridge.GetY(j), StructuralModelAnalysisBridge.GetZ(j), out px, out py)) continue;
+                double d = Math.Sqrt((px - sx) * (px - sx) + (py - sy) * (py - sy));
+                if (d <= bestJointD) { bestJointD = d; bestJoint = j; }
+            }
+            int nf = StructuralModelAnalysisBridge.GetFrameCount();
+            for (int f = 1; f <= nf; f++)
+            {
+                if (StructuralModelAnalysisBridge.GetFrameVisible(f) == 0) continue;
+                double ax, ay, bx, by;
+                if (!ProjectFrame(project, f, out ax, out ay, out bx, out by)) continue;
+                double d = DistanceToSegment(sx, sy, ax, ay, bx, by);
+                if (d <= bestFrameD) { bestFrameD = d; bestFrame = f; }
+            }
+            if (!additive) SellectStructurQuiet();
+            if (bestJoint > 0)
+                StructuralModelAnalysisBridge.SetSelected(bestJoint, additive && StructuralModelAnalysisBridge.GetSelected(bestJoint) == 1 ? 0 : 1);
+            else if (bestFrame > 0)
+                StructuralModelAnalysisBridge.SetFrameSelected(bestFrame, additive && StructuralModelAnalysisBridge.GetFrameSelected(bestFrame) == 1 ? 0 : 1);
+        }
+
+        /// <summary>Window: joints and frames fully inside; crossing: also frames that cross the rectangle.</summary>
+        void SelectInViewRect(ScreenProjector project, PlanSelectionRect.Mode mode, bool additive)
+        {
+            if (project == null) return;
+            int minX, maxX, minY, maxY;
+            PlanSelectionRect.Normalize(rubberStart.X, rubberStart.Y, rubberEnd.X, rubberEnd.Y, out minX, out maxX, out minY, out maxY);
+            if (!additive) SellectStructurQuiet();
+            int nj = StructuralModelAnalysisBridge.GetJointCount();
+            for (int j = 1; j <= nj; j++)
+            {
+                if (StructuralModelAnalysisBridge.GetVisible(j) == 0) continue;
+                double px, py;
+                if (!project(StructuralModelAnalysisBridge.GetX(j), StructuralModelAnalysisBridge.GetY(j), StructuralModelAnalysisBridge.GetZ(j), out px, out py)) continue;
+                if (PlanSelectionRect.PointInside((float)px, (float)py, minX, maxX, minY, maxY))
+                    StructuralModelAnalysisBridge.SetSelected(j, 1);
+            }
+            int nf = StructuralModelAnalysisBridge.GetFrameCount();
+            for (int f = 1; f <= nf; f++)
+            {
+                if (StructuralModelAnalysisBridge.GetFrameVisible(f) == 0) continue;
+                double ax, ay, bx, by;
+                if (!ProjectFrame(project, f, out ax, out ay, out bx, out by)) continue;
+                bool hit = mode == PlanSelectionRect.Mode.Window
+                    ? PlanSelectionRect.SegmentFullyInside((float)ax, (float)ay, (float)bx, (float)by, minX, maxX, minY, maxY)
+                    : PlanSelectionRect.SegmentAabbOverlapsRect((float)ax, (float)ay, (float)bx, (float)by, minX, maxX, minY, maxY);
+                if (hit) StructuralModelAnalysisBridge.SetFrameSelected(f, 1);
+            }
+        }
+
+        /// <summary>Screen ends of a frame that has at least one end in the view's plane.</summary>
+        static bool ProjectFrame(ScreenProjector project, int f, out double ax, out double ay, out double bx, out double by)
+        {
+            int a = StructuralModelAnalysisBridge.GetFrameFirstJoint(f), b = StructuralModelAnalysisBridge.GetFrameSecondJoint(f);
+            bool onA = project(StructuralModelAnalysisBridge.GetX(a), StructuralModelAnalysisBridge.GetY(a), StructuralModelAnalysisBridge.GetZ(a), out ax, out ay);
+            bool onB = project(StructuralModelAnalysisBridge.GetX(b), StructuralModelAnalysisBridge.GetY(b), StructuralModelAnalysisBridge.GetZ(b), out bx, out by);
+            return onA || onB;
+        }
+
+        /// <summary>Clears the joint, frame and shell selection without redrawing.</summary>
+        static void SellectStructurQuiet()
+        {
+            int nj = StructuralModelAnalysisBridge.GetJointCount();
+            for (int i = 1; i <= nj; i++) StructuralModelAnalysisBridge.SetSelected(i, 0);
+            int nf = StructuralModelAnalysisBridge.GetFrameCount();
+            for (int i = 1; i <= nf; i++) StructuralModelAnalysisBridge.SetFrameSelected(i, 0);
+            int ns = StructuralModelAnalysisBridge.GetShellCount();
+            for (int i = 1; i <= ns; i++) StructuralModelAnalysisBridge.SetShellSelected(i, 0);
+        }
+
+        static double DistanceToSegment(double px, double py, double ax, double ay, double bx, double by)
+        {
+            double dx = bx - ax, dy = by - ay;
+            double len2 = dx * dx + dy * dy;
+            double t = len2 < 1e-12 ? 0 : Math.Max(0, Math.Min(1, ((px - ax) * dx + (py - ay) * dy) / len2));
+            double cx = ax + t * dx - px, cy = ay + t * dy - py;
+            return Math.Sqrt(cx * cx + cy * cy);
+        }
+    }
+}

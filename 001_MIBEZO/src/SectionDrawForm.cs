@@ -1,0 +1,374 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using MIBEZO.Core.Model;
+
+namespace MIBEZO
+{
+    /// <summary>
+    /// Clip (cross tie) drawing cache of the section designer: real coordinates (R), screen
+    /// coordinates (2D) and the hook side at each end (Dir1, Dir2: 0 or 1).
+    /// </summary>
+    public class ClipsG
+    {
+        public double X1R; public double Y1R; public double X2R; public double Y2R;
+        public double DR; public double DR1; public double DR2; public int Type;
+        public int X12D; public int Y12D; public int X22D; public int Y22D;
+        public int Dir1; public int Dir2; public int Selected;
+    }
+
+    /// <summary>
+    /// 2-D section designer tab. It loads the stored designer geometry of section
+    /// Section.SelectedToDraw into the drawing caches (real coordinates in mm, screen positions
+    /// from startX2d/startY2d and Zoom2d) and SectionDesignerRenderer paints them, with the net,
+    /// grid intersections and fibres.
+    /// </summary>
+    public class SectionDrawForm : Form
+    {
+        #region Geometry (1-based arrays)
+
+        public BarsG[] Bar = new BarsG[2000];
+        public int BarsNumber;
+        public LineBarsG[] LineBar = new LineBarsG[2000];
+        public int LineBarsNumber;
+        public ClipsG[] Clip = new ClipsG[2000];
+        public int ClipsNumber;
+        public MultiLineBarsG[] RecLineBar = new MultiLineBarsG[2000];
+        public int RecBarsNumber;
+        public RecShapesG[] RecShape = new RecShapesG[500];
+        public int RecShapeNumber;
+        public CircleShapesG[] CircleShape = new CircleShapesG[500];
+        public int CircleShapeNumber;
+        public CircleLineBars[] CircleLineBar = new CircleLineBars[500];
+        public int CircleBarsNumber;
+        public TeeShapesG[] TeeShape = new TeeShapesG[500];
+        public int TeeShapeNumber;
+        public FlangedWallsG[] FlangedWallShape = new FlangedWallsG[500];
+        public int FlangedWallShapeNumber;
+        public ProfileShapes[] ProfileShape = new ProfileShapes[500];
+        public int ProfileShapeNumber;
+        public int theTypeToDesign = 1;
+
+        #endregion
+
+        #region View state
+
+        public double Zoom2d = 1.0;
+        public int startX2d, startY2d;
+        public int BitampWidth2d = 800, BitampHight2d = 600;
+        public int showNet = 1, showFibers, showGlobalAxis = 1;
+
+        // Major net lines written by the renderer (x-lines TX/TY..Rx and y-lines ..Ry).
+        public int GridNumberSX, GridNumberSY;
+        public double[] TX1Rx = new double[5000], TY1Rx = new double[5000], TX2Rx = new double[5000], TY2Rx = new double[5000];
+        public double[] TX1Ry = new double[5000], TY1Ry = new double[5000], TX2Ry = new double[5000], TY2Ry = new double[5000];
+        public int GridPointNumber;
+        public double[] GridXR = new double[250000], GridYR = new double[250000];
+        public int[] GridX2D = new int[250000], GridY2D = new int[250000];
+
+        // Result of checkintersection.
+        public int INTERSECTION;
+        public double TheX0, TheY0;
+
+        // Fibre mesh and its screen coordinates.
+        public meshclass CallMesh = new meshclass();
+        public int[,] AriaPointXintF = new int[meshclass.MaxAreas + 1, meshclass.MaxAreaPoints + 1];
+        public int[,] AriaPointYintF = new int[meshclass.MaxAreas + 1, meshclass.MaxAreaPoints + 1];
+        public int[] GridFiberX1D = new int[meshclass.MaxLines + 1], GridFiberY1D = new int[meshclass.MaxLines + 1];
+        public int[] GridFiberX2D = new int[meshclass.MaxLines + 1], GridFiberY2D = new int[meshclass.MaxLines + 1];
+
+        #endregion
+
+        public PictureBox pictureBox1;
+        public PictureBox pictureBox2;
+
+        private readonly SectionDesignerDocument _doc = new SectionDesignerDocument();
+        private readonly SectionDesignerUndoStack _undo = new SectionDesignerUndoStack();
+        private SectionDesignerRenderer _renderer;
+        private int _section;
+        private Point _panFrom;
+        private bool _panning;
+
+        public SectionDrawForm()
+        {
+            Name = "SectionDrawForm";
+            Text = Myglobals.TheLanguage == 1 ? "مصمم المقاطع" : (Myglobals.TheLanguage == 2 ? "Конструктор сечений" : "Section Designer");
+            ClientSize = new Size(900, 650);
+            pictureBox2 = new PictureBox { Dock = DockStyle.Fill, BackColor = Color.White };
+            pictureBox1 = new PictureBox { Dock = DockStyle.Fill, BackColor = Color.Transparent };
+            pictureBox2.Controls.Add(pictureBox1);
+            Controls.Add(pictureBox2);
+            pictureBox1.MouseWheel += (s, e) => ZoomAt(e.Delta, e.X, e.Y);
+            pictureBox1.MouseDown += (s, e) => { if (e.Button == MouseButtons.Middle || e.Button == MouseButtons.Left) { _panning = true; _panFrom = e.Location; } };
+            pictureBox1.MouseUp += (s, e) => _panning = false;
+            pictureBox1.MouseMove += (s, e) =>
+            {
+                if (!_panning) return;
+                startX2d += e.X - _panFrom.X;
+                startY2d += e.Y - _panFrom.Y;
+                _panFrom = e.Location;
+                Render2d();
+            };
+            pictureBox1.MouseEnter += (s, e) => pictureBox1.Focus();
+            Resize += (s, e) => { if (_renderer != null) Render2d(); };
+            Load += (s, e) => LoadSection();
+        }
+
+        private void LoadSection()
+        {
+            _renderer = new SectionDesignerRenderer(this);
+            _section = Section.SelectedToDraw;
+            if (_section >= 1 && _section <= Section.Number)
+            {
+                _doc.LoadFromDraft(_section);
+                ProfileShape = _doc.ProfileShape;
+                ProfileShapeNumber = _doc.ProfileShapeNumber;
+                theTypeToDesign = _doc.TypeToDesign;
+                string root = Path.Combine(Path.GetTempPath(), "MIBEZO");
+                try { _undo.Reset(root, () => { }); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+                MakeTempFiles();
+            }
+            RefreshSectionMeshAndBars(true, true);
+            FitView();
+            Render2d();
+        }
+
+        /// <summary>Centres the section and picks a zoom that shows all of it.</summary>
+        private void FitView()
+        {
+            double minX = double.MaxValue, maxX = double.MinValue, minY = double.MaxValue, maxY = double.MinValue;
+            Action<double, double> grow = (x, y) => { minX = Math.Min(minX, x); maxX = Math.Max(maxX, x); minY = Math.Min(minY, y); maxY = Math.Max(maxY, y); };
+            for (int i = 1; i <= RecShapeNumber; i++) for (int j = 1; j <= 4; j++) { grow(RecShape[i].EDX1R[j], RecShape[i].EDY1R[j]); }
+            for (int i = 1; i <= CircleShapeNumber; i++) { grow(CircleShape[i].CenterX - CircleShape[i].Diameter / 2, CircleShape[i].CenterY - CircleShape[i].Diameter / 2); grow(CircleShape[i].CenterX + CircleShape[i].Diameter / 2, CircleShape[i].CenterY + CircleShape[i].Diameter / 2); }
+            for (int i = 1; i <= TeeShapeNumber; i++) for (int j = 1; j <= 8; j++) grow(TeeShape[i].PointXReal[j], TeeShape[i].PointYReal[j]);
+            for (int i = 1; i <= FlangedWallShapeNumber; i++) for (int j = 1; j <= 12; j++) grow(FlangedWallShape[i].PointXReal[j], FlangedWallShape[i].PointYReal[j]);
+            for (int i = 1; i <= BarsNumber; i++) grow(Bar[i].XR, Bar[i].YR);
+            int w = Math.Max(100, pictureBox1.Width), h = Math.Max(100, pictureBox1.Height);
+            BitampWidth2d = w; BitampHight2d = h;
+            if (minX > maxX) { minX = -500; maxX = 500; minY = -500; maxY = 500; }
+            double spanX = Math.Max(maxX - minX, 1.0), spanY = Math.Max(maxY - minY, 1.0);
+            Zoom2d = 0.8 * Math.Min(w / spanX, h / spanY);
+            startX2d = (int)Math.Round(w / 2.0 - (minX + maxX) / 2.0 * Zoom2d);
+            startY2d = (int)Math.Round(h / 2.0 + (minY + maxY) / 2.0 * Zoom2d);
+        }
+
+        private void ZoomAt(int delta, int mx, int my)
+        {
+            double f = delta > 0 ? 1.2 : 1.0 / 1.2;
+            double wx = (mx - startX2d) / Zoom2d, wy = (startY2d - my) / Zoom2d;
+            Zoom2d = Math.Max(1e-4, Math.Min(1e4, Zoom2d * f));
+            startX2d = (int)Math.Round(mx - wx * Zoom2d);
+            startY2d = (int)Math.Round(my + wy * Zoom2d);
+            Render2d();
+        }
+
+        /// <summary>Wheel turns that reach the hosting viewport zoom about the pointer.</summary>
+        public void HandleExternalMouseWheel(MouseEventArgs e)
+        {
+            if (e == null) return;
+            Point p = pictureBox1.PointToClient(Cursor.Position);
+            ZoomAt(e.Delta, p.X, p.Y);
+        }
+
+        /// <summary>Repaints the section at the current zoom and origin.</summary>
+        public void Render2d()
+        {
+            if (_renderer == null) return;
+            BitampWidth2d = Math.Max(1, pictureBox1.Width);
+            BitampHight2d = Math.Max(1, pictureBox1.Height);
+            _renderer.Render();
+        }
+
+        /// <summary>Keeps an undo step of the working geometry.</summary>
+        public void MakeTempFiles()
+        {
+            StringWriter w = new StringWriter();
+            _doc.ProfileShapeNumber = ProfileShapeNumber;
+            _doc.WriteWorkingGeometry(w);
+            _undo.PushSnapshot(w.ToString());
+        }
+
+        /// <summary>
+        /// Writes profile <paramref name="index"/> and its reinforcement into the stored section
+        /// draft so the designer and the design read the same geometry.
+        /// </summary>
+        public void SyncProfileReinforcement(int index)
+        {
+            if (index < 1 || index > ProfileShapeNumber || ProfileShape[index] == null) return;
+            ProfileShape[index].HasReinforcement = 1;
+            _doc.ProfileShape = ProfileShape;
+            _doc.ProfileShapeNumber = ProfileShapeNumber;
+            _doc.TypeToDesign = theTypeToDesign;
+            if (_section >= 1) _doc.SaveToDraft(_section);
+            Myglobals.TheFileIsChanged = 1;
+        }
+
+        /// <summary>
+        /// Rebuilds the drawing caches from the working geometry (bars) and the fibre mesh from
+        /// the concrete outlines and ties (mesh).
+        /// </summary>
+        public void RefreshSectionMeshAndBars(bool mesh, bool bars)
+        {
+            if (bars) FillCaches();
+            if (mesh) BuildMesh();
+        }
+
+        private void FillCaches()
+        {
+            BarsNumber = _doc.BarsNumber;
+            for (int i = 1; i <= BarsNumber; i++)
+            {
+                Bars b = _doc.Bar[i];
+                Bar[i] = new BarsG { XR = b.XR, YR = b.YR, DR = b.DR, Type = b.Type, InLine = b.InLine, InED = b.InED, InREC = b.InREC, InCircle = b.InCircle, Corner = b.Corner, Scale = 1f };
+            }
+            LineBarsNumber = _doc.LineBarsNumber;
+            for (int i = 1; i <= LineBarsNumber; i++)
+            {
+                LineBars l = _doc.LineBar[i];
+                LineBar[i] = new LineBarsG { X1R = l.X1R, Y1R = l.Y1R, X2R = l.X2R, Y2R = l.Y2R, DR = l.DR, Distance = l.Distance, BarsNumbers = l.BarsNumbers, Scale = 1f };
+            }
+            ClipsNumber = _doc.ClipsNumber;
+            for (int i = 1; i <= ClipsNumber; i++)
+            {
+                Clips c = _doc.Clip[i];
+                Clip[i] = new ClipsG { X1R = c.X1R, Y1R = c.Y1R, X2R = c.X2R, Y2R = c.Y2R, DR = c.DR, DR1 = c.DR1, DR2 = c.DR2, Type = c.Type };
+            }
+            RecBarsNumber = _doc.RecBarsNumber;
+            for (int i = 1; i <= RecBarsNumber; i++)
+            {
+                RecLineBars r = _doc.RecLineBar[i];
+                MultiLineBarsG g = new MultiLineBarsG { Width = r.Width, Height = r.Height, CenterX = r.CenterX, CenterY = r.CenterY, TIEDR = r.TIEDR, InRecShape = r.InRecShape, InFlangedWallShape = r.InFlangedWallShape, InTeeShape = r.InTeeShape, Scale = 1f };
+                for (int j = 1; j <= 4; j++)
+                {
+                    g.EDX1R[j] = r.EDX1R[j]; g.EDY1R[j] = r.EDY1R[j]; g.EDX2R[j] = r.EDX2R[j]; g.EDY2R[j] = r.EDY2R[j];
+                    g.EDBarsNumbers[j] = r.EDBarsNumbers[j]; g.EDDR[j] = r.EDDR[j]; g.EDDistance[j] = r.EDDistance[j]; g.CORDR[j] = r.CORDR[j];
+                }
+                RecLineBar[i] = g;
+            }
+            RecShapeNumber = _doc.RecShapeNumber;
+            for (int i = 1; i <= RecShapeNumber; i++)
+            {
+                RecShapes r = _doc.RecShape[i];
+                RecShapesG g = new RecShapesG { Width = r.Width, Height = r.Height, CenterX = r.CenterX, CenterY = r.CenterY, HasReinforcment = r.HasReinforcment, ApplyedToRecBars = r.ApplyedToRecBars, Scale = 1f };
+                for (int j = 1; j <= 4; j++)
+                {
+                    g.EDX1R[j] = r.EDX1R[j]; g.EDY1R[j] = r.EDY1R[j]; g.EDX2R[j] = r.EDX2R[j]; g.EDY2R[j] = r.EDY2R[j]; g.EDCoverR[j] = r.EDCoverR[j];
+                }
+                RecShape[i] = g;
+            }
+            CircleShapeNumber = _doc.CircleShapeNumber;
+            for (int i = 1; i <= CircleShapeNumber; i++)
+            {
+                CircleShapes c = _doc.CircleShape[i];
+                CircleShapesG g = new CircleShapesG { Diameter = c.Diameter, CenterX = c.CenterX, CenterY = c.CenterY, CoverR = c.CoverR, HasReinforcment = c.HasReinforcment, ApplyedToCircleBars = c.ApplyedToCircleBars, Scale = 1f };
+                Array.Copy(c.PointXR, g.PointXR, Math.Min(c.PointXR.Length, g.PointXR.Length));
+                Array.Copy(c.PointYR, g.PointYR, Math.Min(c.PointYR.Length, g.PointYR.Length));
+                CircleShape[i] = g;
+            }
+            CircleBarsNumber = _doc.CircleBarsNumber;
+            for (int i = 1; i <= CircleBarsNumber; i++) CircleLineBar[i] = _doc.CircleLineBar[i];
+            TeeShapeNumber = _doc.TeeShapeNumber;
+            for (int i = 1; i <= TeeShapeNumber; i++)
+            {
+                TeeShapes t = _doc.TeeShape[i];
+                TeeShapesG g = new TeeShapesG
+                {
+                    HasReinforcment = t.HasReinforcment, CenterX = t.CenterX, CenterY = t.CenterY, Height = t.Height, WebThickness = t.WebThickness,
+                    FlangWidth = t.FlangWidth, FlangThickness = t.FlangThickness, ED1CoverR = t.ED1CoverR, ED2CoverR = t.ED2CoverR, ED3CoverR = t.ED3CoverR,
+                    ED4CoverR = t.ED4CoverR, ED1cCoverR = t.ED1cCoverR, ED2cCoverR = t.ED2cCoverR, ED3cCoverR = t.ED3cCoverR, ED4cCoverR = t.ED4cCoverR, Scale = 1f
+                };
+                Array.Copy(t.ApplyedToRecBars, g.ApplyedToRecBars, 4);
+                Array.Copy(t.PointXReal, g.PointXReal, 9);
+                Array.Copy(t.PointYReal, g.PointYReal, 9);
+                TeeShape[i] = g;
+            }
+            FlangedWallShapeNumber = _doc.FlangedWallShapeNumber;
+            for (int i = 1; i <= FlangedWallShapeNumber; i++)
+            {
+                FlangedWalls f = _doc.FlangedWallShape[i];
+                FlangedWallsG g = new FlangedWallsG
+                {
+                    HasReinforcment = f.HasReinforcment, CenterX = f.CenterX, CenterY = f.CenterY, Length = f.Length, StemWidth = f.StemWidth,
+                    LeftFlangWidth = f.LeftFlangWidth, LeftFlangLength = f.LeftFlangLength, RightFlangWidth = f.RightFlangWidth, RightFlangLength = f.RightFlangLength,
+                    LeftFlangEccen = f.LeftFlangEccen, RightFlangEccen = f.RightFlangEccen,
+                    ED1CoverR = f.ED1CoverR, ED2CoverR = f.ED2CoverR, ED3CoverR = f.ED3CoverR, ED4CoverR = f.ED4CoverR,
+                    ED1LCoverR = f.ED1LCoverR, ED2LCoverR = f.ED2LCoverR, ED3LCoverR = f.ED3LCoverR, ED4LCoverR = f.ED4LCoverR,
+                    ED1RCoverR = f.ED1RCoverR, ED2RCoverR = f.ED2RCoverR, ED3RCoverR = f.ED3RCoverR, ED4RCoverR = f.ED4RCoverR, Scale = 1f
+                };
+                Array.Copy(f.ApplyedToRecBars, g.ApplyedToRecBars, 4);
+                Array.Copy(f.PointXReal, g.PointXReal, 13);
+                Array.Copy(f.PointYReal, g.PointYReal, 13);
+                FlangedWallShape[i] = g;
+            }
+            ProfileShape = _doc.ProfileShape;
+            ProfileShapeNumber = _doc.ProfileShapeNumber;
+        }
+
+        /// <summary>
+        /// Meshes the rectangular concrete shapes with a 10 × 10 grid of lines plus their outlines
+        /// and the rectangular ties, as the frame design does for a section.
+        /// </summary>
+        private void BuildMesh()
+        {
+            CallMesh = new meshclass();
+            int n = 0, shapes = 0;
+            for (int i = 1; i <= RecShapeNumber && shapes < meshclass.MaxShapes; i++)
+            {
+                RecShapesG r = RecShape[i];
+                shapes++;
+                CallMesh.ShapeType[shapes] = 1;
+                for (int j = 1; j <= 4; j++) { CallMesh.ShapePointX[shapes, j] = r.EDX1R[j]; CallMesh.ShapePointY[shapes, j] = r.EDY1R[j]; }
+                double x0 = r.CenterX - r.Width / 2, y0 = r.CenterY - r.Height / 2;
+                for (int k = 1; k < 10 && n + 2 <= meshclass.MaxLines; k++)
+                {
+                    n++; CallMesh.LineX1Real[n] = x0 + r.Width * k / 10.0; CallMesh.LineY1Real[n] = y0; CallMesh.LineX2Real[n] = x0 + r.Width * k / 10.0; CallMesh.LineY2Real[n] = y0 + r.Height;
+                    n++; CallMesh.LineX1Real[n] = x0; CallMesh.LineY1Real[n] = y0 + r.Height * k / 10.0; CallMesh.LineX2Real[n] = x0 + r.Width; CallMesh.LineY2Real[n] = y0 + r.Height * k / 10.0;
+                }
+                for (int j = 1; j <= 4 && n < meshclass.MaxLines; j++)
+                {
+                    n++; CallMesh.LineX1Real[n] = r.EDX1R[j]; CallMesh.LineY1Real[n] = r.EDY1R[j]; CallMesh.LineX2Real[n] = r.EDX2R[j]; CallMesh.LineY2Real[n] = r.EDY2R[j];
+                }
+            }
+            int ties = 0;
+            for (int i = 1; i <= RecBarsNumber && ties < meshclass.MaxShapes; i++)
+            {
+                MultiLineBarsG t = RecLineBar[i];
+                ties++;
+                CallMesh.TieType[ties] = 1;
+                for (int j = 1; j <= 4; j++)
+                {
+                    CallMesh.TiePointX[ties, j] = t.EDX1R[j]; CallMesh.TiePointY[ties, j] = t.EDY1R[j];
+                    if (n < meshclass.MaxLines) { n++; CallMesh.LineX1Real[n] = t.EDX1R[j]; CallMesh.LineY1Real[n] = t.EDY1R[j]; CallMesh.LineX2Real[n] = t.EDX2R[j]; CallMesh.LineY2Real[n] = t.EDY2R[j]; }
+                }
+            }
+            CallMesh.AllLine = n;
+            CallMesh.ShapeNumbers = shapes;
+            CallMesh.TieNumbers = ties;
+            if (shapes > 0) CallMesh.DoMeshPlease();
+        }
+
+        /// <summary>
+        /// Intersection of the segment (x1, y1)-(x2, y2) with (x3, y3)-(x4, y4): INTERSECTION is 1
+        /// and (TheX0, TheY0) the point when they cross, else INTERSECTION is 0.
+        /// </summary>
+        public void checkintersection(double x1, double y1, double x2, double y2, double x3, double y3, double x4, double y4)
+        {
+            INTERSECTION = 0;
+            double d = (x2 - x1) * (y4 - y3) - (y2 - y1) * (x4 - x3);
+            if (Math.Abs(d) < 1e-12) return;
+            double t = ((x3 - x1) * (y4 - y3) - (y3 - y1) * (x4 - x3)) / d;
+            double u = ((x3 - x1) * (y2 - y1) - (y3 - y1) * (x2 - x1)) / d;
+            if (t < -1e-9 || t > 1 + 1e-9 || u < -1e-9 || u > 1 + 1e-9) return;
+            TheX0 = x1 + t * (x2 - x1);
+            TheY0 = y1 + t * (y2 - y1);
+            INTERSECTION = 1;
+        }
+
+        /// <summary>Angle in degrees of the line from (x1, y1) to (x2, y2), screen y down.</summary>
+        public double Angulo(double x1, double y1, double x2, double y2)
+        {
+            return Math.Atan2(-(y2 - y1), x2 - x1) * 180.0 / Math.PI;
+        }
+    }
+}

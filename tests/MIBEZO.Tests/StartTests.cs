@@ -1,0 +1,59 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace MIBEZO.Tests
+{
+    public class StartTests
+    {
+        static T WaitFor<T>(Func<T> probe, Thread ui) where T : class
+        {
+            for (int i = 0; i < 600 && ui.IsAlive; i++)
+            {
+                T found = probe();
+                if (found != null) return found;
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        [Fact]
+        public void ProgramMainShowsTheMainWindowAndTheStartupNotice()
+        {
+            TestEnvironment.FreshAppData();
+            MethodInfo main = typeof(MainForm).Assembly.GetType("MIBEZO.Program")
+                .GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            Exception failure = null;
+            var ui = new Thread(() =>
+            {
+                try { main.Invoke(null, new object[] { new string[0] }); }
+                catch (Exception ex) { failure = ex; }
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+
+            MainForm shown = WaitFor(() =>
+            {
+                MainForm mf = MainForm.TryGetMainForm();
+                return mf != null && mf.IsHandleCreated && mf.Visible ? mf : null;
+            }, ui);
+            Assert.Null(failure);
+            Assert.NotNull(shown);
+            Assert.Equal("MainForm", shown.Name);
+            Assert.NotNull(shown.MainMenuStrip);
+
+            // Unlicensed with no trial yet: the start-up notice offers free use, the trial and activation.
+            Form notice = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog), ui);
+            Assert.NotNull(notice);
+            notice.Invoke(new Action(notice.Close));
+
+            shown.Invoke(new Action(shown.Close));
+            Assert.True(ui.Join(30000), "Program.Main did not return after the main window closed");
+            Assert.Null(failure);
+        }
+    }
+}
