@@ -127,6 +127,7 @@ namespace MIBEZO
                 BuildAnalysisShellCopies();
                 ArrangeDivideShells();
                 AddShellMeshJoints();
+                BuildShellElementTables();
             }
             DiagModelSummary("after-mesh");
             if (!PreAnalysisCapacityOk(1)) return;
@@ -173,6 +174,82 @@ namespace MIBEZO
                 if (LoadsStoreAccess.EnsureLoadPattern(n).Type == "Seismic") anySeismic = true;
             if (anySeismic) Quake_Static_Codecal();
             if (PushOver.Do == 1) pushOver();
+        }
+
+        // Groups the mesh quads by their store shell for the shell stiffness pass: shell k
+        // (0-based) is store shell InShell[k + 1] with ElementNo[k] quads, quad l being mesh
+        // element ElementNumber[k, l] (1-based) with corners PSnode[k, l, 0..11] (x, y, z of
+        // corners 1 to 4). ElementJoint[el, 1..4] gives each mesh element's analysis joints.
+        private void BuildShellElementTables()
+        {
+            int meshN = ShellMesh.Number;
+            ElementJoint = new int[meshN + 1, 5];
+            var shells = new System.Collections.Generic.List<int>();
+            var quads = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>();
+            for (int el = 1; el <= meshN; el++)
+            {
+                for (int c = 1; c <= 4; c++)
+                {
+                    int mj = ShellMesh.JointNo[el, c];
+                    ElementJoint[el, c] = (mj > 0 && JointMesh_G != null && mj < JointMesh_G.Length) ? JointMesh_G[mj] : 0;
+                }
+                int s = ShellMesh.InShell[el];
+                if (s <= 0) continue;
+                if (!quads.TryGetValue(s, out var list)) { quads[s] = list = new System.Collections.Generic.List<int>(); shells.Add(s); }
+                list.Add(el);
+            }
+            PSNumber = shells.Count;
+            int maxQuads = 1;
+            foreach (var kv in quads) if (kv.Value.Count > maxQuads) maxQuads = kv.Value.Count;
+            InShell = new int[PSNumber + 1];
+            ElementNo = new int[PSNumber];
+            ElementNumber = new int[PSNumber, maxQuads];
+            PSnode = new double[PSNumber, maxQuads, 12];
+            PSE = new double[PSNumber];
+            PSmue = new double[PSNumber];
+            PSt = new double[PSNumber];
+            PSEType = new int[PSNumber];
+            for (int k = 0; k < PSNumber; k++)
+            {
+                int s = shells[k];
+                InShell[k + 1] = s;
+                var list = quads[s];
+                ElementNo[k] = list.Count;
+                for (int l = 0; l < list.Count; l++)
+                {
+                    int el = list[l];
+                    ElementNumber[k, l] = el;
+                    for (int c = 0; c < 4; c++)
+                    {
+                        int mj = ShellMesh.JointNo[el, c + 1];
+                        if (mj <= 0 || mj > JointMesh.Number) continue;
+                        PSnode[k, l, 3 * c] = JointMesh.XReal[mj];
+                        PSnode[k, l, 3 * c + 1] = JointMesh.YReal[mj];
+                        PSnode[k, l, 3 * c + 2] = JointMesh.ZReal[mj];
+                    }
+                }
+                TryGetShellThermalMembraneProps(s, out double e, out double nu, out double t, out _);
+                if (!(e > 0) || !(t > 0))
+                {
+                    TryGetShellEt(s, out double e2, out double t2);
+                    if (!(e > 0)) e = e2;
+                    if (!(t > 0)) t = t2;
+                }
+                PSE[k] = e;
+                PSmue[k] = nu;
+                PSt[k] = t;
+                int st = StructuralModelAnalysisBridge.GetShellType(s);
+                int section = StructuralModelAnalysisBridge.GetShellSection(s);
+                int mt = 1;
+                if (st == (int)MIBEZO.Classes.eShellType.ShellWall && WallStoreAccess.TryGetWall(section, out MIBEZO.Classes.StructuralWall wa) && wa != null)
+                    mt = wa.MType;
+                else if (st == (int)MIBEZO.Classes.eShellType.ShellFooting && FootingStoreAccess.TryGetFooting(section, out MIBEZO.Classes.StructuralFooting fa) && fa != null)
+                    mt = fa.MType > 0 ? fa.MType : 1;
+                else if (st == (int)MIBEZO.Classes.eShellType.ShellSlab && SlabStoreAccess.TryGetSlab(section, out MIBEZO.Classes.StructuralSlab sa) && sa != null)
+                    mt = sa.MType > 0 ? sa.MType : 1;
+                PSEType[k] = mt;
+            }
+            DiagLog("SHELL_TABLES shells=" + PSNumber + " quads=" + meshN);
         }
 
         // Sizes the per-element arrays of the whole model as the strip and stair runs do for

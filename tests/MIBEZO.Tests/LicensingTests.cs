@@ -35,10 +35,10 @@ namespace MIBEZO.Tests
         public void TheTrialStartsOnceAndRunsOutAfterItsDays()
         {
             TestEnvironment.FreshAppData();
-            DateTime now = DateTime.UtcNow;
-            Assert.Equal(TrialStatus.NotStarted, TrialStore.Evaluate(now, false).Status);
+            Assert.Equal(TrialStatus.NotStarted, TrialStore.Evaluate(DateTime.UtcNow, false).Status);
 
             TrialStore.StartTrial();
+            DateTime now = DateTime.UtcNow;
             TrialInfo started = TrialStore.Evaluate(now, false);
             Assert.Equal(TrialStatus.Active, started.Status);
             Assert.Equal(LicensingConfig.TrialDays, started.DaysRemaining);

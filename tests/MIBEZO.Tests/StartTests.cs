@@ -49,9 +49,15 @@ namespace MIBEZO.Tests
             // Unlicensed with no trial yet: the start-up notice offers free use, the trial and activation.
             Form notice = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog), ui);
             Assert.NotNull(notice);
-            notice.Invoke(new Action(notice.Close));
+            Button continueFree = notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue"));
+            notice.Invoke(new Action(continueFree.PerformClick));
+            string gone = WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f is StartupTrialDialog) ? null : "gone", ui);
+            Assert.Equal("gone", gone);
+            Assert.Equal(MIBEZO.Licensing.TrialStatus.NotStarted, MIBEZO.Licensing.TrialStore.Evaluate(DateTime.UtcNow, false).Status);
 
-            shown.Invoke(new Action(shown.Close));
+            // The views the window opens when first shown settle before it is closed.
+            Thread.Sleep(2000);
+            shown.BeginInvoke(new Action(shown.Close));
             Assert.True(ui.Join(30000), "Program.Main did not return after the main window closed");
             Assert.Null(failure);
         }
