@@ -36,8 +36,9 @@ namespace MIBEZO
         // Live status records, keyed by instance
         private readonly Dictionary<IAddIn, AddInInfo> infoByInstance = new Dictionary<IAddIn, AddInInfo>();
         // DLLs that actually declare add-ins; these are loaded from bytes,
-        // helper libraries always come from the host's copies.
-        private readonly HashSet<string> ownedAssemblyPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        // helper libraries always come from the host's copies. Shared by every manager in the
+        // process, since a second manager finds the add-in assemblies already loaded.
+        private static readonly HashSet<string> ownedAssemblyPaths = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public AMSAPI Api { get { return api; } }
 

@@ -398,7 +398,7 @@ namespace MIBEZO
         /// tilt rotations (order set by tadweer), then spin about the view axis. Any tadweer value
         /// other than 1, 2 or 3 takes the last branch.
         /// </summary>
-        private static void Project3DCore(double worldX, double worldY, double worldZ,
+        internal static void Project3DCore(double worldX, double worldY, double worldZ,
             int tadweer, float tX, float tY, float tZ,
             double pivotX, double pivotY, double pivotZ, float aperture, double zoom,
             int startX, int startY, out int outX, out int outY)

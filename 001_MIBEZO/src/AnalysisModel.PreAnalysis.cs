@@ -341,7 +341,12 @@ namespace MIBEZO
                     int inShell = ShellMesh.InShell[k];
                     if (inShell <= 0) continue;
                     int st = StructuralModelAnalysisBridge.GetShellType(inShell);
-                    if (st != (int)MIBEZO.Classes.eShellType.ShellSlab && st != (int)MIBEZO.Classes.eShellType.ShellFooting) continue;
+                    // Walls too: the wall quad stiffness (ShearWallAnalysis3) takes corner 1 at
+                    // (+x, +y) and corner 2 at (+x, -y) of the local axes, whatever way the wall
+                    // was drawn; a quad meshed the other way round puts its stiffness on the
+                    // wrong corners and its reactions do not balance the load.
+                    if (st != (int)MIBEZO.Classes.eShellType.ShellSlab && st != (int)MIBEZO.Classes.eShellType.ShellFooting
+                        && st != (int)MIBEZO.Classes.eShellType.ShellWall) continue;
 
                     int j1 = ShellMesh.JointNo[k, 1], j2 = ShellMesh.JointNo[k, 2], j3 = ShellMesh.JointNo[k, 3], j4 = ShellMesh.JointNo[k, 4];
                     if (j1 <= 0 || j2 <= 0 || j3 <= 0 || j4 <= 0) continue;
@@ -351,7 +356,7 @@ namespace MIBEZO
                     double[] py = new[] { JointMesh.YReal[j1], JointMesh.YReal[j2], JointMesh.YReal[j3], JointMesh.YReal[j4] };
                     double[] pz = new[] { JointMesh.ZReal[j1], JointMesh.ZReal[j2], JointMesh.ZReal[j3], JointMesh.ZReal[j4] };
                     // Quads whose corner 1–2–4 edges already line up with the local axes are left
-                    // unchanged. Only slabs and footings are reordered, never walls.
+                    // unchanged.
                     if (ShellCsiLocalAxes.EdgesAlignWithCsi(
                         px[0], py[0], pz[0], px[1], py[1], pz[1], px[3], py[3], pz[3]))
                         continue;

@@ -142,6 +142,7 @@ namespace MIBEZO
             GetCases();
             DefineResaultsVariables();
             CheckIfLoadexists();
+            SetFramePartStations();
             BeamsVariableSet();
             JointsArrangeForSolution();
 
@@ -161,14 +162,22 @@ namespace MIBEZO
                 ApplyShellTemperatureLoadsToJointPower();
             }
             ShowPreAnalysisWarnings();
-            WriteHeadlessJointDump("before-solve");
 
             if (!StaticLinearOnly && Pdelta.Do != 0) MakePDeltaLoads();
             SolveLinearCasesWithOptionalPDelta();
             if (StaticLinearOnly) return;
 
             FootingAnalys();
-            if (Modals.NumberAll > 0) ModalSolver();
+            if (Modals.NumberAll > 0)
+            {
+                ModalSolver();
+                // The per-mode results are copied out for the modal results file and the
+                // response spectrum before later passes reuse the result buffers.
+                SaveResaultsModal1();
+                // The modal pass wrote its mode results over the load case results in those
+                // buffers, so the load cases are solved again for the results file.
+                SolveLinearCasesWithOptionalPDelta();
+            }
             bool anySeismic = false;
             for (int n = 1; n <= Loads.Number; n++)
                 if (LoadsStoreAccess.EnsureLoadPattern(n).Type == "Seismic") anySeismic = true;
@@ -250,6 +259,36 @@ namespace MIBEZO
                 PSEType[k] = mt;
             }
             DiagLog("SHELL_TABLES shells=" + PSNumber + " quads=" + meshN);
+        }
+
+        // Gives every frame part its number of output intervals from the store frame's station
+        // settings, by the same rules BeamsVariableSet uses to size the result arrays: spacing
+        // based stations take ceil(part length / spacing); minimum-number stations spread the
+        // minimum over the parts. Every part gets at least one interval.
+        private void SetFramePartStations()
+        {
+            int frames = StructuralModelAnalysisBridge.GetFrameCount();
+            for (int frame = 1; frame <= frames; frame++)
+            {
+                int parts = FramePartsN[frame];
+                if (parts < 1) continue;
+                int stationsType = StructuralModelAnalysisBridge.GetFrameStationsType(frame);
+                double maxSpacing = StructuralModelAnalysisBridge.GetFrameMaxStationSpacingV(frame);
+                int minStations = StructuralModelAnalysisBridge.GetFrameMinNumberStationsV(frame);
+                int[] intervals = stationsType == 0 ? null : StationIntervalsMinN(frame, parts, 0, frame);
+                for (int part = 1; part <= parts; part++)
+                {
+                    int element = FrameParts[frame, part];
+                    int n;
+                    if (stationsType == 0)
+                        n = maxSpacing > 0 ? (int)Math.Ceiling(FrameElement[element].Length / (maxSpacing / TcProbeRatio)) : 1;
+                    else if (intervals != null)
+                        n = intervals[part];
+                    else
+                        n = parts > minStations ? 1 : minStations / parts;
+                    FrameElement[element].AnalisesSecNumbers = Math.Max(1, n);
+                }
+            }
         }
 
         // Sizes the per-element arrays of the whole model as the strip and stair runs do for

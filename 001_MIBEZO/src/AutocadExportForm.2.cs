@@ -392,7 +392,8 @@ namespace MIBEZO
                 Myglobals.Selectedelev = 1;
             if (Myglobals.Selectedelev > listBox2.Items.Count)
                 Myglobals.Selectedelev = 1;
-            listBox2.SelectedIndex = Myglobals.Selectedelev - 1;
+            // A model without elevations leaves the list empty and nothing selected.
+            if (listBox2.Items.Count > 0) listBox2.SelectedIndex = Myglobals.Selectedelev - 1;
         }
     }
 }

@@ -22,8 +22,10 @@ namespace MIBEZO
             Point2 = new double[3];
 
             dynamic acad = null;
+            string failure = null;
             const string progId = "AutoCAD.Application";
-            // A few attempts, 5 s apart, give a starting AutoCAD time to register.
+            // A few attempts, 5 s apart, give a starting AutoCAD time to register; an AutoCAD
+            // that is not installed (class not registered) ends the attempts at once.
             for (int attempt = 0; attempt < 4 && acad == null; attempt++)
             {
                 try
@@ -34,8 +36,12 @@ namespace MIBEZO
                 {
                     try
                     {
-                        Type acadType = Type.GetTypeFromProgID(progId);
-                        if (acadType != null) acad = Activator.CreateInstance(acadType, true);
+                        acad = new Autodesk.AutoCAD.Interop.AcadApplication();
+                    }
+                    catch (COMException ex) when (ex.ErrorCode == unchecked((int)0x80040154))
+                    {
+                        failure = ex.Message;
+                        break;
                     }
                     catch
                     {
@@ -45,7 +51,7 @@ namespace MIBEZO
             }
             if (acad == null)
             {
-                MessageBox.Show("AutoCAD could not be started.");
+                MessageBox.Show("AutoCAD could not be started." + (failure == null ? "" : "\n" + failure));
                 return;
             }
 

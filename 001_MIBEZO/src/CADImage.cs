@@ -223,6 +223,7 @@ namespace MIBEZO
                 case "LAYER": return new DXFLayer();
                 case "LINE": return new DXFLine();
                 case "ARC": return new DXFArc();
+                case "CIRCLE": return new DXFCircle();
                 case "ELLIPSE": return new DXFEllipse();
                 case "INSERT": return new DXFInsert();
                 case "VERTEX": return new DXFCustomVertex();

@@ -227,7 +227,7 @@ namespace MIBEZO
                 comboBox1.Items.Add(MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCase(LoadCaseR).Name);
             }
             // The stored index must fit the list filled above. Item i holds load case i+1.
-            comboBox1.SelectedIndex = Myglobals.SelectedLoadPatternR;
+            if (Myglobals.SelectedLoadPatternR < comboBox1.Items.Count) comboBox1.SelectedIndex = Myglobals.SelectedLoadPatternR;
 
             // With no combinations, comboBox2 stays empty and is never given a selection.
             if (LoadsCombination.Number > 0)
@@ -249,8 +249,8 @@ namespace MIBEZO
                     comboBox3.Items.Add(((MainForm)F).AamoodElement[AamoodR].Name);
                 }
                 // Setting the index fires comboBox3_SelectedIndexChanged, which loads the first
-                // column. It throws when there are no columns.
-                comboBox3.SelectedIndex = 0;
+                // column. With no columns nothing is selected.
+                if (comboBox3.Items.Count > 0) comboBox3.SelectedIndex = 0;
                 try { LayoutColumnLocationChrome(); } catch { }
             }
             else

@@ -31,8 +31,20 @@ namespace MIBEZO
                     // The extension test ignores case, so "plan.DXF" is kept as is and "plan"
                     // becomes "plan.dxf".
                     if (!string.Equals(Path.GetExtension(NamDXF), ".dxf", StringComparison.OrdinalIgnoreCase)) NamDXF = NamDXF + ".dxf";
+                    WriteFile(NamDXF);
+                }
+                catch { };
+            }
+        }
 
-                    StreamWriter s = new StreamWriter(NamDXF);
+        /// <summary>
+        /// Writes the plan's lines and circles to a DXF file. Numbers always use a point as decimal
+        /// separator, as DXF readers expect.
+        /// </summary>
+        public static void WriteFile(string NamDXF)
+        {
+            Form ParentsForm = MainForm.TryGetMainForm();
+                    StreamWriter s = new InvariantStreamWriter(NamDXF);
                     // DXF is code/value pairs, one per line: code 0 starts an item and code 2
                     // names the section.
                     s.WriteLine(0);
@@ -78,9 +90,13 @@ namespace MIBEZO
                     s.WriteLine(0);
                     s.WriteLine("EOF");
                     s.Close();
-                }
-                catch { };
-            }
+        }
+
+        /// <summary>A file writer that formats numbers with the invariant culture.</summary>
+        private class InvariantStreamWriter : StreamWriter
+        {
+            public InvariantStreamWriter(string path) : base(path) { }
+            public override IFormatProvider FormatProvider { get { return System.Globalization.CultureInfo.InvariantCulture; } }
         }
     }
 }

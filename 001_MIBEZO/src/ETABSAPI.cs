@@ -84,9 +84,9 @@ namespace MIBEZO
                 {
                     EtabsObject = MyHelper.CreateObjectProgID("CSI.ETABS.API.ETABSObject");
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    System.Windows.Forms.MessageBox.Show("Cannot start a new instance of the program.");
+                    System.Windows.Forms.MessageBox.Show("Cannot start a new instance of the program.\n" + ex.Message);
                     return;
                 }
 

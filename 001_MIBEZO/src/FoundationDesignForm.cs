@@ -157,6 +157,8 @@ namespace MIBEZO
                 + (_designed
                     ? T("L × B × H (m): ", "الأبعاد (م): ", "L × B × H (м): ") + m(forFootingDesigner.LF) + " × " + m(forFootingDesigner.BF) + " × " + m(forFootingDesigner.HF) + Environment.NewLine
                       + "qmax / qmin = " + forFootingDesigner.qMax.ToString("0.00", ci) + " / " + forFootingDesigner.qMin.ToString("0.00", ci) + Environment.NewLine
+                      // A soil pressure above qa means no size up to the limit could carry the load.
+                      + (forFootingDesigner.qMax > forFootingDesigner.qa + 1e-9 ? T("qmax > qa: NOT ADEQUATE", "qmax > qa: غير كافٍ", "qmax > qa: НЕ ДОСТАТОЧНО") + Environment.NewLine : "")
                       + T("Bottom dir. 1: ", "سفلي اتجاه 1: ", "Низ напр. 1: ") + forFootingDesigner.N1.ToString(CultureInfo.InvariantCulture) + " Φ" + forFootingDesigner.D1.ToString(CultureInfo.InvariantCulture) + Environment.NewLine
                       + T("Bottom dir. 2: ", "سفلي اتجاه 2: ", "Низ напр. 2: ") + forFootingDesigner.N2.ToString(CultureInfo.InvariantCulture) + " Φ" + forFootingDesigner.D2.ToString(CultureInfo.InvariantCulture) + Environment.NewLine
                       + (GlShowTopMesh

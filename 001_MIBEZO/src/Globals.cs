@@ -104,17 +104,19 @@ namespace MIBEZO
 		public static double[] angle;
 		public static double[] angle1;
 
-		public static int InteractionCurveNO;
-		public static int InteractionPointNO;
-		public static double FiTensionControlled;
-		public static double FiCompressionControlledT;
-		public static double FiCompressionControlledS;
-		public static double MinimumRatioOfReinforcing;
-		public static double MaximumRatioOfReinforcing;
+		// Until the design preferences are applied, the column design runs on the ACI 318 pack
+		// (codeNo 0) with 24 interaction curves of 10 points each.
+		public static int InteractionCurveNO = 24;
+		public static int InteractionPointNO = 10;
+		public static double FiTensionControlled = 0.9;
+		public static double FiCompressionControlledT = 0.65;
+		public static double FiCompressionControlledS = 0.75;
+		public static double MinimumRatioOfReinforcing = 0.01;
+		public static double MaximumRatioOfReinforcing = 0.08;
 		public static double MinimumSpacingOfReinforcing;
-		public static double MaximumSpacingOfReinforcing;
-		public static int InteractionCurveNOd;
-		public static int InteractionPointNOd;
+		public static double MaximumSpacingOfReinforcing = 300.0;
+		public static int InteractionCurveNOd = 24;
+		public static int InteractionPointNOd = 10;
 		public static double FiTensionControlledd;
 		public static double FiCompressionControlledTd;
 		public static double FiCompressionControlledSd;

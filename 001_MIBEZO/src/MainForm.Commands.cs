@@ -322,19 +322,19 @@ namespace MIBEZO
             int nj = StructuralModelAnalysisBridge.GetJointCount();
             for (int i = 1; i <= nj; i++)
             {
-                if (StructuralModelAnalysisBridge.GetVisible(i) == 0 && what != 0) continue;
+                if (StructuralModelAnalysisBridge.GetVisible(i) != 0 && what != 0) continue;
                 StructuralModelAnalysisBridge.SetSelected(i, NewSelection(what, StructuralModelAnalysisBridge.GetSelected(i)));
             }
             int nf = StructuralModelAnalysisBridge.GetFrameCount();
             for (int i = 1; i <= nf; i++)
             {
-                if (StructuralModelAnalysisBridge.GetFrameVisible(i) == 0 && what != 0) continue;
+                if (StructuralModelAnalysisBridge.GetFrameVisible(i) != 0 && what != 0) continue;
                 StructuralModelAnalysisBridge.SetFrameSelected(i, NewSelection(what, StructuralModelAnalysisBridge.GetFrameSelected(i)));
             }
             int ns = StructuralModelAnalysisBridge.GetShellCount();
             for (int i = 1; i <= ns; i++)
             {
-                if (StructuralModelAnalysisBridge.GetShellVisible(i) == 0 && what != 0) continue;
+                if (StructuralModelAnalysisBridge.GetShellVisible(i) != 0 && what != 0) continue;
                 StructuralModelAnalysisBridge.SetShellSelected(i, NewSelection(what, StructuralModelAnalysisBridge.GetShellSelected(i)));
             }
             FillSellectedList();
@@ -366,27 +366,28 @@ namespace MIBEZO
         /// <summary>Hides the selected joints, frames and shells and clears their selection.</summary>
         public void makeSelectedObjectInvisible()
         {
-            ApplyVisibility((visible, selected) => selected == 1 ? 0 : visible, true);
+            ApplyVisibility((visible, selected) => selected == 1 ? 1 : visible, true);
         }
 
         /// <summary>Shows only the selected joints, frames and shells.</summary>
         public void showselectedonly()
         {
-            ApplyVisibility((visible, selected) => selected == 1 ? 1 : 0, false);
+            ApplyVisibility((visible, selected) => selected == 1 ? 0 : 1, false);
         }
 
         /// <summary>Shows every joint, frame and shell again.</summary>
         public void showAllObjects()
         {
-            ApplyVisibility((visible, selected) => 1, false);
+            ApplyVisibility((visible, selected) => 0, false);
         }
 
         /// <summary>Hidden objects become visible and visible ones hidden.</summary>
         public void invertVisibility()
         {
-            ApplyVisibility((visible, selected) => visible == 1 ? 0 : 1, true);
+            ApplyVisibility((visible, selected) => visible == 0 ? 1 : 0, true);
         }
 
+        /// <summary>The visible flags are 0 for shown, 1 for hidden.</summary>
         void ApplyVisibility(Func<int, int, int> rule, bool clearSelection)
         {
             int nj = StructuralModelAnalysisBridge.GetJointCount();

@@ -502,12 +502,15 @@ namespace MIBEZO
             ActivateSelectTool();
         }
 
-        /// <summary>After a move was committed the move tool ends: selection, views refreshed.</summary>
+        /// <summary>
+        /// After a move was committed the move tool ends: selection, views refreshed. The commit
+        /// wrote the undo step, so the refresh writes none.
+        /// </summary>
         public void FinishMoveToolAfterCommit()
         {
             ActivateSelectTool();
             FillSellectedList();
-            RenderForm.ScheduleDeferredGdiViewsRefresh();
+            RenderForm.ScheduleDeferredGdiViewsRefreshOnly();
         }
 
         /// <summary>Checked state of the cable draw tool.</summary>

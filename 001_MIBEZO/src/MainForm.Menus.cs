@@ -206,7 +206,8 @@ namespace MIBEZO
         ToolStripMenuItem BuildFileMenu()
         {
             var import = SubMenu("Import", "استيراد", "Импорт", MenuIconKind.FileImport,
-                Command("IFC File...", "ملف IFC...", "Файл IFC...", MenuIconKind.ImportIfc, ImportIfcFile));
+                Command("IFC File...", "ملف IFC...", "Файл IFC...", MenuIconKind.ImportIfc, ImportIfcFile),
+                Command("DXF File...", "ملف DXF...", "Файл DXF...", MenuIconKind.ImportDxf, ImportDxfFile));
             var export = SubMenu("Export", "تصدير", "Экспорт", MenuIconKind.FileExport,
                 Command("IFC File...", "ملف IFC...", "Файл IFC...", MenuIconKind.ExportIfc, ExportIfcFile),
                 Command("DXF File...", "ملف DXF...", "Файл DXF...", MenuIconKind.ExportDxf, DXFExport.Export),
@@ -250,6 +251,46 @@ namespace MIBEZO
             SetIDValuesE();
             ResetUndoHistory();
             RefreshView();
+        }
+
+        /// <summary>File > Import > DXF: the drawing's lines, circles and ellipses become graphic objects on the plan level shown.</summary>
+        void ImportDxfFile()
+        {
+            string path, error;
+            using (var dlg = new OpenFileDialog())
+            {
+                dlg.Filter = "DXF files (*.dxf)|*.dxf|All files (*.*)|*.*";
+                dlg.Title = UiLang.T("Import DXF File", "استيراد ملف DXF", "Импорт файла DXF");
+                if (dlg.ShowDialog(this) != DialogResult.OK) return;
+                path = dlg.FileName;
+            }
+            if (!ImportDxf(path, out error))
+                UiLang.MsgError("The DXF file could not be read:\n" + error, "تعذرت قراءة ملف DXF:\n" + error, "Не удалось прочитать файл DXF:\n" + error);
+        }
+
+        /// <summary>
+        /// Reads the whole file before anything is added, so a malformed file (or one without an
+        /// ENTITIES section) adds nothing and comes back as false with the reason.
+        /// </summary>
+        public bool ImportDxf(string path, out string error)
+        {
+            var cad = new CADImage();
+            try { cad.LoadFromFile(path); }
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is IOException || ex is UnauthorizedAccessException)
+            {
+                error = ex.Message;
+                return false;
+            }
+            if (cad.FEntities == null) { error = "No ENTITIES section."; return false; }
+            Myglobals.CadLevelorElevation = 1;
+            Myglobals.CadAtLevel = Myglobals.SelectedStory;
+            Myglobals.CadElimentEllipse = 1;
+            Myglobals.CadElimentArcEllipse = 1;
+            cad.InsertValues();
+            Myglobals.TheFileIsChanged = 1;
+            RefreshView();
+            error = null;
+            return true;
         }
 
         /// <summary>File > Export > IFC: the structural model with the current IFC export choices.</summary>
@@ -311,6 +352,7 @@ namespace MIBEZO
                 Separator(),
                 Command("Copy", "نسخ", "Копировать", MenuIconKind.Copy, StructuralCopyPaste.BeginCopy),
                 Command("Paste", "لصق", "Вставить", MenuIconKind.Paste, StructuralCopyPaste.BeginPaste),
+                Command("Move", "تحريك", "Переместить", MenuIconKind.Move, ArmMoveTool),
                 Command("Delete", "حذف", "Удалить", MenuIconKind.Delete, DeleteSelectedMembers));
         }
 
@@ -429,13 +471,35 @@ namespace MIBEZO
                 Separator(),
                 Command("Load Cases...", "حالات التحميل...", "Случаи нагружения...", MenuIconKind.LoadCases, () => ShowMenuDialog(() => new DefineLoadCasesPropertiesForm())),
                 Command("Response Spectrum Functions...", "دوال طيف الاستجابة...", "Функции спектра ответа...", MenuIconKind.ResponseSpectrum, () => ShowMenuDialog(() => new DefineRsponseSpectrumFunctionForm())),
-                Command("Spectra of Time Histories...", "أطياف السجلات الزمنية...", "Спектры временных историй...", MenuIconKind.ResponseSpectrum, () => ShowMenuDialog(() => new TimeHistorySpectrumForm())),
-                Command("User Seismic Loads...", "أحمال زلزالية يحددها المستخدم...", "Пользовательские сейсмические нагрузки...", MenuIconKind.Load, () => ShowMenuDialog(() => new UserSeismicLoadForm())),
+                Command("Time History Functions...", "دوال السجل الزمني...", "Функции временных историй...", MenuIconKind.ResponseSpectrum, () => ShowMenuDialog(() => new TimeHistoryFunctionsForm())),
+                Command("Spectra of Time Histories...", "أطياف السجلات الزمنية...", "Спектры временных историй...", MenuIconKind.ResponseSpectrum, () => { TimeHistory.BeginEdit(); ShowMenuDialog(() => new TimeHistorySpectrumForm()); }),
+                Command("User Seismic Loads...", "أحمال زلزالية يحددها المستخدم...", "Пользовательские сейсмические нагрузки...", MenuIconKind.Load, ShowUserSeismicLoads),
                 Command("Footing Settlement...", "هبوط القواعد...", "Осадка фундаментов...", MenuIconKind.FootingSettlement, () => ShowMenuDialog(() => new FootingSettlementAnalysisForm())),
                 Separator(),
                 Command("Groups...", "المجموعات...", "Группы...", MenuIconKind.GroupDefinition, () => ShowMenuDialog(() => new Define_Groups())),
+                Command("Add Story...", "إضافة طابق...", "Добавить этаж...", MenuIconKind.AddStory, AddStoryCommand),
                 Command("Reference Planes...", "المستويات المرجعية...", "Опорные плоскости...", MenuIconKind.Elevation, () => ShowMenuDialog(() => new LevelsForm())),
                 Command("Textures...", "القوام...", "Текстуры...", MenuIconKind.Texture, () => ShowMenuDialog(() => new TexturesForm())));
+        }
+
+        /// <summary>
+        /// Define > User Seismic Loads: the loads of the selected seismic load pattern, or of the
+        /// first seismic pattern when none is selected.
+        /// </summary>
+        void ShowUserSeismicLoads()
+        {
+            if (Loads.Selected < 1 || Loads.Selected > Loads.Number || LoadsStoreAccess.EnsureLoadPattern(Loads.Selected).Type != "Seismic")
+            {
+                Loads.Selected = 0;
+                for (int i = Loads.Number; i >= 1; i--)
+                    if (LoadsStoreAccess.EnsureLoadPattern(i).Type == "Seismic") Loads.Selected = i;
+            }
+            if (Loads.Selected == 0)
+            {
+                UiLang.MsgInfo("Define a seismic load pattern first.", "عرّف نموذج حمولة زلزالية أولاً.", "Сначала определите сейсмический вид нагрузки.");
+                return;
+            }
+            ShowMenuDialog(() => new UserSeismicLoadForm());
         }
 
         // ---- Draw ----
@@ -499,8 +563,12 @@ namespace MIBEZO
                 Command("Local Axes...", "المحاور المحلية...", "Локальные оси...", MenuIconKind.LocalAxes, () => ShowMenuDialog(() => new JointLocalAxesForm())),
                 Command("Joint Information...", "بيانات العقدة...", "Информация об узле...", MenuIconKind.JointNode, () => ShowMenuDialog(() => new JointInformationForm())));
             var frame = SubMenu("Frame", "الإطار", "Стержень", MenuIconKind.AssignFrame,
+                Command("Section, Releases, Modifiers...", "المقطع والتحرير والمعاملات...", "Сечение, освобождения, модификаторы...", MenuIconKind.FrameReleases, AssignFrameProperties),
+                Command("Frame Loads...", "أحمال الإطار...", "Нагрузки на стержень...", MenuIconKind.FrameDistributedLoad, AssignFrameLoads),
                 Command("Frame Hinges...", "مفاصل الإطارات...", "Шарниры стержней...", MenuIconKind.PushOverHinge, () => ShowMenuDialog(() => new FrameHingeAssignmentForm())));
             var shell = SubMenu("Shell", "القشرية", "Оболочка", MenuIconKind.AssignShell,
+                Command("Section, Modifiers, Mesh...", "المقطع والمعاملات والتقسيم...", "Сечение, модификаторы, сетка...", MenuIconKind.AssignShell, AssignShellProperties),
+                Command("Shell Loads...", "أحمال القشرية...", "Нагрузки на оболочку...", MenuIconKind.ShellUniformLoad, AssignShellLoads),
                 Command("Auto Edge Constraints...", "قيود الحواف التلقائية...", "Автоматические связи кромок...", MenuIconKind.EdgeConstraints, () => ShowMenuDialog(() => new AutoEdgeConstraintsForm())),
                 Command("Edge Releases...", "تحرير الحواف...", "Освобождения кромок...", MenuIconKind.FrameReleases, () => ShowMenuDialog(() => new ShellEdgeReleasesForm())),
                 Command("Area Springs...", "النوابض المساحية...", "Поверхностные пружины...", MenuIconKind.SpringProperties, () => ShowMenuDialog(() => new ShellAssignmentSpringsForm())),
@@ -511,7 +579,8 @@ namespace MIBEZO
                 Command(() => CableUi.TxtCableAssign, MenuIconKind.DrawCable, () => ShowMenuDialog(() => new CableAssignForm())),
                 Command(() => CableUi.TxtCableProps, MenuIconKind.DrawCable, () => ShowMenuDialog(() => new CablePropertiesForm())),
                 Command("Cable Pretension...", "الشد المسبق للكابلات...", "Предварительное натяжение кабелей...", MenuIconKind.DrawCable,
-                    () => ShowMenuDialog(() => new CablePretensionBatchForm(addInManager.Api, SelectedCables()))));
+                    () => ShowMenuDialog(() => new CablePretensionBatchForm(addInManager.Api, SelectedCables()))),
+                Command("Cable Information...", "بيانات الكابل...", "Информация о кабеле...", MenuIconKind.DrawCable, ShowSelectedCableInformation));
             return TopMenu(null, "Assign", "إسناد", "Назначить",
                 joint,
                 frame,
@@ -524,6 +593,14 @@ namespace MIBEZO
                 Command("Assign Roof Section...", "إسناد مقطع السقف المائل...", "Назначить сечение кровли...", MenuIconKind.Roof, () => ShowMenuDialog(() => new AssignRoofPropertiesForm())),
                 Command("Pile Foundation...", "الأساس الخازوقي...", "Свайный фундамент...", MenuIconKind.AssignPileFoundation,
                     () => ShowOwnedModelessForm("AssignPileFoundationPropertiesForm", () => new AssignPileFoundationPropertiesForm(), RefreshView)));
+        }
+
+        /// <summary>Assign > Cable > Cable Information: the first selected cable.</summary>
+        void ShowSelectedCableInformation()
+        {
+            int[] cables = SelectedCables();
+            if (cables.Length == 0) { MessageBox.Show(this, CableUi.TxtNoSelected, "AMS"); return; }
+            ShowMenuDialog(() => new CableElementInformationForm(cables[0]));
         }
 
         /// <summary>The selected cables (1-based indices).</summary>

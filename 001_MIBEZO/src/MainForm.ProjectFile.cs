@@ -223,13 +223,15 @@ namespace MIBEZO
 
         /// <summary>
         /// After a project was opened, started or closed: rebuilds the id lists, enables the
-        /// editing commands when a model is open, and redraws the open views.
+        /// editing commands when a model is open, rebuilds the project explorer and redraws the
+        /// open views.
         /// </summary>
         private void RefreshAfterProjectChange(bool modelOpen)
         {
             SetIDValues();
             SetIDValuesE();
             EnableDisable(modelOpen);
+            projectExplorer?.RefreshExplorer();
             try { RenderForm.RefreshAllOpenAfterModelChange(); } catch { }
             RenderForm.ScheduleDeferredGdiViewsRefreshOnly();
         }
@@ -283,6 +285,9 @@ namespace MIBEZO
             // plan underlays) are reset by their reader when it gets no stream.
             AmsProjectFileIO.TryReadOptionalTailBlocks(null);
             ClearIdLists();
+            // The counters of materials, sections, load patterns, wall and slab sections, ...
+            // follow the emptied store too.
+            LegacyModelBridge.AlignAllLegacyCountersFromStore();
             SyncModelCounts();
             theSaveIsDone = 0;
             SelectedFlangedWallShape = 0; SelectedRecBar = 0; SelectedRecBar1 = 0; SelectedRecBar2 = 0; SelectedRecBar3 = 0;
@@ -454,6 +459,7 @@ namespace MIBEZO
 
             // The model comes first: the blocks after it refer to its walls, joints and stories.
             ReadBlock(blocks, "MODEL", r => ProjectObjectText.ReadModel(r, StructuralModelStore.Instance.Model));
+            LegacyModelBridge.AlignAllLegacyCountersFromStore();
             SyncModelCounts();
             ReadBlock(blocks, "SECTIONG", ReadSectionDesignerArrays);
             ReadBlock(blocks, "GLOBALS", r => ProjectObjectText.ReadStatics(r, typeof(Myglobals)));

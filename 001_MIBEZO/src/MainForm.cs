@@ -28,6 +28,7 @@ namespace MIBEZO
                 RunHeadlessAnalysisIfRequested();
                 ShowStartupLicenceNotice();
                 OpenStartupProject();
+                E2kExporter.RunHeadlessIfRequested();
                 ResetUndoHistory();
             };
         }

@@ -238,8 +238,9 @@ namespace MIBEZO
             s = s.Trim().Trim('"');
             // Invariant culture is tried first, so "1.5" always reads as 1.5. Current culture is
             // only a fallback for forms like "1,5".
-            if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) return true;
-            return double.TryParse(s, NumberStyles.Float, CultureInfo.CurrentCulture, out v);
+            // NaN and infinities parse as numbers but are no spectrum values, so they are rejected.
+            if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) return !double.IsNaN(v) && !double.IsInfinity(v);
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.CurrentCulture, out v) && !double.IsNaN(v) && !double.IsInfinity(v);
         }
     }
 }

@@ -90,7 +90,7 @@ namespace MIBEZO
             
             for (int i = 1; i <= Loads.Number; i++)
                 comboBox4.Items.Add(MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadPattern(i).Name);
-            comboBox4.SelectedIndex = Myglobals.SelectedLoadPattern;
+            if (Myglobals.SelectedLoadPattern < comboBox4.Items.Count) comboBox4.SelectedIndex = Myglobals.SelectedLoadPattern;
             
 
             // The combination list is filled, and an index set, only when at least one combination
@@ -175,7 +175,8 @@ namespace MIBEZO
             GetSteps();
             Myglobals.IfAnalysisBeam = 1;
             AnalysisModel analysisModel = new AnalysisModel();
-            analysisModel.AnalysisRunStair(SelectedJaez);
+            // A stair needs two points (one span) before it can be analysed.
+            if (((MainForm)F).StairElement[SelectedJaez].PointNumbers > 1) analysisModel.AnalysisRunStair(SelectedJaez);
             Myglobals.IfAnalysisBeam = 0;
             IfAnalysisBeam = 1;
             CalculateValues();
@@ -206,7 +207,8 @@ namespace MIBEZO
             }
 
             // The view is fitted and the bars are calculated before the geometry is remembered and
-            // the first drawing is made.
+            // the first drawing is made. With no stair (no span) there is nothing to draw.
+            if (Myglobals.PointNumbersTemp < 2) return;
             FitSectionView();
             CalculatBars();
             CalculatLongitudinalBars();

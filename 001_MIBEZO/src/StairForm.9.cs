@@ -15,14 +15,15 @@ namespace MIBEZO
     {
         private void CalculateSpaneMoments()
         {
-            // ISNumber[k] holds the global index of the k-th material whose type is Concrete; slot
-            // 0 stays unused. The section's rebar material numbers are looked up through it as
-            // ordinals, not as global indices.
+            // ISNumber[k] holds the global index of the k-th material whose type is Steel (the list
+            // the rebar is chosen from, as in the beam and column designers); slot 0 stays unused.
+            // The section's rebar material numbers are looked up through it as ordinals, not as
+            // global indices.
             int[] ISNumber = new int[Material.Number + 1];
             int TotalSection = 0;
             for (int I = 1; (I <= Material.Number); I++)
             {
-                if ((MIBEZO.Core.Model.MaterialStoreAccess.EnsureMaterial(I).MType == (int)MaterialKind.Concrete))
+                if ((MIBEZO.Core.Model.MaterialStoreAccess.EnsureMaterial(I).MType == (int)MaterialKind.Steel))
                 {
                     TotalSection++;
                     ISNumber[TotalSection] = I;

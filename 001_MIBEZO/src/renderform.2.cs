@@ -828,8 +828,9 @@ namespace MIBEZO
 			glViewReady = true;
 			KickstartGlView();
 			// Second-chance kick after a layout pass, in case the first one ran before the GL
-			// surface had a non-zero rect.
-			this.BeginInvoke(new Action(KickstartGlView));
+			// surface had a non-zero rect. Without a handle yet, Load does the kick once it exists.
+			if (this.IsHandleCreated)
+				this.BeginInvoke(new Action(KickstartGlView));
 		}
 
 		private void KickstartGlView()

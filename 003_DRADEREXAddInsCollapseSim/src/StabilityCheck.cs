@@ -943,8 +943,10 @@ namespace DRADEREX.AddIns.CollapseSim
             SectionInfo section, MaterialInfo material, List<CaseScale> cases)
         {
             if (material == null) return -1;
-            double fy = material.Fy;
-            double fc = material.Fc;
+            // The host gives strengths in MPa, the unit it stores them in, while the forces
+            // come in N and N·m; they are turned into N/m² here.
+            double fy = material.Fy * 1e6;
+            double fc = material.Fc * 1e6;
             // Needs a yield or concrete strength above 1.0; otherwise the frame is unchecked (-1).
             if (fy <= 1.0 && fc <= 1.0) return -1;
             double ax = section.Area;

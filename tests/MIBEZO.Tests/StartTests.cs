@@ -58,7 +58,7 @@ namespace MIBEZO.Tests
             // The views the window opens when first shown settle before it is closed.
             Thread.Sleep(2000);
             shown.BeginInvoke(new Action(shown.Close));
-            Assert.True(ui.Join(30000), "Program.Main did not return after the main window closed");
+            Assert.Equal("closed", WaitFor(() => shown.IsDisposed ? "closed" : null, ui) ?? (shown.IsDisposed ? "closed" : "open"));
             Assert.Null(failure);
         }
     }

@@ -252,12 +252,15 @@ namespace MIBEZO.Analysis
             // A value of zero or more on any local DOF counts as a release or spring; negative
             // means fixed, so an all-negative array leaves Kl as built.
             if (e == null || e.Release == null) return;
+            e.Con = null;
             bool any = false;
             for (int i = 0; i < 12; i++)
                 if (e.Release[i] >= 0.0) { any = true; break; }
             if (!any) return;
             var tmp = new double[12, 12];
             FrameLocalStiffness.ApplyEndReleases(e.Kl, e.Release, tmp);
+            // The map is kept so member loads are condensed the same way (AddLocalLoad).
+            e.Con = tmp;
         }
 
         /// <summary>J단 M33 회전 스프링(다른 release는 초기화).</summary>
@@ -409,6 +412,15 @@ namespace MIBEZO.Analysis
 
         private void AddLocalLoad(FrameElem e, double[] fLocal)
         {
+            // A released or spring end takes the fixed-end load through the same map as the
+            // stiffness (Conᵀ·f), so a released end carries no fixed-end moment.
+            if (e.Con != null)
+            {
+                var fc = new double[12];
+                for (int i = 0; i < 12; i++)
+                    for (int k = 0; k < 12; k++) fc[i] += e.Con[k, i] * fLocal[k];
+                fLocal = fc;
+            }
             for (int i = 0; i < 12; i++)
             {
                 double s = 0;
@@ -1275,6 +1287,7 @@ namespace MIBEZO.Analysis
             public double[] FeqGlobal = new double[12];
             /// <summary>로컬 DOF별 단부 release(음수 = 미해제).</summary>
             public double[] Release = new double[] { -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1, -1 };
+            public double[,] Con;   // release map from ApplyEndReleases; null when no end is released
         }
         private sealed class ShellTie
         {

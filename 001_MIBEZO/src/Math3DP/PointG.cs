@@ -13,9 +13,6 @@ namespace Math3DP
     /// </summary>
     public class PointG
     {
-        // Degrees to radians, π/180.
-        private const double D_R = 0.017453292519943295;
-
         private readonly double _x;
         private readonly double _y;
         private readonly double _z;
@@ -34,83 +31,11 @@ namespace Math3DP
 
         public void DrawPoint()
         {
-            // Y and Z come in negated, so only the pivot is applied here.
-            double x = _x - Myglobals.RotatePointX3d;
-            double y = _y + Myglobals.RotatePointY3d;
-            double z = _z + Myglobals.RotatePointZ3d;
-            double x1 = x, y1 = y, z1 = z;
-            int tadweer = Myglobals.Tadweer;
-
-            if (tadweer == 1)
-            {
-                double a = RotateX * D_R;
-                double c = Math.Cos(a), s = Math.Sin(a);
-                y1 = y * c + z * s;
-                z1 = y * -s + z * c;
-                y = y1; z = z1;
-                a = RotateY * D_R;
-                c = Math.Cos(a); s = Math.Sin(a);
-                x1 = x * c + z * s;
-                z1 = x * -s + z * c;
-            }
-            else if (tadweer == 2)
-            {
-                double a = RotateX * D_R;
-                double c = Math.Cos(a), s = Math.Sin(a);
-                x1 = x * c + z * s;
-                z1 = x * -s + z * c;
-                x = x1; z = z1;
-                a = RotateY * D_R;
-                c = Math.Cos(a); s = Math.Sin(a);
-                y1 = y * c + z * s;
-                z1 = y * -s + z * c;
-            }
-            else if (tadweer == 3)
-            {
-                double a = RotateX * D_R;
-                double c = Math.Cos(a), s = Math.Sin(a);
-                y1 = -y * c + z * s;
-                z1 = -(-y * s) + z * c;
-                y = y1; z = z1;
-                a = RotateY * D_R;
-                c = Math.Cos(a); s = Math.Sin(a);
-                x1 = -x * c + z * s;
-                z1 = -(-x * s) + z * c;
-            }
-            else
-            {
-                double a = RotateX * D_R;
-                double c = Math.Cos(a), s = Math.Sin(a);
-                x1 = -x * c + z * s;
-                z1 = -(-x * s) + z * c;
-                x = x1; z = z1;
-                a = RotateY * D_R;
-                c = Math.Cos(a); s = Math.Sin(a);
-                y1 = -y * c + z * s;
-                z1 = -(-y * s) + z * c;
-            }
-
-            x = x1; y = y1; z = z1;
-            // Sectors 2 and 4 swap and mirror x and y in the spin about the view axis.
-            if (tadweer == 2 || tadweer == 4)
-            {
-                double a = RotateZ * D_R;
-                double c = Math.Cos(a), s = Math.Sin(a);
-                y1 = -x * c + y * s;
-                x1 = -(-x * s) + y * c;
-            }
-            else
-            {
-                double a = RotateZ * D_R;
-                double c = Math.Cos(a), s = Math.Sin(a);
-                x1 = x * c + y * s;
-                y1 = -x * s + y * c;
-            }
-
-            AmsDraw.ProjectRotatedToScreen(x1, y1, z1, Myglobals.Aperture, Myglobals.Zoom3d,
-                Myglobals.startX3d, Myglobals.startY3d, out double sx, out double sy);
-            Myglobals.TheX3d = (int)Math.Round(sx);
-            Myglobals.TheY3d = (int)Math.Round(sy);
+            // Y and Z come in negated; the projection negates them again against the pivot.
+            AmsDraw.Project3DCore(_x, -_y, -_z, Myglobals.Tadweer, (float)RotateX, (float)RotateY, (float)RotateZ,
+                Myglobals.RotatePointX3d, Myglobals.RotatePointY3d, Myglobals.RotatePointZ3d,
+                Myglobals.Aperture, Myglobals.Zoom3d, Myglobals.startX3d, Myglobals.startY3d,
+                out Myglobals.TheX3d, out Myglobals.TheY3d);
         }
     }
 }

@@ -240,6 +240,10 @@ namespace MIBEZO.Classes.ViewHosting {
             // can raise SelectedIndexChanged, and the list must already reflect the removal by
             // then.
             _viewports.Remove(vp);
+            // A neighbour is selected before the selected tab goes, so the control never reads a
+            // selected index past its last tab while the page is being removed.
+            int at = _tabs.TabPages.IndexOf(page);
+            if (at == _tabs.SelectedIndex && _tabs.TabCount > 1) _tabs.SelectedIndex = at > 0 ? at - 1 : 1;
             if (destroy) {
                 ViewSessionManager.Shared.Remove(vp.Session);
                 vp.DisposeEmbeddedToolForm();

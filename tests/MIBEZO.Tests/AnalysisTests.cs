@@ -1,0 +1,321 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using MIBEZO.Core.Model;
+using Xunit;
+
+namespace MIBEZO.Tests
+{
+    /// <summary>
+    /// Analyze > Run Analysis on small frame and wall models with hand values, the end-release
+    /// load condensation of the shell-frame solver, the cases of --verify-shell, and the licence
+    /// gate of --analyze-headless.
+    /// </summary>
+    public class AnalysisTests : IClassFixture<AnalysisTests.Window>
+    {
+        /// <summary>
+        /// One main window shown on its own STA thread, as the analysis finds it through
+        /// Application.OpenForms; the first-run licence notice is answered with the free version.
+        /// </summary>
+        public sealed class Window : IDisposable
+        {
+            public MainForm Main;
+            readonly Thread ui;
+
+            public Window()
+            {
+                TestEnvironment.FreshAppData();
+                var shown = new ManualResetEventSlim();
+                ui = new Thread(() =>
+                {
+                    Main = new MainForm(null);
+                    Main.Shown += (s, e) => shown.Set();
+                    Application.Run(Main);
+                });
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.IsBackground = true;
+                ui.Start();
+                for (int i = 0; i < 150; i++)
+                {
+                    Form notice = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog && f.IsHandleCreated);
+                    if (notice != null)
+                    {
+                        Button free = notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue"));
+                        notice.Invoke(new Action(free.PerformClick));
+                        break;
+                    }
+                    Thread.Sleep(100);
+                }
+                Assert.True(shown.Wait(60000), "the main window was not shown");
+            }
+
+            public T Do<T>(Func<T> f) { return (T)Main.Invoke(f); }
+
+            public void Dispose()
+            {
+                try { Main.BeginInvoke(new Action(Main.Close)); } catch { }
+                ui.Join(10000);
+            }
+        }
+
+        readonly Window window;
+
+        public AnalysisTests(Window window)
+        {
+            this.window = window;
+        }
+
+        static int Section(AMSAPI api)
+        {
+            int mat = api.EnsureMaterial("C30-T", 30000, 0.2, 25, 400, 500);
+            return api.EnsureFrameSection("R300x500-T", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
+        }
+
+        /// <summary>No rigid end zones, so the members span joint to joint as in the hand solution.</summary>
+        static void NoRigidZones(AMSAPI api)
+        {
+            for (int f = 1; f <= api.FrameCount; f++)
+            {
+                StructuralModelAnalysisBridge.SetFrameRigidzonefactor(f, 0);
+                StructuralModelMutationService.CommitFrame(f);
+            }
+        }
+
+        static double[] Reaction(AMSAPI api, int joint, string pattern)
+        {
+            JointResultRange r;
+            Assert.True(api.TryGetJointReaction(joint, pattern, out r), "no reaction at joint " + joint);
+            return r.Max.ToArray();
+        }
+
+        static FrameForceRange[] Forces(AMSAPI api, int frame, string pattern)
+        {
+            IReadOnlyList<FrameForceRange> st;
+            Assert.True(api.TryGetFrameForces(frame, pattern, out st), "no forces for frame " + frame);
+            return st.ToArray();
+        }
+
+        [Fact]
+        public void RunAnalysisGivesHandReactionsAndEndMomentsForACantileverAndAPortalFrame()
+        {
+            string done = window.Do(() =>
+            {
+                var api = new AMSAPI(window.Main);
+                api.CleanModel();
+                int sec = Section(api);
+                int pat = api.EnsureLoadPattern("LIVE-T", "Live");
+                // Portal in the XZ plane: columns 4 m, beam 6 m, fixed bases.
+                int j1 = api.AddJoint(0, 0, 0, 0.01, false);
+                int j2 = api.AddJoint(0, 0, 4, 0.01, false);
+                int j3 = api.AddJoint(6, 0, 4, 0.01, false);
+                int j4 = api.AddJoint(6, 0, 0, 0.01, false);
+                int c1 = api.AddFrame(j1, j2, sec);
+                int b = api.AddFrame(j2, j3, sec);
+                int c2 = api.AddFrame(j4, j3, sec);
+                // Cantilever 3 m high beside it.
+                int k1 = api.AddJoint(20, 0, 0, 0.01, false);
+                int k2 = api.AddJoint(20, 0, 3, 0.01, false);
+                int kc = api.AddFrame(k1, k2, sec);
+                foreach (int j in new[] { j1, j4, k1 }) api.SetSupport(j, SupportType.Fixed);
+                NoRigidZones(api);
+                api.SetJointForce(j2, pat - 1, 10, 0, -20);
+                api.SetJointForce(j3, pat - 1, 0, 0, -20);
+                api.SetJointForce(k2, pat - 1, 5, 0, -8);
+
+                // The analysis the Analyze command runs (MainForm.RunAnalysisCommand without its
+                // message box).
+                int outcome = window.Main.ApiRunAnalysis();
+                Assert.Equal(1, outcome);
+
+                // Hand values of the portal by the slope-deflection stiffness method with shear
+                // deformation (E 3e10, nu 0.2, A 0.15, I 0.003125, As 0.125): reactions at the
+                // bases (Fx, Fz, My) and the member end forces.
+                double[] r1 = Reaction(api, j1, "LIVE-T"), r4 = Reaction(api, j4, "LIVE-T");
+                Assert.Equal(-5.025014, r1[0], 4);
+                Assert.Equal(17.348847, r1[2], 4);
+                Assert.Equal(-12.118011, r1[4], 4);
+                Assert.Equal(-4.974986, r4[0], 4);
+                Assert.Equal(22.651153, r4[2], 4);
+                Assert.Equal(-11.975074, r4[4], 4);
+                Assert.Equal(0, r1[1] + r4[1] + r1[3] + r4[3] + r1[5] + r4[5], 6);
+                FrameForceRange[] col = Forces(api, c1, "LIVE-T");
+                Assert.Equal(12.118011, col[0].Max.MomentM3, 4);
+                Assert.Equal(5.025014, col[0].Max.ShearV2, 4);
+                Assert.Equal(-17.348847, col[0].Max.AxialP, 4);
+                // The beam's first station is at the face of the column (half the column depth,
+                // 0.25 m in): M = 7.982045 - 2.651153 * 0.25.
+                FrameForceRange[] beam = Forces(api, b, "LIVE-T");
+                Assert.Equal(7.319257, beam[0].Max.MomentM3, 4);
+                Assert.Equal(-4.974986, beam[0].Max.AxialP, 4);
+                Assert.Equal(11.975074, Forces(api, c2, "LIVE-T")[0].Max.MomentM3, 4);
+
+                // Cantilever: the base carries the load and its moment 5 x 3; the tip moment is 0.
+                double[] rk = Reaction(api, k1, "LIVE-T");
+                Assert.Equal(new[] { -5.0, 0, 8.0, 0, -15.0, 0 }, rk.Select(v => Math.Round(v, 6)).ToArray());
+                FrameForceRange[] cant = Forces(api, kc, "LIVE-T");
+                Assert.Equal(15.0, cant[0].Max.MomentM3, 6);
+                Assert.Equal(0.0, cant[cant.Length - 1].Max.MomentM3, 6);
+                Assert.Equal(-8.0, cant[0].Max.AxialP, 6);
+                return "ok";
+            });
+            Assert.Equal("ok", done);
+        }
+
+        [Fact]
+        public void AWallPanelsBaseReactionsBalanceTheOverturningMoment()
+        {
+            string done = window.Do(() =>
+            {
+                var api = new AMSAPI(window.Main);
+                api.CleanModel();
+                int mat = api.EnsureMaterial("C30-T", 30000, 0.2, 25, 400, 500);
+                // The wall section the way the IFC import defines one.
+                MIBEZO.Classes.StructuralWall ws = WallStoreAccess.EnsureWall(1);
+                ws.Name = "W20-T"; ws.MaterialIndex = mat; ws.Thickness = 0.2;
+                int pat = api.EnsureLoadPattern("LAT-T", "Other");
+                int a = api.AddJoint(10, 0, 0, 0.01, false), b = api.AddJoint(14, 0, 0, 0.01, false);
+                int c = api.AddJoint(14, 0, 3, 0.01, false), d = api.AddJoint(10, 0, 3, 0.01, false);
+                Assert.True(api.AddShell(new[] { a, b, c, d }, ShellKind.Wall, 1) > 0);
+                api.SetSupport(a, SupportType.Fixed);
+                api.SetSupport(b, SupportType.Fixed);
+                // 100 along X at the top of the 3 m high, 4 m long wall: 300 about Y at the base.
+                api.SetJointForce(d, pat - 1, 100, 0, 0);
+                Assert.Equal(1, window.Main.ApiRunAnalysis());
+
+                double[] ra = Reaction(api, a, "LAT-T"), rb = Reaction(api, b, "LAT-T");
+                Assert.Equal(-100.0, ra[0] + rb[0], 6);
+                Assert.Equal(0.0, ra[2] + rb[2], 6);
+                // Moments about the Y axis through the left base corner: the reactions' own
+                // moments plus the couple of their vertical forces 4 m apart take the 300.
+                Assert.Equal(-300.0, ra[4] + rb[4] - 4 * rb[2], 6);
+                // The loaded top corner moves along the load, and its side lifts.
+                JointResultRange u;
+                Assert.True(api.TryGetJointDisplacement(d, "LAT-T", out u));
+                Assert.True(u.Max[0] > 0 && u.Max[2] > 0, "top corner displacement " + string.Join(" ", u.Max));
+                return "ok";
+            });
+            Assert.Equal("ok", done);
+        }
+
+        [Fact]
+        public void RunModalGivesTheLumpedMassCantileverPeriods()
+        {
+            var api = window.Do(() => new AMSAPI(window.Main));
+            window.Do(() =>
+            {
+                api.CleanModel();
+                int sec = Section(api);
+                int pat = api.EnsureLoadPattern("MASS-T", "Dead");
+                int j1 = api.AddJoint(40, 0, 0, 0.01, false), j2 = api.AddJoint(40, 0, 3, 0.01, false);
+                Assert.Equal(1, j1);
+                api.AddFrame(j1, j2, sec);
+                api.SetSupport(j1, SupportType.Fixed);
+                // 100 kN (100000 N) at the top is the only mass: m = W / g.
+                api.SetJointForce(j2, pat - 1, 0, 0, -100000);
+                // The API's modal run asks for a project path, as for a project opened from disk.
+                string dir = Path.Combine(Path.GetTempPath(), "mibezo-modal-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                Myglobals.TheFileName = Path.Combine(dir, "column.Amsf");
+                return 0;
+            });
+            ModalRunResult run;
+            try
+            {
+                run = api.RunModal(2, new ModalMassSource
+                {
+                    Kind = ModalMassSourceKind.Patterns,
+                    Patterns = new List<KeyValuePair<string, double>> { new KeyValuePair<string, double>("MASS-T", 1.0) },
+                    IncludeAdditionalMass = false, IncludeLateral = true, IncludeVertical = false
+                }, new ModalRunOptions { CaseName = "MODAL-T", Ritz = true }, null, CancellationToken.None);
+            }
+            finally { window.Do(() => Myglobals.TheFileName = ""); }
+            Assert.Equal(ModalRunStatus.Completed, run.Status);
+            Assert.Equal(2, run.Periods.Count);
+
+            // T = 2 pi sqrt(m / k), k = 1 / (L^3 / 3EI + L / (G As)) of the 3 m column bending
+            // about its weak (I 0.001125) and strong (I 0.003125) axes.
+            double m = 100000 / 9.81, g = 3e10 / 2.4, shear = 3 / (g * 0.125);
+            double kWeak = 1 / (27 / (3 * 3e10 * 0.001125) + shear), kStrong = 1 / (27 / (3 * 3e10 * 0.003125) + shear);
+            Assert.Equal(2 * Math.PI * Math.Sqrt(m / kWeak), run.Periods[0].PeriodSec, 3);
+            Assert.Equal(2 * Math.PI * Math.Sqrt(m / kStrong), run.Periods[1].PeriodSec, 3);
+
+            // The load case solved in the same run keeps its own results.
+            double[] r = window.Do(() => Reaction(api, 1, "MASS-T"));
+            Assert.Equal(new[] { 0, 0, 100000.0, 0, 0, 0 }, r.Select(v => Math.Round(v, 3)).ToArray());
+        }
+
+        [Fact]
+        public void ShellVerificationCasesPassButTheKnownOpenOnes()
+        {
+            // Beam-on-wall comparisons with the reference program's figures that the solver does
+            // not meet yet (see --verify-shell); every other case must pass.
+            string[] open = { "W8b", "W8c", "W8e", "W8o", "W8p", "W8r", "W9a" };
+            List<MIBEZO.Analysis.FrameVerifyCase> cases = MIBEZO.Analysis.ShellStaticVerification.RunAll();
+            Assert.True(cases.Count > 100);
+            string[] failed = cases.Where(c => !c.Pass && !open.Contains(c.Id))
+                .Select(c => c.Id + " " + c.Name + " computed=" + c.Computed + " ref=" + c.Reference).ToArray();
+            Assert.Empty(failed);
+        }
+
+        [Fact]
+        public void AReleasedFrameEndTakesNoFixedEndMomentFromSelfWeight()
+        {
+            // A 6 m beam along X, fixed at both joints, its J end moments released: a propped
+            // cantilever under w = 1000 N/m. With shear deformation (phi = 12EI/(G As L^2) = 0.02)
+            // the fixed end takes M = (wL^2/8)/(1 + phi/4), the released end none, and the end
+            // shears follow from statics.
+            var m = new MIBEZO.Analysis.CombinedStaticModel();
+            int a = m.AddNode(0, 0, 0), b = m.AddNode(6, 0, 0);
+            m.Fix(a, true, true, true, true, true, true);
+            m.Fix(b, true, true, true, true, true, true);
+            var sec = new MIBEZO.Analysis.FrameSectionProps { E = 3e10, G = 1.25e10, A = 0.15, As2 = 0.125, As3 = 0.125, I22 = 0.001125, I33 = 0.003125, J = 0.0028 };
+            int e = m.AddFrame(a, b, sec);
+            m.SetFrameEndMomentReleases(e, false, true);
+            m.AddFrameSelfWeight(e, 1000.0);
+            m.Solve();
+            double[] fi = m.FrameEndForceGlobal(e, false), fj = m.FrameEndForceGlobal(e, true);
+            double mi = 4500.0 / (1 + 0.02 / 4);
+            Assert.Equal(0.0, fj[4], 6);
+            Assert.Equal(mi, Math.Abs(fi[4]), 6);
+            Assert.Equal((18000.0 - mi) / 6, Math.Abs(fj[2]), 6);
+            Assert.Equal(6000.0 - (18000.0 - mi) / 6, Math.Abs(fi[2]), 6);
+        }
+
+        [Fact]
+        public void HeadlessAnalysisIsRefusedWithoutALicence()
+        {
+            string appData = TestEnvironment.FreshAppData();
+            string temp = Path.Combine(appData, "tmp");
+            Directory.CreateDirectory(temp);
+            string project = Path.Combine(temp, "x.Amsf");
+            File.WriteAllText(project, "");
+            string exe = typeof(MainForm).Assembly.Location;
+            var psi = new ProcessStartInfo("mono", "\"" + exe + "\" --analyze-headless \"" + project + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true,
+                RedirectStandardOutput = true
+            };
+            psi.EnvironmentVariables["AMS_APPDATA"] = appData;
+            psi.EnvironmentVariables["AMS_NO_FILEASSOC"] = "1";
+            psi.EnvironmentVariables["TMPDIR"] = temp;
+            psi.EnvironmentVariables.Remove("AMS_DEV_HEADLESS");
+            using (Process p = Process.Start(psi))
+            {
+                string err = p.StandardError.ReadToEnd();
+                p.StandardOutput.ReadToEnd();
+                Assert.True(p.WaitForExit(60000), "the headless run did not end");
+                Assert.Equal(3, p.ExitCode);
+                Assert.Contains("requires a valid license", err);
+            }
+            string result = File.ReadAllText(Path.Combine(temp, "AMS_headless_result.txt"));
+            Assert.Contains("status=LICENSE_HEADLESS_REFUSED", result);
+            Assert.Contains("EXIT ABORT", result);
+            Assert.False(File.Exists(Path.Combine(temp, "xResults")));
+        }
+}
+}

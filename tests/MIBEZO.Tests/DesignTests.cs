@@ -1,0 +1,380 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using MIBEZO.Core.Model;
+using MIBEZO.ShearWallDesigner;
+using Xunit;
+
+namespace MIBEZO.Tests
+{
+    public class DesignTests
+    {
+        static T WaitFor<T>(Func<T> probe, Thread ui, int tenths = 600) where T : class
+        {
+            for (int i = 0; i < tenths && ui.IsAlive; i++)
+            {
+                T found = probe();
+                if (found != null) return found;
+                Thread.Sleep(100);
+            }
+            return null;
+        }
+
+        /// <summary>Concrete C25 as material 1 and steel fy 400 as material 2 (the first steel one).</summary>
+        static void TwoMaterials()
+        {
+            var concrete = MaterialStoreAccess.EnsureMaterial(1);
+            concrete.MType = (int)MIBEZO.Classes.MaterialKind.Concrete;
+            concrete.fc = 25;
+            var steel = MaterialStoreAccess.EnsureMaterial(2);
+            steel.MType = (int)MIBEZO.Classes.MaterialKind.Steel;
+            steel.MinYeildFy = 400;
+            steel.Elastisity = 200000;
+        }
+
+        /// <summary>A 300 x 500 rectangle, covers 50, designed by the beam designer's flexure for M (kN·m).</summary>
+        static void DesignRectangle(double m)
+        {
+            TwoMaterials();
+            FrameConcreteDesignModel.WidthRec = 300;
+            FrameConcreteDesignModel.HeightRec = 500;
+            FrameConcreteDesignModel.CoverTop = 50;
+            FrameConcreteDesignModel.CoverBottom = 50;
+            FrameConcreteDesignModel.ConcreteMaterial = 1;
+            FrameConcreteDesignModel.SteelMaterialID = 2;
+            FrameConcreteDesignModel.SteelMaterial2ID = 2;
+            FrameConcreteDesignModel.M30 = m;
+            FrameConcreteDesignModel.FindReinforcementBeams(1, "R");
+        }
+
+        [Fact]
+        public void BeamFlexureGivesTheHandCheckedSteelAndFlagsATooSmallSection()
+        {
+            int code = Globals.codeNo;
+            try
+            {
+                // Default (non-ACI) rectangle: 0.765·fc·b·Z·(d − Z/2) = Mu with d = 450 gives
+                // Z = 40.56 mm and As = 0.85·25·300·Z/400 = 646 mm², tension at the bottom for a
+                // sagging moment; the top gets the 0.9/fy·b·d minimum (304 mm²).
+                Globals.codeNo = (int)ColumnDesignCodeKind.Syrian;
+                DesignRectangle(100);
+                Assert.Equal(646.4, FrameConcreteDesignModel.ReinforcementAmount2, 0);
+                Assert.Equal(303.75, FrameConcreteDesignModel.ReinforcementAmount1, 1);
+                // A hogging moment puts the same steel on top.
+                DesignRectangle(-100);
+                Assert.Equal(646.4, FrameConcreteDesignModel.ReinforcementAmount1, 0);
+
+                // ACI: Rn = Mu/(0.9·b·d²) = 1.829 MPa, ρ = 0.85·fc/fy·(1 − √(1 − 2Rn/(0.85fc))) = 0.004788,
+                // As = ρ·b·d = 646 mm².
+                Globals.codeNo = (int)ColumnDesignCodeKind.Aci318;
+                DesignRectangle(100);
+                Assert.Equal(646.4, FrameConcreteDesignModel.ReinforcementAmount2, 0);
+
+                // The bar layout packs it as 4 Ø16 (804 mm²) in the 0.23 m clear width.
+                var warnings = new List<string>();
+                BeamAutoBarPacker.PackResult bars = BeamAutoBarPacker.Pack(FrameConcreteDesignModel.ReinforcementAmount2, 0.23, 2.5, 16, false, 0, 0, 0, warnings, "Span 1 bottom");
+                Assert.True(bars.AsOk && bars.SpacingOk);
+                Assert.Equal(4, bars.N1);
+                Assert.Equal(16, bars.D1);
+
+                // 600 kN·m is far beyond a 300 x 500 section: both codes report -1 (cannot be designed),
+                // and the layout flags it instead of placing bars.
+                foreach (ColumnDesignCodeKind kind in new[] { ColumnDesignCodeKind.Syrian, ColumnDesignCodeKind.Aci318 })
+                {
+                    Globals.codeNo = (int)kind;
+                    DesignRectangle(600);
+                    Assert.Equal(-1, FrameConcreteDesignModel.ReinforcementAmount1);
+                    Assert.Equal(-1, FrameConcreteDesignModel.ReinforcementAmount2);
+                }
+                bars = BeamAutoBarPacker.Pack(FrameConcreteDesignModel.ReinforcementAmount2, 0.23, 2.5, 16, false, 0, 0, 0, warnings, "Span 1 bottom");
+                Assert.False(bars.AsOk);
+                Assert.Equal(0, bars.GroupCount);
+                Assert.Equal("Span 1 bottom: As inadequate (-1)", warnings.Single());
+            }
+            finally { Globals.codeNo = code; }
+        }
+
+        [Fact]
+        public void BeamDesignerQuantitiesWeighTheBarsByTheirBentLength()
+        {
+            using (var designer = new BeamDesignerForm())
+            {
+                // 3 straight Ø16 of 5 m and 2 Ø16 of 5 m with 0.3 m hooks: 15 + 11.2 = 26.2 m at
+                // 16²/162 = 1.580 kg/m gives 41.40 kg in one row.
+                designer.ReinforcementBar[1] = new ReinforcementBars { Diameter = 16, Number = 3, PointNumbers = 2 };
+                designer.ReinforcementBar[1].PointXR[2] = 5;
+                var hooked = new ReinforcementBars { Diameter = 16, Number = 2, PointNumbers = 4 };
+                double[] x = { 0, 0, 0, 5, 5 }, z = { 0, 0.3, 0, 0, 0.3 };
+                for (int k = 1; k <= 4; k++) { hooked.PointXR[k] = x[k]; hooked.PointZR[k] = z[k]; }
+                designer.ReinforcementBar[2] = hooked;
+                designer.ReinforcementBarNumber = 2;
+                designer.stirrupsNumber = 0;
+                List<BeamQuantityRow> rows = BeamDesignQuantities.Build(designer);
+                Assert.Single(rows);
+                Assert.Equal(41.40, BeamDesignQuantities.TotalWeightKg(rows), 2);
+            }
+        }
+
+        [Fact]
+        public void ShearWallPierGetsHandCheckedShearSteelAndAnOverloadedPierIsInadequate()
+        {
+            var g = new SwGeometry();   // 3000 x 250, hw 12000
+            var m = new SwMaterial();   // f'c 30, fy 420
+            var p = new SwPrefs();      // ordinary wall, phi 0.75
+            // Vc = 0.27·√30·250·(0.8·3000) = 887.3 kN; ρt = (1200/0.75 − 887.3)/(250·2400·420) = 0.002828.
+            var demand = new List<SwDemand> { new SwDemand { Pu = 0, Mu = 0, Vu = 1200e3, Combo = "C1" } };
+            SwStoryResult r = SwDesigner.Required(g, m, p, demand, 12);
+            Assert.Equal(887.3, r.Vc / 1000, 1);
+            Assert.Equal(0.002828, r.RhoHReq, 6);
+            Assert.False(r.SectionInadequate);
+
+            // φ·Vn,max = 0.75·0.83·√30·250·2400 = 2045.7 kN, so 3000 kN cannot be carried.
+            demand[0].Vu = 3000e3;
+            r = SwDesigner.Required(g, m, p, demand, 12);
+            Assert.True(r.SectionInadequate);
+            Assert.True(r.DcShear > 1);
+        }
+
+        /// <summary>
+        /// The column designer's rectangular search (ForColumnDesigner.FindReinforcement sets these
+        /// inputs and calls FindReinforcement24) on the code limits in force at start-up.
+        /// </summary>
+        static void DesignColumn(double pKN)
+        {
+            TwoMaterials();
+            Globals.angle = new double[Globals.InteractionCurveNO];
+            Globals.Mom = new double[Globals.InteractionCurveNO, Globals.InteractionPointNO];
+            Globals.PaL = new double[Globals.InteractionCurveNO, Globals.InteractionPointNO];
+            Globals.Mom2 = new double[Globals.InteractionCurveNO, Globals.InteractionPointNO];
+            Globals.Mom3 = new double[Globals.InteractionCurveNO, Globals.InteractionPointNO];
+            FrameConcreteDesignModel.BarMaxDis = (int)Globals.MaximumSpacingOfReinforcing;
+            FrameConcreteDesignModel.WithtPhi = 1;
+            FrameConcreteDesignModel.TIEDR = 10;
+            FrameConcreteDesignModel.BarDR = 16;
+            FrameConcreteDesignModel.BarDRCorner = 16;
+            FrameConcreteDesignModel.WidthRec = 400;
+            FrameConcreteDesignModel.HeightRec = 400;
+            double[] x = { 0, -200, 200, 200, -200 }, y = { 0, 200, 200, -200, -200 };
+            for (int k = 1; k <= 4; k++)
+            {
+                FrameConcreteDesignModel.EDX1R[k] = x[k];
+                FrameConcreteDesignModel.EDY1R[k] = y[k];
+                FrameConcreteDesignModel.EDCoverR[k] = 40;
+            }
+            FrameConcreteDesignModel.SteelMaterialID = 2;
+            FrameConcreteDesignModel.SteelMaterial2ID = 2;
+            FrameConcreteDesignModel.ConcreteMaterial = 1;
+            FrameConcreteDesignModel.Ke = 1;
+            FrameConcreteDesignModel.P = pKN;
+            FrameConcreteDesignModel.M20 = 0;
+            FrameConcreteDesignModel.M30 = 0;
+            FrameConcreteDesignModel.FindReinforcement24();
+        }
+
+        [Fact]
+        public void ColumnGetsTheMinimumBarsAndAnOverloadedColumnFails()
+        {
+            // 400 x 400, cover 40, tie 10, Ø16: the widest layout (4 corner bars, 804 mm²) is under
+            // the 1 % minimum, so one bar is added per face: 8 Ø16 = 1608 mm², whose capacity
+            // 0.8·0.65·(0.85·25·(160000 − 1608) + 400·1608) = 2085 kN carries 1000 kN.
+            DesignColumn(1000);
+            Assert.Equal(8, FrameConcreteDesignModel.BarsNumberGet);
+            Assert.Equal(8 * Math.PI * 64, FrameConcreteDesignModel.ReinforcementAmount, 1);
+            // 5000 kN needs about 16400 mm², above the 8 % maximum (12800 mm²): no design (-1).
+            DesignColumn(5000);
+            Assert.Equal(-1, FrameConcreteDesignModel.ReinforcementAmount);
+        }
+
+        [Fact]
+        public void FootingIsSizedForTheSoilAndACapForPunching()
+        {
+            // Column 0.4 x 0.4 m, P = 100 t, qa = 20 t/m², 1.5 m deep, soil 1.8 and concrete 2.5 t/m³:
+            // PT = 100/(1 − 2.15·1.5/20) = 119.2 t needs B² ≥ 5.96 m², so B = L = 2.45 m (5 cm steps)
+            // and q = 100/2.45² = 16.66 t/m².
+            forFootingDesigner.bC = 0.4; forFootingDesigner.lC = 0.4;
+            forFootingDesigner.P = 100; forFootingDesigner.Moment = 0;
+            forFootingDesigner.qa = 20; forFootingDesigner.DF = 1.5;
+            forFootingDesigner.gamaC = 2.5; forFootingDesigner.gamaS = 1.8;
+            forFootingDesigner.f0c = 250; forFootingDesigner.fy = 4000;
+            forFootingDesigner.equalExtensions = 1; forFootingDesigner.Positivestresses = 1;
+            forFootingDesigner.FixB = 0; forFootingDesigner.FixL = 0;
+            forFootingDesigner.BF = 0; forFootingDesigner.LF = 0;
+            forFootingDesigner.D1 = 14; forFootingDesigner.D2 = 14;
+            forFootingDesigner.Calculate2(1, 0);
+            Assert.Equal(2.45, forFootingDesigner.BF, 6);
+            Assert.Equal(2.45, forFootingDesigner.LF, 6);
+            Assert.Equal(16.66, forFootingDesigner.qMax, 2);
+            Assert.True(forFootingDesigner.N1 > 0 && forFootingDesigner.N2 > 0);
+            // On soil too weak for the depth (qa = 3 t/m² at 1.5 m) no size works: the footing comes
+            // out with a soil pressure above qa, which the footing designer reports as not adequate.
+            forFootingDesigner.qa = 3; forFootingDesigner.BF = 0; forFootingDesigner.LF = 0;
+            forFootingDesigner.Calculate2(1, 1);
+            Assert.True(forFootingDesigner.qMax > forFootingDesigner.qa);
+
+            // Pile cap punching: 200 t on a 0.4 m column, f'c 25: 1961 kN/((1.6 + 4t)·t) ≤ 1.65 MPa
+            // first holds at t = 0.400 m (25 mm steps), plus 75 mm cover.
+            Assert.Equal(0.475, MIBEZO.Core.Model.PileFoundationDesign.RequiredCapThickness(200, 0.4, 0.4, 25, 0.075), 6);
+        }
+
+        /// <summary>
+        /// As a new user would: the program starts, the start-up notice is dismissed, a small
+        /// portal is analysed and every command of the Design menu is clicked. The concrete frame
+        /// design is started for the model's combination; any other dialog is closed again. No
+        /// command may throw.
+        /// </summary>
+        [Fact]
+        public void EveryDesignMenuCommandOpensWithoutCrashing()
+        {
+            TestEnvironment.FreshAppData();
+            MethodInfo main = typeof(MainForm).Assembly.GetType("MIBEZO.Program")
+                .GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            var failures = new List<string>();
+            string current = "start";
+            ThreadExceptionEventHandler onError = (s, e) => { lock (failures) failures.Add(current + ": " + e.Exception); };
+            Application.ThreadException += onError;
+            var ui = new Thread(() =>
+            {
+                try { main.Invoke(null, new object[] { new string[0] }); }
+                catch (Exception ex) { lock (failures) failures.Add("(main) " + ex); }
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            try
+            {
+                MainForm shown = WaitFor(() =>
+                {
+                    MainForm mf = MainForm.TryGetMainForm();
+                    return mf != null && mf.IsHandleCreated && mf.Visible ? mf : null;
+                }, ui);
+                Assert.NotNull(shown);
+                Form notice = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog), ui);
+                if (notice != null)
+                    notice.Invoke(new Action(notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue")).PerformClick));
+                Thread.Sleep(1500);
+
+                // An analysed portal (4 m columns, 6 m beam, fixed bases, one load pattern).
+                int outcome = (int)shown.Invoke(new Func<int>(() =>
+                {
+                    var api = new AMSAPI(shown);
+                    api.CleanModel();
+                    int mat = api.EnsureMaterial("C30-D", 30000, 0.2, 25, 400, 500);
+                    int steel = api.EnsureMaterial("S400-D", 200000, 0.3, 78.5, 400, 500);
+                    var concrete = MaterialStoreAccess.EnsureMaterial(mat);
+                    concrete.MType = (int)MIBEZO.Classes.MaterialKind.Concrete;
+                    concrete.fc = 25;
+                    var rebar = MaterialStoreAccess.EnsureMaterial(steel);
+                    rebar.MType = (int)MIBEZO.Classes.MaterialKind.Steel;
+                    rebar.MinYeildFy = 400;
+                    rebar.Elastisity = 200000;
+                    int steelOrdinal = Enumerable.Range(1, steel).Count(m => MaterialStoreAccess.EnsureMaterial(m).MType == 0);
+                    int beamSec = api.EnsureFrameSection("B300x500-D", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
+                    int colSec = api.EnsureFrameSection("C400x400-D", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
+                    foreach (int k in new[] { beamSec, colSec })
+                    {
+                        var sec = SectionStoreAccess.EnsureSection(k);
+                        sec.DesignType = k == beamSec ? 2 : 1;
+                        sec.RebarMaterial1 = steelOrdinal; sec.RebarMaterial2 = steelOrdinal;
+                        sec.CoverTop = 50; sec.CoverBottom = 50; sec.ClearCover = 40;
+                        sec.LongitudinalBarSize = 16; sec.CornerBarSize = 16; sec.ConfinementBarSize = 10;
+                    }
+                    int pat = api.EnsureLoadPattern("LIVE-D", "Live");
+                    int j1 = api.AddJoint(0, 0, 0, 0.01, false), j2 = api.AddJoint(0, 0, 4, 0.01, false);
+                    int j3 = api.AddJoint(6, 0, 4, 0.01, false), j4 = api.AddJoint(6, 0, 0, 0.01, false);
+                    api.AddFrame(j1, j2, colSec); int beam = api.AddFrame(j2, j3, beamSec); api.AddFrame(j4, j3, colSec);
+                    api.SetSupport(j1, SupportType.Fixed); api.SetSupport(j4, SupportType.Fixed);
+                    // 30 kN/m (model force unit N) on the beam; members span joint to joint.
+                    api.AddFrameUniformLoadProjected(beam, pat, 30000, ShellLoadDirectionKind.Gravity);
+                    for (int f = 1; f <= api.FrameCount; f++)
+                    {
+                        StructuralModelAnalysisBridge.SetFrameRigidzonefactor(f, 0);
+                        StructuralModelMutationService.CommitFrame(f);
+                    }
+                    // One design combination, 1.5 x the pattern.
+                    var combo = LoadsStoreAccess.EnsureLoadCombination(1);
+                    combo.Name = "COMB1-D";
+                    combo.NumberRow = 1;
+                    combo.LoadName[1] = "LIVE-D";
+                    combo.ScaleFactor[1] = 1.5;
+                    LoadsCombination.Number = 1;
+                    return shown.ApiRunAnalysis();
+                }));
+                Assert.Equal(1, outcome);
+
+                ToolStripMenuItem design = (ToolStripMenuItem)shown.Invoke(new Func<ToolStripMenuItem>(() =>
+                    shown.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text.Replace("&", "") == "Design")));
+                List<ToolStripMenuItem> commands = (List<ToolStripMenuItem>)shown.Invoke(new Func<List<ToolStripMenuItem>>(() =>
+                    design.DropDownItems.OfType<ToolStripMenuItem>().Where(m => m.Enabled).ToList()));
+                Assert.True(commands.Count >= 10);
+
+                bool frameDesignRun = false;
+                foreach (ToolStripMenuItem command in commands)
+                {
+                    string name = (string)shown.Invoke(new Func<string>(() => command.Text));
+                    current = name;
+                    Form[] before = (Form[])shown.Invoke(new Func<Form[]>(() => Application.OpenForms.Cast<Form>().ToArray()));
+                    bool done = false;
+                    shown.BeginInvoke(new Action(() =>
+                    {
+                        try { command.PerformClick(); }
+                        catch (Exception ex) { lock (failures) failures.Add(name + ": " + ex); }
+                        done = true;
+                    }));
+                    // A modal dialog (or a message box) keeps the click from returning: close what opened.
+                    for (int i = 0; i < 100 && !done; i++)
+                    {
+                        Thread.Sleep(100);
+                        if (i % 3 != 2) continue;
+                        Form[] opened = (Form[])shown.Invoke(new Func<Form[]>(() =>
+                            Application.OpenForms.Cast<Form>().Where(f => !before.Contains(f)).ToArray()));
+                        foreach (Form f in opened)
+                        {
+                            if (f is ThreadExceptionDialog) lock (failures) failures.Add(name + ": error dialog");
+                            // The concrete frame design is run (Start) for the model's combination first.
+                            if (f is FrameDesignForm && !frameDesignRun)
+                            {
+                                frameDesignRun = true;
+                                shown.Invoke(new Action(() => ((Button)f.Controls.Find("button1", true).Single()).PerformClick()));
+                                continue;
+                            }
+                            shown.BeginInvoke(new Action(f.Close));
+                        }
+                    }
+                    Assert.True(done, name + " did not return");
+                    Thread.Sleep(300);
+                    // Modeless windows the command opened are closed before the next one.
+                    shown.Invoke(new Action(() =>
+                    {
+                        foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !before.Contains(f)).ToArray())
+                            f.Close();
+                    }));
+                }
+                Assert.True(failures.Count == 0, string.Join(Environment.NewLine, failures).Replace("  at ", "  @ "));
+                // The frame design run gave the beam (frame 2) bottom steel at midspan and the
+                // columns (frames 1 and 3) their bars, for combination 1.
+                Assert.True(frameDesignRun);
+                var results = StructuralModelAnalysisBridge.FrameResults;
+                Assert.True(results.ReinforcementAmountBeam22[2] > 0, "beam midspan steel " + results.ReinforcementAmountBeam22[2]);
+                Assert.Equal(1, results.ReinforcementComboBeam22[2]);
+                Assert.True(results.ReinforcementAmount1[1] > 0, "column steel " + results.ReinforcementAmount1[1]);
+                // The analysed model and its design list are not left to the tests that follow.
+                shown.Invoke(new Action(() => { shown.ApiUnlockModelForEdit(); new AMSAPI(shown).CleanModel(); }));
+                shown.BeginInvoke(new Action(shown.Close));
+                Assert.True(ui.Join(30000), "Program.Main did not return after the main window closed");
+            }
+            finally
+            {
+                Application.ThreadException -= onError;
+                Myglobals.IfAnalysis = 0;
+                Myglobals.StructureIsBlocked = 0;
+                FrameConcreteDesignModel.DesignLoadsCombinationNumber = 0;
+                // The closed window's plan box is not left as the drawing target of the next window.
+                MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBase = null;
+                MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanOverlay = null;
+            }
+        }
+    }
+}

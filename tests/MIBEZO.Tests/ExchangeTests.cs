@@ -1,0 +1,336 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using MIBEZO.Classes;
+using Xunit;
+
+namespace MIBEZO.Tests
+{
+    /// <summary>
+    /// File > Import and File > Export (IFC, DXF, E2K, CSV, AutoCAD, ETABS) and the drawing-sheet
+    /// DXF, run in one main window shown on its own UI thread, as the importers and exporters find
+    /// it through MainForm.TryGetMainForm.
+    /// </summary>
+    public class ExchangeTests : IClassFixture<ExchangeTests.Window>
+    {
+        public sealed class Window : IDisposable
+        {
+            public MainForm Main;
+            readonly Thread ui;
+
+            public Window()
+            {
+                TestEnvironment.FreshAppData();
+                // A running trial skips the start-up offer; it still allows no export.
+                MIBEZO.Licensing.TrialStore.StartTrial();
+                MIBEZO.Licensing.LicenseService.Invalidate();
+                var shown = new ManualResetEventSlim();
+                ui = new Thread(() =>
+                {
+                    Main = new MainForm(null);
+                    Main.Shown += (s, e) => shown.Set();
+                    Application.Run(Main);
+                });
+                ui.SetApartmentState(ApartmentState.STA);
+                ui.IsBackground = true;
+                ui.Start();
+                Assert.True(shown.Wait(60000), "the main window was not shown");
+            }
+
+            public T Do<T>(Func<T> f) { return (T)Main.Invoke(f); }
+            public void Do(Action a) { Main.Invoke(a); }
+
+            /// <summary>Runs a step on the UI thread and closes every other window it shows, giving their texts.</summary>
+            public List<string> DoClosingBoxes(Action a)
+            {
+                var texts = new List<string>();
+                bool done = false;
+                var closer = new Thread(() =>
+                {
+                    while (!Volatile.Read(ref done))
+                    {
+                        Thread.Sleep(100);
+                        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && !(f is AutocadExportForm) && f.Visible);
+                        if (box == null) continue;
+                        try
+                        {
+                            string text = (string)box.Invoke(new Func<string>(() => BoxText(box)));
+                            lock (texts) texts.Add(text);
+                            box.Invoke(new Action(box.Close));
+                        }
+                        catch (ObjectDisposedException) { }
+                        catch (InvalidOperationException) { }
+                    }
+                });
+                closer.IsBackground = true;
+                closer.Start();
+                try { Main.Invoke(a); }
+                finally
+                {
+                    Volatile.Write(ref done, true);
+                    closer.Join(5000);
+                }
+                return texts;
+            }
+
+            static string BoxText(Form f)
+            {
+                IEnumerable<string> fields = f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                    .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f) as string);
+                return string.Join("\n", new[] { f.Text }.Concat(f.Controls.Cast<Control>().Select(c => c.Text)).Concat(fields).Where(s => s != null));
+            }
+
+            public void Dispose()
+            {
+                Myglobals.TheFileIsChanged = 0;
+                try { DoClosingBoxes(() => Main.Close()); } catch (InvalidOperationException) { }
+                ui.Join(30000);
+            }
+        }
+
+        readonly Window w;
+
+        public ExchangeTests(Window window) { w = window; }
+
+        static string Temp(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mibezo-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, name);
+        }
+
+        static object CallInternal(string type, string method, params object[] args)
+        {
+            Type t = typeof(MainForm).Assembly.GetType(type, true);
+            MethodInfo m = t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+                .Single(x => x.Name == method && x.GetParameters().Length == args.Length);
+            try { return m.Invoke(null, args); }
+            catch (TargetInvocationException ex) { throw ex.InnerException; }
+        }
+
+        /// <summary>A new model: two columns and a beam on one story, with a live load of 12.5 kN/m on the beam (the model keeps N).</summary>
+        void BuildPortal()
+        {
+            w.Do(() =>
+            {
+                Myglobals.TheFileIsChanged = 0;
+                w.Main.MakeNewFile(0);
+                var api = new AMSAPI(w.Main);
+                int concrete = api.EnsureMaterial("C30", 3.0e7, 0.2, 25, 0, 0);
+                int section = api.EnsureFrameSection("B30x50", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, concrete);
+                int a = api.AddJoint(0, 0, 0), b = api.AddJoint(6, 0, 0), c = api.AddJoint(6, 0, 3), d = api.AddJoint(0, 0, 3);
+                api.AddFrame(a, d, section);
+                api.AddFrame(b, c, section);
+                int beam = api.AddFrame(d, c, section);
+                int live = api.EnsureLoadPattern("LIVE", "Live");
+                api.AddFrameUniformLoad(beam, live, 12500, ShellLoadDirectionKind.Gravity);
+                Myglobals.TheFileIsChanged = 0;
+            });
+        }
+
+        List<string> Frames()
+        {
+            return w.Do(() => new AMSAPI(w.Main).GetFrameList().Select(f =>
+            {
+                var api = new AMSAPI(w.Main);
+                var p = api.GetJointCoordinates(f.StartJoint);
+                var q = api.GetJointCoordinates(f.EndJoint);
+                string[] ends = { $"{p.X:0.###},{p.Y:0.###},{p.Z:0.###}", $"{q.X:0.###},{q.Y:0.###},{q.Z:0.###}" };
+                Array.Sort(ends, StringComparer.Ordinal);
+                return ends[0] + "-" + ends[1];
+            }).OrderBy(s => s, StringComparer.Ordinal).ToList());
+        }
+
+        static ToolStripMenuItem FileItem(MainForm main, params string[] path)
+        {
+            ToolStripMenuItem item = main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text.Replace("&", "") == "File");
+            foreach (string name in path)
+                item = item.DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text.Replace("&", "") == name);
+            return item;
+        }
+
+        [Fact]
+        public void EveryExportCommandRefusesWithoutALicence()
+        {
+            BuildPortal();
+            string blocked = w.Do(() => MIBEZO.Licensing.LicenseMessages.ExportBlocked());
+            foreach (string name in new[] { "IFC File...", "DXF File...", "ETABS .e2k Text File...", "CSV File...", "Create Model in ETABS" })
+            {
+                List<string> boxes = w.DoClosingBoxes(() => FileItem(w.Main, "Export", name).PerformClick());
+                // The notice comes before any file dialog, so it is the only window shown.
+                Assert.True(boxes.Count == 1 && boxes[0].Contains(blocked), name + ": " + string.Join(" | ", boxes));
+            }
+        }
+
+        [Fact]
+        public void AnIfcFileWrittenByTheExporterImportsBackItsFrames()
+        {
+            BuildPortal();
+            List<string> before = Frames();
+            string path = Temp("portal.ifc");
+            ExportResult written = w.Do(() => new IFCExporter(w.Main, new LanguageSettings { LanguageCode = Myglobals.TheLanguage },
+                ExportOptions.FromLegacyFlags(IFCExportMode.Structural)).Export(path));
+            Assert.True(written.IsSuccess, written.ErrorMessage);
+
+            w.Do(() => { Myglobals.TheFileIsChanged = 0; w.Main.MakeNewFile(0); });
+            Assert.Empty(Frames());
+            ImportResult read = null;
+            List<string> boxes = w.DoClosingBoxes(() => read = new IFCImporter(w.Main, new LanguageSettings { LanguageCode = Myglobals.TheLanguage }, new ImportOptions()).Import(path));
+            Assert.True(read.IsSuccess, read.ErrorMessage + " " + string.Join(" | ", boxes));
+            Assert.Equal(before, Frames());
+        }
+
+        [Fact]
+        public void MalformedIfcAndDxfFilesAreReportedNotImported()
+        {
+            BuildPortal();
+            List<string> before = Frames();
+            string ifc = Temp("broken.ifc");
+            File.WriteAllText(ifc, "this is not an IFC file\n#1=IFCWALL(;\n");
+            ImportResult read = null;
+            List<string> boxes = w.DoClosingBoxes(() => read = new IFCImporter(w.Main, new LanguageSettings { LanguageCode = Myglobals.TheLanguage }, new ImportOptions()).Import(ifc));
+            Assert.False(read.IsSuccess);
+            Assert.Single(boxes);
+            Assert.Equal(before, Frames());
+
+            int lines = Myglobals.LineObjectNumber;
+            foreach (string text in new[] { "0\nSECTION\n2\nENTITIES\n0\nLINE\n10\nx1\n0\nENDSEC\n0\nEOF\n", "hello\nworld\n", "999\nnothing here\n" })
+            {
+                string dxf = Temp("broken.dxf");
+                File.WriteAllText(dxf, text);
+                string error = null;
+                Assert.False(w.Do(() => w.Main.ImportDxf(dxf, out error)), text);
+                Assert.False(string.IsNullOrEmpty(error));
+            }
+            Assert.Equal(lines, Myglobals.LineObjectNumber);
+        }
+
+        [Fact]
+        public void DxfLinesAndACircleImportOntoThePlanAndExportBack()
+        {
+            w.Do(() => { Myglobals.TheFileIsChanged = 0; w.Main.MakeNewFile(0); });
+            int lines = Myglobals.LineObjectNumber, circles = Myglobals.CircleObjectNumber;
+            string dxf = Temp("plan.dxf");
+            File.WriteAllText(dxf, string.Join("\n", new[]
+            {
+                "0", "SECTION", "2", "ENTITIES",
+                "0", "LINE", "8", "0", "10", "0.0", "20", "0.0", "11", "5.5", "21", "0.0",
+                "0", "LINE", "8", "0", "62", "1", "10", "5.5", "20", "0.0", "11", "5.5", "21", "4.25",
+                "0", "CIRCLE", "8", "0", "10", "2.0", "20", "1.5", "40", "0.75",
+                "0", "ENDSEC", "0", "EOF", ""
+            }));
+            string error = null;
+            Assert.True(w.Do(() => w.Main.ImportDxf(dxf, out error)), error);
+
+            Assert.Equal(lines + 2, Myglobals.LineObjectNumber);
+            Assert.Equal(circles + 1, Myglobals.CircleObjectNumber);
+            double z = DROWcls.levelValue[Myglobals.SelectedStory];
+            LineObjects second = w.Do(() => w.Main.LineObject[Myglobals.LineObjectNumber]);
+            Assert.Equal(new[] { 5.5, 0, z, 5.5, 4.25, z }, new[] { second.X1Real, second.Y1Real, second.Z1Real, second.X2Real, second.Y2Real, second.Z2Real });
+            Assert.Equal("Red", second.Color);
+            CircleObjects circle = w.Do(() => w.Main.CircleObject[Myglobals.CircleObjectNumber]);
+            Assert.Equal(new[] { 2.0, 1.5, z, 1.5 }, new[] { circle.XReal, circle.YReal, circle.ZReal, circle.Diameter });
+
+            // Behind the licence check the DXF writer puts the plan's lines and circles in a file
+            // the reader takes back.
+            string back = Temp("back.dxf");
+            w.Do(() => DXFExport.WriteFile(back));
+            var cad = new CADImage();
+            cad.LoadFromFile(back);
+            var read = new List<DXFEntity>();
+            cad.Iterate(e => read.Add(e));
+            Assert.Equal(Myglobals.LineObjectNumber, read.OfType<DXFLine>().Count());
+            DXFCircle c = read.OfType<DXFCircle>().Single();
+            Assert.Equal(new[] { 2f, 1.5f, 0.75f }, new[] { c.Point1.X, c.Point1.Y, c.radius });
+        }
+
+        [Fact]
+        public void TheE2kTextHoldsTheStoriesFramesAndLoads()
+        {
+            BuildPortal();
+            object result = w.Do(() => CallInternal("MIBEZO.E2kExporter", "Build", "portal"));
+            string text = (string)result.GetType().GetField("Text").GetValue(result);
+            Assert.Contains("  STORY \"Story1\"  HEIGHT 3", text);
+            Assert.Contains("  STORY \"Base\"  ELEV 0", text);
+            Assert.Equal(3, text.Split('\n').Count(l => l.StartsWith("  LINE  ")));
+            Assert.Contains(text.Split('\n'), l => l.StartsWith("  LINELOAD  ") && l.Contains("LC \"LIVE\"") && l.Contains("FVAL 12.5"));
+            Assert.Contains(text.Split('\n'), l => l.StartsWith("  LOADPATTERN \"LIVE\""));
+
+            // The start-up export (AMS_EXPORT_E2K) refuses without a licence and says so beside the target.
+            string target = Temp("start.e2k");
+            Environment.SetEnvironmentVariable("AMS_EXPORT_E2K", target);
+            try { w.Do(() => CallInternal("MIBEZO.E2kExporter", "RunHeadlessIfRequested")); }
+            finally { Environment.SetEnvironmentVariable("AMS_EXPORT_E2K", null); }
+            Assert.False(File.Exists(target));
+            Assert.StartsWith("LICENSE_HEADLESS_REFUSED", File.ReadAllText(target + ".error.txt"));
+        }
+
+        [Fact]
+        public void TheCsvFileListsTheModelsFrames()
+        {
+            BuildPortal();
+            string path = Temp("portal.csv");
+            w.Do(() => CallInternal("MIBEZO.CSVClass", "SaveCSV", path));
+            string[] rows = File.ReadAllLines(path);
+            int at = Array.IndexOf(rows, "=== FRAMES ===");
+            Assert.True(at >= 0);
+            Assert.Equal("FrameNumber,3", rows[at + 1]);
+            var joints = Enumerable.Range(at + 3, 3).Select(i => string.Join(",", rows[i].Split(',').Take(3))).ToList();
+            Assert.Equal(new[] { "1,1,4", "2,2,3", "3,4,3" }, joints);
+        }
+
+        [Fact]
+        public void EtabsAndAutocadReportTheProgramIsMissingAndTheWindowStays()
+        {
+            BuildPortal();
+            List<string> boxes = w.DoClosingBoxes(() =>
+            {
+                Type etabs = typeof(MainForm).Assembly.GetType("MIBEZO.ETABSAPI");
+                etabs.GetMethod("ETABSRun").Invoke(Activator.CreateInstance(etabs, true), null);
+            });
+            Assert.Contains(boxes, b => b.Contains("ETABS is not available"));
+            Assert.True(w.Do(() => w.Main.Visible && !w.Main.IsDisposed));
+
+            AutocadExportForm form = w.Do(() => { var f = new AutocadExportForm(); f.Show(w.Main); return f; });
+            try
+            {
+                // The command refuses an unlicensed copy first; behind that check AutoCAD is looked for.
+                Button draw = w.Do(() => form.Controls.OfType<Button>().Single(b => b.Name == "button1"));
+                Assert.Contains(w.DoClosingBoxes(draw.PerformClick), b => b.Contains("only available in the activated version"));
+                MethodInfo open = typeof(AutocadExportForm).GetMethod("openAutocad", BindingFlags.Instance | BindingFlags.NonPublic);
+                DateTime started = DateTime.UtcNow;
+                boxes = w.DoClosingBoxes(() => open.Invoke(form, null));
+                Assert.Contains(boxes, b => b.Contains("AutoCAD is not available"));
+                Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(5));
+                Assert.True(w.Do(() => form.Visible && !form.IsDisposed && w.Main.Visible));
+            }
+            finally { w.Do(() => form.Close()); }
+        }
+
+        [Fact]
+        public void ASheetWithAViewportIsWrittenToDxf()
+        {
+            BuildPortal();
+            var sheet = new DrawingSheet();
+            sheet.Viewports.Add(new SheetViewport { Kind = SheetViewportKind.Plan, StoryIndex = 1, PaperX = 20, PaperY = 20, ShowCrop = true });
+            string path = Temp("sheet.dxf");
+            w.Do(() =>
+            {
+                DrawingSheetStore.Sheets.Clear();
+                DrawingSheetStore.Sheets.Add(sheet);
+                try { SheetDxfExporter.ExportToPath(path); }
+                finally { DrawingSheetStore.Sheets.Clear(); }
+            });
+            var cad = new CADImage();
+            cad.LoadFromFile(path);
+            var lines = new List<DXFLine>();
+            cad.Iterate(e => { if (e is DXFLine l) lines.Add(l); });
+            // The viewport's caption underline lies on the VIEWPORT layer.
+            Assert.Contains(lines, l => l.layer != null && l.layer.name == "VIEWPORT");
+        }
+    }
+}
