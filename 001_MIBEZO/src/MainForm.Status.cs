@@ -91,6 +91,8 @@ namespace MIBEZO
         /// <summary>Redraws the plan, elevation and 3D views and every open GL view after a model change.</summary>
         public void RefreshView()
         {
+            // Before the window exists there are no views to redraw.
+            if (!IsHandleCreated) return;
             DROWcls d = new DROWcls();
             d.Render2d();
             d.Render3d();
