@@ -93,21 +93,52 @@ namespace MIBEZO
         public static void CalculateLocalAxesShell(int i)
         {
             int n = StructuralModelAnalysisBridge.GetShellPointNumbers(i);
-            if (n < 3) return;
-            // Newell's method gives the normal of a possibly non-planar polygon.
-            double nx = 0, ny = 0, nz = 0;
+            double[] x = new double[Math.Max(n, 0)], y = new double[x.Length], z = new double[x.Length];
             for (int k = 1; k <= n; k++)
             {
-                int ja = StructuralModelAnalysisBridge.GetShellJointNo(i, k);
-                int jb = StructuralModelAnalysisBridge.GetShellJointNo(i, k == n ? 1 : k + 1);
-                double xa = StructuralModelAnalysisBridge.GetX(ja), ya = StructuralModelAnalysisBridge.GetY(ja), za = StructuralModelAnalysisBridge.GetZ(ja);
-                double xb = StructuralModelAnalysisBridge.GetX(jb), yb = StructuralModelAnalysisBridge.GetY(jb), zb = StructuralModelAnalysisBridge.GetZ(jb);
-                nx += (ya - yb) * (za + zb);
-                ny += (za - zb) * (xa + xb);
-                nz += (xa - xb) * (ya + yb);
+                int j = StructuralModelAnalysisBridge.GetShellJointNo(i, k);
+                x[k - 1] = StructuralModelAnalysisBridge.GetX(j);
+                y[k - 1] = StructuralModelAnalysisBridge.GetY(j);
+                z[k - 1] = StructuralModelAnalysisBridge.GetZ(j);
+            }
+            double[,] dir = ShellAxisDirections(x, y, z, StructuralModelAnalysisBridge.GetShellRotateAngle(i), 1e-12);
+            if (dir == null) return;
+
+            double cx = StructuralModelAnalysisBridge.GetShellCenterX(i);
+            double cy = StructuralModelAnalysisBridge.GetShellCenterY(i);
+            double cz = StructuralModelAnalysisBridge.GetShellCenterZ(i);
+            for (int k = 1; k <= 3; k++)
+            {
+                StructuralModelAnalysisBridge.SetShellAxisX1(i, k, cx);
+                StructuralModelAnalysisBridge.SetShellAxisY1(i, k, cy);
+                StructuralModelAnalysisBridge.SetShellAxisZ1(i, k, cz);
+                StructuralModelAnalysisBridge.SetShellAxisX2(i, k, cx + dir[k, 0]);
+                StructuralModelAnalysisBridge.SetShellAxisY2(i, k, cy + dir[k, 1]);
+                StructuralModelAnalysisBridge.SetShellAxisZ2(i, k, cz + dir[k, 2]);
+            }
+        }
+
+        /// <summary>
+        /// Unit vectors of a shell's local axes from its corners (0-based), rows 1 to 3 of the
+        /// result; null when there are fewer than three corners or the normal is shorter than
+        /// tol. Axis 3 is the plane normal by Newell's method (up for a horizontal shell), axis 1
+        /// is horizontal in the plane (global X for a horizontal shell), axis 2 = 3 x 1; axes 1
+        /// and 2 are then turned by angleDeg about axis 3.
+        /// </summary>
+        internal static double[,] ShellAxisDirections(double[] x, double[] y, double[] z, double angleDeg, double tol)
+        {
+            int n = x.Length;
+            if (n < 3) return null;
+            double nx = 0, ny = 0, nz = 0;
+            for (int k = 0; k < n; k++)
+            {
+                int b = k == n - 1 ? 0 : k + 1;
+                nx += (y[k] - y[b]) * (z[k] + z[b]);
+                ny += (z[k] - z[b]) * (x[k] + x[b]);
+                nz += (x[k] - x[b]) * (y[k] + y[b]);
             }
             double nl = Math.Sqrt(nx * nx + ny * ny + nz * nz);
-            if (nl < 1e-12) return;
+            if (nl < tol) return null;
             nx /= nl; ny /= nl; nz /= nl;
 
             double e1x, e1y, e1z;
@@ -118,6 +149,7 @@ namespace MIBEZO
             }
             else
             {
+                // The horizontal line of the plane (Z x n).
                 e1x = -ny; e1y = nx; e1z = 0;
                 double l1 = Math.Sqrt(e1x * e1x + e1y * e1y);
                 e1x /= l1; e1y /= l1;
@@ -126,7 +158,7 @@ namespace MIBEZO
             double e2y = nz * e1x - nx * e1z;
             double e2z = nx * e1y - ny * e1x;
 
-            double ang = StructuralModelAnalysisBridge.GetShellRotateAngle(i) * Math.PI / 180.0;
+            double ang = angleDeg * Math.PI / 180.0;
             if (ang != 0.0)
             {
                 double co = Math.Cos(ang), si = Math.Sin(ang);
@@ -135,20 +167,7 @@ namespace MIBEZO
                 e1x = r1x; e1y = r1y; e1z = r1z;
                 e2x = r2x; e2y = r2y; e2z = r2z;
             }
-
-            double cx = StructuralModelAnalysisBridge.GetShellCenterX(i);
-            double cy = StructuralModelAnalysisBridge.GetShellCenterY(i);
-            double cz = StructuralModelAnalysisBridge.GetShellCenterZ(i);
-            double[,] dir = { { 0, 0, 0 }, { e1x, e1y, e1z }, { e2x, e2y, e2z }, { nx, ny, nz } };
-            for (int k = 1; k <= 3; k++)
-            {
-                StructuralModelAnalysisBridge.SetShellAxisX1(i, k, cx);
-                StructuralModelAnalysisBridge.SetShellAxisY1(i, k, cy);
-                StructuralModelAnalysisBridge.SetShellAxisZ1(i, k, cz);
-                StructuralModelAnalysisBridge.SetShellAxisX2(i, k, cx + dir[k, 0]);
-                StructuralModelAnalysisBridge.SetShellAxisY2(i, k, cy + dir[k, 1]);
-                StructuralModelAnalysisBridge.SetShellAxisZ2(i, k, cz + dir[k, 2]);
-            }
+            return new double[,] { { 0, 0, 0 }, { e1x, e1y, e1z }, { e2x, e2y, e2z }, { nx, ny, nz } };
         }
 
         /// <summary>Point of segment a-b nearest to p (plan).</summary>

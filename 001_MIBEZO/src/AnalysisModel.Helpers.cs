@@ -149,51 +149,17 @@ namespace MIBEZO
         private void CalculateLocalAxesShell(int i)
         {
             int n = ShellPointNumbers[i];
-            if (n < 3) return;
-            // Newell's method gives the normal of a possibly non-planar polygon.
-            double nx = 0, ny = 0, nz = 0;
+            double[] x = new double[Math.Max(n, 0)], y = new double[x.Length], z = new double[x.Length];
             for (int k = 1; k <= n; k++)
             {
-                int a = ShellJointNo[i, k];
-                int b = ShellJointNo[i, k == n ? 1 : k + 1];
-                nx += (JointYReal[a] - JointYReal[b]) * (JointZReal[a] + JointZReal[b]);
-                ny += (JointZReal[a] - JointZReal[b]) * (JointXReal[a] + JointXReal[b]);
-                nz += (JointXReal[a] - JointXReal[b]) * (JointYReal[a] + JointYReal[b]);
+                int j = ShellJointNo[i, k];
+                x[k - 1] = JointXReal[j];
+                y[k - 1] = JointYReal[j];
+                z[k - 1] = JointZReal[j];
             }
-            double nl = Math.Sqrt(nx * nx + ny * ny + nz * nz);
-            if (nl < MechPivotTol) return;
-            nx /= nl; ny /= nl; nz /= nl;
-
-            double e1x, e1y, e1z;
-            if (Math.Abs(nz) > 1.0 - 1e-6)
-            {
-                // Horizontal shell: axis 3 points up, axis 1 is global X.
-                if (nz < 0) { nx = -nx; ny = -ny; nz = -nz; }
-                e1x = 1; e1y = 0; e1z = 0;
-            }
-            else
-            {
-                // Inclined or vertical shell: axis 1 is the horizontal line of the plane (Z x n).
-                e1x = -ny; e1y = nx; e1z = 0;
-                double l1 = Math.Sqrt(e1x * e1x + e1y * e1y);
-                e1x /= l1; e1y /= l1;
-            }
-            // Axis 2 = axis 3 x axis 1.
-            double e2x = ny * e1z - nz * e1y;
-            double e2y = nz * e1x - nx * e1z;
-            double e2z = nx * e1y - ny * e1x;
-
-            double ang = (ShellRotateAngel != null && i < ShellRotateAngel.Length ? ShellRotateAngel[i] : 0.0) * Math.PI / 180.0;
-            if (ang != 0.0)
-            {
-                double c = Math.Cos(ang), s = Math.Sin(ang);
-                double r1x = c * e1x + s * e2x, r1y = c * e1y + s * e2y, r1z = c * e1z + s * e2z;
-                double r2x = -s * e1x + c * e2x, r2y = -s * e1y + c * e2y, r2z = -s * e1z + c * e2z;
-                e1x = r1x; e1y = r1y; e1z = r1z;
-                e2x = r2x; e2y = r2y; e2z = r2z;
-            }
-
-            double[,] dir = { { 0, 0, 0 }, { e1x, e1y, e1z }, { e2x, e2y, e2z }, { nx, ny, nz } };
+            double angle = ShellRotateAngel != null && i < ShellRotateAngel.Length ? ShellRotateAngel[i] : 0.0;
+            double[,] dir = AmsDraw.ShellAxisDirections(x, y, z, angle, MechPivotTol);
+            if (dir == null) return;
             for (int k = 1; k <= 3; k++)
             {
                 ShellAxisX1[i, k] = ShellCenterX[i];
