@@ -439,6 +439,8 @@ namespace MIBEZO
                         StructuralModelAnalysisBridge.SetFrameLegacyType(A11, 3);
                     }
                 }
+                // Output stations for the frame type, so the results have stations along the piece.
+                StructuralModelAnalysisBridge.ApplyFrameStationsDefaultsForType(A11, StructuralModelAnalysisBridge.GetFrameType(A11));
 
                 // A new piece starts with zero end offsets and gets its section, secondary flag
                 // and rotation from the caller.

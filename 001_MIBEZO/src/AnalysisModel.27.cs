@@ -831,9 +831,11 @@ namespace MIBEZO
                 bool fixd = false;
                 if (j < jN)
                 {
-                    if (dir == 0) fixd = (NodeFixX[j] == 1);
-                    else if (dir == 1) fixd = (NodeFixY[j] == 1);
-                    else fixd = (NodeFixZ[j] == 1);
+                    // Reactions are stored by joint, the fixity flags in solver order.
+                    int n = JointOrder[j + 1] - 1;
+                    if (dir == 0) fixd = (NodeFixX[n] == 1);
+                    else if (dir == 1) fixd = (NodeFixY[n] == 1);
+                    else fixd = (NodeFixZ[n] == 1);
                 }
                 if (fixd)
                 {

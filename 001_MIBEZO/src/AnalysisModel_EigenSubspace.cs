@@ -334,10 +334,15 @@ namespace MIBEZO
             if (p_target < 1) p_target = 1;
             if (p_target > requested) p_target = requested;
             if (p_target > NEq) p_target = NEq;
+            // Only DOFs with more than the floor mass (TcAbsFloorN) have finite modes; a subspace
+            // wider than their count makes the projected mass Gm singular, so both are capped.
+            int massDof = 0;
+            for (int i = 0; i < NEq; i++) if (Mvector[i] > TcAbsFloorN) massDof++;
+            if (p_target > massDof) p_target = massDof;
 
             // Subspace width: a few extra vectors guard clustered near-degenerate modes.
             int eigBlockMax = Math.Min(8, Math.Max(2, p_target / 2));
-            int p = Math.Min(NEq, p_target + eigBlockMax);
+            int p = Math.Min(massDof, p_target + eigBlockMax);
             if (p < p_target) p = p_target;
 
             var Q = new double[NEq, p];

@@ -112,7 +112,8 @@ namespace MIBEZO
         public static int SecondaryOrMainly;
         public static int AnalisesSecNumbers;
         public static int AnalisesSecNumbersBeam;
-        public static double AnalisesSecDis;
+        /// <summary>Result station spacing (m) of the stair and strip runs.</summary>
+        public static double AnalisesSecDis = 0.5;
         public static int Localaxis;
         public static int Assignments;
         public static int ShowPower;

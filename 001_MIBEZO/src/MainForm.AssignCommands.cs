@@ -127,5 +127,20 @@ namespace MIBEZO
             ShowElementDraftDialog(UiLang.T("Shell Loads", "أحمال القشرية", "Нагрузки на оболочку"), FirstSelectedShell(),
                 s => new ShellLoadsPropertyModel(s), m => ((ShellLoadsPropertyModel)m).ApplyToModel());
         }
+
+        /// <summary>
+        /// Define > PushOver Options: the pushover settings in a property grid; OK copies the
+        /// draft into the settings, Cancel leaves them as they were.
+        /// </summary>
+        void ShowPushOverOptions()
+        {
+            var draft = new PushOverOptionsPropertyModel();
+            using (var form = new SectionPropertyGridForm(UiLang.T("PushOver Options", "خيارات PushOver", "Параметры PushOver"), draft))
+            {
+                if (form.ShowDialog(this) != DialogResult.OK) return;
+            }
+            draft.ApplyToModel();
+            Myglobals.TheFileIsChanged = 1;
+        }
     }
 }

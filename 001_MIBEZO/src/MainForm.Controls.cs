@@ -130,6 +130,7 @@ namespace MIBEZO
             {
                 projectExplorer = new ProjectExplorerControl { Name = "projectExplorer", Dock = DockStyle.Left, Width = 260 };
                 projectExplorer.CloseRequested += (s, e) => projectExplorer.Visible = false;
+                HookProjectExplorer();
                 Controls.Add(new Splitter { Dock = DockStyle.Left, Width = 4 });
                 Controls.Add(projectExplorer);
             }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using MIBEZO.Classes;
+using MIBEZO.Classes.PlanView;
 using MIBEZO.Classes.ViewHosting;
 using MIBEZO.Core.Model;
 
@@ -183,6 +184,8 @@ namespace MIBEZO
         /// <summary>Leaves every draw tool (the cable and link tools too) before another one is armed.</summary>
         void LeaveDrawTools()
         {
+            PlanUnderlayCalibrator.Cancel();
+            if (PlanUnderlayPlace.Active) PlanUnderlayPlace.Cancel();
             CableDrawController.Disarm();
             LinkDrawController.Disarm();
             ActivateSelectTool();
@@ -407,7 +410,11 @@ namespace MIBEZO
                 Separator(),
                 extruded,
                 Separator(),
-                Command("Plan Underlay...", "خلفية المسقط...", "Подложка плана...", MenuIconKind.Viewport, () => ShowMenuDialog(() => new PlanUnderlayForm())),
+                Command("Plan Underlay...", "خلفية المسقط...", "Подложка плана...", MenuIconKind.Viewport, ShowPlanUnderlayImages),
+                Command("Plan Underlay Properties...", "خصائص خلفية المسقط...", "Свойства подложки плана...", MenuIconKind.ViewOptions, ShowPlanUnderlayProperties),
+                Command("Plan Underlay Property Window", "نافذة خصائص خلفية المسقط", "Окно свойств подложки плана", MenuIconKind.ViewOptions, ShowPlanUnderlayPropertyWindow),
+                Command("Plan Underlay Scale from Two Points", "مقياس خلفية المسقط من نقطتين", "Масштаб подложки по двум точкам", MenuIconKind.Measure, ArmPlanUnderlayScale),
+                Separator(),
                 toolbar);
             if (projectExplorer != null)
                 view.DropDownItems.Add(Command("Project Explorer", "مستكشف المشروع", "Обозреватель проекта", MenuIconKind.ProjectExplorer,
@@ -456,6 +463,11 @@ namespace MIBEZO
         {
             defineToolStripMenuItem.DropDownItems.Clear();
             return TopMenu(defineToolStripMenuItem, "Define", "تعريف", "Определить",
+                Command("Materials...", "المواد...", "Материалы...", MenuIconKind.Material, () => ShowDefineList(CreateDefineList("materials"))),
+                Command("Frame Sections...", "مقاطع الإطار...", "Сечения рам...", MenuIconKind.FrameSection, () => ShowDefineList(CreateDefineList("frameSections"))),
+                Command("Slab Sections...", "مقاطع البلاطات...", "Сечения плит...", MenuIconKind.Slab, () => ShowDefineList(CreateDefineList("slabSections"))),
+                Command("Wall Sections...", "مقاطع الجدران...", "Сечения стен...", MenuIconKind.WallSection, () => ShowDefineList(CreateDefineList("wallSections"))),
+                Command("Stair Sections...", "مقاطع الأدراج...", "Сечения лестниц...", MenuIconKind.StairSection, () => ShowDefineList(CreateDefineList("stairSections"))),
                 Command("Section Designer", "مصمم المقاطع", "Конструктор сечений", MenuIconKind.SectionDesigner, () => OpenDocumentView(ViewKind.SectionDesigner)),
                 Command("Door Types...", "أنواع الأبواب...", "Типы дверей...", MenuIconKind.Door, () => ShowMenuDialog(() => new ArchDoorTypesForm(0))),
                 Command("Roof Sections...", "مقاطع الأسقف المائلة...", "Сечения кровель...", MenuIconKind.RoofSection, () => ShowMenuDialog(() => new RoofSectionForm())),
@@ -464,12 +476,18 @@ namespace MIBEZO
                     () => ShowOwnedModelessForm("PileFoundationPropertiesForm", () => new PileFoundationPropertiesForm(), RefreshPilePropertyGrid)),
                 Command("Pier Labels...", "تعريفات الركائز...", "Метки пилонов...", MenuIconKind.WallSection, () => ShowMenuDialog(() => new PierDefinitionForm())),
                 Separator(),
+                Command("Point Springs...", "النوابض النقطية...", "Точечные пружины...", MenuIconKind.PointSpringDef, () => ShowDefineList(CreateDefineList("pointSprings"))),
+                Command("Line Springs...", "النوابض الخطية...", "Линейные пружины...", MenuIconKind.LineSprings, () => ShowDefineList(CreateDefineList("lineSprings"))),
                 Command("Area Spring Properties...", "خصائص النوابض المساحية...", "Свойства поверхностных пружин...", MenuIconKind.SpringProperties, () => ShowMenuDialog(() => new AreaSpringPropertiesForm())),
                 Command("Link Properties...", "خصائص الوصلات...", "Свойства связей...", MenuIconKind.DrawLink, () => { ShowMenuDialog(() => new LinkPropertiesForm()); RefreshLinkPropertyGrid(); }),
                 Command(() => CableUi.TxtCableDefs, MenuIconKind.DrawCable, ShowCableProperties),
                 Command("Frame Hinge Properties...", "خصائص المفاصل اللدنة للإطارات...", "Свойства пластических шарниров...", MenuIconKind.PushOver, () => ShowMenuDialog(() => new FrameHingePropertiesForm())),
+                Command("PushOver Options...", "خيارات PushOver...", "Параметры PushOver...", MenuIconKind.PushOver, ShowPushOverOptions),
                 Separator(),
+                Command("Load Patterns...", "نماذج الحمولات...", "Виды нагрузок...", MenuIconKind.LoadPatterns, () => ShowDefineList(CreateDefineList("loadPatterns"))),
                 Command("Load Cases...", "حالات التحميل...", "Случаи нагружения...", MenuIconKind.LoadCases, () => ShowMenuDialog(() => new DefineLoadCasesPropertiesForm())),
+                Command("Load Combinations...", "تركيبات الأحمال...", "Комбинации нагрузок...", MenuIconKind.LoadCombinations, () => ShowDefineList(CreateDefineList("loadCombos"))),
+                Command("Mass Source...", "مصدر الكتلة...", "Источник массы...", MenuIconKind.MassSource, () => ShowDefineList(CreateDefineList("massSources"))),
                 Command("Response Spectrum Functions...", "دوال طيف الاستجابة...", "Функции спектра ответа...", MenuIconKind.ResponseSpectrum, () => ShowMenuDialog(() => new DefineRsponseSpectrumFunctionForm())),
                 Command("Time History Functions...", "دوال السجل الزمني...", "Функции временных историй...", MenuIconKind.ResponseSpectrum, () => ShowMenuDialog(() => new TimeHistoryFunctionsForm())),
                 Command("Spectra of Time Histories...", "أطياف السجلات الزمنية...", "Спектры временных историй...", MenuIconKind.ResponseSpectrum, () => { TimeHistory.BeginEdit(); ShowMenuDialog(() => new TimeHistorySpectrumForm()); }),
@@ -499,7 +517,42 @@ namespace MIBEZO
                 UiLang.MsgInfo("Define a seismic load pattern first.", "عرّف نموذج حمولة زلزالية أولاً.", "Сначала определите сейсмический вид нагрузки.");
                 return;
             }
-            ShowMenuDialog(() => new UserSeismicLoadForm());
+            // The dialog edits the pattern's draft loads; opened from the menu, OK here commits
+            // them and makes the pattern a User Loads pattern, so the analysis applies them.
+            StructuralLoadPattern lp = LoadsStoreAccess.EnsureLoadPattern(Loads.Selected);
+            int n = StructuralModelAnalysisBridge.GetStoryNumbers();
+            CopyUserLoads(lp.UserLoads, lp.DraftUserLoads, n);
+            lp.DraftAsce.Ecc[1] = lp.Asce.Ecc[1];
+            using (var form = new UserSeismicLoadForm())
+            {
+                if (form.ShowDialog(this) == DialogResult.OK)
+                {
+                    CopyUserLoads(lp.DraftUserLoads, lp.UserLoads, n);
+                    lp.Asce.Ecc[1] = lp.DraftAsce.Ecc[1];
+                    lp.Asce.Dir[0] = lp.DraftAsce.Dir[0];
+                    lp.Asce.ReqCode = lp.DraftAsce.ReqCode = 4;
+                    lp.AutoLateral = "User Loads";
+                    LoadsStoreAccess.MarkDirty();
+                    Myglobals.TheFileIsChanged = 1;
+                }
+            }
+            FillSellectedList();
+            RefreshView();
+        }
+
+        /// <summary>Copies the story loads 1..stories and the Applied flag of a pattern's user loads.</summary>
+        static void CopyUserLoads(StructuralQuakeUserLoads from, StructuralQuakeUserLoads to, int stories)
+        {
+            for (int s = 1; s <= stories; s++)
+            {
+                to.FSDiaph[s] = from.FSDiaph[s];
+                to.FSX[s] = from.FSX[s];
+                to.FSY[s] = from.FSY[s];
+                to.FSMz[s] = from.FSMz[s];
+                to.FSNx[s] = from.FSNx[s];
+                to.FSNy[s] = from.FSNy[s];
+            }
+            to.Applied = from.Applied;
         }
 
         // ---- Draw ----
@@ -574,7 +627,8 @@ namespace MIBEZO
                 Command("Area Springs...", "النوابض المساحية...", "Поверхностные пружины...", MenuIconKind.SpringProperties, () => ShowMenuDialog(() => new ShellAssignmentSpringsForm())),
                 Command("Non-uniform Shell Load...", "حمل قشري غير منتظم...", "Неравномерная нагрузка на оболочку...", MenuIconKind.ShellLoad, () => ShowMenuDialog(() => new ShellLoadAssignmentNonUniformForm())));
             var link = SubMenu("Link", "الوصلة", "Связь", MenuIconKind.DrawLink,
-                Command("Local Axes...", "المحاور المحلية...", "Локальные оси...", MenuIconKind.LocalAxes, () => ShowMenuDialog(() => new LinkLocalAxesForm())));
+                Command("Local Axes...", "المحاور المحلية...", "Локальные оси...", MenuIconKind.LocalAxes, () => ShowMenuDialog(() => new LinkLocalAxesForm())),
+                Command("Link Information...", "بيانات الوصلة...", "Информация о связи...", MenuIconKind.DrawLink, ShowSelectedLinkInformation));
             var cable = SubMenu("Cable", "الكابل", "Кабель", MenuIconKind.DrawCable,
                 Command(() => CableUi.TxtCableAssign, MenuIconKind.DrawCable, () => ShowMenuDialog(() => new CableAssignForm())),
                 Command(() => CableUi.TxtCableProps, MenuIconKind.DrawCable, () => ShowMenuDialog(() => new CablePropertiesForm())),
@@ -603,6 +657,20 @@ namespace MIBEZO
             ShowMenuDialog(() => new CableElementInformationForm(cables[0]));
         }
 
+        /// <summary>Assign > Link > Link Information: the first selected link.</summary>
+        void ShowSelectedLinkInformation()
+        {
+            for (int i = 1; i <= LinkElementStoreAccess.Count; i++)
+            {
+                StructuralLinkElement link;
+                if (!LinkElementStoreAccess.TryGet(i, out link) || link == null || link.Selected != 1) continue;
+                int index = i;
+                ShowMenuDialog(() => new LinkElementInformationForm(index));
+                return;
+            }
+            UiLang.MsgInfo("Select a link first.", "حدد وصلة أولاً.", "Сначала выберите связь.");
+        }
+
         /// <summary>The selected cables (1-based indices).</summary>
         static int[] SelectedCables()
         {
@@ -621,13 +689,18 @@ namespace MIBEZO
                 Command("Unlock Model", "فتح قفل النموذج", "Разблокировать модель", MenuIconKind.LockModel, UnlockModel),
                 Separator(),
                 Command("Results Tables...", "جداول النتائج...", "Таблицы результатов...", MenuIconKind.Table, () => ShowMenuWindow("ResultsTablesForm", () => new ResultsTablesForm())),
+                Command("Deformed Shape...", "الشكل المتشوه...", "Деформированная схема...", MenuIconKind.DeformedShape, () => ShowMenuDialog(() => new ShowDeformedShapeForm())),
+                Command("Frame Forces/Diagrams...", "قوى/مخططات الإطارات...", "Усилия/эпюры в стержнях...", MenuIconKind.ForceStressDiagrams, () => ShowMenuDialog(() => new FramesDiagramChoiceForm())),
+                Command("Support Reactions...", "ردود أفعال المساند...", "Опорные реакции...", MenuIconKind.SupportReactions, () => ShowMenuDialog(() => new ReactionsForm())),
                 Command("Shell Forces/Stresses...", "قوى/إجهادات القشريات...", "Усилия/напряжения в оболочках...", MenuIconKind.ShellForceDiagram, () => ShowMenuDialog(() => new ShellForcesForm())),
                 Command("Show Frame Loads...", "إظهار أحمال الإطارات...", "Показать нагрузки на стержни...", MenuIconKind.DisplayFrameLoads, () => ShowMenuDialog(() => new ShowFrameLoadsFrm())),
                 Command("Show Shell Loads...", "إظهار أحمال القشريات...", "Показать нагрузки на оболочки...", MenuIconKind.DisplayShellLoads, () => ShowMenuDialog(() => new ShowShellLoadsForm())),
                 Command(() => CableUi.TxtCableResults, MenuIconKind.Results, () => ShowMenuWindow("CableResultsForm", () => new CableResultsForm())),
                 Separator(),
                 Command("Pushover Curve...", "منحنى الدفع التدريجي...", "Кривая Pushover...", MenuIconKind.PushOverCurve, () => ShowMenuWindow("PushOverForceDisplacementForm", () => new PushOverForceDisplacementForm())),
-                Command("Pushover Hinge Status...", "حالة المفاصل في الدفع التدريجي...", "Состояние шарниров Pushover...", MenuIconKind.PushOverHinge, () => ShowMenuWindow("PushOverHingeStatusForm", () => new PushOverHingeStatusForm())));
+                Command("Pushover Hinge Status...", "حالة المفاصل في الدفع التدريجي...", "Состояние шарниров Pushover...", MenuIconKind.PushOverHinge, () => ShowMenuWindow("PushOverHingeStatusForm", () => new PushOverHingeStatusForm())),
+                Command("Pushover Forces...", "قوى الدفع التدريجي...", "Усилия Pushover...", MenuIconKind.ForceStressDiagrams, () => ShowMenuDialog(() => new PushOverForcesForm())),
+                Command("Pushover Deformed Shape...", "الشكل المتشوه للدفع التدريجي...", "Деформированная схема Pushover...", MenuIconKind.DeformedShape, () => ShowMenuDialog(() => new PushOverDeformedShapeForm())));
         }
 
         /// <summary>Analyze > Unlock Model: drops the analysis results after a confirmation.</summary>
@@ -661,7 +734,8 @@ namespace MIBEZO
                 Command("Steel Design...", "تصميم المنشآت المعدنية...", "Расчёт стальных элементов...", MenuIconKind.StartSteelDesign, () => SteelDesignForm.ShowFor(this, addInManager.Api)),
                 Command("Cable Check...", "تحقق الكابلات...", "Проверка кабелей...", MenuIconKind.CableCheck, () => CableCheckForm.ShowFor(this, addInManager.Api)),
                 Separator(),
-                Command("Project Quantities...", "كميات المشروع...", "Объёмы по проекту...", MenuIconKind.QuantitiesData, () => ProjectQuantitiesForm.ShowOrFocus(this, ProjectQuantitiesInitialTab.Schedule)));
+                Command("Project Quantities...", "كميات المشروع...", "Объёмы по проекту...", MenuIconKind.QuantitiesData, () => ProjectQuantitiesForm.ShowOrFocus(this, ProjectQuantitiesInitialTab.Schedule)),
+                Command("Bar Schedule...", "جدول التسليح...", "Ведомость арматуры...", MenuIconKind.DisplayRebar, () => ShowMenuDialog(() => new ProjectBarScheduleForm())));
         }
 
         /// <summary>Design > Footing Designer: opens the designer of the first selected footing shell.</summary>

@@ -219,6 +219,8 @@ namespace MIBEZO
             Myglobals.TheFileIsChanged = 0;
             UpdateProjectTitle();
             RefreshAfterProjectChange(hala == 0);
+            // A new model opens on its default plan story, whatever story was shown before.
+            Classes.ViewHosting.DocumentViewService.ApplyNewModelPlanAndCameraDefaults();
         }
 
         /// <summary>

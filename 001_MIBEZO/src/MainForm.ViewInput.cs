@@ -34,7 +34,7 @@ namespace MIBEZO
                 BeginPan(e, 1);
                 return;
             }
-            if (e.Button == MouseButtons.Left && PlanToolMouse(sender, e, true))
+            if (e.Button == MouseButtons.Left && (PlanUnderlayMouseDown(e) || PlanToolMouse(sender, e, true)))
                 return;
             if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0)
             {
@@ -53,6 +53,18 @@ namespace MIBEZO
                 Myglobals.startY2d = (int)Math.Round(Myglobals.startY2d + (double)(e.Y - panLast.Y));
                 panLast = e.Location;
                 new DROWcls().Render2d();
+                return;
+            }
+            if (PlanUnderlayPlace.Active)
+            {
+                PlanUnderlayPlace.Move(e.X, e.Y);
+                new DROWcls().Render2d();
+                return;
+            }
+            if (PlanUnderlayCalibrator.Active)
+            {
+                PlanUnderlayCalibrator.SetCursor(GraphicCurveMath.PlanToWorldX(e.X), GraphicCurveMath.PlanToWorldY(e.Y));
+                (sender as Control)?.Invalidate();
                 return;
             }
             if (PlanToolMouse(sender, e, false))
@@ -125,6 +137,7 @@ namespace MIBEZO
         {
             PaintPlanToolRubber(sender, e.Graphics);
             PaintRubberBand(sender, e.Graphics);
+            PlanUnderlayCalibrator.PaintMarker(e.Graphics);
         }
 
         /// <summary>Repaints the overlay of the active plan view (rubber band, previews).</summary>

@@ -1260,7 +1260,10 @@ namespace MIBEZO
             // WM_SETREDRAW requires a window handle, so the call does nothing before the handle
             // exists. wParam is 1 to resume drawing and 0 to suspend it.
             if (!IsHandleCreated) return;
-            SendMessage(Handle, WmSetRedraw, redraw ? new IntPtr(1) : IntPtr.Zero, IntPtr.Zero);
+            // Where user32 is not there (Mono), drawing is simply not suspended.
+            try { SendMessage(Handle, WmSetRedraw, redraw ? new IntPtr(1) : IntPtr.Zero, IntPtr.Zero); }
+            catch (EntryPointNotFoundException) { }
+            catch (DllNotFoundException) { }
         }
 
         /// <summary>
@@ -1435,7 +1438,9 @@ namespace MIBEZO
             private void SetRedraw(bool redraw)
             {
                 if (!IsHandleCreated) return;
-                SendMessage(Handle, WmSetRedraw, redraw ? new IntPtr(1) : IntPtr.Zero, IntPtr.Zero);
+                try { SendMessage(Handle, WmSetRedraw, redraw ? new IntPtr(1) : IntPtr.Zero, IntPtr.Zero); }
+                catch (EntryPointNotFoundException) { }
+                catch (DllNotFoundException) { }
             }
 
             /// <summary>

@@ -131,9 +131,10 @@ namespace MIBEZO
 
             for (int i = 1; i <= StructuralModelAnalysisBridge.GetShellCount(); i++)
             {
-                int sel = 0;
-                // A shell counts as selected if any one of its edge lines is selected. The scan
-                // stops at the first selected line.
+                // A shell counts as selected when it is selected as a whole (Select All, a
+                // window) or when any one of its edge lines is selected. The scan stops at the
+                // first selected line.
+                int sel = StructuralModelAnalysisBridge.GetShellSelected(i) == 1 ? 1 : 0;
                 for (int j = 1; j <= StructuralModelAnalysisBridge.GetShellPointNumbers(i); j++)
                 {
                     if (StructuralModelAnalysisBridge.GetShellSelectedLine(i, j) == 1)

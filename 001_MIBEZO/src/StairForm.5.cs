@@ -120,6 +120,7 @@ namespace MIBEZO
             // Points are copied into the shared Myglobals temp arrays; the analysis and the
             // drawing read them from there.
             Myglobals.PointNumbersTemp = ((MainForm)F).StairElement[Stair.SelectedforProp].PointNumbers;
+            LegacyPointTempAllocator.EnsureCapacity(Myglobals.PointNumbersTemp, false);
             for (int i = 1; i <= Myglobals.PointNumbersTemp; i++)
             {
                 Myglobals.PointXTemp[i] = ((MainForm)F).StairElement[Stair.SelectedforProp].PointXR[i];

@@ -161,6 +161,7 @@ namespace MIBEZO
             {
                 LoadsStoreAccess.EnsureLoadPattern(Loads.Selected).DraftUserLoads.Applied = 1;
             }
+            this.DialogResult = DialogResult.OK;
             base.Close();
         }
 

@@ -587,6 +587,10 @@ namespace MIBEZO
                 }
             }
             var footingFootingNumber = 0;
+            // Sized as the footing designer does, one slot per shell beyond the footing count.
+            int shells = StructuralModelAnalysisBridge.GetShellCount();
+            if (FootingInShell == null || FootingInShell.Length < shells + 2) FootingInShell = new int[shells + 2];
+            if (JointInFooting == null || JointInFooting.Length < shells + 2) JointInFooting = new int[shells + 2];
             var list1 = new double[20];
             var list3 = new int[20];
             var list4 = new int[20];
@@ -597,8 +601,6 @@ namespace MIBEZO
                 if (StructuralModelAnalysisBridge.GetShellType(i) != 4)
                     continue;
                 footingFootingNumber++;
-                // FootingInShell and JointInFooting must already be sized beyond the footing-shell
-                // count; this method never allocates them.
                 FootingInShell[footingFootingNumber] = i;
                 var NXFooting = StructuralModelAnalysisBridge.GetShellCenterX(i);
                 var NYFooting = StructuralModelAnalysisBridge.GetShellCenterY(i);

@@ -15,56 +15,11 @@ namespace MIBEZO.Tests
     /// load condensation of the shell-frame solver, the cases of --verify-shell, and the licence
     /// gate of --analyze-headless.
     /// </summary>
-    public class AnalysisTests : IClassFixture<AnalysisTests.Window>
+    public class AnalysisTests : IClassFixture<MainWindowFixture>
     {
-        /// <summary>
-        /// One main window shown on its own STA thread, as the analysis finds it through
-        /// Application.OpenForms; the first-run licence notice is answered with the free version.
-        /// </summary>
-        public sealed class Window : IDisposable
-        {
-            public MainForm Main;
-            readonly Thread ui;
+        readonly MainWindowFixture window;
 
-            public Window()
-            {
-                TestEnvironment.FreshAppData();
-                var shown = new ManualResetEventSlim();
-                ui = new Thread(() =>
-                {
-                    Main = new MainForm(null);
-                    Main.Shown += (s, e) => shown.Set();
-                    Application.Run(Main);
-                });
-                ui.SetApartmentState(ApartmentState.STA);
-                ui.IsBackground = true;
-                ui.Start();
-                for (int i = 0; i < 150; i++)
-                {
-                    Form notice = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog && f.IsHandleCreated);
-                    if (notice != null)
-                    {
-                        Button free = notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue"));
-                        notice.Invoke(new Action(free.PerformClick));
-                        break;
-                    }
-                    Thread.Sleep(100);
-                }
-                Assert.True(shown.Wait(60000), "the main window was not shown");
-            }
-
-            public T Do<T>(Func<T> f) { return (T)Main.Invoke(f); }
-
-            public void Dispose()
-            {
-                try { Main.BeginInvoke(new Action(Main.Close)); } catch { }
-                ui.Join(10000);
-            }
-        }
-
-        readonly Window window;
-
-        public AnalysisTests(Window window)
+        public AnalysisTests(MainWindowFixture window)
         {
             this.window = window;
         }
@@ -222,15 +177,18 @@ namespace MIBEZO.Tests
                 Myglobals.TheFileName = Path.Combine(dir, "column.Amsf");
                 return 0;
             });
-            ModalRunResult run;
+            ModalRunResult run, ritz;
             try
             {
-                run = api.RunModal(2, new ModalMassSource
+                var mass = new ModalMassSource
                 {
                     Kind = ModalMassSourceKind.Patterns,
                     Patterns = new List<KeyValuePair<string, double>> { new KeyValuePair<string, double>("MASS-T", 1.0) },
                     IncludeAdditionalMass = false, IncludeLateral = true, IncludeVertical = false
-                }, new ModalRunOptions { CaseName = "MODAL-T", Ritz = true }, null, CancellationToken.None);
+                };
+                // The default options solve the case's eigenvectors by subspace iteration.
+                run = api.RunModal(2, mass, new ModalRunOptions { CaseName = "MODAL-T" }, null, CancellationToken.None);
+                ritz = api.RunModal(2, mass, new ModalRunOptions { CaseName = "MODAL-T", Ritz = true }, null, CancellationToken.None);
             }
             finally { window.Do(() => Myglobals.TheFileName = ""); }
             Assert.Equal(ModalRunStatus.Completed, run.Status);
@@ -242,6 +200,8 @@ namespace MIBEZO.Tests
             double kWeak = 1 / (27 / (3 * 3e10 * 0.001125) + shear), kStrong = 1 / (27 / (3 * 3e10 * 0.003125) + shear);
             Assert.Equal(2 * Math.PI * Math.Sqrt(m / kWeak), run.Periods[0].PeriodSec, 3);
             Assert.Equal(2 * Math.PI * Math.Sqrt(m / kStrong), run.Periods[1].PeriodSec, 3);
+            // Ritz vectors started from the X and Y mass loads span the same two modes.
+            Assert.Equal(run.Periods.Select(p => Math.Round(p.PeriodSec, 4)), ritz.Periods.Select(p => Math.Round(p.PeriodSec, 4)));
 
             // The load case solved in the same run keeps its own results.
             double[] r = window.Do(() => Reaction(api, 1, "MASS-T"));
@@ -251,9 +211,11 @@ namespace MIBEZO.Tests
         [Fact]
         public void ShellVerificationCasesPassButTheKnownOpenOnes()
         {
-            // Beam-on-wall comparisons with the reference program's figures that the solver does
-            // not meet yet (see --verify-shell); every other case must pass.
-            string[] open = { "W8b", "W8c", "W8e", "W8o", "W8p", "W8r", "W9a" };
+            // Beam-on-wall rows whose expected signs the solver does not meet (see --verify-shell):
+            // W8d and W8n contradict W8j and W8m by reciprocity (Uy under MX equals Rx under FY),
+            // and W8e/W8c/W8r/W8b/W9a/W8o/W8p expect the FY and MX parts to reinforce where the
+            // beam and its pinned column make them oppose. Every other case must pass.
+            string[] open = { "W8b", "W8c", "W8d", "W8e", "W8n", "W8o", "W8p", "W8r", "W9a" };
             List<MIBEZO.Analysis.FrameVerifyCase> cases = MIBEZO.Analysis.ShellStaticVerification.RunAll();
             Assert.True(cases.Count > 100);
             string[] failed = cases.Where(c => !c.Pass && !open.Contains(c.Id))

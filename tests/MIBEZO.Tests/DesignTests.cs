@@ -376,5 +376,217 @@ namespace MIBEZO.Tests
                 MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanOverlay = null;
             }
         }
+
+        /// <summary>
+        /// One main window on its own STA thread, as the designers find it; the first-run licence
+        /// notice is answered with the free version. The model is built and checked on its thread.
+        /// </summary>
+        sealed class DesignWindow : MainWindowFixture
+        {
+            /// <summary>A clean model with concrete C25 (2.5 t/m³), steel fy 400 and the pattern LIVE-D.</summary>
+            public void Build(Action<AMSAPI, int, int> build)
+            {
+                Do(() =>
+                {
+                    // File > New: nothing of an earlier test's model (cases, combinations) is left.
+                    Myglobals.TheFileIsChanged = 0;
+                    Main.MakeNewFile(0);
+                    var api = new AMSAPI(Main);
+                    int mat = api.EnsureMaterial("C25-D", 25000, 0.2, 2.5, 400, 500);
+                    int steel = api.EnsureMaterial("S400-D", 200000, 0.3, 7.85, 400, 500);
+                    var concrete = MaterialStoreAccess.EnsureMaterial(mat);
+                    concrete.MType = (int)MIBEZO.Classes.MaterialKind.Concrete;
+                    concrete.fc = 25;
+                    var rebar = MaterialStoreAccess.EnsureMaterial(steel);
+                    rebar.MType = (int)MIBEZO.Classes.MaterialKind.Steel;
+                    rebar.MinYeildFy = 400;
+                    rebar.Elastisity = 200000;
+                    api.EnsureLoadPattern("LIVE-D", "Live");
+                    var combo = LoadsStoreAccess.EnsureLoadCombination(1);
+                    combo.Name = "COMB1-D";
+                    combo.NumberRow = 1;
+                    combo.LoadName[1] = "LIVE-D";
+                    combo.ScaleFactor[1] = 1.5;
+                    LoadsCombination.Number = 1;
+                    build(api, mat, Enumerable.Range(1, steel).Count(m => MaterialStoreAccess.EnsureMaterial(m).MType == 0));
+                    return 0;
+                });
+            }
+        }
+
+        /// <summary>
+        /// The portal of the menu test on pinned bases (no base moments): 4 m columns 400 x 400
+        /// and a 6 m beam 300 x 500 under 30 kN/m of the pattern.
+        /// </summary>
+        static void PinnedPortal(AMSAPI api, int mat)
+        {
+            int beamSec = api.EnsureFrameSection("B300x500-P", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
+            int colSec = api.EnsureFrameSection("C400x400-P", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
+            int j1 = api.AddJoint(0, 0, 0, 0.01, false), j2 = api.AddJoint(0, 0, 4, 0.01, false);
+            int j3 = api.AddJoint(6, 0, 4, 0.01, false), j4 = api.AddJoint(6, 0, 0, 0.01, false);
+            api.AddFrame(j1, j2, colSec); int beam = api.AddFrame(j2, j3, beamSec); api.AddFrame(j4, j3, colSec);
+            api.SetSupport(j1, SupportType.Pinned); api.SetSupport(j4, SupportType.Pinned);
+            api.AddFrameUniformLoadProjected(beam, 1, 30000, ShellLoadDirectionKind.Gravity);
+            for (int f = 1; f <= api.FrameCount; f++)
+            {
+                StructuralModelAnalysisBridge.SetFrameRigidzonefactor(f, 0);
+                StructuralModelMutationService.CommitFrame(f);
+            }
+        }
+
+        static StairForm FindStairDesigner(Control c, int stair)
+        {
+            var designer = c as StairForm;
+            if (designer != null && designer.GlSelectedStair == stair) return designer;
+            foreach (Control child in c.Controls)
+            {
+                StairForm found = FindStairDesigner(child, stair);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        /// <summary>Design > Stair Designer on the stair, then its Calculate button: the designer's report data.</summary>
+        static StairCalcReportData DesignStair(DesignWindow window, int stair)
+        {
+            return window.Do(() =>
+            {
+                window.Main.OpenStairDesignerTab(stair);
+                Application.DoEvents();
+                StairForm designer = FindStairDesigner(window.Main, stair);
+                ((Button)designer.Controls.Find("button1", true).Single()).PerformClick();
+                return designer.BuildCalcReportData();
+            });
+        }
+
+        [Fact]
+        public void StairDesignerGivesTheHandCheckedSteelAndFlagsATooThinWaist()
+        {
+            int code = Globals.codeNo;
+            int source = Myglobals.PatternOrCompination;
+            Globals.codeNo = (int)ColumnDesignCodeKind.Aci318;
+            Myglobals.PatternOrCompination = 0;
+            try
+            {
+                using (var window = new DesignWindow())
+                {
+                    window.Build((api, mat, steel) =>
+                    {
+                        // Two straight 4 m stairs at the base level, 1 m wide, covers 25 mm: a 150 mm
+                        // waist under 10 kN/m and an 80 mm waist under 100 kN/m.
+                        double[] waist = { 0, 0.15, 0.08 }, load = { 0, 10000, 100000 };
+                        for (int k = 1; k <= 2; k++)
+                        {
+                            var sec = StairSectionStoreAccess.Ensure(k);
+                            double t = waist[k];
+                            sec.LABEL = "ST-D" + k; sec.B = 1.0; sec.D = t; sec.A = t; sec.Material = mat;
+                            sec.I33 = t * t * t / 12; sec.I22 = t / 12; sec.AS2 = sec.AS3 = 5 * t / 6; sec.J = t * t * t / 3;
+                            sec.ModifiersArea = sec.ModifiersShear2 = sec.ModifiersShear3 = sec.ModifiersTorsional = 1;
+                            sec.ModifiersI2 = sec.ModifiersI3 = sec.ModifiersMass = sec.ModifiersWeight = 1;
+                            sec.RebarMaterial1 = steel; sec.RebarMaterial2 = steel; sec.CoverTop = 25; sec.CoverBottom = 25;
+                            var info = new StairInfo { Name = "ST" + k, SectionIndex = k, Width = 1.0, StepsNumber = 10, Visible = 1 };
+                            info.Points.Add(new ArchPoint3D { X = 10 * k, Y = 0, Z = 0 });
+                            info.Points.Add(new ArchPoint3D { X = 10 * k + 4, Y = 0, Z = 0 });
+                            var stair = window.Main.StairElement[api.AddStair(info)];
+                            stair.LoadDNumber = 1;
+                            stair.LoadDUniform[1] = load[k];
+                            stair.LoadDDirection[1] = 6;
+                            stair.LoadDPattern[1] = 0;
+                            stair.LoadDType[1] = 1;
+                        }
+                    });
+
+                    // Simply supported 4 m under 1.5 x 10 kN/m: Mu = 15·4²/8 = 30 kN·m at midspan. On
+                    // b = 1000, d = 125: Rn = 30e6/(0.9·1000·125²) = 2.133 MPa,
+                    // ρ = 0.85·25/400·(1 − √(1 − 2Rn/21.25)) = 0.005632, As = ρ·b·d = 704 mm², laid as
+                    // 5 Ø14 (the designer's default bar).
+                    StairCalcReportData stair = DesignStair(window, 1);
+                    Assert.True(stair.HasDesign);
+                    Assert.Equal(30, stair.Spans[0].MomentPosMid, 3);
+                    Assert.Equal(704, stair.Spans[0].AsBottom);
+                    Assert.Equal("5∅14", stair.Spans[0].BarsBottom);
+                    // 300 kN·m on an 80 mm waist cannot be designed: the span is marked -1 and gets no bars.
+                    StairCalcReportData thin = DesignStair(window, 2);
+                    Assert.Equal(-1, thin.Spans[0].AsBottom);
+                    Assert.Equal("", thin.Spans[0].BarsBottom);
+                }
+            }
+            finally
+            {
+                Globals.codeNo = code;
+                Myglobals.PatternOrCompination = source;
+            }
+        }
+
+        [Fact]
+        public void PileCapSharesTheColumnReactionEquallyAmongItsPiles()
+        {
+            using (var window = new DesignWindow())
+            {
+                window.Build((api, mat, steel) =>
+                {
+                    PinnedPortal(api, mat);
+                    // A 2 x 2 group at 1.5 m drawn at the left column's base.
+                    var definition = PileFoundationStoreAccess.DefinitionOrDefault();
+                    definition.Layout = 1; definition.Nx = 2; definition.Ny = 2; definition.Sx = 1.5; definition.Sy = 1.5;
+                    PileFoundationGeometry.ApplySuggestedCap(definition);
+                    string error;
+                    Assert.True(PileFoundationPlacement.PlaceAt(0, 0, 0, out error), error);
+                });
+                Assert.Equal(1, window.Do(() => window.Main.ApiRunAnalysis()));
+
+                // Design > Pile Foundation Design, Calculate for COMB1-D: the column carries half the
+                // beam load, 1.5·30·6/2 = 135 kN = 13.5 t (tons of 10 kN), shared by 4 piles as
+                // 3.375 t of compression each; no moments at a pinned base.
+                string report = window.Do(() =>
+                {
+                    using (var form = new PileFoundationDesignForm())
+                    {
+                        form.Show(window.Main);
+                        form.Controls.OfType<Button>().Single().PerformClick();
+                        return form.Controls.OfType<TextBox>().Single(t => t.Multiline).Text;
+                    }
+                });
+                Assert.Contains("Column axial: 13.5 t", report);
+                string[] piles = report.Split('\n').Where(l => l.Contains("  P=")).ToArray();
+                Assert.Equal(4, piles.Length);
+                Assert.All(piles, l => Assert.Contains("P=3.375  compression", l));
+            }
+        }
+
+        [Fact]
+        public void QuantitiesListTheConcreteOfTheGroupedBeamAndColumns()
+        {
+            using (var window = new DesignWindow())
+            {
+                window.Build((api, mat, steel) =>
+                {
+                    PinnedPortal(api, mat);
+                    // The project explorer's Assign Beam/Column Groups build the groups the
+                    // designers and the quantities read.
+                    window.Main.RunExplorerAction("action:beamGroups");
+                    window.Main.RunExplorerAction("action:columnGroups");
+                });
+                string[] concrete = window.Do(() =>
+                {
+                    Assert.Equal(1, Jaez.Number);
+                    Assert.Equal(2, Aamood.Number);
+                    // Design > Bar Schedule opens the quantities on the bar schedule.
+                    ToolStripMenuItem design = window.Main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text.Replace("&", "") == "Design");
+                    design.DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text == "Bar Schedule...").PerformClick();
+                    Application.DoEvents();
+                    ProjectQuantitiesForm quantities = Application.OpenForms.OfType<ProjectQuantitiesForm>().Single();
+                    TabControl tabs = quantities.Controls.OfType<TabControl>().Single();
+                    Assert.Equal(0, tabs.SelectedIndex);
+                    DataGridView grid = tabs.TabPages[2].Controls.OfType<DataGridView>().Single();
+                    string[] rows = grid.Rows.Cast<DataGridViewRow>()
+                        .Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value, System.Globalization.CultureInfo.InvariantCulture)))).ToArray();
+                    quantities.Close();
+                    return rows;
+                });
+                // 0.3·0.5·6 + 2·0.4·0.4·4 = 0.9 + 1.28 = 2.18 m³ of C25.
+                Assert.StartsWith("C25-D | 2.18 | ", concrete.Single());
+            }
+        }
     }
 }

@@ -1,10 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
+using MIBEZO.Classes;
+using MIBEZO.Core.Model;
 using MIBEZO.SeismicSP14;
 using MIBEZO.SteelDesign;
 using Xunit;
+using static MIBEZO.Tests.TestEnvironment;
 
 namespace MIBEZO.Tests
 {
@@ -106,6 +112,312 @@ namespace MIBEZO.Tests
             TimeHistory.BeginEdit();
             Assert.Equal("Func1", TimeHistory.DraftName(0));
             TimeHistory.Clear();
+        }
+
+        /// <summary>Closes the message box the program shows and returns its text (null: none shown).</summary>
+        static string CloseMessageBox()
+        {
+            Form box = WaitForForm<Form>(f => f.GetType().Name.Contains("MessageBox"));
+            if (box == null) return null;
+            string text = null;
+            box.Invoke(new Action(() =>
+            {
+                text = string.Join("\n", box.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
+                    .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box) as string).Where(t => t != null));
+                box.Close();
+            }));
+            return text;
+        }
+
+        /// <summary>The button with the caption anywhere on the form (null: none).</summary>
+        static Button ButtonOf(Control parent, string text)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is Button && c.Text == text) return (Button)c;
+                Button inner = ButtonOf(c, text);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Runs a menu command that opens modal dialogs while <paramref name="answer"/> works them
+        /// from another thread; any dialog still open afterwards is closed so the test never hangs.
+        /// </summary>
+        static void RunMenu(MainForm main, Action answer, params string[] path)
+        {
+            Exception failed = null;
+            var driver = new Thread(() =>
+            {
+                try { answer(); }
+                catch (Exception ex) { failed = ex; }
+                for (int i = 0; i < 50; i++)
+                {
+                    Form open = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && f.Visible && f.Modal);
+                    if (open == null) break;
+                    open.BeginInvoke(new Action(open.Close));
+                    Thread.Sleep(100);
+                }
+            });
+            driver.IsBackground = true;
+            driver.Start();
+            MenuItem(main, path).PerformClick();
+            driver.Join(20000);
+            if (failed != null) throw new Exception("dialog step failed", failed);
+        }
+
+        [Fact]
+        public void Sp14LoadsAppliedThroughUserSeismicLoadsSumToTheBaseShear()
+        {
+            using (MainForm main = TestEnvironment.NewProject())
+            {
+                var api = new AMSAPI(main);
+                api.SetStories(0, new[] { new StoryDefinition("S1", 3), new StoryDefinition("S2", 3) });
+                int eq = api.EnsureLoadPattern("EQX-T", "Seismic");
+                // One rigid diaphragm whose mass the last analysis left at 100 t.
+                Diaphragms.Number = 1;
+                Diaphragms.Name[1] = "D1";
+                Diaphragms.Rigid[1] = 1;
+                Diaphragms.MassX[1] = 100e3;
+                double baseShear = double.NaN;
+
+                RunMenu(main, () =>
+                {
+                    UserSeismicLoadForm user = WaitForForm<UserSeismicLoadForm>();
+                    user.Invoke(new Action(() =>
+                    {
+                        DataGridView rows = user.Controls.OfType<GroupBox>().Single().Controls.OfType<DataGridView>().Single();
+                        foreach (DataGridViewRow r in rows.Rows) r.Cells[1].Value = "D1";
+                        user.BeginInvoke(new Action(ButtonOf(user, "SP 14.13330...").PerformClick));
+                    }));
+                    Sp14SeismicForm sp = WaitForForm<Sp14SeismicForm>();
+                    sp.Invoke(new Action(() =>
+                    {
+                        ButtonOf(sp, "Calculate").PerformClick();
+                        DataGridView g = sp.Controls.OfType<DataGridView>().Single();
+                        // The shear of the lowest story is the base shear.
+                        baseShear = double.Parse((string)g.Rows[g.Rows.Count - 1].Cells[6].Value, CultureInfo.InvariantCulture);
+                        sp.BeginInvoke(new Action(ButtonOf(sp, "Apply to User Loads").PerformClick));
+                    }));
+                    Assert.Contains("SP 14 loads copied", CloseMessageBox());
+                    user.Invoke(new Action(ButtonOf(user, "Ok").PerformClick));
+                }, "Define", "User Seismic Loads...");
+                Diaphragms.Number = 0;
+
+                StructuralLoadPattern lp = LoadsStoreAccess.EnsureLoadPattern(eq);
+                Assert.Equal(2, StructuralModelAnalysisBridge.GetStoryNumbers());
+                Assert.True(baseShear > 0);
+                // The dialog shows the shear to 0.01 kN.
+                Assert.InRange(lp.UserLoads.FSX[1] + lp.UserLoads.FSX[2], baseShear - 0.006, baseShear + 0.006);
+                // Twice as high, twice the force (equal masses, simplified mode shape).
+                Assert.Equal(2 * lp.UserLoads.FSX[1], lp.UserLoads.FSX[2], 6);
+                Assert.Equal(1, lp.UserLoads.FSDiaph[1]);
+                Assert.Equal(1, lp.UserLoads.FSDiaph[2]);
+                // The analysis applies user loads only to a User Loads pattern.
+                Assert.Equal(4, lp.Asce.ReqCode);
+            }
+        }
+
+        /// <summary>The control of the designer name anywhere on the form.</summary>
+        static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true).Single();
+        }
+
+        [Fact]
+        public void ALoadCaseAddedOnANewModelIsStoredWithItsPattern()
+        {
+            using (MainForm main = TestEnvironment.NewProject())
+            {
+                var api = new AMSAPI(main);
+                api.EnsureLoadPattern("SNOW-T", "Live");
+                int before = LoadsCase.Number;
+
+                RunMenu(main, () =>
+                {
+                    DefineLoadCasesPropertiesForm cases = WaitForForm<DefineLoadCasesPropertiesForm>();
+                    cases.Invoke(new Action(() => cases.BeginInvoke(new Action(ButtonOf(cases, "Add New Load Case").PerformClick))));
+                    LoadCaseDataForm data = WaitForForm<LoadCaseDataForm>();
+                    data.Invoke(new Action(() =>
+                    {
+                        data.Controls.OfType<TextBox>().First().Text = "LC-T";
+                        ComboBox pattern = data.Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<ComboBox>()).First(c => c.Items.Contains("SNOW-T"));
+                        pattern.SelectedItem = "SNOW-T";
+                        ButtonOf(data, "OK").PerformClick();
+                    }));
+                    cases.Invoke(new Action(() =>
+                    {
+                        Assert.Contains("LC-T", cases.listBox6.Items.Cast<object>().Select(o => o.ToString()));
+                        ButtonOf(cases, "Ok").PerformClick();
+                    }));
+                }, "Define", "Load Cases...");
+
+                Assert.Equal(before + 1, LoadsCase.Number);
+                StructuralLoadCase added = LoadsStoreAccess.EnsureLoadCase(LoadsCase.Number);
+                Assert.Equal("LC-T", added.Name);
+                Assert.Equal("SNOW-T", added.AnyLoadPattern);
+                Assert.Equal(0, added.Type);
+                Assert.Equal("Linear", added.CaseAType);
+            }
+        }
+
+        [Fact]
+        public void ANonUniformShellLoadIsStoredOnTheSelectedShellAndTheLoadsAreShown()
+        {
+            using (MainForm main = TestEnvironment.NewProject())
+            {
+                var api = new AMSAPI(main);
+                StructuralSlab slab = SlabStoreAccess.EnsureSlab(1);
+                slab.Name = "S20-T"; slab.Thickness = 0.2; slab.SlabThickness = 0.2; slab.MaterialIndex = 1;
+                Slab.Number = Math.Max(Slab.Number, 1);
+                int pat = api.EnsureLoadPattern("WATER-T", "Live");
+                int shell = api.AddShell(new[] { api.AddJoint(0, 0, 3), api.AddJoint(4, 0, 3), api.AddJoint(4, 4, 3), api.AddJoint(0, 4, 3) }, ShellKind.Slab, 1);
+                MenuItem(main, "Select", "Select All").PerformClick();
+
+                RunMenu(main, () =>
+                {
+                    var form = WaitForForm<ShellLoadAssignmentNonUniformForm>();
+                    form.Invoke(new Action(() =>
+                    {
+                        Find<ComboBox>(form, "comboBox1").SelectedItem = "WATER-T";
+                        // Water pressure: 10 per metre of depth below z = 3, i.e. -10 z + 30.
+                        Find<TextBox>(form, "textC").Text = "-10";
+                        Find<TextBox>(form, "textD").Text = "30";
+                        ButtonOf(form, "Ok").PerformClick();
+                    }));
+                }, "Assign", "Shell", "Non-uniform Shell Load...");
+
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetShellLoadNumber(shell));
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetShellLoadType(shell, 1));
+                Assert.Equal(pat - 1, StructuralModelAnalysisBridge.GetShellLoadPattern(shell, 1));
+                Assert.Equal(-10, StructuralModelAnalysisBridge.GetShellLoadC(shell, 1));
+                Assert.Equal(30, StructuralModelAnalysisBridge.GetShellLoadD(shell, 1));
+
+                bool canShow = false;
+                RunMenu(main, () =>
+                {
+                    var form = WaitForForm<ShowShellLoadsForm>();
+                    form.Invoke(new Action(() =>
+                    {
+                        Find<ComboBox>(form, "comboBox1").SelectedItem = "WATER-T";
+                        Find<RadioButton>(form, "radioNonUniform").Checked = true;
+                        Button ok = ButtonOf(form, "OK");
+                        canShow = ok.Enabled;
+                        ok.PerformClick();
+                    }));
+                }, "Analyze", "Show Shell Loads...");
+
+                int mode = Shell.LoadDisplayMode, power = StructuralModelAnalysisBridge.GetShellShowPower();
+                Shell.LoadDisplayMode = 0;
+                StructuralModelAnalysisBridge.SetShellShowPower(0);
+                Assert.True(canShow, "the shell loads dialog found no load in the pattern");
+                Assert.Equal(1, mode);
+                Assert.Equal(1, power);
+
+                // A beam under 10 per length in the pattern: Show Frame Loads shows it.
+                int sec = api.EnsureFrameSection("R300-T", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, api.EnsureMaterial("C30-T", 30000, 0.2, 25, 400, 500));
+                api.AddFrameUniformLoad(api.AddFrame(api.AddJoint(0, 6, 3), api.AddJoint(4, 6, 3), sec), pat, 10, ShellLoadDirectionKind.Gravity);
+                canShow = false;
+                RunMenu(main, () =>
+                {
+                    var form = WaitForForm<ShowFrameLoadsFrm>();
+                    form.Invoke(new Action(() =>
+                    {
+                        Find<ComboBox>(form, "comboBox1").SelectedItem = "WATER-T";
+                        Button ok = ButtonOf(form, "OK");
+                        canShow = ok.Enabled;
+                        ok.PerformClick();
+                    }));
+                }, "Analyze", "Show Frame Loads...");
+                power = Frame.ShowPower;
+                Frame.ShowPower = 0;
+                Assert.True(canShow, "the frame loads dialog found no load in the pattern");
+                Assert.Equal(1, power);
+            }
+        }
+
+        [Fact]
+        public void ACableIsDefinedAssignedCheckedAndItsResultsShownFromTheMenus()
+        {
+            using (MainForm main = TestEnvironment.NewProject())
+            {
+                var api = new AMSAPI(main);
+                int mat = api.EnsureMaterial("C30-T", 30000, 0.2, 25, 400, 500);
+                int sec = api.EnsureFrameSection("C400-T", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
+                api.EnsureCableSection("CS-T", 1e-3, 1.6e11, 100, 0.04);
+                // A cable between the tops of two fixed 5 m columns 10 m apart.
+                int b1 = api.AddJoint(0, 0, 0), t1 = api.AddJoint(0, 0, 5), b2 = api.AddJoint(10, 0, 0), t2 = api.AddJoint(10, 0, 5);
+                api.AddFrame(b1, t1, sec);
+                api.AddFrame(b2, t2, sec);
+                api.SetSupport(b1, SupportType.Fixed);
+                api.SetSupport(b2, SupportType.Fixed);
+                int cable = api.AddCable(t1, t2, "CS-T");
+                int pat = api.EnsureLoadPattern("CBLOAD-T", "Dead", 1);
+
+                // Define > Cable Definitions: a definition pretensioned to 20 kN, B = 200 kN, SF 2.
+                RunMenu(main, () =>
+                {
+                    var defs = WaitForForm<CableDefinitionsForm>();
+                    defs.Invoke(new Action(() => defs.BeginInvoke(new Action(ButtonOf(defs, CableUi.TxtAddDef).PerformClick))));
+                    var data = WaitForForm<CableDefinitionDataForm>();
+                    data.Invoke(new Action(() =>
+                    {
+                        TextBox[] boxes = data.Controls.OfType<TextBox>().ToArray();
+                        boxes[0].Text = "CBL-T";
+                        data.Controls.OfType<ComboBox>().First(c => c.Items.Contains("CS-T")).SelectedItem = "CS-T";
+                        data.Controls.OfType<RadioButton>().Single(r => r.Text == CableUi.TxtModeT).Checked = true;
+                        boxes[1].Text = "20";
+                        data.BreakingBox.Text = "200";
+                        data.SafetyFactorBox.Text = "2";
+                        ButtonOf(data, UiLang.Ok).PerformClick();
+                    }));
+                    // OK once the new definition is listed.
+                    ListBox list = defs.Controls.OfType<ListBox>().Single();
+                    for (int i = 0; i < 100 && !(bool)defs.Invoke(new Func<bool>(() => list.Items.Contains("CBL-T"))); i++) Thread.Sleep(50);
+                    defs.Invoke(new Action(ButtonOf(defs, UiLang.Ok).PerformClick));
+                }, "Define", CableUi.TxtCableDefs);
+                int def = api.FindCableDefinition("CBL-T");
+                Assert.True(def > 0, "the definition was not stored");
+
+                // Assign > Cable: the selected cable takes the definition.
+                CableUi.SetSelected(cable, true);
+                RunMenu(main, () =>
+                {
+                    var assign = WaitForForm<CableAssignForm>();
+                    assign.Invoke(new Action(() =>
+                    {
+                        assign.Controls.OfType<ListBox>().Single().SelectedItem = "CBL-T";
+                        ButtonOf(assign, UiLang.Ok).PerformClick();
+                    }));
+                }, "Assign", "Cable", CableUi.TxtCableAssign);
+                CableUi.ClearSelection();
+                Assert.Equal(def, api.GetCableDefinitionIndex(cable));
+                Assert.Equal(20e3, api.GetCablePretensionInput(cable), 6);
+
+                Assert.Equal(1, main.ApiRunAnalysis());
+
+                // Design > Cable Check and Analyze > Cable Results, run as their menu commands do
+                // but without showing the windows (showing them redraws the views, which is slow
+                // here).
+                Assert.NotNull(MenuItem(main, "Design", "Cable Check..."));
+                CableCheckReport report;
+                using (var check = new CableCheckForm(api))
+                {
+                    check.IncludePatternsBox.Checked = true;
+                    Assert.True(check.RunCheck(), check.LastError);
+                    report = check.LastReport;
+                    Assert.Equal(1, check.Grid.Rows.Count);
+                }
+                CableCheckRow row = report.Rows.Single();
+                Assert.Equal(cable, row.Cable);
+                Assert.True(row.Tmax > 0, "no cable tension");
+                Assert.Equal(row.Tmax * 2 / 200e3, row.Ratio, 9);
+                Assert.Equal(CableCheckStatus.Ok, row.Status);
+                Assert.NotNull(MenuItem(main, "Analyze", CableUi.TxtCableResults));
+                using (var results = new CableResultsForm())
+                    Assert.Equal(1, results.RowCount);
+            }
         }
 
         static string WriteTemp(string text)

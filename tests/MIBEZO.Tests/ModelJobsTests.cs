@@ -1,60 +1,20 @@
 using System;
+using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using MIBEZO.Classes;
+using MIBEZO.Classes.PlanView;
 using MIBEZO.Core.Model;
 using Xunit;
+using static MIBEZO.Tests.TestEnvironment;
 
 namespace MIBEZO.Tests
 {
     /// <summary>Drawing and editing the model from the main window's menus and plan view.</summary>
     public class ModelJobsTests
     {
-        static MainForm NewProject()
-        {
-            TestEnvironment.FreshAppData();
-            var main = new MainForm(null);
-            // The views draw into the open main window, so it is shown; the first-run licence
-            // notice it opens is answered with the free version.
-            var closer = new Thread(() =>
-            {
-                for (int i = 0; i < 100; i++)
-                {
-                    Form notice = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog);
-                    if (notice != null)
-                    {
-                        Button free = notice.Controls.OfType<Button>().First(c => c.Text.StartsWith("Continue"));
-                        notice.BeginInvoke(new Action(free.PerformClick));
-                        return;
-                    }
-                    Thread.Sleep(100);
-                }
-            });
-            closer.IsBackground = true;
-            closer.Start();
-            main.Show();
-            closer.Join(12000);
-            Application.DoEvents();
-            Myglobals.TheFileIsChanged = 0;
-            main.MakeNewFile(0);
-            return main;
-        }
-
-        /// <summary>Clicks the menu item at the caption path (e.g. "Draw", "Draw Beam/Column").</summary>
-        static void Menu(MainForm main, params string[] path)
-        {
-            ToolStripItemCollection items = main.MainMenuStrip.Items;
-            ToolStripMenuItem item = null;
-            foreach (string caption in path)
-            {
-                item = items.OfType<ToolStripMenuItem>().Single(i => i.Text == caption);
-                items = item.DropDownItems;
-            }
-            item.PerformClick();
-            // Work a command defers to the message loop (e.g. the undo step of a delete) runs.
-            Application.DoEvents();
-        }
-
         /// <summary>A left click on the plan view at the world point (x, y) of the shown level.</summary>
         static void PlanClick(MainForm main, double x, double y)
         {
@@ -104,10 +64,61 @@ namespace MIBEZO.Tests
 
         static double Z(int joint) { return StructuralModelAnalysisBridge.GetZ(joint); }
 
+        /// <summary>
+        /// Runs open (which shows the dialog T modally, or not) while another thread waits for
+        /// the dialog and posts answer to it. Should another dialog open instead, it is closed,
+        /// so the test fails rather than waits.
+        /// </summary>
+        static void WithDialog<T>(Action open, Action<T> answer) where T : Form
+        {
+            bool answered = false;
+            var answerer = new Thread(() =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    T form = Application.OpenForms.Cast<Form>().OfType<T>().FirstOrDefault();
+                    if (form != null && form.IsHandleCreated && form.Visible)
+                    {
+                        form.BeginInvoke(new Action(() => answer(form)));
+                        answered = true;
+                        return;
+                    }
+                    Thread.Sleep(100);
+                }
+                foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                    other.BeginInvoke(new Action(other.Close));
+            });
+            answerer.IsBackground = true;
+            answerer.Start();
+            open();
+            answerer.Join(12000);
+            Application.DoEvents();
+            Assert.True(answered, "the dialog did not open");
+        }
+
+        /// <summary>Clicks the button with the caption, on the form or on a panel of it.</summary>
+        static void Click(Form form, string caption)
+        {
+            form.Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.OfType<Control>()))
+                .OfType<Button>().First(b => b.Text == caption).PerformClick();
+        }
+
+        /// <summary>A 200 x 100 pixel picture as an underlay of the shown story.</summary>
+        static PlanUnderlayImage AddUnderlay()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "underlay-" + Guid.NewGuid().ToString("N") + ".png");
+            using (var bmp = new Bitmap(200, 100))
+                bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+            PlanUnderlayImage img;
+            string error;
+            Assert.True(PlanUnderlayStore.TryAddFromFile(path, Myglobals.SelectedStory, out img, out error), error);
+            return img;
+        }
+
         [Fact]
         public void DrawBeamOnThePlanAddsAFrameBetweenTheClickedPoints()
         {
-            using (var main = NewProject())
+            using (var main = TestEnvironment.NewProject())
             {
                 var api = new AMSAPI(main);
                 Menu(main, "Draw", "Draw Beam/Column");
@@ -127,7 +138,7 @@ namespace MIBEZO.Tests
         [Fact]
         public void AddedStoryIsShownByStoryUpAndTakesWallsAndSlabs()
         {
-            using (var main = NewProject())
+            using (var main = TestEnvironment.NewProject())
             {
                 var api = new AMSAPI(main);
                 string error;
@@ -164,7 +175,7 @@ namespace MIBEZO.Tests
         [Fact]
         public void SelectMoveDeleteThenUndoAndRedo()
         {
-            using (var main = NewProject())
+            using (var main = TestEnvironment.NewProject())
             {
                 var api = new AMSAPI(main);
                 Menu(main, "Draw", "Draw Beam/Column");
@@ -205,7 +216,7 @@ namespace MIBEZO.Tests
         [Fact]
         public void ThreeDViewAndSheetOpenAsDocumentTabs()
         {
-            using (var main = NewProject())
+            using (var main = TestEnvironment.NewProject())
             {
                 Assert.NotNull(main.OpenDocumentView(MIBEZO.Classes.ViewHosting.ViewKind.View3D));
                 var sheet = new DrawingSheet();
@@ -218,7 +229,7 @@ namespace MIBEZO.Tests
         [Fact]
         public void AddStoryMenuStoresTheEnteredStoryAndRefusesANonPositiveHeight()
         {
-            using (var main = NewProject())
+            using (var main = TestEnvironment.NewProject())
             {
                 MenuDialog<StoryDefinition>(main, d => { d.Name = "First"; d.Height = 3.5; }, true, "Define", "Add Story...");
                 Assert.Equal(1, StructuralModelAnalysisBridge.GetStoryNumbers());
@@ -239,7 +250,7 @@ namespace MIBEZO.Tests
         [Fact]
         public void FrameAssignmentsMenuStoresOnOkOnly()
         {
-            using (var main = NewProject())
+            using (var main = TestEnvironment.NewProject())
             {
                 Menu(main, "Draw", "Draw Beam/Column");
                 PlanClick(main, 0, 0);
@@ -253,6 +264,178 @@ namespace MIBEZO.Tests
 
                 MenuDialog<FrameAssignmentsPropertyModel>(main, m => m.ModifiersI3 = 0.35, true, "Assign", "Frame", "Section, Releases, Modifiers...");
                 Assert.Equal(0.35, StructuralModelAnalysisBridge.GetFrameModifiersI3(1), 9);
+            }
+        }
+
+        [Fact]
+        public void RightClickOnADoorPicksItsTypeAndApplyRetypesTheDoor()
+        {
+            using (var main = TestEnvironment.NewProject())
+            {
+                string error;
+                Assert.True(main.AddStory(new StoryDefinition("Story1", 3.0), out error), error);
+                Myglobals.SelectedStory = 1;
+                Menu(main, "Draw", "Draw Architectural Wall");
+                PlanClick(main, 0, 0);
+                PlanClick(main, 6, 0);
+                main.ActivateSelectTool();
+                Assert.True(ArchOpeningSupport.AddArchDoor(1, 3.0));
+
+                WithDialog<ArchDoorTypePickForm>(() => Assert.True(main.TryShowDoorTypeDialog(1)), f =>
+                {
+                    f.Controls.OfType<ListBox>().Single().SelectedIndex = 1;
+                    Click(f, "Apply");
+                });
+                StructuralShellArchDoor door;
+                Assert.True(ArchOpeningStoreAccess.TryGetDoor(1, out door));
+                Assert.Equal(2, door.DoorTypeIndex);
+            }
+        }
+
+        [Fact]
+        public void LinkInformationMenuStoresTheEnteredAngleOnApplyOnly()
+        {
+            using (var main = TestEnvironment.NewProject())
+            {
+                var api = new AMSAPI(main);
+                Menu(main, "Draw", "Draw Beam/Column");
+                PlanClick(main, 0, 0);
+                PlanClick(main, 5, 0);
+                main.ActivateSelectTool();
+                var frame = api.GetFrameList().Single();
+                StructuralLinkElement link = LinkElementStoreAccess.Add(LinkElementStoreAccess.DefaultPropertyIndex(), frame.StartJoint, frame.EndJoint, 0);
+                link.Selected = 1;
+
+                Action<LinkElementInformationForm, string> answer = (f, button) =>
+                {
+                    ((LinkElementPropertyModel)f.Controls.OfType<PropertyGrid>().Single().SelectedObject).RotationAngle = 30;
+                    Click(f, button);
+                };
+                WithDialog<LinkElementInformationForm>(() => Menu(main, "Assign", "Link", "Link Information..."), f => answer(f, "Cancel"));
+                Assert.Equal(0.0, link.LocalAxisAngle);
+                WithDialog<LinkElementInformationForm>(() => Menu(main, "Assign", "Link", "Link Information..."), f => answer(f, "Apply"));
+                Assert.Equal(30.0, link.LocalAxisAngle);
+            }
+        }
+
+        [Fact]
+        public void RightClickOnARoofEditsItsEdgeSlopes()
+        {
+            using (var main = TestEnvironment.NewProject())
+            {
+                Menu(main, "Draw", "Draw Roof");
+                PlanClick(main, 0, 0);
+                PlanClick(main, 6, 0);
+                PlanClick(main, 6, 4);
+                PlanClick(main, 0, 4);
+                PlanClick(main, 0, 0);
+                main.ActivateSelectTool();
+                StructuralRoofElement roof;
+                Assert.True(RoofStoreAccess.TryGet(1, out roof));
+
+                // The edge rows of the roof under the pointer: one per footprint edge.
+                var hit = new GlPick.Hit { Kind = GlPick.Kind.Roof, Index = 1 };
+                int rows = 0;
+                WithDialog<RoofEdgeEditForm>(() => Assert.True(main.TryOpenGlHitElementProperties(hit)), f =>
+                {
+                    var edges = f.Controls.OfType<DataGridView>().Single();
+                    rows = edges.Rows.Count;
+                    if (rows > 0)
+                    {
+                        edges.Rows[0].Cells["Defines"].Value = true;
+                        edges.Rows[0].Cells["Pct"].Value = "45";
+                        Click(f, UiLang.Apply);
+                    }
+                    f.Close();
+                });
+                Assert.Equal(4, rows);
+                Assert.Equal(1, roof.Selected);
+                Assert.Equal(1, roof.EdgeDefinesSlope[1]);
+                Assert.Equal(45.0, roof.EdgeSlopePercent[1], 6);
+            }
+        }
+
+        [Fact]
+        public void PlanUnderlayPropertiesStoreOnOkAndRefuseANonPositiveWidth()
+        {
+            using (var main = TestEnvironment.NewProject())
+            {
+                PlanUnderlayImage img = AddUnderlay();
+                double width = img.WidthM;
+
+                // Boxes in order: scale, width, height, X, Y, rotation.
+                WithDialog<PlanUnderlayPropertiesForm>(() => Menu(main, "View", "Plan Underlay Properties..."), f =>
+                {
+                    var boxes = f.Controls.OfType<TextBox>().ToArray();
+                    boxes[3].Text = "5";
+                    boxes[4].Text = "-2";
+                    Click(f, UiLang.Ok);
+                });
+                Assert.Equal(5.0, img.OriginX, 6);
+                Assert.Equal(-2.0, img.OriginY, 6);
+                Assert.Equal(width, img.WidthM, 6);
+                Assert.Equal(1, Myglobals.TheFileIsChanged);
+
+                // A zero width is refused with a message; the dialog stays open and Cancel leaves
+                // the image as it was.
+                bool refused = false;
+                WithDialog<PlanUnderlayPropertiesForm>(() => Menu(main, "View", "Plan Underlay Properties..."), f =>
+                {
+                    var boxes = f.Controls.OfType<TextBox>().ToArray();
+                    boxes[1].Text = "0";
+                    boxes[3].Text = "9";
+                    new Thread(() =>
+                    {
+                        for (int i = 0; i < 100 && !refused; i++)
+                        {
+                            Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(b => b.GetType().Name.Contains("MessageBox") && b.IsHandleCreated);
+                            if (box != null) { box.Invoke(new Action(box.Close)); refused = true; }
+                            Thread.Sleep(100);
+                        }
+                        f.BeginInvoke(new Action(() => Click(f, UiLang.Cancel)));
+                    }) { IsBackground = true }.Start();
+                    Click(f, UiLang.Ok);
+                });
+                Assert.True(refused);
+                Assert.Equal(5.0, img.OriginX, 6);
+                Assert.Equal(width, img.WidthM, 6);
+            }
+        }
+
+        [Fact]
+        public void PlanUnderlayPropertyWindowStoresOnApply()
+        {
+            using (var main = TestEnvironment.NewProject())
+            {
+                PlanUnderlayImage img = AddUnderlay();
+                Menu(main, "View", "Plan Underlay Property Window");
+                var window = Application.OpenForms.Cast<Form>().OfType<PlanUnderlayPropertyWindow>().Single();
+                var model = (PlanUnderlayPropertyModel)window.Controls.OfType<PropertyGrid>().Single().SelectedObject;
+                model.Opacity = 50;
+                model.Visible = false;
+                Click(window, UiLang.Apply);
+                window.Close();
+                Assert.Equal(128, img.Opacity);
+                Assert.False(img.Visible);
+            }
+        }
+
+        [Fact]
+        public void PlanUnderlayScaleFromTwoPointsTakesTheEnteredDistance()
+        {
+            using (var main = TestEnvironment.NewProject())
+            {
+                PlanUnderlayImage img = AddUnderlay();
+                double width = img.WidthM;
+                Menu(main, "View", "Plan Underlay Scale from Two Points");
+                PlanClick(main, 0, 0);
+                WithDialog<PlanUnderlayDistanceForm>(() => PlanClick(main, 2, 0), f =>
+                {
+                    f.Controls.OfType<TextBox>().Single().Text = "4";
+                    Click(f, UiLang.Ok);
+                });
+                Assert.Equal(2 * width, img.WidthM, 6);
+                Assert.False(PlanUnderlayCalibrator.Active);
             }
         }
     }

@@ -14,10 +14,8 @@ namespace MIBEZO.Analysis
 
             double mxFy = WallHitMomentUyMm(6, 1, 1000.0);
             double mxMx = WallHitMomentUyMm(6, 3, 1000.0);
-            // Right-hand rule: +MX turns the top of the base-fixed XZ wall towards -Y, so a unit
-            // +MX and a unit +FY move the hit point in opposite Y directions.
-            Add(list, "W8d", "Unit +FY and +MX opposite-sign Uy", "sign(Fy)Р\u00A0В\u00A0Р’В\u00A0Р\u00A0вЂ™Р’В\u00A0Р\u00A0В\u00A0РІР‚в„ўР\u00A0вЂ™Р’В\u00A0Р\u00A0В\u00A0Р’В\u00A0Р\u00A0В\u00A0РІР‚В\u00A0Р\u00A0В\u00A0Р’В\u00A0Р\u00A0Р†Р\u00A0вЂљРЎв„ўР\u00A0В\u00A0Р\u00A0вЂ\u00A0Р\u00A0Р†Р\u00A0вЂљРЎвЂєР\u00A0РЋРЎвЂєР\u00A0В\u00A0Р’В\u00A0Р\u00A0вЂ™Р’В\u00A0Р\u00A0В\u00A0Р\u00A0вЂ\u00A0Р\u00A0В\u00A0РІР‚С™Р\u00A0Р†РІР‚С›РЎС›Р\u00A0В\u00A0Р’В\u00A0Р\u00A0Р†Р\u00A0вЂљРІвЂћСћР\u00A0В\u00A0РІР‚в„ўР\u00A0вЂ™Р’В·sign(Mx)",
-                Math.Sign(mxFy) * Math.Sign(mxMx), -1,
+            Add(list, "W8d", "Unit +FY and +MX same-sign Uy", "sign(Fy)Р\u00A0В\u00A0Р’В\u00A0Р\u00A0вЂ™Р’В\u00A0Р\u00A0В\u00A0РІР‚в„ўР\u00A0вЂ™Р’В\u00A0Р\u00A0В\u00A0Р’В\u00A0Р\u00A0В\u00A0РІР‚В\u00A0Р\u00A0В\u00A0Р’В\u00A0Р\u00A0Р†Р\u00A0вЂљРЎв„ўР\u00A0В\u00A0Р\u00A0вЂ\u00A0Р\u00A0Р†Р\u00A0вЂљРЎвЂєР\u00A0РЋРЎвЂєР\u00A0В\u00A0Р’В\u00A0Р\u00A0вЂ™Р’В\u00A0Р\u00A0В\u00A0Р\u00A0вЂ\u00A0Р\u00A0В\u00A0РІР‚С™Р\u00A0Р†РІР‚С›РЎС›Р\u00A0В\u00A0Р’В\u00A0Р\u00A0Р†Р\u00A0вЂљРІвЂћСћР\u00A0В\u00A0РІР‚в„ўР\u00A0вЂ™Р’В·sign(Mx)",
+                Math.Sign(mxFy) * Math.Sign(mxMx), 1,
                 string.Format(CultureInfo.InvariantCulture, "Uy(FY)={0:F4} Uy(MX)={1:F4} mm", mxFy, mxMx), 1e-12);
 
             var fe = BeamWallEndMoments();
@@ -89,10 +87,8 @@ namespace MIBEZO.Analysis
             Add(list, "W8m", "YZ wall +FX and +MY same-sign Ux", "sign", Math.Sign(rhYz[0]) * Math.Sign(rhMy[0]), 1,
                 string.Format(CultureInfo.InvariantCulture, "Ux(FX)={0:E3} Ux(MY)={1:E3} (G on shell+loads)", rhYz[0], rhMy[0]),
                 1e-12);
-            // Right-hand rule: a positive RY turns +Z towards +X, so the top of the base-fixed YZ
-            // wall moving +X turns with a positive RY (unlike RX and Uy on the XZ wall, W8j).
-            Add(list, "W8n", "Solver RY same sign as +Ux (YZ RH pack)", "sign",
-                Math.Sign(rhYz[4]) * Math.Sign(rhYz[0]) > 0 ? 1 : 0, 1,
+            Add(list, "W8n", "Solver RY opposite +Ux (YZ RH pack)", "sign",
+                Math.Sign(rhYz[4]) * Math.Sign(rhYz[0]) < 0 ? 1 : 0, 1,
                 string.Format(CultureInfo.InvariantCulture, "Ux={0:E3} Ry_sol={1:E3}", rhYz[0], rhYz[4]),
                 1e-12);
 

@@ -66,8 +66,9 @@ namespace MIBEZO.Core.Model
             { res.Message = "no-analysis"; return res; }
 
             // The division by 10000 brings the combined frame forces into the tons and ton-metres
-            // used by the capacities and by the report.
-            res.Axial = Math.Round(p / 10000.0, 3);
+            // used by the capacities and by the report. The frame results give compression as a
+            // negative axial force; the piles take it as a positive (compressive) load.
+            res.Axial = Math.Round(-p / 10000.0, 3);
             res.MomentX = Math.Round(mx / 10000.0, 3);
             res.MomentY = Math.Round(my / 10000.0, 3);
             ReadColumnSize(col, out res.ColumnB, out res.ColumnD);
