@@ -93,6 +93,8 @@ namespace MIBEZO.Tests
             {
                 var api = new AMSAPI(window.Main);
                 api.CleanModel();
+                // The reactions table lists joints by story: the base at 0 and the slab at 3 m.
+                api.SetStories(0, new[] { new StoryDefinition("S1-R", 3) });
                 int mat = Material(api);
                 int sec = api.EnsureFrameSection("C400-R", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
                 MIBEZO.Classes.StructuralSlab ss = SlabStoreAccess.EnsureSlab(1);
