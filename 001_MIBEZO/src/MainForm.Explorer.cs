@@ -87,11 +87,10 @@ namespace MIBEZO
                     if (n < 1) return;
                     Joint.SelectedforProp = n;
                     ShowMenuDialog(() => new JointInformationForm());
-                    projectExplorer?.RefreshExplorer();
                     return;
                 case "jaez:": if (n > 0) OpenBeamDetailingTabForJaez(n); return;
                 case "aamood:": if (n > 0) OpenColumnDetailingTabForAamood(n); return;
-                case "footingsec:": ShowDefineDialog(() => new FootingPropertiesForm()); return;
+                case "footingsec:": ShowMenuDialog(() => new FootingPropertiesForm()); return;
                 case "massSource:": ShowDefineList(CreateDefineList("massSources")); return;
             }
             // A property node: the property grid of that one item.
@@ -126,28 +125,20 @@ namespace MIBEZO
         {
             switch (action)
             {
-                case "projectInfo": ShowDefineDialog(() => new ProjectInformationForm()); return;
-                case "designPrefs": ShowDefineDialog(() => new FramPreferencesFrame()); return;
+                case "projectInfo": ShowMenuDialog(() => new ProjectInformationForm()); return;
+                case "designPrefs": ShowMenuDialog(() => new FramPreferencesFrame()); return;
                 case "stories": AddStoryCommand(); projectExplorer?.RefreshExplorer(); return;
-                case "groups": ShowDefineDialog(() => new Define_Groups()); return;
-                case "functions": ShowDefineDialog(() => new DefineRsponseSpectrumFunctionForm()); return;
+                case "groups": ShowMenuDialog(() => new Define_Groups()); return;
+                case "functions": ShowMenuDialog(() => new DefineRsponseSpectrumFunctionForm()); return;
                 case "loadCases":
-                case "modalCases": ShowDefineDialog(() => new DefineLoadCasesPropertiesForm()); return;
-                case "footingSections": ShowDefineDialog(() => new FootingPropertiesForm()); return;
+                case "modalCases": ShowMenuDialog(() => new DefineLoadCasesPropertiesForm()); return;
+                case "footingSections": ShowMenuDialog(() => new FootingPropertiesForm()); return;
                 case "newSheet": NewDrawingSheet(); return;
                 case "beamGroups": AmsDraw.OrderBeams(); RefreshExplorerAndViews(); return;
                 case "columnGroups": AmsDraw.OrderColumns(); RefreshExplorerAndViews(); return;
             }
             DefineListForm list = CreateDefineList(action);
             if (list != null) ShowDefineList(list);
-        }
-
-        /// <summary>An existing Define form, then the explorer and the views are refreshed.</summary>
-        void ShowDefineDialog(Func<Form> create)
-        {
-            using (Form form = create())
-                form.ShowDialog(this);
-            RefreshExplorerAndViews();
         }
 
         /// <summary>A single click on an element node selects that element alone.</summary>

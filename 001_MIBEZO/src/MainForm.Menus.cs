@@ -166,13 +166,15 @@ namespace MIBEZO
             return new ToolStripSeparator();
         }
 
-        /// <summary>Shows a dialog modally, then refreshes the selection summary and the views.</summary>
+        /// <summary>
+        /// Shows a dialog modally, then refreshes the project explorer (a dialog may define or
+        /// delete what it lists), the selection summary and the views.
+        /// </summary>
         void ShowMenuDialog(Func<Form> create)
         {
             using (Form form = create())
                 form.ShowDialog(this);
-            FillSellectedList();
-            RefreshView();
+            RefreshExplorerAndViews();
         }
 
         /// <summary>Shows a window modeless (one per key), owned by this window.</summary>
