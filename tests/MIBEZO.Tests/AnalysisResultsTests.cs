@@ -91,8 +91,11 @@ namespace MIBEZO.Tests
         {
             string done = window.Do(() =>
             {
+                // File > New: no load pattern of an earlier test (a seismic one takes more result
+                // slots) shifts the reactions table's columns.
+                Myglobals.TheFileIsChanged = 0;
+                window.Main.MakeNewFile(0);
                 var api = new AMSAPI(window.Main);
-                api.CleanModel();
                 // The reactions table lists joints by story: the base at 0 and the slab at 3 m.
                 api.SetStories(0, new[] { new StoryDefinition("S1-R", 3) });
                 int mat = Material(api);

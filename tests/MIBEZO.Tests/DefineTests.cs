@@ -12,38 +12,6 @@ namespace MIBEZO.Tests
     /// <summary>The Define list dialogs and the project explorer's requests, as the main window joins them.</summary>
     public class DefineTests
     {
-        /// <summary>
-        /// Runs <paramref name="open"/>, which shows a modal dialog of type T; while it is open
-        /// <paramref name="work"/> runs on it and the dialog is closed with OK or Cancel.
-        /// </summary>
-        static void WithDialog<T>(Action open, Action<T> work, bool ok) where T : Form
-        {
-            bool answered = false;
-            var answer = new Thread(() =>
-            {
-                for (int i = 0; i < 100; i++)
-                {
-                    var form = Application.OpenForms.Cast<Form>().OfType<T>().FirstOrDefault();
-                    if (form != null && form.IsHandleCreated)
-                    {
-                        form.Invoke(new Action(() =>
-                        {
-                            work(form);
-                            form.DialogResult = ok ? DialogResult.OK : DialogResult.Cancel;
-                        }));
-                        answered = true;
-                        return;
-                    }
-                    Thread.Sleep(100);
-                }
-            });
-            answer.IsBackground = true;
-            answer.Start();
-            open();
-            answer.Join(12000);
-            Assert.True(answered, "the dialog did not open");
-        }
-
         /// <summary>Every node of the project explorer's model tree.</summary>
         static TreeNode[] ExplorerNodes(MainForm main)
         {
@@ -78,11 +46,11 @@ namespace MIBEZO.Tests
             {
                 int before = Loads.Number;
 
-                WithDialog<DefineListForm>(() => Menu(main, "Define", "Load Patterns..."), f => AddPattern(f, "WIND"), false);
+                AnswerDialog<DefineListForm>(() => Menu(main, "Define", "Load Patterns..."), f => AddPattern(f, "WIND"), false);
                 Assert.Equal(before, Loads.Number);
                 Assert.DoesNotContain("WIND", PatternNames());
 
-                WithDialog<DefineListForm>(() => Menu(main, "Define", "Load Patterns..."), f => AddPattern(f, "WIND"), true);
+                AnswerDialog<DefineListForm>(() => Menu(main, "Define", "Load Patterns..."), f => AddPattern(f, "WIND"), true);
                 Assert.Equal(before + 1, Loads.Number);
                 Assert.Equal("WIND", LoadsStoreAccess.EnsureLoadPattern(Loads.Number).Name);
                 // The new pattern comes with its load case.
@@ -130,7 +98,7 @@ namespace MIBEZO.Tests
                 int index = Section.Number;
                 string tag = "section:" + index;
 
-                WithDialog<SectionPropertyGridForm>(() => main.RunExplorerAction(tag),
+                AnswerDialog<SectionPropertyGridForm>(() => main.RunExplorerAction(tag),
                     f => ((StructuralSection)f.Controls.OfType<PropertyGrid>().Single().SelectedObject).Name = "B30x70", true);
                 StructuralSection sec;
                 Assert.True(SectionStoreAccess.TryGetSection(index, out sec));

@@ -29,39 +29,6 @@ namespace MIBEZO.Tests
             main.DocumentView_PlanMouseUp(null, e);
         }
 
-        /// <summary>
-        /// Runs the menu command that opens a property-grid dialog; while it is open the draft
-        /// the grid shows is edited and the dialog is closed with OK or Cancel.
-        /// </summary>
-        static void MenuDialog<T>(MainForm main, Action<T> edit, bool ok, params string[] path) where T : class
-        {
-            bool answered = false;
-            var answer = new Thread(() =>
-            {
-                for (int i = 0; i < 100; i++)
-                {
-                    var form = Application.OpenForms.Cast<Form>().OfType<SectionPropertyGridForm>().FirstOrDefault();
-                    if (form != null && form.IsHandleCreated)
-                    {
-                        form.Invoke(new Action(() =>
-                        {
-                            var grid = form.Controls.OfType<PropertyGrid>().Single();
-                            edit((T)grid.SelectedObject);
-                            form.DialogResult = ok ? DialogResult.OK : DialogResult.Cancel;
-                        }));
-                        answered = true;
-                        return;
-                    }
-                    Thread.Sleep(100);
-                }
-            });
-            answer.IsBackground = true;
-            answer.Start();
-            Menu(main, path);
-            answer.Join(12000);
-            Assert.True(answered, "the dialog did not open");
-        }
-
         static double Z(int joint) { return StructuralModelAnalysisBridge.GetZ(joint); }
 
         /// <summary>

@@ -26,31 +26,6 @@ namespace MIBEZO.Tests
             return form.Controls.Find("textBox2", true)[0].Text;
         }
 
-        /// <summary>
-        /// Define > PushOver Options from the menu: <paramref name="edit"/> fills the dialog's
-        /// draft, then the dialog closes with OK or Cancel.
-        /// </summary>
-        static void PushOverOptions(MainForm main, Action<PushOverOptionsPropertyModel> edit, bool ok)
-        {
-            bool answered = false;
-            var answer = new Thread(() =>
-            {
-                SectionPropertyGridForm form = TestEnvironment.WaitForForm<SectionPropertyGridForm>(f => f.Text == "PushOver Options");
-                if (form == null) return;
-                form.Invoke(new Action(() =>
-                {
-                    edit((PushOverOptionsPropertyModel)form.Controls.OfType<PropertyGrid>().Single().SelectedObject);
-                    form.DialogResult = ok ? DialogResult.OK : DialogResult.Cancel;
-                }));
-                answered = true;
-            });
-            answer.IsBackground = true;
-            answer.Start();
-            TestEnvironment.Menu(main, "Define", "PushOver Options...");
-            answer.Join(12000);
-            Assert.True(answered, "the PushOver Options dialog did not open");
-        }
-
         [Fact]
         public void APushedPortalFrameShowsItsStepsInThePushoverWindowsAndFollowsTheArrows()
         {
@@ -82,7 +57,7 @@ namespace MIBEZO.Tests
                 // The pushover case through Define > PushOver Options: the pattern pushed until
                 // the top joint moves 180 mm along X; an Mp accuracy of 100 % lets a yielded end
                 // keep its plastic moment. OK stores the pattern by its 0-based position.
-                PushOverOptions(window.Main, o =>
+                TestEnvironment.MenuDialog<PushOverOptionsPropertyModel>(window.Main, o =>
                 {
                     o.Run = true;
                     o.LoadPattern = "PUSH-P";
@@ -92,11 +67,11 @@ namespace MIBEZO.Tests
                     o.MaxSteps = 80;
                     o.HingeIterations = 4;
                     o.MpAccuracy = 100;
-                }, true);
+                }, true, "Define", "PushOver Options...");
                 Assert.Equal(1, PushOver.Do);
                 Assert.Equal(pat - 1, PushOver.LoadPattern);
                 // Cancel leaves the settings as OK stored them.
-                PushOverOptions(window.Main, o => { o.Run = false; o.MaxDisplacement = 5; }, false);
+                TestEnvironment.MenuDialog<PushOverOptionsPropertyModel>(window.Main, o => { o.Run = false; o.MaxDisplacement = 5; }, false, "Define", "PushOver Options...");
                 Assert.Equal(1, PushOver.Do);
                 Assert.Equal(180, PushOver.MaxDisplacement);
                 try

@@ -52,6 +52,48 @@ namespace MIBEZO.Tests
             main.MakeNewFile(0);
             return main;
         }
+        /// <summary>
+        /// Runs <paramref name="open"/>, which shows a modal dialog of type T; while it is open
+        /// <paramref name="work"/> runs on it and the dialog is closed with OK or Cancel.
+        /// </summary>
+        public static void AnswerDialog<T>(Action open, Action<T> work, bool ok) where T : Form
+        {
+            bool answered = false;
+            var answer = new Thread(() =>
+            {
+                for (int i = 0; i < 100; i++)
+                {
+                    var form = Application.OpenForms.Cast<Form>().OfType<T>().FirstOrDefault();
+                    if (form != null && form.IsHandleCreated)
+                    {
+                        form.Invoke(new Action(() =>
+                        {
+                            work(form);
+                            form.DialogResult = ok ? DialogResult.OK : DialogResult.Cancel;
+                        }));
+                        answered = true;
+                        return;
+                    }
+                    Thread.Sleep(100);
+                }
+            });
+            answer.IsBackground = true;
+            answer.Start();
+            open();
+            answer.Join(12000);
+            Assert.True(answered, "the dialog did not open");
+        }
+
+        /// <summary>
+        /// Runs the menu command that opens a property-grid dialog; while it is open the draft
+        /// the grid shows is edited and the dialog is closed with OK or Cancel.
+        /// </summary>
+        public static void MenuDialog<T>(MainForm main, Action<T> edit, bool ok, params string[] path) where T : class
+        {
+            AnswerDialog<SectionPropertyGridForm>(() => Menu(main, path),
+                form => edit((T)form.Controls.OfType<PropertyGrid>().Single().SelectedObject), ok);
+        }
+
         /// <summary>The open form of type T once it can be invoked (null after 30 s).</summary>
         public static T WaitForForm<T>(Func<T, bool> which = null) where T : Form
         {
