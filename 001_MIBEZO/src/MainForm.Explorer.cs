@@ -128,6 +128,7 @@ namespace MIBEZO
                 case "projectInfo": ShowMenuDialog(() => new ProjectInformationForm()); return;
                 case "designPrefs": ShowMenuDialog(() => new FramPreferencesFrame()); return;
                 case "stories": AddStoryCommand(); projectExplorer?.RefreshExplorer(); return;
+                case "grids": ShowMenuDialog(() => new GridSystemsForm()); return;
                 case "groups": ShowMenuDialog(() => new Define_Groups()); return;
                 case "functions": ShowMenuDialog(() => new DefineRsponseSpectrumFunctionForm()); return;
                 case "loadCases":

@@ -498,6 +498,7 @@ namespace MIBEZO
                 Separator(),
                 Command("Groups...", "المجموعات...", "Группы...", MenuIconKind.GroupDefinition, () => ShowMenuDialog(() => new Define_Groups())),
                 Command("Add Story...", "إضافة طابق...", "Добавить этаж...", MenuIconKind.AddStory, AddStoryCommand),
+                Command("Grid Systems...", "أنظمة الشبكة...", "Системы сеток...", MenuIconKind.GridSystems, () => ShowMenuDialog(() => new GridSystemsForm())),
                 Command("Reference Planes...", "المستويات المرجعية...", "Опорные плоскости...", MenuIconKind.Elevation, () => ShowMenuDialog(() => new LevelsForm())),
                 Command("Textures...", "القوام...", "Текстуры...", MenuIconKind.Texture, () => ShowMenuDialog(() => new TexturesForm())));
         }

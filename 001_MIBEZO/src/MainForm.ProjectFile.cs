@@ -25,8 +25,8 @@ namespace MIBEZO
     /// early or a block unknown to this version never shifts the blocks after it.
     /// The MODEL block holds every collection and setting of the structural model (the graphics,
     /// jaez, aamood, stair and strip lists behind this form's arrays included); SECTIONG holds the
-    /// section-designer arrays of this form and GLOBALS the project data kept in Myglobals
-    /// (ProjectGlobals). PLANBG_V1 (plan underlay images) has no writer in the program yet and is
+    /// section-designer arrays of this form, GLOBALS the project data kept in Myglobals
+    /// (ProjectGlobals) and GRIDS the counts of the grid lines and points kept in the model. PLANBG_V1 (plan underlay images) has no writer in the program yet and is
     /// not written. Blocks written by the dedicated helpers are read
     /// after MODEL, so their data wins where both hold the same item.
     /// </summary>
@@ -280,9 +280,10 @@ namespace MIBEZO
             Myglobals.BarsNumber = 0; Myglobals.RecBarsNumber = 0; Myglobals.LineBarsNumber = 0;
             Myglobals.RecShapeNumber = 0; Myglobals.TeeShapeNumber = 0; Myglobals.FlangedWallShapeNumber = 0;
             Myglobals.CircleShapeNumber = 0; Myglobals.CircleBarsNumber = 0;
-            // Reference levels, elevation definitions and areas kept in Myglobals belong to the
-            // project too.
+            // Reference levels, elevation definitions and areas kept in Myglobals and the grid
+            // counts belong to the project too.
             Myglobals.LevelNumbers = 0; Myglobals.elevNumbers = 0; Myglobals.AriaNo = 0; Myglobals.AriaNoELEV = 0;
+            GridLine.OnX = 0; GridLine.OnY = 0; GridLine.OnXY = 0; GridPoint.Number2d = 0; GridPoint.Number3d = 0;
             // The optional tail stores (link elements, tags, piles, survey points, add-in data,
             // plan underlays) are reset by their reader when it gets no stream.
             AmsProjectFileIO.TryReadOptionalTailBlocks(null);
@@ -347,6 +348,11 @@ namespace MIBEZO
             WriteBlock(sw, "MODEL", w => ProjectObjectText.WriteModel(w, StructuralModelStore.Instance.Model));
             WriteBlock(sw, "SECTIONG", WriteSectionDesignerArrays);
             WriteBlock(sw, "GLOBALS", w => ProjectObjectText.WriteStatics(w, typeof(Myglobals), ProjectGlobals));
+            WriteBlock(sw, "GRIDS", w =>
+            {
+                ProjectObjectText.WriteStatics(w, typeof(GridLine), new[] { "OnX", "OnY", "OnXY" });
+                ProjectObjectText.WriteStatics(w, typeof(GridPoint), new[] { "Number2d", "Number3d" });
+            });
             // Area springs, link properties and cable definitions, followed by the mass source
             // name, in the order ReadAreaSpringBlockThenMassSourceName takes them.
             WriteBlock(sw, "SPRINGS_LINKS_CABLES", w =>
@@ -465,6 +471,11 @@ namespace MIBEZO
             SyncModelCounts();
             ReadBlock(blocks, "SECTIONG", ReadSectionDesignerArrays);
             ReadBlock(blocks, "GLOBALS", r => ProjectObjectText.ReadStatics(r, typeof(Myglobals)));
+            ReadBlock(blocks, "GRIDS", r =>
+            {
+                ProjectObjectText.ReadStatics(r, typeof(GridLine));
+                ProjectObjectText.ReadStatics(r, typeof(GridPoint));
+            });
             ReadBlock(blocks, "SPRINGS_LINKS_CABLES", r =>
             {
                 string massSourceName = AmsProjectFileIO.ReadAreaSpringBlockThenMassSourceName(new AmsProjectFileIO.PushbackLineReader(r));

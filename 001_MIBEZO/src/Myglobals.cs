@@ -319,7 +319,8 @@ namespace MIBEZO
         public static int ShowFyReaction;
         public static int ShowFzReaction;
         public static int ShowGraphicInOpenGl;
-        public static int ShowGrid;
+        /// <summary>The defined grid lines are drawn while this is 1; nothing turns it off.</summary>
+        public static int ShowGrid = 1;
         public static int ShowHorizon;
         public static int ShowJoints;
         public static int ShowMxReaction;

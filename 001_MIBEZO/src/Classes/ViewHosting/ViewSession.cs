@@ -505,7 +505,9 @@ namespace MIBEZO.Classes.ViewHosting
                     BitampHight2d = Myglobals.BitampHight2d;
                     break;
                 case ViewKind.Elev:
-                    if (includeIndependentFloor)
+                    // While no elevation was chosen yet (Selectedelev 0) the session keeps its
+                    // first elevation.
+                    if (includeIndependentFloor && Myglobals.Selectedelev >= 1)
                     {
                         SelectedElev = Myglobals.Selectedelev;
                         SelectedElevN = Myglobals.SelectedelevN;
