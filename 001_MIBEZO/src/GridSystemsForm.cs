@@ -139,6 +139,8 @@ namespace MIBEZO
             GridLine.OnY = ys.Count;
             GridLine.OnXY = 0;
             GridStoreAccess.MarkDirty();
+            // Defined grids are shown, whatever the display options kept from an earlier run say.
+            Myglobals.ShowGrid = 1;
             new DROWcls().CalculateGridPointReal();
             Myglobals.TheFileIsChanged = 1;
             return null;

@@ -319,7 +319,7 @@ namespace MIBEZO
         public static int ShowFyReaction;
         public static int ShowFzReaction;
         public static int ShowGraphicInOpenGl;
-        /// <summary>The defined grid lines are drawn while this is 1; nothing turns it off.</summary>
+        /// <summary>The plan, elevation and 3D views draw the defined grid lines while this is 1.</summary>
         public static int ShowGrid = 1;
         public static int ShowHorizon;
         public static int ShowJoints;
