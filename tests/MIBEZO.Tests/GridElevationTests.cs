@@ -80,6 +80,8 @@ namespace MIBEZO.Tests
                 Assert.Equal(2, GridLine.OnY);
                 Assert.Equal(new[] { "A", "B", "1", "2" }, Enumerable.Range(1, 4).Select(i => MIBEZO.Core.Model.GridStoreAccess.EnsureGridLine(i).Name));
                 Assert.Equal(5.0, MIBEZO.Core.Model.GridStoreAccess.EnsureGridLine(4).Y1Real);
+                // One elevation along each grid line, as before the save.
+                Assert.Equal(4, Myglobals.elevNumbers);
             }
         }
     }
