@@ -1,4 +1,6 @@
 using System;
+using System.Globalization;
+using System.IO;
 
 namespace MIBEZO
 {
@@ -51,6 +53,29 @@ namespace MIBEZO
         public static double[] CrY = new double[1];
         public static double[] MassX = new double[1];
         public static double[] MassY = new double[1];
+
+        /// <summary>The DIAPHRAGMS block of the project file: the count, then each name and Rigid.</summary>
+        public static void WriteBlock(StreamWriter w)
+        {
+            w.WriteLine(Number.ToString(CultureInfo.InvariantCulture));
+            for (int i = 1; i <= Number; i++)
+            {
+                w.WriteLine(Name[i] ?? "");
+                w.WriteLine(Rigid[i].ToString(CultureInfo.InvariantCulture));
+            }
+        }
+
+        public static void ReadBlock(StreamReader r)
+        {
+            int count = int.Parse(r.ReadLine() ?? "", NumberStyles.Integer, CultureInfo.InvariantCulture);
+            if (count < 0) throw new InvalidDataException("Bad diaphragm count.");
+            Number = count;
+            for (int i = 1; i <= count; i++)
+            {
+                Name[i] = r.ReadLine() ?? "";
+                Rigid[i] = int.Parse(r.ReadLine() ?? "", NumberStyles.Integer, CultureInfo.InvariantCulture);
+            }
+        }
 
         private static void Grow<T>(ref T[] items, int length)
         {

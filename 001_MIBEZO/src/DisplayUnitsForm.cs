@@ -114,7 +114,7 @@ namespace MIBEZO
                     gr.Tag = "group"; gr.ReadOnly = true;
                     // Plain text cells replace the combo cells so the header shows no drop-down
                     // buttons.
-                    for (int c = 0; c < gr.Cells.Count; c++) gr.Cells[c] = new DataGridViewTextBoxCell();
+                    for (int c = 0; c < gr.Cells.Count; c++) PutCell(gr, c, new DataGridViewTextBoxCell());
                     gr.Cells[0].Value = group;
                     gr.DefaultCellStyle.BackColor = Color.FromArgb(220, 220, 220);
                     gr.DefaultCellStyle.Font = new Font(Font, FontStyle.Bold);
@@ -141,7 +141,7 @@ namespace MIBEZO
         {
             if (choices == null || choices.Length == 0)
             {
-                row.Cells[col] = new DataGridViewTextBoxCell { Value = "" };
+                PutCell(row, col, new DataGridViewTextBoxCell { Value = "" });
                 row.Cells[col].ReadOnly = true;
                 return;
             }
@@ -149,7 +149,18 @@ namespace MIBEZO
             c.FlatStyle = FlatStyle.Flat; c.DisplayStyle = DataGridViewComboBoxDisplayStyle.DropDownButton;
             for (int i = 0; i < choices.Length; i++) c.Items.Add(choices[i]);
             if (c.Items.Contains(selected)) c.Value = selected; else if (c.Items.Count > 0) c.Value = c.Items[0];
-            row.Cells[col] = c;
+            PutCell(row, col, c);
+        }
+
+        /// <summary>
+        /// Replaces the cell at col. Mono's cell collection setter inserts the new cell instead,
+        /// so the displaced one after it is removed there.
+        /// </summary>
+        static void PutCell(DataGridViewRow row, int col, DataGridViewCell cell)
+        {
+            int count = row.Cells.Count;
+            row.Cells[col] = cell;
+            if (row.Cells.Count > count) row.Cells.RemoveAt(col + 1);
         }
 
         void Grid_CurrentCellDirtyStateChanged(object sender, EventArgs e)

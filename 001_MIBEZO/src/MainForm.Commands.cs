@@ -96,7 +96,8 @@ namespace MIBEZO
             Myglobals.TempFileArch = count;
             Myglobals.TempSelectedFileArch = count;
             UnifiedUndoStack.Note(1);
-            if (alone)
+            // The rebuild around a loaded story or elevation holds IWasLoaded at 0: no change.
+            if (alone && IWasLoaded != 0)
                 Myglobals.TheFileIsChanged = 1;
         }
 
@@ -107,7 +108,8 @@ namespace MIBEZO
             Myglobals.TempFileArchE = count;
             Myglobals.TempSelectedFileArchE = count;
             UnifiedUndoStack.Note(2);
-            if (alone)
+            // The rebuild around a loaded story or elevation holds IWasLoaded at 0: no change.
+            if (alone && IWasLoaded != 0)
                 Myglobals.TheFileIsChanged = 1;
         }
 

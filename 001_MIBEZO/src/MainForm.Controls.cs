@@ -121,6 +121,13 @@ namespace MIBEZO
             undoButton.Click += (s, e) => UndoType();
             redoButton.Click += (s, e) => RedoType();
             toolStripQuick.Items.AddRange(new ToolStripItem[] { undoButton, redoButton, UndoTypeCmb, new ToolStripSeparator(), toolStripButton1, toolStripButton59, toolStripButton70 });
+            // The quick toolbar follows Tools > Language with the menus.
+            Caption(undoButton, "Undo", "تراجع", "Отменить");
+            Caption(redoButton, "Redo", "إعادة", "Повторить");
+            Caption(toolStripButton1, "Grips", "المقابض", "Ручки");
+            Caption(toolStripButton59, "Arch grips", "مقابض العناصر المعمارية", "Ручки архитектуры");
+            Caption(toolStripButton70, "Load pick", "اختيار الأحمال", "Выбор нагрузок");
+            LabelUndoTypes();
 
             displayDesignInfoToolStripMenuItem = new ToolStripMenuItem { Name = "displayDesignInfoToolStripMenuItem", Text = "Display Design Info", Enabled = false };
             displayDesignInfoToolStripMenuItem1 = new ToolStripMenuItem { Name = "displayDesignInfoToolStripMenuItem1", Text = "Display Design Info", Enabled = false };

@@ -778,7 +778,17 @@ namespace MIBEZO
             Myglobals.TheLanguage = language;
             Myglobals.SaveOptions();
             ApplyMenuCaptions();
+            projectExplorer?.ApplyLanguage();
+            LabelUndoTypes();
             RefreshAddInsMenu();
+        }
+
+        /// <summary>The undo kinds of the quick toolbar, in the current language.</summary>
+        void LabelUndoTypes()
+        {
+            UndoTypeCmb.Items[0] = UiLang.T("Model", "النموذج", "Модель");
+            UndoTypeCmb.Items[1] = UiLang.T("Plan graphics", "رسومات المسقط", "Графика плана");
+            UndoTypeCmb.Items[2] = UiLang.T("Elevation graphics", "رسومات الواجهة", "Графика фасада");
         }
 
         // ---- Help ----

@@ -26,9 +26,9 @@ namespace MIBEZO
     /// The MODEL block holds every collection and setting of the structural model (the graphics,
     /// jaez, aamood, stair and strip lists behind this form's arrays included); SECTIONG holds the
     /// section-designer arrays of this form and GLOBALS the project data kept in Myglobals
-    /// (ProjectGlobals). PLANBG_V1 (plan underlay images) has no writer in the program yet and is
-    /// not written. Blocks written by the dedicated helpers are read
-    /// after MODEL, so their data wins where both hold the same item.
+    /// (ProjectGlobals); SPECTRA and DIAPHRAGMS the response spectrum functions and the
+    /// diaphragms, and TAIL ends with the plan underlays (PLANBG_V1). Blocks written by the
+    /// dedicated helpers are read after MODEL, so their data wins where both hold the same item.
     /// </summary>
     public partial class MainForm
     {
@@ -62,13 +62,15 @@ namespace MIBEZO
         public void OpenStartupProject()
         {
             if (string.IsNullOrEmpty(startupProjectPath)) return;
-            OpenProjectFile(1, startupProjectPath);
+            bool headless = Program.HeadlessAnalyze || !string.IsNullOrWhiteSpace(Environment.GetEnvironmentVariable("AMS_EXPORT_E2K"));
+            OpenProjectFile(headless ? 1 : 2, startupProjectPath);
         }
 
         /// <summary>
         /// Opens a project. hala 0 is the interactive File > Open: unsaved changes are offered for
         /// saving first, and an empty name asks for a file. Any other hala opens the named file
-        /// without questions (start-up, headless and add-in use).
+        /// without questions (start-up, headless and add-in use); hala 2 (the start-up project
+        /// outside the headless modes) reports a file that can't be read as File > Open does.
         /// </summary>
         public void OpenProjectFile(int hala, string theFileName)
         {
@@ -106,9 +108,17 @@ namespace MIBEZO
             }
             catch (Exception ex)
             {
-                if (hala == 0) MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                if (hala != 1) MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
+            // A file that is not a project is refused before the open model is cleared.
+            using (var head = new StreamReader(new MemoryStream(content), Encoding.UTF8))
+                if (head.ReadLine() != ProjectFileHeader)
+                {
+                    if (hala != 1) MessageBox.Show(this, "The project could not be read:\nThis is not an AMS project file.", Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    else Console.Error.WriteLine("AMS: project could not be read: This is not an AMS project file.");
+                    return;
+                }
 
             ClearModel();
             try
@@ -120,7 +130,7 @@ namespace MIBEZO
             {
                 ClearModel();
                 Myglobals.TheFileName = "";
-                if (hala == 0) MessageBox.Show(this, "The project could not be read:\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                if (hala != 1) MessageBox.Show(this, "The project could not be read:\n" + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 else Console.Error.WriteLine("AMS: project could not be read: " + ex.Message);
                 return;
             }
@@ -283,6 +293,7 @@ namespace MIBEZO
             // Reference levels, elevation definitions and areas kept in Myglobals belong to the
             // project too.
             Myglobals.LevelNumbers = 0; Myglobals.elevNumbers = 0; Myglobals.AriaNo = 0; Myglobals.AriaNoELEV = 0;
+            Spectrum.Number = 0; Diaphragms.Number = 0;
             // The optional tail stores (link elements, tags, piles, survey points, add-in data,
             // plan underlays) are reset by their reader when it gets no stream.
             AmsProjectFileIO.TryReadOptionalTailBlocks(null);
@@ -370,6 +381,8 @@ namespace MIBEZO
             WriteBlock(sw, "SLABOPENING", SlabOpeningStore.WriteToProject);
             WriteBlock(sw, "TRANSFERSLAB", SlabLoadTransferEngine.WriteTransferSlabMethod);
             WriteBlock(sw, "TIMEHISTORY", TimeHistory.WriteBlock);
+            WriteBlock(sw, "SPECTRA", Spectrum.WriteBlock);
+            WriteBlock(sw, "DIAPHRAGMS", Diaphragms.WriteBlock);
             WriteBlock(sw, "SHEETS", DrawingSheetProjectFileIo.WriteToProject);
             WriteBlock(sw, "SHEARWALLDESIGN", global::MIBEZO.ShearWallDesigner.ShearWallDesignProjectFileIo.WriteToProject);
             WriteBlock(sw, "SHEARWALLREBAR", ShearWallRebarProjectFileIo.WriteToProject);
@@ -383,6 +396,7 @@ namespace MIBEZO
                 CheckerboardLiveLoad.WriteOption(w);
                 SurveyPointStore.Write(w);
                 AddInDataStore.Write(w);
+                MIBEZO.Classes.PlanView.PlanUnderlayStore.Write(w);
             });
             sw.WriteLine("END");
         }
@@ -484,6 +498,8 @@ namespace MIBEZO
             ReadBlock(blocks, "SLABOPENING", SlabOpeningStore.TryReadFromProject);
             ReadBlock(blocks, "TRANSFERSLAB", SlabLoadTransferEngine.TryReadTransferSlabMethod);
             ReadBlock(blocks, "TIMEHISTORY", TimeHistory.ReadBlock);
+            ReadBlock(blocks, "SPECTRA", Spectrum.ReadBlock);
+            ReadBlock(blocks, "DIAPHRAGMS", Diaphragms.ReadBlock);
             ReadBlock(blocks, "SHEETS", DrawingSheetProjectFileIo.TryReadFromProject);
             ReadBlock(blocks, "SHEARWALLDESIGN", global::MIBEZO.ShearWallDesigner.ShearWallDesignProjectFileIo.TryReadFromProject);
             ReadBlock(blocks, "SHEARWALLREBAR", ShearWallRebarProjectFileIo.TryReadFromProject);

@@ -593,7 +593,9 @@ namespace MIBEZO
     {
         private readonly MIBEZO.Classes.PlanView.PlanUnderlayImage _backup;
         private readonly string _id;
-        private bool _loading;
+        // Set until LoadFields has run: under Mono the slider reports its clamped value when its
+        // handle is made, before Load, and that value must not reach the image.
+        private bool _loading = true;
         private bool _commit;
         private bool _redrawn;
         private double _baseW;

@@ -1,3 +1,6 @@
+using System.Globalization;
+using System.IO;
+
 namespace MIBEZO
 {
     /// <summary>
@@ -62,6 +65,67 @@ namespace MIBEZO
             if (index < 0 || index >= ScaleFactor.Length) return 1.0;
             double s = ScaleFactor[index];
             return s > 1e-30 && !double.IsInfinity(s) ? s : 1.0;
+        }
+
+        /// <summary>
+        /// The SPECTRA block of the project file: the count, then for each function its name,
+        /// type, point count, the (period, acceleration) pairs and the code parameters, one value
+        /// a line.
+        /// </summary>
+        public static void WriteBlock(StreamWriter w)
+        {
+            CultureInfo inv = CultureInfo.InvariantCulture;
+            w.WriteLine(Number.ToString(inv));
+            for (int i = 1; i <= Number; i++)
+            {
+                w.WriteLine(Name[i] ?? "");
+                w.WriteLine(Type[i].ToString(inv));
+                w.WriteLine(CoorNo[i].ToString(inv));
+                for (int j = 0; j < CoorNo[i]; j++)
+                {
+                    w.WriteLine(Coor1[i, j].ToString("R", inv));
+                    w.WriteLine(Coor2[i, j].ToString("R", inv));
+                }
+                foreach (double v in new[] { DampingRatio[i], ScaleFactor[i], Ca[i], Cv[i], Fa[i], Fv[i], Ss[i], S1[i] })
+                    w.WriteLine(v.ToString("R", inv));
+                w.WriteLine(Siteclass[i] ?? "");
+                foreach (double v in new[] { SDS[i], SD1[i], TL[i] })
+                    w.WriteLine(v.ToString("R", inv));
+            }
+        }
+
+        public static void ReadBlock(StreamReader r)
+        {
+            Number = 0;
+            int count = ReadI(r);
+            if (count < 0 || count >= MaxFunctions) throw new InvalidDataException("Bad response spectrum count.");
+            for (int i = 1; i <= count; i++)
+            {
+                Name[i] = r.ReadLine() ?? "";
+                Type[i] = ReadI(r);
+                CoorNo[i] = ReadI(r);
+                if (CoorNo[i] < 0 || CoorNo[i] > MaxPoints) throw new InvalidDataException("Bad response spectrum point count.");
+                for (int j = 0; j < CoorNo[i]; j++)
+                {
+                    Coor1[i, j] = ReadD(r);
+                    Coor2[i, j] = ReadD(r);
+                }
+                DampingRatio[i] = ReadD(r); ScaleFactor[i] = ReadD(r);
+                Ca[i] = ReadD(r); Cv[i] = ReadD(r); Fa[i] = ReadD(r); Fv[i] = ReadD(r); Ss[i] = ReadD(r); S1[i] = ReadD(r);
+                Siteclass[i] = r.ReadLine() ?? "";
+                SDS[i] = ReadD(r); SD1[i] = ReadD(r); TL[i] = ReadD(r);
+                Number = i;
+            }
+        }
+
+        private static int ReadI(StreamReader r)
+        {
+            return int.Parse(r.ReadLine() ?? "", NumberStyles.Integer, CultureInfo.InvariantCulture);
+        }
+
+        private static double ReadD(StreamReader r)
+        {
+            return double.Parse(r.ReadLine() ?? "", NumberStyles.Float, CultureInfo.InvariantCulture);
         }
     }
 }

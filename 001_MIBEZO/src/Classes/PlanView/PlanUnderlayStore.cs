@@ -330,6 +330,19 @@ namespace MIBEZO.Classes.PlanView
             return pts;
         }
 
+        /// <summary>Writes the PLANBG_V1 tag and the lines ReadBody takes back.</summary>
+        public static void Write(TextWriter w)
+        {
+            CultureInfo inv = CultureInfo.InvariantCulture;
+            w.WriteLine("PLANBG_V1");
+            w.WriteLine(Images.Count.ToString(inv));
+            foreach (PlanUnderlayImage im in Images)
+                w.WriteLine(string.Join("\t", im.Id, im.Story.ToString(inv), im.Name, im.OriginX.ToString("R", inv),
+                    im.OriginY.ToString("R", inv), im.WidthM.ToString("R", inv), im.HeightM.ToString("R", inv),
+                    im.RotationDeg.ToString("R", inv), im.Opacity.ToString(inv), im.Visible.ToString(),
+                    im.Locked.ToString(), im.ContentKey));
+        }
+
         /// <summary>
         /// Reads the PLANBG_V1 block of a project file: a count line, then one tab-separated line
         /// per underlay (id, story, name, originX, originY, width, height, rotation, opacity,
