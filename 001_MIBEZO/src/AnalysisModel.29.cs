@@ -10,6 +10,8 @@ namespace MIBEZO
             #region Steps
             var fiberModel = new FrameConcreteDesignModel();
             pushOverFiberModel = fiberModel;
+            // The moment-curvature pass reads the materials' stress-strain curves.
+            Globals.CalculateStressStrainDiagrams();
             fiberModel.CalculateAllSectionsFibers();
             fiberModel.CalculateAllSectionsMomentCurvature();
             BuildPushHingeStationMaps();

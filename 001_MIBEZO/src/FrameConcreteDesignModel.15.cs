@@ -206,6 +206,12 @@ namespace MIBEZO
             for (int i = 1; i <= Section.Number; i++)
             {
                 InsertSectionDefaultReinforcement(i, SectionStoreAccess.EnsureSection(i).B, SectionStoreAccess.EnsureSection(i).D);
+                // The default reinforcement goes to the draft; a concrete section commits it, as
+                // the outline, ties and bars below and in the moment-curvature pass are read from
+                // Designer.
+                MIBEZO.Classes.StructuralMaterial material;
+                if (MaterialStoreAccess.TryGetMaterial(SectionStoreAccess.EnsureSection(i).MaterialIndex, out material) && material != null && material.MType == 1)
+                    SectionStoreAccess.EnsureSection(i).Designer.CopyFrom(SectionStoreAccess.EnsureSection(i).DraftDesigner);
                 for (int j = 1; j <= 4; j++)
                 {
                     array[j] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDX1R[1, j];

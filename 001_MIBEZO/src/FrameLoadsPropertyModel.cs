@@ -6,8 +6,8 @@ using MIBEZO.Core.Model;
 namespace MIBEZO
 {
     /// <summary>
-    /// Draft of one frame's loads for the property grid. Edits change only the three lists below;
-    /// the model changes only when ApplyToModel runs.
+    /// Draft of one frame's loads for the property grid, and of new loads for all selected frames.
+    /// Edits change only the drafts below; the model changes only when ApplyToModel runs.
     /// </summary>
     public class FrameLoadsPropertyModel
     {
@@ -15,6 +15,9 @@ namespace MIBEZO
         private readonly List<FrameLoadDraft> distributed = new List<FrameLoadDraft>();
         private readonly List<FrameLoadDraft> point = new List<FrameLoadDraft>();
         private readonly List<FrameTempLoadDraft> temperature = new List<FrameTempLoadDraft>();
+        // Loads added to every selected frame on apply; a zero value adds nothing.
+        private readonly FrameLoadDraft newDistributed = new FrameLoadDraft(true) { Direction = FrameLoadDirections.Gravity };
+        private readonly FrameLoadDraft newPoint = new FrameLoadDraft(false) { Direction = FrameLoadDirections.Gravity };
 
         public FrameLoadsPropertyModel(int frameIndex)
         { f = frameIndex; ReloadFromModel(); }
@@ -89,6 +92,17 @@ namespace MIBEZO
             }
             // Runs once, after all three load kinds are written.
             StructuralModelMutationService.CommitFrame(f);
+            // The new loads go after the existing ones of every selected frame.
+            for (int s = 1; s <= StructuralModelAnalysisBridge.GetFrameCount(); s++)
+            {
+                if (StructuralModelAnalysisBridge.GetFrameSelected(s) != 1) continue;
+                FrameLoadDraft d = newDistributed, p = newPoint;
+                if (d.Uniform != 0 || d.Value1 != 0 || d.Value2 != 0)
+                    StructuralModelAnalysisBridge.SetFrameDistributedLoad(s, StructuralModelAnalysisBridge.GetFrameLoadDNumber(s) + 1, d.PatternIndex, d.Type, d.Direction, 0, d.Uniform, d.Value1, d.Value2, 0, 0, d.Distance1, d.Distance2, d.Distance2, d.Distance2);
+                if (p.Value1 != 0)
+                    StructuralModelAnalysisBridge.SetFramePointLoad(s, StructuralModelAnalysisBridge.GetFrameLoadPNumber(s) + 1, p.PatternIndex, p.Type, p.Direction, 0, p.Value1, p.Distance1);
+                StructuralModelMutationService.CommitFrame(s);
+            }
         }
 
         /// <summary>
@@ -103,6 +117,10 @@ namespace MIBEZO
         public FrameLoadCollection Point { get { return new FrameLoadCollection(this, point, false); } }
         [LangCategory("Loads", "الحمولات", "Нагрузки"), LangDisplayName("Temperature", "حرارة", "Температура"), TypeConverter(typeof(System.ComponentModel.ExpandableObjectConverter))]
         public FrameTempLoadCollection Temperature { get { return new FrameTempLoadCollection(temperature); } }
+        [LangCategory("Add to Selected Frames", "إضافة إلى الإطارات المحددة", "Добавить к выбранным стержням"), LangDisplayName("New Distributed", "موزعة جديدة", "Новая распределенная")]
+        public FrameLoadItem NewDistributed { get { return new FrameLoadItem(this, newDistributed); } }
+        [LangCategory("Add to Selected Frames", "إضافة إلى الإطارات المحددة", "Добавить к выбранным стержням"), LangDisplayName("New Point", "نقطية جديدة", "Новая сосредоточенная")]
+        public FrameLoadItem NewPoint { get { return new FrameLoadItem(this, newPoint); } }
     }
 
     internal sealed class FrameLoadDraft

@@ -95,8 +95,10 @@ namespace MIBEZO
 
 		public static double[,] SectionBar;
 		public static double[,] FIBER;
-		public static int StressStrainPointsConcrete;
-		public static int StressStrainPointsSteel;
+		// Points of the materials' stress-strain curves, as many as the moment-curvature pass
+		// reads when none are set.
+		public static int StressStrainPointsConcrete = 20;
+		public static int StressStrainPointsSteel = 20;
 		public static double[,] PaL;
 		public static double[,] Mom;
 		public static double[,] Mom2;

@@ -757,9 +757,9 @@ namespace MIBEZO.Classes
                 MIBEZO.Core.Model.StructuralModelAnalysisBridge.ApplyFrameStationsDefaultsForType(i, ty);
                 MIBEZO.Core.Model.StructuralModelMutationService.CommitFrame(i);
             }
-            // The shell count is set before the loop because shells are written into slots
-            // 1..count by position.
-            MIBEZO.Core.Model.StructuralModelAnalysisBridge.SetShellCount(_structuralModel.ShellElements.Count);
+            // The shell slots are made in the store before the loop, as for frames, because shells
+            // are written into slots 1..count by position.
+            MIBEZO.Core.Model.StructuralModelCoordinator.EnsureLegacyShellSlots(_structuralModel.ShellElements.Count);
             i = 0;
             int shelltype;
             int slabs = 0;

@@ -530,11 +530,14 @@ namespace MIBEZO.Classes
                 case "IFCPRODUCTDEFINITIONSHAPE":
                     {
                         List<int> reps = Refs(Arg(r, 2));
+                        // The single link is the extruded body where there is one, as walls and
+                        // slabs are read from it; a body may be written as a brep first.
+                        int swept = reps.Find(id => _records.ContainsKey(id) && Str(Arg(_records[id], 2)) == "SweptSolid");
                         m.ProductDefinitionShapes.Add(new IFCProductDefinitionShape
                         {
                             Id = r.Id,
                             RepresentationRefs = reps,
-                            RepresentationRef = reps.Count > 0 ? reps[0] : 0
+                            RepresentationRef = swept != 0 ? swept : reps.Count > 0 ? reps[0] : 0
                         });
                         break;
                     }

@@ -14,6 +14,8 @@ namespace MIBEZO.Classes
         private readonly Dictionary<string, int> _materialNameToIndex;
         private readonly Dictionary<string, int> _sectionNameToIndex;
         private Dictionary<string, IFCSection> _unifiedSectionMapping;
+        // Every parsed profile, merged duplicates included, for the walls' and slabs' extrusions.
+        private List<IFCSection> _parsedSections = new List<IFCSection>();
 
         /// <summary>
         /// With only two arguments, C# picks the two-parameter constructor below, because it needs
@@ -131,6 +133,7 @@ namespace MIBEZO.Classes
         private void BuildSections(StructuralModel model)
         {
             // Must run before the loop, because it rewrites the list the loop walks.
+            _parsedSections = _ifcData.Sections;
             _unifiedSectionMapping = UnifySections(_ifcData);
 
             int index = 1;
@@ -222,8 +225,8 @@ namespace MIBEZO.Classes
                     nameToSection[section.Name] = section;
                 }
             }
-            // Side effect: the shared data model now holds only the representatives, and later
-            // lookups by Id miss ids of merged duplicates.
+            // Side effect: the shared data model now holds only the representatives; lookups by
+            // Id of a merged duplicate go to the parsed list.
             dataModel.Sections = sectionList;
             return nameToSection;
         }
@@ -1213,7 +1216,7 @@ namespace MIBEZO.Classes
                     depth = extrusion.Depth;
 
                     // بازیابی section برای استخراج ابعاد
-                    var section = _ifcData.Sections.FirstOrDefault(s => s.Id == extrusion.SweptAreaRef);
+                    var section = _parsedSections.FirstOrDefault(s => s.Id == extrusion.SweptAreaRef);
                     if (section != null)
                     {
                         if (element is IFCWall)
