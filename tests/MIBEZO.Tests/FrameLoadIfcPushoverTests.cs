@@ -145,9 +145,9 @@ namespace MIBEZO.Tests
 
         public IfcWallRoundTripTests(ExchangeTests.Window window) { w = window; }
 
-        static string[] Walls(AMSAPI api)
+        static string[] Shells(AMSAPI api, ShellKind kind)
         {
-            return api.GetShellList(ShellKind.Wall).Select(s => string.Join(" ", s.Joints.Select(j =>
+            return api.GetShellList(kind).Select(s => string.Join(" ", s.Joints.Select(j =>
             {
                 var p = api.GetJointCoordinates(j);
                 return $"{p.X:0.###},{p.Y:0.###},{p.Z:0.###}";
@@ -169,7 +169,11 @@ namespace MIBEZO.Tests
                 int sec = api.EnsureFrameSection("C40x40", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
                 StructuralWall ws = WallStoreAccess.EnsureWall(1);
                 ws.Name = "W20"; ws.MaterialIndex = mat; ws.Thickness = 0.2;
-                // Two columns at x = 0 and 8, and two 4 m by 3 m walls along X between y = 5 and 10.
+                StructuralSlab ss = SlabStoreAccess.EnsureSlab(1);
+                ss.Name = "S20"; ss.Thickness = 0.2; ss.SlabThickness = 0.2; ss.MaterialIndex = mat;
+                Slab.Number = Math.Max(Slab.Number, 1);
+                // Two columns at x = 0 and 8, two 4 m by 3 m walls along X at y = 5 and 10, and a
+                // slab on them.
                 api.AddFrame(api.AddJoint(0, 0, 0), api.AddJoint(0, 0, 3), sec);
                 api.AddFrame(api.AddJoint(8, 0, 0), api.AddJoint(8, 0, 3), sec);
                 foreach (double y in new[] { 5.0, 10.0 })
@@ -177,10 +181,11 @@ namespace MIBEZO.Tests
                     int a = api.AddJoint(0, y, 0), b = api.AddJoint(4, y, 0), c = api.AddJoint(4, y, 3), d = api.AddJoint(0, y, 3);
                     Assert.True(api.AddShell(new[] { a, b, c, d }, ShellKind.Wall, 1) > 0);
                 }
+                Assert.True(api.AddShell(new[] { api.AddJoint(0, 5, 3), api.AddJoint(4, 5, 3), api.AddJoint(4, 10, 3), api.AddJoint(0, 10, 3) }, ShellKind.Slab, 1) > 0);
                 Myglobals.TheFileIsChanged = 0;
-                return Walls(api);
+                return Shells(api, ShellKind.Wall).Concat(Shells(api, ShellKind.Slab)).ToArray();
             });
-            Assert.Equal(2, before.Length);
+            Assert.Equal(3, before.Length);
             ExportResult written = w.Do(() => new IFCExporter(w.Main, new LanguageSettings { LanguageCode = Myglobals.TheLanguage },
                 ExportOptions.FromLegacyFlags(IFCExportMode.Structural)).Export(path));
             Assert.True(written.IsSuccess, written.ErrorMessage);
@@ -190,7 +195,7 @@ namespace MIBEZO.Tests
             List<string> boxes = w.DoClosingBoxes(() => read = new IFCImporter(w.Main, new LanguageSettings { LanguageCode = Myglobals.TheLanguage }, new ImportOptions()).Import(path));
             Assert.True(read.IsSuccess && boxes.Count == 0, read.ErrorMessage + " " + string.Join(" | ", boxes));
             var back = w.Do(() => new AMSAPI(w.Main));
-            Assert.Equal(before, w.Do(() => Walls(back)));
+            Assert.Equal(before, w.Do(() => Shells(back, ShellKind.Wall).Concat(Shells(back, ShellKind.Slab)).ToArray()));
             Assert.Equal(2, w.Do(() => back.FrameCount));
             Assert.Equal(new[] { 0.0, 3.0 }, w.Do(() => back.GetStories().Select(s => s.Elevation).ToArray()));
         }
