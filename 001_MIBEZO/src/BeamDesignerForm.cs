@@ -381,6 +381,15 @@ namespace MIBEZO
         {
             if (!TryLoadJaezForExport(ji)) return false;
             SelectJaezInBox(ji);
+            // Detailing has no design command: the figures of the beam's last design are worked
+            // out again for the load it was designed for.
+            if (DetailingOnlyMode && HasLastDesignSnapshot)
+            {
+                (LastDesignPatternOrCombination == 4 ? _byEnvelope : (LastDesignPatternOrCombination == 1 ? _byPattern : _byCombination)).Checked = true;
+                int load = LastDesignPatternOrCombination == 1 ? LastDesignLoadCaseIndex0 : LastDesignLoadComboIndex0;
+                if (load < _loadBox.Items.Count) _loadBox.SelectedIndex = load;
+                BeamDesignEngine.CalculateRequiredReinforcement(this);
+            }
             TheFileIsChanged = 0;
             _undo.Clear();
             MakeTempFiles();

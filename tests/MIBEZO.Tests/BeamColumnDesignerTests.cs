@@ -1,0 +1,160 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using MIBEZO.Core.Model;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace MIBEZO.Tests
+{
+    public class BeamColumnDesignerTests
+    {
+        readonly ITestOutputHelper output;
+        public BeamColumnDesignerTests(ITestOutputHelper output) { this.output = output; }
+
+        /// <summary>
+        /// An analysed portal on pinned bases: 4 m columns 400 x 400, a 6 m beam 300 x 500 under
+        /// 20 kN/m of DEAD, one combination 1.5 DEAD; beam and column groups assigned.
+        /// </summary>
+        static MainWindowFixture AnalysedPortal()
+        {
+            var window = new MainWindowFixture();
+            Assert.Equal(1, window.Do(() =>
+            {
+                Myglobals.TheFileIsChanged = 0;
+                window.Main.MakeNewFile(0);
+                var api = new AMSAPI(window.Main);
+                int mat = api.EnsureMaterial("C25-B", 25000, 0.2, 2.5, 400, 500);
+                int steel = api.EnsureMaterial("S400-B", 200000, 0.3, 7.85, 400, 500);
+                var concrete = MaterialStoreAccess.EnsureMaterial(mat);
+                concrete.MType = (int)MIBEZO.Classes.MaterialKind.Concrete;
+                concrete.fc = 25;
+                var rebar = MaterialStoreAccess.EnsureMaterial(steel);
+                rebar.MType = (int)MIBEZO.Classes.MaterialKind.Steel;
+                rebar.MinYeildFy = 400;
+                rebar.Elastisity = 200000;
+                int ordinal = Enumerable.Range(1, steel).Count(m => MaterialStoreAccess.EnsureMaterial(m).MType == 0);
+                int beamSec = api.EnsureFrameSection("B300x500-B", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
+                int colSec = api.EnsureFrameSection("C400x400-B", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
+                foreach (int k in new[] { beamSec, colSec })
+                {
+                    var sec = SectionStoreAccess.EnsureSection(k);
+                    sec.DesignType = k == beamSec ? 2 : 1;
+                    sec.RebarMaterial1 = ordinal; sec.RebarMaterial2 = ordinal;
+                    sec.CoverTop = 50; sec.CoverBottom = 50; sec.ClearCover = 40;
+                    sec.LongitudinalBarSize = 16; sec.CornerBarSize = 16; sec.ConfinementBarSize = 10;
+                }
+                int pat = api.EnsureLoadPattern("DEAD-B", "Dead");
+                int j1 = api.AddJoint(0, 0, 0, 0.01, false), j2 = api.AddJoint(0, 0, 4, 0.01, false);
+                int j3 = api.AddJoint(6, 0, 4, 0.01, false), j4 = api.AddJoint(6, 0, 0, 0.01, false);
+                api.AddFrame(j1, j2, colSec); int beam = api.AddFrame(j2, j3, beamSec); api.AddFrame(j4, j3, colSec);
+                api.SetSupport(j1, SupportType.Pinned); api.SetSupport(j4, SupportType.Pinned);
+                api.AddFrameUniformLoadProjected(beam, pat, 20000, ShellLoadDirectionKind.Gravity);
+                for (int f = 1; f <= api.FrameCount; f++)
+                {
+                    StructuralModelAnalysisBridge.SetFrameRigidzonefactor(f, 0);
+                    StructuralModelMutationService.CommitFrame(f);
+                }
+                var combo = LoadsStoreAccess.EnsureLoadCombination(1);
+                combo.Name = "COMB1-B";
+                combo.NumberRow = 1;
+                combo.LoadName[1] = "DEAD-B";
+                combo.ScaleFactor[1] = 1.5;
+                LoadsCombination.Number = 1;
+                window.Main.RunExplorerAction("action:beamGroups");
+                window.Main.RunExplorerAction("action:columnGroups");
+                return window.Main.ApiRunAnalysis();
+            }));
+            return window;
+        }
+
+        static T Find<T>(Control c) where T : Control
+        {
+            if (c is T) return (T)c;
+            foreach (Control child in c.Controls)
+            {
+                T found = Find<T>(child);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control c) where T : Control
+        {
+            if (c is T) yield return (T)c;
+            foreach (Control child in c.Controls)
+                foreach (T found in FindAll<T>(child)) yield return found;
+        }
+
+        static string[] Rows(DataGridView grid)
+        {
+            return grid.Rows.Cast<DataGridViewRow>().Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>()
+                .Select(c => Convert.ToString(c.Value, System.Globalization.CultureInfo.InvariantCulture)))).ToArray();
+        }
+
+        /// <summary>Design > Beam Designer on the portal's beam, then its Design button (ACI 318).</summary>
+        static BeamDesignerForm DesignBeam(MainWindowFixture window)
+        {
+            TestEnvironment.Menu(window.Main, "Design", "Beam Designer");
+            BeamDesignerForm designer = Find<BeamDesignerForm>(window.Main);
+            designer.Controls.OfType<ToolStrip>().First().Items.OfType<ToolStripButton>().Single(b => b.Text == "Design").PerformClick();
+            return designer;
+        }
+
+        [Fact]
+        public void BeamDesignerGivesTheHandCheckedSteel()
+        {
+            int code = Globals.codeNo;
+            Globals.codeNo = (int)ColumnDesignCodeKind.Aci318;
+            try
+            {
+                using (var window = AnalysedPortal())
+                {
+                    string[] table = window.Do(() => Rows(Find<DataGridView>(DesignBeam(window))));
+                    // Moment distribution at the top joints (pinned bases, no sway): beam 2EI/L =
+                    // 2·3.125/6 = 1.042, column 3EI/h = 3·2.133/4 = 1.600 (×10⁻³), so the beam end keeps
+                    // 90·(1 − 1.042/2.642) = 54.5 of wL²/12 = 90 kN·m and midspan has
+                    // 1.5·20·6²/8 − 54.5 = 80.5 kN·m.
+                    string[] row = table.Single().Split('|').Select(c => c.Trim()).ToArray();
+                    double m = double.Parse(row[5], System.Globalization.CultureInfo.InvariantCulture);
+                    Assert.InRange(m, 80.5 * 0.99, 80.5 * 1.01);
+                    // ACI on b = 300, d = 450: Rn = M/(0.9·b·d²), ρ = 0.85·25/400·(1 − √(1 − 2Rn/21.25)),
+                    // As = ρ·b·d (517 mm² at 80.7 kN·m).
+                    double rn = m * 1e6 / (0.9 * 300 * 450 * 450);
+                    double As = 0.85 * 25 / 400 * (1 - Math.Sqrt(1 - 2 * rn / 21.25)) * 300 * 450;
+                    Assert.Equal(Math.Round(As), double.Parse(row[6], System.Globalization.CultureInfo.InvariantCulture), 0);
+                    // At the column faces (36.9 kN·m) the ACI minimum governs the top:
+                    // max(3√(fc psi)/fy psi, 200/fy psi)·b·d = 0.003439·300·450 = 464 mm².
+                    Assert.Equal("464", row[4]);
+                    // Bars provided: 4 Ø14 (616 mm²) at the bottom, Ø8 stirrups.
+                    Assert.Equal("4 D 14", row[9]);
+                    Assert.StartsWith("1Φ8/", row[10]);
+                }
+            }
+            finally { Globals.codeNo = code; }
+        }
+
+        [Fact]
+        public void BeamDetailingShowsTheBarsTheBeamDesignerStored()
+        {
+            using (var window = AnalysedPortal())
+            {
+                window.Do(() =>
+                {
+                    BeamDesignerForm designer = DesignBeam(window);
+                    designer.Controls.OfType<ToolStrip>().First().Items.OfType<ToolStripButton>().Single(b => b.Text == "Save").PerformClick();
+                    string[] designed = Rows(Find<DataGridView>(designer));
+                    // Design > Beam Reinforcement Detailing shows the saved bars, stirrups and the
+                    // figures of the design load.
+                    TestEnvironment.Menu(window.Main, "Design", "Beam Reinforcement Detailing");
+                    BeamDesignerForm detailing = FindAll<BeamDesignerForm>(window.Main).Single(f => f != designer);
+                    Assert.Equal(designed, Rows(Find<DataGridView>(detailing)));
+                    Assert.Equal(designer.ReinforcementBarNumber, detailing.ReinforcementBarNumber);
+                    Assert.Equal(designer.stirrupsNumber, detailing.stirrupsNumber);
+                    Assert.True(detailing.ReinforcementBarNumber > 0 && detailing.stirrupsNumber > 0);
+                    return 0;
+                });
+            }
+        }
+    }
+}
