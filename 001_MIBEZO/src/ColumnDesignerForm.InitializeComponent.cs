@@ -231,7 +231,11 @@ namespace MIBEZO
             this.Column10.HeaderText = "";
             this.Column11.HeaderText = "";
             this.Column12.HeaderText = "";
-            this.SpansData2.Columns.AddRange(new DataGridViewColumn[] { this.dataGridViewTextBoxColumn1, this.dataGridViewTextBoxColumn3, this.dataGridViewButtonColumn1, this.dataGridViewTextBoxColumn4, this.dataGridViewTextBoxColumn7, this.dataGridViewTextBoxColumn14, this.dataGridViewComboBoxColumn1, this.dataGridViewTextBoxColumn15, this.dataGridViewTextBoxColumn16, this.dataGridViewTextBoxColumn17, this.dataGridViewTextBoxColumn2, this.dataGridViewTextBoxColumn5, this.dataGridViewTextBoxColumn12, this.dataGridViewTextBoxColumn13, this.Column8, this.Column13, this.Column14, this.Column15, this.Column17, this.Column16 });
+            // Bars grid (FillInTable): #, story, section, width, height, number, diameter (the
+            // DGroup order of BarsArias), amount, ratio, distance; ties grid: the ten after them.
+            this.SpansData1.Columns.AddRange(new DataGridViewColumn[] { this.dataGridViewTextBoxColumn1, this.dataGridViewTextBoxColumn3, this.dataGridViewButtonColumn1, this.dataGridViewTextBoxColumn4, this.dataGridViewTextBoxColumn7, this.dataGridViewTextBoxColumn14, this.dataGridViewComboBoxColumn1, this.dataGridViewTextBoxColumn15, this.dataGridViewTextBoxColumn16, this.dataGridViewTextBoxColumn17 });
+            this.dataGridViewComboBoxColumn1.Items.AddRange(new object[] { "6", "8", "10", "12", "14", "16", "18", "20", "22", "25", "28", "32" });
+            this.SpansData2.Columns.AddRange(new DataGridViewColumn[] { this.dataGridViewTextBoxColumn2, this.dataGridViewTextBoxColumn5, this.dataGridViewTextBoxColumn12, this.dataGridViewTextBoxColumn13, this.Column8, this.Column13, this.Column14, this.Column15, this.Column17, this.Column16 });
             this.dataGridViewTextBoxColumn1.HeaderText = "";
             this.dataGridViewTextBoxColumn3.HeaderText = "";
             this.dataGridViewButtonColumn1.HeaderText = "";
@@ -291,6 +295,8 @@ namespace MIBEZO
             this.label16.AutoSize = true;
             this.comboBox4.Location = new Point(158, 176);
             this.comboBox4.Size = new Size(140, 22);
+            // Column location as the column groups set it: 0 beams all round, 1 edge, 2 corner.
+            this.comboBox4.Items.AddRange(new object[] { "Interior", "Edge", "Corner" });
             this.groupBox7.Location = new Point(8, 202);
             this.groupBox7.Size = new Size(140, 22);
             this.tabPage3.Controls.AddRange(new Control[] { this.pictureBoxGl, this.label16, this.comboBox4, this.groupBox7 });
@@ -370,6 +376,7 @@ namespace MIBEZO
             this.toolStrip1.Dock = DockStyle.Top;
             this.toolStrip2.Dock = DockStyle.Top;
             this.Load += this.ColumnDesignerForm_Load;
+            this.comboBox3.SelectedIndexChanged += this.comboBox3_SelectedIndexChanged;
             this.comboBox4.SelectedIndexChanged += this.comboBox4_SelectedIndexChanged;
             this.comboBox1.SelectedIndexChanged += this.comboBox1_SelectedIndexChanged;
             this.comboBox2.SelectedIndexChanged += this.comboBox2_SelectedIndexChanged;
@@ -404,6 +411,7 @@ namespace MIBEZO
             this.SpansData1.EditingControlShowing += this.SpansData1_EditingControlShowing;
             this.SpansData2.EditingControlShowing += this.SpansData2_EditingControlShowing;
             this.toolStripButton2.Click += this.toolStripButton2_Click;
+            this.toolStripButton3.Click += this.toolStripButton3_Click;
             this.toolStripButton24.Click += this.toolStripButton24_Click;
             this.toolStripButton25.Click += this.toolStripButton25_Click;
             this.AutoScaleMode = AutoScaleMode.Font;

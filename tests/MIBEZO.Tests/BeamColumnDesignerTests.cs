@@ -3,15 +3,11 @@ using System.Linq;
 using System.Windows.Forms;
 using MIBEZO.Core.Model;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace MIBEZO.Tests
 {
     public class BeamColumnDesignerTests
     {
-        readonly ITestOutputHelper output;
-        public BeamColumnDesignerTests(ITestOutputHelper output) { this.output = output; }
-
         /// <summary>
         /// An analysed portal on pinned bases: 4 m columns 400 x 400, a 6 m beam 300 x 500 under
         /// 20 kN/m of DEAD, one combination 1.5 DEAD; beam and column groups assigned.
@@ -88,7 +84,7 @@ namespace MIBEZO.Tests
 
         static string[] Rows(DataGridView grid)
         {
-            return grid.Rows.Cast<DataGridViewRow>().Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>()
+            return grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>()
                 .Select(c => Convert.ToString(c.Value, System.Globalization.CultureInfo.InvariantCulture)))).ToArray();
         }
 
@@ -152,9 +148,54 @@ namespace MIBEZO.Tests
                     Assert.Equal(designer.ReinforcementBarNumber, detailing.ReinforcementBarNumber);
                     Assert.Equal(designer.stirrupsNumber, detailing.stirrupsNumber);
                     Assert.True(detailing.ReinforcementBarNumber > 0 && detailing.stirrupsNumber > 0);
+                    // The summary weighs the stored bars against the required steel: 4 Ø14 = 616 mm² for
+                    // 464 mm² on top and 517 mm² at the bottom.
+                    TestEnvironment.Menu(window.Main, "Design", "Beam Design Summary...");
+                    Form summary = TestEnvironment.WaitForForm<BeamDesignProjectSummaryForm>();
+                    string[] util = Rows(Find<DataGridView>(summary)).Single().Split('|').Select(c => c.Trim()).ToArray();
+                    summary.Close();
+                    Assert.Equal(new[] { "75", "84" }, util.Skip(4).Take(2).ToArray());
                     return 0;
                 });
             }
+        }
+
+        [Fact]
+        public void ColumnDesignerGivesTheHandCheckedSteelAndItsDetailingShowsIt()
+        {
+            using (var window = AnalysedPortal())
+            {
+                window.Do(() =>
+                {
+                    // Design > Column Designer opens on the first column; DEAD is chosen and the
+                    // Calculate button designs it with the designer's Ø14.
+                    TestEnvironment.Menu(window.Main, "Design", "Column Designer");
+                    ColumnDesignerForm designer = Find<ColumnDesignerForm>(window.Main);
+                    ((RadioButton)designer.Controls.Find("radioButton7", true).Single()).Checked = true;
+                    ((Button)designer.Controls.Find("button2", true).Single()).PerformClick();
+                    // Each column carries half the beam: 20·6/2 = 60 kN; at the beam soffit (3.5 m
+                    // above the pinned base) it has 3.5/4 of the joint moment 60·(1 − 0.394) = 36.3,
+                    // i.e. 31.7 kN·m.
+                    string[] loads = Rows((DataGridView)designer.Controls.Find("SpansData", true).Single()).Single().Split('|').Select(c => c.Trim()).ToArray();
+                    Assert.Equal("-60", loads[3]);
+                    Assert.InRange(double.Parse(loads[5], System.Globalization.CultureInfo.InvariantCulture), 31.7 * 0.99, 31.7 * 1.01);
+                    // So little load leaves the 1 % minimum, 0.01·400·400 = 1600 mm²: 1600/153.9 = 10.4
+                    // Ø14, laid as 12 (4 corners and 2 a face) = 1847 mm², 1.15 %.
+                    string[] bars = Rows((DataGridView)designer.Controls.Find("SpansData1", true).Single());
+                    Assert.Equal("1 |  | C400x400-B | 0.4 | 0.4 | 12 | 14 | 1847 | 1.15 | 149", bars.Single());
+
+                    // Column Reinforcement Detailing on the picked column shows the stored bars.
+                    Frame.SelectedforProp = 1;
+                    StructuralModelAnalysisBridge.SetFrameSelected(1, 1);
+                    TestEnvironment.Menu(window.Main, "Design", "Column Reinforcement Detailing");
+                    ColumnDesignerForm detailing = FindAll<ColumnDesignerForm>(window.Main).Single(f => f != designer);
+                    Assert.Equal(bars, Rows((DataGridView)detailing.Controls.Find("SpansData1", true).Single()));
+                    return 0;
+                });
+            }
+            // Loading a column switched the designers to the picked column; the next test starts
+            // from the column list again.
+            Myglobals.ColumnsGroupDesigner = 0;
         }
     }
 }
