@@ -132,9 +132,9 @@ namespace MIBEZO
             // Example: dc = 47, bw = 300, 3 bars gives A = 9400 mm², dc·A ≈ 441800, cube root ≈
             // 76.
             double a = 2.0 * dc * bW / Math.Max(1.0, barCount);
-            // w = 0.0912·f_s·(dc·A)^(1/3)·1e-3 with the
-            // per-bar tension area A = 2·dc·b_w/N_bars.
-            double w = 0.09119999999999999 * fsMpa
+            // w = 0.0912·f_s·(dc·A)^(1/3)·1e-3 holds f_s in ksi; with f_s in MPa it is divided by
+            // 6.895 (MPa per ksi). A is the per-bar tension area 2·dc·b_w/N_bars.
+            double w = 0.09119999999999999 / 6.895 * fsMpa
                        * Math.Pow(dc * a, 1.0 / 3.0) / 1000.0;
             r.Wmm = w;
 

@@ -149,12 +149,14 @@ namespace MIBEZO.Tests
                     Assert.Equal(designer.stirrupsNumber, detailing.stirrupsNumber);
                     Assert.True(detailing.ReinforcementBarNumber > 0 && detailing.stirrupsNumber > 0);
                     // The summary weighs the stored bars against the required steel: 4 Ø14 = 616 mm² for
-                    // 464 mm² on top and 517 mm² at the bottom.
+                    // 464 mm² on top and 517 mm² at the bottom. Its crack width (f_s capped at 0.6·fy =
+                    // 240 MPa, dc = 50 + 7, A = 2·57·300/4) is 0.0912/6.895·240·(57·8550)^⅓·10⁻³ = 0.25 mm.
                     TestEnvironment.Menu(window.Main, "Design", "Beam Design Summary...");
                     Form summary = TestEnvironment.WaitForForm<BeamDesignProjectSummaryForm>();
                     string[] util = Rows(Find<DataGridView>(summary)).Single().Split('|').Select(c => c.Trim()).ToArray();
                     summary.Close();
                     Assert.Equal(new[] { "75", "84" }, util.Skip(4).Take(2).ToArray());
+                    Assert.Equal("0.25", util[10]);
                     return 0;
                 });
             }
