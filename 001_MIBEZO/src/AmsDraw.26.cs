@@ -397,6 +397,7 @@ namespace MIBEZO
                 }
 
                 forFootingDesigner.FootingNumber = Convert.ToInt32(ReadFile.ReadLine());
+                forFootingDesigner.SizeFootingArrays(forFootingDesigner.FootingNumber);
                 for (int i = 1; i <= forFootingDesigner.FootingNumber; i++)
                 {
                     forFootingDesigner.FootingInShell[i] = Convert.ToInt32(ReadFile.ReadLine());

@@ -139,6 +139,13 @@ namespace MIBEZO
         private void ApplyToModel()
         {
             if (!_designed || GlSelectedFootingIndex < 1) return;
+            // The footing keeps its designed size and bars, which the settlement check and the
+            // project file read.
+            int f = GlSelectedFootingIndex;
+            forFootingDesigner.FootingBF[f] = forFootingDesigner.BF; forFootingDesigner.FootingLF[f] = forFootingDesigner.LF;
+            forFootingDesigner.FootingdF[f] = forFootingDesigner.dF; forFootingDesigner.FootingHF[f] = forFootingDesigner.HF;
+            forFootingDesigner.FootingN1[f] = forFootingDesigner.N1; forFootingDesigner.FootingN2[f] = forFootingDesigner.N2;
+            forFootingDesigner.FootingD1[f] = forFootingDesigner.D1; forFootingDesigner.FootingD2[f] = forFootingDesigner.D2;
             if (forFootingDesigner.ApplyGeometryToModel(GlSelectedFootingIndex, forFootingDesigner.LF, forFootingDesigner.BF, forFootingDesigner.HF))
             {
                 forFootingDesigner.MarkAnalysisStaleAfterGeometryChange();

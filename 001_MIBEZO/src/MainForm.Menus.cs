@@ -727,7 +727,7 @@ namespace MIBEZO
                 Command("Column Designer", "مصمم الأعمدة", "Конструктор колонн", MenuIconKind.ColumnDesigner, () => OpenDocumentView(ViewKind.ColumnDesigner)),
                 Command("Column Reinforcement Detailing", "تفصيل تسليح الأعمدة", "Армирование колонн", MenuIconKind.DisplayReinforcement, OpenColumnDetailingTabForCurrentSelection),
                 Command("Shear Wall Designer", "مصمم جدران القص", "Конструктор стен", MenuIconKind.Wall, () => OpenDocumentView(ViewKind.ShearWallDesigner)),
-                Command("Shear Wall Pier Designer", "مصمم جدران القص (Pier)", "Конструктор пилонов", MenuIconKind.WallSection, () => OpenDocumentView(ViewKind.ShearWallPier)),
+                Command("Shear Wall Pier Designer", "مصمم جدران القص (Pier)", "Конструктор пилонов", MenuIconKind.WallSection, OpenShearWallPierForSelection),
                 Command("Flanged Wall Design...", "تصميم جدار ذو أجنحة...", "Расчёт стены с полками...", MenuIconKind.SectionDesigner, () => ShowMenuDialog(() => new SectionBarsFPropertyForm2D())),
                 Command("Stair Designer", "مصمم الأدراج", "Конструктор лестниц", MenuIconKind.StairProperties, () => OpenStairDesignerTab(0)),
                 Command("Footing Designer", "مصمم القواعد", "Конструктор фундаментов", MenuIconKind.FootingDesigner, OpenFootingDesignerForSelection),
@@ -750,6 +750,20 @@ namespace MIBEZO
                     return;
             }
             UiLang.MsgInfo("Select a footing first.", "حدد قاعدة أولاً.", "Сначала выберите фундамент.");
+        }
+
+        /// <summary>Design > Shear Wall Pier Designer: opens the pier of the first selected wall.</summary>
+        void OpenShearWallPierForSelection()
+        {
+            int n = StructuralModelAnalysisBridge.GetShellCount();
+            for (int i = 1; i <= n; i++)
+            {
+                string pier = StructuralModelAnalysisBridge.GetShellSelected(i) == 1 ? ShearWallDesigner.PierViewOptions.PierOfShell(i) : "";
+                if (pier.Length == 0) continue;
+                OpenShearWallPierTab(pier);
+                return;
+            }
+            UiLang.MsgInfo("Select a wall with a pier label first.", "حدد جداراً له تسمية ركيزة أولاً.", "Сначала выберите стену с меткой пилона.");
         }
 
         // ---- Tools ----

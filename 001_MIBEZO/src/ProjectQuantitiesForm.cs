@@ -749,6 +749,20 @@ namespace MIBEZO
                     }
                 }
             }
+            // Slabs and walls: the shell's area times the thickness of its slab or wall section.
+            for (int i = 1; i <= StructuralModelAnalysisBridge.GetShellCount(); i++)
+            {
+                int type = StructuralModelAnalysisBridge.GetShellType(i);
+                int sid = StructuralModelAnalysisBridge.GetShellSection(i);
+                int m = 0;
+                double t = 0.0;
+                if (type == 1 && SlabStoreAccess.TryGetSlab(sid, out StructuralSlab slab) && slab != null) { m = slab.MaterialIndex; t = slab.Thickness; }
+                else if ((type == 2 || type == 3) && WallStoreAccess.TryGetWall(sid, out StructuralWall wall) && wall != null) { m = wall.MaterialIndex; t = wall.Thickness; }
+                if (m < 1 || m > Material.Number) continue;
+                double v = StructuralModelAnalysisBridge.GetShellArea(i) * t;
+                concreteTotal[m] += v;
+                concreteW[m] += v * ((MaterialStoreAccess.TryGetMaterial(m, out StructuralMaterial m1) && m1 != null) ? m1.WperV : 0.0);
+            }
 
             for (int k = 1; k <= Material.Number; k++)
             {

@@ -510,6 +510,9 @@ namespace MIBEZO
                 Damping = 0.05,
                 SiteIndex = 0, ExtraIndex = 0,
             };
+            // ASCE-family codes start from the ASCE values of the seismic load defaults
+            // (SeismicAutoCatalog.ApplyDefaults): Ss 2.29, S1 0.869, site A (Fa = Fv = 0.8), TL 8 s.
+            if (Family(type) == SpectrumFamily.Asce) { e.Ss = 2.29; e.S1 = 0.869; e.Fa = 0.8; e.Fv = 0.8; e.Tl = 8.0; }
             switch (type)
             {
                 case Argentina:

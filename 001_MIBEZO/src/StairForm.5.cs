@@ -119,8 +119,10 @@ namespace MIBEZO
             section = ((MainForm)F).StairElement[Stair.SelectedforProp].Section;
             // Points are copied into the shared Myglobals temp arrays; the analysis and the
             // drawing read them from there.
+            // The arrays are sized before the count is set, as the allocator takes the count as
+            // already allocated.
+            LegacyPointTempAllocator.EnsureCapacity(((MainForm)F).StairElement[Stair.SelectedforProp].PointNumbers, false);
             Myglobals.PointNumbersTemp = ((MainForm)F).StairElement[Stair.SelectedforProp].PointNumbers;
-            LegacyPointTempAllocator.EnsureCapacity(Myglobals.PointNumbersTemp, false);
             for (int i = 1; i <= Myglobals.PointNumbersTemp; i++)
             {
                 Myglobals.PointXTemp[i] = ((MainForm)F).StairElement[Stair.SelectedforProp].PointXR[i];

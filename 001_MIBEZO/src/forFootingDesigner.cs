@@ -565,6 +565,24 @@ namespace MIBEZO
         #region Discovery & Design
 
         /// <summary>
+        /// Sizes the per-footing arrays for <paramref name="footings"/> footings (1-based, one spare
+        /// slot); they only grow, so the sizes the designer stored or the file gave are kept.
+        /// </summary>
+        public static void SizeFootingArrays(int footings)
+        {
+            Grow(ref FootingInShell, footings + 2); Grow(ref JointInFooting, footings + 2);
+            Grow(ref FootingBF, footings + 2); Grow(ref FootingLF, footings + 2);
+            Grow(ref FootingdF, footings + 2); Grow(ref FootingHF, footings + 2);
+            Grow(ref FootingN1, footings + 2); Grow(ref FootingN2, footings + 2);
+            Grow(ref FootingD1, footings + 2); Grow(ref FootingD2, footings + 2);
+        }
+
+        static void Grow<T>(ref T[] values, int length)
+        {
+            if (values == null || values.Length < length) Array.Resize(ref values, length);
+        }
+
+        /// <summary>
         /// Numbers the Type-4 shells 1..FootingNumber in shell order and records, for each, the
         /// support joint nearest its centre.
         /// </summary>
@@ -588,9 +606,7 @@ namespace MIBEZO
             }
             var footingFootingNumber = 0;
             // Sized as the footing designer does, one slot per shell beyond the footing count.
-            int shells = StructuralModelAnalysisBridge.GetShellCount();
-            if (FootingInShell == null || FootingInShell.Length < shells + 2) FootingInShell = new int[shells + 2];
-            if (JointInFooting == null || JointInFooting.Length < shells + 2) JointInFooting = new int[shells + 2];
+            SizeFootingArrays(StructuralModelAnalysisBridge.GetShellCount());
             var list1 = new double[20];
             var list3 = new int[20];
             var list4 = new int[20];
