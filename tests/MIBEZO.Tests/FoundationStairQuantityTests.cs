@@ -20,7 +20,7 @@ namespace MIBEZO.Tests
             int mat = api.EnsureMaterial("C25-F", 25000, 0.2, 25, 400, 500);
             int rebar = api.EnsureMaterial("S400-F", 200000, 0.3, 78.5, 400, 500);
             var c = MaterialStoreAccess.EnsureMaterial(mat);
-            c.MType = (int)MIBEZO.Classes.MaterialKind.Concrete; c.fc = 25;
+            c.MType = (int)MIBEZO.Classes.MaterialKind.Concrete; c.fc = 25; c.WperV = 25;
             var s = MaterialStoreAccess.EnsureMaterial(rebar);
             s.MType = (int)MIBEZO.Classes.MaterialKind.Steel; s.MinYeildFy = 400; s.Elastisity = 200000;
             steel = Enumerable.Range(1, rebar).Count(m => MaterialStoreAccess.EnsureMaterial(m).MType == 0);
@@ -110,6 +110,90 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void FootingDesignerSizesTheSelectedFootingForItsBearingPressure()
+        {
+            using (var window = new MainWindowFixture())
+            {
+                string report = window.Do(() =>
+                {
+                    int steel, mat = NewModel(window, out steel);
+                    var api = new AMSAPI(window.Main);
+                    int pat = LiveCombination(api);
+                    // A 3 m column 400 x 400 on a fixed base under 1000 kN of the pattern.
+                    int col = api.EnsureFrameSection("C400-F", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
+                    int b = api.AddJoint(0, 0, 0, 0.01, false), t = api.AddJoint(0, 0, 3, 0.01, false);
+                    api.AddFrame(b, t, col);
+                    api.SetSupport(b, SupportType.Fixed);
+                    api.SetJointForce(t, pat - 1, 0, 0, -1e6);
+                    // A footing plate on pinned corners round the base: soil qa 200 kN/m², 18 kN/m³,
+                    // founded 1.5 m deep.
+                    var soil = SoilStoreAccess.EnsureSoil(1);
+                    soil.Name = "SOIL-F"; soil.Capacity = 200; soil.WeightPerVolume = 18;
+                    var footing = FootingStoreAccess.EnsureFooting(1);
+                    footing.Name = "F-F"; footing.MaterialIndex = mat; footing.Material2Index = 2; footing.Thickness = 0.6;
+                    footing.SoilIndex = 1; footing.BaseLevel = -1.5;
+                    var slab = SlabStoreAccess.EnsureSlab(1);
+                    slab.Name = "S-F"; slab.MaterialIndex = mat; slab.Thickness = 0.6; slab.SlabThickness = 0.6;
+                    var corners = new[] { api.AddJoint(-1, -1, 0, 0.01, false), api.AddJoint(1, -1, 0, 0.01, false), api.AddJoint(1, 1, 0, 0.01, false), api.AddJoint(-1, 1, 0, 0.01, false) };
+                    foreach (int j in corners) api.SetSupport(j, SupportType.Pinned);
+                    int shell = api.AddShell(corners, ShellKind.Slab, 1);
+                    StructuralModelAnalysisBridge.SetShellType(shell, 4);
+                    StructuralModelAnalysisBridge.SetShellSection(shell, 1);
+                    StructuralModelAnalysisBridge.SetShellMeshEdgeRestraint(shell, 1);
+                    Assert.Equal(1, window.Main.ApiRunAnalysis());
+                    // The footing selected, Design > Footing Designer, then its Design button.
+                    StructuralModelAnalysisBridge.SetShellSelected(shell, 1);
+                    Design(window.Main, "Footing Designer");
+                    FoundationDesignForm designer = Hosted<FoundationDesignForm>(window.Main);
+                    All<Button>(designer).Single(x => x.Text == "Design").PerformClick();
+                    return All<TextBox>(designer).Single(x => x.Multiline).Text;
+                });
+                // P = 100 t, qa = 20 t/m², Df = 1.5 m, soil 1.8 and concrete 2.5 t/m³:
+                // PT = 100/(1 − 2.15·1.5/20) = 119.2 t needs B² ≥ 5.96 m², so B = L = 2.45 m and
+                // q = 100/2.45² = 16.66 t/m².
+                Assert.Contains("P = 100.0", report);
+                Assert.Contains("L × B × H (m): 2.450 × 2.450", report);
+                Assert.Contains("qmax / qmin = 16.66", report);
+            }
+        }
+
+        [Fact]
+        public void PierDesignerOpensOnThePierOfTheSelectedWall()
+        {
+            using (var window = new MainWindowFixture())
+            {
+                ShearWallPierForm pier = window.Do(() =>
+                {
+                    int steel, mat = NewModel(window, out steel);
+                    var api = new AMSAPI(window.Main);
+                    int pat = LiveCombination(api);
+                    // One 3 m story; a 4 m long, 250 mm wall on fixed bases, pier P1, 100 kN along it at the top.
+                    api.SetStories(0, new[] { new StoryDefinition("S1-F", 3) });
+                    var ws = WallStoreAccess.EnsureWall(1);
+                    ws.Name = "W25-F"; ws.MaterialIndex = mat; ws.Thickness = 0.25;
+                    int a = api.AddJoint(10, 0, 0, 0.01, false), b = api.AddJoint(14, 0, 0, 0.01, false);
+                    int c = api.AddJoint(14, 0, 3, 0.01, false), d = api.AddJoint(10, 0, 3, 0.01, false);
+                    int wall = api.AddShell(new[] { a, b, c, d }, ShellKind.Wall, 1);
+                    api.SetSupport(a, SupportType.Fixed);
+                    api.SetSupport(b, SupportType.Fixed);
+                    api.SetJointForce(d, pat - 1, 100000, 0, 0);
+                    PierLabelCatalog.Add("P1");
+                    PierLabelCatalog.Set(wall, "P1");
+                    Assert.Equal(1, window.Main.ApiRunAnalysis());
+                    StructuralModelAnalysisBridge.SetShellSelected(wall, 1);
+                    Design(window.Main, "Shear Wall Pier Designer");
+                    return Hosted<ShearWallPierForm>(window.Main);
+                });
+                Assert.Equal("P1", pier.PierName);
+                // 4 x 0.25 x 3 = 3.00 m³ of concrete in the pier.
+                string summary = window.Do(() => Hosted<Label>(pier.Controls.OfType<SplitContainer>().Single().Panel2).Text);
+                Assert.True(window.Do(() => pier.RowCount) > 0, summary);
+                Assert.Contains("Pier P1:", summary);
+                Assert.Contains("concrete 3.00 m3", summary);
+            }
+        }
+
+        [Fact]
         public void QuantitiesCountTheConcreteOfSlabsAndWalls()
         {
             using (var window = new MainWindowFixture())
@@ -133,9 +217,8 @@ namespace MIBEZO.Tests
                     quantities.Close();
                     return shown;
                 });
-                // 6·5·0.2 + 3.5·3·0.25 = 6 + 2.625 = 8.625 m³; the material's 25 t/m³ weighs
-                // 25·9.81 = 245.25 kN/m³, so 2115.281 kN.
-                Assert.Equal("C25-F | 8.625 | 2115.281", rows.Single());
+                // 6·5·0.2 + 3.5·3·0.25 = 6 + 2.625 = 8.625 m³, at 25 kN/m³ 215.625 kN.
+                Assert.Equal("C25-F | 8.625 | 215.625", rows.Single());
             }
         }
 
