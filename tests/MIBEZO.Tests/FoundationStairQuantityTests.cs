@@ -146,7 +146,14 @@ namespace MIBEZO.Tests
                     Design(window.Main, "Footing Designer");
                     FoundationDesignForm designer = Hosted<FoundationDesignForm>(window.Main);
                     All<Button>(designer).Single(x => x.Text == "Design").PerformClick();
-                    return All<TextBox>(designer).Single(x => x.Multiline).Text;
+                    string text = All<TextBox>(designer).Single(x => x.Multiline).Text;
+                    // Applied to the model, the footing keeps its size for the settlement check.
+                    All<Button>(designer).Single(x => x.Text == "Apply to model").PerformClick();
+                    var errors = new System.Collections.Generic.List<string>();
+                    var warnings = new System.Collections.Generic.List<string>();
+                    forFootingDesigner.ValidateSettlementSetup(errors, warnings);
+                    Assert.DoesNotContain(warnings, w => w.StartsWith("Footings missing BF/LF"));
+                    return text;
                 });
                 // P = 100 t, qa = 20 t/m², Df = 1.5 m, soil 1.8 and concrete 2.5 t/m³:
                 // PT = 100/(1 − 2.15·1.5/20) = 119.2 t needs B² ≥ 5.96 m², so B = L = 2.45 m and
