@@ -269,7 +269,9 @@ namespace MIBEZO
             LineObjectE.Reset(); CircleObjectE.Reset(); ArchObjectE.Reset(); EllipseObjectE.Reset();
             ArchEllipseObjectE.Reset(); TextObjectE.Reset(); DimensionObjectE.Reset(); RegionObjectE.Reset();
             JaezElement.Reset(); AamoodElement.Reset(); StairElement.Reset(); StripElement.Reset(); ReinforcementLineG.Reset();
+            // The plan's bar-group queries read slot 0 too, so it holds an empty bar.
             Array.Clear(BarG, 0, BarG.Length);
+            BarG[0] = new BarsG();
             Array.Clear(MultiLineBarsG, 0, MultiLineBarsG.Length);
             Array.Clear(LineBarG, 0, LineBarG.Length);
             Array.Clear(RecShapeG, 0, RecShapeG.Length);

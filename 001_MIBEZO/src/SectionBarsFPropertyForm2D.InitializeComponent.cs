@@ -572,6 +572,13 @@ namespace MIBEZO
             this.label50.AutoSize = true;
             this.comboBox1.Location = new Point(158, 20);
             this.comboBox1.Size = new Size(140, 22);
+            // Index 0 is a wall without reinforcement and 1 one with it (HasReinforcment); the
+            // hook combos pick the tie corner 1 to 4 (AnyPoint - 1).
+            this.comboBox1.DropDownStyle = this.comboBox2.DropDownStyle = this.comboBox3.DropDownStyle = this.comboBox4.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.comboBox1.Items.AddRange(new object[] { "No", "Yes" });
+            this.comboBox2.Items.AddRange(new object[] { "1", "2", "3", "4" });
+            this.comboBox3.Items.AddRange(new object[] { "1", "2", "3", "4" });
+            this.comboBox4.Items.AddRange(new object[] { "1", "2", "3", "4" });
             this.groupBox19.Controls.AddRange(new Control[] { this.label50, this.comboBox1 });
             this.groupBox19.Size = new Size(316, 56);
             this.textBox1.Location = new Point(8, 20);
@@ -1012,6 +1019,9 @@ namespace MIBEZO
             this.button2.Size = new Size(140, 22);
             this.button1.Location = new Point(158, 46);
             this.button1.Size = new Size(140, 22);
+            this.button1.Text = "OK";
+            this.button2.Text = "Cancel";
+            this.button2.DialogResult = DialogResult.Cancel;
             this.groupBox7.Controls.AddRange(new Control[] { this.textBox18, this.label10, this.button2, this.button1 });
             this.groupBox7.Size = new Size(316, 82);
             this.label70.Location = new Point(8, 20);
@@ -1141,6 +1151,18 @@ namespace MIBEZO
             this.groupBox36.Location = new Point(656, 2394);
             this.groupBox37.Location = new Point(8, 2560);
             this.tabControl1.Size = new Size(760, 520);
+            // Bar layout a wall without reinforcement starts from (mm), per tab (stem, left and
+            // right flange): tie 10, corner bars 16, edge bars 12 at most 200 apart, no edge bars,
+            // hooks of 135 degrees and 100 long. Load overwrites them from the wall's bar groups.
+            foreach (TextBox box in new[] { this.textBox19, this.textBox15, this.textBox69 }) box.Text = "10";
+            foreach (TextBox box in new[] { this.textBox11, this.textBox12, this.textBox13, this.textBox14, this.textBox20, this.textBox18, this.textBox16, this.textBox17, this.textBox73, this.textBox72, this.textBox70, this.textBox71 }) box.Text = "16";
+            foreach (TextBox box in new[] { this.textBox31, this.textBox36, this.textBox41, this.textBox46, this.textBox68, this.textBox62, this.textBox56, this.textBox26, this.textBox97, this.textBox91, this.textBox85, this.textBox79 }) box.Text = "12";
+            foreach (TextBox box in new[] { this.textBox30, this.textBox35, this.textBox40, this.textBox45, this.textBox67, this.textBox61, this.textBox55, this.textBox25, this.textBox96, this.textBox90, this.textBox84, this.textBox78 }) box.Text = "200";
+            foreach (TextBox box in new[] { this.textBox29, this.textBox34, this.textBox39, this.textBox44, this.textBox66, this.textBox60, this.textBox54, this.textBox24, this.textBox95, this.textBox89, this.textBox83, this.textBox77,
+                this.textBox28, this.textBox33, this.textBox38, this.textBox43, this.textBox65, this.textBox59, this.textBox53, this.textBox23, this.textBox94, this.textBox88, this.textBox82, this.textBox76,
+                this.textBox27, this.textBox32, this.textBox37, this.textBox42, this.textBox64, this.textBox58, this.textBox52, this.textBox22, this.textBox93, this.textBox87, this.textBox81, this.textBox75 }) box.Text = "0";
+            foreach (TextBox box in new[] { this.textBox100, this.textBox101, this.textBox105, this.textBox104, this.textBox109, this.textBox108 }) box.Text = "135";
+            foreach (TextBox box in new[] { this.textBox102, this.textBox103, this.textBox99, this.textBox98, this.textBox107, this.textBox106 }) box.Text = "100";
             this.Load += this.SectionBarsFPropertyForm2D_Load;
             this.button1.Click += this.button1_Click;
             this.AutoScaleMode = AutoScaleMode.Font;

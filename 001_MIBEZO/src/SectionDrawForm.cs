@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using MIBEZO.Core.Model;
 
@@ -28,24 +29,26 @@ namespace MIBEZO
     {
         #region Geometry (1-based arrays)
 
-        public BarsG[] Bar = new BarsG[2000];
-        public int BarsNumber;
-        public LineBarsG[] LineBar = new LineBarsG[2000];
-        public int LineBarsNumber;
+        // The shapes, ties and bars are the main window's section-designer caches and their counts
+        // Myglobals', so the AmsDraw routines and the flanged-wall form work on what is drawn here.
+        public BarsG[] Bar;
+        public int BarsNumber { get { return Myglobals.BarsNumber; } set { Myglobals.BarsNumber = value; } }
+        public LineBarsG[] LineBar;
+        public int LineBarsNumber { get { return Myglobals.LineBarsNumber; } set { Myglobals.LineBarsNumber = value; } }
         public ClipsG[] Clip = new ClipsG[2000];
         public int ClipsNumber;
-        public MultiLineBarsG[] RecLineBar = new MultiLineBarsG[2000];
-        public int RecBarsNumber;
-        public RecShapesG[] RecShape = new RecShapesG[500];
-        public int RecShapeNumber;
-        public CircleShapesG[] CircleShape = new CircleShapesG[500];
-        public int CircleShapeNumber;
+        public MultiLineBarsG[] RecLineBar;
+        public int RecBarsNumber { get { return Myglobals.RecBarsNumber; } set { Myglobals.RecBarsNumber = value; } }
+        public RecShapesG[] RecShape;
+        public int RecShapeNumber { get { return Myglobals.RecShapeNumber; } set { Myglobals.RecShapeNumber = value; } }
+        public CircleShapesG[] CircleShape;
+        public int CircleShapeNumber { get { return Myglobals.CircleShapeNumber; } set { Myglobals.CircleShapeNumber = value; } }
         public CircleLineBars[] CircleLineBar = new CircleLineBars[500];
         public int CircleBarsNumber;
-        public TeeShapesG[] TeeShape = new TeeShapesG[500];
-        public int TeeShapeNumber;
-        public FlangedWallsG[] FlangedWallShape = new FlangedWallsG[500];
-        public int FlangedWallShapeNumber;
+        public TeeShapesG[] TeeShape;
+        public int TeeShapeNumber { get { return Myglobals.TeeShapeNumber; } set { Myglobals.TeeShapeNumber = value; } }
+        public FlangedWallsG[] FlangedWallShape;
+        public int FlangedWallShapeNumber { get { return Myglobals.FlangedWallShapeNumber; } set { Myglobals.FlangedWallShapeNumber = value; } }
         public ProfileShapes[] ProfileShape = new ProfileShapes[500];
         public int ProfileShapeNumber;
         public int theTypeToDesign = 1;
@@ -85,23 +88,40 @@ namespace MIBEZO
 
         private readonly SectionDesignerDocument _doc = new SectionDesignerDocument();
         private readonly SectionDesignerUndoStack _undo = new SectionDesignerUndoStack();
+        private readonly MainForm _main = MainForm.TryGetMainForm();
         private SectionDesignerRenderer _renderer;
         private int _section;
         private Point _panFrom;
         private bool _panning;
+        // Drawing tool: 0 select, 1 rectangle (drag two corners), 2 flanged wall, 3 bar.
+        private int _tool;
+        private bool _dragging;
+        private double _dragX, _dragY;
 
         public SectionDrawForm()
         {
             Name = "SectionDrawForm";
-            Text = Myglobals.TheLanguage == 1 ? "مصمم المقاطع" : (Myglobals.TheLanguage == 2 ? "Конструктор сечений" : "Section Designer");
+            Text = Lang("Section Designer", "مصمم المقاطع", "Конструктор сечений");
             ClientSize = new Size(900, 650);
+            Bar = _main.BarG; LineBar = _main.LineBarG; RecLineBar = _main.MultiLineBarsG; RecShape = _main.RecShapeG;
+            CircleShape = _main.CircleShapeG; TeeShape = _main.TeeShapeG; FlangedWallShape = _main.FlangedWallShapeG;
             pictureBox2 = new PictureBox { Dock = DockStyle.Fill, BackColor = Color.White };
             pictureBox1 = new PictureBox { Dock = DockStyle.Fill, BackColor = Color.Transparent };
             pictureBox2.Controls.Add(pictureBox1);
             Controls.Add(pictureBox2);
+            ToolStrip tools = new ToolStrip { Name = "sectionTools", Dock = DockStyle.Top };
+            tools.Items.Add(ToolButton("Select", "تحديد", "Выбор", 0));
+            tools.Items.Add(ToolButton("Rectangle", "مستطيل", "Прямоугольник", 1));
+            tools.Items.Add(ToolButton("Flanged Wall", "جدار ذو أجنحة", "Стена с полками", 2));
+            tools.Items.Add(ToolButton("Bar", "قضيب", "Стержень", 3));
+            tools.Items.Add(new ToolStripSeparator());
+            tools.Items.Add(new ToolStripButton(Lang("Properties...", "الخصائص...", "Свойства..."), null, (s, e) => ShowSelectedProperties()) { Name = "sectionProperties" });
+            tools.Items.Add(new ToolStripButton(Lang("Save Section", "حفظ المقطع", "Сохранить сечение"), null, (s, e) => SaveSection()) { Name = "sectionSave" });
+            Controls.Add(tools);
             pictureBox1.MouseWheel += (s, e) => ZoomAt(e.Delta, e.X, e.Y);
-            pictureBox1.MouseDown += (s, e) => { if (e.Button == MouseButtons.Middle || e.Button == MouseButtons.Left) { _panning = true; _panFrom = e.Location; } };
-            pictureBox1.MouseUp += (s, e) => _panning = false;
+            pictureBox1.MouseDown += OnSectionMouseDown;
+            pictureBox1.MouseUp += OnSectionMouseUp;
+            pictureBox1.MouseDoubleClick += (s, e) => { if (_tool == 0 && e.Button == MouseButtons.Left && SelectAt(e.X, e.Y)) ShowSelectedProperties(); };
             pictureBox1.MouseMove += (s, e) =>
             {
                 if (!_panning) return;
@@ -115,11 +135,196 @@ namespace MIBEZO
             Load += (s, e) => LoadSection();
         }
 
+        private static string Lang(string en, string ar, string ru)
+        {
+            return Myglobals.TheLanguage == 1 ? ar : (Myglobals.TheLanguage == 2 ? ru : en);
+        }
+
+        private ToolStripButton ToolButton(string en, string ar, string ru, int tool)
+        {
+            ToolStripButton b = new ToolStripButton(Lang(en, ar, ru)) { Name = "sectionTool" + tool, CheckOnClick = false, Checked = tool == 0 };
+            b.Click += (s, e) =>
+            {
+                _tool = tool;
+                foreach (ToolStripItem item in b.Owner.Items)
+                    if (item is ToolStripButton other && other.Name.StartsWith("sectionTool")) other.Checked = other == b;
+            };
+            return b;
+        }
+
+        private void OnSectionMouseDown(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Middle || (e.Button == MouseButtons.Left && _tool == 0 && !SelectAt(e.X, e.Y)))
+            {
+                _panning = true;
+                _panFrom = e.Location;
+                return;
+            }
+            if (e.Button != MouseButtons.Left) return;
+            double x, y;
+            ToWorld(e.X, e.Y, out x, out y);
+            if (_tool == 1) { _dragging = true; _dragX = x; _dragY = y; }
+            if (_tool == 2) AddFlangedWall(x, y);
+            if (_tool == 3)
+            {
+                BarsNumber = BarsNumber + 1;
+                FrameConcreteDesignModel.InsertSingleBar(BarsNumber, x, y, 0, 16, 1, 0, 0, 0, 0, 0, 1f, 0);
+            }
+            if (_tool == 2 || _tool == 3) ShapesChanged();
+        }
+
+        private void OnSectionMouseUp(object sender, MouseEventArgs e)
+        {
+            _panning = false;
+            if (!_dragging) return;
+            _dragging = false;
+            double x, y;
+            ToWorld(e.X, e.Y, out x, out y);
+            if (x == _dragX || y == _dragY) return;
+            AddRecShape(Math.Min(x, _dragX), Math.Max(y, _dragY), Math.Abs(x - _dragX), Math.Abs(y - _dragY));
+            ShapesChanged();
+        }
+
+        /// <summary>Real point (mm) of a screen point, on the nearest net intersection within 8 px.</summary>
+        private void ToWorld(int sx, int sy, out double x, out double y)
+        {
+            x = Math.Round((sx - startX2d) / Zoom2d);
+            y = Math.Round((startY2d - sy) / Zoom2d);
+            int best = 64;
+            for (int i = 1; i <= GridPointNumber; i++)
+            {
+                int d = (GridX2D[i] - sx) * (GridX2D[i] - sx) + (GridY2D[i] - sy) * (GridY2D[i] - sy);
+                if (d <= best) { best = d; x = GridXR[i]; y = GridYR[i]; }
+            }
+        }
+
+        /// <summary>
+        /// Adds a concrete rectangle from its top-left corner, edges 1 top, 2 right, 3 bottom and 4
+        /// left running clockwise as the frame design lays them out, with a 40 mm cover.
+        /// </summary>
+        private void AddRecShape(double left, double top, double width, double height)
+        {
+            RecShapesG r = new RecShapesG { Scale = 1, Width = width, Height = height, CenterX = left + width / 2, CenterY = top - height / 2 };
+            double[] px = { left, left + width, left + width, left, left };
+            double[] py = { top, top, top - height, top - height, top };
+            for (int j = 1; j <= 4; j++)
+            {
+                r.EDX1R[j] = px[j - 1]; r.EDY1R[j] = py[j - 1]; r.EDX2R[j] = px[j]; r.EDY2R[j] = py[j];
+                r.EDCoverR[j] = 40;
+            }
+            RecShapeNumber = RecShapeNumber + 1;
+            RecShape[RecShapeNumber] = r;
+        }
+
+        /// <summary>
+        /// Adds a flanged wall centred on (x, y): a 3000 mm stem 250 mm thick with a 1000 x 250 mm
+        /// flange at each end, 40 mm covers, outline points as the flanged-wall form numbers them.
+        /// </summary>
+        private void AddFlangedWall(double x, double y)
+        {
+            FlangedWallsG w = new FlangedWallsG
+            {
+                Scale = 1, CenterX = x, CenterY = y, Length = 3000, StemWidth = 250, LeftFlangWidth = 1000, LeftFlangLength = 250,
+                RightFlangWidth = 1000, RightFlangLength = 250, ED1CoverR = 40, ED2CoverR = 40, ED3CoverR = 40, ED4CoverR = 40,
+                ED1LCoverR = 40, ED2LCoverR = 40, ED3LCoverR = 40, ED4LCoverR = 40, ED1RCoverR = 40, ED2RCoverR = 40, ED3RCoverR = 40, ED4RCoverR = 40
+            };
+            double l = w.Length / 2, xl = x - l + w.LeftFlangLength, xr = x + l - w.RightFlangLength;
+            double[] px = { 0, x - l, xl, xl, xr, xr, x + l, x + l, xr, xr, xl, xl, x - l };
+            double[] py = { 0, y + w.LeftFlangWidth / 2, y + w.LeftFlangWidth / 2, y + w.StemWidth / 2, y + w.StemWidth / 2, y + w.RightFlangWidth / 2, y + w.RightFlangWidth / 2,
+                y - w.RightFlangWidth / 2, y - w.RightFlangWidth / 2, y - w.StemWidth / 2, y - w.StemWidth / 2, y - w.LeftFlangWidth / 2, y - w.LeftFlangWidth / 2 };
+            Array.Copy(px, w.PointXReal, 13);
+            Array.Copy(py, w.PointYReal, 13);
+            FlangedWallShapeNumber = FlangedWallShapeNumber + 1;
+            FlangedWallShape[FlangedWallShapeNumber] = w;
+        }
+
+        private void ShapesChanged()
+        {
+            Myglobals.TheFileIsChanged = 1;
+            RefreshSectionMeshAndBars(true, false);
+            Render2d();
+        }
+
+        /// <summary>
+        /// Selects the bar, flanged wall, rectangle or profile under the screen point (clearing the
+        /// others); a flanged wall also becomes the main window's selected wall with its stem and
+        /// flange bar groups, as the flanged-wall form reads them. False when nothing is there.
+        /// </summary>
+        private bool SelectAt(int sx, int sy)
+        {
+            double x = (sx - startX2d) / Zoom2d, y = (startY2d - sy) / Zoom2d;
+            for (int i = 1; i <= BarsNumber; i++) Bar[i].Selected = 0;
+            for (int i = 1; i <= RecShapeNumber; i++) for (int j = 1; j <= 4; j++) RecShape[i].EDSelected[j] = 0;
+            for (int i = 1; i <= FlangedWallShapeNumber; i++) FlangedWallShape[i].Selected = 0;
+            for (int i = 1; i <= ProfileShapeNumber; i++) if (ProfileShape[i] != null) ProfileShape[i].Selected = 0;
+            _main.SelectedFlangedWallShape = 0;
+            _main.SelectedRecBar = _main.SelectedRecBar1 = _main.SelectedRecBar2 = _main.SelectedRecBar3 = 0;
+            bool hit = false;
+            for (int i = 1; i <= BarsNumber && !hit; i++)
+                if (Math.Sqrt((Bar[i].XR - x) * (Bar[i].XR - x) + (Bar[i].YR - y) * (Bar[i].YR - y)) <= Bar[i].DR / 2 + 3 / Zoom2d) { Bar[i].Selected = 1; hit = true; }
+            for (int i = 1; i <= FlangedWallShapeNumber && !hit; i++)
+            {
+                FlangedWallsG w = FlangedWallShape[i];
+                if (x < w.PointXReal.Skip(1).Min() || x > w.PointXReal.Skip(1).Max() || y < w.PointYReal.Skip(1).Min() || y > w.PointYReal.Skip(1).Max()) continue;
+                w.Selected = 1;
+                _main.SelectedFlangedWallShape = i;
+                _main.SelectedRecBar = _main.SelectedRecBar1 = w.ApplyedToRecBars[1];
+                _main.SelectedRecBar2 = w.ApplyedToRecBars[2];
+                _main.SelectedRecBar3 = w.ApplyedToRecBars[3];
+                hit = true;
+            }
+            for (int i = 1; i <= RecShapeNumber && !hit; i++)
+                if (Math.Abs(x - RecShape[i].CenterX) <= RecShape[i].Width / 2 && Math.Abs(y - RecShape[i].CenterY) <= RecShape[i].Height / 2)
+                { for (int j = 1; j <= 4; j++) RecShape[i].EDSelected[j] = 1; hit = true; }
+            for (int i = 1; i <= ProfileShapeNumber && !hit; i++)
+                if (ProfileShape[i] != null && Math.Abs(x - ProfileShape[i].CenterX) <= ProfileShape[i].Width / 2 && Math.Abs(y - ProfileShape[i].CenterY) <= ProfileShape[i].Height / 2)
+                { ProfileShape[i].Selected = 1; hit = true; }
+            Render2d();
+            return hit;
+        }
+
+        /// <summary>Opens the flanged-wall form or the profile form of the selected shape.</summary>
+        private void ShowSelectedProperties()
+        {
+            if (_main.SelectedFlangedWallShape >= 1)
+            {
+                using (SectionBarsFPropertyForm2D form = new SectionBarsFPropertyForm2D())
+                    form.ShowDialog(TopLevelControl ?? this);
+                ShapesChanged();
+                return;
+            }
+            for (int i = 1; i <= ProfileShapeNumber; i++)
+                if (ProfileShape[i] != null && ProfileShape[i].Selected == 1)
+                {
+                    using (SectionProfileForm form = new SectionProfileForm(this, i))
+                        form.ShowDialog(TopLevelControl ?? this);
+                    return;
+                }
+        }
+
+        /// <summary>Stores what is drawn as the section-designer geometry of the section.</summary>
+        private void SaveSection()
+        {
+            if (_section < 1)
+            {
+                // Drawn with no frame section picked: saved as a new frame section, named as the
+                // frame sections list names one, which the frame drawing then takes.
+                _section = Section.Number + 1;
+                SectionStoreAccess.EnsureSection(_section).Name = "FSEC" + _section;
+                Section.SelectedToDraw = _section;
+            }
+            FillDocument();
+            _doc.TypeToDesign = theTypeToDesign;
+            _doc.SaveToDraft(_section);
+            Myglobals.TheFileIsChanged = 1;
+        }
+
         private void LoadSection()
         {
             _renderer = new SectionDesignerRenderer(this);
             _section = Section.SelectedToDraw;
-            if (_section >= 1 && _section <= Section.Number)
+            if (_section < 1 || _section > Section.Number) _section = 0;
+            else
             {
                 _doc.LoadFromDraft(_section);
                 ProfileShape = _doc.ProfileShape;
@@ -197,6 +402,7 @@ namespace MIBEZO
         {
             if (index < 1 || index > ProfileShapeNumber || ProfileShape[index] == null) return;
             ProfileShape[index].HasReinforcement = 1;
+            FillDocument();
             _doc.ProfileShape = ProfileShape;
             _doc.ProfileShapeNumber = ProfileShapeNumber;
             _doc.TypeToDesign = theTypeToDesign;
@@ -303,6 +509,97 @@ namespace MIBEZO
             }
             ProfileShape = _doc.ProfileShape;
             ProfileShapeNumber = _doc.ProfileShapeNumber;
+        }
+
+        /// <summary>
+        /// Writes the drawing caches back into the working geometry, the reverse of FillCaches. A
+        /// record keeps the materials it had; a new one takes the default materials.
+        /// </summary>
+        private void FillDocument()
+        {
+            _doc.BarsNumber = BarsNumber;
+            for (int i = 1; i <= BarsNumber; i++)
+            {
+                BarsG g = Bar[i];
+                Bars b = _doc.Bar[i] ?? new Bars { Material = Globals.DefaultSteelMaterialID };
+                b.XR = g.XR; b.YR = g.YR; b.DR = g.DR; b.Type = g.Type; b.InLine = g.InLine; b.InED = g.InED; b.InREC = g.InREC; b.InCircle = g.InCircle; b.Corner = g.Corner;
+                _doc.Bar[i] = b;
+            }
+            _doc.LineBarsNumber = LineBarsNumber;
+            for (int i = 1; i <= LineBarsNumber; i++)
+            {
+                LineBarsG g = LineBar[i];
+                LineBars l = _doc.LineBar[i] ?? new LineBars { Material = Globals.DefaultSteelMaterialID };
+                l.X1R = g.X1R; l.Y1R = g.Y1R; l.X2R = g.X2R; l.Y2R = g.Y2R; l.DR = g.DR; l.Distance = g.Distance; l.BarsNumbers = g.BarsNumbers;
+                _doc.LineBar[i] = l;
+            }
+            _doc.RecBarsNumber = RecBarsNumber;
+            for (int i = 1; i <= RecBarsNumber; i++)
+            {
+                MultiLineBarsG g = RecLineBar[i];
+                RecLineBars r = _doc.RecLineBar[i] ?? new RecLineBars { Material = Globals.DefaultSteelMaterial2ID };
+                r.Width = g.Width; r.Height = g.Height; r.CenterX = g.CenterX; r.CenterY = g.CenterY; r.TIEDR = Convert.ToInt32(g.TIEDR);
+                r.InRecShape = g.InRecShape; r.InFlangedWallShape = g.InFlangedWallShape; r.InTeeShape = g.InTeeShape;
+                for (int j = 1; j <= 4; j++)
+                {
+                    r.EDX1R[j] = g.EDX1R[j]; r.EDY1R[j] = g.EDY1R[j]; r.EDX2R[j] = g.EDX2R[j]; r.EDY2R[j] = g.EDY2R[j];
+                    r.EDBarsNumbers[j] = g.EDBarsNumbers[j]; r.EDDR[j] = Convert.ToInt32(g.EDDR[j]); r.EDDistance[j] = g.EDDistance[j]; r.CORDR[j] = Convert.ToInt32(g.CORDR[j]);
+                }
+                _doc.RecLineBar[i] = r;
+            }
+            _doc.RecShapeNumber = RecShapeNumber;
+            for (int i = 1; i <= RecShapeNumber; i++)
+            {
+                RecShapesG g = RecShape[i];
+                RecShapes r = _doc.RecShape[i] ?? new RecShapes { ConcreteMaterial = Globals.DefaultConcreteMaterialID, SteelMaterial = Globals.DefaultSteelMaterialID, SteelMaterial2 = Globals.DefaultSteelMaterial2ID };
+                r.Width = g.Width; r.Height = g.Height; r.CenterX = g.CenterX; r.CenterY = g.CenterY; r.HasReinforcment = g.HasReinforcment; r.ApplyedToRecBars = g.ApplyedToRecBars;
+                for (int j = 1; j <= 4; j++)
+                {
+                    r.EDX1R[j] = g.EDX1R[j]; r.EDY1R[j] = g.EDY1R[j]; r.EDX2R[j] = g.EDX2R[j]; r.EDY2R[j] = g.EDY2R[j]; r.EDCoverR[j] = g.EDCoverR[j];
+                }
+                _doc.RecShape[i] = r;
+            }
+            _doc.CircleShapeNumber = CircleShapeNumber;
+            for (int i = 1; i <= CircleShapeNumber; i++)
+            {
+                CircleShapesG g = CircleShape[i];
+                CircleShapes c = _doc.CircleShape[i] ?? new CircleShapes { ConcreteMaterial = Globals.DefaultConcreteMaterialID, SteelMaterial = Globals.DefaultSteelMaterialID, SteelMaterial2 = Globals.DefaultSteelMaterial2ID };
+                c.Diameter = g.Diameter; c.CenterX = g.CenterX; c.CenterY = g.CenterY; c.CoverR = g.CoverR; c.HasReinforcment = g.HasReinforcment; c.ApplyedToCircleBars = g.ApplyedToCircleBars;
+                Array.Copy(g.PointXR, c.PointXR, Math.Min(c.PointXR.Length, g.PointXR.Length));
+                Array.Copy(g.PointYR, c.PointYR, Math.Min(c.PointYR.Length, g.PointYR.Length));
+                _doc.CircleShape[i] = c;
+            }
+            _doc.CircleBarsNumber = CircleBarsNumber;
+            for (int i = 1; i <= CircleBarsNumber; i++) _doc.CircleLineBar[i] = CircleLineBar[i];
+            _doc.TeeShapeNumber = TeeShapeNumber;
+            for (int i = 1; i <= TeeShapeNumber; i++)
+            {
+                TeeShapesG g = TeeShape[i];
+                TeeShapes t = _doc.TeeShape[i] ?? new TeeShapes { ConcreteMaterial = Globals.DefaultConcreteMaterialID, SteelMaterial = Globals.DefaultSteelMaterialID, SteelMaterial2 = Globals.DefaultSteelMaterial2ID };
+                t.HasReinforcment = g.HasReinforcment; t.CenterX = g.CenterX; t.CenterY = g.CenterY; t.Height = g.Height; t.WebThickness = g.WebThickness;
+                t.FlangWidth = g.FlangWidth; t.FlangThickness = g.FlangThickness; t.ED1CoverR = g.ED1CoverR; t.ED2CoverR = g.ED2CoverR; t.ED3CoverR = g.ED3CoverR;
+                t.ED4CoverR = g.ED4CoverR; t.ED1cCoverR = g.ED1cCoverR; t.ED2cCoverR = g.ED2cCoverR; t.ED3cCoverR = g.ED3cCoverR; t.ED4cCoverR = g.ED4cCoverR;
+                Array.Copy(g.ApplyedToRecBars, t.ApplyedToRecBars, 4);
+                Array.Copy(g.PointXReal, t.PointXReal, 9);
+                Array.Copy(g.PointYReal, t.PointYReal, 9);
+                _doc.TeeShape[i] = t;
+            }
+            _doc.FlangedWallShapeNumber = FlangedWallShapeNumber;
+            for (int i = 1; i <= FlangedWallShapeNumber; i++)
+            {
+                FlangedWallsG g = FlangedWallShape[i];
+                FlangedWalls f = _doc.FlangedWallShape[i] ?? new FlangedWalls { ConcreteMaterial = Globals.DefaultConcreteMaterialID, SteelMaterial = Globals.DefaultSteelMaterialID, SteelMaterial2 = Globals.DefaultSteelMaterial2ID };
+                f.HasReinforcment = g.HasReinforcment; f.CenterX = g.CenterX; f.CenterY = g.CenterY; f.Length = g.Length; f.StemWidth = g.StemWidth;
+                f.LeftFlangWidth = g.LeftFlangWidth; f.LeftFlangLength = g.LeftFlangLength; f.RightFlangWidth = g.RightFlangWidth; f.RightFlangLength = g.RightFlangLength;
+                f.LeftFlangEccen = g.LeftFlangEccen; f.RightFlangEccen = g.RightFlangEccen;
+                f.ED1CoverR = g.ED1CoverR; f.ED2CoverR = g.ED2CoverR; f.ED3CoverR = g.ED3CoverR; f.ED4CoverR = g.ED4CoverR;
+                f.ED1LCoverR = g.ED1LCoverR; f.ED2LCoverR = g.ED2LCoverR; f.ED3LCoverR = g.ED3LCoverR; f.ED4LCoverR = g.ED4LCoverR;
+                f.ED1RCoverR = g.ED1RCoverR; f.ED2RCoverR = g.ED2RCoverR; f.ED3RCoverR = g.ED3RCoverR; f.ED4RCoverR = g.ED4RCoverR;
+                Array.Copy(g.ApplyedToRecBars, f.ApplyedToRecBars, 4);
+                Array.Copy(g.PointXReal, f.PointXReal, 13);
+                Array.Copy(g.PointYReal, f.PointYReal, 13);
+                _doc.FlangedWallShape[i] = f;
+            }
         }
 
         /// <summary>
