@@ -133,6 +133,13 @@ namespace MIBEZO
             pictureBox1.MouseEnter += (s, e) => pictureBox1.Focus();
             Resize += (s, e) => { if (_renderer != null) Render2d(); };
             Load += (s, e) => LoadSection();
+            // The caches hold this tab's drawing only: the plan draws them too, so they are
+            // emptied when the tab goes.
+            Disposed += (s, e) =>
+            {
+                BarsNumber = LineBarsNumber = RecBarsNumber = RecShapeNumber = CircleShapeNumber = TeeShapeNumber = FlangedWallShapeNumber = 0;
+                _main.SelectedFlangedWallShape = _main.SelectedRecBar = _main.SelectedRecBar1 = _main.SelectedRecBar2 = _main.SelectedRecBar3 = 0;
+            };
         }
 
         private static string Lang(string en, string ar, string ru)

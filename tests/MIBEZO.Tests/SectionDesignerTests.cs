@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -113,11 +114,20 @@ namespace MIBEZO.Tests
                 Drag(designer, 0, 0, 0, 0);
                 Assert.Equal(1, main.SelectedFlangedWallShape);
 
-                AnswerDialog<SectionBarsFPropertyForm2D>(() => Menu(main, "Design", "Flanged Wall Design..."), form =>
+                // The form is answered once shown: its OK button clicks only when it can be selected.
+                var answer = new Thread(() =>
                 {
-                    ((ComboBox)form.Controls.Find("comboBox1", true).Single()).SelectedIndex = 1;
-                    ((Button)form.Controls.Find("button1", true).Single()).PerformClick();
-                }, true);
+                    SectionBarsFPropertyForm2D form = WaitForForm<SectionBarsFPropertyForm2D>(f => f.Visible);
+                    form.Invoke(new Action(() =>
+                    {
+                        ((ComboBox)form.Controls.Find("comboBox1", true).Single()).SelectedIndex = 1;
+                        ((Button)form.Controls.Find("button1", true).Single()).PerformClick();
+                    }));
+                });
+                answer.IsBackground = true;
+                answer.Start();
+                Menu(main, "Design", "Flanged Wall Design...");
+                Assert.True(answer.Join(12000));
 
                 // Stem, left and right flange groups, each a closed tie with its four corner bars.
                 FlangedWallsG wall = main.FlangedWallShapeG[1];
