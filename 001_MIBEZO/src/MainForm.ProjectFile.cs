@@ -295,6 +295,8 @@ namespace MIBEZO
             SyncModelCounts();
             theSaveIsDone = 0;
             SelectedFlangedWallShape = 0; SelectedRecBar = 0; SelectedRecBar1 = 0; SelectedRecBar2 = 0; SelectedRecBar3 = 0;
+            // The section the frame tool and the Section Designer take belongs to the old model.
+            Section.SelectedToDraw = 0;
         }
 
         /// <summary>
