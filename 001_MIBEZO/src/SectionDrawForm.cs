@@ -23,7 +23,8 @@ namespace MIBEZO
     /// 2-D section designer tab. It loads the stored designer geometry of section
     /// Section.SelectedToDraw into the drawing caches (real coordinates in mm, screen positions
     /// from startX2d/startY2d and Zoom2d) and SectionDesignerRenderer paints them, with the net,
-    /// grid intersections and fibres.
+    /// grid intersections and fibres. Its tools draw rectangles, flanged walls and bars, select
+    /// one and open its form, and save the drawing as the section's designer geometry.
     /// </summary>
     public class SectionDrawForm : Form
     {
