@@ -572,6 +572,13 @@ namespace MIBEZO
             this.label50.AutoSize = true;
             this.comboBox1.Location = new Point(158, 20);
             this.comboBox1.Size = new Size(140, 22);
+            // Index 0 is a wall without reinforcement and 1 one with it (HasReinforcment); the
+            // hook combos pick the tie corner 1 to 4 (AnyPoint - 1).
+            this.comboBox1.DropDownStyle = this.comboBox2.DropDownStyle = this.comboBox3.DropDownStyle = this.comboBox4.DropDownStyle = ComboBoxStyle.DropDownList;
+            this.comboBox1.Items.AddRange(new object[] { "No", "Yes" });
+            this.comboBox2.Items.AddRange(new object[] { "1", "2", "3", "4" });
+            this.comboBox3.Items.AddRange(new object[] { "1", "2", "3", "4" });
+            this.comboBox4.Items.AddRange(new object[] { "1", "2", "3", "4" });
             this.groupBox19.Controls.AddRange(new Control[] { this.label50, this.comboBox1 });
             this.groupBox19.Size = new Size(316, 56);
             this.textBox1.Location = new Point(8, 20);
@@ -1012,6 +1019,7 @@ namespace MIBEZO
             this.button2.Size = new Size(140, 22);
             this.button1.Location = new Point(158, 46);
             this.button1.Size = new Size(140, 22);
+            this.button2.DialogResult = DialogResult.Cancel;
             this.groupBox7.Controls.AddRange(new Control[] { this.textBox18, this.label10, this.button2, this.button1 });
             this.groupBox7.Size = new Size(316, 82);
             this.label70.Location = new Point(8, 20);
@@ -1141,6 +1149,59 @@ namespace MIBEZO
             this.groupBox36.Location = new Point(656, 2394);
             this.groupBox37.Location = new Point(8, 2560);
             this.tabControl1.Size = new Size(760, 520);
+            // Bar layout a wall without reinforcement starts from (mm), per tab (stem, left and
+            // right flange): tie 10, corner bars 16, edge bars 12 at most 200 apart, no edge bars,
+            // hooks of 135 degrees and 100 long. Load overwrites them from the wall's bar groups.
+            foreach (TextBox box in new[] { this.textBox19, this.textBox15, this.textBox69 }) box.Text = "10";
+            foreach (TextBox box in new[] { this.textBox11, this.textBox12, this.textBox13, this.textBox14, this.textBox20, this.textBox18, this.textBox16, this.textBox17, this.textBox73, this.textBox72, this.textBox70, this.textBox71 }) box.Text = "16";
+            foreach (TextBox box in new[] { this.textBox31, this.textBox36, this.textBox41, this.textBox46, this.textBox68, this.textBox62, this.textBox56, this.textBox26, this.textBox97, this.textBox91, this.textBox85, this.textBox79 }) box.Text = "12";
+            foreach (TextBox box in new[] { this.textBox30, this.textBox35, this.textBox40, this.textBox45, this.textBox67, this.textBox61, this.textBox55, this.textBox25, this.textBox96, this.textBox90, this.textBox84, this.textBox78 }) box.Text = "200";
+            foreach (TextBox box in new[] { this.textBox29, this.textBox34, this.textBox39, this.textBox44, this.textBox66, this.textBox60, this.textBox54, this.textBox24, this.textBox95, this.textBox89, this.textBox83, this.textBox77,
+                this.textBox28, this.textBox33, this.textBox38, this.textBox43, this.textBox65, this.textBox59, this.textBox53, this.textBox23, this.textBox94, this.textBox88, this.textBox82, this.textBox76,
+                this.textBox27, this.textBox32, this.textBox37, this.textBox42, this.textBox64, this.textBox58, this.textBox52, this.textBox22, this.textBox93, this.textBox87, this.textBox81, this.textBox75 }) box.Text = "0";
+            foreach (TextBox box in new[] { this.textBox100, this.textBox101, this.textBox105, this.textBox104, this.textBox109, this.textBox108 }) box.Text = "135";
+            foreach (TextBox box in new[] { this.textBox102, this.textBox103, this.textBox99, this.textBox98, this.textBox107, this.textBox106 }) box.Text = "100";
+            // English captions; Load replaces them for Arabic and Russian.
+            this.Text = "Flanged Wall Design";
+            this.button1.Text = "OK";
+            this.button2.Text = "Cancel";
+            this.label50.Text = "Reinforcement";
+            this.label47.Text = "X Center (mm)";
+            this.label48.Text = "Y Center (mm)";
+            this.label4.Text = "Right Flange Eccentricity";
+            this.label5.Text = "Right Flange Length";
+            this.label6.Text = "Right Flange Width";
+            this.label3.Text = "Left Flange Eccentricity";
+            this.label2.Text = "Left Flange Length";
+            this.label1.Text = "Left Flange Width";
+            this.label45.Text = "Stem Thickness";
+            foreach (Control c in new Control[] { this.label46, this.label60, this.label66, this.label79, this.label85, this.label91, this.label97, this.label20, this.label14, this.label37, this.label32, this.label27, this.label22 }) c.Text = "Length";
+            this.label611.Text = "Rotation";
+            this.label114.Text = "Scale";
+            this.tabPage1.Text = "Stem Reinforcement";
+            this.tabPage2.Text = "Left Flange Reinforcement";
+            this.tabPage3.Text = "Right Flange Reinforcement";
+            foreach (Control c in new Control[] { this.checkBox1, this.checkBox2, this.checkBox3 }) c.Text = "Closed";
+            foreach (Control c in new Control[] { this.groupBox18, this.groupBox3, this.groupBox26 }) c.Text = "Tie";
+            foreach (Control c in new Control[] { this.groupBox12, this.groupBox20, this.groupBox30 }) c.Text = "Corner Bar 1";
+            foreach (Control c in new Control[] { this.groupBox13, this.groupBox7, this.groupBox29 }) c.Text = "Corner Bar 2";
+            foreach (Control c in new Control[] { this.groupBox14, this.groupBox5, this.groupBox27 }) c.Text = "Corner Bar 3";
+            foreach (Control c in new Control[] { this.groupBox15, this.groupBox6, this.groupBox28 }) c.Text = "Corner Bar 4";
+            foreach (Control c in new Control[] { this.groupBox8, this.groupBox24, this.groupBox34 }) c.Text = "Edge Bars 1";
+            foreach (Control c in new Control[] { this.groupBox9, this.groupBox23, this.groupBox33 }) c.Text = "Edge Bars 2";
+            foreach (Control c in new Control[] { this.groupBox10, this.groupBox22, this.groupBox32 }) c.Text = "Edge Bars 3";
+            foreach (Control c in new Control[] { this.groupBox11, this.groupBox21, this.groupBox31 }) c.Text = "Edge Bars 4";
+            foreach (Control c in new Control[] { this.groupBox35, this.groupBox36, this.groupBox37 }) c.Text = "Hooks";
+            foreach (Control c in new Control[] { this.label109, this.label103, this.label104 }) c.Text = "At Point";
+            foreach (Control c in new Control[] { this.label113, this.label102, this.label108 }) c.Text = "Angle1";
+            foreach (Control c in new Control[] { this.label112, this.label101, this.label107 }) c.Text = "Angle2";
+            foreach (Control c in new Control[] { this.label111, this.label71, this.label106 }) c.Text = "Length1";
+            foreach (Control c in new Control[] { this.label110, this.label70, this.label105 }) c.Text = "Length2";
+            foreach (Control c in new Control[] { this.label67, this.label61, this.label72, this.label73, this.label74, this.label75, this.label76, this.label80, this.label86, this.label92, this.label98, this.label15, this.label11, this.label55, this.label44, this.label43, this.label42, this.label49, this.label41, this.label38, this.label33, this.label28, this.label23, this.label7, this.label8, this.label9, this.label10 }) c.Text = "Bar Size";
+            foreach (Control c in new Control[] { this.label59, this.label65, this.label78, this.label84, this.label90, this.label96, this.label19, this.label13, this.label36, this.label31, this.label26, this.label21 }) c.Text = "Actual Spacing";
+            foreach (Control c in new Control[] { this.label58, this.label77, this.label83, this.label89, this.label95, this.label64, this.label12, this.label18, this.label54, this.label53, this.label52, this.label51 }) c.Text = "Cover to Tie";
+            foreach (Control c in new Control[] { this.label62, this.label68, this.label81, this.label87, this.label93, this.label99, this.label16, this.label56, this.label39, this.label34, this.label29, this.label24 }) c.Text = "Max. Spacing (mm)";
+            foreach (Control c in new Control[] { this.label63, this.label69, this.label82, this.label88, this.label94, this.label100, this.label17, this.label57, this.label40, this.label35, this.label30, this.label25 }) c.Text = "Number of Bars";
             this.Load += this.SectionBarsFPropertyForm2D_Load;
             this.button1.Click += this.button1_Click;
             this.AutoScaleMode = AutoScaleMode.Font;
