@@ -508,6 +508,8 @@ namespace MIBEZO
         /// </summary>
         public void FinishMoveToolAfterCommit()
         {
+            GlElementMove.ResetPointPicking();
+            Myglobals.MoveElements = 0;
             ActivateSelectTool();
             FillSellectedList();
             RenderForm.ScheduleDeferredGdiViewsRefreshOnly();

@@ -183,13 +183,14 @@ namespace MIBEZO
             ShowOwnedModelessForm(key, create, null);
         }
 
-        /// <summary>Leaves every draw tool (the cable and link tools too) before another one is armed.</summary>
+        /// <summary>Leaves every draw tool (the cable and link tools and copy / paste too) before another one is armed.</summary>
         void LeaveDrawTools()
         {
             PlanUnderlayCalibrator.Cancel();
             if (PlanUnderlayPlace.Active) PlanUnderlayPlace.Cancel();
             CableDrawController.Disarm();
             LinkDrawController.Disarm();
+            StructuralCopyPaste.Cancel();
             ActivateSelectTool();
         }
 

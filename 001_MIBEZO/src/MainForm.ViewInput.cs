@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using MIBEZO.Classes;
 using MIBEZO.Classes.PlanView;
 using MIBEZO.Classes.View3D;
 using MIBEZO.Classes.ViewHosting;
@@ -36,6 +37,14 @@ namespace MIBEZO
             }
             if (e.Button == MouseButtons.Left && (PlanUnderlayMouseDown(e) || PlanToolMouse(sender, e, true)))
                 return;
+            if (e.Button == MouseButtons.Right && PlanToolFinish())
+            {
+                new DROWcls().Render2d();
+                return;
+            }
+            if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0
+                && GlSlabOpeningGrip.TryHandlePlanDown(GraphicCurveMath.PlanToWorldX(e.X), GraphicCurveMath.PlanToWorldY(e.Y), CurrentPlanLevel(), e.X, e.Y))
+                return;
             if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0)
             {
                 rubberBandPending = true;
@@ -69,6 +78,11 @@ namespace MIBEZO
             }
             if (PlanToolMouse(sender, e, false))
                 return;
+            if (GlSlabOpeningGrip.TryUpdatePlanDrag(GraphicCurveMath.PlanToWorldX(e.X), GraphicCurveMath.PlanToWorldY(e.Y), CurrentPlanLevel(), e.X, e.Y))
+            {
+                new DROWcls().Render2d();
+                return;
+            }
             if (rubberBandPending)
             {
                 rubberEnd = e.Location;
@@ -85,15 +99,21 @@ namespace MIBEZO
                 EndPan();
                 return;
             }
+            if (GlSlabOpeningGrip.IsPlanDragging)
+            {
+                GlSlabOpeningGrip.TryFinishPlanDrag();
+                new DROWcls().Render2d();
+                return;
+            }
             if (!rubberBandPending) return;
             rubberBandPending = false;
             rubberEnd = e.Location;
             var mode = PlanSelectionRect.Classify(rubberStart.X, rubberStart.Y, rubberEnd.X, rubberEnd.Y);
             bool additive = (ModifierKeys & Keys.Shift) == Keys.Shift || (ModifierKeys & Keys.Control) == Keys.Control;
             if (mode == PlanSelectionRect.Mode.None)
-                PickInView(PlanProjector(), e.X, e.Y, additive);
+                PickInView(PlanProjector(), e.X, e.Y, additive, true);
             else
-                SelectInViewRect(PlanProjector(), mode, additive);
+                SelectInViewRect(PlanProjector(), mode, additive, true);
             DocumentSelectionRubberBandActive = false;
             (sender as Control)?.Invalidate();
             FillSellectedList();
@@ -221,9 +241,9 @@ namespace MIBEZO
             bool additive = (ModifierKeys & Keys.Shift) == Keys.Shift || (ModifierKeys & Keys.Control) == Keys.Control;
             var project = ElevProjector();
             if (mode == PlanSelectionRect.Mode.None)
-                PickInView(project, e.X, e.Y, additive);
+                PickInView(project, e.X, e.Y, additive, false);
             else
-                SelectInViewRect(project, mode, additive);
+                SelectInViewRect(project, mode, additive, false);
             DocumentSelectionRubberBandActive = false;
             (sender as Control)?.Invalidate();
             FillSellectedList();
@@ -390,15 +410,21 @@ namespace MIBEZO
         /// <summary>
         /// Draw tools in the plan: two-click tools (beam, shear wall, arch wall) take a segment
         /// per click; slab and roof outlines take a vertex per click and close on the first
-        /// vertex. Points snap to joints of the shown story.
+        /// vertex; the other tools take their click in <see cref="PlanModeClick"/>. Points snap
+        /// to joints of the shown story.
         /// </summary>
         bool PlanToolMouse(object sender, MouseEventArgs e, bool down)
         {
-            if (glDrawTool == GlDrawTool.None) return false;
             double z = CurrentPlanLevel();
             if (double.IsNaN(z)) return false;
             double wx = GraphicCurveMath.PlanToWorldX(e.X), wy = GraphicCurveMath.PlanToWorldY(e.Y);
             SnapToPlanJoint(e.X, e.Y, z, ref wx, ref wy);
+            if (down && PlanModeClick(sender, e, wx, wy, z))
+            {
+                (sender as Control)?.Invalidate();
+                return true;
+            }
+            if (glDrawTool == GlDrawTool.None) return false;
             rubberBox = sender as PictureBox;
             bool handled = InjectSegmentTool(wx, wy, z, down);
             if (!handled && (glDrawTool == GlDrawTool.ShellPolygon || glDrawTool == GlDrawTool.Roof))
@@ -424,6 +450,195 @@ namespace MIBEZO
             if (down && Myglobals.drowclick == 1) new DROWcls().Render2d();
             (sender as Control)?.Invalidate();
             return true;
+        }
+
+        double planMoveX, planMoveY;
+
+        /// <summary>
+        /// A plan click of the tools that take one point at a time: move, copy / paste, slab
+        /// opening, link, cable, door / window / opening, pile, quick column, quick floor, the
+        /// points of a stair or railing, and the graphics. False when none of them is armed.
+        /// </summary>
+        bool PlanModeClick(object sender, MouseEventArgs e, double wx, double wy, double z)
+        {
+            if (GlElementMove.IsPickingPoints)
+            {
+                // First click: base point; second: the selection moves by base → point.
+                if (Myglobals.PickNumber == 1)
+                {
+                    planMoveX = wx;
+                    planMoveY = wy;
+                    Myglobals.PickNumber = 2;
+                    return true;
+                }
+                StructuralMoveRefresh.TryApplyAndCommit(wx - planMoveX, wy - planMoveY, 0, this);
+                FinishMoveToolAfterCommit();
+                new DROWcls().Render2d();
+                return true;
+            }
+            if (StructuralCopyPaste.IsActive)
+            {
+                if (Myglobals.PasteVariable == 1)
+                    StructuralCopyPaste.CommitInsert(wx, wy, z, StructuralCopyPaste.CopyHost.Plan);
+                else
+                    StructuralCopyPaste.CommitBasePoint(wx, wy, z, StructuralCopyPaste.CopyHost.Plan);
+                RefreshCopyPasteOverlay();
+                new DROWcls().Render2d();
+                return true;
+            }
+            if (GlSlabOpeningPlace.TryHandlePlanClick(wx, wy, z)) return true;
+            if (LinkDrawController.IsActive || CableDrawController.IsActive)
+            {
+                if (LinkDrawController.IsActive) LinkDrawController.HandlePlanClick(e.X, e.Y);
+                else CableDrawController.HandlePlanClick(e.X, e.Y);
+                new DROWcls().Render2d();
+                return true;
+            }
+            if (GlArchOpeningPlace.IsDrawMode)
+            {
+                int wall;
+                double offset;
+                if (ArchOpeningSupport.TryHitWall(wx, wy, z, out wall, out offset)
+                    && (Myglobals.DrawArchDoorMode > 0 ? ArchOpeningSupport.AddArchDoor(wall, offset)
+                        : Myglobals.DrawArchOpeningMode > 0 ? ArchOpeningSupport.AddArchOpening(wall, offset)
+                        : ArchOpeningSupport.AddArchWindow(wall, offset)))
+                    RefreshView();
+                return true;
+            }
+            switch (glDrawTool)
+            {
+                case GlDrawTool.PileFoundation:
+                    string error;
+                    if (PileFoundationPlacement.PlaceAt(wx, wy, z, out error)) RefreshView();
+                    return true;
+                case GlDrawTool.QuickColumn:
+                    GlFrameDrawCommitQuickColumn(wx, wy, z);
+                    RefreshView();
+                    return true;
+                case GlDrawTool.ShellAtPoint:
+                    GlShellDrawCommitAtPoint(wx, wy, z);
+                    RefreshView();
+                    return true;
+                case GlDrawTool.Stair:
+                case GlDrawTool.Railing:
+                    // The path ends with a right click (PlanToolFinish).
+                    if (Myglobals.drowclick == 0 || Myglobals.PointNumbersTemp == 0) BeginTempPoints(wx, wy, z);
+                    else AppendTempPoint(wx, wy, z);
+                    SetGlHover(wx, wy, z);
+                    return true;
+                case GlDrawTool.GraphicText:
+                    return HandleGlGraphicTextClick(wx, wy, z, sender as Control, e.X, e.Y);
+            }
+            return graphicDrawKind != SheetPaperDrawKind.None && PlanGraphicClick(wx, wy, z);
+        }
+
+        /// <summary>A right click on the plan ends the clicked path: a stair or railing is added from it, a polyline ends.</summary>
+        bool PlanToolFinish()
+        {
+            if (glDrawTool == GlDrawTool.Stair) return GlStairDraw.TryFinishOrCancelOnEscape();
+            if (glDrawTool == GlDrawTool.Railing) return GlRailingDraw.TryFinishOrCancelOnRightClick();
+            if (graphicDrawKind != SheetPaperDrawKind.Polyline) return false;
+            Myglobals.drowclick = 0;
+            Myglobals.PointNumbersTemp = 0;
+            return true;
+        }
+
+        /// <summary>
+        /// Plan graphics: a line or dimension takes two points, a rectangle two corners, a circle
+        /// or polygon the centre and a point on the circle, an arc the centre, its start and its
+        /// end; a polyline goes on from each point until a right click.
+        /// </summary>
+        bool PlanGraphicClick(double wx, double wy, double z)
+        {
+            if (Myglobals.drowclick == 0 || Myglobals.PointNumbersTemp == 0)
+            {
+                BeginTempPoints(wx, wy, z);
+                return true;
+            }
+            int n = Myglobals.PointNumbersTemp;
+            double x1 = Myglobals.PointXTemp[1], y1 = Myglobals.PointYTemp[1];
+            double lx = Myglobals.PointXTemp[n], ly = Myglobals.PointYTemp[n];
+            double r = Math.Sqrt((wx - x1) * (wx - x1) + (wy - y1) * (wy - y1));
+            if (Math.Abs(wx - lx) < 1e-6 && Math.Abs(wy - ly) < 1e-6) return true;
+            switch (graphicDrawKind)
+            {
+                case SheetPaperDrawKind.Line:
+                    AmsDraw.AddLineObjectel(z, x1, y1, wx, wy);
+                    break;
+                case SheetPaperDrawKind.Polyline:
+                    AmsDraw.AddLineObjectel(z, lx, ly, wx, wy);
+                    AppendTempPoint(wx, wy, z);
+                    CommitPlanGraphics();
+                    return true;
+                case SheetPaperDrawKind.Rectangle:
+                    AmsDraw.AddLineObjectel(z, x1, y1, wx, y1);
+                    AmsDraw.AddLineObjectel(z, wx, y1, wx, wy);
+                    AmsDraw.AddLineObjectel(z, wx, wy, x1, wy);
+                    AmsDraw.AddLineObjectel(z, x1, wy, x1, y1);
+                    break;
+                case SheetPaperDrawKind.Polygon:
+                    int edges = SheetPolygonEdgeNumber();
+                    double pr = SheetPolygonCase() == 2 ? r / Math.Cos(Math.PI / edges) : r;
+                    double a0 = Math.Atan2(wy - y1, wx - x1);
+                    for (int k = 0; k < edges; k++)
+                    {
+                        double a = a0 + 2 * Math.PI * k / edges, b = a0 + 2 * Math.PI * (k + 1) / edges;
+                        AmsDraw.AddLineObjectel(z, x1 + pr * Math.Cos(a), y1 + pr * Math.Sin(a), x1 + pr * Math.Cos(b), y1 + pr * Math.Sin(b));
+                    }
+                    break;
+                case SheetPaperDrawKind.Circle:
+                    Myglobals.CircleObjectNumber++;
+                    CircleObject.EnsureCapacity(Myglobals.CircleObjectNumber + 1);
+                    CircleObject[Myglobals.CircleObjectNumber] = new CircleObjects
+                    {
+                        XReal = x1, YReal = y1, ZReal = z, Diameter = 2 * r, Color = Myglobals.SelectedColorToDraw,
+                        Width = 1, Style = 1, InLayer = Myglobals.SelectedLayerToDraw
+                    };
+                    break;
+                case SheetPaperDrawKind.Arc:
+                    if (n < 2)
+                    {
+                        AppendTempPoint(wx, wy, z);
+                        return true;
+                    }
+                    // Counter-clockwise from the start point to the end direction, in degrees.
+                    double sx = Myglobals.PointXTemp[2], sy = Myglobals.PointYTemp[2];
+                    double start = (Math.Atan2(sy - y1, sx - x1) * 180 / Math.PI + 360) % 360;
+                    double sweep = ((Math.Atan2(wy - y1, wx - x1) * 180 / Math.PI - start) % 360 + 360) % 360;
+                    Myglobals.ArchObjectNumber++;
+                    ArchObject.EnsureCapacity(Myglobals.ArchObjectNumber + 1);
+                    ArchObject[Myglobals.ArchObjectNumber] = new ArchObjects
+                    {
+                        XReal = x1, YReal = y1, ZReal = z, Diameter = 2 * Math.Sqrt((sx - x1) * (sx - x1) + (sy - y1) * (sy - y1)),
+                        Angle1 = start, Angle2 = sweep, Color = Myglobals.SelectedColorToDraw, Width = 1, Style = 1,
+                        InLayer = Myglobals.SelectedLayerToDraw
+                    };
+                    break;
+                case SheetPaperDrawKind.Dimension:
+                    Myglobals.DimensionObjectNumber++;
+                    DimensionObject.EnsureCapacity(Myglobals.DimensionObjectNumber + 1);
+                    var dim = new DimensionObjects
+                    {
+                        LineNumber = 1, TextXReal = (x1 + wx) / 2, TextYReal = (y1 + wy) / 2, TextZReal = z, Val = r,
+                        TextSize = SheetPaperTextHeightMm() / 10.0, Color = Myglobals.SelectedColorToDraw, InLayer = Myglobals.SelectedLayerToDraw
+                    };
+                    dim.X1Real[1] = x1; dim.Y1Real[1] = y1; dim.Z1Real[1] = z;
+                    dim.X2Real[1] = wx; dim.Y2Real[1] = wy; dim.Z2Real[1] = z;
+                    DimensionObject[Myglobals.DimensionObjectNumber] = dim;
+                    break;
+            }
+            Myglobals.drowclick = 0;
+            Myglobals.PointNumbersTemp = 0;
+            CommitPlanGraphics();
+            return true;
+        }
+
+        void CommitPlanGraphics()
+        {
+            Myglobals.TheFileIsChanged = 1;
+            MakeTempFilesArch(true);
+            SetIDValues();
+            new DROWcls().Render2d();
         }
 
         /// <summary>Moves a plan point onto the joint of the shown story within the pick tolerance.</summary>
@@ -548,8 +763,11 @@ namespace MIBEZO
             };
         }
 
-        /// <summary>Selects (or with Shift/Ctrl toggles) the joint or frame of the view nearest to the pointer.</summary>
-        static void PickInView(ScreenProjector project, int sx, int sy, bool additive)
+        /// <summary>
+        /// Selects (or with Shift/Ctrl toggles) the joint, frame, link, cable or shell of the view
+        /// nearest to the pointer (a shell when the pointer is inside it or on its edge).
+        /// </summary>
+        static void PickInView(ScreenProjector project, int sx, int sy, bool additive, bool plan)
         {
             if (project == null) return;
             int bestJoint = 0, bestFrame = 0;
@@ -557,7 +775,7 @@ namespace MIBEZO
             int nj = StructuralModelAnalysisBridge.GetJointCount();
             for (int j = 1; j <= nj; j++)
             {
-                if (StructuralModelAnalysisBridge.GetVisible(j) == 0) continue;
+                if (StructuralModelAnalysisBridge.GetVisible(j) != 0) continue;
                 double px, py;
                 if (!project(StructuralModelAnalysisBridge.GetX(j), StructuralModelAnalysisBridge.GetY(j), StructuralModelAnalysisBridge.GetZ(j), out px, out py)) continue;
                 double d = Math.Sqrt((px - sx) * (px - sx) + (py - sy) * (py - sy));
@@ -566,7 +784,7 @@ namespace MIBEZO
             int nf = StructuralModelAnalysisBridge.GetFrameCount();
             for (int f = 1; f <= nf; f++)
             {
-                if (StructuralModelAnalysisBridge.GetFrameVisible(f) == 0) continue;
+                if (StructuralModelAnalysisBridge.GetFrameVisible(f) != 0) continue;
                 double ax, ay, bx, by;
                 if (!ProjectFrame(project, f, out ax, out ay, out bx, out by)) continue;
                 double d = DistanceToSegment(sx, sy, ax, ay, bx, by);
@@ -577,10 +795,24 @@ namespace MIBEZO
                 StructuralModelAnalysisBridge.SetSelected(bestJoint, additive && StructuralModelAnalysisBridge.GetSelected(bestJoint) == 1 ? 0 : 1);
             else if (bestFrame > 0)
                 StructuralModelAnalysisBridge.SetFrameSelected(bestFrame, additive && StructuralModelAnalysisBridge.GetFrameSelected(bestFrame) == 1 ? 0 : 1);
+            else if (!LinkElementDraw.TrySelectProjected(sx, sy, 1, plan) && !CableElementDraw.TrySelectProjected(sx, sy, plan))
+            {
+                int ns = StructuralModelAnalysisBridge.GetShellCount();
+                for (int s = ns; s >= 1; s--)
+                {
+                    float[] px, py;
+                    int n = ProjectShell(project, s, out px, out py);
+                    bool hit = n >= 3 ? PlanSelectionRect.PointInPolygon(sx, sy, px, py, n)
+                        : n == 2 && DistanceToSegment(sx, sy, px[0], py[0], px[1], py[1]) <= PickTolerancePx;
+                    if (!hit) continue;
+                    StructuralModelAnalysisBridge.SetShellSelected(s, additive && StructuralModelAnalysisBridge.GetShellSelected(s) == 1 ? 0 : 1);
+                    break;
+                }
+            }
         }
 
-        /// <summary>Window: joints and frames fully inside; crossing: also frames that cross the rectangle.</summary>
-        void SelectInViewRect(ScreenProjector project, PlanSelectionRect.Mode mode, bool additive)
+        /// <summary>Window: joints, frames, shells, links and cables fully inside; crossing: also those that cross the rectangle.</summary>
+        void SelectInViewRect(ScreenProjector project, PlanSelectionRect.Mode mode, bool additive, bool plan)
         {
             if (project == null) return;
             int minX, maxX, minY, maxY;
@@ -589,23 +821,63 @@ namespace MIBEZO
             int nj = StructuralModelAnalysisBridge.GetJointCount();
             for (int j = 1; j <= nj; j++)
             {
-                if (StructuralModelAnalysisBridge.GetVisible(j) == 0) continue;
+                if (StructuralModelAnalysisBridge.GetVisible(j) != 0) continue;
                 double px, py;
                 if (!project(StructuralModelAnalysisBridge.GetX(j), StructuralModelAnalysisBridge.GetY(j), StructuralModelAnalysisBridge.GetZ(j), out px, out py)) continue;
                 if (PlanSelectionRect.PointInside((float)px, (float)py, minX, maxX, minY, maxY))
                     StructuralModelAnalysisBridge.SetSelected(j, 1);
             }
+            bool window = mode == PlanSelectionRect.Mode.Window;
             int nf = StructuralModelAnalysisBridge.GetFrameCount();
             for (int f = 1; f <= nf; f++)
             {
-                if (StructuralModelAnalysisBridge.GetFrameVisible(f) == 0) continue;
+                if (StructuralModelAnalysisBridge.GetFrameVisible(f) != 0) continue;
                 double ax, ay, bx, by;
                 if (!ProjectFrame(project, f, out ax, out ay, out bx, out by)) continue;
-                bool hit = mode == PlanSelectionRect.Mode.Window
+                bool hit = window
                     ? PlanSelectionRect.SegmentFullyInside((float)ax, (float)ay, (float)bx, (float)by, minX, maxX, minY, maxY)
                     : PlanSelectionRect.SegmentAabbOverlapsRect((float)ax, (float)ay, (float)bx, (float)by, minX, maxX, minY, maxY);
                 if (hit) StructuralModelAnalysisBridge.SetFrameSelected(f, 1);
             }
+            int ns = StructuralModelAnalysisBridge.GetShellCount();
+            for (int s = 1; s <= ns; s++)
+            {
+                float[] px, py;
+                int n = ProjectShell(project, s, out px, out py);
+                if (n < 2) continue;
+                bool hit = window ? PlanSelectionRect.PolygonFullyInside(px, py, n, minX, maxX, minY, maxY)
+                    : PlanSelectionRect.PolygonCrosses(px, py, n, minX, maxX, minY, maxY);
+                if (hit) StructuralModelAnalysisBridge.SetShellSelected(s, 1);
+            }
+            if (plan)
+            {
+                LinkElementDraw.SelectInPlanRect(minX, maxX, minY, maxY, window);
+                CableElementDraw.SelectInPlanRect(minX, maxX, minY, maxY, window);
+            }
+            else
+            {
+                LinkElementDraw.SelectInElevRect(minX, maxX, minY, maxY, window);
+                CableElementDraw.SelectInElevRect(minX, maxX, minY, maxY, window);
+            }
+        }
+
+        /// <summary>Screen points of the shown corners of a shell that lie in the view's plane; their count.</summary>
+        static int ProjectShell(ScreenProjector project, int s, out float[] px, out float[] py)
+        {
+            int np = StructuralModelAnalysisBridge.GetShellPointNumbers(s), n = 0;
+            px = new float[Math.Max(np, 0)];
+            py = new float[px.Length];
+            if (StructuralModelAnalysisBridge.GetShellVisible(s) != 0) return 0;
+            for (int k = 1; k <= np; k++)
+            {
+                int j = StructuralModelAnalysisBridge.GetShellJointNo(s, k);
+                double x, y;
+                if (!project(StructuralModelAnalysisBridge.GetX(j), StructuralModelAnalysisBridge.GetY(j), StructuralModelAnalysisBridge.GetZ(j), out x, out y)) continue;
+                px[n] = (float)x;
+                py[n] = (float)y;
+                n++;
+            }
+            return n;
         }
 
         /// <summary>Screen ends of a frame that has at least one end in the view's plane.</summary>
@@ -617,7 +889,7 @@ namespace MIBEZO
             return onA || onB;
         }
 
-        /// <summary>Clears the joint, frame and shell selection without redrawing.</summary>
+        /// <summary>Clears the joint, frame, shell, link and cable selection without redrawing.</summary>
         static void SellectStructurQuiet()
         {
             int nj = StructuralModelAnalysisBridge.GetJointCount();
@@ -626,6 +898,8 @@ namespace MIBEZO
             for (int i = 1; i <= nf; i++) StructuralModelAnalysisBridge.SetFrameSelected(i, 0);
             int ns = StructuralModelAnalysisBridge.GetShellCount();
             for (int i = 1; i <= ns; i++) StructuralModelAnalysisBridge.SetShellSelected(i, 0);
+            LinkElementStoreAccess.ClearSelection();
+            CableUi.ClearSelection();
         }
 
         static double DistanceToSegment(double px, double py, double ax, double ay, double bx, double by)

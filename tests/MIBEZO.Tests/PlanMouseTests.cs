@@ -1,0 +1,195 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using MIBEZO.Classes.PlanView;
+using MIBEZO.Core.Model;
+using Xunit;
+using static MIBEZO.Tests.TestEnvironment;
+
+namespace MIBEZO.Tests
+{
+    /// <summary>Drawing, selecting, moving and copying with the mouse on the main window's plan view.</summary>
+    public class PlanMouseTests
+    {
+        /// <summary>A click (or with <paramref name="drag"/> a drag to the second point) on the plan at world points.</summary>
+        static void PlanClick(MainForm main, double x, double y, MouseButtons button = MouseButtons.Left, Control host = null, double toX = double.NaN, double toY = double.NaN)
+        {
+            Myglobals.Zoom2d = 50;
+            int sx, sy, ex, ey;
+            PlanSelectionRect.WorldToScreen(x, y, out sx, out sy);
+            PlanSelectionRect.WorldToScreen(double.IsNaN(toX) ? x : toX, double.IsNaN(toY) ? y : toY, out ex, out ey);
+            main.DocumentView_PlanMouseMove(host, new MouseEventArgs(button, 1, sx, sy, 0));
+            main.DocumentView_PlanMouseDown(host, new MouseEventArgs(button, 1, sx, sy, 0));
+            main.DocumentView_PlanMouseMove(host, new MouseEventArgs(button, 1, ex, ey, 0));
+            main.DocumentView_PlanMouseUp(host, new MouseEventArgs(button, 1, ex, ey, 0));
+        }
+
+        static void Clicks(MainForm main, params double[] xy)
+        {
+            for (int i = 0; i + 1 < xy.Length; i += 2) PlanClick(main, xy[i], xy[i + 1]);
+        }
+
+        /// <summary>A new project whose plan shows the level 3.0 above the base.</summary>
+        static MainForm ProjectAtLevel3()
+        {
+            var main = NewProject();
+            string error;
+            Assert.True(main.AddStory(new StoryDefinition("Story1", 3.0), out error), error);
+            Myglobals.SelectedStory = 1;
+            Menu(main, "View", "Story Up");
+            return main;
+        }
+
+        /// <summary>A square of four beams (0,0)-(4,4) on the shown level.</summary>
+        static void DrawSquare(MainForm main)
+        {
+            Menu(main, "Draw", "Draw Beam/Column");
+            Clicks(main, 0, 0, 4, 0, 4, 4, 0, 4, 0, 0);
+            Menu(main, "Select", "Select Tool");
+        }
+
+        [Fact]
+        public void StructuralDrawItemsAddTheirElementsFromPlanClicks()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                var api = new AMSAPI(main);
+                api.EnsureCableSection("CS-T", 1e-3, 1.6e11, 100, 0.04);
+                DrawSquare(main);
+                Assert.Equal(4, api.FrameCount);
+                Menu(main, "Draw", "Draw Architectural Wall");
+                Clicks(main, 0, 8, 8, 8);
+                Menu(main, "Select", "Select Tool");
+
+                var jobs = new (string item, Action clicks, Func<int> count)[]
+                {
+                    ("Quick Draw Columns", () => Clicks(main, 0, 0, 4, 0), () => api.FrameCount),
+                    ("Quick Draw Floor", () => Clicks(main, 2, 2), () => api.GetShellList().Count),
+                    ("Draw Slab Opening", () => Clicks(main, 1, 1, 2, 1, 2, 2, 1, 1), () => SlabOpeningStore.Items.Count),
+                    ("Draw Door", () => Clicks(main, 2, 8), () => ShellArchDoor.Number),
+                    ("Draw Window", () => Clicks(main, 6, 8), () => ShellArchWindow.Number),
+                    ("Draw Stairs", () => { Clicks(main, 10, 0, 14, 0); PlanClick(main, 14, 0, MouseButtons.Right); }, () => Stair.Number),
+                    ("Draw Railing", () => { Clicks(main, 10, 4, 14, 4); PlanClick(main, 14, 4, MouseButtons.Right); }, () => Railing.Number),
+                    ("Draw Pile Foundation", () => Clicks(main, 20, 20, 30, 20), StructuralModelAnalysisBridge.GetShellCount),
+                    ("Draw Link", () => Clicks(main, 0, 0, 4, 4), () => LinkElementStoreAccess.Count),
+                    ("Draw Cable", () => Clicks(main, 4, 0, 0, 4, 0, 0, 4, 4), () => CableStore.All().Count),
+                };
+                foreach (var job in jobs)
+                {
+                    int before = job.count();
+                    Menu(main, "Draw", job.item);
+                    job.clicks();
+                    Menu(main, "Select", "Select Tool");
+                    Assert.True(job.count() > before, job.item + " added nothing");
+                }
+                // The quick columns stand from the level below (0) up to the clicked point.
+                Assert.Equal(new[] { 0.0, 3.0 }, api.GetJointList().Where(j => j.X == 4 && j.Y == 0).Select(j => j.Z).OrderBy(z => z).ToArray());
+            }
+        }
+
+        [Fact]
+        public void GraphicsItemsAddPlanGraphicsFromPlanClicks()
+        {
+            using (var main = NewProject())
+            {
+                var host = new PictureBox();
+                var jobs = new (string item, Action clicks, Func<int> count)[]
+                {
+                    ("Line", () => Clicks(main, 0, 0, 2, 0), () => Myglobals.LineObjectNumber),
+                    ("Polyline", () => { Clicks(main, 0, 1, 2, 1, 2, 3); PlanClick(main, 2, 3, MouseButtons.Right); }, () => Myglobals.LineObjectNumber),
+                    ("Rectangle", () => Clicks(main, 0, 0, 2, 1), () => Myglobals.LineObjectNumber),
+                    ("Circle", () => Clicks(main, 5, 5, 6, 5), () => Myglobals.CircleObjectNumber),
+                    ("Arc", () => Clicks(main, 5, 5, 6, 5, 5, 6), () => Myglobals.ArchObjectNumber),
+                    ("Polygon", () => Clicks(main, 8, 8, 9, 8), () => Myglobals.LineObjectNumber),
+                    ("Dimension", () => Clicks(main, 0, -1, 4, -1), () => Myglobals.DimensionObjectNumber),
+                    ("Text", () =>
+                    {
+                        PlanClick(main, 1, 1, MouseButtons.Left, host);
+                        host.Controls.OfType<Panel>().Single().Controls.OfType<TextBox>().First().Text = "A";
+                        PlanClick(main, 1, 1, MouseButtons.Left, host);
+                    }, () => Myglobals.TextObjectNumber),
+                };
+                foreach (var job in jobs)
+                {
+                    int before = job.count();
+                    Menu(main, "Draw", "Graphics", job.item);
+                    job.clicks();
+                    Menu(main, "Select", "Select Tool");
+                    Assert.True(job.count() > before, job.item + " added nothing");
+                }
+                // The 1 m circle of the arc: centre (5, 5), from 0° a quarter turn.
+                var arc = main.ArchObject[Myglobals.ArchObjectNumber];
+                Assert.Equal(new[] { 2.0, 0.0, 90.0 }, new[] { arc.Diameter, arc.Angle1, arc.Angle2 }.Select(v => Math.Round(v, 6)));
+                Assert.Equal(2.0, main.CircleObject[1].Diameter, 6);
+            }
+        }
+
+        [Fact]
+        public void ClickAndWindowSelectFramesShellsLinksAndCables()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                new AMSAPI(main).EnsureCableSection("CS-T", 1e-3, 1.6e11, 100, 0.04);
+                DrawSquare(main);
+                Menu(main, "Draw", "Quick Draw Floor");
+                Clicks(main, 2, 2);
+                Menu(main, "Draw", "Draw Link");
+                Clicks(main, 0, 0, 4, 4);
+                Menu(main, "Draw", "Draw Cable");
+                Clicks(main, 4, 0, 0, 4);
+                Menu(main, "Select", "Select Tool");
+
+                // A click on the middle of the bottom beam selects that beam only.
+                PlanClick(main, 2, 0);
+                Assert.Equal(new[] { 1 }, Enumerable.Range(1, 4).Where(f => StructuralModelAnalysisBridge.GetFrameSelected(f) == 1));
+                // A click inside the slab away from the diagonals selects the slab.
+                PlanClick(main, 3.5, 2);
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetShellSelected(1));
+                Assert.Equal(0, StructuralModelAnalysisBridge.GetFrameSelected(1));
+                PlanClick(main, 1, 1);
+                Assert.True(LinkElementStoreAccess.TryGet(1, out var link) && link.Selected == 1);
+
+                // A window (left to right) round the square takes every joint, beam, slab, link and cable.
+                PlanClick(main, -1, 5, MouseButtons.Left, null, 5, -1);
+                Assert.All(Enumerable.Range(1, 4), f => Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameSelected(f)));
+                Assert.All(Enumerable.Range(1, 4), j => Assert.Equal(1, StructuralModelAnalysisBridge.GetSelected(j)));
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetShellSelected(1));
+                Assert.True(LinkElementStoreAccess.TryGet(1, out link) && link.Selected == 1);
+                Assert.True(CableUi.IsSelected(1));
+            }
+        }
+
+        [Fact]
+        public void MoveAndCopyPasteTwoFramesOnThePlan()
+        {
+            using (var main = NewProject())
+            {
+                // The copy goes to the Blocks folder of the data folder; this test gives it one of its own.
+                string data = Myglobals.theApplicationData;
+                Myglobals.theApplicationData = Environment.GetEnvironmentVariable("AMS_APPDATA");
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Myglobals.theApplicationData, "Blocks"));
+                var api = new AMSAPI(main);
+                Menu(main, "Draw", "Draw Beam/Column");
+                Clicks(main, 0, 0, 4, 0, 4, 4);
+                Menu(main, "Select", "Select Tool");
+                PlanClick(main, -1, 5, MouseButtons.Left, null, 5, -1);
+
+                // Move by base (0, 0) → (1, 2).
+                Menu(main, "Edit", "Move");
+                Clicks(main, 0, 0, 1, 2);
+                Assert.Equal(new[] { "1,2", "5,2", "5,6" }, api.GetJointList().Select(j => j.X + "," + j.Y).OrderBy(s => s));
+
+                // Copy with base (1, 2), paste at (11, 2): two more frames 10 m over.
+                PlanClick(main, 0, 7, MouseButtons.Left, null, 6, 1);
+                Menu(main, "Edit", "Copy");
+                Clicks(main, 1, 2);
+                Menu(main, "Edit", "Paste");
+                Clicks(main, 11, 2);
+                Menu(main, "Select", "Select Tool");
+                Assert.Equal(4, api.FrameCount);
+                Assert.Contains(api.GetJointList(), j => Math.Abs(j.X - 15) < 1e-6 && Math.Abs(j.Y - 6) < 1e-6);
+                Myglobals.theApplicationData = data;
+            }
+        }
+    }
+}
