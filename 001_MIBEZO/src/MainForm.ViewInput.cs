@@ -427,7 +427,7 @@ namespace MIBEZO
             if (glDrawTool == GlDrawTool.None) return false;
             rubberBox = sender as PictureBox;
             bool handled = InjectSegmentTool(wx, wy, z, down);
-            if (!handled && (glDrawTool == GlDrawTool.ShellPolygon || glDrawTool == GlDrawTool.Roof))
+            if (!handled && (glDrawTool == GlDrawTool.ShellPolygon || glDrawTool == GlDrawTool.Roof || glDrawTool == GlDrawTool.Stair || glDrawTool == GlDrawTool.Railing))
             {
                 handled = true;
                 SetGlHover(wx, wy, z);
@@ -667,7 +667,7 @@ namespace MIBEZO
             PlanSelectionRect.WorldToScreen(glHoverX, glHoverY, out hx, out hy);
             using (var pen = new Pen(Color.OrangeRed, 1.5f) { DashStyle = DashStyle.Dash })
             {
-                if (glDrawTool == GlDrawTool.ShellPolygon || glDrawTool == GlDrawTool.Roof)
+                if (glDrawTool == GlDrawTool.ShellPolygon || glDrawTool == GlDrawTool.Roof || glDrawTool == GlDrawTool.Stair || glDrawTool == GlDrawTool.Railing)
                 {
                     int n = Myglobals.PointNumbersTemp;
                     var pts = new Point[n + 1];
