@@ -641,22 +641,34 @@ namespace MIBEZO
             new DROWcls().Render2d();
         }
 
-        /// <summary>Moves a plan point onto the joint of the shown story within the pick tolerance.</summary>
+        /// <summary>
+        /// Moves a plan point onto the grid intersection or the joint of the shown story within the
+        /// pick tolerance; a joint wins over a grid point at the same distance.
+        /// </summary>
         static void SnapToPlanJoint(int sx, int sy, double level, ref double wx, ref double wy)
         {
-            double best = PickTolerancePx;
+            double best = PickTolerancePx, bx = wx, by = wy;
+            void Consider(double x, double y)
+            {
+                int px, py;
+                PlanSelectionRect.WorldToScreen(x, y, out px, out py);
+                double d = Math.Sqrt((px - sx) * (double)(px - sx) + (py - sy) * (double)(py - sy));
+                if (d > best) return;
+                best = d;
+                bx = x;
+                by = y;
+            }
+            for (int i = 1; i <= GridPoint.Number2d; i++)
+            {
+                var gp = GridStoreAccess.EnsureGridPoint(i);
+                Consider(gp.XReal, gp.YReal);
+            }
             int nj = StructuralModelAnalysisBridge.GetJointCount();
             for (int j = 1; j <= nj; j++)
-            {
-                if (!OnPlanLevel(StructuralModelAnalysisBridge.GetZ(j), level)) continue;
-                int px, py;
-                PlanSelectionRect.WorldToScreen(StructuralModelAnalysisBridge.GetX(j), StructuralModelAnalysisBridge.GetY(j), out px, out py);
-                double d = Math.Sqrt((px - sx) * (double)(px - sx) + (py - sy) * (double)(py - sy));
-                if (d > best) continue;
-                best = d;
-                wx = StructuralModelAnalysisBridge.GetX(j);
-                wy = StructuralModelAnalysisBridge.GetY(j);
-            }
+                if (OnPlanLevel(StructuralModelAnalysisBridge.GetZ(j), level))
+                    Consider(StructuralModelAnalysisBridge.GetX(j), StructuralModelAnalysisBridge.GetY(j));
+            wx = bx;
+            wy = by;
         }
 
         /// <summary>Rubber line of the plan draw tool: start → pointer, or the clicked outline → pointer.</summary>

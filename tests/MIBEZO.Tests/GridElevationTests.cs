@@ -59,6 +59,16 @@ namespace MIBEZO.Tests
                 Assert.StartsWith("Elevation View - A", elevation.Session.Title);
                 int[] shown = Enumerable.Range(1, api.FrameCount).Where(f => DROWcls.FrameCrossesElevationDiagramSlice(f)).ToArray();
                 Assert.Equal(onA, shown);
+
+                // A beam drawn on the plan near the bare intersection B-2 ends on it.
+                Myglobals.SelectedStory = 1;
+                Menu(main, "View", "Story Up");
+                Menu(main, "Draw", "Draw Beam/Column");
+                PlanMouseTests.Clicks(main, 6.03, 0.02, 5.96, 5.04);
+                Menu(main, "Select", "Select Tool");
+                Assert.Equal(6, api.FrameCount);
+                int end = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetJointCount();
+                Assert.Equal((6.0, 5.0, 3.0), api.GetJointCoordinates(end));
             }
         }
 

@@ -12,7 +12,7 @@ namespace MIBEZO.Tests
     public class PlanMouseTests
     {
         /// <summary>A click (or with <paramref name="drag"/> a drag to the second point) on the plan at world points.</summary>
-        static void PlanClick(MainForm main, double x, double y, MouseButtons button = MouseButtons.Left, Control host = null, double toX = double.NaN, double toY = double.NaN)
+        internal static void PlanClick(MainForm main, double x, double y, MouseButtons button = MouseButtons.Left, Control host = null, double toX = double.NaN, double toY = double.NaN)
         {
             Myglobals.Zoom2d = 50;
             int sx, sy, ex, ey;
@@ -24,7 +24,7 @@ namespace MIBEZO.Tests
             main.DocumentView_PlanMouseUp(host, new MouseEventArgs(button, 1, ex, ey, 0));
         }
 
-        static void Clicks(MainForm main, params double[] xy)
+        internal static void Clicks(MainForm main, params double[] xy)
         {
             for (int i = 0; i + 1 < xy.Length; i += 2) PlanClick(main, xy[i], xy[i + 1]);
         }
