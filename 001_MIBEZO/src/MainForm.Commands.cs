@@ -314,8 +314,8 @@ namespace MIBEZO
         }
 
         /// <summary>
-        /// Selection command: 0 clears the selection of joints, frames and shells; 1 selects
-        /// every visible joint, frame and shell; 2 inverts the selection of the visible ones.
+        /// Selection command: 0 clears the selection of joints, frames, shells and cables; 1
+        /// selects every visible joint, frame and shell and every cable; 2 inverts the selection.
         /// </summary>
         public void SellectStructur(int what)
         {
@@ -337,6 +337,10 @@ namespace MIBEZO
                 if (StructuralModelAnalysisBridge.GetShellVisible(i) != 0 && what != 0) continue;
                 StructuralModelAnalysisBridge.SetShellSelected(i, NewSelection(what, StructuralModelAnalysisBridge.GetShellSelected(i)));
             }
+            int nc = CableStore.All().Count;
+            for (int i = 1; i <= nc; i++)
+                CableUi.SetSelected(i, NewSelection(what, CableUi.IsSelected(i) ? 1 : 0) == 1);
+            if (what != 1) CableUi.Highlight = 0;
             FillSellectedList();
             RefreshView();
         }

@@ -277,11 +277,22 @@ namespace MIBEZO
         public void DocumentView_View3DMouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Middle) BeginPan(e, 3);
+            else if (e.Button == MouseButtons.Left && !View3DToolMouse(sender, e, true))
+            {
+                rubberBandPending = true;
+                rubberStart = rubberEnd = e.Location;
+                rubberBox = sender as PictureBox;
+            }
         }
 
         public void DocumentView_View3DMouseMove(object sender, MouseEventArgs e)
         {
-            if (!panning) return;
+            if (!panning)
+            {
+                if (rubberBandPending) rubberEnd = e.Location;
+                else View3DToolMouse(sender, e, false);
+                return;
+            }
             Myglobals.startX3d = (int)Math.Round(Myglobals.startX3d + (double)(e.X - panLast.X));
             Myglobals.startY3d = (int)Math.Round(Myglobals.startY3d + (double)(e.Y - panLast.Y));
             panLast = e.Location;
@@ -291,6 +302,85 @@ namespace MIBEZO
         public void DocumentView_View3DMouseUp(object sender, MouseEventArgs e)
         {
             if (panning) EndPan();
+            if (!rubberBandPending) return;
+            rubberBandPending = false;
+            // A click picks as in the Rendered 3D View; a drag selects by window or crossing.
+            var box = (Control)sender;
+            int vw = Math.Max(1, box.ClientSize.Width), vh = Math.Max(1, box.ClientSize.Height);
+            bool additive = (ModifierKeys & Keys.Shift) == Keys.Shift || (ModifierKeys & Keys.Control) == Keys.Control;
+            Load3DTabPickMatrices(vw, vh);
+            GlPick.Hit hit;
+            if (PlanSelectionRect.Classify(rubberStart.X, rubberStart.Y, e.X, e.Y) != PlanSelectionRect.Mode.None)
+                GlPick.SelectInScreenRect(rubberStart.X, rubberStart.Y, e.X, e.Y, additive);
+            else if (GlPick.TryHit(e.X, e.Y, vw, vh, out hit))
+                GlSelection.ApplyHit(hit, additive);
+            else if (!additive)
+                GlSelection.ClearAll();
+            FillSellectedList();
+            new DROWcls().Render3d();
+            DocumentViewService.RefreshAuthoringViewsAfterGlSelection();
+        }
+
+        /// <summary>
+        /// Hands a left click (down) or a move in the 3D tab on to the active 3D tool, the same
+        /// tools the Rendered 3D View serves; false when none is active.
+        /// </summary>
+        bool View3DToolMouse(object sender, MouseEventArgs e, bool down)
+        {
+            Func<int, int, int, int, bool> click, hover;
+            if (GlCopyPaste.IsActive) { click = GlCopyPaste.TryHandleLeftClick; hover = GlCopyPaste.TryUpdateHover; }
+            else if (GlElementMove.IsPickingPoints) { click = (x, y, w, h) => GlElementMove.TryHandleLeftClick(x, y, w, h); hover = GlElementMove.TryUpdateHover; }
+            else if (GlArchOpeningPlace.IsDrawMode) { click = GlArchOpeningPlace.TryHandleLeftClick; hover = GlArchOpeningPlace.TryUpdateHover; }
+            else if (GlPileFoundationDraw.IsDrawMode) { click = GlPileFoundationDraw.TryHandleLeftClick; hover = GlPileFoundationDraw.TryUpdateHover; }
+            else if (GlFrameDraw.IsDrawMode) { click = GlFrameDraw.TryHandleLeftClick; hover = GlFrameDraw.TryUpdateHover; }
+            else if (GlStairDraw.IsDrawMode) { click = GlStairDraw.TryHandleLeftClick; hover = GlStairDraw.TryUpdateHover; }
+            else if (GlRailingDraw.IsDrawMode) { click = GlRailingDraw.TryHandleLeftClick; hover = GlRailingDraw.TryUpdateHover; }
+            else return false;
+            var box = (Control)sender;
+            int vw = Math.Max(1, box.ClientSize.Width), vh = Math.Max(1, box.ClientSize.Height);
+            Load3DTabPickMatrices(vw, vh);
+            if (down) click(e.X, e.Y, vw, vh);
+            else hover(e.X, e.Y, vw, vh);
+            if (down) new DROWcls().Render3d();
+            return true;
+        }
+
+        /// <summary>
+        /// Loads GL matrices that take a model point to the 3D tab's pixels (its projection,
+        /// taken as linear about the rotation pivot), so GlPick rays and projections in the tab
+        /// meet what it shows. GL coordinates are model (X, Z, -Y).
+        /// </summary>
+        static void Load3DTabPickMatrices(int vw, int vh)
+        {
+            ViewCamera3D.Shared.ApplyToAmsDraw();
+            double px = Myglobals.RotatePointX3d, py = Myglobals.RotatePointY3d, pz = Myglobals.RotatePointZ3d, d = 10;
+            float x0, y0, xx, yx, xy, yy, xz, yz;
+            AmsDraw.Get3DCoordinateF(px, py, pz, out x0, out y0);
+            AmsDraw.Get3DCoordinateF(px + d, py, pz, out xx, out yx);
+            AmsDraw.Get3DCoordinateF(px, py + d, pz, out xy, out yy);
+            AmsDraw.Get3DCoordinateF(px, py, pz + d, out xz, out yz);
+            // Screen gradients along GL x (model X), GL y (model Z) and GL z (model -Y).
+            double[] r1 = { (xx - x0) / d, (xz - x0) / d, -(xy - x0) / d };
+            double[] r2 = { (yx - y0) / d, (yz - y0) / d, -(yy - y0) / d };
+            // Depth runs along r1 x r2, away from the viewer; GL eye z points toward the viewer.
+            double[] n = { r1[1] * r2[2] - r1[2] * r2[1], r1[2] * r2[0] - r1[0] * r2[2], r1[0] * r2[1] - r1[1] * r2[0] };
+            double len = Math.Sqrt(n[0] * n[0] + n[1] * n[1] + n[2] * n[2]);
+            if (len < 1e-12) return;
+            double[] g = { px, pz, -py };
+            double t1 = x0 - (r1[0] * g[0] + r1[1] * g[1] + r1[2] * g[2]);
+            double t2 = vh - 1 - y0 + (r2[0] * g[0] + r2[1] * g[1] + r2[2] * g[2]);
+            double t3 = (n[0] * g[0] + n[1] * g[1] + n[2] * g[2]) / len;
+            Tao.OpenGl.Gl.glViewport(0, 0, vw, vh);
+            Tao.OpenGl.Gl.glMatrixMode(Tao.OpenGl.Gl.GL_PROJECTION);
+            Tao.OpenGl.Gl.glLoadIdentity();
+            Tao.OpenGl.Gl.glOrtho(0, vw, 0, vh, -1e6, 1e6);
+            Tao.OpenGl.Gl.glMatrixMode(Tao.OpenGl.Gl.GL_MODELVIEW);
+            // Column-major: eye x = screen x, eye y = rows up from the bottom, eye z = -depth.
+            Tao.OpenGl.Gl.glLoadMatrixd(new double[] {
+                r1[0], -r2[0], -n[0] / len, 0,
+                r1[1], -r2[1], -n[1] / len, 0,
+                r1[2], -r2[2], -n[2] / len, 0,
+                t1, t2, t3, 1 });
         }
 
         public void DocumentView_View3DMouseClick(object sender, MouseEventArgs e)

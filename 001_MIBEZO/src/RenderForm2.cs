@@ -594,7 +594,7 @@ namespace MIBEZO
         {
             RefreshFormScreenPos();
             // mouseX and mouseY are relative to the picture box, so its screen origin is added.
-            SetCursorPos(formPos.X + MainClass.mouseX, formPos.Y + MainClass.mouseY);
+            Cursor.Position = new Point(formPos.X + MainClass.mouseX, formPos.Y + MainClass.mouseY);
         }
 
         private void radioCamera_CheckedChanged(object sender, EventArgs e)
