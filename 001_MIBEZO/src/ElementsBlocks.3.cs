@@ -157,6 +157,7 @@ namespace MIBEZO
             int finish = 0;
             if (string.IsNullOrWhiteSpace(theName)) finish = 1;
             if (finish == 0) address = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/" + theName+".abf/"));
+            Directory.CreateDirectory(Path.GetDirectoryName(address));
             // StreamWriter creates the file or overwrites an existing one. It is not wrapped in a
             // using block, so an exception while writing leaves the file open and partly written.
             StreamWriter sw = new StreamWriter(address);

@@ -138,7 +138,6 @@ namespace MIBEZO
         num7 = 1;
       if (num7 == 0)
         path2 = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/" + theName + ".abf/"));
-      Directory.CreateDirectory(Path.GetDirectoryName(path2));
       var text1 = new StreamWriter(path2);
       // The base point is written before the hala == 0 branch below changes it. With hala == 0 the
       // file therefore keeps the caller's point, not the minimum corner.

@@ -498,6 +498,7 @@ namespace MIBEZO
         /// <summary>Ends a copy / paste in progress and returns to selection.</summary>
         public void CancelStructuralCopyPaste()
         {
+            Classes.StructuralCopyPaste.Cancel();
             RefreshCopyPasteOverlay();
             ActivateSelectTool();
         }

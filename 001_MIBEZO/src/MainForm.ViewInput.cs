@@ -277,6 +277,10 @@ namespace MIBEZO
         public void DocumentView_View3DMouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Middle) BeginPan(e, 3);
+            // The tab takes no keys, so a right click ends a railing (as in the Rendered 3D View)
+            // or a stair (there by Escape) from the clicked points.
+            else if (e.Button == MouseButtons.Right && (GlRailingDraw.TryFinishOrCancelOnRightClick() || GlStairDraw.TryFinishOrCancelOnEscape()))
+                new DROWcls().Render3d();
             else if (e.Button == MouseButtons.Left && !View3DToolMouse(sender, e, true))
             {
                 rubberBandPending = true;

@@ -1,0 +1,252 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using MIBEZO.Classes.ViewHosting;
+using MIBEZO.Core.Model;
+using Xunit;
+using static MIBEZO.Tests.TestEnvironment;
+
+namespace MIBEZO.Tests
+{
+    /// <summary>Drawing, picking and editing with the mouse in the 3D tab and the Rendered 3D View.</summary>
+    public class View3DMouseTests
+    {
+        static void Raise(Control c, string handler, MouseEventArgs e)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
+        }
+
+        /// <summary>A left click (move, down, up) on the 3D tab at the pixels it shows the model point at.</summary>
+        static void TabClick(ViewportControl tab, double x, double y, double z)
+        {
+            float sx, sy;
+            MIBEZO.Classes.View3D.ViewCamera3D.Shared.ApplyToAmsDraw();
+            AmsDraw.Get3DCoordinateF(x, y, z, out sx, out sy);
+            Assert.InRange(sx, 0, tab.OverlayBox.ClientSize.Width - 1);
+            Assert.InRange(sy, 0, tab.OverlayBox.ClientSize.Height - 1);
+            var e = new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(sx), (int)Math.Round(sy), 0);
+            Raise(tab.OverlayBox, "OnMouseMove", e);
+            Raise(tab.OverlayBox, "OnMouseDown", e);
+            Raise(tab.OverlayBox, "OnMouseUp", e);
+            Application.DoEvents();
+        }
+
+        /// <summary>A model with one 3 m story shown, and the 3D tab turned to look at it from an angle.</summary>
+        static ViewportControl StoryAnd3DTab(MainForm main)
+        {
+            string error;
+            Assert.True(main.AddStory(new StoryDefinition("Story1", 3.0), out error), error);
+            Myglobals.SelectedStory = 1;
+            Menu(main, "View", "Story Up");
+            ViewportControl tab = main.OpenDocumentView(ViewKind.View3D);
+            Application.DoEvents();
+            // Turned to look at the model from an angle, 25 pixels a metre.
+            MIBEZO.Classes.View3D.View3DOrbitCamera.ApplyAngles(30, 50);
+            Myglobals.Zoom3d = 0.5;
+            Myglobals.startX3d = 400;
+            Myglobals.startY3d = 400;
+            tab.Session.CaptureFromMyglobals();
+            return tab;
+        }
+
+        static void TabRightClick(ViewportControl tab)
+        {
+            var e = new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0);
+            Raise(tab.OverlayBox, "OnMouseDown", e);
+            Raise(tab.OverlayBox, "OnMouseUp", e);
+        }
+
+        [Fact]
+        public void ClicksInThe3DTabDrawColumnsPilesStairsRailingsDoorsAndWindows()
+        {
+            using (var main = NewProject())
+            {
+                var api = new AMSAPI(main);
+                var tab = StoryAnd3DTab(main);
+                Menu(main, "Draw", "Quick Draw Columns");
+                TabClick(tab, 2, 3, 3);
+                TabClick(tab, 6, 3, 3);
+                var columns = api.GetFrameList();
+                Assert.Equal(2, columns.Count);
+                var joints = api.GetJointList();
+                var top = joints.Single(j => j.Index == columns[0].EndJoint);
+                Assert.Equal(2.0, top.X, 1);
+                Assert.Equal(3.0, top.Y, 1);
+
+                Menu(main, "Draw", "Draw Pile Foundation");
+                TabClick(tab, 2, 3, 3);
+                TabClick(tab, 6, 3, 3);
+                Assert.Equal(2, StructuralModelAnalysisBridge.GetShellCount());
+
+                Menu(main, "Draw", "Draw Stairs");
+                for (int i = 0; i < 2; i++)
+                {
+                    TabClick(tab, 0, 6 + 3 * i, 3);
+                    TabClick(tab, 3, 6 + 3 * i, 3);
+                    TabRightClick(tab);
+                    if (i == 0) Menu(main, "Draw", "Draw Stairs");
+                }
+                Assert.Equal(2, Stair.Number);
+
+                Menu(main, "Draw", "Draw Railing");
+                for (int i = 0; i < 2; i++)
+                {
+                    TabClick(tab, 0, 14 + i, 3);
+                    TabClick(tab, 4, 14 + i, 3);
+                    TabRightClick(tab);
+                }
+                Assert.Equal(2, Railing.Number);
+
+                // An architectural wall drawn on the plan takes the doors and windows.
+                Menu(main, "Draw", "Draw Architectural Wall");
+                foreach (double x in new[] { 0.0, 10.0 })
+                {
+                    Myglobals.Zoom2d = 50;
+                    int px, py;
+                    MIBEZO.Classes.PlanView.PlanSelectionRect.WorldToScreen(x, 20, out px, out py);
+                    var e = new MouseEventArgs(MouseButtons.Left, 1, px, py, 0);
+                    main.DocumentView_PlanMouseMove(null, e);
+                    main.DocumentView_PlanMouseDown(null, e);
+                    main.DocumentView_PlanMouseUp(null, e);
+                }
+                main.ActivateSelectTool();
+                foreach (double x in new[] { 2.0, 5.0 })
+                {
+                    Menu(main, "Draw", "Draw Door");
+                    TabClick(tab, x, 20, 3);
+                }
+                foreach (double x in new[] { 7.0, 9.0 })
+                {
+                    Menu(main, "Draw", "Draw Window");
+                    TabClick(tab, x, 20, 3);
+                }
+                Assert.Equal(2, ShellArchDoor.Number);
+                Assert.Equal(2, ShellArchWindow.Number);
+            }
+        }
+
+        /// <summary>View > Rendered 3D View, with two frames drawn on the plan: (0,0)-(4,0) and (4,0)-(4,3).</summary>
+        static RenderForm TwoFramesAndRenderedView(MainForm main, out PictureBox box)
+        {
+            DrawTwoFrames(main);
+            ViewportControl vp = main.ActivateOrOpenView3DRendered();
+            Application.DoEvents();
+            RenderForm rf = vp.Controls.OfType<RenderForm>().Single();
+            box = (PictureBox)typeof(RenderForm).GetField("pictureBox1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(rf);
+            return rf;
+        }
+
+        static void DrawTwoFrames(MainForm main)
+        {
+            Menu(main, "Draw", "Draw Beam/Column");
+            foreach (var p in new[] { new[] { 0.0, 0.0 }, new[] { 4.0, 0.0 }, new[] { 4.0, 3.0 } })
+            {
+                Myglobals.Zoom2d = 50;
+                int px, py;
+                MIBEZO.Classes.PlanView.PlanSelectionRect.WorldToScreen(p[0], p[1], out px, out py);
+                var e = new MouseEventArgs(MouseButtons.Left, 1, px, py, 0);
+                main.DocumentView_PlanMouseMove(null, e);
+                main.DocumentView_PlanMouseDown(null, e);
+                main.DocumentView_PlanMouseUp(null, e);
+            }
+            main.ActivateSelectTool();
+        }
+
+        /// <summary>A left click on the Rendered 3D View at the pixels its camera shows the model point at.</summary>
+        static void RenderClick(RenderForm rf, PictureBox box, double x, double y, double z)
+        {
+            typeof(RenderForm).GetMethod("PreparePickMatrices", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(rf, new object[] { box.ClientSize.Width, box.ClientSize.Height });
+            float sx, sy;
+            Assert.True(GlPick.TryProjectDraderexToClient(x, y, z, out sx, out sy));
+            var e = new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(sx), (int)Math.Round(sy), 0);
+            Raise(box, "OnMouseMove", e);
+            Raise(box, "OnMouseDown", e);
+            Raise(box, "OnMouseUp", e);
+            Application.DoEvents();
+        }
+
+        static double[] JointXY()
+        {
+            int n = StructuralModelAnalysisBridge.GetJointCount();
+            return Enumerable.Range(1, n).SelectMany(j => new[] { Math.Round(StructuralModelAnalysisBridge.GetX(j), 1), Math.Round(StructuralModelAnalysisBridge.GetY(j), 1) }).ToArray();
+        }
+
+        [Fact]
+        public void EditMoveInTheRendered3DViewMovesTwoFramesByTheClickedPoints()
+        {
+            using (var main = NewProject())
+            {
+                PictureBox box;
+                RenderForm rf = TwoFramesAndRenderedView(main, out box);
+                Menu(main, "Select", "Select All");
+                Menu(main, "Edit", "Move");
+                RenderClick(rf, box, 0, 0, 0);
+                RenderClick(rf, box, 2, 5, 0);
+                Assert.Equal(new[] { 2.0, 5.0, 6.0, 5.0, 6.0, 8.0 }, JointXY());
+                Assert.Equal(2, StructuralModelAnalysisBridge.GetFrameCount());
+            }
+        }
+
+        [Fact]
+        public void CopyPasteInTheRendered3DViewFromAFreshDataFolderAddsTwoFrames()
+        {
+            string dataFolder = Myglobals.theApplicationData;
+            using (var main = NewProject())
+            {
+                // The data folder the program starts on, here the fresh one NewProject made.
+                Myglobals.theApplicationData = Environment.GetEnvironmentVariable("AMS_APPDATA");
+                Assert.False(System.IO.Directory.Exists(System.IO.Path.Combine(Myglobals.theApplicationData, "Blocks")));
+                PictureBox box;
+                RenderForm rf = TwoFramesAndRenderedView(main, out box);
+                Menu(main, "Select", "Select All");
+                Menu(main, "Edit", "Copy");
+                RenderClick(rf, box, 0, 0, 0);
+                RenderClick(rf, box, 0, 6, 0);
+                Assert.Equal(4, StructuralModelAnalysisBridge.GetFrameCount());
+                Assert.Equal(new[] { 0.0, 0.0, 4.0, 0.0, 4.0, 3.0, 0.0, 6.0, 4.0, 6.0, 4.0, 9.0 }, JointXY());
+
+                // A right click ends the paste.
+                var right = new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0);
+                Raise(box, "OnMouseDown", right);
+                Raise(box, "OnMouseUp", right);
+                Assert.False(MIBEZO.Classes.StructuralCopyPaste.IsActive);
+            }
+            Myglobals.theApplicationData = dataFolder;
+        }
+
+        [Fact]
+        public void SelectAllTakesCablesToo()
+        {
+            using (var main = NewProject())
+            {
+                DrawTwoFrames(main);
+                var api = new AMSAPI(main);
+                api.EnsureCableSection("CS-T", 1e-3, 1.6e11, 100, 0.04);
+                api.AddCable(1, 3, "CS-T");
+                Menu(main, "Select", "Select All");
+                Assert.True(CableUi.IsSelected(1));
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameSelected(1));
+                Menu(main, "Select", "Clear Selection");
+                Assert.False(CableUi.IsSelected(1));
+            }
+        }
+
+        [Fact]
+        public void CameraModeOfTheRendered3DViewPutsThePointerBackOnTheViewCentre()
+        {
+            using (var main = NewProject())
+            {
+                ViewportControl vp = main.ActivateOrOpenView3DRendered();
+                Application.DoEvents();
+                RenderForm rf = vp.Controls.OfType<RenderForm>().Single();
+                var box = (PictureBox)typeof(RenderForm).GetField("pictureBox1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(rf);
+                Cursor.Position = box.PointToScreen(new System.Drawing.Point(3, 3));
+                rf.CenterMouse();
+                Application.DoEvents();
+                Assert.Equal(box.PointToScreen(new System.Drawing.Point(MainClass.mouseX, MainClass.mouseY)), Cursor.Position);
+            }
+        }
+    }
+}
