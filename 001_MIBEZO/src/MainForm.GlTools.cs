@@ -509,6 +509,7 @@ namespace MIBEZO
         /// </summary>
         public void FinishMoveToolAfterCommit()
         {
+            Myglobals.MoveElements = 0;
             ActivateSelectTool();
             FillSellectedList();
             RenderForm.ScheduleDeferredGdiViewsRefreshOnly();

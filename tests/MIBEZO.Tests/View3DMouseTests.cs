@@ -71,8 +71,9 @@ namespace MIBEZO.Tests
                 Assert.Equal(2, columns.Count);
                 var joints = api.GetJointList();
                 var top = joints.Single(j => j.Index == columns[0].EndJoint);
-                Assert.Equal(2.0, top.X, 1);
-                Assert.Equal(3.0, top.Y, 1);
+                // Within the 0.04 m a pixel spans.
+                Assert.InRange(top.X, 1.9, 2.1);
+                Assert.InRange(top.Y, 2.9, 3.1);
 
                 Menu(main, "Draw", "Draw Pile Foundation");
                 TabClick(tab, 2, 3, 3);
@@ -123,6 +124,11 @@ namespace MIBEZO.Tests
                 }
                 Assert.Equal(2, ShellArchDoor.Number);
                 Assert.Equal(2, ShellArchWindow.Number);
+
+                // With no tool, a click picks the column under the pointer.
+                main.ActivateSelectTool();
+                TabClick(tab, 6, 3, 1.5);
+                Assert.Equal(new[] { 0, 1 }, new[] { 1, 2 }.Select(StructuralModelAnalysisBridge.GetFrameSelected).ToArray());
             }
         }
 
@@ -174,17 +180,32 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
-        public void EditMoveInTheRendered3DViewMovesTwoFramesByTheClickedPoints()
+        public void AWindowInTheRendered3DViewSelectsTwoFramesAndEditMoveMovesThemByTheClickedPoints()
         {
             using (var main = NewProject())
             {
                 PictureBox box;
                 RenderForm rf = TwoFramesAndRenderedView(main, out box);
-                Menu(main, "Select", "Select All");
+                // Manipulate mode: a window drawn left to right round both frames selects them.
+                rf.Controls.Find("radioManipulate", true).OfType<RadioButton>().First().Checked = true;
+                typeof(RenderForm).GetMethod("PreparePickMatrices", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(rf, new object[] { box.ClientSize.Width, box.ClientSize.Height });
+                float x0 = float.MaxValue, y0 = float.MaxValue, x1 = float.MinValue, y1 = float.MinValue;
+                for (int j = 1; j <= 3; j++)
+                {
+                    float sx, sy;
+                    GlPick.TryProjectDraderexToClient(StructuralModelAnalysisBridge.GetX(j), StructuralModelAnalysisBridge.GetY(j), 0, out sx, out sy);
+                    x0 = Math.Min(x0, sx); y0 = Math.Min(y0, sy); x1 = Math.Max(x1, sx); y1 = Math.Max(y1, sy);
+                }
+                Raise(box, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, (int)x0 - 10, (int)y0 - 10, 0));
+                Raise(box, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, (int)x1 + 10, (int)y1 + 10, 0));
+                Raise(box, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, (int)x1 + 10, (int)y1 + 10, 0));
+                Assert.Equal(new[] { 1, 1 }, new[] { 1, 2 }.Select(StructuralModelAnalysisBridge.GetFrameSelected).ToArray());
                 Menu(main, "Edit", "Move");
                 RenderClick(rf, box, 0, 0, 0);
                 RenderClick(rf, box, 2, 5, 0);
                 Assert.Equal(new[] { 2.0, 5.0, 6.0, 5.0, 6.0, 8.0 }, JointXY());
+                Assert.Equal(0, Myglobals.MoveElements);
                 Assert.Equal(2, StructuralModelAnalysisBridge.GetFrameCount());
             }
         }
