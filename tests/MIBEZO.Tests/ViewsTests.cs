@@ -110,8 +110,8 @@ namespace MIBEZO.Tests
             _p.OnUi(() => { classic.DispatchMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 50, 50, 120)); return 0; });
             Assert.True(Myglobals.Zoom3d > zoomOut, "wheel-up did not zoom the 3D view in");
 
-            // View > Rendered 3D View: the GL view opens embedded and draws frames (SwapBuffers,
-            // BeginPaint/EndPaint and SetCursorPos run through the program's Mono stand-ins).
+            // View > Rendered 3D View: the GL view opens embedded and draws frames (SwapBuffers
+            // and BeginPaint/EndPaint run through the program's Mono stand-ins).
             ViewportControl vp = _p.OnUi(() => _p.Main.ActivateOrOpenView3DRendered());
             RenderForm rf = _p.WaitFor(() => _p.OnUi(() => vp.Controls.OfType<RenderForm>().FirstOrDefault(f => f.IsHandleCreated)));
             Assert.NotNull(rf);
