@@ -45,7 +45,7 @@ namespace MIBEZO.Tests
             {
                 for (int i = 0; i < 100 && !done; i++)
                 {
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox") && f.IsHandleCreated);
+                    Form box = TestEnvironment.OpenFormsNow().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox") && f.IsHandleCreated);
                     if (box != null)
                     {
                         box.Invoke(new Action(() =>
@@ -78,7 +78,7 @@ namespace MIBEZO.Tests
             {
                 for (int i = 0; i < 100 && !answered; i++)
                 {
-                    Form notice = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog && f.IsHandleCreated);
+                    Form notice = TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog && f.IsHandleCreated);
                     if (notice != null)
                     {
                         Button go = notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue"));
@@ -164,7 +164,7 @@ namespace MIBEZO.Tests
         static Form OpenCollapseWindow(MainForm main)
         {
             AddInCommand(main, "Tools", "Collapse Simulation").PerformClick();
-            return Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "CollapseForm");
+            return TestEnvironment.OpenFormsNow().Single(f => f.GetType().Name == "CollapseForm");
         }
 
         [Fact]

@@ -20,43 +20,7 @@ namespace MIBEZO.Tests
                 Myglobals.TheFileIsChanged = 0;
                 window.Main.MakeNewFile(0);
                 var api = new AMSAPI(window.Main);
-                int mat = api.EnsureMaterial("C25-B", 25000, 0.2, 2.5, 400, 500);
-                int steel = api.EnsureMaterial("S400-B", 200000, 0.3, 7.85, 400, 500);
-                var concrete = MaterialStoreAccess.EnsureMaterial(mat);
-                concrete.MType = (int)MIBEZO.Classes.MaterialKind.Concrete;
-                concrete.fc = 25;
-                var rebar = MaterialStoreAccess.EnsureMaterial(steel);
-                rebar.MType = (int)MIBEZO.Classes.MaterialKind.Steel;
-                rebar.MinYeildFy = 400;
-                rebar.Elastisity = 200000;
-                int ordinal = Enumerable.Range(1, steel).Count(m => MaterialStoreAccess.EnsureMaterial(m).MType == 0);
-                int beamSec = api.EnsureFrameSection("B300x500-B", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
-                int colSec = api.EnsureFrameSection("C400x400-B", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
-                foreach (int k in new[] { beamSec, colSec })
-                {
-                    var sec = SectionStoreAccess.EnsureSection(k);
-                    sec.DesignType = k == beamSec ? 2 : 1;
-                    sec.RebarMaterial1 = ordinal; sec.RebarMaterial2 = ordinal;
-                    sec.CoverTop = 50; sec.CoverBottom = 50; sec.ClearCover = 40;
-                    sec.LongitudinalBarSize = 16; sec.CornerBarSize = 16; sec.ConfinementBarSize = 10;
-                }
-                int pat = api.EnsureLoadPattern("DEAD-B", "Dead");
-                int j1 = api.AddJoint(0, 0, 0, 0.01, false), j2 = api.AddJoint(0, 0, 4, 0.01, false);
-                int j3 = api.AddJoint(6, 0, 4, 0.01, false), j4 = api.AddJoint(6, 0, 0, 0.01, false);
-                api.AddFrame(j1, j2, colSec); int beam = api.AddFrame(j2, j3, beamSec); api.AddFrame(j4, j3, colSec);
-                api.SetSupport(j1, SupportType.Pinned); api.SetSupport(j4, SupportType.Pinned);
-                api.AddFrameUniformLoadProjected(beam, pat, 20000, ShellLoadDirectionKind.Gravity);
-                for (int f = 1; f <= api.FrameCount; f++)
-                {
-                    StructuralModelAnalysisBridge.SetFrameRigidzonefactor(f, 0);
-                    StructuralModelMutationService.CommitFrame(f);
-                }
-                var combo = LoadsStoreAccess.EnsureLoadCombination(1);
-                combo.Name = "COMB1-B";
-                combo.NumberRow = 1;
-                combo.LoadName[1] = "DEAD-B";
-                combo.ScaleFactor[1] = 1.5;
-                LoadsCombination.Number = 1;
+                TestEnvironment.ConcretePortal(api, 2.5, SupportType.Pinned, "DEAD-B", "Dead", 20000);
                 window.Main.RunExplorerAction("action:beamGroups");
                 window.Main.RunExplorerAction("action:columnGroups");
                 return window.Main.ApiRunAnalysis();
@@ -184,7 +148,7 @@ namespace MIBEZO.Tests
                     // So little load leaves the 1 % minimum, 0.01·400·400 = 1600 mm²: 1600/153.9 = 10.4
                     // Ø14, laid as 12 (4 corners and 2 a face) = 1847 mm², 1.15 %.
                     string[] bars = Rows((DataGridView)designer.Controls.Find("SpansData1", true).Single());
-                    Assert.Equal("1 |  | C400x400-B | 0.4 | 0.4 | 12 | 14 | 1847 | 1.15 | 149", bars.Single());
+                    Assert.Equal("1 |  | C400x400-P | 0.4 | 0.4 | 12 | 14 | 1847 | 1.15 | 149", bars.Single());
 
                     // Column Reinforcement Detailing on the picked column shows the stored bars.
                     Frame.SelectedforProp = 1;

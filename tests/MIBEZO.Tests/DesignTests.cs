@@ -251,7 +251,7 @@ namespace MIBEZO.Tests
                     return mf != null && mf.IsHandleCreated && mf.Visible ? mf : null;
                 }, ui);
                 Assert.NotNull(shown);
-                Form notice = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog), ui);
+                Form notice = WaitFor(() => TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog), ui);
                 if (notice != null)
                     notice.Invoke(new Action(notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue")).PerformClick));
                 Thread.Sleep(1500);
@@ -261,45 +261,8 @@ namespace MIBEZO.Tests
                 {
                     var api = new AMSAPI(shown);
                     api.CleanModel();
-                    int mat = api.EnsureMaterial("C30-D", 30000, 0.2, 25, 400, 500);
-                    int steel = api.EnsureMaterial("S400-D", 200000, 0.3, 78.5, 400, 500);
-                    var concrete = MaterialStoreAccess.EnsureMaterial(mat);
-                    concrete.MType = (int)MIBEZO.Classes.MaterialKind.Concrete;
-                    concrete.fc = 25;
-                    var rebar = MaterialStoreAccess.EnsureMaterial(steel);
-                    rebar.MType = (int)MIBEZO.Classes.MaterialKind.Steel;
-                    rebar.MinYeildFy = 400;
-                    rebar.Elastisity = 200000;
-                    int steelOrdinal = Enumerable.Range(1, steel).Count(m => MaterialStoreAccess.EnsureMaterial(m).MType == 0);
-                    int beamSec = api.EnsureFrameSection("B300x500-D", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
-                    int colSec = api.EnsureFrameSection("C400x400-D", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
-                    foreach (int k in new[] { beamSec, colSec })
-                    {
-                        var sec = SectionStoreAccess.EnsureSection(k);
-                        sec.DesignType = k == beamSec ? 2 : 1;
-                        sec.RebarMaterial1 = steelOrdinal; sec.RebarMaterial2 = steelOrdinal;
-                        sec.CoverTop = 50; sec.CoverBottom = 50; sec.ClearCover = 40;
-                        sec.LongitudinalBarSize = 16; sec.CornerBarSize = 16; sec.ConfinementBarSize = 10;
-                    }
-                    int pat = api.EnsureLoadPattern("LIVE-D", "Live");
-                    int j1 = api.AddJoint(0, 0, 0, 0.01, false), j2 = api.AddJoint(0, 0, 4, 0.01, false);
-                    int j3 = api.AddJoint(6, 0, 4, 0.01, false), j4 = api.AddJoint(6, 0, 0, 0.01, false);
-                    api.AddFrame(j1, j2, colSec); int beam = api.AddFrame(j2, j3, beamSec); api.AddFrame(j4, j3, colSec);
-                    api.SetSupport(j1, SupportType.Fixed); api.SetSupport(j4, SupportType.Fixed);
-                    // 30 kN/m (model force unit N) on the beam; members span joint to joint.
-                    api.AddFrameUniformLoadProjected(beam, pat, 30000, ShellLoadDirectionKind.Gravity);
-                    for (int f = 1; f <= api.FrameCount; f++)
-                    {
-                        StructuralModelAnalysisBridge.SetFrameRigidzonefactor(f, 0);
-                        StructuralModelMutationService.CommitFrame(f);
-                    }
-                    // One design combination, 1.5 x the pattern.
-                    var combo = LoadsStoreAccess.EnsureLoadCombination(1);
-                    combo.Name = "COMB1-D";
-                    combo.NumberRow = 1;
-                    combo.LoadName[1] = "LIVE-D";
-                    combo.ScaleFactor[1] = 1.5;
-                    LoadsCombination.Number = 1;
+                    // 30 kN/m (model force unit N) on the beam.
+                    TestEnvironment.ConcretePortal(api, 25, SupportType.Fixed, "LIVE-D", "Live", 30000);
                     return shown.ApiRunAnalysis();
                 }));
                 Assert.Equal(1, outcome);
@@ -315,7 +278,7 @@ namespace MIBEZO.Tests
                 {
                     string name = (string)shown.Invoke(new Func<string>(() => command.Text));
                     current = name;
-                    Form[] before = (Form[])shown.Invoke(new Func<Form[]>(() => Application.OpenForms.Cast<Form>().ToArray()));
+                    Form[] before = (Form[])shown.Invoke(new Func<Form[]>(() => TestEnvironment.OpenFormsNow().ToArray()));
                     bool done = false;
                     shown.BeginInvoke(new Action(() =>
                     {
@@ -329,7 +292,7 @@ namespace MIBEZO.Tests
                         Thread.Sleep(100);
                         if (i % 3 != 2) continue;
                         Form[] opened = (Form[])shown.Invoke(new Func<Form[]>(() =>
-                            Application.OpenForms.Cast<Form>().Where(f => !before.Contains(f)).ToArray()));
+                            TestEnvironment.OpenFormsNow().Where(f => !before.Contains(f)).ToArray()));
                         foreach (Form f in opened)
                         {
                             if (f is ThreadExceptionDialog) lock (failures) failures.Add(name + ": error dialog");
@@ -348,7 +311,7 @@ namespace MIBEZO.Tests
                     // Modeless windows the command opened are closed before the next one.
                     shown.Invoke(new Action(() =>
                     {
-                        foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !before.Contains(f)).ToArray())
+                        foreach (Form f in TestEnvironment.OpenFormsNow().Where(f => !before.Contains(f)).ToArray())
                             f.Close();
                     }));
                 }
@@ -575,7 +538,7 @@ namespace MIBEZO.Tests
                     ToolStripMenuItem design = window.Main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text.Replace("&", "") == "Design");
                     design.DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text == "Bar Schedule...").PerformClick();
                     Application.DoEvents();
-                    ProjectQuantitiesForm quantities = Application.OpenForms.OfType<ProjectQuantitiesForm>().Single();
+                    ProjectQuantitiesForm quantities = TestEnvironment.OpenFormsNow().OfType<ProjectQuantitiesForm>().Single();
                     TabControl tabs = quantities.Controls.OfType<TabControl>().Single();
                     Assert.Equal(0, tabs.SelectedIndex);
                     DataGridView grid = tabs.TabPages[2].Controls.OfType<DataGridView>().Single();

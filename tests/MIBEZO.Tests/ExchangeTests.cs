@@ -54,7 +54,7 @@ namespace MIBEZO.Tests
                     while (!Volatile.Read(ref done))
                     {
                         Thread.Sleep(100);
-                        Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && !(f is AutocadExportForm) && f.Visible);
+                        Form box = TestEnvironment.OpenFormsNow().FirstOrDefault(f => !(f is MainForm) && !(f is AutocadExportForm) && f.Visible);
                         if (box == null) continue;
                         try
                         {

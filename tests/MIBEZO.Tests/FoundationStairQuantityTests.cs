@@ -217,7 +217,7 @@ namespace MIBEZO.Tests
                     Assert.True(api.AddShell(new[] { api.AddJoint(0, 0, 4, 0.01, false), api.AddJoint(6, 0, 4, 0.01, false), api.AddJoint(6, 5, 4, 0.01, false), api.AddJoint(0, 5, 4, 0.01, false) }, ShellKind.Slab, 1) > 0);
                     Assert.True(api.AddShell(new[] { api.AddJoint(10, 0, 0, 0.01, false), api.AddJoint(13.5, 0, 0, 0.01, false), api.AddJoint(13.5, 0, 3, 0.01, false), api.AddJoint(10, 0, 3, 0.01, false) }, ShellKind.Wall, 1) > 0);
                     Design(window.Main, "Project Quantities...");
-                    ProjectQuantitiesForm quantities = Application.OpenForms.OfType<ProjectQuantitiesForm>().Single();
+                    ProjectQuantitiesForm quantities = TestEnvironment.OpenFormsNow().OfType<ProjectQuantitiesForm>().Single();
                     DataGridView grid = quantities.Controls.OfType<TabControl>().Single().TabPages[2].Controls.OfType<DataGridView>().Single();
                     string[] shown = grid.Rows.Cast<DataGridViewRow>()
                         .Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Select(x => Convert.ToString(x.Value, CultureInfo.InvariantCulture)))).ToArray();

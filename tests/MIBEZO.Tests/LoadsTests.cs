@@ -154,7 +154,7 @@ namespace MIBEZO.Tests
                 catch (Exception ex) { failed = ex; }
                 for (int i = 0; i < 50; i++)
                 {
-                    Form open = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && f.Visible && f.Modal);
+                    Form open = OpenFormsNow().FirstOrDefault(f => !(f is MainForm) && f.Visible && f.Modal);
                     if (open == null) break;
                     open.BeginInvoke(new Action(open.Close));
                     Thread.Sleep(100);

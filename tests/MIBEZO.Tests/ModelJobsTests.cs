@@ -43,7 +43,7 @@ namespace MIBEZO.Tests
             {
                 for (int i = 0; i < 100; i++)
                 {
-                    T form = Application.OpenForms.Cast<Form>().OfType<T>().FirstOrDefault();
+                    T form = OpenFormsNow().OfType<T>().FirstOrDefault();
                     if (form != null && form.IsHandleCreated && form.Visible)
                     {
                         form.BeginInvoke(new Action(() => answer(form)));
@@ -52,7 +52,7 @@ namespace MIBEZO.Tests
                     }
                     Thread.Sleep(100);
                 }
-                foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray())
+                foreach (Form other in OpenFormsNow().Where(f => f.Modal).ToArray())
                     other.BeginInvoke(new Action(other.Close));
             });
             answerer.IsBackground = true;
@@ -355,7 +355,7 @@ namespace MIBEZO.Tests
                     {
                         for (int i = 0; i < 100 && !refused; i++)
                         {
-                            Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(b => b.GetType().Name.Contains("MessageBox") && b.IsHandleCreated);
+                            Form box = OpenFormsNow().FirstOrDefault(b => b.GetType().Name.Contains("MessageBox") && b.IsHandleCreated);
                             if (box != null) { box.Invoke(new Action(box.Close)); refused = true; }
                             Thread.Sleep(100);
                         }
@@ -376,7 +376,7 @@ namespace MIBEZO.Tests
             {
                 PlanUnderlayImage img = AddUnderlay();
                 Menu(main, "View", "Plan Underlay Property Window");
-                var window = Application.OpenForms.Cast<Form>().OfType<PlanUnderlayPropertyWindow>().Single();
+                var window = OpenFormsNow().OfType<PlanUnderlayPropertyWindow>().Single();
                 var model = (PlanUnderlayPropertyModel)window.Controls.OfType<PropertyGrid>().Single().SelectedObject;
                 model.Opacity = 50;
                 model.Visible = false;

@@ -58,7 +58,7 @@ namespace MIBEZO.Tests
                 for (int i = 0; i < 100 && shown == null; i++)
                 {
                     Thread.Sleep(100);
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && f.Visible);
+                    Form box = TestEnvironment.OpenFormsNow().FirstOrDefault(f => !(f is MainForm) && f.Visible);
                     if (box == null) continue;
                     shown = box.Text + "\n" + string.Join("\n", box.GetType()
                         .GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)

@@ -128,7 +128,7 @@ namespace MIBEZO.Tests
                         catch (Exception ex) { failed = ex; }
                         for (int i = 0; i < 50; i++)
                         {
-                            Form open = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+                            Form open = OpenFormsNow().FirstOrDefault(f => f.Modal && f.Visible);
                             if (open == null) break;
                             open.BeginInvoke(new Action(open.Close));
                             Thread.Sleep(100);

@@ -47,11 +47,11 @@ namespace MIBEZO.Tests
             Assert.NotNull(shown.MainMenuStrip);
 
             // Unlicensed with no trial yet: the start-up notice offers free use, the trial and activation.
-            Form notice = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog), ui);
+            Form notice = WaitFor(() => TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog), ui);
             Assert.NotNull(notice);
             Button continueFree = notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue"));
             notice.Invoke(new Action(continueFree.PerformClick));
-            string gone = WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f is StartupTrialDialog) ? null : "gone", ui);
+            string gone = WaitFor(() => TestEnvironment.OpenFormsNow().Any(f => f is StartupTrialDialog) ? null : "gone", ui);
             Assert.Equal("gone", gone);
             Assert.Equal(MIBEZO.Licensing.TrialStatus.NotStarted, MIBEZO.Licensing.TrialStore.Evaluate(DateTime.UtcNow, false).Status);
 

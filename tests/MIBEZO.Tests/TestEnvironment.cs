@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using MIBEZO.Core.Model;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -34,7 +35,7 @@ namespace MIBEZO.Tests
             {
                 for (int i = 0; i < 100; i++)
                 {
-                    Form notice = Application.OpenForms.OfType<StartupTrialDialog>().FirstOrDefault(f => f.IsHandleCreated);
+                    Form notice = OpenFormsNow().OfType<StartupTrialDialog>().FirstOrDefault(f => f.IsHandleCreated);
                     if (notice != null)
                     {
                         notice.BeginInvoke(new Action(notice.Controls.OfType<Button>().First(c => c.Text.StartsWith("Continue")).PerformClick));
@@ -63,7 +64,7 @@ namespace MIBEZO.Tests
             {
                 for (int i = 0; i < 100; i++)
                 {
-                    var form = Application.OpenForms.Cast<Form>().OfType<T>().FirstOrDefault();
+                    var form = OpenFormsNow().OfType<T>().FirstOrDefault();
                     if (form != null && form.IsHandleCreated)
                     {
                         form.Invoke(new Action(() =>
@@ -94,12 +95,73 @@ namespace MIBEZO.Tests
                 form => edit((T)form.Controls.OfType<PropertyGrid>().Single().SelectedObject), ok);
         }
 
+        /// <summary>
+        /// A concrete portal on the open model: 4 m columns 400 x 400 and a 6 m beam 300 x 500
+        /// (fc 25, bars fy 400) on <paramref name="bases"/>, <paramref name="load"/> N/m on the beam
+        /// in the pattern and one design combination, 1.5 x that pattern.
+        /// </summary>
+        public static void ConcretePortal(AMSAPI api, double density, SupportType bases, string pattern, string patternType, double load)
+        {
+            int mat = api.EnsureMaterial("C25-P", 25000, 0.2, density, 400, 500);
+            int steel = api.EnsureMaterial("S400-P", 200000, 0.3, 7.85, 400, 500);
+            var concrete = MaterialStoreAccess.EnsureMaterial(mat);
+            concrete.MType = (int)MIBEZO.Classes.MaterialKind.Concrete;
+            concrete.fc = 25;
+            var rebar = MaterialStoreAccess.EnsureMaterial(steel);
+            rebar.MType = (int)MIBEZO.Classes.MaterialKind.Steel;
+            rebar.MinYeildFy = 400;
+            rebar.Elastisity = 200000;
+            int ordinal = Enumerable.Range(1, steel).Count(m => MaterialStoreAccess.EnsureMaterial(m).MType == 0);
+            int beamSec = api.EnsureFrameSection("B300x500-P", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
+            int colSec = api.EnsureFrameSection("C400x400-P", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, mat);
+            foreach (int k in new[] { beamSec, colSec })
+            {
+                var sec = SectionStoreAccess.EnsureSection(k);
+                sec.DesignType = k == beamSec ? 2 : 1;
+                sec.RebarMaterial1 = ordinal; sec.RebarMaterial2 = ordinal;
+                sec.CoverTop = 50; sec.CoverBottom = 50; sec.ClearCover = 40;
+                sec.LongitudinalBarSize = 16; sec.CornerBarSize = 16; sec.ConfinementBarSize = 10;
+            }
+            int pat = api.EnsureLoadPattern(pattern, patternType);
+            int j1 = api.AddJoint(0, 0, 0, 0.01, false), j2 = api.AddJoint(0, 0, 4, 0.01, false);
+            int j3 = api.AddJoint(6, 0, 4, 0.01, false), j4 = api.AddJoint(6, 0, 0, 0.01, false);
+            api.AddFrame(j1, j2, colSec); int beam = api.AddFrame(j2, j3, beamSec); api.AddFrame(j4, j3, colSec);
+            api.SetSupport(j1, bases); api.SetSupport(j4, bases);
+            api.AddFrameUniformLoadProjected(beam, pat, load, ShellLoadDirectionKind.Gravity);
+            // Members span joint to joint.
+            for (int f = 1; f <= api.FrameCount; f++)
+            {
+                StructuralModelAnalysisBridge.SetFrameRigidzonefactor(f, 0);
+                StructuralModelMutationService.CommitFrame(f);
+            }
+            var combo = LoadsStoreAccess.EnsureLoadCombination(1);
+            combo.Name = "COMB1-P";
+            combo.NumberRow = 1;
+            combo.LoadName[1] = pattern;
+            combo.ScaleFactor[1] = 1.5;
+            LoadsCombination.Number = 1;
+        }
+
+        /// <summary>
+        /// The open forms, read again when the UI thread opens or closes one while another thread
+        /// reads them.
+        /// </summary>
+        public static Form[] OpenFormsNow()
+        {
+            while (true)
+            {
+                try { return Application.OpenForms.Cast<Form>().ToArray(); }
+                catch (InvalidOperationException) { }
+                catch (ArgumentOutOfRangeException) { }
+            }
+        }
+
         /// <summary>The open form of type T once it can be invoked (null after 30 s).</summary>
         public static T WaitForForm<T>(Func<T, bool> which = null) where T : Form
         {
             for (int i = 0; i < 300; i++)
             {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.IsHandleCreated && (which == null || which(f)));
+                T form = OpenFormsNow().OfType<T>().FirstOrDefault(f => f.IsHandleCreated && (which == null || which(f)));
                 if (form != null) return form;
                 Thread.Sleep(100);
             }
@@ -155,7 +217,7 @@ namespace MIBEZO.Tests
             ui.Start();
             for (int i = 0; i < 150; i++)
             {
-                Form notice = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog && f.IsHandleCreated);
+                Form notice = TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog && f.IsHandleCreated);
                 if (notice != null)
                 {
                     notice.Invoke(new Action(notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue")).PerformClick));

@@ -36,7 +36,7 @@ namespace MIBEZO.Tests
                 MainForm mf = MainForm.TryGetMainForm();
                 return mf != null && !mf.IsDisposed && mf.IsHandleCreated && mf.Visible ? mf : null;
             });
-            Form notice = WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f is StartupTrialDialog));
+            Form notice = WaitFor(() => TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog));
             if (notice != null)
             {
                 Button continueFree = notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue"));

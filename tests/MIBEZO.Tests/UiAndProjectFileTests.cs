@@ -46,7 +46,7 @@ namespace MIBEZO.Tests
                 while (!done)
                 {
                     Thread.Sleep(100);
-                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm) && f.Visible);
+                    Form box = OpenFormsNow().FirstOrDefault(f => !(f is MainForm) && f.Visible);
                     if (box == null) continue;
                     // The Mono message box keeps its text in a private field.
                     shown.Add(box.Text + "\n" + string.Join("\n", box.GetType()
@@ -131,7 +131,9 @@ namespace MIBEZO.Tests
                 }
                 finally
                 {
+                    // OK saved the units to the user's data folder, which later runs read.
                     DisplayUnits.ResetFactory();
+                    DisplayUnits.Save();
                 }
             }
         }
