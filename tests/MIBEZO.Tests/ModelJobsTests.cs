@@ -71,7 +71,7 @@ namespace MIBEZO.Tests
         }
 
         /// <summary>A 200 x 100 pixel picture as an underlay of the shown story.</summary>
-        static PlanUnderlayImage AddUnderlay()
+        internal static PlanUnderlayImage AddUnderlay()
         {
             string path = Path.Combine(Path.GetTempPath(), "underlay-" + Guid.NewGuid().ToString("N") + ".png");
             using (var bmp = new Bitmap(200, 100))

@@ -101,7 +101,7 @@ namespace MIBEZO.Tests
             return AllNodes(tree.Nodes).Any(n => n.Text == text);
         }
 
-        static IEnumerable<Control> AllControls(Control c)
+        internal static IEnumerable<Control> AllControls(Control c)
         {
             foreach (Control child in c.Controls)
             {
@@ -110,7 +110,7 @@ namespace MIBEZO.Tests
             }
         }
 
-        static IEnumerable<TreeNode> AllNodes(TreeNodeCollection nodes)
+        internal static IEnumerable<TreeNode> AllNodes(TreeNodeCollection nodes)
         {
             foreach (TreeNode n in nodes)
             {

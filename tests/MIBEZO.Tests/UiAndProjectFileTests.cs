@@ -8,6 +8,8 @@ using System.Threading;
 using System.Windows.Forms;
 using MIBEZO.Classes.PlanView;
 using Xunit;
+using static MIBEZO.Tests.ModelJobsTests;
+using static MIBEZO.Tests.ProjectFileTests;
 using static MIBEZO.Tests.TestEnvironment;
 
 namespace MIBEZO.Tests
@@ -18,24 +20,6 @@ namespace MIBEZO.Tests
     /// </summary>
     public class UiAndProjectFileTests
     {
-        static IEnumerable<Control> AllControls(Control c)
-        {
-            foreach (Control child in c.Controls)
-            {
-                yield return child;
-                foreach (Control inner in AllControls(child)) yield return inner;
-            }
-        }
-
-        static IEnumerable<TreeNode> AllNodes(TreeNodeCollection nodes)
-        {
-            foreach (TreeNode n in nodes)
-            {
-                yield return n;
-                foreach (TreeNode inner in AllNodes(n.Nodes)) yield return inner;
-            }
-        }
-
         /// <summary>Runs a step and closes every other window it shows; returns their texts.</summary>
         static string RunClosingBoxes(Action step)
         {
@@ -63,17 +47,6 @@ namespace MIBEZO.Tests
             done = true;
             closer.Join(2000);
             return string.Join("\n", shown);
-        }
-
-        static PlanUnderlayImage AddUnderlay()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "underlay-" + Guid.NewGuid().ToString("N") + ".png");
-            using (var bmp = new Bitmap(200, 100))
-                bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
-            PlanUnderlayImage img;
-            string error;
-            Assert.True(PlanUnderlayStore.TryAddFromFile(path, Myglobals.SelectedStory, out img, out error), error);
-            return img;
         }
 
         static string TempFile(string name)
