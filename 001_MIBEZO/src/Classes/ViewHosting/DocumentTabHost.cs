@@ -75,7 +75,9 @@ namespace MIBEZO.Classes.ViewHosting {
         public IReadOnlyList<ViewportControl> Viewports => _viewports;
 
         public ViewportControl SelectedViewport =>
-            _tabs.SelectedTab == null ? null : _tabs.SelectedTab.Tag as ViewportControl;
+            // Under Mono, SelectedIndexChanged can come while the selected index is past the
+            // pages the control holds; no tab is selected then.
+            _tabs.SelectedIndex < 0 || _tabs.SelectedIndex >= _tabs.Controls.Count ? null : _tabs.SelectedTab.Tag as ViewportControl;
 
         /// <summary>
         /// A passed session is forced to the requested kind before its title is computed, so the
