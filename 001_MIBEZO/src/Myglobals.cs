@@ -394,12 +394,12 @@ namespace MIBEZO
         public static int View3dGlPerspective;
         public static int View3dGlRenderMode;
         public static int View3dPerspective;
-        /// <summary>Plan view scale, pixels per model unit.</summary>
-        public static double Zoom2d = 1.0;
+        /// <summary>Plan view scale, pixels per model unit; a new plan opens at the view session's 10.</summary>
+        public static double Zoom2d = 10.0;
         /// <summary>3D view scale.</summary>
         public static double Zoom3d = 1.0;
-        /// <summary>Elevation view scale, pixels per model unit.</summary>
-        public static double Zoomelev = 1.0;
+        /// <summary>Elevation view scale, pixels per model unit; a new elevation opens at the view session's 15.</summary>
+        public static double Zoomelev = 15.0;
 
         /// <summary>
         /// Sets the story counter alone; the story store keeps the stories themselves.

@@ -12,7 +12,7 @@ namespace MIBEZO.Tests
     public class FoundationStairQuantityTests
     {
         /// <summary>File > New with concrete C25 (25 kN/m³) and steel fy 400; returns the concrete.</summary>
-        static int NewModel(MainWindowFixture window, out int steel)
+        internal static int NewModel(MainWindowFixture window, out int steel)
         {
             Myglobals.TheFileIsChanged = 0;
             window.Main.MakeNewFile(0);
@@ -28,7 +28,7 @@ namespace MIBEZO.Tests
         }
 
         /// <summary>The pattern LIVE-F and COMB1-F = 1.0 LIVE-F; returns the pattern.</summary>
-        static int LiveCombination(AMSAPI api)
+        internal static int LiveCombination(AMSAPI api)
         {
             int pat = api.EnsureLoadPattern("LIVE-F", "Live");
             var combo = LoadsStoreAccess.EnsureLoadCombination(1);
@@ -44,9 +44,9 @@ namespace MIBEZO.Tests
                 foreach (T inner in All<T>(child)) yield return inner;
         }
 
-        static T Hosted<T>(Control c) where T : Control { return All<T>(c).FirstOrDefault(); }
+        internal static T Hosted<T>(Control c) where T : Control { return All<T>(c).FirstOrDefault(); }
 
-        static void Design(MainForm main, string command)
+        internal static void Design(MainForm main, string command)
         {
             ToolStripMenuItem design = main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text.Replace("&", "") == "Design");
             design.DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text == command).PerformClick();
