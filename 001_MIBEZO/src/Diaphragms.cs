@@ -77,6 +77,32 @@ namespace MIBEZO
             }
         }
 
+        /// <summary>
+        /// One diaphragm in the Define list's property grid: a stored one (index 1..Number) is
+        /// edited in the arrays, a new one (index 0) keeps its values until the list stores it.
+        /// </summary>
+        public class Item
+        {
+            private readonly int index;
+            private string name = "";
+            private int rigid = 1;
+
+            public Item(int index) { this.index = index; }
+
+            public string Name
+            {
+                get => index > 0 ? Diaphragms.Name[index] : name;
+                set { if (index > 0) Diaphragms.Name[index] = value; else name = value; }
+            }
+
+            [LangDescription("1 rigid, 2 semi rigid.", "1 صلب، 2 شبه صلب.", "1 жёсткая, 2 полужёсткая.")]
+            public int Rigid
+            {
+                get => index > 0 ? Diaphragms.Rigid[index] : rigid;
+                set { if (index > 0) Diaphragms.Rigid[index] = value; else rigid = value; }
+            }
+        }
+
         private static void Grow<T>(ref T[] items, int length)
         {
             if (items == null) items = new T[length];

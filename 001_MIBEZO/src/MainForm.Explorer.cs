@@ -334,8 +334,8 @@ namespace MIBEZO
         /// <summary>
         /// The Define list dialog of one collection, by the explorer's action name
         /// ("materials", "frameSections", "slabSections", "wallSections", "stairSections",
-        /// "loadPatterns", "loadCombos", "massSources", "pointSprings", "lineSprings"); null for
-        /// another name.
+        /// "loadPatterns", "loadCombos", "massSources", "pointSprings", "lineSprings",
+        /// "diaphragms"); null for another name.
         /// </summary>
         public DefineListForm CreateDefineList(string action)
         {
@@ -388,6 +388,30 @@ namespace MIBEZO
                     return new DefineListForm(UiLang.T("Define Mass Sources", "تعريف مصادر الكتلة", "Определить источники массы"),
                         () => new List<string> { string.IsNullOrWhiteSpace(MassSource.Name) ? "MsSrc1" : MassSource.Name },
                         i => i == 1 ? AnalysisSettingsStoreAccess.MassSourceSettings : null, null, null, null);
+                case "diaphragms":
+                    // Joints and seismic loads refer to diaphragms by index, so they are added
+                    // and modified here but not deleted.
+                    return new DefineListForm(UiLang.T("Define Diaphragms", "تعريف الديافرامات", "Определить диафрагмы"),
+                        () =>
+                        {
+                            var names = new List<string>();
+                            for (int i = 1; i <= Diaphragms.Number; i++)
+                                names.Add(Diaphragms.Name[i]);
+                            return names;
+                        },
+                        i => i >= 1 && i <= Diaphragms.Number ? new Diaphragms.Item(i) : null,
+                        () => new Diaphragms.Item(0) { Name = "D" + (Diaphragms.Number + 1) },
+                        draft =>
+                        {
+                            var d = (Diaphragms.Item)draft;
+                            string error = NameError(d.Name, Diaphragms.Number, i => Diaphragms.Name[i]);
+                            if (error != null) return error;
+                            Diaphragms.Number++;
+                            Diaphragms.Name[Diaphragms.Number] = d.Name.Trim();
+                            Diaphragms.Rigid[Diaphragms.Number] = d.Rigid;
+                            return null;
+                        },
+                        null);
             }
             return null;
         }

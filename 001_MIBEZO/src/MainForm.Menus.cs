@@ -256,7 +256,7 @@ namespace MIBEZO
             SetIDValues();
             SetIDValuesE();
             ResetUndoHistory();
-            RefreshView();
+            RefreshExplorerAndViews();
         }
 
         /// <summary>File > Import > DXF: the drawing's lines, circles and ellipses become graphic objects on the plan level shown.</summary>

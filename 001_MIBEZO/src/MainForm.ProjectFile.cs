@@ -235,14 +235,16 @@ namespace MIBEZO
         }
 
         /// <summary>
-        /// After a project was opened, started or closed: rebuilds the id lists, enables the
-        /// editing commands when a model is open, rebuilds the project explorer and redraws the
-        /// open views.
+        /// After a project was opened, started or closed: rebuilds the id lists and the plan's
+        /// levels (and the plan tabs' titles that name them), enables the editing commands when
+        /// a model is open, rebuilds the project explorer and redraws the open views.
         /// </summary>
         private void RefreshAfterProjectChange(bool modelOpen)
         {
             SetIDValues();
             SetIDValuesE();
+            new DROWcls().CalculateGridPointReal();
+            Classes.ViewHosting.DocumentViewService.RefreshTitlesOfKind(Classes.ViewHosting.ViewKind.Plan);
             EnableDisable(modelOpen);
             projectExplorer?.RefreshExplorer();
             try { RenderForm.RefreshAllOpenAfterModelChange(); } catch { }

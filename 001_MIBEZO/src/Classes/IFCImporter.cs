@@ -1689,6 +1689,10 @@ namespace MIBEZO.Classes
 
 
             DROWcls drow = new DROWcls();
+            // The plan's levels, and the plan tabs' titles that name them, follow the imported
+            // storeys.
+            drow.CalculateGridPointReal();
+            ViewHosting.DocumentViewService.RefreshTitlesOfKind(ViewHosting.ViewKind.Plan);
             drow.Render2d();
             drow.Render3d();
             drow.Renderelev();
