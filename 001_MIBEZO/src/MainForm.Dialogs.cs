@@ -73,6 +73,7 @@ namespace MIBEZO
                     // The joint dialog shows the selected joint.
                     SellectStructurQuiet();
                     StructuralModelAnalysisBridge.SetSelected(hit.Index, 1);
+                    Joint.SelectedforProp = hit.Index;
                     dialog = new JointInformationForm();
                     break;
                 case GlPick.Kind.Link:

@@ -95,8 +95,9 @@ namespace MIBEZO.Tests
                 Assert.Equal(new[] { "D1", "D2" }, new[] { Diaphragms.Name[1], Diaphragms.Name[2] });
                 Assert.Equal(new[] { 1, 2 }, new[] { Diaphragms.Rigid[1], Diaphragms.Rigid[2] });
 
-                // Joint Information from the explorer's joint node puts the joint in D2.
-                AnswerDialog<JointInformationForm>(() => main.RunExplorerAction("joint:" + joint), f =>
+                // Assign > Joint > Joint Information on the selected joint puts it in D2.
+                StructuralModelAnalysisBridge.SetSelected(joint, 1);
+                AnswerDialog<JointInformationForm>(() => Menu(main, "Assign", "Joint", "Joint Information..."), f =>
                 {
                     AllControls(f).OfType<PropertyGrid>().Select(g => g.SelectedObject).OfType<JointAssignmentsPropertyModel>().Single().Diaphragm = 2;
                     AllControls(f).OfType<Button>().Single(b => b.Text == "Apply").PerformClick();
