@@ -92,15 +92,18 @@ namespace MIBEZO
             }
             // Runs once, after all three load kinds are written.
             StructuralModelMutationService.CommitFrame(f);
-            // The new loads go after the existing ones of every selected frame.
+            // The new loads go after the existing ones of every selected frame. Their distances
+            // are held as fractions of this frame's length; each frame takes the typed distance on
+            // its own length.
             for (int s = 1; s <= StructuralModelAnalysisBridge.GetFrameCount(); s++)
             {
                 if (StructuralModelAnalysisBridge.GetFrameSelected(s) != 1) continue;
                 FrameLoadDraft d = newDistributed, p = newPoint;
+                double length = StructuralModelAnalysisBridge.GetFrameLength(s), k = length == 0 ? 0 : FrameLength / length;
                 if (d.Uniform != 0 || d.Value1 != 0 || d.Value2 != 0)
-                    StructuralModelAnalysisBridge.SetFrameDistributedLoad(s, StructuralModelAnalysisBridge.GetFrameLoadDNumber(s) + 1, d.PatternIndex, d.Type, d.Direction, 0, d.Uniform, d.Value1, d.Value2, 0, 0, d.Distance1, d.Distance2, d.Distance2, d.Distance2);
+                    StructuralModelAnalysisBridge.SetFrameDistributedLoad(s, StructuralModelAnalysisBridge.GetFrameLoadDNumber(s) + 1, d.PatternIndex, d.Type, d.Direction, 0, d.Uniform, d.Value1, d.Value2, 0, 0, d.Distance1 * k, d.Distance2 * k, d.Distance2 * k, d.Distance2 * k);
                 if (p.Value1 != 0)
-                    StructuralModelAnalysisBridge.SetFramePointLoad(s, StructuralModelAnalysisBridge.GetFrameLoadPNumber(s) + 1, p.PatternIndex, p.Type, p.Direction, 0, p.Value1, p.Distance1);
+                    StructuralModelAnalysisBridge.SetFramePointLoad(s, StructuralModelAnalysisBridge.GetFrameLoadPNumber(s) + 1, p.PatternIndex, p.Type, p.Direction, 0, p.Value1, p.Distance1 * k);
                 StructuralModelMutationService.CommitFrame(s);
             }
         }

@@ -175,6 +175,15 @@ namespace MIBEZO
 
         // ---- Frames ----
 
+        /// <summary>
+        /// The section a drawing tool takes: the chosen one, or the first defined one when the index
+        /// is out of range (none chosen yet, or one of a cleared model), 0 while none is defined.
+        /// </summary>
+        static int SectionToDraw(int selectedToDraw, int number)
+        {
+            return selectedToDraw < 1 || selectedToDraw > number ? (number > 0 ? 1 : 0) : selectedToDraw;
+        }
+
         public void GlFrameDrawGetStart(out double x, out double y, out double z) { GetGlStart(out x, out y, out z); }
         public void GlFrameDrawGetEnd(out double x, out double y, out double z) { GetGlHover(out x, out y, out z); }
         public void GlFrameDrawSetHover(double x, double y, double z) { SetGlHover(x, y, z); }
@@ -183,7 +192,7 @@ namespace MIBEZO
         /// <summary>Adds a beam from the chain start to the point; the chain goes on from there.</summary>
         public void GlFrameDrawCommitBeam(double x, double y, double z)
         {
-            AmsDraw.addbeams00(0, 0, glStartX, glStartY, glStartZ, x, y, z, Section.SelectedToDraw, Myglobals.RotateAngelDraw, 0);
+            AmsDraw.addbeams00(0, 0, glStartX, glStartY, glStartZ, x, y, z, SectionToDraw(Section.SelectedToDraw, Section.Number), Myglobals.RotateAngelDraw, 0);
             glStartX = x; glStartY = y; glStartZ = z;
             Myglobals.TheFileIsChanged = 1;
             MakeTempFiles(true);
@@ -202,7 +211,7 @@ namespace MIBEZO
                 }
             }
             if (Math.Abs(z - bottom) <= 0.01) return;
-            AmsDraw.addbeams00(0, 0, x, y, bottom, x, y, z, Section.SelectedToDraw, Myglobals.RotateAngelDraw, 0);
+            AmsDraw.addbeams00(0, 0, x, y, bottom, x, y, z, SectionToDraw(Section.SelectedToDraw, Section.Number), Myglobals.RotateAngelDraw, 0);
             Myglobals.TheFileIsChanged = 1;
             MakeTempFiles(true);
         }
@@ -248,6 +257,13 @@ namespace MIBEZO
 
         // ---- Shells ----
 
+        /// <summary>The slab and wall sections addshells gives the shells the tools draw.</summary>
+        static void ShellSectionsToDraw()
+        {
+            Slab.SelectedToDraw = SectionToDraw(Slab.SelectedToDraw, Slab.Number);
+            Wall.SelectedToDraw = SectionToDraw(Wall.SelectedToDraw, Wall.Number);
+        }
+
         public void GlShellDrawSetHover(double x, double y, double z) { SetGlHover(x, y, z); }
         public void GlShellDrawGetHover(out double x, out double y, out double z) { GetGlHover(out x, out y, out z); }
         public void GlShellDrawBeginPoint(double x, double y, double z) { BeginTempPoints(x, y, z); SetGlHover(x, y, z); }
@@ -258,6 +274,7 @@ namespace MIBEZO
         {
             if (Myglobals.PointNumbersTemp >= 3)
             {
+                ShellSectionsToDraw();
                 AmsDraw.addshells(0, 0, 0, Myglobals.RotateAngelDrawS);
                 Myglobals.TheFileIsChanged = 1;
                 MakeTempFiles(true);
@@ -275,6 +292,7 @@ namespace MIBEZO
             if (!ShellAtPointOutline.TryFind(x, y, z, out px, out py)) return;
             Myglobals.PointNumbersTemp = 0;
             for (int i = 0; i < px.Length; i++) AppendTempPoint(px[i], py[i], z);
+            ShellSectionsToDraw();
             AmsDraw.addshells(0, 0, 0, Myglobals.RotateAngelDrawS);
             Myglobals.PointNumbersTemp = 0;
             Myglobals.TheFileIsChanged = 1;
@@ -365,6 +383,7 @@ namespace MIBEZO
             if (Math.Abs(topZ - bottom) > 0.01)
             {
                 SetTempQuad(glStartX, glStartY, x, y, bottom, topZ);
+                ShellSectionsToDraw();
                 AmsDraw.addshells(0, 0, 0, Myglobals.RotateAngelDrawS);
                 Myglobals.PointNumbersTemp = 0;
                 Myglobals.TheFileIsChanged = 1;

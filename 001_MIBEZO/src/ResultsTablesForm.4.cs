@@ -137,12 +137,12 @@ namespace MIBEZO
                                 DisplayQty pQty = typ ? DisplayQty.MomentPerLength : DisplayQty.ForcePerLength;
 
                                 // The cell values must follow the column order set above. The
-                                // pattern cell is looked up by frame number rpi, not by
-                                // LPatternNo. LoadType, MType and VConnect are indexed directly,
-                                // so a stored code outside their range throws.
+                                // pattern cell names the load's own pattern, loadIndex
+                                // (LPatternNo + 1). LoadType, MType and VConnect are indexed
+                                // directly, so a stored code outside their range throws.
                                 MSFlex1.Rows.Add(new object[] { Core.Model.StructuralModelAnalysisBridge.GetStoryName(storyIndex),
                                     rpi, VConnect[vConnectType],
-                                    Core.Model.LoadsStoreAccess.EnsureLoadCase(rpi).AnyLoadPattern,
+                                    Core.Model.LoadsStoreAccess.EnsureLoadPattern(loadIndex).Name,
                                     MType[Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDType(rpi, loadNo)],
                                     LoadType[Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(rpi, loadNo)],
                                     Math.Round(dist1, 3), Math.Round(dist2, 3),
@@ -233,8 +233,8 @@ namespace MIBEZO
                             int LPatternNo = Core.Model.StructuralModelAnalysisBridge.GetFrameLoadTPattern(rpi, i);
                             if ((LPatternNo + 1) == loadIndex)
                             {
-                                // Unlike the other frame tables, the pattern name here comes from
-                                // the pattern itself, found by the 1-based loadIndex.
+                                // As in the other frame tables, the pattern name comes from the
+                                // pattern itself, found by the 1-based loadIndex.
                                 string lpName = Core.Model.LoadsStoreAccess.EnsureLoadPattern(loadIndex).Name;
                                 MSFlex1.Rows.Add(new object[] { Core.Model.StructuralModelAnalysisBridge.GetStoryName(storyIndex),
                                     rpi, VConnect[vConnectType], lpName,
@@ -334,7 +334,7 @@ namespace MIBEZO
 
                                 MSFlex1.Rows.Add(new object[] { Core.Model.StructuralModelAnalysisBridge.GetStoryName(storyIndex),
                                     rpi, VConnect[vConnectType],
-                                    Core.Model.LoadsStoreAccess.EnsureLoadCase(rpi).AnyLoadPattern,
+                                    Core.Model.LoadsStoreAccess.EnsureLoadPattern(loadIndex).Name,
                                     MType[Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPType(rpi, loadNo)],
                                     LoadType[Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDirection(rpi, loadNo)],
                                     Math.Round(dist, 3),

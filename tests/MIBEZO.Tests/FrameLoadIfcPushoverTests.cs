@@ -21,7 +21,7 @@ namespace MIBEZO.Tests
             this.window = window;
         }
 
-        static int Section(AMSAPI api)
+        internal static int Section(AMSAPI api)
         {
             int mat = api.EnsureMaterial("C30-F", 30000, 0.2, 25, 400, 500);
             return api.EnsureFrameSection("R300x500-F", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);

@@ -30,7 +30,7 @@ namespace MIBEZO.Tests
         }
 
         /// <summary>A new project whose plan shows the level 3.0 above the base.</summary>
-        static MainForm ProjectAtLevel3()
+        internal static MainForm ProjectAtLevel3()
         {
             var main = NewProject();
             string error;
