@@ -418,7 +418,7 @@ namespace MIBEZO
                                 {
                                     MSFlex1.Rows.Add(new object[] { Core.Model.StructuralModelAnalysisBridge.GetStoryName(storyIndex),
                                         i,
-                                        Core.Model.LoadsStoreAccess.EnsureLoadCase(i).AnyLoadPattern,
+                                        Core.Model.LoadsStoreAccess.EnsureLoadPattern(loadIndex).Name,
                                         LoadType[ShL.Direction],
                                         DisplayUnits.RoundLegacy(DisplayQty.ForcePerArea, ShL.Uniform, 3) });
                                 }

@@ -104,25 +104,24 @@ namespace MIBEZO.Tests
                 Assert.True(SectionStoreAccess.TryGetSection(index, out sec));
                 Assert.Equal("B30x70", sec.Name);
 
-                // A section a beam uses is not deleted; an unused one is.
+                // A section a beam uses is not deleted; once unused, it is.
                 Menu(main, "Draw", "Draw Beam/Column");
                 PlanClick(main, 0, 0);
                 PlanClick(main, 5, 0);
                 main.ActivateSelectTool();
                 Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameCount());
                 int used = StructuralModelAnalysisBridge.GetFrameSection(1);
-                Assert.NotEqual(index, used);
                 using (var list = main.CreateDefineList("frameSections"))
                     Assert.NotNull(list.DeleteItem(used));
                 Assert.Equal(index, Section.Number);
-
-                main.DeleteFromExplorer(tag);
-                Assert.Equal(index - 1, Section.Number);
 
                 // A frame node's Delete removes that frame.
                 main.DeleteFromExplorer("frame:1:0");
                 Application.DoEvents();
                 Assert.Equal(0, StructuralModelAnalysisBridge.GetFrameCount());
+
+                main.DeleteFromExplorer("section:" + used);
+                Assert.Equal(index - 1, Section.Number);
             }
         }
     }
