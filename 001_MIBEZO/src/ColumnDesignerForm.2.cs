@@ -525,7 +525,9 @@ namespace MIBEZO
                 // DisplayRectangle.Top is the header height. It is read only after PerformLayout
                 // so that it matches the size just set.
                 int headerOff = Math.Max(0, tabControl1.DisplayRectangle.Top);
-                if (headerOff > 1)
+                // Only the strip left by hidden headers (a single page) is clipped; several pages
+                // keep their headers, as in the designer.
+                if (headerOff > 1 && tabControl1.TabPages.Count <= 1)
                 {
                     tabControl1.Top = tabStart - headerOff;
                     tabControl1.Height = Math.Max(50, ch - tabControl1.Top);

@@ -312,18 +312,20 @@ namespace MIBEZO
             this.groupBox7.Size = new Size(316, 82);
             this.comboBox2.Location = new Point(8, 20);
             this.comboBox2.Size = new Size(140, 22);
-            this.pictureBox4.Location = new Point(8, 46);
+            // The reinforcement details page: its tool strip on top, the drawing (pictureBox3, with
+            // the pictureBox4 overlay the form's Load puts in it) below, the cursor's X and Y over it.
             this.pictureBox4.Size = new Size(300, 150);
-            this.pictureBox3.Location = new Point(8, 202);
+            this.pictureBox3.Location = new Point(0, 25);
             this.pictureBox3.Size = new Size(300, 150);
-            this.LBLY.Location = new Point(8, 358);
-            this.LBLY.AutoSize = true;
-            this.LBLX.Location = new Point(158, 358);
+            this.LBLX.Location = new Point(8, 30);
             this.LBLX.AutoSize = true;
-            this.label1.Location = new Point(8, 384);
+            this.LBLY.Location = new Point(158, 30);
+            this.LBLY.AutoSize = true;
+            this.tabPage2.Controls.AddRange(new Control[] { this.LBLX, this.LBLY, this.pictureBox3, this.toolStrip2 });
+            this.label1.Location = new Point(8, 46);
             this.label1.AutoSize = true;
-            this.groupBox2.Controls.AddRange(new Control[] { this.comboBox2, this.pictureBox4, this.pictureBox3, this.LBLY, this.LBLX, this.label1 });
-            this.groupBox2.Size = new Size(316, 420);
+            this.groupBox2.Controls.AddRange(new Control[] { this.comboBox2, this.label1 });
+            this.groupBox2.Size = new Size(316, 82);
             this.radioButton6.Location = new Point(8, 20);
             this.radioButton6.Size = new Size(140, 22);
             this.radioButton5.Location = new Point(158, 20);
@@ -437,7 +439,7 @@ namespace MIBEZO
             this.AutoScaleMode = AutoScaleMode.Font;
             this.AutoScroll = true;
             this.ClientSize = new Size(1100, 720);
-            this.Controls.AddRange(new Control[] { this.tabControl1, this.groupBox2, this.groupBox6, this.groupBox5, this.toolStrip1, this.toolStrip2 });
+            this.Controls.AddRange(new Control[] { this.tabControl1, this.groupBox2, this.groupBox6, this.groupBox5, this.toolStrip1 });
             this.Name = "ColumnDesignerForm";
             this.StartPosition = FormStartPosition.CenterScreen;
             this.ResumeLayout(false);

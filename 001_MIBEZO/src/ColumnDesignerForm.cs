@@ -806,6 +806,9 @@ namespace MIBEZO
                 return;
 
             ApplyDetailingOnlyWindowTitle();
+            // resizeme fits the chrome and the pages to the window, so the view does not scroll
+            // (scrolling to the focused drawing would hide the tool strip and the design mode).
+            AutoScroll = false;
 
             try
             {

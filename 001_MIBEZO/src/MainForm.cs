@@ -21,6 +21,8 @@ namespace MIBEZO
             Size = new Size(1280, 800);
             IsMdiContainer = false;
             Myglobals.LoadOptions();
+            // The plan's bar-group queries read slot 0 of BarG from the start, as after ClearModel.
+            BarG[0] = new BarsG();
             InitializeMainWindow();
             InitializeMainMenu();
             Shown += (s, e) =>

@@ -12,7 +12,7 @@ namespace MIBEZO.Tests
         /// An analysed portal on pinned bases: 4 m columns 400 x 400, a 6 m beam 300 x 500 under
         /// 20 kN/m of DEAD, one combination 1.5 DEAD; beam and column groups assigned.
         /// </summary>
-        static MainWindowFixture AnalysedPortal()
+        internal static MainWindowFixture AnalysedPortal()
         {
             var window = new MainWindowFixture();
             Assert.Equal(1, window.Do(() =>
@@ -28,7 +28,7 @@ namespace MIBEZO.Tests
             return window;
         }
 
-        static T Find<T>(Control c) where T : Control
+        internal static T Find<T>(Control c) where T : Control
         {
             if (c is T) return (T)c;
             foreach (Control child in c.Controls)
@@ -39,7 +39,7 @@ namespace MIBEZO.Tests
             return null;
         }
 
-        static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control c) where T : Control
+        internal static System.Collections.Generic.IEnumerable<T> FindAll<T>(Control c) where T : Control
         {
             if (c is T) yield return (T)c;
             foreach (Control child in c.Controls)
