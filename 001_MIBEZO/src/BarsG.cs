@@ -7,9 +7,12 @@ namespace MIBEZO
     /// </summary>
     public class BarsG
     {
-        public double XR; public double YR; public double ZR; public double DR; public float X2D; public float Y2D; public float D2D;
+        public double XR; public double YR; public double ZR; public float X2D; public float Y2D; public float D2D;
         public float Scale; public int Type; public int InLine; public int InED; public int InREC; public int InCircle; public int Corner;
         public int Selected;
+        // The one property the bar's property grid shows.
+        [LangDisplayName("Diameter (mm)", "القطر (مم)", "Диаметр (мм)")]
+        public double DR { get; set; }
     }
     /// <summary>
     /// Rectangular shape of the section designer. The edge arrays hold 5 entries; edges 1 to 4 run

@@ -308,6 +308,9 @@ namespace MIBEZO
         {
             string copy = Path.Combine(UndoFolder, "define_" + Guid.NewGuid().ToString("N") + ".tmp");
             int changedBefore = Myglobals.TheFileIsChanged;
+            // Reading the copy back resets the section the frame tool and the Section Designer
+            // take, as opening a file does: it is put back too.
+            int toDrawBefore = Section.SelectedToDraw;
             bool saved = WriteModelSnapshot(copy);
             try
             {
@@ -319,6 +322,7 @@ namespace MIBEZO
                 else if (saved)
                 {
                     ReadModelSnapshot(copy);
+                    Section.SelectedToDraw = toDrawBefore;
                     SetIDValues();
                     SetIDValuesE();
                     Myglobals.TheFileIsChanged = changedBefore;

@@ -130,7 +130,7 @@ namespace MIBEZO
             return FromRectangles(rects, J, as2, as3);
         }
 
-        private static SectionCalcResult FromRectangles(List<double[]> rects, double J, double as2, double as3)
+        internal static SectionCalcResult FromRectangles(List<double[]> rects, double J, double as2, double as3)
         {
             double A = 0, sx = 0, sy = 0, xmin = double.MaxValue, xmax = double.MinValue, ymin = double.MaxValue, ymax = double.MinValue;
             foreach (double[] r in rects)
@@ -209,7 +209,7 @@ namespace MIBEZO
         }
 
         /// <summary>Saint-Venant torsion constant of a solid rectangle.</summary>
-        private static double RectTorsion(double b, double h)
+        internal static double RectTorsion(double b, double h)
         {
             double a = Math.Max(b, h), t = Math.Min(b, h);
             if (!(a > 0) || !(t > 0)) return 0.0;

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using MIBEZO.Classes;
 using MIBEZO.Core.Model;
 
 namespace MIBEZO
@@ -24,7 +26,8 @@ namespace MIBEZO
     /// Section.SelectedToDraw into the drawing caches (real coordinates in mm, screen positions
     /// from startX2d/startY2d and Zoom2d) and SectionDesignerRenderer paints them, with the net,
     /// grid intersections and fibres. Its tools draw rectangles, flanged walls and bars, select
-    /// one and open its form, and save the drawing as the section's designer geometry.
+    /// one and open its form, and save the drawing as the section's designer geometry and
+    /// properties; its section box opens another frame section.
     /// </summary>
     public class SectionDrawForm : Form
     {
@@ -92,6 +95,9 @@ namespace MIBEZO
         private readonly MainForm _main = MainForm.TryGetMainForm();
         private SectionDesignerRenderer _renderer;
         private int _section;
+        // The frame sections, the one drawn here picked; picking one opens it and makes it the
+        // section the frame tool draws with.
+        private readonly ToolStripComboBox _pick = new ToolStripComboBox { Name = "sectionPick", DropDownStyle = ComboBoxStyle.DropDownList };
         private Point _panFrom;
         private bool _panning;
         // Drawing tool: 0 select, 1 rectangle (drag two corners), 2 flanged wall, 3 bar.
@@ -118,6 +124,8 @@ namespace MIBEZO
             tools.Items.Add(new ToolStripSeparator());
             tools.Items.Add(new ToolStripButton(Lang("Properties...", "الخصائص...", "Свойства..."), null, (s, e) => ShowSelectedProperties()) { Name = "sectionProperties" });
             tools.Items.Add(new ToolStripButton(Lang("Save Section", "حفظ المقطع", "Сохранить сечение"), null, (s, e) => SaveSection()) { Name = "sectionSave" });
+            tools.Items.Add(_pick);
+            _pick.ComboBox.SelectionChangeCommitted += (s, e) => { Section.SelectedToDraw = _pick.SelectedIndex + 1; LoadSection(); };
             Controls.Add(tools);
             pictureBox1.MouseWheel += (s, e) => ZoomAt(e.Delta, e.X, e.Y);
             pictureBox1.MouseDown += OnSectionMouseDown;
@@ -291,9 +299,18 @@ namespace MIBEZO
             return hit;
         }
 
-        /// <summary>Opens the flanged-wall form or the profile form of the selected shape.</summary>
+        /// <summary>Opens the property grid of the selected bar (its size), or the flanged-wall form or the profile form of the selected shape.</summary>
         private void ShowSelectedProperties()
         {
+            for (int i = 1; i <= BarsNumber; i++)
+                if (Bar[i].Selected == 1)
+                {
+                    double size = Bar[i].DR;
+                    using (SectionPropertyGridForm form = new SectionPropertyGridForm(Lang("Bar", "قضيب", "Стержень"), Bar[i]))
+                        if (form.ShowDialog(TopLevelControl ?? this) != DialogResult.OK) Bar[i].DR = size;
+                    ShapesChanged();
+                    return;
+                }
             if (_main.SelectedFlangedWallShape >= 1)
             {
                 using (SectionBarsFPropertyForm2D form = new SectionBarsFPropertyForm2D())
@@ -315,16 +332,55 @@ namespace MIBEZO
         {
             if (_section < 1)
             {
-                // Drawn with no frame section picked: saved as a new frame section, named as the
-                // frame sections list names one, which the frame drawing then takes.
+                // Drawn with no frame section picked: saved as a new frame section, named and
+                // labelled as the frame sections list names one, which the frame drawing then
+                // takes and Assign > Frame lists.
                 _section = Section.Number + 1;
-                SectionStoreAccess.EnsureSection(_section).Name = "FSEC" + _section;
+                SectionStoreAccess.EnsureSection(_section).Label = "FSEC" + _section;
                 Section.SelectedToDraw = _section;
             }
             FillDocument();
             _doc.TypeToDesign = theTypeToDesign;
             _doc.SaveToDraft(_section);
+            SetSectionProperties(SectionStoreAccess.EnsureSection(_section));
+            ListSections();
             Myglobals.TheFileIsChanged = 1;
+        }
+
+        /// <summary>
+        /// Gives the section the properties of its drawn concrete, the rectangles and the flanged
+        /// walls' flanges and stem (drawn in mm, stored in m), worked out as a rectangle's are:
+        /// shear areas 5/6 of the area, torsion constant the sum of the parts'. A drawing with
+        /// no concrete leaves them.
+        /// </summary>
+        private void SetSectionProperties(StructuralSection s)
+        {
+            List<double[]> rects = new List<double[]>();
+            for (int i = 1; i <= RecShapeNumber; i++)
+                rects.Add(new[] { RecShape[i].CenterX - RecShape[i].Width / 2, RecShape[i].CenterY - RecShape[i].Height / 2, RecShape[i].CenterX + RecShape[i].Width / 2, RecShape[i].CenterY + RecShape[i].Height / 2 });
+            for (int i = 1; i <= FlangedWallShapeNumber; i++)
+            {
+                double[] x = FlangedWallShape[i].PointXReal, y = FlangedWallShape[i].PointYReal;
+                rects.Add(new[] { x[1], y[12], x[2], y[1] });
+                rects.Add(new[] { x[3], y[10], x[4], y[3] });
+                rects.Add(new[] { x[5], y[7], x[6], y[6] });
+            }
+            if (rects.Count == 0) return;
+            rects = rects.Select(r => r.Select(v => v / 1000).ToArray()).ToList();
+            double area = rects.Sum(r => (r[2] - r[0]) * (r[3] - r[1]));
+            SectionCalcResult p = Modify_Show_PropertyForm.FromRectangles(rects, rects.Sum(r => Modify_Show_PropertyForm.RectTorsion(r[2] - r[0], r[3] - r[1])), area * 5 / 6, area * 5 / 6);
+            s.A = p.A; s.I33 = p.I33; s.I22 = p.I22; s.AS2 = p.AS2; s.AS3 = p.AS3; s.J = p.J; s.X = p.X; s.Y = p.Y;
+            s.S33POS = p.S33Pos; s.S33NEG = p.S33Neg; s.S22POS = p.S22Pos; s.S22NEG = p.S22Neg; s.R33 = p.R33; s.R22 = p.R22; s.Z33 = p.Z33; s.Z22 = p.Z22;
+            s.B = rects.Max(r => r[2]) - rects.Min(r => r[0]);
+            s.D = rects.Max(r => r[3]) - rects.Min(r => r[1]);
+        }
+
+        /// <summary>Lists the frame sections in the section box, the one drawn here picked.</summary>
+        private void ListSections()
+        {
+            _pick.Items.Clear();
+            for (int i = 1; i <= Section.Number; i++) _pick.Items.Add(SectionStoreAccess.EnsureSection(i).Label);
+            _pick.SelectedIndex = _section - 1;
         }
 
         private void LoadSection()
@@ -345,6 +401,7 @@ namespace MIBEZO
             RefreshSectionMeshAndBars(true, true);
             FitView();
             Render2d();
+            ListSections();
         }
 
         /// <summary>Centres the section and picks a zoom that shows all of it.</summary>

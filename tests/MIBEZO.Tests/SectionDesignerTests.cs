@@ -13,7 +13,7 @@ namespace MIBEZO.Tests
     public class SectionDesignerTests
     {
         /// <summary>The Section Designer tab of Define > Section Designer, at 1 px a millimetre about (400, 300).</summary>
-        static SectionDrawForm OpenDesigner(MainForm main)
+        internal static SectionDrawForm OpenDesigner(MainForm main)
         {
             Menu(main, "Define", "Section Designer");
             SectionDrawForm designer = Find(main);
@@ -36,13 +36,13 @@ namespace MIBEZO.Tests
             return null;
         }
 
-        static void Tool(SectionDrawForm designer, string name)
+        internal static void Tool(SectionDrawForm designer, string name)
         {
             designer.Controls.OfType<ToolStrip>().Single().Items[name].PerformClick();
         }
 
         /// <summary>Presses at real point (x1, y1) mm and lets go at (x2, y2) through the drawing's mouse handlers.</summary>
-        static void Drag(SectionDrawForm designer, double x1, double y1, double x2, double y2)
+        internal static void Drag(SectionDrawForm designer, double x1, double y1, double x2, double y2)
         {
             Mouse(designer, "OnMouseDown", x1, y1);
             Mouse(designer, "OnMouseUp", x2, y2);
