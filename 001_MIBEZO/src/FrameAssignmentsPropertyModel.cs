@@ -255,9 +255,8 @@ namespace MIBEZO
         }
 
         // ----- editable properties (shown by the PropertyGrid) -----
-        // A name of its own: Mono's grid drops a category that has a row of the same name.
         [LangCategory("Section Property", "خاصية المقطع", "Свойство сечения"),
-         LangDisplayName("Section", "المقطع", "Сечение"),
+         LangDisplayName("Section Property", "خاصية المقطع", "Свойство сечения"),
          TypeConverter(typeof(FrameSectionNameConverter))]
         public string SectionProperty
         {

@@ -59,8 +59,9 @@ namespace MIBEZO
         }
 
         // CategoryAttribute caches the first text it gets here; the grid is rebuilt for a new
-        // language, as UiLang.LanguageRestart says.
-        protected override string GetLocalizedString(string value) => UiLang.T(en, ar, ru);
+        // language, as UiLang.LanguageRestart says. Under Mono the grid drops a category that
+        // holds a row of the same name, so there the category ends in a zero-width space.
+        protected override string GetLocalizedString(string value) => UiLang.T(en, ar, ru) + (Type.GetType("Mono.Runtime") != null ? "\u200B" : "");
     }
 
     /// <summary>Property-grid description in English, Arabic and Russian, chosen through UiLang.T.</summary>

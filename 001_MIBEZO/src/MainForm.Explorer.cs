@@ -352,7 +352,7 @@ namespace MIBEZO
                         () => new StructuralMaterial(), n => { }, null);
                 case "frameSections":
                     return NamedList(UiLang.T("Define Frame Sections", "تعريف مقاطع الإطار", "Определить сечения рам"),
-                        model.Sections, () => Section.Number, s => s.Name, (s, v) => s.Name = v, "FSEC",
+                        model.Sections, () => Section.Number, s => s.Name, (s, v) => s.Label = v, "FSEC",
                         () => new StructuralSection(), n => { }, DeleteFrameSection);
                 case "slabSections":
                     return NamedList(UiLang.T("Define Slab Sections", "تعريف مقاطع البلاطات", "Определить сечения плит"),

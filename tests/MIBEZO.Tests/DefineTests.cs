@@ -95,6 +95,8 @@ namespace MIBEZO.Tests
                     draft.Name = "B30x60";
                     Assert.Null(list.AddDraft(draft));
                 }
+                // Assign > Frame offers it.
+                Assert.Contains("B30x60", new FrameSectionNameConverter().GetStandardValues(null).Cast<string>());
                 int index = Section.Number;
                 string tag = "section:" + index;
 

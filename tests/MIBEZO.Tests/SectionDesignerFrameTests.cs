@@ -69,7 +69,7 @@ namespace MIBEZO.Tests
                     PropertyGrid grid = f.Controls.OfType<PropertyGrid>().Single();
                     GridItem root = grid.SelectedGridItem;
                     while (root.Parent != null) root = root.Parent;
-                    GridItem row = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).FirstOrDefault(g => g.Label == "Section");
+                    GridItem row = root.GridItems.Cast<GridItem>().SelectMany(c => c.GridItems.Cast<GridItem>()).FirstOrDefault(g => g.Label == "Section Property");
                     if (row == null) return;
                     offered = row.PropertyDescriptor.Converter.GetStandardValues().Cast<string>().ToArray();
                     row.PropertyDescriptor.SetValue(grid.SelectedObject, "FSEC1");
