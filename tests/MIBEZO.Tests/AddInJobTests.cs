@@ -34,67 +34,12 @@ namespace MIBEZO.Tests
         }
 
         /// <summary>
-        /// Runs <paramref name="action"/> on this thread while another thread waits for the message
-        /// box it shows, reads the box's text and closes it. Returns the text (null: no box).
-        /// </summary>
-        static string AnswerMessageBox(Action action)
-        {
-            string text = null;
-            bool done = false;
-            var closer = new Thread(() =>
-            {
-                for (int i = 0; i < 100 && !done; i++)
-                {
-                    Form box = TestEnvironment.OpenFormsNow().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox") && f.IsHandleCreated);
-                    if (box != null)
-                    {
-                        box.Invoke(new Action(() =>
-                        {
-                            text = string.Join("\n", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                                .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box) as string).Where(s => s != null));
-                            box.Close();
-                        }));
-                        return;
-                    }
-                    Thread.Sleep(100);
-                }
-            });
-            closer.IsBackground = true;
-            closer.Start();
-            try { action(); }
-            finally { done = true; }
-            closer.Join(2000);
-            return text;
-        }
-
-        /// <summary>
         /// Shows the main window as the program does (the analysis reports progress on it) and
         /// answers the start-up licence notice with "Continue" from another thread.
         /// </summary>
         static void ShowMainWindow(MainForm main)
         {
-            bool answered = false;
-            var closer = new Thread(() =>
-            {
-                for (int i = 0; i < 100 && !answered; i++)
-                {
-                    Form notice = TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog && f.IsHandleCreated);
-                    if (notice != null)
-                    {
-                        Button go = notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue"));
-                        notice.Invoke(new Action(go.PerformClick));
-                        answered = true;
-                        return;
-                    }
-                    Thread.Sleep(100);
-                }
-            });
-            closer.IsBackground = true;
-            closer.Start();
-            main.Show();
-            for (int i = 0; i < 100 && !answered; i++) { Application.DoEvents(); Thread.Sleep(50); }
-            Application.DoEvents();
-            Assert.True(answered, "the start-up notice did not appear");
+            Assert.True(TestEnvironment.ShowMainWindow(main), "the start-up notice did not appear");
         }
 
         /// <summary>Two sections, then a column (joints 1-2, section 2) and a beam (joints 2-3).</summary>
@@ -125,7 +70,7 @@ namespace MIBEZO.Tests
                 BuildPortal(api);
                 Assert.Equal(2, api.GetFrame(1).SectionIndex);
 
-                string shown = AnswerMessageBox(() => AddInCommand(main, "Samples", "Sample Add-In").PerformClick());
+                string shown = TestEnvironment.AnswerMessageBox(() => AddInCommand(main, "Samples", "Sample Add-In").PerformClick());
                 Assert.NotNull(shown);
                 Assert.Contains("Joints=3, Frames=2, Sections=2", shown);
                 Assert.Contains("J1=(0.000, 0.000, 0.000)", shown);
@@ -134,7 +79,7 @@ namespace MIBEZO.Tests
 
                 // An empty model: nothing to read and nothing changed.
                 api.CleanModel();
-                shown = AnswerMessageBox(() => AddInCommand(main, "Samples", "Sample Add-In").PerformClick());
+                shown = TestEnvironment.AnswerMessageBox(() => AddInCommand(main, "Samples", "Sample Add-In").PerformClick());
                 Assert.NotNull(shown);
                 Assert.Contains("Joints=0, Frames=0", shown);
                 Assert.Contains("J1=n/a", shown);
@@ -234,7 +179,7 @@ namespace MIBEZO.Tests
                 Assert.NotSame(sample, AddInCommand(main, "Samples", "Sample Add-In"));
                 AddInCommand(main, "Tools", "Collapse Simulation");
 
-                string report = AnswerMessageBox(() => AddInsMenu(main).DropDownItems.OfType<ToolStripMenuItem>()
+                string report = TestEnvironment.AnswerMessageBox(() => AddInsMenu(main).DropDownItems.OfType<ToolStripMenuItem>()
                     .Single(m => m.Text.StartsWith("Add-in report")).PerformClick());
                 Assert.NotNull(report);
                 Assert.Contains("[Loaded] Sample Add-In 1.0 (SampleAddIn.dll)", report);

@@ -15,16 +15,24 @@ namespace MIBEZO.Tests
         static MainWindowFixture AnalysedPortal()
         {
             var window = new MainWindowFixture();
-            Assert.Equal(1, window.Do(() =>
+            try
             {
-                Myglobals.TheFileIsChanged = 0;
-                window.Main.MakeNewFile(0);
-                var api = new AMSAPI(window.Main);
-                TestEnvironment.ConcretePortal(api, 2.5, SupportType.Pinned, "DEAD-B", "Dead", 20000);
-                window.Main.RunExplorerAction("action:beamGroups");
-                window.Main.RunExplorerAction("action:columnGroups");
-                return window.Main.ApiRunAnalysis();
-            }));
+                Assert.Equal(1, window.Do(() =>
+                {
+                    Myglobals.TheFileIsChanged = 0;
+                    window.Main.MakeNewFile(0);
+                    var api = new AMSAPI(window.Main);
+                    TestEnvironment.ConcretePortal(api, 2.5, SupportType.Pinned, "DEAD-B", "Dead", 20000);
+                    window.Main.RunExplorerAction("action:beamGroups");
+                    window.Main.RunExplorerAction("action:columnGroups");
+                    return window.Main.ApiRunAnalysis();
+                }));
+            }
+            catch
+            {
+                window.Dispose();
+                throw;
+            }
             return window;
         }
 

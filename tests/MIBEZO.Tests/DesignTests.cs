@@ -243,18 +243,18 @@ namespace MIBEZO.Tests
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
+            MainForm shown = null;
             try
             {
-                MainForm shown = WaitFor(() =>
+                shown = WaitFor(() =>
                 {
                     MainForm mf = MainForm.TryGetMainForm();
                     return mf != null && mf.IsHandleCreated && mf.Visible ? mf : null;
                 }, ui);
                 Assert.NotNull(shown);
+                // The start-up notice is answered; the model is built once it is gone.
                 Form notice = WaitFor(() => TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog), ui);
-                if (notice != null)
-                    notice.Invoke(new Action(notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue")).PerformClick));
-                Thread.Sleep(1500);
+                TestEnvironment.AnswerStartupNotice(() => notice == null || notice.IsDisposed);
 
                 // An analysed portal (4 m columns, 6 m beam, fixed bases, one load pattern).
                 int outcome = (int)shown.Invoke(new Func<int>(() =>
@@ -274,6 +274,8 @@ namespace MIBEZO.Tests
                 Assert.True(commands.Count >= 10);
 
                 bool frameDesignRun = false;
+                // The commands' message boxes (e.g. "select a footing first") are closed below.
+                using (TestEnvironment.ExpectMessageBoxes())
                 foreach (ToolStripMenuItem command in commands)
                 {
                     string name = (string)shown.Invoke(new Func<string>(() => command.Text));
@@ -287,7 +289,8 @@ namespace MIBEZO.Tests
                         done = true;
                     }));
                     // A modal dialog (or a message box) keeps the click from returning: close what opened.
-                    for (int i = 0; i < 100 && !done; i++)
+                    var waited = System.Diagnostics.Stopwatch.StartNew();
+                    for (int i = 0; waited.Elapsed < TimeSpan.FromMinutes(1) && !done; i++)
                     {
                         Thread.Sleep(100);
                         if (i % 3 != 2) continue;
@@ -296,9 +299,11 @@ namespace MIBEZO.Tests
                         foreach (Form f in opened)
                         {
                             if (f is ThreadExceptionDialog) lock (failures) failures.Add(name + ": error dialog");
-                            // The concrete frame design is run (Start) for the model's combination first.
+                            // The concrete frame design is run (Start) for the model's combination
+                            // first, once its dialog is shown.
                             if (f is FrameDesignForm && !frameDesignRun)
                             {
+                                if (!f.Visible || !TestEnvironment.IsReady(f)) continue;
                                 frameDesignRun = true;
                                 shown.Invoke(new Action(() => ((Button)f.Controls.Find("button1", true).Single()).PerformClick()));
                                 continue;
@@ -307,8 +312,9 @@ namespace MIBEZO.Tests
                         }
                     }
                     Assert.True(done, name + " did not return");
-                    Thread.Sleep(300);
-                    // Modeless windows the command opened are closed before the next one.
+                    // Modeless windows the command opened (after the work it posted to the window)
+                    // are closed before the next one.
+                    shown.Invoke(new Action(() => { }));
                     shown.Invoke(new Action(() =>
                     {
                         foreach (Form f in TestEnvironment.OpenFormsNow().Where(f => !before.Contains(f)).ToArray())
@@ -331,6 +337,7 @@ namespace MIBEZO.Tests
             finally
             {
                 Application.ThreadException -= onError;
+                if (ui.IsAlive) TestEnvironment.CloseWindow(shown, ui);
                 Myglobals.IfAnalysis = 0;
                 Myglobals.StructureIsBlocked = 0;
                 FrameConcreteDesignModel.DesignLoadsCombinationNumber = 0;

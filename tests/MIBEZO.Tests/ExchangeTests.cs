@@ -41,54 +41,20 @@ namespace MIBEZO.Tests
                 Assert.True(shown.Wait(60000), "the main window was not shown");
             }
 
-            public T Do<T>(Func<T> f) { return (T)Main.Invoke(f); }
-            public void Do(Action a) { Main.Invoke(a); }
+            public T Do<T>(Func<T> f) { return TestEnvironment.OnUi(Main, f); }
+            public void Do(Action a) { TestEnvironment.OnUi(Main, () => { a(); return 0; }); }
 
             /// <summary>Runs a step on the UI thread and closes every other window it shows, giving their texts.</summary>
             public List<string> DoClosingBoxes(Action a)
             {
-                var texts = new List<string>();
-                bool done = false;
-                var closer = new Thread(() =>
-                {
-                    while (!Volatile.Read(ref done))
-                    {
-                        Thread.Sleep(100);
-                        Form box = TestEnvironment.OpenFormsNow().FirstOrDefault(f => !(f is MainForm) && !(f is AutocadExportForm) && f.Visible);
-                        if (box == null) continue;
-                        try
-                        {
-                            string text = (string)box.Invoke(new Func<string>(() => BoxText(box)));
-                            lock (texts) texts.Add(text);
-                            box.Invoke(new Action(box.Close));
-                        }
-                        catch (ObjectDisposedException) { }
-                        catch (InvalidOperationException) { }
-                    }
-                });
-                closer.IsBackground = true;
-                closer.Start();
-                try { Main.Invoke(a); }
-                finally
-                {
-                    Volatile.Write(ref done, true);
-                    closer.Join(5000);
-                }
-                return texts;
-            }
-
-            static string BoxText(Form f)
-            {
-                IEnumerable<string> fields = f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                    .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f) as string);
-                return string.Join("\n", new[] { f.Text }.Concat(f.Controls.Cast<Control>().Select(c => c.Text)).Concat(fields).Where(s => s != null));
+                return TestEnvironment.RunClosingWindows(() => Do(a));
             }
 
             public void Dispose()
             {
                 Myglobals.TheFileIsChanged = 0;
                 try { DoClosingBoxes(() => Main.Close()); } catch (InvalidOperationException) { }
-                ui.Join(30000);
+                Assert.True(TestEnvironment.CloseWindow(Main, ui), "the main window did not close");
             }
         }
 

@@ -114,21 +114,6 @@ namespace MIBEZO.Tests
             TimeHistory.Clear();
         }
 
-        /// <summary>Closes the message box the program shows and returns its text (null: none shown).</summary>
-        static string CloseMessageBox()
-        {
-            Form box = WaitForForm<Form>(f => f.GetType().Name.Contains("MessageBox"));
-            if (box == null) return null;
-            string text = null;
-            box.Invoke(new Action(() =>
-            {
-                text = string.Join("\n", box.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public)
-                    .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box) as string).Where(t => t != null));
-                box.Close();
-            }));
-            return text;
-        }
-
         /// <summary>The button with the caption anywhere on the form (null: none).</summary>
         static Button ButtonOf(Control parent, string text)
         {
@@ -163,7 +148,7 @@ namespace MIBEZO.Tests
             driver.IsBackground = true;
             driver.Start();
             MenuItem(main, path).PerformClick();
-            driver.Join(20000);
+            Assert.True(driver.Join(Remaining()), "the dialog step did not end");
             if (failed != null) throw new Exception("dialog step failed", failed);
         }
 
@@ -198,9 +183,9 @@ namespace MIBEZO.Tests
                         DataGridView g = sp.Controls.OfType<DataGridView>().Single();
                         // The shear of the lowest story is the base shear.
                         baseShear = double.Parse((string)g.Rows[g.Rows.Count - 1].Cells[6].Value, CultureInfo.InvariantCulture);
-                        sp.BeginInvoke(new Action(ButtonOf(sp, "Apply to User Loads").PerformClick));
                     }));
-                    Assert.Contains("SP 14 loads copied", CloseMessageBox());
+                    Assert.Contains("SP 14 loads copied", AnswerMessageBox(() =>
+                        sp.BeginInvoke(new Action(ButtonOf(sp, "Apply to User Loads").PerformClick)), true));
                     user.Invoke(new Action(ButtonOf(user, "Ok").PerformClick));
                 }, "Define", "User Seismic Loads...");
                 Diaphragms.Number = 0;

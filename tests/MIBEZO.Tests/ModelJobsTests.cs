@@ -39,27 +39,29 @@ namespace MIBEZO.Tests
         static void WithDialog<T>(Action open, Action<T> answer) where T : Form
         {
             bool answered = false;
+            Exception failed = null;
             var answerer = new Thread(() =>
             {
-                for (int i = 0; i < 100; i++)
+                T form = WaitForForm<T>(f => f.Visible);
+                if (form == null)
                 {
-                    T form = OpenFormsNow().OfType<T>().FirstOrDefault();
-                    if (form != null && form.IsHandleCreated && form.Visible)
-                    {
-                        form.BeginInvoke(new Action(() => answer(form)));
-                        answered = true;
-                        return;
-                    }
-                    Thread.Sleep(100);
+                    foreach (Form other in OpenFormsNow().Where(f => f.Modal).ToArray())
+                        try { other.BeginInvoke(new Action(other.Close)); } catch (InvalidOperationException) { }
+                    return;
                 }
-                foreach (Form other in OpenFormsNow().Where(f => f.Modal).ToArray())
-                    other.BeginInvoke(new Action(other.Close));
+                form.BeginInvoke(new Action(() =>
+                {
+                    try { answer(form); }
+                    catch (Exception ex) { failed = ex; form.Close(); }
+                }));
+                answered = true;
             });
             answerer.IsBackground = true;
             answerer.Start();
             open();
-            answerer.Join(12000);
+            Assert.True(answerer.Join(Remaining()), "the dialog was not answered");
             Application.DoEvents();
+            if (failed != null) throw new Exception("answering the dialog failed", failed);
             Assert.True(answered, "the dialog did not open");
         }
 
@@ -351,17 +353,8 @@ namespace MIBEZO.Tests
                     var boxes = f.Controls.OfType<TextBox>().ToArray();
                     boxes[1].Text = "0";
                     boxes[3].Text = "9";
-                    new Thread(() =>
-                    {
-                        for (int i = 0; i < 100 && !refused; i++)
-                        {
-                            Form box = OpenFormsNow().FirstOrDefault(b => b.GetType().Name.Contains("MessageBox") && b.IsHandleCreated);
-                            if (box != null) { box.Invoke(new Action(box.Close)); refused = true; }
-                            Thread.Sleep(100);
-                        }
-                        f.BeginInvoke(new Action(() => Click(f, UiLang.Cancel)));
-                    }) { IsBackground = true }.Start();
-                    Click(f, UiLang.Ok);
+                    refused = AnswerMessageBox(() => Click(f, UiLang.Ok)) != null;
+                    Click(f, UiLang.Cancel);
                 });
                 Assert.True(refused);
                 Assert.Equal(5.0, img.OriginX, 6);

@@ -46,33 +46,6 @@ namespace MIBEZO.Tests
             return Path.Combine(dir, name);
         }
 
-        /// <summary>
-        /// Runs a modal step and closes the first message box it shows from another thread.
-        /// Returns the box's caption and text (the Mono box keeps its text in a private field).
-        /// </summary>
-        static string RunClosingMessageBox(Action modal)
-        {
-            string shown = null;
-            var closer = new Thread(() =>
-            {
-                for (int i = 0; i < 100 && shown == null; i++)
-                {
-                    Thread.Sleep(100);
-                    Form box = TestEnvironment.OpenFormsNow().FirstOrDefault(f => !(f is MainForm) && f.Visible);
-                    if (box == null) continue;
-                    shown = box.Text + "\n" + string.Join("\n", box.GetType()
-                        .GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box)));
-                    box.BeginInvoke(new Action(box.Close));
-                }
-            });
-            closer.IsBackground = true;
-            closer.Start();
-            modal();
-            closer.Join(12000);
-            return shown;
-        }
-
         /// <summary>Frames, a wall and loads, built through the add-in API.</summary>
         void BuildModel()
         {
@@ -200,7 +173,7 @@ namespace MIBEZO.Tests
             api.AddJoint(1, 2, 3);
             Myglobals.TheFileName = path;
 
-            string message = RunClosingMessageBox(() => main.SaveReal(0));
+            string message = TestEnvironment.AnswerMessageBox(() => main.SaveReal(0));
 
             Assert.Contains(MIBEZO.Licensing.LicenseMessages.SaveBlocked(), message);
             Assert.Equal(0, main.theSaveIsDone);
@@ -214,7 +187,7 @@ namespace MIBEZO.Tests
             File.WriteAllText(path, "AMSF_PROJECT\n1\n1.0\nBLOCK:MODEL\n5\nC1\n");
 
             // File > Open with the name already chosen.
-            string message = RunClosingMessageBox(() => main.OpenProjectFile(0, path));
+            string message = TestEnvironment.AnswerMessageBox(() => main.OpenProjectFile(0, path));
 
             Assert.Contains("could not be read", message);
             Assert.False(main.IsDisposed);

@@ -119,11 +119,10 @@ namespace MIBEZO.Tests
                             {
                                 DataGridView g = sp.Controls.OfType<DataGridView>().Single();
                                 foreach (DataGridViewRow row in g.Rows) row.Cells[2].Value = "10";
-                                sp.BeginInvoke(new Action(sp.Controls.OfType<Button>().Single(b => b.Text == "Apply as User Coefficient").PerformClick));
                             }));
-                            Form box = WaitForForm<Form>(f => f.GetType().Name.Contains("MessageBox"));
+                            Assert.NotNull(AnswerMessageBox(() =>
+                                sp.BeginInvoke(new Action(sp.Controls.OfType<Button>().Single(b => b.Text == "Apply as User Coefficient").PerformClick)), true));
                             equivalentC = sp.EquivalentC;
-                            box.Invoke(new Action(box.Close));
                         }
                         catch (Exception ex) { failed = ex; }
                         for (int i = 0; i < 50; i++)
@@ -137,7 +136,7 @@ namespace MIBEZO.Tests
                     driver.IsBackground = true;
                     driver.Start();
                     ((Button)form.Controls.Find("buttonSp14", false).Single()).PerformClick();
-                    driver.Join(20000);
+                    Assert.True(driver.Join(Remaining()), "the calculator was not answered");
                     Assert.Null(failed);
 
                     Assert.True(equivalentC > 0, "no equivalent coefficient");

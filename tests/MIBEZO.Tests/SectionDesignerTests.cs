@@ -19,7 +19,9 @@ namespace MIBEZO.Tests
             SectionDrawForm designer = Find(main);
             Assert.NotNull(designer);
             // The tab loads its section once it is shown.
-            for (int i = 0; i < 100 && designer.pictureBox1.Image == null; i++) { Application.DoEvents(); Thread.Sleep(20); }
+            var waited = System.Diagnostics.Stopwatch.StartNew();
+            while (designer.pictureBox1.Image == null && waited.Elapsed < TimeSpan.FromSeconds(30)) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.NotNull(designer.pictureBox1.Image);
             designer.Zoom2d = 1; designer.startX2d = 400; designer.startY2d = 300;
             designer.Render2d();
             return designer;
@@ -114,20 +116,13 @@ namespace MIBEZO.Tests
                 Drag(designer, 0, 0, 0, 0);
                 Assert.Equal(1, main.SelectedFlangedWallShape);
 
-                // The form is answered once shown: its OK button clicks only when it can be selected.
-                var answer = new Thread(() =>
+                // The form is answered once shown and loaded: its OK button clicks only when it can
+                // be selected, and it reads the wall in its Load.
+                AnswerDialog<SectionBarsFPropertyForm2D>(() => Menu(main, "Design", "Flanged Wall Design..."), form =>
                 {
-                    SectionBarsFPropertyForm2D form = WaitForForm<SectionBarsFPropertyForm2D>(f => f.Visible);
-                    form.Invoke(new Action(() =>
-                    {
-                        ((ComboBox)form.Controls.Find("comboBox1", true).Single()).SelectedIndex = 1;
-                        ((Button)form.Controls.Find("button1", true).Single()).PerformClick();
-                    }));
-                });
-                answer.IsBackground = true;
-                answer.Start();
-                Menu(main, "Design", "Flanged Wall Design...");
-                Assert.True(answer.Join(12000));
+                    ((ComboBox)form.Controls.Find("comboBox1", true).Single()).SelectedIndex = 1;
+                    ((Button)form.Controls.Find("button1", true).Single()).PerformClick();
+                }, true);
 
                 // Stem, left and right flange groups, each a closed tie with its four corner bars.
                 FlangedWallsG wall = main.FlangedWallShapeG[1];

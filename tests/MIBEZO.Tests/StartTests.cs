@@ -36,30 +36,38 @@ namespace MIBEZO.Tests
             ui.IsBackground = true;
             ui.Start();
 
-            MainForm shown = WaitFor(() =>
+            MainForm shown = null;
+            try
             {
-                MainForm mf = MainForm.TryGetMainForm();
-                return mf != null && mf.IsHandleCreated && mf.Visible ? mf : null;
-            }, ui);
-            Assert.Null(failure);
-            Assert.NotNull(shown);
-            Assert.Equal("MainForm", shown.Name);
-            Assert.NotNull(shown.MainMenuStrip);
+                shown = WaitFor(() =>
+                {
+                    MainForm mf = MainForm.TryGetMainForm();
+                    return mf != null && mf.IsHandleCreated && mf.Visible ? mf : null;
+                }, ui);
+                Assert.Null(failure);
+                Assert.NotNull(shown);
+                Assert.Equal("MainForm", shown.Name);
+                Assert.NotNull(shown.MainMenuStrip);
 
-            // Unlicensed with no trial yet: the start-up notice offers free use, the trial and activation.
-            Form notice = WaitFor(() => TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog), ui);
-            Assert.NotNull(notice);
-            Button continueFree = notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue"));
-            notice.Invoke(new Action(continueFree.PerformClick));
-            string gone = WaitFor(() => TestEnvironment.OpenFormsNow().Any(f => f is StartupTrialDialog) ? null : "gone", ui);
-            Assert.Equal("gone", gone);
-            Assert.Equal(MIBEZO.Licensing.TrialStatus.NotStarted, MIBEZO.Licensing.TrialStore.Evaluate(DateTime.UtcNow, false).Status);
+                // Unlicensed with no trial yet: the start-up notice offers free use, the trial and activation.
+                Form notice = WaitFor(() => TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog), ui);
+                Assert.NotNull(notice);
+                Button continueFree = notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue"));
+                notice.Invoke(new Action(continueFree.PerformClick));
+                string gone = WaitFor(() => TestEnvironment.OpenFormsNow().Any(f => f is StartupTrialDialog) ? null : "gone", ui);
+                Assert.Equal("gone", gone);
+                Assert.Equal(MIBEZO.Licensing.TrialStatus.NotStarted, MIBEZO.Licensing.TrialStore.Evaluate(DateTime.UtcNow, false).Status);
 
-            // The views the window opens when first shown settle before it is closed.
-            Thread.Sleep(2000);
-            shown.BeginInvoke(new Action(shown.Close));
-            Assert.Equal("closed", WaitFor(() => shown.IsDisposed ? "closed" : null, ui) ?? (shown.IsDisposed ? "closed" : "open"));
-            Assert.Null(failure);
+                // The work the window posted when first shown (its views) is done before it is closed.
+                shown.Invoke(new Action(() => { }));
+                shown.BeginInvoke(new Action(shown.Close));
+                Assert.Equal("closed", WaitFor(() => shown.IsDisposed ? "closed" : null, ui) ?? (shown.IsDisposed ? "closed" : "open"));
+                Assert.Null(failure);
+            }
+            finally
+            {
+                if (ui.IsAlive) TestEnvironment.CloseWindow(shown, ui);
+            }
         }
     }
 }

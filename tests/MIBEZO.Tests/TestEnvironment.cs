@@ -1,18 +1,323 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using MIBEZO.Core.Model;
 using Xunit;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: MIBEZO.Tests.TestGuard]
 
 namespace MIBEZO.Tests
 {
+    /// <summary>Set on the test assembly: each test runs under the guard of <see cref="TestEnvironment"/>.</summary>
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Method)]
+    public sealed class TestGuardAttribute : BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest)
+        {
+            TestEnvironment.BeginTest(methodUnderTest.DeclaringType.Name + "." + methodUnderTest.Name);
+        }
+
+        public override void After(MethodInfo methodUnderTest)
+        {
+            TestEnvironment.EndTest();
+        }
+    }
+
     /// <summary>Points the program's per-user state (licence, trial, clock stamp) at a fresh folder.</summary>
     static class TestEnvironment
     {
+        /// <summary>How long one test may run; a test still running then fails.</summary>
+        public static readonly TimeSpan TestLimit = TimeSpan.FromMinutes(4);
+
+        static readonly object guardLock = new object();
+        static readonly Thread guard;
+        static readonly List<Form> boxesClosed = new List<Form>();
+        static Thread testThread;
+        static string testName, lastTest, failure;
+        static bool failureThrown, timedOut;
+        static DateTime testStarted;
+        static int boxesExpected;
+        static Form[] formsBefore = new Form[0];
+
+        static TestEnvironment()
+        {
+            var stop = new ManualResetEventSlim();
+            guard = new Thread(() =>
+            {
+                while (!stop.Wait(100))
+                {
+                    try { Guard(); }
+                    catch (Exception ex) { Console.Error.WriteLine("test guard: " + ex); }
+                }
+            });
+            guard.IsBackground = true;
+            guard.Start();
+            // The guard ends with the tests, before their domain is unloaded.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => { stop.Set(); guard.Join(5000); };
+        }
+
+        /// <summary>
+        /// A message box that no helper expects is closed at once and fails the running test with
+        /// its text; a test running past <see cref="TestLimit"/> fails, its modal windows are
+        /// closed and its waits broken.
+        /// </summary>
+        static void Guard()
+        {
+            if (Volatile.Read(ref boxesExpected) == 0)
+                foreach (Form box in OpenFormsNow().Where(f => IsMessageBox(f) && f.IsHandleCreated && !f.IsDisposed))
+                {
+                    lock (guardLock)
+                    {
+                        boxesClosed.RemoveAll(f => f.IsDisposed);
+                        if (boxesClosed.Contains(box)) continue;
+                        boxesClosed.Add(box);
+                    }
+                    Diag("BOX " + BoxText(box));
+                    Fail("A message box was shown" + (testName == null ? " after " + lastTest + " ended" : "") + ": " + BoxText(box));
+                    try { box.BeginInvoke(new Action(box.Close)); } catch { }
+                }
+            Thread stalled = null;
+            lock (guardLock)
+                if (testThread != null && !timedOut && DateTime.UtcNow - testStarted > TestLimit)
+                {
+                    timedOut = true;
+                    stalled = testThread;
+                }
+            if (stalled == null) return;
+            Fail(testName + " ran longer than " + TestLimit.TotalMinutes + " minutes; windows open: "
+                + string.Join(", ", OpenFormsNow().Select(f => f.GetType().Name + " \"" + f.Text + "\"")));
+            foreach (Form f in OpenFormsNow().Where(f => f.Modal || IsMessageBox(f)))
+                try { f.BeginInvoke(new Action(f.Close)); } catch { }
+            Thread.Sleep(5000);
+            lock (guardLock)
+                if (testThread == stalled) stalled.Interrupt();
+        }
+
+        static void Fail(string message)
+        {
+            lock (guardLock)
+                if (failure == null) failure = message;
+        }
+
+        /// <summary>Throws on the test's thread the failure the guard met (a message box, the time limit).</summary>
+        public static void Check()
+        {
+            string message;
+            lock (guardLock)
+            {
+                if (failure == null || failureThrown || Thread.CurrentThread != testThread) return;
+                failureThrown = true;
+                message = failure;
+            }
+            throw new XunitException(message);
+        }
+
+        /// <summary>What is left of the running test's time (two minutes outside a test).</summary>
+        public static TimeSpan Remaining()
+        {
+            lock (guardLock)
+            {
+                if (testThread == null) return TimeSpan.FromMinutes(2);
+                TimeSpan left = TestLimit - (DateTime.UtcNow - testStarted);
+                return left < TimeSpan.FromSeconds(1) ? TimeSpan.FromSeconds(1) : left;
+            }
+        }
+
+        internal static void BeginTest(string name)
+        {
+            lock (guardLock)
+            {
+                testThread = Thread.CurrentThread;
+                testName = name;
+                testStarted = DateTime.UtcNow;
+                failureThrown = false;
+                timedOut = false;
+            }
+            formsBefore = OpenFormsNow();
+            Diag("BEGIN " + name);
+            Check();
+        }
+
+        /// <summary>
+        /// Closes the windows the test opened and left open, then fails the test with what the
+        /// guard met, if the test did not fail with it already.
+        /// </summary>
+        internal static void EndTest()
+        {
+            Diag("END " + testName);
+            Form[] left = OpenFormsNow().Where(f => !formsBefore.Contains(f) && !f.IsDisposed && f.TopLevel).ToArray();
+            lock (guardLock)
+            {
+                testThread = null;
+                lastTest = testName;
+                testName = null;
+            }
+            // An interrupt the guard sent after the test's last wait does not reach the next test.
+            try { Thread.Sleep(0); } catch (ThreadInterruptedException) { }
+            string message = null;
+            if (left.Length > 0)
+            {
+                message = "The test left windows open: " + string.Join(", ", left.Select(f => f.GetType().Name + " \"" + f.Text + "\""));
+                foreach (Form f in left)
+                    if (!CloseWindow(f, null)) message += "; " + f.GetType().Name + " did not close";
+            }
+            lock (guardLock)
+            {
+                if (failure != null && !failureThrown) message = failure + (message == null ? "" : "\n" + message);
+                failure = null;
+            }
+            if (message != null) throw new XunitException(message);
+        }
+
+        /// <summary>
+        /// Closes a window on its own thread and waits (30 s at most) until it is gone, and its UI
+        /// thread too when given; false when it stays.
+        /// </summary>
+        public static bool CloseWindow(Form window, Thread ui)
+        {
+            // A window of this thread is disposed here; one of another thread is closed on it.
+            if (window != null && !window.IsDisposed && !window.InvokeRequired && ui == null) window.Dispose();
+            Func<bool> open = () => (ui != null && ui.IsAlive) || (window != null && !window.IsDisposed && OpenFormsNow().Contains(window));
+            var waited = Stopwatch.StartNew();
+            for (int i = 0; open() && waited.Elapsed < TimeSpan.FromSeconds(30); i++)
+            {
+                if (i % 40 == 0 && window != null && !window.IsDisposed && window.IsHandleCreated)
+                    try { window.BeginInvoke(new Action(window.Close)); } catch (InvalidOperationException) { }
+                Thread.Sleep(50);
+            }
+            if (open() && !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MIBEZO_DIAG")))
+            {
+                Diag("NOT CLOSED " + window?.GetType().Name);
+                Process.Start("kill", "-QUIT " + Process.GetCurrentProcess().Id);
+                Thread.Sleep(3000);
+            }
+            return !open();
+        }
+
+        /// <summary>While the returned scope is open the caller answers message boxes itself: the guard leaves them.</summary>
+        public static IDisposable ExpectMessageBoxes()
+        {
+            Interlocked.Increment(ref boxesExpected);
+            return new Scope(() => Interlocked.Decrement(ref boxesExpected));
+        }
+
+        sealed class Scope : IDisposable
+        {
+            Action end;
+            public Scope(Action end) { this.end = end; }
+            public void Dispose() { Interlocked.Exchange(ref end, null)?.Invoke(); }
+        }
+
+        public static bool IsMessageBox(Form f)
+        {
+            return f.GetType().Name.Contains("MessageBox");
+        }
+
+        /// <summary>A window's caption, its controls' texts and its own text fields (the Mono message box keeps its text in a private field).</summary>
+        public static string BoxText(Form f)
+        {
+            var texts = new List<string> { f.Text };
+            try { texts.AddRange(f.Controls.Cast<Control>().Select(c => c.Text)); } catch (InvalidOperationException) { }
+            texts.AddRange(f.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)
+                .Where(x => x.FieldType == typeof(string)).Select(x => x.GetValue(f) as string));
+            return string.Join("\n", texts.Where(t => !string.IsNullOrEmpty(t)));
+        }
+
+        /// <summary>
+        /// Runs <paramref name="action"/> on this thread and answers the message box it shows, on
+        /// this thread or (<paramref name="shownLater"/>) on a UI thread after the action returned:
+        /// the box is closed and its text returned (null: no box, or none within 30 s when shown later).
+        /// </summary>
+        public static string AnswerMessageBox(Action action, bool shownLater = false)
+        {
+            string text = null;
+            bool done = false;
+            IDisposable expected = ExpectMessageBoxes();
+            var answer = new Thread(() =>
+            {
+                var waited = Stopwatch.StartNew();
+                while (waited.Elapsed < TimeSpan.FromSeconds(30) && (shownLater || !Volatile.Read(ref done)))
+                {
+                    Form box = OpenFormsNow().FirstOrDefault(f => IsMessageBox(f) && f.IsHandleCreated && f.Visible);
+                    if (box != null)
+                    {
+                        text = BoxText(box);
+                        try { box.BeginInvoke(new Action(box.Close)); } catch (InvalidOperationException) { }
+                        while (waited.Elapsed < TimeSpan.FromSeconds(40) && !box.IsDisposed && box.Visible) Thread.Sleep(50);
+                        return;
+                    }
+                    Thread.Sleep(50);
+                }
+            });
+            answer.IsBackground = true;
+            answer.Start();
+            try { action(); }
+            finally
+            {
+                Volatile.Write(ref done, true);
+                answer.Join(TimeSpan.FromSeconds(45));
+                expected.Dispose();
+            }
+            Check();
+            return text;
+        }
+
+        /// <summary>
+        /// Runs <paramref name="step"/> on this thread while another thread closes every window it
+        /// shows (message boxes and dialogs alike, not a main window nor one open before); returns
+        /// their texts.
+        /// </summary>
+        public static List<string> RunClosingWindows(Action step)
+        {
+            var texts = new List<string>();
+            var closed = new List<Form>();
+            Form[] before = OpenFormsNow();
+            bool done = false;
+            IDisposable expected = ExpectMessageBoxes();
+            var closer = new Thread(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    Thread.Sleep(50);
+                    Form box = OpenFormsNow().FirstOrDefault(f => !(f is MainForm) && !before.Contains(f) && !closed.Contains(f)
+                        && f.TopLevel && f.Visible && f.IsHandleCreated);
+                    if (box == null) continue;
+                    closed.Add(box);
+                    lock (texts) texts.Add(BoxText(box));
+                    try { box.BeginInvoke(new Action(box.Close)); } catch (InvalidOperationException) { }
+                }
+            });
+            closer.IsBackground = true;
+            closer.Start();
+            try { step(); }
+            finally
+            {
+                Volatile.Write(ref done, true);
+                closer.Join(TimeSpan.FromSeconds(5));
+                var waited = Stopwatch.StartNew();
+                while (waited.Elapsed < TimeSpan.FromSeconds(10) && closed.Any(f => !f.IsDisposed && f.Visible)) Thread.Sleep(50);
+                expected.Dispose();
+            }
+            Check();
+            lock (texts) return texts.ToList();
+        }
+
+        // DIAG-TEMP
+        public static void Diag(string what)
+        {
+            string f = Environment.GetEnvironmentVariable("MIBEZO_DIAG");
+            if (string.IsNullOrEmpty(f)) return;
+            string forms = string.Join(",", OpenFormsNow().Select(x => x.GetType().Name + (x.IsDisposed ? "(disp)" : "") + (x.Visible ? "(vis)" : "") + (x.TopLevel ? "" : "(child)")));
+            lock (typeof(TestEnvironment)) File.AppendAllText(f, DateTime.Now.ToString("HH:mm:ss.fff") + " " + what + " forms=" + forms + "\n");
+        }
+
         public static string FreshAppData()
         {
             string dir = Path.Combine(Path.GetTempPath(), "mibezo-tests", Guid.NewGuid().ToString("N"));
@@ -31,28 +336,53 @@ namespace MIBEZO.Tests
         {
             FreshAppData();
             var main = new MainForm(null);
-            var closer = new Thread(() =>
-            {
-                for (int i = 0; i < 100; i++)
-                {
-                    Form notice = OpenFormsNow().OfType<StartupTrialDialog>().FirstOrDefault(f => f.IsHandleCreated);
-                    if (notice != null)
-                    {
-                        notice.BeginInvoke(new Action(notice.Controls.OfType<Button>().First(c => c.Text.StartsWith("Continue")).PerformClick));
-                        return;
-                    }
-                    Thread.Sleep(100);
-                }
-            });
-            closer.IsBackground = true;
-            closer.Start();
-            main.Show();
-            closer.Join(12000);
-            Application.DoEvents();
+            ShowMainWindow(main);
             Myglobals.TheFileIsChanged = 0;
             main.MakeNewFile(0);
             return main;
         }
+
+        /// <summary>
+        /// Shows the main window on this thread as the program does; the first-run licence notice
+        /// it opens is answered from another thread. True when a notice was answered.
+        /// </summary>
+        public static bool ShowMainWindow(MainForm main)
+        {
+            bool shown = false, answered = false;
+            var closer = new Thread(() => answered = AnswerStartupNotice(() => Volatile.Read(ref shown)));
+            closer.IsBackground = true;
+            closer.Start();
+            main.Show();
+            Volatile.Write(ref shown, true);
+            closer.Join();
+            Application.DoEvents();
+            return answered;
+        }
+
+        /// <summary>
+        /// Answers the first-run licence notice a starting main window shows with the free version,
+        /// until <paramref name="shown"/> tells the window is shown (at most a minute). True when a
+        /// notice was answered.
+        /// </summary>
+        public static bool AnswerStartupNotice(Func<bool> shown)
+        {
+            bool answered = false;
+            var waited = Stopwatch.StartNew();
+            while (!shown() && waited.Elapsed < TimeSpan.FromMinutes(1))
+            {
+                Form notice = OpenFormsNow().OfType<StartupTrialDialog>().FirstOrDefault(f => f.Visible && IsReady(f));
+                if (notice != null)
+                    try
+                    {
+                        notice.BeginInvoke(new Action(notice.Controls.OfType<Button>().First(c => c.Text.StartsWith("Continue")).PerformClick));
+                        answered = true;
+                    }
+                    catch (InvalidOperationException) { }
+                Thread.Sleep(notice != null ? 500 : 50);
+            }
+            return answered;
+        }
+
         /// <summary>
         /// Runs <paramref name="open"/>, which shows a modal dialog of type T; while it is open
         /// <paramref name="work"/> runs on it and the dialog is closed with OK or Cancel.
@@ -60,28 +390,27 @@ namespace MIBEZO.Tests
         public static void AnswerDialog<T>(Action open, Action<T> work, bool ok) where T : Form
         {
             bool answered = false;
+            Exception failed = null;
             var answer = new Thread(() =>
             {
-                for (int i = 0; i < 100; i++)
+                T form = WaitForForm<T>(f => f.Visible);
+                if (form == null) return;
+                try
                 {
-                    var form = OpenFormsNow().OfType<T>().FirstOrDefault();
-                    if (form != null && form.IsHandleCreated)
+                    form.Invoke(new Action(() =>
                     {
-                        form.Invoke(new Action(() =>
-                        {
-                            work(form);
-                            form.DialogResult = ok ? DialogResult.OK : DialogResult.Cancel;
-                        }));
-                        answered = true;
-                        return;
-                    }
-                    Thread.Sleep(100);
+                        try { work(form); }
+                        finally { form.DialogResult = ok ? DialogResult.OK : DialogResult.Cancel; }
+                    }));
+                    answered = true;
                 }
+                catch (Exception ex) { failed = ex; }
             });
             answer.IsBackground = true;
             answer.Start();
             open();
-            answer.Join(12000);
+            Assert.True(answer.Join(Remaining()), "the dialog was not answered");
+            if (failed != null) throw new Exception("answering the dialog failed", failed);
             Assert.True(answered, "the dialog did not open");
         }
 
@@ -156,14 +485,28 @@ namespace MIBEZO.Tests
             }
         }
 
-        /// <summary>The open form of type T once it can be invoked (null after 30 s).</summary>
+        static readonly PropertyInfo formLoaded = typeof(Form).GetProperty("IsLoaded", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        /// <summary>
+        /// True once the form can be worked: its handle exists and its Load has run (under Mono a
+        /// shown dialog raises Load from its message loop, so work posted to it early would come
+        /// first).
+        /// </summary>
+        public static bool IsReady(Form f)
+        {
+            return f.IsHandleCreated && !f.IsDisposed && (formLoaded == null || (bool)formLoaded.GetValue(f));
+        }
+
+        /// <summary>The open form of type T once it can be worked (null after 30 s).</summary>
         public static T WaitForForm<T>(Func<T, bool> which = null) where T : Form
         {
-            for (int i = 0; i < 300; i++)
+            var waited = Stopwatch.StartNew();
+            while (waited.Elapsed < TimeSpan.FromSeconds(30))
             {
-                T form = OpenFormsNow().OfType<T>().FirstOrDefault(f => f.IsHandleCreated && (which == null || which(f)));
+                Check();
+                T form = OpenFormsNow().OfType<T>().FirstOrDefault(f => IsReady(f) && (which == null || which(f)));
                 if (form != null) return form;
-                Thread.Sleep(100);
+                Thread.Sleep(50);
             }
             return null;
         }
@@ -189,6 +532,21 @@ namespace MIBEZO.Tests
         {
             MenuItem(main, path).PerformClick();
             Application.DoEvents();
+            Check();
+        }
+
+        /// <summary>
+        /// Runs f on the control's UI thread and returns its result; fails when the thread does
+        /// not answer within the test's time.
+        /// </summary>
+        public static T OnUi<T>(Control control, Func<T> f)
+        {
+            IAsyncResult call = control.BeginInvoke(f);
+            if (!call.AsyncWaitHandle.WaitOne(Remaining()))
+                throw new TimeoutException("the UI thread of " + control.GetType().Name + " did not answer in time");
+            T result = (T)control.EndInvoke(call);
+            Check();
+            return result;
         }
     }
 
@@ -215,30 +573,23 @@ namespace MIBEZO.Tests
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
-            for (int i = 0; i < 150; i++)
-            {
-                Form notice = TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog && f.IsHandleCreated);
-                if (notice != null)
-                {
-                    notice.Invoke(new Action(notice.Controls.OfType<Button>().First(b => b.Text.StartsWith("Continue")).PerformClick));
-                    break;
-                }
-                Thread.Sleep(100);
-            }
-            Assert.True(shown.Wait(60000), "the main window was not shown");
+            TestEnvironment.AnswerStartupNotice(() => shown.IsSet);
+            if (shown.IsSet) return;
+            TestEnvironment.CloseWindow(Main, ui);
+            Assert.True(false, "the main window was not shown");
         }
 
-        public T Do<T>(Func<T> f) { return (T)Main.Invoke(f); }
+        public T Do<T>(Func<T> f) { return TestEnvironment.OnUi(Main, f); }
 
         public void Dispose()
         {
-            try { Main.Invoke(new Action(() => { Main.ApiUnlockModelForEdit(); Myglobals.DrawDiagram = 0; new AMSAPI(Main).CleanModel(); })); } catch { }
-            try { Main.BeginInvoke(new Action(Main.Close)); } catch { }
-            ui.Join(10000);
+            try { Do(() => { Main.ApiUnlockModelForEdit(); Myglobals.DrawDiagram = 0; new AMSAPI(Main).CleanModel(); return 0; }); } catch { }
+            bool closed = TestEnvironment.CloseWindow(Main, ui);
             Myglobals.IfAnalysis = 0;
             Myglobals.StructureIsBlocked = 0;
             MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBase = null;
             MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanOverlay = null;
+            Assert.True(closed, "the main window did not close");
         }
     }
 }

@@ -23,30 +23,7 @@ namespace MIBEZO.Tests
         /// <summary>Runs a step and closes every other window it shows; returns their texts.</summary>
         static string RunClosingBoxes(Action step)
         {
-            var shown = new List<string>();
-            bool done = false;
-            var closer = new Thread(() =>
-            {
-                while (!done)
-                {
-                    Thread.Sleep(100);
-                    Form box = OpenFormsNow().FirstOrDefault(f => !(f is MainForm) && f.Visible);
-                    if (box == null) continue;
-                    // The Mono message box keeps its text in a private field.
-                    shown.Add(box.Text + "\n" + string.Join("\n", box.GetType()
-                        .GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box))));
-                    box.BeginInvoke(new Action(box.Close));
-                    Thread.Sleep(300);
-                }
-            });
-            closer.IsBackground = true;
-            closer.Start();
-            step();
-            Thread.Sleep(500);
-            done = true;
-            closer.Join(2000);
-            return string.Join("\n", shown);
+            return string.Join("\n", RunClosingWindows(step));
         }
 
         static string TempFile(string name)

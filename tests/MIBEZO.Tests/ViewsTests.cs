@@ -63,7 +63,7 @@ namespace MIBEZO.Tests
 
         public T OnUi<T>(Func<T> f)
         {
-            return (T)Main.Invoke(f);
+            return TestEnvironment.OnUi(Main, f);
         }
 
         public void Dispose()
@@ -72,8 +72,7 @@ namespace MIBEZO.Tests
             {
                 // The tests' model edits are dropped so later tests start from an empty model.
                 NewModel();
-                Main.BeginInvoke(new Action(Main.Close));
-                Assert.True(Ui.Join(30000), "the program did not close");
+                Assert.True(TestEnvironment.CloseWindow(Main, Ui), "the program did not close");
             }
         }
     }
