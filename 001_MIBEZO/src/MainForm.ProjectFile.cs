@@ -309,8 +309,10 @@ namespace MIBEZO
             SyncModelCounts();
             theSaveIsDone = 0;
             SelectedFlangedWallShape = 0; SelectedRecBar = 0; SelectedRecBar1 = 0; SelectedRecBar2 = 0; SelectedRecBar3 = 0;
-            // The section the frame tool and the Section Designer take belongs to the old model.
+            // The section the frame tool and the Section Designer take belongs to the old model,
+            // and so do the combinations picked for the frame design.
             Section.SelectedToDraw = 0;
+            FrameConcreteDesignModel.DesignLoadsCombinationNumber = 0;
         }
 
         /// <summary>

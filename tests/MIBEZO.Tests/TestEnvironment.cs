@@ -79,7 +79,6 @@ namespace MIBEZO.Tests
                         if (boxesClosed.Contains(box)) continue;
                         boxesClosed.Add(box);
                     }
-                    Diag("BOX " + BoxText(box));
                     Fail("A message box was shown" + (testName == null ? " after " + lastTest + " ended" : "") + ": " + BoxText(box));
                     try { box.BeginInvoke(new Action(box.Close)); } catch { }
                 }
@@ -141,7 +140,6 @@ namespace MIBEZO.Tests
                 timedOut = false;
             }
             formsBefore = OpenFormsNow();
-            Diag("BEGIN " + name);
             Check();
         }
 
@@ -151,7 +149,6 @@ namespace MIBEZO.Tests
         /// </summary>
         internal static void EndTest()
         {
-            Diag("END " + testName);
             Form[] left = OpenFormsNow().Where(f => !formsBefore.Contains(f) && !f.IsDisposed && f.TopLevel).ToArray();
             lock (guardLock)
             {
@@ -188,15 +185,11 @@ namespace MIBEZO.Tests
             var waited = Stopwatch.StartNew();
             for (int i = 0; open() && waited.Elapsed < TimeSpan.FromSeconds(30); i++)
             {
+                // Mono drops a close while another window is the active modal one: the close is
+                // asked again, and after ten seconds the window is disposed on its thread.
                 if (i % 40 == 0 && window != null && !window.IsDisposed && window.IsHandleCreated)
-                    try { window.BeginInvoke(new Action(window.Close)); } catch (InvalidOperationException) { }
+                    try { window.BeginInvoke(i < 200 ? new Action(window.Close) : new Action(window.Dispose)); } catch (InvalidOperationException) { }
                 Thread.Sleep(50);
-            }
-            if (open() && !string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MIBEZO_DIAG")))
-            {
-                Diag("NOT CLOSED " + window?.GetType().Name);
-                Process.Start("kill", "-QUIT " + Process.GetCurrentProcess().Id);
-                Thread.Sleep(3000);
             }
             return !open();
         }
@@ -307,15 +300,6 @@ namespace MIBEZO.Tests
             }
             Check();
             lock (texts) return texts.ToList();
-        }
-
-        // DIAG-TEMP
-        public static void Diag(string what)
-        {
-            string f = Environment.GetEnvironmentVariable("MIBEZO_DIAG");
-            if (string.IsNullOrEmpty(f)) return;
-            string forms = string.Join(",", OpenFormsNow().Select(x => x.GetType().Name + (x.IsDisposed ? "(disp)" : "") + (x.Visible ? "(vis)" : "") + (x.TopLevel ? "" : "(child)")));
-            lock (typeof(TestEnvironment)) File.AppendAllText(f, DateTime.Now.ToString("HH:mm:ss.fff") + " " + what + " forms=" + forms + "\n");
         }
 
         public static string FreshAppData()
