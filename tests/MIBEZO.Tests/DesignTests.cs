@@ -252,6 +252,7 @@ namespace MIBEZO.Tests
                     return mf != null && mf.IsHandleCreated && mf.Visible ? mf : null;
                 }, ui);
                 Assert.NotNull(shown);
+                shown.BeginInvoke(new Action(TestEnvironment.KeepAwake));
                 // The start-up notice is answered; the model is built once it is gone.
                 Form notice = WaitFor(() => TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog), ui);
                 TestEnvironment.AnswerStartupNotice(() => notice == null || notice.IsDisposed);

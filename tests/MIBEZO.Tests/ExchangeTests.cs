@@ -33,6 +33,7 @@ namespace MIBEZO.Tests
                 {
                     Main = new MainForm(null);
                     Main.Shown += (s, e) => shown.Set();
+                    TestEnvironment.KeepAwake();
                     Application.Run(Main);
                 });
                 ui.SetApartmentState(ApartmentState.STA);

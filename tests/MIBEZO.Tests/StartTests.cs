@@ -46,6 +46,7 @@ namespace MIBEZO.Tests
                 }, ui);
                 Assert.Null(failure);
                 Assert.NotNull(shown);
+                shown.BeginInvoke(new Action(TestEnvironment.KeepAwake));
                 Assert.Equal("MainForm", shown.Name);
                 Assert.NotNull(shown.MainMenuStrip);
 

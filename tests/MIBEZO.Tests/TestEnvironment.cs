@@ -129,8 +129,23 @@ namespace MIBEZO.Tests
             }
         }
 
+        [ThreadStatic] static System.Windows.Forms.Timer awake;
+
+        /// <summary>
+        /// Under Mono a UI thread waiting in its message loop can miss the wake-up for work posted
+        /// to it (a close, an answer, an Invoke) while another thread waits for messages too; a
+        /// timer on the thread ends each wait, so posted work always runs.
+        /// </summary>
+        public static void KeepAwake()
+        {
+            if (awake != null) return;
+            awake = new System.Windows.Forms.Timer { Interval = 100 };
+            awake.Start();
+        }
+
         internal static void BeginTest(string name)
         {
+            KeepAwake();
             lock (guardLock)
             {
                 testThread = Thread.CurrentThread;
@@ -552,6 +567,7 @@ namespace MIBEZO.Tests
             {
                 Main = new MainForm(null);
                 Main.Shown += (s, e) => shown.Set();
+                TestEnvironment.KeepAwake();
                 Application.Run(Main);
             });
             ui.SetApartmentState(ApartmentState.STA);

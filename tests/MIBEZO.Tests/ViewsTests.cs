@@ -36,6 +36,7 @@ namespace MIBEZO.Tests
                 MainForm mf = MainForm.TryGetMainForm();
                 return mf != null && !mf.IsDisposed && mf.IsHandleCreated && mf.Visible ? mf : null;
             });
+            Main?.BeginInvoke(new Action(TestEnvironment.KeepAwake));
             Form notice = WaitFor(() => TestEnvironment.OpenFormsNow().FirstOrDefault(f => f is StartupTrialDialog));
             if (notice != null)
             {
