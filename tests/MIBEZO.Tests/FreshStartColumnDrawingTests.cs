@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using MIBEZO.Core.Model;
 using Xunit;
@@ -27,24 +26,14 @@ namespace MIBEZO.Tests
                     Tool(designer, "sectionTool0");
                     Drag(designer, 0, 0, 0, 0);
 
-                    // OK is answered once the form is shown; a form its OK leaves open is closed.
+                    // OK is answered once the form is shown and loaded; it must close the form.
                     bool closedByOk = false;
-                    var answer = new Thread(() =>
+                    AnswerDialog<SectionBarsFPropertyForm2D>(() => Menu(window.Main, "Design", "Flanged Wall Design..."), form =>
                     {
-                        SectionBarsFPropertyForm2D form = WaitForForm<SectionBarsFPropertyForm2D>(f => f.Visible);
-                        form.Invoke(new Action(() =>
-                        {
-                            ((ComboBox)form.Controls.Find("comboBox1", true).Single()).SelectedIndex = 1;
-                            try { ((Button)form.Controls.Find("button1", true).Single()).PerformClick(); }
-                            catch (Exception) { }
-                            closedByOk = form.IsDisposed || !form.Visible;
-                            form.Close();
-                        }));
-                    });
-                    answer.IsBackground = true;
-                    answer.Start();
-                    Menu(window.Main, "Design", "Flanged Wall Design...");
-                    Assert.True(answer.Join(12000));
+                        ((ComboBox)form.Controls.Find("comboBox1", true).Single()).SelectedIndex = 1;
+                        ((Button)form.Controls.Find("button1", true).Single()).PerformClick();
+                        closedByOk = form.IsDisposed || !form.Visible;
+                    }, true);
                     Assert.True(closedByOk);
                     // Stem and both flanges, each a closed tie with its four corner bars.
                     Assert.Equal(1, window.Main.FlangedWallShapeG[1].HasReinforcment);
