@@ -55,7 +55,7 @@ namespace MIBEZO.Tests
             {
                 Myglobals.TheFileIsChanged = 0;
                 try { DoClosingBoxes(() => Main.Close()); } catch (InvalidOperationException) { }
-                Assert.True(TestEnvironment.CloseWindow(Main, ui), "the main window did not close");
+                Assert.True(TestEnvironment.CloseWindow(Main, ui), "the main window did not close: " + TestEnvironment.CloseFailure);
             }
         }
 

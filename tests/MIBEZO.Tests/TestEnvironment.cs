@@ -178,7 +178,7 @@ namespace MIBEZO.Tests
             {
                 message = "The test left windows open: " + string.Join(", ", left.Select(f => f.GetType().Name + " \"" + f.Text + "\""));
                 foreach (Form f in left)
-                    if (!CloseWindow(f, null)) message += "; " + f.GetType().Name + " did not close";
+                    if (!CloseWindow(f, null)) message += "; it did not close: " + CloseFailure;
             }
             lock (guardLock)
             {
@@ -190,24 +190,41 @@ namespace MIBEZO.Tests
 
         /// <summary>
         /// Closes a window on its own thread and waits (30 s at most) until it is gone, and its UI
-        /// thread too when given; false when it stays.
+        /// thread too when given; false when it stays (<see cref="CloseFailure"/> tells how).
         /// </summary>
         public static bool CloseWindow(Form window, Thread ui)
         {
             // A window of this thread is disposed here; one of another thread is closed on it.
             if (window != null && !window.IsDisposed && !window.InvokeRequired && ui == null) window.Dispose();
             Func<bool> open = () => (ui != null && ui.IsAlive) || (window != null && !window.IsDisposed && OpenFormsNow().Contains(window));
+            int asked = 0, ran = 0;
             var waited = Stopwatch.StartNew();
             for (int i = 0; open() && waited.Elapsed < TimeSpan.FromSeconds(30); i++)
             {
                 // Mono drops a close while another window is the active modal one: the close is
                 // asked again, and after ten seconds the window is disposed on its thread.
                 if (i % 40 == 0 && window != null && !window.IsDisposed && window.IsHandleCreated)
-                    try { window.BeginInvoke(i < 200 ? new Action(window.Close) : new Action(window.Dispose)); } catch (InvalidOperationException) { }
+                {
+                    bool dispose = i >= 200;
+                    try
+                    {
+                        window.BeginInvoke(new Action(() => { Interlocked.Increment(ref ran); if (dispose) window.Dispose(); else window.Close(); }));
+                        asked++;
+                    }
+                    catch (InvalidOperationException) { }
+                }
                 Thread.Sleep(50);
             }
-            return !open();
+            if (!open()) return true;
+            Form active = Form.ActiveForm;
+            CloseFailure = (window == null ? "" : window.GetType().Name + " disposed " + window.IsDisposed + ", handle " + window.IsHandleCreated + ", ")
+                + "asked to close " + asked + " times, ran " + ran + ", thread alive " + (ui != null && ui.IsAlive)
+                + (active == null ? "" : ", active " + active.GetType().Name + (active.Modal ? " (modal)" : ""));
+            return false;
         }
+
+        /// <summary>How the last window that <see cref="CloseWindow"/> could not close stayed.</summary>
+        public static string CloseFailure;
 
         /// <summary>While the returned scope is open the caller answers message boxes itself: the guard leaves them.</summary>
         public static IDisposable ExpectMessageBoxes()
@@ -589,7 +606,7 @@ namespace MIBEZO.Tests
             Myglobals.StructureIsBlocked = 0;
             MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBase = null;
             MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanOverlay = null;
-            Assert.True(closed, "the main window did not close");
+            Assert.True(closed, "the main window did not close: " + TestEnvironment.CloseFailure);
         }
     }
 }

@@ -73,7 +73,7 @@ namespace MIBEZO.Tests
             {
                 // The tests' model edits are dropped so later tests start from an empty model.
                 NewModel();
-                Assert.True(TestEnvironment.CloseWindow(Main, Ui), "the program did not close");
+                Assert.True(TestEnvironment.CloseWindow(Main, Ui), "the program did not close: " + TestEnvironment.CloseFailure);
             }
         }
     }
