@@ -53,6 +53,36 @@ namespace MIBEZO.Tests
             Application.DoEvents();
         }
 
+        /// <summary>
+        /// A straight 4 m stair under 10 kN/m of the live pattern, whose combination is factor x
+        /// that pattern, opened in Design > Stair Designer.
+        /// </summary>
+        internal static StairForm StairInDesigner(MainWindowFixture window, double factor)
+        {
+            int steel, mat = NewModel(window, out steel);
+            var api = new AMSAPI(window.Main);
+            LiveCombination(api);
+            LoadsStoreAccess.EnsureLoadCombination(1).ScaleFactor[1] = factor;
+            // A straight 4 m stair, 1 m wide, 150 mm waist, covers 25 mm, under 10 kN/m.
+            var sec = StairSectionStoreAccess.Ensure(1);
+            sec.LABEL = "ST-F"; sec.B = 1.0; sec.D = 0.15; sec.A = 0.15; sec.Material = mat;
+            sec.I33 = 0.15 * 0.15 * 0.15 / 12; sec.I22 = 0.15 / 12; sec.AS2 = sec.AS3 = 0.125; sec.J = 0.15 * 0.15 * 0.15 / 3;
+            sec.ModifiersArea = sec.ModifiersShear2 = sec.ModifiersShear3 = sec.ModifiersTorsional = 1;
+            sec.ModifiersI2 = sec.ModifiersI3 = sec.ModifiersMass = sec.ModifiersWeight = 1;
+            sec.RebarMaterial1 = steel; sec.RebarMaterial2 = steel; sec.CoverTop = 25; sec.CoverBottom = 25;
+            var info = new StairInfo { Name = "ST1", SectionIndex = 1, Width = 1.0, StepsNumber = 10, Visible = 1 };
+            info.Points.Add(new ArchPoint3D { X = 10, Y = 0, Z = 0 });
+            info.Points.Add(new ArchPoint3D { X = 14, Y = 0, Z = 0 });
+            int index = api.AddStair(info);
+            var stair = window.Main.StairElement[index];
+            stair.LoadDNumber = 1; stair.LoadDUniform[1] = 10000; stair.LoadDDirection[1] = 6;
+            stair.LoadDPattern[1] = 0; stair.LoadDType[1] = 1;
+            // The stair picked for its properties, then Design > Stair Designer.
+            Stair.SelectedforProp = index;
+            Design(window.Main, "Stair Designer");
+            return Hosted<StairForm>(window.Main);
+        }
+
         [Fact]
         public void StairDesignerOpensAtTheProgramStartAndDesignsTheSelectedStair()
         {
@@ -70,28 +100,8 @@ namespace MIBEZO.Tests
                 {
                     StairCalcReportData report = window.Do(() =>
                     {
-                        int steel, mat = NewModel(window, out steel);
-                        var api = new AMSAPI(window.Main);
-                        LiveCombination(api);
-                        LoadsStoreAccess.EnsureLoadCombination(1).ScaleFactor[1] = 1.5;
-                        // A straight 4 m stair, 1 m wide, 150 mm waist, covers 25 mm, under 10 kN/m.
-                        var sec = StairSectionStoreAccess.Ensure(1);
-                        sec.LABEL = "ST-F"; sec.B = 1.0; sec.D = 0.15; sec.A = 0.15; sec.Material = mat;
-                        sec.I33 = 0.15 * 0.15 * 0.15 / 12; sec.I22 = 0.15 / 12; sec.AS2 = sec.AS3 = 0.125; sec.J = 0.15 * 0.15 * 0.15 / 3;
-                        sec.ModifiersArea = sec.ModifiersShear2 = sec.ModifiersShear3 = sec.ModifiersTorsional = 1;
-                        sec.ModifiersI2 = sec.ModifiersI3 = sec.ModifiersMass = sec.ModifiersWeight = 1;
-                        sec.RebarMaterial1 = steel; sec.RebarMaterial2 = steel; sec.CoverTop = 25; sec.CoverBottom = 25;
-                        var info = new StairInfo { Name = "ST1", SectionIndex = 1, Width = 1.0, StepsNumber = 10, Visible = 1 };
-                        info.Points.Add(new ArchPoint3D { X = 10, Y = 0, Z = 0 });
-                        info.Points.Add(new ArchPoint3D { X = 14, Y = 0, Z = 0 });
-                        int index = api.AddStair(info);
-                        var stair = window.Main.StairElement[index];
-                        stair.LoadDNumber = 1; stair.LoadDUniform[1] = 10000; stair.LoadDDirection[1] = 6;
-                        stair.LoadDPattern[1] = 0; stair.LoadDType[1] = 1;
-                        // The stair picked for its properties, then Design > Stair Designer and Calculate.
-                        Stair.SelectedforProp = index;
-                        Design(window.Main, "Stair Designer");
-                        StairForm designer = Hosted<StairForm>(window.Main);
+                        // Calculate.
+                        StairForm designer = StairInDesigner(window, 1.5);
                         ((Button)designer.Controls.Find("button1", true).Single()).PerformClick();
                         return designer.BuildCalcReportData();
                     });
