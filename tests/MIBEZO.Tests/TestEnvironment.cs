@@ -584,6 +584,8 @@ namespace MIBEZO.Tests
             {
                 Main = new MainForm(null);
                 Main.Shown += (s, e) => shown.Set();
+                // Under Mono the loop can outlive a main window disposed without a close.
+                Main.Disposed += (s, e) => Application.ExitThread();
                 TestEnvironment.KeepAwake();
                 Application.Run(Main);
             });
