@@ -315,6 +315,8 @@ namespace MIBEZO
             // and so do the combinations picked for the frame design.
             Section.SelectedToDraw = 0;
             FrameConcreteDesignModel.DesignLoadsCombinationNumber = 0;
+            // So do the analysis, its diagrams, the shown loads and the lock on editing.
+            ApiUnlockModelForEdit();
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using MIBEZO.Classes.ViewHosting;
 using MIBEZO.Core.Model;
 using Xunit;
 using static MIBEZO.Tests.TestEnvironment;
@@ -82,6 +83,11 @@ namespace MIBEZO.Tests
                         Assert.Equal(10000 * L / 2 + 5000 * (x == 0 ? L - 2 : 2) / L, r.Max[2], 3);
                     }
                 }
+                // File > New drops the results, their diagram and the lock with the old model.
+                Myglobals.TheFileIsChanged = 0;
+                main.MakeNewFile(0);
+                Assert.EndsWith("(m)", DocumentViewService.GetActivePlanViewport().Session.Title);
+                Assert.Equal(0, Myglobals.IfAnalysis + Myglobals.StructureIsBlocked);
             }
         }
 
