@@ -84,6 +84,9 @@ namespace MIBEZO.Tests
                 }
                 // The quick columns stand from the level below (0) up to the clicked point.
                 Assert.Equal(new[] { 0.0, 3.0 }, api.GetJointList().Where(j => j.X == 4 && j.Y == 0).Select(j => j.Z).OrderBy(z => z).ToArray());
+                // The add-in API's CleanModel takes the cables, links and openings with the geometry.
+                api.CleanModel();
+                Assert.Equal(0, CableStore.All().Count + LinkElementStoreAccess.Count + SlabOpeningStore.Items.Count);
             }
         }
 

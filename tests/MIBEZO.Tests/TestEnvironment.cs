@@ -575,6 +575,7 @@ namespace MIBEZO.Tests
     {
         public MainForm Main;
         readonly Thread ui;
+        string disposedAt;
 
         public MainWindowFixture()
         {
@@ -585,7 +586,7 @@ namespace MIBEZO.Tests
                 Main = new MainForm(null);
                 Main.Shown += (s, e) => shown.Set();
                 // Under Mono the loop can outlive a main window disposed without a close.
-                Main.Disposed += (s, e) => Application.ExitThread();
+                Main.Disposed += (s, e) => { disposedAt = Environment.StackTrace; Application.ExitThread(); };
                 TestEnvironment.KeepAwake();
                 Application.Run(Main);
             });
@@ -608,7 +609,7 @@ namespace MIBEZO.Tests
             Myglobals.StructureIsBlocked = 0;
             MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBase = null;
             MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanOverlay = null;
-            Assert.True(closed, "the main window did not close: " + TestEnvironment.CloseFailure);
+            Assert.True(closed, "the main window did not close: " + TestEnvironment.CloseFailure + "; disposed at " + disposedAt);
         }
     }
 }
