@@ -351,10 +351,11 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 		// Geometry counters go back to zero. Section, material, load pattern, case and combination
 		// counters are resynced from the store lists, which the geometry reset leaves in place.
 		MIBEZO.Core.Model.StructuralModelStore.Instance.ResetGeometryForTempOpen();
-		// Cables (tags on joints), links and slab openings stand on that geometry and go with it.
+		// Cables (tags on joints), links and openings stand on that geometry and go with it.
 		ElementTagStore.Clear();
 		LinkElementStoreAccess.Clear();
 		SlabOpeningStore.Clear();
+		WallOpeningStore.Clear();
 		Joint.Number = 0;
 		Frame.Number = 0;
 		MIBEZO.Core.Model.StructuralModelAnalysisBridge.SetShellCount(0);

@@ -303,7 +303,7 @@ namespace MIBEZO
             // The optional tail stores (link elements, tags, piles, survey points, add-in data,
             // plan underlays) are reset by their reader when it gets no stream.
             AmsProjectFileIO.TryReadOptionalTailBlocks(null);
-            SlabOpeningStore.Clear();
+            SlabOpeningStore.Clear(); WallOpeningStore.Clear();
             ClearIdLists();
             // The counters of materials, sections, load patterns, wall and slab sections, ...
             // follow the emptied store too.
