@@ -316,7 +316,7 @@ namespace MIBEZO
             Section.SelectedToDraw = 0;
             FrameConcreteDesignModel.DesignLoadsCombinationNumber = 0;
             // So do the analysis, its diagrams, the shown loads and the lock on editing.
-            ApiUnlockModelForEdit();
+            DropAnalysis();
         }
 
         /// <summary>

@@ -236,6 +236,13 @@ namespace MIBEZO
         /// </summary>
         public void ApiUnlockModelForEdit()
         {
+            DropAnalysis();
+            RefreshView();
+        }
+
+        /// <summary>Drops the analysis results, their diagrams and the shown loads, and unblocks the structure.</summary>
+        private void DropAnalysis()
+        {
             Myglobals.IfAnalysis = 0;
             Myglobals.StructureIsBlocked = 0;
             try { DocumentViewService.ClearDiagramStateOnAllSessions(); } catch { }
@@ -244,7 +251,6 @@ namespace MIBEZO
             button22.Visible = false;
             displayDesignInfoToolStripMenuItem.Enabled = false;
             displayDesignInfoToolStripMenuItem1.Enabled = false;
-            RefreshView();
         }
 
         /// <summary>Writes the whole model to <paramref name="path"/> so a transaction can be rolled back.</summary>
