@@ -236,7 +236,7 @@ namespace MIBEZO
                 {
                     comboBox2.Items.Add(MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCombination(LoadCompinationR).Name);
                 }
-                comboBox2.SelectedIndex = Myglobals.SelectedLoadCompinationR;
+                comboBox2.SelectedIndex = Myglobals.SelectedLoadCompinationR < comboBox2.Items.Count ? Myglobals.SelectedLoadCompinationR : 0;
             }
 
             // In single mode the user picks from the list. Otherwise the column holding the

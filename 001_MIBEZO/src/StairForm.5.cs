@@ -99,7 +99,7 @@ namespace MIBEZO
             {
                 for (int i = 1; i <= LoadsCombination.Number; i++)
                     comboBox5.Items.Add(MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCombination(i).Name);
-                comboBox5.SelectedIndex = Myglobals.SelectedLoadCompination;
+                comboBox5.SelectedIndex = Myglobals.SelectedLoadCompination < comboBox5.Items.Count ? Myglobals.SelectedLoadCompination : 0;
             }
 
             // A value of 1 shows the load-pattern list; any other value shows the combination

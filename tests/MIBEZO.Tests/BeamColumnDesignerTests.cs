@@ -141,6 +141,8 @@ namespace MIBEZO.Tests
             {
                 window.Do(() =>
                 {
+                    // The combination picked last in another project (the third) is not in this one.
+                    Myglobals.SelectedLoadCompinationR = 2;
                     // Design > Column Designer opens on the first column; DEAD is chosen and the
                     // Calculate button designs it with the designer's Ø14.
                     TestEnvironment.Menu(window.Main, "Design", "Column Designer");

@@ -77,8 +77,10 @@ namespace MIBEZO.Tests
             var stair = window.Main.StairElement[index];
             stair.LoadDNumber = 1; stair.LoadDUniform[1] = 10000; stair.LoadDDirection[1] = 6;
             stair.LoadDPattern[1] = 0; stair.LoadDType[1] = 1;
-            // The stair picked for its properties, then Design > Stair Designer.
+            // The stair picked for its properties, then Design > Stair Designer; the combination
+            // picked last in another project (the second) is not in this one.
             Stair.SelectedforProp = index;
+            Myglobals.SelectedLoadCompination = 1;
             Design(window.Main, "Stair Designer");
             return Hosted<StairForm>(window.Main);
         }

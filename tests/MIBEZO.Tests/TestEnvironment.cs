@@ -575,18 +575,22 @@ namespace MIBEZO.Tests
     {
         public MainForm Main;
         readonly Thread ui;
-        string disposedAt;
+        string threadError;
+        readonly ThreadExceptionEventHandler onError;
 
         public MainWindowFixture()
         {
             TestEnvironment.FreshAppData();
             var shown = new ManualResetEventSlim();
+            onError = (s, e) => threadError = threadError ?? e.Exception.ToString();
             ui = new Thread(() =>
             {
                 Main = new MainForm(null);
                 Main.Shown += (s, e) => shown.Set();
                 // Under Mono the loop can outlive a main window disposed without a close.
-                Main.Disposed += (s, e) => { disposedAt = Environment.StackTrace; Application.ExitThread(); };
+                Main.Disposed += (s, e) => Application.ExitThread();
+                // An error in the window's loop fails the test; without a handler Mono closes every window.
+                Application.ThreadException += onError;
                 TestEnvironment.KeepAwake();
                 Application.Run(Main);
             });
@@ -609,7 +613,9 @@ namespace MIBEZO.Tests
             Myglobals.StructureIsBlocked = 0;
             MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBase = null;
             MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanOverlay = null;
-            Assert.True(closed, "the main window did not close: " + TestEnvironment.CloseFailure + "; disposed at " + disposedAt);
+            Application.ThreadException -= onError;
+            Assert.True(threadError == null, "the main window's thread failed: " + threadError);
+            Assert.True(closed, "the main window did not close: " + TestEnvironment.CloseFailure);
         }
     }
 }
