@@ -226,8 +226,8 @@ namespace MIBEZO
             {
                 comboBox1.Items.Add(MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCase(LoadCaseR).Name);
             }
-            // The stored index must fit the list filled above. Item i holds load case i+1.
-            if (Myglobals.SelectedLoadPatternR < comboBox1.Items.Count) comboBox1.SelectedIndex = Myglobals.SelectedLoadPatternR;
+            // Item i holds load case i+1; a stored index past the list takes the first case.
+            if (comboBox1.Items.Count > 0) comboBox1.SelectedIndex = Myglobals.SelectedLoadPatternR < comboBox1.Items.Count ? Myglobals.SelectedLoadPatternR : 0;
 
             // With no combinations, comboBox2 stays empty and is never given a selection.
             if (LoadsCombination.Number > 0)

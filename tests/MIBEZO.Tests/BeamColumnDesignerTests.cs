@@ -141,7 +141,8 @@ namespace MIBEZO.Tests
             {
                 window.Do(() =>
                 {
-                    // The combination picked last in another project (the third) is not in this one.
+                    // The load case and combination picked last in another project are not in this one.
+                    Myglobals.SelectedLoadPatternR = 9;
                     Myglobals.SelectedLoadCompinationR = 2;
                     // Design > Column Designer opens on the first column; DEAD is chosen and the
                     // Calculate button designs it with the designer's Ø14.
