@@ -60,6 +60,7 @@ namespace MIBEZO
             Myglobals.TheFileIsChanged = 1;
             MakeTempFiles(true);
             RefreshView();
+            projectExplorer?.RefreshExplorer();
             return true;
         }
 

@@ -127,7 +127,7 @@ namespace MIBEZO
             {
                 case "projectInfo": ShowMenuDialog(() => new ProjectInformationForm()); return;
                 case "designPrefs": ShowMenuDialog(() => new FramPreferencesFrame()); return;
-                case "stories": AddStoryCommand(); projectExplorer?.RefreshExplorer(); return;
+                case "stories": AddStoryCommand(); return;
                 case "grids": ShowMenuDialog(() => new GridSystemsForm()); return;
                 case "groups": ShowMenuDialog(() => new Define_Groups()); return;
                 case "functions": ShowMenuDialog(() => new DefineRsponseSpectrumFunctionForm()); return;
