@@ -59,8 +59,7 @@ namespace MIBEZO
             error = null;
             Myglobals.TheFileIsChanged = 1;
             MakeTempFiles(true);
-            RefreshView();
-            projectExplorer?.RefreshExplorer();
+            RefreshExplorerAndViews();
             return true;
         }
 

@@ -619,7 +619,7 @@ namespace MIBEZO
         {
             var joint = SubMenu("Joint", "العقدة", "Узел", MenuIconKind.JointNode,
                 Command("Local Axes...", "المحاور المحلية...", "Локальные оси...", MenuIconKind.LocalAxes, () => ShowMenuDialog(() => new JointLocalAxesForm())),
-                Command("Joint Information...", "بيانات العقدة...", "Информация об узле...", MenuIconKind.JointNode, () => { Joint.SelectedforProp = new AMSAPI(this).GetSelectedJoints().FirstOrDefault(); ShowMenuDialog(() => new JointInformationForm()); }));
+                Command("Joint Information...", "بيانات العقدة...", "Информация об узле...", MenuIconKind.JointNode, () => { Joint.SelectedforProp = addInManager.Api.GetSelectedJoints().FirstOrDefault(); ShowMenuDialog(() => new JointInformationForm()); }));
             var frame = SubMenu("Frame", "الإطار", "Стержень", MenuIconKind.AssignFrame,
                 Command("Section, Releases, Modifiers...", "المقطع والتحرير والمعاملات...", "Сечение, освобождения, модификаторы...", MenuIconKind.FrameReleases, AssignFrameProperties),
                 Command("Frame Loads...", "أحمال الإطار...", "Нагрузки на стержень...", MenuIconKind.FrameDistributedLoad, AssignFrameLoads),

@@ -28,6 +28,13 @@ namespace MIBEZO.Tests
             return titles.ToArray();
         }
 
+        /// <summary>The nodes under the explorer's Horizontal levels.</summary>
+        internal static TreeNode[] ExplorerLevels(MainForm main)
+        {
+            TreeView tree = AllControls(main.projectExplorer).OfType<TreeView>().First();
+            return AllNodes(AllNodes(tree.Nodes).First(n => (n.Tag as string) == "root:levels").Nodes).ToArray();
+        }
+
         [Fact]
         public void StoryUpStepsThroughTheStoriesOfAnImportedIfcAndAnOpenedProject()
         {
@@ -65,9 +72,7 @@ namespace MIBEZO.Tests
                 Assert.Equal("Plan View - S2 - Z= 6.5 (m)", DocumentViewService.GetActivePlanViewport().Session.Title);
                 Assert.Equal(new[] { "Plan View - S1 - Z= 3 (m)", "Plan View - S2 - Z= 6.5 (m)" }, PlanTitlesUp(main));
                 // The explorer's Horizontal levels list the opened project's stories.
-                TreeView tree = AllControls(main.projectExplorer).OfType<TreeView>().First();
-                TreeNode levels = AllNodes(tree.Nodes).First(n => (n.Tag as string) == "root:levels");
-                Assert.Contains(AllNodes(levels.Nodes), n => n.Text.Contains("S2"));
+                Assert.Contains(ExplorerLevels(main), n => n.Text.Contains("S2"));
                 Myglobals.TheFileIsChanged = 0;
                 main.MakeNewFile(1);
                 Directory.Delete(dir, true);

@@ -205,9 +205,7 @@ namespace MIBEZO.Tests
                 Assert.Equal(3.5, StructuralModelAnalysisBridge.GetStoryLevel(1), 6);
                 Assert.Equal("First", new AMSAPI(main).GetStories().Single(s => s.Index == 1).Name);
                 // The explorer's Horizontal levels list it at once.
-                TreeNode levels = ProjectFileTests.AllNodes(ProjectFileTests.AllControls(main.projectExplorer).OfType<TreeView>().First().Nodes)
-                    .First(n => (n.Tag as string) == "root:levels");
-                Assert.Contains(ProjectFileTests.AllNodes(levels.Nodes), n => n.Text.Contains("First"));
+                Assert.Contains(LevelsDiaphragmTests.ExplorerLevels(main), n => n.Text.Contains("First"));
 
                 MenuDialog<StoryDefinition>(main, d => d.Height = 3.0, false, "Define", "Add Story...");
                 Assert.Equal(1, StructuralModelAnalysisBridge.GetStoryNumbers());
