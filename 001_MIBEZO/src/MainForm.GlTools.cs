@@ -68,6 +68,7 @@ namespace MIBEZO
         {
             ResetGlDrawState();
             glDrawTool = GlDrawTool.None;
+            ClearEditTransform();
             Myglobals.DrawArcWall = 0;
             Myglobals.DrawRoofActive = 0;
             Myglobals.DrawRailingActive = 0;

@@ -360,6 +360,12 @@ namespace MIBEZO
                 Command("Copy", "نسخ", "Копировать", MenuIconKind.Copy, StructuralCopyPaste.BeginCopy),
                 Command("Paste", "لصق", "Вставить", MenuIconKind.Paste, StructuralCopyPaste.BeginPaste),
                 Command("Move", "تحريك", "Переместить", MenuIconKind.Move, ArmMoveTool),
+                Command("Rotate", "تدوير", "Повернуть", MenuIconKind.Rotate, RotateCommand),
+                Command("Mirror", "عكس", "Зеркально", MenuIconKind.Mirror, MirrorCommand),
+                Command("Scale", "تحجيم", "Масштаб", MenuIconKind.Scale, ScaleCommand),
+                Command("Replicate", "تكرار", "Размножить", MenuIconKind.Replicate, ReplicateCommand),
+                Command("Save Block", "حفظ كتلة", "Сохранить блок", MenuIconKind.SaveBlock, SaveBlockCommand),
+                Command("Insert Block", "إدراج كتلة", "Вставить блок", MenuIconKind.InsertBlock, InsertBlockCommand),
                 Command("Delete", "حذف", "Удалить", MenuIconKind.Delete, DeleteSelectedMembers));
         }
 

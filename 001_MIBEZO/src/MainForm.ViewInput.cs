@@ -191,6 +191,8 @@ namespace MIBEZO
                 BeginPan(e, 2);
                 return;
             }
+            if (e.Button == MouseButtons.Left && EditTransformElevClick(e.X, e.Y))
+                return;
             if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0 && glDrawTool == GlDrawTool.None)
             {
                 rubberBandPending = true;
@@ -570,6 +572,7 @@ namespace MIBEZO
                 new DROWcls().Render2d();
                 return true;
             }
+            if (EditTransformPlanClick(wx, wy, z)) return true;
             if (StructuralCopyPaste.IsActive)
             {
                 if (Myglobals.PasteVariable == 1)

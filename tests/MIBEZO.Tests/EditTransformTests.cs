@@ -1,0 +1,134 @@
+using System;
+using System.Linq;
+using MIBEZO.Core.Model;
+using Xunit;
+using static MIBEZO.Tests.TestEnvironment;
+
+namespace MIBEZO.Tests
+{
+    /// <summary>Edit > Rotate, Mirror, Scale, Replicate, Save Block and Insert Block on the main window's plan.</summary>
+    public class EditTransformTests
+    {
+        /// <summary>A plan graphics line drawn with Draw > Graphics > Line and selected.</summary>
+        static LineObjects SelectedLine(MainForm main, double x1, double y1, double x2, double y2)
+        {
+            Menu(main, "Draw", "Graphics", "Line");
+            PlanMouseTests.Clicks(main, x1, y1, x2, y2);
+            Menu(main, "Select", "Select Tool");
+            var line = main.LineObject[Myglobals.LineObjectNumber];
+            line.Selected = 1;
+            return line;
+        }
+
+        /// <summary>The plan lines from the n-th on as (x1, y1, x2, y2), rounded to 1e-6.</summary>
+        static double[][] Lines(MainForm main, int from)
+        {
+            return Enumerable.Range(from, Myglobals.LineObjectNumber - from + 1).Select(i => main.LineObject[i])
+                .Select(l => new[] { l.X1Real, l.Y1Real, l.X2Real, l.Y2Real }.Select(v => Math.Round(v, 6) + 0.0).ToArray()).ToArray();
+        }
+
+        [Fact]
+        public void RotateTurnsTheSelectionAboutTheClickedPointAndAddsTheCopies()
+        {
+            using (var main = NewProject())
+            {
+                SelectedLine(main, 0, 0, 2, 0);
+                Myglobals.TheFileIsChanged = 0;
+                // 90° about (0, 0), 2 in all with the original moved: it goes to 90°, a copy to 180°.
+                MenuDialog<MainForm.RotateDraft>(main, d => { d.Angle = 90; d.Copies = 2; d.DeleteOriginal = true; }, true, "Edit", "Rotate");
+                Assert.Equal(1, Myglobals.RotateElements);
+                PlanMouseTests.PlanClick(main, 0, 0);
+
+                Assert.Equal(new[] { new[] { 0.0, 0, 0, 2 }, new[] { 0.0, 0, -2, 0 } }, Lines(main, 1));
+                Assert.Equal(0, Myglobals.RotateElements);
+                Assert.Equal(1, Myglobals.TheFileIsChanged);
+            }
+        }
+
+        [Fact]
+        public void RotateWithNothingSelectedChangesNothing()
+        {
+            using (var main = NewProject())
+            {
+                SelectedLine(main, 0, 0, 2, 0).Selected = 0;
+                Myglobals.TheFileIsChanged = 0;
+                MenuDialog<MainForm.RotateDraft>(main, d => d.Copies = 3, true, "Edit", "Rotate");
+                PlanMouseTests.PlanClick(main, 0, 0);
+
+                Assert.Equal(new[] { new[] { 0.0, 0, 2, 0 } }, Lines(main, 1));
+                Assert.Equal(0, Myglobals.TheFileIsChanged);
+            }
+        }
+
+        [Fact]
+        public void MirrorCopiesTheSelectionAcrossTheTwoClickedPoints()
+        {
+            using (var main = NewProject())
+            {
+                SelectedLine(main, 1, 0, 3, 1);
+                MenuDialog<MainForm.MirrorDraft>(main, d => d.DeleteOriginal = false, true, "Edit", "Mirror");
+                // The line x = 5: (1, 0) goes to (9, 0) and (3, 1) to (7, 1).
+                PlanMouseTests.Clicks(main, 5, 0, 5, 4);
+
+                Assert.Equal(new[] { new[] { 1.0, 0, 3, 1 }, new[] { 9.0, 0, 7, 1 } }, Lines(main, 1));
+            }
+        }
+
+        [Fact]
+        public void ScaleScalesTheSelectionAboutTheClickedPoint()
+        {
+            using (var main = NewProject())
+            {
+                SelectedLine(main, 1, 1, 2, 1);
+                MenuDialog<MainForm.ScaleDraft>(main, d => d.Factor = 2, true, "Edit", "Scale");
+                PlanMouseTests.PlanClick(main, 0, 0);
+
+                Assert.Equal(new[] { new[] { 2.0, 2, 4, 2 } }, Lines(main, 1));
+            }
+        }
+
+        [Fact]
+        public void ReplicateAddsTheCopiesAtTheTypedStep()
+        {
+            using (var main = NewProject())
+            {
+                SelectedLine(main, 0, 0, 2, 0);
+                MenuDialog<MainForm.ReplicateDraft>(main, d => { d.Copies = 3; d.Dy = 5; }, true, "Edit", "Replicate");
+
+                Assert.Equal(new[] { 0.0, 5, 10, 15 }, Lines(main, 1).Select(l => l[1]));
+                Assert.All(Lines(main, 1), l => Assert.Equal(new[] { 0.0, 2 }, new[] { l[0], l[2] }));
+            }
+        }
+
+        [Fact]
+        public void SavedBlockOfTwoBeamsAndAColumnIsInsertedAtTheClickedPoint()
+        {
+            using (var main = PlanMouseTests.ProjectAtLevel3())
+            {
+                var api = new AMSAPI(main);
+                int mat = api.EnsureMaterial("C30-E", 30000, 0.2, 2.5, 30, 30);
+                int sec = api.EnsureFrameSection("R30-E", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.3, Width = 0.3 }, mat);
+                int a = api.AddJoint(0, 0, 3), b = api.AddJoint(4, 0, 3), c = api.AddJoint(4, 3, 3), d = api.AddJoint(4, 0, 0);
+                foreach (int f in new[] { api.AddFrame(a, b, sec), api.AddFrame(b, c, sec), api.AddFrame(d, b, sec) })
+                    StructuralModelAnalysisBridge.SetFrameSelected(f, 1);
+
+                MenuDialog<MainForm.BlockDraft>(main, x => x.Name = "Bay", true, "Edit", "Save Block");
+                PlanMouseTests.PlanClick(main, 0, 0);
+                MenuDialog<MainForm.InsertBlockDraft>(main, x => x.Name = "Bay", true, "Edit", "Insert Block");
+                // Base (0, 0, 3) to (10, 0, 3): each new member is 10 m further along X.
+                PlanMouseTests.PlanClick(main, 10, 0);
+
+                Assert.Equal(6, api.FrameCount);
+                var ends = Enumerable.Range(4, 3).Select(f => new[] { StructuralModelAnalysisBridge.GetFrameFirstJoint(f), StructuralModelAnalysisBridge.GetFrameSecondJoint(f) }
+                    .Select(j => api.GetJointCoordinates(j)).ToArray()).ToArray();
+                Assert.Equal(new[]
+                {
+                    new[] { (10.0, 0.0, 3.0), (14.0, 0.0, 3.0) },
+                    new[] { (14.0, 0.0, 3.0), (14.0, 3.0, 3.0) },
+                    new[] { (14.0, 0.0, 0.0), (14.0, 0.0, 3.0) },
+                }, ends);
+                Assert.Equal(1, Myglobals.TheFileIsChanged);
+            }
+        }
+    }
+}
