@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Windows.Forms;
 using MIBEZO.Core.Model;
 using Xunit;
 using static MIBEZO.Tests.TestEnvironment;
@@ -57,6 +58,29 @@ namespace MIBEZO.Tests
 
                 Assert.Equal(new[] { new[] { 0.0, 0, 2, 0 } }, Lines(main, 1));
                 Assert.Equal(0, Myglobals.TheFileIsChanged);
+            }
+        }
+
+        [Fact]
+        public void RotateOnAnElevationTurnsTheSelectionInItsPlane()
+        {
+            using (var main = NewProject())
+            {
+                GridElevationTests.DefineGrids(main);
+                Menu(main, "View", "New Elevation View");
+                // A line on grid A (x = 0) from (0, 1, 0) to (0, 3, 0), selected.
+                Myglobals.Zoomelev = 50;
+                Myglobals.LineObjectNumberE = 1;
+                main.LineObjectE[1] = new LineObjectsE { Y1Real = 1, Y2Real = 3, AtElevation = Myglobals.SelectedelevN, Selected = 1, Color = "Black", Width = 1, Style = 1 };
+                main.RefreshView();
+                MenuDialog<MainForm.RotateDraft>(main, d => { d.Angle = 90; d.Copies = 1; d.DeleteOriginal = true; }, true, "Edit", "Rotate");
+                AmsDraw.getElevationPoint(0, 1, 0);
+                main.DocumentView_ElevMouseDown(null, new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(AmsDraw.Xdouble), (int)Math.Round(AmsDraw.Ydouble), 0));
+
+                // Along the grid (+Y) turned a quarter counterclockwise is up: (0, 3, 0) goes to (0, 1, 2).
+                var l = main.LineObjectE[1];
+                Assert.Equal(new[] { 0.0, 1, 0, 0, 1, 2 }, new[] { l.X1Real, l.Y1Real, l.Z1Real, l.X2Real, l.Y2Real, l.Z2Real }.Select(v => Math.Round(v, 4) + 0.0));
+                Assert.Equal(1, Myglobals.LineObjectNumberE);
             }
         }
 

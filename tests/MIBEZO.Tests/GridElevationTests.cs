@@ -14,7 +14,7 @@ namespace MIBEZO.Tests
         /// Define > Grid Systems... with X lines A at 0 and B at 6 (typed B first) and Y lines 1
         /// at 0 and 2 at 5, closed with OK.
         /// </summary>
-        static void DefineGrids(MainForm main)
+        internal static void DefineGrids(MainForm main)
         {
             AnswerDialog<GridSystemsForm>(() => Menu(main, "Define", "Grid Systems..."), f =>
             {
