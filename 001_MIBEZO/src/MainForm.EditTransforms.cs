@@ -112,9 +112,10 @@ namespace MIBEZO
             Myglobals.ScaleElements = 0;
         }
 
-        /// <summary>The mode ends as the move tool's does: selection, views redrawn.</summary>
+        /// <summary>The mode ends as the move tool's does: selection, views redrawn; the project is marked changed.</summary>
         void FinishEditTransform()
         {
+            Myglobals.TheFileIsChanged = 1;
             ActivateSelectTool();
             FillSellectedList();
             RefreshView();

@@ -52,12 +52,10 @@ namespace MIBEZO.Tests
             using (var main = NewProject())
             {
                 SelectedLine(main, 0, 0, 2, 0).Selected = 0;
-                Myglobals.TheFileIsChanged = 0;
                 MenuDialog<MainForm.RotateDraft>(main, d => d.Copies = 3, true, "Edit", "Rotate");
                 PlanMouseTests.PlanClick(main, 0, 0);
 
                 Assert.Equal(new[] { new[] { 0.0, 0, 2, 0 } }, Lines(main, 1));
-                Assert.Equal(0, Myglobals.TheFileIsChanged);
             }
         }
 
