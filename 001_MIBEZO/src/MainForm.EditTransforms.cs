@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using MIBEZO.Classes.ViewHosting;
@@ -105,6 +106,11 @@ namespace MIBEZO
         /// <summary>Leaves the armed edit tool (every tool change does).</summary>
         void ClearEditTransform()
         {
+            if (editTransformTool != EditTransformTool.None)
+            {
+                BlankEditTransformOverlay(false)?.Invalidate();
+                BlankEditTransformOverlay(true)?.Invalidate();
+            }
             editTransformTool = EditTransformTool.None;
             editTransformHasFirst = false;
             Myglobals.RotateElements = 0;
@@ -121,6 +127,49 @@ namespace MIBEZO
             RefreshView();
         }
 
+        /// <summary>
+        /// While an edit tool is armed, the overlay of the view under the pointer shows the
+        /// selection as the click there would leave it (the routines' preview draws); false when
+        /// none is armed.
+        /// </summary>
+        bool EditTransformHover(double x, double y, double z, bool elevation)
+        {
+            if (editTransformTool == EditTransformTool.None) return false;
+            PictureBox box = BlankEditTransformOverlay(elevation);
+            if (box == null) return true;
+            switch (editTransformTool)
+            {
+                case EditTransformTool.Rotate:
+                    double angle = ((RotateDraft)editTransformDraft).Angle;
+                    if (elevation) AmsDraw.RotateElementDrawE(x, y, z, angle);
+                    else AmsDraw.RotateElementDraw(x, y, angle);
+                    break;
+                case EditTransformTool.Mirror:
+                    if (!editTransformHasFirst) break;
+                    if (elevation) AmsDraw.MirrorElementDrawE(editTransformX, editTransformY, editTransformZ, x, y, z);
+                    else AmsDraw.MirrorElementDraw(editTransformX, editTransformY, x, y);
+                    break;
+                case EditTransformTool.Scale:
+                    double factor = ((ScaleDraft)editTransformDraft).Factor;
+                    if (elevation) AmsDraw.ScaleElementDrawE(x, y, z, factor);
+                    else AmsDraw.ScaleElementDraw(x, y, factor);
+                    break;
+            }
+            box.Invalidate();
+            return true;
+        }
+
+        /// <summary>Gives the plan's (or elevation's) overlay a clear image for the preview draws; null without a view.</summary>
+        PictureBox BlankEditTransformOverlay(bool elevation)
+        {
+            PictureBox box = elevation ? ViewRenderTargets.ElevOverlayOr(this) : ViewRenderTargets.PlanOverlayOr(this);
+            if (box == null) return null;
+            Image old = box.Image;
+            box.Image = new Bitmap(System.Math.Max(2, box.ClientSize.Width), System.Math.Max(2, box.ClientSize.Height));
+            old?.Dispose();
+            return box;
+        }
+
         /// <summary>A plan click of the armed edit tool at the world point; false when none is armed.</summary>
         bool EditTransformPlanClick(double x, double y, double z)
         {
@@ -133,6 +182,14 @@ namespace MIBEZO
             if (editTransformTool == EditTransformTool.None) return false;
             AmsDraw.getRealFromElevationPoint(sx, sy);
             return EditTransformClick(AmsDraw.Xdouble, AmsDraw.Ydouble, AmsDraw.Zdouble, true);
+        }
+
+        /// <summary>The pointer over an elevation at screen (sx, sy) while an edit tool is armed: its preview.</summary>
+        void EditTransformElevHover(int sx, int sy)
+        {
+            if (editTransformTool == EditTransformTool.None) return;
+            AmsDraw.getRealFromElevationPoint(sx, sy);
+            EditTransformHover(AmsDraw.Xdouble, AmsDraw.Ydouble, AmsDraw.Zdouble, true);
         }
 
         bool EditTransformClick(double x, double y, double z, bool elevation)

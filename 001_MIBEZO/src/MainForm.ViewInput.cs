@@ -212,6 +212,7 @@ namespace MIBEZO
                 }
             }
             catch { HideCursorCoordinates(); }
+            EditTransformElevHover(e.X, e.Y);
             if (panning)
             {
                 Myglobals.startXelev = (int)Math.Round(Myglobals.startXelev + (double)(e.X - panLast.X));
@@ -520,6 +521,7 @@ namespace MIBEZO
                 (sender as Control)?.Invalidate();
                 return true;
             }
+            if (!down && EditTransformHover(wx, wy, z, false)) return true;
             if (glDrawTool == GlDrawTool.None) return false;
             rubberBox = sender as PictureBox;
             bool handled = InjectSegmentTool(wx, wy, z, down);
