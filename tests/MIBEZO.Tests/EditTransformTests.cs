@@ -7,7 +7,7 @@ using static MIBEZO.Tests.TestEnvironment;
 
 namespace MIBEZO.Tests
 {
-    /// <summary>Edit > Rotate, Mirror, Scale, Replicate, Save Block and Insert Block on the main window's plan.</summary>
+    /// <summary>Edit > Rotate, Mirror, Scale, Replicate, Save Block and Insert Block on the main window's plan and elevation.</summary>
     public class EditTransformTests
     {
         /// <summary>A plan graphics line drawn with Draw > Graphics > Line and selected.</summary>
@@ -21,10 +21,10 @@ namespace MIBEZO.Tests
             return line;
         }
 
-        /// <summary>The plan lines from the n-th on as (x1, y1, x2, y2), rounded to 1e-6.</summary>
-        static double[][] Lines(MainForm main, int from)
+        /// <summary>The plan lines as (x1, y1, x2, y2), rounded to 1e-6.</summary>
+        static double[][] Lines(MainForm main)
         {
-            return Enumerable.Range(from, Myglobals.LineObjectNumber - from + 1).Select(i => main.LineObject[i])
+            return Enumerable.Range(1, Myglobals.LineObjectNumber).Select(i => main.LineObject[i])
                 .Select(l => new[] { l.X1Real, l.Y1Real, l.X2Real, l.Y2Real }.Select(v => Math.Round(v, 6) + 0.0).ToArray()).ToArray();
         }
 
@@ -40,7 +40,7 @@ namespace MIBEZO.Tests
                 Assert.Equal(1, Myglobals.RotateElements);
                 PlanMouseTests.PlanClick(main, 0, 0);
 
-                Assert.Equal(new[] { new[] { 0.0, 0, 0, 2 }, new[] { 0.0, 0, -2, 0 } }, Lines(main, 1));
+                Assert.Equal(new[] { new[] { 0.0, 0, 0, 2 }, new[] { 0.0, 0, -2, 0 } }, Lines(main));
                 Assert.Equal(0, Myglobals.RotateElements);
                 Assert.Equal(1, Myglobals.TheFileIsChanged);
             }
@@ -55,7 +55,7 @@ namespace MIBEZO.Tests
                 MenuDialog<MainForm.RotateDraft>(main, d => d.Copies = 3, true, "Edit", "Rotate");
                 PlanMouseTests.PlanClick(main, 0, 0);
 
-                Assert.Equal(new[] { new[] { 0.0, 0, 2, 0 } }, Lines(main, 1));
+                Assert.Equal(new[] { new[] { 0.0, 0, 2, 0 } }, Lines(main));
             }
         }
 
@@ -92,7 +92,7 @@ namespace MIBEZO.Tests
                 // The line x = 5: (1, 0) goes to (9, 0) and (3, 1) to (7, 1).
                 PlanMouseTests.Clicks(main, 5, 0, 5, 4);
 
-                Assert.Equal(new[] { new[] { 1.0, 0, 3, 1 }, new[] { 9.0, 0, 7, 1 } }, Lines(main, 1));
+                Assert.Equal(new[] { new[] { 1.0, 0, 3, 1 }, new[] { 9.0, 0, 7, 1 } }, Lines(main));
             }
         }
 
@@ -105,7 +105,7 @@ namespace MIBEZO.Tests
                 MenuDialog<MainForm.ScaleDraft>(main, d => d.Factor = 2, true, "Edit", "Scale");
                 PlanMouseTests.PlanClick(main, 0, 0);
 
-                Assert.Equal(new[] { new[] { 2.0, 2, 4, 2 } }, Lines(main, 1));
+                Assert.Equal(new[] { new[] { 2.0, 2, 4, 2 } }, Lines(main));
             }
         }
 
@@ -117,8 +117,8 @@ namespace MIBEZO.Tests
                 SelectedLine(main, 0, 0, 2, 0);
                 MenuDialog<MainForm.ReplicateDraft>(main, d => { d.Copies = 3; d.Dy = 5; }, true, "Edit", "Replicate");
 
-                Assert.Equal(new[] { 0.0, 5, 10, 15 }, Lines(main, 1).Select(l => l[1]));
-                Assert.All(Lines(main, 1), l => Assert.Equal(new[] { 0.0, 2 }, new[] { l[0], l[2] }));
+                Assert.Equal(new[] { 0.0, 5, 10, 15 }, Lines(main).Select(l => l[1]));
+                Assert.All(Lines(main), l => Assert.Equal(new[] { 0.0, 2 }, new[] { l[0], l[2] }));
             }
         }
 
