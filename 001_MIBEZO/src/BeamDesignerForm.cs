@@ -233,6 +233,16 @@ namespace MIBEZO
             _tools.Items.Add(new ToolStripButton(T("Undo", "تراجع", "Отменить"), null, (s, e) => StepHistory(true)));
             _tools.Items.Add(new ToolStripButton(T("Redo", "إعادة", "Повторить"), null, (s, e) => StepHistory(false)));
             _tools.Items.Add(new ToolStripButton(T("Quantities", "الكميات", "Объёмы"), null, (s, e) => ShowQuantities()));
+            _tools.Items.Add(new ToolStripButton(T("Location", "الموقع", "Расположение"), null, (s, e) => new BeamLocationGlForm(this).Show(this)));
+            ToolStripDropDownButton bars = new ToolStripDropDownButton(T("Bars", "القضبان", "Стержни"));
+            bars.DropDownItems.Add(AddBarMenu());
+            bars.DropDownItems.AddRange(BarEditItems());
+            _tools.Items.Add(bars);
+            ToolStripDropDownButton rebar = new ToolStripDropDownButton(T("Reinforcement", "التسليح", "Армирование"));
+            rebar.DropDownItems.AddRange(RebarClipboardItems());
+            _tools.Items.Add(rebar);
+            _tools.Items.Add(new ToolStripButton(T("Save design data", "حفظ بيانات التصميم", "Сохранить данные расчёта"), null, (s, e) => SaveDesignData()));
+            _tools.Items.Add(new ToolStripButton(T("Open design data", "فتح بيانات التصميم", "Открыть данные расчёта"), null, (s, e) => OpenDesignData()));
             Controls.Add(_tools);
 
             Panel loads = new Panel { Dock = DockStyle.Top, Height = 30, Visible = !DetailingOnlyMode };
