@@ -777,6 +777,12 @@ namespace MIBEZO
                 _toolReport.Click += delegate { OpenDetailedReport(true); };
                 toolStrip1.Items.Add(_toolReport);
             }
+            if (_toolStoryBars == null)
+            {
+                _toolStoryBars = new ToolStripButton(UiLang.T("Bars through stories...", "التسليح عبر الطوابق...", "Армирование по этажам..."));
+                _toolStoryBars.Click += delegate { CarryBarsThroughStories(); };
+                toolStrip1.Items.Add(_toolStoryBars);
+            }
             LocalizeSummaryChrome();
         }
 

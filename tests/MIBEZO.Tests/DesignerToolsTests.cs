@@ -342,5 +342,35 @@ namespace MIBEZO.Tests
                 });
             }
         }
+
+        [Fact]
+        public void ColumnBarsAreCarriedFromTheTopStoryDown()
+        {
+            using (var window = TwoStoreyPortal())
+            {
+                window.Do(() =>
+                {
+                    TestEnvironment.Menu(window.Main, "Design", "Column Designer");
+                    ColumnDesignerForm designer = BeamColumnDesignerTests.Find<ColumnDesignerForm>(window.Main);
+                    ToolStrip strip = (ToolStrip)designer.Controls.Find("toolStrip1", true).Single();
+                    TestEnvironment.AnswerDialog<SectionPropertyGridForm>(() => strip.Items.Cast<ToolStripItem>().Single(b => b.Text == "Bars through stories...").PerformClick(), f =>
+                    {
+                        var options = (ColumnDesignerForm.StoryBarsOptions)f.Controls.OfType<PropertyGrid>().Single().SelectedObject;
+                        options.SmallestBar = 14;
+                        options.LargestBar = 16;
+                    }, true);
+                    string[] bars = ((DataGridView)designer.Controls.Find("SpansData1", true).Single()).Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow)
+                        .Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value, System.Globalization.CultureInfo.InvariantCulture)))).ToArray();
+                    // Both storeys carry only the 1 % minimum, 0.01·400·400 = 1600 mm². Of Ø14 and
+                    // Ø16 the least steel is 8 Ø16 (1600/201.1 = 7.96, 1608 mm²) against 12 Ø14
+                    // (1847 mm²); the top storey takes it and the one below keeps its diameter and
+                    // count.
+                    Assert.Equal(new[] { "1 |  | C400x400-P | 0.4 | 0.4 | 8 | 16 | 1608", "2 |  | C400x400-P | 0.4 | 0.4 | 8 | 16 | 1608" },
+                        bars.Select(r => string.Join(" | ", r.Split('|').Take(8).Select(c => c.Trim()))).ToArray());
+                    return 0;
+                });
+            }
+            Myglobals.ColumnsGroupDesigner = 0;
+        }
     }
 }
