@@ -173,9 +173,13 @@ namespace MIBEZO.Tests
                     DataGridViewRow total = grid.Rows.Cast<DataGridViewRow>().Last();
                     Assert.Equal("Total", total.Cells[0].Value);
                     Assert.Equal((57.68 * 14 * 14 / 162 / 1000).ToString("0.####"), total.Cells["d14"].Value);
-                    // CSV writes a file only in the licensed state; unlicensed it says so.
+                    // CSV writes a file only in the licensed state; unlicensed it says so. Behind
+                    // that check the file takes the schedule's text, one line a bar.
                     string box = TestEnvironment.AnswerMessageBox(() => BeamColumnDesignerTests.FindAll<Button>(quantities).Single(b => b.Text == "CSV").PerformClick());
                     Assert.Equal(MIBEZO.Licensing.LicenseMessages.ExportBlocked(), LastLine(box));
+                    string csv = (string)typeof(BeamDesignerQuantitiesForm).GetMethod("ToClipboardText", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(quantities, null);
+                    Assert.Contains("(4) 4T14\t4\t", csv);
+                    Assert.Contains("\t6.72\t0.00121\t", csv);
                     quantities.Close();
                     return 0;
                 });
