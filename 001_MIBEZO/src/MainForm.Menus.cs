@@ -189,6 +189,7 @@ namespace MIBEZO
         {
             PlanUnderlayCalibrator.Cancel();
             if (PlanUnderlayPlace.Active) PlanUnderlayPlace.Cancel();
+            zoomWindowArmed = false;
             CableDrawController.Disarm();
             LinkDrawController.Disarm();
             StructuralCopyPaste.Cancel();
@@ -406,6 +407,9 @@ namespace MIBEZO
                 Command("New Sheet...", "لوحة رسم جديدة...", "Новый лист...", MenuIconKind.NewSheet, NewDrawingSheet),
                 Separator(),
                 Command("Fit to Model", "ملاءمة النموذج", "Показать модель целиком", MenuIconKind.Fit, RenderForm.FitAllOpenGlHostsToModel),
+                Command("Zoom Window", "تكبير بنافذة", "Увеличить рамкой", MenuIconKind.RubberBandZoom, ArmZoomWindow),
+                Command("Zoom In", "تكبير", "Увеличить", MenuIconKind.ZoomIn, () => ZoomStep3D(true)),
+                Command("Zoom Out", "تصغير", "Уменьшить", MenuIconKind.ZoomOut, () => ZoomStep3D(false)),
                 Separator(),
                 Command("Show Selected Only", "إظهار المحدد فقط", "Показать только выбранное", MenuIconKind.ShowSelectedOnly, showselectedonly),
                 Command("Hide Selected", "إخفاء المحدد", "Скрыть выбранное", MenuIconKind.HideSelected, makeSelectedObjectInvisible),
@@ -609,6 +613,7 @@ namespace MIBEZO
                 Command("Select All", "تحديد الكل", "Выбрать всё", MenuIconKind.SelectAll, () => RunStructuralSelectionCommand(1)),
                 Command("Clear Selection", "إلغاء التحديد", "Снять выделение", MenuIconKind.ClearSelection, () => RunStructuralSelectionCommand(0)),
                 Command("Invert Selection", "عكس التحديد", "Инвертировать выделение", MenuIconKind.SelectStructural, () => RunStructuralSelectionCommand(2)),
+                Command("Doors, Windows and Openings", "الأبواب والنوافذ والفتحات", "Двери, окна и проёмы", MenuIconKind.SelectByOpening, SelectAllOpeningsCommand),
                 Separator(),
                 Command("Select by Groups...", "التحديد حسب المجموعات...", "Выбор по группам...", MenuIconKind.SelectByGroups, () => ShowMenuDialog(() => new SelectbyGroupsForm())));
         }

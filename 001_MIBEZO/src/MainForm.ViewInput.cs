@@ -45,6 +45,8 @@ namespace MIBEZO
             if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0
                 && GlSlabOpeningGrip.TryHandlePlanDown(GraphicCurveMath.PlanToWorldX(e.X), GraphicCurveMath.PlanToWorldY(e.Y), CurrentPlanLevel(), e.X, e.Y))
                 return;
+            if (Myglobals.drowclick == 0 && PlanArchMouseDown(sender, e))
+                return;
             if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0)
             {
                 rubberBandPending = true;
@@ -70,6 +72,8 @@ namespace MIBEZO
                 new DROWcls().Render2d();
                 return;
             }
+            if (PlanUnderlayDragMove(e))
+                return;
             if (PlanUnderlayCalibrator.Active)
             {
                 PlanUnderlayCalibrator.SetCursor(GraphicCurveMath.PlanToWorldX(e.X), GraphicCurveMath.PlanToWorldY(e.Y));
@@ -99,6 +103,8 @@ namespace MIBEZO
                 EndPan();
                 return;
             }
+            if (PlanUnderlayDragEnd())
+                return;
             if (GlSlabOpeningGrip.IsPlanDragging)
             {
                 GlSlabOpeningGrip.TryFinishPlanDrag();
@@ -296,6 +302,7 @@ namespace MIBEZO
 
         public void DocumentView_View3DMouseDown(object sender, MouseEventArgs e)
         {
+            if (View3DZoomWindowMouse(sender, e, 0)) return;
             if (e.Button == MouseButtons.Middle) BeginPan(e, 3);
             // The tab takes no keys, so a right click ends a railing (as in the Rendered 3D View)
             // or a stair (there by Escape) from the clicked points.
@@ -311,6 +318,7 @@ namespace MIBEZO
 
         public void DocumentView_View3DMouseMove(object sender, MouseEventArgs e)
         {
+            if (View3DZoomWindowMouse(sender, e, 1)) return;
             if (!panning)
             {
                 if (rubberBandPending) rubberEnd = e.Location;
@@ -325,6 +333,7 @@ namespace MIBEZO
 
         public void DocumentView_View3DMouseUp(object sender, MouseEventArgs e)
         {
+            if (View3DZoomWindowMouse(sender, e, 2)) return;
             if (panning) EndPan();
             if (!rubberBandPending) return;
             rubberBandPending = false;
@@ -901,7 +910,7 @@ namespace MIBEZO
                 StructuralModelAnalysisBridge.SetSelected(bestJoint, additive && StructuralModelAnalysisBridge.GetSelected(bestJoint) == 1 ? 0 : 1);
             else if (bestFrame > 0)
                 StructuralModelAnalysisBridge.SetFrameSelected(bestFrame, additive && StructuralModelAnalysisBridge.GetFrameSelected(bestFrame) == 1 ? 0 : 1);
-            else if (!LinkElementDraw.TrySelectProjected(sx, sy, 1, plan) && !CableElementDraw.TrySelectProjected(sx, sy, plan))
+            else if (!LinkElementDraw.TrySelectProjected(sx, sy, 1, plan) && !CableElementDraw.TrySelectProjected(sx, sy, plan) && !PickArchInView(sx, sy, plan))
             {
                 int ns = StructuralModelAnalysisBridge.GetShellCount();
                 for (int s = ns; s >= 1; s--)
@@ -965,6 +974,7 @@ namespace MIBEZO
                 LinkElementDraw.SelectInElevRect(minX, maxX, minY, maxY, window);
                 CableElementDraw.SelectInElevRect(minX, maxX, minY, maxY, window);
             }
+            SelectRailingsInViewRect(minX, maxX, minY, maxY, window, plan);
         }
 
         /// <summary>Screen points of the shown corners of a shell that lie in the view's plane; their count.</summary>
@@ -995,7 +1005,7 @@ namespace MIBEZO
             return onA || onB;
         }
 
-        /// <summary>Clears the joint, frame, shell, link and cable selection without redrawing.</summary>
+        /// <summary>Clears the joint, frame, shell, link, cable, opening and railing selection without redrawing.</summary>
         static void SellectStructurQuiet()
         {
             int nj = StructuralModelAnalysisBridge.GetJointCount();
@@ -1006,6 +1016,7 @@ namespace MIBEZO
             for (int i = 1; i <= ns; i++) StructuralModelAnalysisBridge.SetShellSelected(i, 0);
             LinkElementStoreAccess.ClearSelection();
             CableUi.ClearSelection();
+            ClearArchSelection();
         }
 
         static double DistanceToSegment(double px, double py, double ax, double ay, double bx, double by)
