@@ -29,14 +29,21 @@ namespace MIBEZO
         }
 
         /// <summary>
-        /// A press on the plan that no tool took: a left press on the selected, unlocked underlay
-        /// starts its drag (a release without a move still picks); a right press on a door,
-        /// window, railing or polyline opens its menu (true).
+        /// A press on the plan that no tool took: a left press on a door's flip button flips it
+        /// (true); on the selected, unlocked underlay it starts its drag (a release without a move
+        /// still picks); a right press on a door, window, railing or polyline opens its menu (true).
         /// </summary>
         bool PlanArchMouseDown(object sender, MouseEventArgs e)
         {
             if (e.Button == MouseButtons.Left)
             {
+                // The flip buttons the plan draws by the single selected door.
+                var gadget = ArchOpeningSupport.HitTestDoorGadgets(e.X, e.Y);
+                if (gadget != ArchOpeningSupport.DoorGadgetHit.None)
+                {
+                    ApplyOpeningEdit(gadget == ArchOpeningSupport.DoorGadgetHit.FlipHinge ? ArchOpeningSupport.FlipSelectedDoorHinge() : ArchOpeningSupport.FlipSelectedDoorSwing());
+                    return true;
+                }
                 PlanUnderlayDrag.TryBegin(e.X, e.Y);
                 return false;
             }

@@ -65,6 +65,14 @@ namespace MIBEZO.Tests
                 RightClickMenu(main, 3, 0, "Flip Swing");
                 Assert.Equal(swingOut == 0 ? 1 : 0, door.SwingOut);
                 Assert.Equal(1, door.Selected);
+
+                // The hinge button the plan draws by the selected door flips it back.
+                var button = ArchOpeningSupport.HitFlipHinge;
+                Assert.False(button.IsEmpty);
+                var e = new MouseEventArgs(MouseButtons.Left, 1, button.X + button.Width / 2, button.Y + button.Height / 2, 0);
+                main.DocumentView_PlanMouseDown(null, e);
+                main.DocumentView_PlanMouseUp(null, e);
+                Assert.Equal(side, door.SwingSide);
             }
         }
 
