@@ -276,6 +276,7 @@ namespace MIBEZO
             {
                 ShellSectionsToDraw();
                 AmsDraw.addshells(0, 0, 0, Myglobals.RotateAngelDrawS);
+                CopyDrawnToAllStories(0);
                 Myglobals.TheFileIsChanged = 1;
                 MakeTempFiles(true);
             }
@@ -294,6 +295,7 @@ namespace MIBEZO
             for (int i = 0; i < px.Length; i++) AppendTempPoint(px[i], py[i], z);
             ShellSectionsToDraw();
             AmsDraw.addshells(0, 0, 0, Myglobals.RotateAngelDrawS);
+            CopyDrawnToAllStories(0);
             Myglobals.PointNumbersTemp = 0;
             Myglobals.TheFileIsChanged = 1;
             MakeTempFiles(true);
@@ -325,6 +327,7 @@ namespace MIBEZO
             TryGetGlArchWallDrawTopZ(glStartZ, out top);
             SetTempQuad(glStartX, glStartY, x, y, glStartZ, top);
             AmsDraw.addArchWall(0, true);
+            CopyDrawnToAllStories(1);
             Myglobals.PointNumbersTemp = 0;
             Myglobals.TheFileIsChanged = 1;
             MakeTempFilesIfNotYetThisTurn(true);
@@ -438,6 +441,7 @@ namespace MIBEZO
             double width = StairSection.WidthToDraw > 0 ? StairSection.WidthToDraw : 1.2;
             Myglobals.forLoadnewStairForm = 0;
             AmsDraw.addStair(0, StairSection.SelectedToDraw, width, rise, steps, rise / steps, run / steps);
+            CopyDrawnToAllStories(2);
             Myglobals.TheFileIsChanged = 1;
             MakeTempFiles(true);
             return true;

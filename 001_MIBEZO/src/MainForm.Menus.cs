@@ -191,6 +191,7 @@ namespace MIBEZO
             if (PlanUnderlayPlace.Active) PlanUnderlayPlace.Cancel();
             CableDrawController.Disarm();
             LinkDrawController.Disarm();
+            Myglobals.ToTrimFactor = Myglobals.ToExtendFactor = 0;
             StructuralCopyPaste.Cancel();
             ActivateSelectTool();
         }
@@ -360,7 +361,15 @@ namespace MIBEZO
                 Command("Copy", "نسخ", "Копировать", MenuIconKind.Copy, StructuralCopyPaste.BeginCopy),
                 Command("Paste", "لصق", "Вставить", MenuIconKind.Paste, StructuralCopyPaste.BeginPaste),
                 Command("Move", "تحريك", "Переместить", MenuIconKind.Move, ArmMoveTool),
-                Command("Delete", "حذف", "Удалить", MenuIconKind.Delete, DeleteSelectedMembers));
+                Command("Delete", "حذف", "Удалить", MenuIconKind.Delete, DeleteSelectedMembers),
+                Separator(),
+                Command("Trim", "قص", "Обрезать", MenuIconKind.Trim, () => ArmTrimExtendTool(true)),
+                Command("Extend", "تمديد", "Удлинить", MenuIconKind.Extend, () => ArmTrimExtendTool(false)),
+                Command("Divide Frames...", "تقسيم الإطارات...", "Разделить стержни...", MenuIconKind.DivideFrames, DivideFramesCommand),
+                Command("Divide Shells by Beams", "تقسيم القشريات بالجوائز", "Разделить оболочки балками", MenuIconKind.DivideShells, DivideShellsByBeamsCommand),
+                Command("Round Joint Coordinates...", "تقريب إحداثيات العقد...", "Округлить координаты узлов...", MenuIconKind.MoveJoints, RoundJointsCommand),
+                Command("Assign to Group", "إسناد إلى مجموعة", "Добавить в группу", MenuIconKind.AssignToGroup, () => GroupCommand(true)),
+                Command("Remove from Group", "إزالة من المجموعة", "Удалить из группы", MenuIconKind.GroupDefinition, () => GroupCommand(false)));
         }
 
         /// <summary>Edit > Delete: everything selected and visible in the active context.</summary>
@@ -596,6 +605,8 @@ namespace MIBEZO
                 Command("Draw Pile Foundation", "رسم أساس خازوقي", "Нарисовать свайный фундамент", MenuIconKind.DrawPileFoundation,
                     () => { ArmMenuDrawTool(GlDrawTool.PileFoundation); PileFoundationPlacement.IsActive = true; }),
                 Separator(),
+                DrawOnAllStoriesCommand(),
+                Separator(),
                 graphics);
         }
 
@@ -651,7 +662,8 @@ namespace MIBEZO
                 Command("Roof Properties...", "خصائص الأسقف المائلة...", "Свойства кровель...", MenuIconKind.RoofProperties, () => ShowMenuDialog(() => new RoofPropertiesForm())),
                 Command("Assign Roof Section...", "إسناد مقطع السقف المائل...", "Назначить сечение кровли...", MenuIconKind.Roof, () => ShowMenuDialog(() => new AssignRoofPropertiesForm())),
                 Command("Pile Foundation...", "الأساس الخازوقي...", "Свайный фундамент...", MenuIconKind.AssignPileFoundation,
-                    () => ShowOwnedModelessForm("AssignPileFoundationPropertiesForm", () => new AssignPileFoundationPropertiesForm(), RefreshView)));
+                    () => ShowOwnedModelessForm("AssignPileFoundationPropertiesForm", () => new AssignPileFoundationPropertiesForm(), RefreshView)),
+                Command("Groups...", "المجموعات...", "Группы...", MenuIconKind.AssignToGroup, AssignGroupsCommand));
         }
 
         /// <summary>Assign > Cable > Cable Information: the first selected cable.</summary>

@@ -76,6 +76,7 @@ namespace MIBEZO
                 (sender as Control)?.Invalidate();
                 return;
             }
+            UpdateLinkCableTip(sender, e.X, e.Y, true);
             if (PlanToolMouse(sender, e, false))
                 return;
             if (GlSlabOpeningGrip.TryUpdatePlanDrag(GraphicCurveMath.PlanToWorldX(e.X), GraphicCurveMath.PlanToWorldY(e.Y), CurrentPlanLevel(), e.X, e.Y))
@@ -156,6 +157,7 @@ namespace MIBEZO
         public void DocumentView_PlanPaint(object sender, PaintEventArgs e)
         {
             PaintPlanToolRubber(sender, e.Graphics);
+            PaintLinkCableRubberBands(e.Graphics, true);
             PaintRubberBand(sender, e.Graphics);
             PlanUnderlayCalibrator.PaintMarker(e.Graphics);
         }
@@ -191,6 +193,8 @@ namespace MIBEZO
                 BeginPan(e, 2);
                 return;
             }
+            if (e.Button == MouseButtons.Left && ElevModeClick(e.X, e.Y))
+                return;
             if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0 && glDrawTool == GlDrawTool.None)
             {
                 rubberBandPending = true;
@@ -218,6 +222,7 @@ namespace MIBEZO
                 new DROWcls().Renderelev();
                 return;
             }
+            UpdateLinkCableTip(sender, e.X, e.Y, false);
             if (rubberBandPending)
             {
                 rubberEnd = e.Location;
@@ -284,6 +289,7 @@ namespace MIBEZO
         public void DocumentView_ElevPaint(object sender, PaintEventArgs e)
         {
             PaintRubberBand(sender, e.Graphics);
+            PaintLinkCableRubberBands(e.Graphics, false);
         }
 
         /// <summary>Repaints the overlay of the active elevation view.</summary>
@@ -581,6 +587,7 @@ namespace MIBEZO
                 return true;
             }
             if (GlSlabOpeningPlace.TryHandlePlanClick(wx, wy, z)) return true;
+            if (TrimExtendPlanClick(e.X, e.Y, z)) return true;
             if (LinkDrawController.IsActive || CableDrawController.IsActive)
             {
                 if (LinkDrawController.IsActive) LinkDrawController.HandlePlanClick(e.X, e.Y);
