@@ -58,5 +58,91 @@ namespace MIBEZO.Tests
                 Assert.Equal(1, Myglobals.TheFileIsChanged);
             }
         }
+
+        [Fact]
+        public void DivideASixMetreBeamIntoThreeKeepingItsEndReleases()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                Beams(main, 3, 0, 0, 6, 0);
+                StructuralModelAnalysisBridge.SetFrameReleaseMoment33I(1, 1);
+                StructuralModelAnalysisBridge.SetFrameReleaseMoment33J(1, 1);
+                StructuralModelMutationService.CommitFrame(1);
+                PlanClick(main, 3, 0);
+
+                // 0 parts divides nothing: the beam stays.
+                MenuDialog<MainForm.DivideFramesDraft>(main, d => d.Parts = 0, true, "Edit", "Divide Frames...");
+                Assert.Equal("0,0-6,0", Ends(1));
+
+                MenuDialog<MainForm.DivideFramesDraft>(main, d => d.Parts = 3, true, "Edit", "Divide Frames...");
+                Assert.Equal(new[] { "0,0-2,0", "2,0-4,0", "4,0-6,0" }, Enumerable.Range(1, StructuralModelAnalysisBridge.GetFrameCount()).Select(Ends).OrderBy(e => e));
+                int first = Enumerable.Range(1, 3).Single(f => Ends(f) == "0,0-2,0"), last = Enumerable.Range(1, 3).Single(f => Ends(f) == "4,0-6,0");
+                Assert.Equal(new[] { 1.0, -1.0, -1.0, 1.0 }, new[] { StructuralModelAnalysisBridge.GetFrameReleaseMoment33I(first), StructuralModelAnalysisBridge.GetFrameReleaseMoment33J(first),
+                    StructuralModelAnalysisBridge.GetFrameReleaseMoment33I(last), StructuralModelAnalysisBridge.GetFrameReleaseMoment33J(last) });
+            }
+        }
+
+        [Fact]
+        public void RoundJointCoordinatesToThreeDecimals()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                Beams(main, 3, 0, 0, 2.0004, 1.0004);
+                MenuDialog<MainForm.RoundJointsDraft>(main, d => d.Decimals = 3, true, "Edit", "Round Joint Coordinates...");
+                Assert.Equal("0,0-2,1", Ends(1));
+            }
+        }
+
+        [Fact]
+        public void ThreeFramesIntoAGroupAndOneOut()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                Beams(main, 3, 0, 0, 4, 0, 4, 0, 4, 4, 4, 4, 0, 4);
+                PlanClick(main, -1, 5, MouseButtons.Left, null, 5, -1);
+                Menu(main, "Edit", "Assign to Group");
+                Assert.All(Enumerable.Range(1, 3), f => Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameGroup(f)));
+
+                PlanClick(main, 2, 0);
+                Menu(main, "Edit", "Remove from Group");
+                Assert.Equal(new[] { 0, 1, 1 }, Enumerable.Range(1, 3).Select(StructuralModelAnalysisBridge.GetFrameGroup));
+            }
+        }
+
+        [Fact]
+        public void ASlabWithABeamAcrossIsDividedIntoTwo()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                var api = new AMSAPI(main);
+                Beams(main, 3, 0, 0, 4, 0, 4, 0, 4, 4, 4, 4, 0, 4, 0, 4, 0, 0, 2, 0, 2, 4);
+                Menu(main, "Draw", "Draw Floor/Wall");
+                Clicks(main, 0, 0, 4, 0, 4, 4, 0, 4, 0, 0);
+                Menu(main, "Select", "Select Tool");
+                Assert.Single(api.GetShellList());
+
+                Menu(main, "Edit", "Divide Shells by Beams");
+                var xs = api.GetShellList().Select(s => string.Join(",", s.Joints.Select(j => StructuralModelAnalysisBridge.GetX(j)).Distinct().OrderBy(x => x))).OrderBy(x => x);
+                Assert.Equal(new[] { "0,2", "2,4" }, xs);
+            }
+        }
+
+        [Fact]
+        public void ASlabDrawnOnAllStoriesOfAThreeStoryModel()
+        {
+            using (var main = NewProject())
+            {
+                var api = new AMSAPI(main);
+                api.SetStories(0, new[] { new StoryDefinition("Story1", 3), new StoryDefinition("Story2", 3), new StoryDefinition("Story3", 3) });
+                Myglobals.SelectedStory = 1;
+                Menu(main, "View", "Story Up");
+                Menu(main, "Draw", "Draw on All Stories");
+                Assert.True(MenuItem(main, "Draw", "Draw on All Stories").Checked);
+                Menu(main, "Draw", "Draw Floor/Wall");
+                Clicks(main, 0, 0, 4, 0, 4, 4, 0, 4, 0, 0);
+                Menu(main, "Select", "Select Tool");
+                Assert.Equal(new[] { 3.0, 6.0, 9.0 }, api.GetShellList().Select(s => s.Joints.Select(StructuralModelAnalysisBridge.GetZ).Distinct().Single()).OrderBy(z => z));
+            }
+        }
     }
 }
