@@ -144,5 +144,51 @@ namespace MIBEZO.Tests
                 Assert.Equal(new[] { 3.0, 6.0, 9.0 }, api.GetShellList().Select(s => s.Joints.Select(StructuralModelAnalysisBridge.GetZ).Distinct().Single()).OrderBy(z => z));
             }
         }
+
+        [Fact]
+        public void ALinkAndACableDrawnInAnElevation()
+        {
+            using (var main = NewProject())
+            {
+                var api = new AMSAPI(main);
+                api.SetStories(0, new[] { new StoryDefinition("Story1", 3) });
+                api.EnsureCableSection("CS-E", 1e-3, 1.6e11, 100, 0.04);
+                // Columns at A-1 (0, 0) and A-2 (0, 5), grid A along x = 0.
+                int sec = api.EnsureFrameSection("B300x500-E", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, api.EnsureMaterial("C25-E", 25000, 0.2, 2.5, 400, 500));
+                int a1 = api.AddJoint(0, 0, 0, 0.01, false), a1t = api.AddJoint(0, 0, 3, 0.01, false);
+                int a2 = api.AddJoint(0, 5, 0, 0.01, false), a2t = api.AddJoint(0, 5, 3, 0.01, false);
+                api.AddFrame(a1, a1t, sec);
+                api.AddFrame(a2, a2t, sec);
+                AnswerDialog<GridSystemsForm>(() => Menu(main, "Define", "Grid Systems..."), f =>
+                {
+                    DataGridView[] tables = f.Controls.OfType<DataGridView>().ToArray();
+                    tables[0].Rows.Add("A", "0");
+                    tables[1].Rows.Add("1", "0");
+                    tables[1].Rows.Add("2", "5");
+                    ((Button)f.AcceptButton).PerformClick();
+                }, true);
+                Menu(main, "View", "New Elevation View");
+
+                Menu(main, "Draw", "Draw Link");
+                ElevClicks(main, a1, a2t);
+                Menu(main, "Draw", "Draw Cable");
+                ElevClicks(main, a2, a1t);
+                Menu(main, "Select", "Select Tool");
+
+                Assert.Equal(1, LinkElementStoreAccess.Count);
+                Assert.True(LinkElementStoreAccess.TryGet(1, out var link));
+                Assert.Equal(new[] { a1, a2t }, new[] { link.JointI, link.JointJ });
+                var cable = Assert.Single(CableStore.All());
+                Assert.Equal(new[] { a2, a1t }, new[] { cable.JointI, cable.JointJ });
+            }
+        }
+
+        /// <summary>Left clicks on the shown elevation at the given joints.</summary>
+        static void ElevClicks(MainForm main, params int[] joints)
+        {
+            foreach (int j in joints)
+                main.DocumentView_ElevMouseDown(null, new MouseEventArgs(MouseButtons.Left, 1,
+                    (int)Math.Round(StructuralModelAnalysisBridge.GetDisplayElevX(j)), (int)Math.Round(StructuralModelAnalysisBridge.GetDisplayElevY(j)), 0));
+        }
     }
 }
