@@ -78,6 +78,21 @@ namespace MIBEZO
             return true;
         }
 
+        /// <summary>A click of the trim / extend tool in the 3D view: the frame under the pointer, at the point hit.</summary>
+        bool TrimExtend3DClick(int sx, int sy, int vw, int vh)
+        {
+            GlPick.Hit hit;
+            if (!GlPick.TryHit(sx, sy, vw, vh, out hit) || hit.Kind != GlPick.Kind.Frame) return false;
+            // GL coordinates are model (X, Z, -Y).
+            ClickedPointX = ClickedPointXFrame = hit.GlX;
+            ClickedPointY = ClickedPointYFrame = -hit.GlZ;
+            ClickedPointZ = ClickedPointZFrame = hit.GlY;
+            if (Myglobals.ToTrimFactor == 1) AmsDraw.TrimFramesAny3D(hit.Index);
+            else AmsDraw.ExtendFramesAny(hit.Index, 0);
+            FrameToolChanged();
+            return true;
+        }
+
         /// <summary>The shown frame nearest to the screen point within the pick tolerance, or 0.</summary>
         static int FrameAtPoint(ScreenProjector project, int sx, int sy)
         {

@@ -365,6 +365,7 @@ namespace MIBEZO
             else if (GlFrameDraw.IsDrawMode) { click = GlFrameDraw.TryHandleLeftClick; hover = GlFrameDraw.TryUpdateHover; }
             else if (GlStairDraw.IsDrawMode) { click = GlStairDraw.TryHandleLeftClick; hover = GlStairDraw.TryUpdateHover; }
             else if (GlRailingDraw.IsDrawMode) { click = GlRailingDraw.TryHandleLeftClick; hover = GlRailingDraw.TryUpdateHover; }
+            else if (Myglobals.ToTrimFactor != 0 || Myglobals.ToExtendFactor != 0) { click = TrimExtend3DClick; hover = (x, y, w, h) => false; }
             else return false;
             var box = (Control)sender;
             int vw = Math.Max(1, box.ClientSize.Width), vh = Math.Max(1, box.ClientSize.Height);

@@ -16,13 +16,14 @@ namespace MIBEZO.Tests
     public class EditFrameToolsTests
     {
         /// <summary>Beams 300 x 500 at level z, each from (x1, y1) to (x2, y2), added through the add-in API.</summary>
-        static void Beams(MainForm main, double z, params double[] ends)
+        static int Beams(MainForm main, double z, params double[] ends)
         {
             var api = new AMSAPI(main);
             int mat = api.EnsureMaterial("C25-E", 25000, 0.2, 2.5, 400, 500);
             int sec = api.EnsureFrameSection("B300x500-E", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
             for (int i = 0; i + 3 < ends.Length; i += 4)
                 api.AddFrame(api.AddJoint(ends[i], ends[i + 1], z, 0.01, false), api.AddJoint(ends[i + 2], ends[i + 3], z, 0.01, false), sec);
+            return sec;
         }
 
         /// <summary>The plan ends of frame f as "x1,y1-x2,y2".</summary>
@@ -154,20 +155,12 @@ namespace MIBEZO.Tests
                 api.SetStories(0, new[] { new StoryDefinition("Story1", 3) });
                 api.EnsureCableSection("CS-E", 1e-3, 1.6e11, 100, 0.04);
                 // Columns at A-1 (0, 0) and A-2 (0, 5), grid A along x = 0.
-                int sec = api.EnsureFrameSection("B300x500-E", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, api.EnsureMaterial("C25-E", 25000, 0.2, 2.5, 400, 500));
+                int sec = Beams(main, 0);
                 int a1 = api.AddJoint(0, 0, 0, 0.01, false), a1t = api.AddJoint(0, 0, 3, 0.01, false);
                 int a2 = api.AddJoint(0, 5, 0, 0.01, false), a2t = api.AddJoint(0, 5, 3, 0.01, false);
                 api.AddFrame(a1, a1t, sec);
                 api.AddFrame(a2, a2t, sec);
-                AnswerDialog<GridSystemsForm>(() => Menu(main, "Define", "Grid Systems..."), f =>
-                {
-                    DataGridView[] tables = f.Controls.OfType<DataGridView>().ToArray();
-                    tables[0].Rows.Add("A", "0");
-                    tables[1].Rows.Add("1", "0");
-                    tables[1].Rows.Add("2", "5");
-                    ((Button)f.AcceptButton).PerformClick();
-                }, true);
-                Menu(main, "View", "New Elevation View");
+                ElevationA(main);
 
                 Menu(main, "Draw", "Draw Link");
                 ElevClicks(main, a1, a2t);
@@ -189,6 +182,52 @@ namespace MIBEZO.Tests
             foreach (int j in joints)
                 main.DocumentView_ElevMouseDown(null, new MouseEventArgs(MouseButtons.Left, 1,
                     (int)Math.Round(StructuralModelAnalysisBridge.GetDisplayElevX(j)), (int)Math.Round(StructuralModelAnalysisBridge.GetDisplayElevY(j)), 0));
+        }
+
+        /// <summary>Grid A along x = 0 (lines 1 and 2 at y = 0 and 5) and the elevation along it shown.</summary>
+        static void ElevationA(MainForm main)
+        {
+            AnswerDialog<GridSystemsForm>(() => Menu(main, "Define", "Grid Systems..."), f =>
+            {
+                DataGridView[] tables = f.Controls.OfType<DataGridView>().ToArray();
+                tables[0].Rows.Add("A", "0");
+                tables[1].Rows.Add("1", "0");
+                tables[1].Rows.Add("2", "5");
+                ((Button)f.AcceptButton).PerformClick();
+            }, true);
+            Menu(main, "View", "New Elevation View");
+        }
+
+        /// <summary>A left click (down, up) on the shown elevation at a model point.</summary>
+        static void ElevClick(MainForm main, double x, double y, double z)
+        {
+            AmsDraw.getElevationPoint(x, y, z);
+            var e = new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(AmsDraw.Xdouble), (int)Math.Round(AmsDraw.Ydouble), 0);
+            main.DocumentView_ElevMouseDown(null, e);
+            main.DocumentView_ElevMouseUp(null, e);
+        }
+
+        [Fact]
+        public void TrimInAnElevation()
+        {
+            using (var main = NewProject())
+            {
+                new AMSAPI(main).SetStories(0, new[] { new StoryDefinition("Story1", 3) });
+                // 1: a beam along A at 1.5 m from y = 0 to 8; 2: the column at A-2 across it.
+                int sec = Beams(main, 0);
+                var api = new AMSAPI(main);
+                api.AddFrame(api.AddJoint(0, 0, 1.5, 0.01, false), api.AddJoint(0, 8, 1.5, 0.01, false), sec);
+                api.AddFrame(api.AddJoint(0, 5, 0, 0.01, false), api.AddJoint(0, 5, 3, 0.01, false), sec);
+                ElevationA(main);
+
+                ElevClick(main, 0, 5, 2.5);
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameSelected(2));
+                Menu(main, "Edit", "Trim");
+                ElevClick(main, 0, 6.5, 1.5);
+                Menu(main, "Select", "Select Tool");
+                var end = api.GetJointCoordinates(StructuralModelAnalysisBridge.GetFrameSecondJoint(1));
+                Assert.Equal((0.0, 5.0, 1.5), (Math.Round(end.Item1, 9), end.Item2, end.Item3));
+            }
         }
     }
 }
