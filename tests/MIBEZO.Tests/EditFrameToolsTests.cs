@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using MIBEZO.Classes.PlanView;
+using MIBEZO.Classes.ViewHosting;
 using MIBEZO.Core.Model;
 using Xunit;
 using static MIBEZO.Tests.PlanMouseTests;
@@ -228,6 +229,42 @@ namespace MIBEZO.Tests
                 var end = api.GetJointCoordinates(StructuralModelAnalysisBridge.GetFrameSecondJoint(1));
                 Assert.Equal((0.0, 5.0, 1.5), (Math.Round(end.Item1, 9), end.Item2, end.Item3));
             }
+        }
+
+        [Fact]
+        public void TrimInThe3DView()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                Beams(main, 3, 0, 0, 6, 0, 4, -2, 4, 2);
+                var tab = main.OpenDocumentView(ViewKind.View3D);
+                Application.DoEvents();
+                MIBEZO.Classes.View3D.View3DOrbitCamera.ApplyAngles(30, 50);
+                Myglobals.Zoom3d = 0.5;
+                Myglobals.startX3d = 400;
+                Myglobals.startY3d = 400;
+                tab.Session.CaptureFromMyglobals();
+
+                TabClick(tab, 4, 1.5, 3);
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameSelected(2));
+                Menu(main, "Edit", "Trim");
+                TabClick(tab, 5, 0, 3);
+                Menu(main, "Select", "Select Tool");
+                var end = new AMSAPI(main).GetJointCoordinates(StructuralModelAnalysisBridge.GetFrameSecondJoint(1));
+                Assert.Equal((4.0, 0.0, 3.0), (Math.Round(end.Item1, 6), Math.Round(end.Item2, 6), Math.Round(end.Item3, 6)));
+            }
+        }
+
+        /// <summary>A left click (move, down, up) on the 3D tab at the pixels it shows the model point at.</summary>
+        static void TabClick(ViewportControl tab, double x, double y, double z)
+        {
+            float sx, sy;
+            MIBEZO.Classes.View3D.ViewCamera3D.Shared.ApplyToAmsDraw();
+            AmsDraw.Get3DCoordinateF(x, y, z, out sx, out sy);
+            var e = new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(sx), (int)Math.Round(sy), 0);
+            foreach (string handler in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(handler, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(tab.OverlayBox, new object[] { e });
+            Application.DoEvents();
         }
     }
 }
