@@ -112,6 +112,37 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void TheGroupsDialogAddsThreeFramesToAGroupAndRemovesOne()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                Beams(main, 3, 0, 0, 4, 0, 4, 0, 4, 4, 4, 4, 0, 4);
+                PlanClick(main, -1, 5, MouseButtons.Left, null, 5, -1);
+                GroupsDialog(main, true, "radioButton1");
+                Assert.All(Enumerable.Range(1, 3), f => Assert.Equal((1, 1), (StructuralModelAnalysisBridge.GetFrameGroupNUM(f), StructuralModelAnalysisBridge.GetFrameGroupIN(f, 1))));
+
+                PlanClick(main, 2, 0);
+                GroupsDialog(main, false, "radioButton3");
+                Assert.Equal(new[] { 0, 1, 1 }, Enumerable.Range(1, 3).Select(StructuralModelAnalysisBridge.GetFrameGroupNUM));
+                Assert.Equal(0, Myglobals.IsGroupAssign);
+            }
+        }
+
+        /// <summary>Assign > Groups...: (a new group added first,) group 1 picked, the option checked, OK.</summary>
+        static void GroupsDialog(MainForm main, bool addGroup, string option)
+        {
+            Func<Define_Groups, string, object> field = (f, name) => typeof(Define_Groups).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(f);
+            AnswerDialog<Define_Groups>(() => Menu(main, "Assign", "Groups..."), f =>
+            {
+                if (addGroup) ((Button)field(f, "button1")).PerformClick();
+                var grid = (DataGridView)field(f, "dataGridView2");
+                grid.CurrentCell = grid.Rows[1].Cells[1];
+                ((RadioButton)field(f, option)).Checked = true;
+                ((Button)field(f, "button3")).PerformClick();
+            }, true);
+        }
+
+        [Fact]
         public void ASlabWithABeamAcrossIsDividedIntoTwo()
         {
             using (var main = ProjectAtLevel3())
