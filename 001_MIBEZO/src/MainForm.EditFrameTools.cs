@@ -177,7 +177,7 @@ namespace MIBEZO
             var divided = new List<int>();
             foreach (int f in frames)
             {
-                var lengths = new double[draft.Parts + 1];
+                var lengths = new double[Math.Max(draft.Parts, 0) + 1];
                 for (int i = 1; i <= draft.Parts; i++) lengths[i] = StructuralModelAnalysisBridge.GetFrameLength(f) / draft.Parts;
                 int before = StructuralModelAnalysisBridge.GetFrameCount();
                 if (draft.PointsOnly) AmsDraw.DivideBeamSEC(f, draft.Parts, lengths);

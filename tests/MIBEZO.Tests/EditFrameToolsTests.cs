@@ -81,6 +81,12 @@ namespace MIBEZO.Tests
                 int first = Enumerable.Range(1, 3).Single(f => Ends(f) == "0,0-2,0"), last = Enumerable.Range(1, 3).Single(f => Ends(f) == "4,0-6,0");
                 Assert.Equal(new[] { 1.0, -1.0, -1.0, 1.0 }, new[] { StructuralModelAnalysisBridge.GetFrameReleaseMoment33I(first), StructuralModelAnalysisBridge.GetFrameReleaseMoment33J(first),
                     StructuralModelAnalysisBridge.GetFrameReleaseMoment33I(last), StructuralModelAnalysisBridge.GetFrameReleaseMoment33J(last) });
+
+                // Division points only: the first part stays whole with a point at its middle.
+                PlanClick(main, 1, 0);
+                MenuDialog<MainForm.DivideFramesDraft>(main, d => { d.Parts = 2; d.PointsOnly = true; }, true, "Edit", "Divide Frames...");
+                Assert.Equal(3, StructuralModelAnalysisBridge.GetFrameCount());
+                Assert.Equal((1.0, 0.0, 3.0, first), (JointSEC.XReal[JointSEC.Number], JointSEC.YReal[JointSEC.Number], JointSEC.ZReal[JointSEC.Number], JointSEC.Frame[JointSEC.Number]));
             }
         }
 
