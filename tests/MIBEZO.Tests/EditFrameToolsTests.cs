@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
-using MIBEZO.Classes.PlanView;
 using MIBEZO.Classes.ViewHosting;
 using MIBEZO.Core.Model;
 using Xunit;
