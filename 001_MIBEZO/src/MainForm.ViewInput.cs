@@ -80,6 +80,7 @@ namespace MIBEZO
                 (sender as Control)?.Invalidate();
                 return;
             }
+            UpdateLinkCableTip(sender, e.X, e.Y, true);
             if (PlanToolMouse(sender, e, false))
                 return;
             if (GlSlabOpeningGrip.TryUpdatePlanDrag(GraphicCurveMath.PlanToWorldX(e.X), GraphicCurveMath.PlanToWorldY(e.Y), CurrentPlanLevel(), e.X, e.Y))
@@ -162,6 +163,7 @@ namespace MIBEZO
         public void DocumentView_PlanPaint(object sender, PaintEventArgs e)
         {
             PaintPlanToolRubber(sender, e.Graphics);
+            PaintLinkCableRubberBands(e.Graphics, true);
             PaintRubberBand(sender, e.Graphics);
             PlanUnderlayCalibrator.PaintMarker(e.Graphics);
         }
@@ -197,7 +199,7 @@ namespace MIBEZO
                 BeginPan(e, 2);
                 return;
             }
-            if (e.Button == MouseButtons.Left && EditTransformElevClick(e.X, e.Y))
+            if (e.Button == MouseButtons.Left && (EditTransformElevClick(e.X, e.Y) || ElevModeClick(e.X, e.Y)))
                 return;
             if (e.Button == MouseButtons.Left && Myglobals.drowclick == 0 && glDrawTool == GlDrawTool.None)
             {
@@ -227,6 +229,7 @@ namespace MIBEZO
                 new DROWcls().Renderelev();
                 return;
             }
+            UpdateLinkCableTip(sender, e.X, e.Y, false);
             if (rubberBandPending)
             {
                 rubberEnd = e.Location;
@@ -293,6 +296,7 @@ namespace MIBEZO
         public void DocumentView_ElevPaint(object sender, PaintEventArgs e)
         {
             PaintRubberBand(sender, e.Graphics);
+            PaintLinkCableRubberBands(e.Graphics, false);
         }
 
         /// <summary>Repaints the overlay of the active elevation view.</summary>
@@ -371,6 +375,7 @@ namespace MIBEZO
             else if (GlFrameDraw.IsDrawMode) { click = GlFrameDraw.TryHandleLeftClick; hover = GlFrameDraw.TryUpdateHover; }
             else if (GlStairDraw.IsDrawMode) { click = GlStairDraw.TryHandleLeftClick; hover = GlStairDraw.TryUpdateHover; }
             else if (GlRailingDraw.IsDrawMode) { click = GlRailingDraw.TryHandleLeftClick; hover = GlRailingDraw.TryUpdateHover; }
+            else if (Myglobals.ToTrimFactor != 0 || Myglobals.ToExtendFactor != 0) { click = TrimExtend3DClick; hover = (x, y, w, h) => false; }
             else return false;
             var box = (Control)sender;
             int vw = Math.Max(1, box.ClientSize.Width), vh = Math.Max(1, box.ClientSize.Height);
@@ -595,6 +600,7 @@ namespace MIBEZO
                 return true;
             }
             if (GlSlabOpeningPlace.TryHandlePlanClick(wx, wy, z)) return true;
+            if (TrimExtendPlanClick(e.X, e.Y, z)) return true;
             if (LinkDrawController.IsActive || CableDrawController.IsActive)
             {
                 if (LinkDrawController.IsActive) LinkDrawController.HandlePlanClick(e.X, e.Y);
@@ -884,8 +890,8 @@ namespace MIBEZO
         }
 
         /// <summary>
-        /// Selects (or with Shift/Ctrl toggles) the joint, frame, link, cable or shell of the view
-        /// nearest to the pointer (a shell when the pointer is inside it or on its edge).
+        /// Selects (or with Shift/Ctrl toggles) the joint, frame, link, cable, plan graphic or shell of
+        /// the view nearest to the pointer (a shell when the pointer is inside it or on its edge).
         /// </summary>
         static void PickInView(ScreenProjector project, int sx, int sy, bool additive, bool plan)
         {
@@ -915,7 +921,8 @@ namespace MIBEZO
                 StructuralModelAnalysisBridge.SetSelected(bestJoint, additive && StructuralModelAnalysisBridge.GetSelected(bestJoint) == 1 ? 0 : 1);
             else if (bestFrame > 0)
                 StructuralModelAnalysisBridge.SetFrameSelected(bestFrame, additive && StructuralModelAnalysisBridge.GetFrameSelected(bestFrame) == 1 ? 0 : 1);
-            else if (!LinkElementDraw.TrySelectProjected(sx, sy, 1, plan) && !CableElementDraw.TrySelectProjected(sx, sy, plan) && !PickArchInView(sx, sy, plan))
+            else if (!LinkElementDraw.TrySelectProjected(sx, sy, 1, plan) && !CableElementDraw.TrySelectProjected(sx, sy, plan) && !PickArchInView(sx, sy, plan)
+                && !(plan && SheetModelGraphicEdit.TryPickPlanAt(GraphicCurveMath.PlanToWorldX(sx), GraphicCurveMath.PlanToWorldY(sy), PickTolerancePx / Math.Max(1e-9, Myglobals.Zoom2d), additive)))
             {
                 int ns = StructuralModelAnalysisBridge.GetShellCount();
                 for (int s = ns; s >= 1; s--)
@@ -931,7 +938,7 @@ namespace MIBEZO
             }
         }
 
-        /// <summary>Window: joints, frames, shells, links and cables fully inside; crossing: also those that cross the rectangle.</summary>
+        /// <summary>Window: joints, frames, shells, links, cables and plan graphics fully inside; crossing: also those that cross the rectangle.</summary>
         void SelectInViewRect(ScreenProjector project, PlanSelectionRect.Mode mode, bool additive, bool plan)
         {
             if (project == null) return;
@@ -973,6 +980,7 @@ namespace MIBEZO
             {
                 LinkElementDraw.SelectInPlanRect(minX, maxX, minY, maxY, window);
                 CableElementDraw.SelectInPlanRect(minX, maxX, minY, maxY, window);
+                SheetModelGraphicEdit.SelectPlanInRect(GraphicCurveMath.PlanToWorldX(minX), GraphicCurveMath.PlanToWorldY(minY), GraphicCurveMath.PlanToWorldX(maxX), GraphicCurveMath.PlanToWorldY(maxY), !window, true);
             }
             else
             {
@@ -1010,7 +1018,7 @@ namespace MIBEZO
             return onA || onB;
         }
 
-        /// <summary>Clears the joint, frame, shell, link, cable, opening and railing selection without redrawing.</summary>
+        /// <summary>Clears the joint, frame, shell, link, cable, opening, railing and plan graphics selection without redrawing.</summary>
         static void SellectStructurQuiet()
         {
             int nj = StructuralModelAnalysisBridge.GetJointCount();
@@ -1022,6 +1030,7 @@ namespace MIBEZO
             LinkElementStoreAccess.ClearSelection();
             CableUi.ClearSelection();
             ClearArchSelection();
+            SheetModelGraphicEdit.ClearPlanSelection();
         }
 
         static double DistanceToSegment(double px, double py, double ax, double ay, double bx, double by)
