@@ -10,14 +10,15 @@ namespace MIBEZO.Tests
     /// <summary>Edit > Rotate, Mirror, Scale, Replicate, Save Block and Insert Block on the main window's plan and elevation.</summary>
     public class EditTransformTests
     {
-        /// <summary>A plan graphics line drawn with Draw > Graphics > Line and selected.</summary>
+        /// <summary>A plan graphics line drawn with Draw > Graphics > Line and selected by a click on its middle.</summary>
         static LineObjects SelectedLine(MainForm main, double x1, double y1, double x2, double y2)
         {
             Menu(main, "Draw", "Graphics", "Line");
             PlanMouseTests.Clicks(main, x1, y1, x2, y2);
             Menu(main, "Select", "Select Tool");
+            PlanMouseTests.PlanClick(main, (x1 + x2) / 2, (y1 + y2) / 2);
             var line = main.LineObject[Myglobals.LineObjectNumber];
-            line.Selected = 1;
+            Assert.Equal(1, line.Selected);
             return line;
         }
 
