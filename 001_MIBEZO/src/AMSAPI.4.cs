@@ -392,7 +392,7 @@ namespace MIBEZO
         /// Same matching rules as FindSectionByName: returns 0 when nothing matches, and the lowest
         /// id wins among duplicates.
         /// </summary>
-        private static int FindMaterialByName(string name)
+        internal static int FindMaterialByName(string name)
         {
             for (int id = 1; id <= Material.Number; id++)
             {

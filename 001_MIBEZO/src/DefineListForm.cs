@@ -28,6 +28,9 @@ namespace MIBEZO
         /// <summary>True once an item was added, modified or deleted.</summary>
         public bool Changed { get; private set; }
 
+        /// <summary>Called with an item once Add has stored it or Modify has edited it; may be null.</summary>
+        public System.Action<object> ItemStored { get; set; }
+
         /// <param name="names">The item names, the first for item 1.</param>
         /// <param name="item">The stored item of a 1-based index, shown by Modify.</param>
         /// <param name="newDraft">A new unstored item for Add; null when the collection takes no new items.</param>
@@ -101,6 +104,7 @@ namespace MIBEZO
             if (add == null || draft == null) return UiLang.T("Nothing to add.", "لا شيء للإضافة.", "Нечего добавлять.");
             string error = add(draft);
             if (error != null) return error;
+            ItemStored?.Invoke(draft);
             Changed = true;
             FillList();
             list.SelectedIndex = list.Items.Count - 1;
@@ -153,6 +157,7 @@ namespace MIBEZO
             if (selected == null) return;
             using (var form = new SectionPropertyGridForm(Text, selected))
                 form.ShowDialog(this);
+            ItemStored?.Invoke(selected);
             // The grid wrote into the item while it was open, even when it was cancelled.
             Changed = true;
             FillList();

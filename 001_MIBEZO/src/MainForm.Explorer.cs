@@ -351,9 +351,11 @@ namespace MIBEZO
                         model.Materials, () => Material.Number, m => m.Name, (m, v) => m.Name = v, "MAT",
                         () => new StructuralMaterial(), n => { }, null);
                 case "frameSections":
-                    return NamedList(UiLang.T("Define Frame Sections", "تعريف مقاطع الإطار", "Определить сечения рам"),
+                    DefineListForm sections = NamedList(UiLang.T("Define Frame Sections", "تعريف مقاطع الإطار", "Определить сечения рам"),
                         model.Sections, () => Section.Number, s => s.Name, (s, v) => s.Label = v, "FSEC",
                         () => new StructuralSection(), n => { }, DeleteFrameSection);
+                    sections.ItemStored = s => SetFrameSectionProperties((StructuralSection)s);
+                    return sections;
                 case "slabSections":
                     return NamedList(UiLang.T("Define Slab Sections", "تعريف مقاطع البلاطات", "Определить сечения плит"),
                         model.Slabs, () => Slab.Number, s => s.Name, (s, v) => s.Name = v, "SLAB",
