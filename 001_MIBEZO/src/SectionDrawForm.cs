@@ -216,9 +216,10 @@ namespace MIBEZO
 
         /// <summary>
         /// Adds a concrete rectangle from its top-left corner, edges 1 top, 2 right, 3 bottom and 4
-        /// left running clockwise as the frame design lays them out, with a 40 mm cover.
+        /// left running clockwise as the frame design lays them out, with a 40 mm cover; with an
+        /// index, it takes the place of that rectangle instead.
         /// </summary>
-        private void AddRecShape(double left, double top, double width, double height)
+        private void AddRecShape(double left, double top, double width, double height, int index = 0)
         {
             RecShapesG r = new RecShapesG { Scale = 1, Width = width, Height = height, CenterX = left + width / 2, CenterY = top - height / 2 };
             double[] px = { left, left + width, left + width, left, left };
@@ -228,6 +229,7 @@ namespace MIBEZO
                 r.EDX1R[j] = px[j - 1]; r.EDY1R[j] = py[j - 1]; r.EDX2R[j] = px[j]; r.EDY2R[j] = py[j];
                 r.EDCoverR[j] = 40;
             }
+            if (index > 0) { RecShape[index] = r; return; }
             RecShapeNumber = RecShapeNumber + 1;
             RecShape[RecShapeNumber] = r;
         }
@@ -318,6 +320,12 @@ namespace MIBEZO
                 ShapesChanged();
                 return;
             }
+            for (int i = 1; i <= RecShapeNumber; i++)
+                if (RecShape[i].EDSelected[1] == 1)
+                {
+                    EditRectangle(i);
+                    return;
+                }
             for (int i = 1; i <= ProfileShapeNumber; i++)
                 if (ProfileShape[i] != null && ProfileShape[i].Selected == 1)
                 {
@@ -325,6 +333,85 @@ namespace MIBEZO
                         form.ShowDialog(TopLevelControl ?? this);
                     return;
                 }
+        }
+
+        /// <summary>
+        /// Opens the rectangle's grid (RectSectionGrid) and puts its edits into the rectangle: its
+        /// size, centre and covers, whether it is reinforced, the spacing and bars of its tie, and
+        /// its concrete, rebar and tie materials by name. A size that is not positive is refused,
+        /// as the rectangle tool refuses a rectangle of no size.
+        /// </summary>
+        private void EditRectangle(int i)
+        {
+            FillDocument();
+            RecShapesG r = RecShape[i];
+            RecShapes d = _doc.RecShape[i];
+            int t = r.ApplyedToRecBars >= 1 && r.ApplyedToRecBars <= RecBarsNumber ? r.ApplyedToRecBars : 0;
+            RectSectionGrid grid = new RectSectionGrid
+            {
+                Width = r.Width, Height = r.Height, CenterX = r.CenterX, CenterY = r.CenterY,
+                CoverTop = r.EDCoverR[1], CoverRight = r.EDCoverR[2], CoverBottom = r.EDCoverR[3], CoverLeft = r.EDCoverR[4],
+                Reinforcing = r.HasReinforcment != 0 ? SectionYesNo.Yes : SectionYesNo.No,
+                Concrete = MaterialName(d.ConcreteMaterial), RebarMaterial = MaterialName(d.SteelMaterial), TieMaterial = MaterialName(d.SteelMaterial2)
+            };
+            if (t > 0)
+            {
+                MultiLineBarsG tie = RecLineBar[t];
+                grid.TieSpacing = _doc.RecLineBar[t].TIESh;
+                grid.Bars = new SectionCageBars
+                {
+                    TieBar = (int)tie.TIEDR, CornerBar1 = (int)tie.CORDR[1], CornerBar2 = (int)tie.CORDR[2], CornerBar3 = (int)tie.CORDR[3], CornerBar4 = (int)tie.CORDR[4],
+                    EdgeBar1 = new SectionEdgeBar(tie.EDBarsNumbers[1], (int)tie.EDDR[1]), EdgeBar2 = new SectionEdgeBar(tie.EDBarsNumbers[2], (int)tie.EDDR[2]),
+                    EdgeBar3 = new SectionEdgeBar(tie.EDBarsNumbers[3], (int)tie.EDDR[3]), EdgeBar4 = new SectionEdgeBar(tie.EDBarsNumbers[4], (int)tie.EDDR[4])
+                };
+            }
+            using (SectionPropertyGridForm form = new SectionPropertyGridForm(Lang("Rectangle", "مستطيل", "Прямоугольник"), grid))
+                if (form.ShowDialog(TopLevelControl ?? this) != DialogResult.OK || grid.Width <= 0 || grid.Height <= 0) return;
+            AddRecShape(grid.CenterX - grid.Width / 2, grid.CenterY + grid.Height / 2, grid.Width, grid.Height, i);
+            RecShape[i].EDCoverR = new double[] { 0, grid.CoverTop, grid.CoverRight, grid.CoverBottom, grid.CoverLeft };
+            RecShape[i].HasReinforcment = grid.Reinforcing == SectionYesNo.Yes ? 1 : 0;
+            RecShape[i].ApplyedToRecBars = r.ApplyedToRecBars;
+            if (t > 0 && grid.Bars != null)
+            {
+                MultiLineBarsG tie = RecLineBar[t];
+                SectionCageBars b = grid.Bars;
+                tie.TIEDR = b.TieBar;
+                tie.CORDR = new double[] { 0, b.CornerBar1, b.CornerBar2, b.CornerBar3, b.CornerBar4 };
+                SectionEdgeBar[] edges = { null, b.EdgeBar1, b.EdgeBar2, b.EdgeBar3, b.EdgeBar4 };
+                for (int j = 1; j <= 4; j++)
+                    if (edges[j] != null) { tie.EDBarsNumbers[j] = edges[j].Number; tie.EDDR[j] = edges[j].Size; }
+            }
+            FillDocument();
+            if (t > 0) _doc.RecLineBar[t].TIESh = grid.TieSpacing;
+            d.ConcreteMaterial = MaterialId(grid.Concrete, d.ConcreteMaterial);
+            d.SteelMaterial = MaterialId(grid.RebarMaterial, d.SteelMaterial);
+            d.SteelMaterial2 = MaterialId(grid.TieMaterial, d.SteelMaterial2);
+            ShapesChanged();
+        }
+
+        /// <summary>The name of a material, empty for none.</summary>
+        private static string MaterialName(int index)
+        {
+            StructuralMaterial m;
+            return MaterialStoreAccess.TryGetMaterial(index, out m) && m != null ? m.Name : "";
+        }
+
+        /// <summary>The material of a name, or <paramref name="old"/> when no material has it.</summary>
+        private static int MaterialId(string name, int old)
+        {
+            int id = AMSAPI.FindMaterialByName((name ?? "").Trim());
+            return id > 0 ? id : old;
+        }
+
+        /// <summary>The concrete of the first concrete shape that has one; 0 when none has.</summary>
+        private int ShapesConcrete()
+        {
+            for (int i = 1; i <= _doc.RecShapeNumber; i++) if (_doc.RecShape[i].ConcreteMaterial > 0) return _doc.RecShape[i].ConcreteMaterial;
+            for (int i = 1; i <= _doc.FlangedWallShapeNumber; i++) if (_doc.FlangedWallShape[i].ConcreteMaterial > 0) return _doc.FlangedWallShape[i].ConcreteMaterial;
+            for (int i = 1; i <= _doc.CircleShapeNumber; i++) if (_doc.CircleShape[i].ConcreteMaterial > 0) return _doc.CircleShape[i].ConcreteMaterial;
+            for (int i = 1; i <= _doc.TeeShapeNumber; i++) if (_doc.TeeShape[i].ConcreteMaterial > 0) return _doc.TeeShape[i].ConcreteMaterial;
+            for (int i = 1; i <= _doc.ProfileShapeNumber; i++) if (_doc.ProfileShape[i] != null && _doc.ProfileShape[i].ConcreteMaterial > 0) return _doc.ProfileShape[i].ConcreteMaterial;
+            return 0;
         }
 
         /// <summary>Stores what is drawn as the section-designer geometry of the section.</summary>
@@ -343,6 +430,8 @@ namespace MIBEZO
             _doc.TypeToDesign = theTypeToDesign;
             _doc.SaveToDraft(_section);
             SetSectionProperties(SectionStoreAccess.EnsureSection(_section));
+            // The section is of its shapes' concrete.
+            if (ShapesConcrete() > 0) SectionStoreAccess.EnsureSection(_section).Material = ShapesConcrete();
             ListSections();
             Myglobals.TheFileIsChanged = 1;
         }

@@ -5,6 +5,7 @@ using MIBEZO.Classes;
 using MIBEZO.Core.Model;
 using Xunit;
 using static MIBEZO.Tests.TestEnvironment;
+using static MIBEZO.Tests.SectionDesignerTests;
 
 namespace MIBEZO.Tests
 {
@@ -92,6 +93,56 @@ namespace MIBEZO.Tests
                 // 0.4 x 0.5 and 0.4 x 0.5^3 / 12.
                 Assert.Equal(0.2, section.A, 9);
                 Assert.Equal(0.4 * 0.125 / 12, section.I33, 9);
+            }
+        }
+
+        /// <summary>The selected shape's grid through the designer's Properties..., edited and answered.</summary>
+        static void EditGrid<T>(SectionDrawForm designer, Action<T> edit, bool ok = true)
+        {
+            AnswerDialog<SectionPropertyGridForm>(() => Tool(designer, "sectionProperties"),
+                f => edit((T)f.Controls.OfType<PropertyGrid>().Single().SelectedObject), ok);
+        }
+
+        [Fact]
+        public void ADesignerRectangleOfC25ChosenInItsGridGivesItsSectionC25AndTheHandDeflection()
+        {
+            using (MainForm main = NewProject())
+            {
+                var api = new AMSAPI(main);
+                int c25 = C25(api);
+                SectionDrawForm designer = OpenDesigner(main);
+                Tool(designer, "sectionTool1");
+                Drag(designer, -200, 300, 200, -300);
+                Tool(designer, "sectionTool0");
+                Drag(designer, 0, 0, 0, 0);
+                EditGrid<RectSectionGrid>(designer, g => g.Concrete = "C25");
+                Tool(designer, "sectionSave");
+
+                StructuralSection section = SectionStoreAccess.EnsureSection(Section.SelectedToDraw);
+                Assert.Equal(c25, section.Material);
+                Assert.Equal(HandTip, TipDeflection(main, api, Section.SelectedToDraw), 9);
+            }
+        }
+
+        [Fact]
+        public void TheRectangleGridsEditsReachTheRectangleAndANegativeWidthChangesNothing()
+        {
+            using (MainForm main = NewProject())
+            {
+                SectionDrawForm designer = OpenDesigner(main);
+                Tool(designer, "sectionTool1");
+                Drag(designer, -200, 300, 200, -300);
+                Tool(designer, "sectionTool0");
+                Drag(designer, 0, 0, 0, 0);
+                EditGrid<RectSectionGrid>(designer, g => { Assert.Equal(400, g.Width); g.Width = 300; g.CenterX = 50; g.CoverTop = 60; });
+                RecShapesG r = designer.RecShape[1];
+                Assert.Equal(new[] { 300.0, 50, 60 }, new[] { r.Width, r.CenterX, r.EDCoverR[1] });
+                // The left edge runs from (-100, -300) up to (-100, 300).
+                Assert.Equal(new[] { -100.0, -300, -100, 300 }, new[] { r.EDX1R[4], r.EDY1R[4], r.EDX2R[4], r.EDY2R[4] });
+
+                Drag(designer, 0, 0, 0, 0);
+                EditGrid<RectSectionGrid>(designer, g => g.Width = -300);
+                Assert.Equal(300, designer.RecShape[1].Width);
             }
         }
     }
