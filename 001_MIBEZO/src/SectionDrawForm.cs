@@ -25,8 +25,9 @@ namespace MIBEZO
     /// 2-D section designer tab. It loads the stored designer geometry of section
     /// Section.SelectedToDraw into the drawing caches (real coordinates in mm, screen positions
     /// from startX2d/startY2d and Zoom2d) and SectionDesignerRenderer paints them, with the net,
-    /// grid intersections and fibres. Its tools draw rectangles, flanged walls and bars, select
-    /// one and open its form, and save the drawing as the section's designer geometry and
+    /// grid intersections and fibres. Its tools draw rectangles, flanged walls, bars, circles,
+    /// tees, profiles, ties, lines and circles of bars and clips, select a shape and open its form
+    /// or grid, and save the drawing as the section's designer geometry and
     /// properties; its section box opens another frame section.
     /// </summary>
     public class SectionDrawForm : Form
@@ -100,7 +101,9 @@ namespace MIBEZO
         private readonly ToolStripComboBox _pick = new ToolStripComboBox { Name = "sectionPick", DropDownStyle = ComboBoxStyle.DropDownList };
         private Point _panFrom;
         private bool _panning;
-        // Drawing tool: 0 select, 1 rectangle (drag two corners), 2 flanged wall, 3 bar.
+        // Drawing tool: 0 select, 1 rectangle (drag two corners), 2 flanged wall, 3 bar; dragged
+        // as the rectangle: 4 circle, 5 tee, 6 profile, 7 tie and 9 circle of bars (in the box
+        // of the two corners), 8 line of bars and 10 clip (from the first point to the second).
         private int _tool;
         private bool _dragging;
         private double _dragX, _dragY;
@@ -121,6 +124,13 @@ namespace MIBEZO
             tools.Items.Add(ToolButton("Rectangle", "مستطيل", "Прямоугольник", 1));
             tools.Items.Add(ToolButton("Flanged Wall", "جدار ذو أجنحة", "Стена с полками", 2));
             tools.Items.Add(ToolButton("Bar", "قضيب", "Стержень", 3));
+            tools.Items.Add(ToolButton("Circle", "دائرة", "Круг", 4));
+            tools.Items.Add(ToolButton("Tee", "مقطع T", "Тавр", 5));
+            tools.Items.Add(ToolButton("Profile", "مقطع جانبي", "Профиль", 6));
+            tools.Items.Add(ToolButton("Tie", "كانة", "Хомут", 7));
+            tools.Items.Add(ToolButton("Line Bars", "قضبان خطية", "Стержни по линии", 8));
+            tools.Items.Add(ToolButton("Circle Bars", "قضبان دائرية", "Стержни по кругу", 9));
+            tools.Items.Add(ToolButton("Clip", "مشبك", "Шпилька", 10));
             tools.Items.Add(new ToolStripSeparator());
             tools.Items.Add(new ToolStripButton(Lang("Properties...", "الخصائص...", "Свойства..."), null, (s, e) => ShowSelectedProperties()) { Name = "sectionProperties" });
             tools.Items.Add(new ToolStripButton(Lang("Save Section", "حفظ المقطع", "Сохранить сечение"), null, (s, e) => SaveSection()) { Name = "sectionSave" });
@@ -179,7 +189,7 @@ namespace MIBEZO
             if (e.Button != MouseButtons.Left) return;
             double x, y;
             ToWorld(e.X, e.Y, out x, out y);
-            if (_tool == 1) { _dragging = true; _dragX = x; _dragY = y; }
+            if (_tool == 1 || _tool >= 4) { _dragging = true; _dragX = x; _dragY = y; }
             if (_tool == 2) AddFlangedWall(x, y);
             if (_tool == 3)
             {
@@ -196,9 +206,80 @@ namespace MIBEZO
             _dragging = false;
             double x, y;
             ToWorld(e.X, e.Y, out x, out y);
-            if (x == _dragX || y == _dragY) return;
-            AddRecShape(Math.Min(x, _dragX), Math.Max(y, _dragY), Math.Abs(x - _dragX), Math.Abs(y - _dragY));
+            bool line = _tool == 8 || _tool == 10;
+            if (line ? x == _dragX && y == _dragY : x == _dragX || y == _dragY) return;
+            double left = Math.Min(x, _dragX), top = Math.Max(y, _dragY), w = Math.Abs(x - _dragX), h = Math.Abs(y - _dragY);
+            double cx = left + w / 2, cy = top - h / 2, d = Math.Min(w, h);
+            if (_tool == 1) AddRecShape(left, top, w, h);
+            if (_tool == 4)
+            {
+                CircleShapeNumber = CircleShapeNumber + 1;
+                CircleShape[CircleShapeNumber] = new CircleShapesG { Scale = 1, Diameter = d, CenterX = cx, CenterY = cy, CoverR = 40 };
+                Ring(cx, cy, d, CircleShape[CircleShapeNumber].PointXR, CircleShape[CircleShapeNumber].PointYR);
+            }
+            if (_tool == 5) AddTee(cx, cy, w, h, h / 4, w / 4);
+            if (_tool == 6)
+            {
+                ProfileShapes p = new ProfileShapes { Kind = 1, CenterX = cx, CenterY = cy, Width = w, Height = h, Thickness = h / 4, Thickness2 = w / 4 };
+                p.Rebuild();
+                ProfileShapeNumber = ProfileShapeNumber + 1;
+                ProfileShape[ProfileShapeNumber] = p;
+            }
+            if (_tool == 7) FrameConcreteDesignModel.InsertIswara(cx, cy, 0, w, h, 16, 10, 0, 0);
+            if (_tool == 8)
+            {
+                LineBarsNumber = LineBarsNumber + 1;
+                LineBar[LineBarsNumber] = new LineBarsG { Scale = 1, X1R = _dragX, Y1R = _dragY, X2R = x, Y2R = y, DR = 16, BarsNumbers = 3, Distance = Math.Sqrt(w * w + h * h) / 2 };
+            }
+            if (_tool == 9)
+            {
+                CircleLineBars c = new CircleLineBars { Diameter = d, CenterX = cx, CenterY = cy, BarsNumbers = 8, DR = 16, TIEDR = 10, TIESh = 150 };
+                Ring(cx, cy, d, c.PointXR, c.PointYR);
+                CircleBarsNumber = CircleBarsNumber + 1;
+                CircleLineBar[CircleBarsNumber] = c;
+                // Drawn in a circle, it is that circle's reinforcement.
+                for (int i = 1; i <= CircleShapeNumber; i++)
+                    if (Math.Sqrt((cx - CircleShape[i].CenterX) * (cx - CircleShape[i].CenterX) + (cy - CircleShape[i].CenterY) * (cy - CircleShape[i].CenterY)) < CircleShape[i].Diameter / 2)
+                    { c.InCircleShape = i; CircleShape[i].ApplyedToCircleBars = CircleBarsNumber; CircleShape[i].HasReinforcment = 1; break; }
+            }
+            if (_tool == 10)
+            {
+                ClipsNumber = ClipsNumber + 1;
+                Clip[ClipsNumber] = new ClipsG { X1R = _dragX, Y1R = _dragY, X2R = x, Y2R = y, DR = 10, DR1 = 16, DR2 = 16 };
+            }
             ShapesChanged();
+        }
+
+        /// <summary>The 32 points 1..32 of a circle of diameter d about (cx, cy), from its right going anticlockwise.</summary>
+        private static void Ring(double cx, double cy, double d, double[] xs, double[] ys)
+        {
+            for (int j = 1; j <= 32; j++)
+            {
+                xs[j] = cx + d / 2 * Math.Cos(2 * Math.PI * (j - 1) / 32);
+                ys[j] = cy + d / 2 * Math.Sin(2 * Math.PI * (j - 1) / 32);
+            }
+        }
+
+        /// <summary>
+        /// Adds a tee centred on (cx, cy), flange w wide and tf thick on top of a web tw thick, h
+        /// high overall, with 40 mm covers; its outline points 1..8 run clockwise from the top-left
+        /// corner. With an index, it takes the place of that tee instead.
+        /// </summary>
+        private void AddTee(double cx, double cy, double w, double h, double tf, double tw, int index = 0)
+        {
+            TeeShapesG t = new TeeShapesG
+            {
+                Scale = 1, CenterX = cx, CenterY = cy, Height = h, FlangWidth = w, FlangThickness = tf, WebThickness = tw,
+                ED1CoverR = 40, ED2CoverR = 40, ED3CoverR = 40, ED4CoverR = 40, ED1cCoverR = 40, ED2cCoverR = 40, ED3cCoverR = 40, ED4cCoverR = 40
+            };
+            double top = cy + h / 2, under = top - tf, bottom = cy - h / 2;
+            double[] px = { 0, cx - w / 2, cx + w / 2, cx + w / 2, cx + tw / 2, cx + tw / 2, cx - tw / 2, cx - tw / 2, cx - w / 2 };
+            double[] py = { 0, top, top, under, under, bottom, bottom, under, under };
+            Array.Copy(px, t.PointXReal, 9);
+            Array.Copy(py, t.PointYReal, 9);
+            if (index > 0) { TeeShape[index] = t; return; }
+            TeeShapeNumber = TeeShapeNumber + 1;
+            TeeShape[TeeShapeNumber] = t;
         }
 
         /// <summary>Real point (mm) of a screen point, on the nearest net intersection within 8 px.</summary>
@@ -274,6 +355,8 @@ namespace MIBEZO
             for (int i = 1; i <= BarsNumber; i++) Bar[i].Selected = 0;
             for (int i = 1; i <= RecShapeNumber; i++) for (int j = 1; j <= 4; j++) RecShape[i].EDSelected[j] = 0;
             for (int i = 1; i <= FlangedWallShapeNumber; i++) FlangedWallShape[i].Selected = 0;
+            for (int i = 1; i <= CircleShapeNumber; i++) CircleShape[i].Selected = 0;
+            for (int i = 1; i <= TeeShapeNumber; i++) TeeShape[i].Selected = 0;
             for (int i = 1; i <= ProfileShapeNumber; i++) if (ProfileShape[i] != null) ProfileShape[i].Selected = 0;
             _main.SelectedFlangedWallShape = 0;
             _main.SelectedRecBar = _main.SelectedRecBar1 = _main.SelectedRecBar2 = _main.SelectedRecBar3 = 0;
@@ -291,6 +374,12 @@ namespace MIBEZO
                 _main.SelectedRecBar3 = w.ApplyedToRecBars[3];
                 hit = true;
             }
+            for (int i = 1; i <= CircleShapeNumber && !hit; i++)
+                if (Math.Sqrt((CircleShape[i].CenterX - x) * (CircleShape[i].CenterX - x) + (CircleShape[i].CenterY - y) * (CircleShape[i].CenterY - y)) <= CircleShape[i].Diameter / 2)
+                { CircleShape[i].Selected = 1; hit = true; }
+            for (int i = 1; i <= TeeShapeNumber && !hit; i++)
+                if (Math.Abs(x - TeeShape[i].CenterX) <= TeeShape[i].FlangWidth / 2 && Math.Abs(y - TeeShape[i].CenterY) <= TeeShape[i].Height / 2)
+                { TeeShape[i].Selected = 1; hit = true; }
             for (int i = 1; i <= RecShapeNumber && !hit; i++)
                 if (Math.Abs(x - RecShape[i].CenterX) <= RecShape[i].Width / 2 && Math.Abs(y - RecShape[i].CenterY) <= RecShape[i].Height / 2)
                 { for (int j = 1; j <= 4; j++) RecShape[i].EDSelected[j] = 1; hit = true; }
@@ -301,7 +390,7 @@ namespace MIBEZO
             return hit;
         }
 
-        /// <summary>Opens the property grid of the selected bar (its size), or the flanged-wall form or the profile form of the selected shape.</summary>
+        /// <summary>Opens the property grid of the selected bar (its size), or the flanged-wall form, the grid of the rectangle, circle or tee, or the profile form of the selected shape.</summary>
         private void ShowSelectedProperties()
         {
             for (int i = 1; i <= BarsNumber; i++)
@@ -324,6 +413,18 @@ namespace MIBEZO
                 if (RecShape[i].EDSelected[1] == 1)
                 {
                     EditRectangle(i);
+                    return;
+                }
+            for (int i = 1; i <= CircleShapeNumber; i++)
+                if (CircleShape[i].Selected == 1)
+                {
+                    EditCircle(i);
+                    return;
+                }
+            for (int i = 1; i <= TeeShapeNumber; i++)
+                if (TeeShape[i].Selected == 1)
+                {
+                    EditTee(i);
                     return;
                 }
             for (int i = 1; i <= ProfileShapeNumber; i++)
@@ -383,6 +484,71 @@ namespace MIBEZO
             }
             FillDocument();
             if (t > 0) _doc.RecLineBar[t].TIESh = grid.TieSpacing;
+            d.ConcreteMaterial = MaterialId(grid.Concrete, d.ConcreteMaterial);
+            d.SteelMaterial = MaterialId(grid.RebarMaterial, d.SteelMaterial);
+            d.SteelMaterial2 = MaterialId(grid.TieMaterial, d.SteelMaterial2);
+            ShapesChanged();
+        }
+
+        /// <summary>
+        /// Opens the circle's grid (CircleSectionGrid) and puts its edits into the circle: its
+        /// diameter, centre and cover, whether it is reinforced, the bars and tie of its circle of
+        /// bars (which follows the circle inside its cover), and its materials by name. A diameter
+        /// that is not positive is refused.
+        /// </summary>
+        private void EditCircle(int i)
+        {
+            FillDocument();
+            CircleShapesG c = CircleShape[i];
+            CircleShapes d = _doc.CircleShape[i];
+            CircleLineBars bars = c.ApplyedToCircleBars >= 1 && c.ApplyedToCircleBars <= CircleBarsNumber ? CircleLineBar[c.ApplyedToCircleBars] : null;
+            CircleSectionGrid grid = new CircleSectionGrid
+            {
+                Diameter = c.Diameter, CenterX = c.CenterX, CenterY = c.CenterY, Cover = c.CoverR,
+                Reinforcing = c.HasReinforcment != 0 ? SectionYesNo.Yes : SectionYesNo.No,
+                Concrete = MaterialName(d.ConcreteMaterial), RebarMaterial = MaterialName(d.SteelMaterial), TieMaterial = MaterialName(d.SteelMaterial2)
+            };
+            if (bars != null) { grid.BarDiameter = bars.DR; grid.BarCount = bars.BarsNumbers; grid.TieDiameter = bars.TIEDR; grid.TieSpacing = bars.TIESh; }
+            using (SectionPropertyGridForm form = new SectionPropertyGridForm(Lang("Circle", "دائرة", "Круг"), grid))
+                if (form.ShowDialog(TopLevelControl ?? this) != DialogResult.OK || grid.Diameter <= 0) return;
+            c.Diameter = grid.Diameter; c.CenterX = grid.CenterX; c.CenterY = grid.CenterY; c.CoverR = grid.Cover;
+            c.HasReinforcment = grid.Reinforcing == SectionYesNo.Yes ? 1 : 0;
+            Ring(c.CenterX, c.CenterY, c.Diameter, c.PointXR, c.PointYR);
+            if (bars != null)
+            {
+                bars.DR = grid.BarDiameter; bars.BarsNumbers = grid.BarCount; bars.TIEDR = grid.TieDiameter; bars.TIESh = grid.TieSpacing;
+                bars.CenterX = c.CenterX; bars.CenterY = c.CenterY; bars.Diameter = c.Diameter - 2 * c.CoverR;
+                Ring(bars.CenterX, bars.CenterY, bars.Diameter, bars.PointXR, bars.PointYR);
+            }
+            FillDocument();
+            d.ConcreteMaterial = MaterialId(grid.Concrete, d.ConcreteMaterial);
+            d.SteelMaterial = MaterialId(grid.RebarMaterial, d.SteelMaterial);
+            d.SteelMaterial2 = MaterialId(grid.TieMaterial, d.SteelMaterial2);
+            ShapesChanged();
+        }
+
+        /// <summary>
+        /// Opens the tee's grid (TeeSectionGrid) and puts its edits into the tee: its centre,
+        /// height, flange width and thickness, web thickness, whether it is reinforced, and its
+        /// materials by name. A size that is not positive is refused.
+        /// </summary>
+        private void EditTee(int i)
+        {
+            FillDocument();
+            TeeShapesG t = TeeShape[i];
+            TeeShapes d = _doc.TeeShape[i];
+            TeeSectionGrid grid = new TeeSectionGrid
+            {
+                XCenter = t.CenterX, YCenter = t.CenterY, Height = t.Height, Width = t.FlangWidth, FlangeThickness = t.FlangThickness, WebThickness = t.WebThickness,
+                Reinforcing = t.HasReinforcment != 0 ? SectionYesNo.Yes : SectionYesNo.No,
+                Concrete = MaterialName(d.ConcreteMaterial), RebarMaterial = MaterialName(d.SteelMaterial), TieMaterial = MaterialName(d.SteelMaterial2)
+            };
+            using (SectionPropertyGridForm form = new SectionPropertyGridForm(Lang("Tee", "مقطع T", "Тавр"), grid))
+                if (form.ShowDialog(TopLevelControl ?? this) != DialogResult.OK || grid.Width <= 0 || grid.Height <= 0 || grid.FlangeThickness <= 0 || grid.WebThickness <= 0) return;
+            AddTee(grid.XCenter, grid.YCenter, grid.Width, grid.Height, grid.FlangeThickness, grid.WebThickness, i);
+            TeeShape[i].HasReinforcment = grid.Reinforcing == SectionYesNo.Yes ? 1 : 0;
+            TeeShape[i].ApplyedToRecBars = t.ApplyedToRecBars;
+            FillDocument();
             d.ConcreteMaterial = MaterialId(grid.Concrete, d.ConcreteMaterial);
             d.SteelMaterial = MaterialId(grid.RebarMaterial, d.SteelMaterial);
             d.SteelMaterial2 = MaterialId(grid.TieMaterial, d.SteelMaterial2);
@@ -686,6 +852,12 @@ namespace MIBEZO
                 LineBars l = _doc.LineBar[i] ?? new LineBars { Material = Globals.DefaultSteelMaterialID };
                 l.X1R = g.X1R; l.Y1R = g.Y1R; l.X2R = g.X2R; l.Y2R = g.Y2R; l.DR = g.DR; l.Distance = g.Distance; l.BarsNumbers = g.BarsNumbers;
                 _doc.LineBar[i] = l;
+            }
+            _doc.ClipsNumber = ClipsNumber;
+            for (int i = 1; i <= ClipsNumber; i++)
+            {
+                ClipsG g = Clip[i];
+                _doc.Clip[i] = new Clips { X1R = g.X1R, Y1R = g.Y1R, X2R = g.X2R, Y2R = g.Y2R, DR = g.DR, DR1 = g.DR1, DR2 = g.DR2, Type = g.Type };
             }
             _doc.RecBarsNumber = RecBarsNumber;
             for (int i = 1; i <= RecBarsNumber; i++)

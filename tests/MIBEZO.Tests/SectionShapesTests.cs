@@ -145,5 +145,46 @@ namespace MIBEZO.Tests
                 Assert.Equal(300, designer.RecShape[1].Width);
             }
         }
+
+        [Fact]
+        public void ACircleWithACircleOfBarsATeeWithATieAndAClipAreDrawnEditedInTheirGridsAndSaved()
+        {
+            using (MainForm main = NewProject())
+            {
+                int c25 = C25(new AMSAPI(main));
+                SectionDrawForm designer = OpenDesigner(main);
+                Tool(designer, "sectionTool4");
+                Drag(designer, -250, 250, 250, -250);
+                Tool(designer, "sectionTool9");
+                Drag(designer, -210, 210, 210, -210);
+                Tool(designer, "sectionTool5");
+                Drag(designer, 400, 300, 800, -300);
+                Tool(designer, "sectionTool7");
+                Drag(designer, 540, 150, 660, -250);
+                Tool(designer, "sectionTool10");
+                Drag(designer, 540, 0, 660, 0);
+
+                Tool(designer, "sectionTool0");
+                Drag(designer, 0, 0, 0, 0);
+                EditGrid<CircleSectionGrid>(designer, g =>
+                {
+                    Assert.Equal(new[] { 500.0, 8, 16 }, new double[] { g.Diameter, g.BarCount, g.BarDiameter });
+                    g.Cover = 50; g.Concrete = "C25";
+                });
+                Drag(designer, 600, 250, 600, 250);
+                EditGrid<TeeSectionGrid>(designer, g => { Assert.Equal(400, g.Width); g.FlangeThickness = 120; });
+                // The tee's flange now ends 120 below its top.
+                Assert.Equal(180, designer.TeeShape[1].PointYReal[3]);
+                Tool(designer, "sectionSave");
+
+                StructuralSection section = SectionStoreAccess.EnsureSection(Section.SelectedToDraw);
+                StructuralSectionDesigner d = section.Designer;
+                Assert.Equal(new[] { 1, 1, 1, 1, 1 }, new[] { d.CircleShapeNumber, d.CircleBarsNumber, d.TeeShapeNumber, d.RecBarsNumber, d.ClipsNumber });
+                // The bars sit on a circle 500 - 2 x 50 across.
+                Assert.Equal(new[] { 8, 400.0 }, new[] { d.CircleBars[0].BarsNumbers, d.CircleBars[0].Diameter });
+                Assert.Equal(120, d.TeeShapes[0].FlangThickness);
+                Assert.Equal(c25, section.Material);
+            }
+        }
     }
 }
