@@ -134,6 +134,9 @@ namespace MIBEZO
             tools.Items.Add(new ToolStripSeparator());
             tools.Items.Add(new ToolStripButton(Lang("Properties...", "الخصائص...", "Свойства..."), null, (s, e) => ShowSelectedProperties()) { Name = "sectionProperties" });
             tools.Items.Add(new ToolStripButton(Lang("Save Section", "حفظ المقطع", "Сохранить сечение"), null, (s, e) => SaveSection()) { Name = "sectionSave" });
+            tools.Items.Add(new ToolStripButton(Lang("Save Shapes", "حفظ الأشكال", "Сохранить фигуры"), null, (s, e) => ShapesFile(true)) { Name = "sectionSaveShapes" });
+            tools.Items.Add(new ToolStripButton(Lang("Open Shapes", "فتح الأشكال", "Открыть фигуры"), null, (s, e) => ShapesFile(false)) { Name = "sectionOpenShapes" });
+            tools.Items.Add(new ToolStripButton(Lang("Clear", "مسح", "Очистить"), null, (s, e) => { _doc.ClearGeometry(); FillCaches(); ShapesChanged(); }) { Name = "sectionClear" });
             tools.Items.Add(_pick);
             _pick.ComboBox.SelectionChangeCommitted += (s, e) => { Section.SelectedToDraw = _pick.SelectedIndex + 1; LoadSection(); };
             Controls.Add(tools);
@@ -578,6 +581,25 @@ namespace MIBEZO
             for (int i = 1; i <= _doc.TeeShapeNumber; i++) if (_doc.TeeShape[i].ConcreteMaterial > 0) return _doc.TeeShape[i].ConcreteMaterial;
             for (int i = 1; i <= _doc.ProfileShapeNumber; i++) if (_doc.ProfileShape[i] != null && _doc.ProfileShape[i].ConcreteMaterial > 0) return _doc.ProfileShape[i].ConcreteMaterial;
             return 0;
+        }
+
+        /// <summary>
+        /// Saves the rectangles, ties, lines of bars and bars to the shapes file beside the project
+        /// file (AmsDraw.SaveReinforcedShapes), or opens them from it in place of what is drawn
+        /// (AmsDraw.OpenReinforcedShapes). The file is named after the project's file, so a project
+        /// not yet saved has none.
+        /// </summary>
+        private void ShapesFile(bool save)
+        {
+            if (Myglobals.TheFileName.LastIndexOf(".") < 0)
+            {
+                UiLang.MsgInfo("Save the project first: the shapes file is kept beside it.", "احفظ المشروع أولاً: يُحفظ ملف الأشكال بجانبه.", "Сначала сохраните проект: файл фигур хранится рядом с ним.");
+                return;
+            }
+            if (save) { AmsDraw.SaveReinforcedShapes(); return; }
+            AmsDraw.OpenReinforcedShapes();
+            FillDocument();
+            ShapesChanged();
         }
 
         /// <summary>Stores what is drawn as the section-designer geometry of the section.</summary>

@@ -186,5 +186,68 @@ namespace MIBEZO.Tests
                 Assert.Equal(c25, section.Material);
             }
         }
+
+        [Fact]
+        public void ADesignerSectionOfAFlangedWallAndACircleSurvivesAProjectWriteAndFileOpen()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mibezo-tests", Guid.NewGuid().ToString("N") + ".Amsf");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            using (MainForm main = NewProject())
+            {
+                SectionDrawForm designer = OpenDesigner(main);
+                Tool(designer, "sectionTool2");
+                Drag(designer, 0, 0, 0, 0);
+                Tool(designer, "sectionTool4");
+                Drag(designer, 2000, 250, 2500, -250);
+                Tool(designer, "sectionSave");
+                int section = Section.SelectedToDraw;
+
+                Myglobals.TheFileName = path;
+                main.SaveProjectFile(0);
+                main.OpenProjectFile(1, path);
+                System.IO.File.Delete(path);
+
+                StructuralSectionDesigner d = SectionStoreAccess.EnsureSection(section).Designer;
+                Assert.Equal(new[] { 1, 1 }, new[] { d.FlangedWallShapeNumber, d.CircleShapeNumber });
+                Assert.Equal(3000, d.FlangedWalls[0].Length);
+                Assert.Equal(new[] { 500.0, 2250 }, new[] { d.CircleShapes[0].Diameter, d.CircleShapes[0].CenterX });
+                // The designer opens it with both.
+                Section.SelectedToDraw = section;
+                designer = OpenDesigner(main);
+                Assert.Equal(new[] { 1, 1 }, new[] { designer.FlangedWallShapeNumber, designer.CircleShapeNumber });
+            }
+        }
+
+        [Fact]
+        public void ShapesSavedToTheShapesFileAreClearedAndOpenedAgain()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mibezo-tests", Guid.NewGuid().ToString("N") + ".Amsf");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            using (MainForm main = NewProject())
+            {
+                SectionDrawForm designer = OpenDesigner(main);
+                Tool(designer, "sectionTool1");
+                Drag(designer, -200, 300, 200, -300);
+                Tool(designer, "sectionTool7");
+                Drag(designer, -160, 260, 160, -260);
+                Tool(designer, "sectionTool3");
+                Drag(designer, -150, 250, -150, 250);
+                Drag(designer, 150, -250, 150, -250);
+                // A project not saved yet has no shapes file: nothing is written.
+                Assert.Contains("Save the project first", AnswerMessageBox(() => Tool(designer, "sectionSaveShapes")));
+
+                Myglobals.TheFileName = path;
+                main.SaveProjectFile(0);
+                Tool(designer, "sectionSaveShapes");
+                Tool(designer, "sectionClear");
+                Assert.Equal(new[] { 0, 0, 0 }, new[] { designer.RecShapeNumber, designer.RecBarsNumber, designer.BarsNumber });
+                Tool(designer, "sectionOpenShapes");
+                System.IO.File.Delete(path);
+                System.IO.File.Delete(path.Replace(".Amsf", "Reinforced Shapes"));
+
+                Assert.Equal(new[] { 1, 1, 2 }, new[] { designer.RecShapeNumber, designer.RecBarsNumber, designer.BarsNumber });
+                Assert.Equal(new[] { 400.0, 600, 320, 150 }, new[] { designer.RecShape[1].Width, designer.RecShape[1].Height, designer.RecLineBar[1].Width, designer.Bar[2].XR });
+            }
+        }
     }
 }
