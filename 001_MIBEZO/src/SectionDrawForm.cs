@@ -228,7 +228,18 @@ namespace MIBEZO
                 ProfileShapeNumber = ProfileShapeNumber + 1;
                 ProfileShape[ProfileShapeNumber] = p;
             }
-            if (_tool == 7) FrameConcreteDesignModel.InsertIswara(cx, cy, 0, w, h, 16, 10, 0, 0);
+            if (_tool == 7)
+            {
+                FrameConcreteDesignModel.InsertIswara(cx, cy, 0, w, h, 16, 10, 0, 0);
+                // Drawn in a rectangle, it is that rectangle's tie; in a tee, the tee's web tie
+                // (or its flange tie when it has one).
+                for (int i = 1; i <= RecShapeNumber; i++)
+                    if (Math.Abs(cx - RecShape[i].CenterX) < RecShape[i].Width / 2 && Math.Abs(cy - RecShape[i].CenterY) < RecShape[i].Height / 2)
+                    { RecLineBar[RecBarsNumber].InRecShape = i; RecShape[i].ApplyedToRecBars = RecBarsNumber; RecShape[i].HasReinforcment = 1; break; }
+                for (int i = 1; i <= TeeShapeNumber && RecLineBar[RecBarsNumber].InRecShape == 0; i++)
+                    if (Math.Abs(cx - TeeShape[i].CenterX) < TeeShape[i].FlangWidth / 2 && Math.Abs(cy - TeeShape[i].CenterY) < TeeShape[i].Height / 2)
+                    { RecLineBar[RecBarsNumber].InTeeShape = i; TeeShape[i].ApplyedToRecBars[TeeShape[i].ApplyedToRecBars[1] == 0 ? 1 : 2] = RecBarsNumber; TeeShape[i].HasReinforcment = 1; break; }
+            }
             if (_tool == 8)
             {
                 LineBarsNumber = LineBarsNumber + 1;
@@ -458,33 +469,14 @@ namespace MIBEZO
                 Reinforcing = r.HasReinforcment != 0 ? SectionYesNo.Yes : SectionYesNo.No,
                 Concrete = MaterialName(d.ConcreteMaterial), RebarMaterial = MaterialName(d.SteelMaterial), TieMaterial = MaterialName(d.SteelMaterial2)
             };
-            if (t > 0)
-            {
-                MultiLineBarsG tie = RecLineBar[t];
-                grid.TieSpacing = _doc.RecLineBar[t].TIESh;
-                grid.Bars = new SectionCageBars
-                {
-                    TieBar = (int)tie.TIEDR, CornerBar1 = (int)tie.CORDR[1], CornerBar2 = (int)tie.CORDR[2], CornerBar3 = (int)tie.CORDR[3], CornerBar4 = (int)tie.CORDR[4],
-                    EdgeBar1 = new SectionEdgeBar(tie.EDBarsNumbers[1], (int)tie.EDDR[1]), EdgeBar2 = new SectionEdgeBar(tie.EDBarsNumbers[2], (int)tie.EDDR[2]),
-                    EdgeBar3 = new SectionEdgeBar(tie.EDBarsNumbers[3], (int)tie.EDDR[3]), EdgeBar4 = new SectionEdgeBar(tie.EDBarsNumbers[4], (int)tie.EDDR[4])
-                };
-            }
+            if (t > 0) { grid.TieSpacing = _doc.RecLineBar[t].TIESh; grid.Bars = Cage(RecLineBar[t]); }
             using (SectionPropertyGridForm form = new SectionPropertyGridForm(Lang("Rectangle", "مستطيل", "Прямоугольник"), grid))
                 if (form.ShowDialog(TopLevelControl ?? this) != DialogResult.OK || grid.Width <= 0 || grid.Height <= 0) return;
             AddRecShape(grid.CenterX - grid.Width / 2, grid.CenterY + grid.Height / 2, grid.Width, grid.Height, i);
             RecShape[i].EDCoverR = new double[] { 0, grid.CoverTop, grid.CoverRight, grid.CoverBottom, grid.CoverLeft };
             RecShape[i].HasReinforcment = grid.Reinforcing == SectionYesNo.Yes ? 1 : 0;
             RecShape[i].ApplyedToRecBars = r.ApplyedToRecBars;
-            if (t > 0 && grid.Bars != null)
-            {
-                MultiLineBarsG tie = RecLineBar[t];
-                SectionCageBars b = grid.Bars;
-                tie.TIEDR = b.TieBar;
-                tie.CORDR = new double[] { 0, b.CornerBar1, b.CornerBar2, b.CornerBar3, b.CornerBar4 };
-                SectionEdgeBar[] edges = { null, b.EdgeBar1, b.EdgeBar2, b.EdgeBar3, b.EdgeBar4 };
-                for (int j = 1; j <= 4; j++)
-                    if (edges[j] != null) { tie.EDBarsNumbers[j] = edges[j].Number; tie.EDDR[j] = edges[j].Size; }
-            }
+            if (t > 0) SetCage(RecLineBar[t], grid.Bars);
             FillDocument();
             if (t > 0) _doc.RecLineBar[t].TIESh = grid.TieSpacing;
             d.ConcreteMaterial = MaterialId(grid.Concrete, d.ConcreteMaterial);
@@ -546,16 +538,44 @@ namespace MIBEZO
                 Reinforcing = t.HasReinforcment != 0 ? SectionYesNo.Yes : SectionYesNo.No,
                 Concrete = MaterialName(d.ConcreteMaterial), RebarMaterial = MaterialName(d.SteelMaterial), TieMaterial = MaterialName(d.SteelMaterial2)
             };
+            int web = t.ApplyedToRecBars[1] >= 1 && t.ApplyedToRecBars[1] <= RecBarsNumber ? t.ApplyedToRecBars[1] : 0;
+            int flange = t.ApplyedToRecBars[2] >= 1 && t.ApplyedToRecBars[2] <= RecBarsNumber ? t.ApplyedToRecBars[2] : 0;
+            if (web > 0) grid.WebRebar = Cage(RecLineBar[web]);
+            if (flange > 0) grid.FlangeRebar = Cage(RecLineBar[flange]);
             using (SectionPropertyGridForm form = new SectionPropertyGridForm(Lang("Tee", "مقطع T", "Тавр"), grid))
                 if (form.ShowDialog(TopLevelControl ?? this) != DialogResult.OK || grid.Width <= 0 || grid.Height <= 0 || grid.FlangeThickness <= 0 || grid.WebThickness <= 0) return;
             AddTee(grid.XCenter, grid.YCenter, grid.Width, grid.Height, grid.FlangeThickness, grid.WebThickness, i);
             TeeShape[i].HasReinforcment = grid.Reinforcing == SectionYesNo.Yes ? 1 : 0;
             TeeShape[i].ApplyedToRecBars = t.ApplyedToRecBars;
+            if (web > 0) SetCage(RecLineBar[web], grid.WebRebar);
+            if (flange > 0) SetCage(RecLineBar[flange], grid.FlangeRebar);
             FillDocument();
             d.ConcreteMaterial = MaterialId(grid.Concrete, d.ConcreteMaterial);
             d.SteelMaterial = MaterialId(grid.RebarMaterial, d.SteelMaterial);
             d.SteelMaterial2 = MaterialId(grid.TieMaterial, d.SteelMaterial2);
             ShapesChanged();
+        }
+
+        /// <summary>The bars of a tie as the grids show them: tie, corner and edge bars.</summary>
+        private static SectionCageBars Cage(MultiLineBarsG tie)
+        {
+            return new SectionCageBars
+            {
+                TieBar = (int)tie.TIEDR, CornerBar1 = (int)tie.CORDR[1], CornerBar2 = (int)tie.CORDR[2], CornerBar3 = (int)tie.CORDR[3], CornerBar4 = (int)tie.CORDR[4],
+                EdgeBar1 = new SectionEdgeBar(tie.EDBarsNumbers[1], (int)tie.EDDR[1]), EdgeBar2 = new SectionEdgeBar(tie.EDBarsNumbers[2], (int)tie.EDDR[2]),
+                EdgeBar3 = new SectionEdgeBar(tie.EDBarsNumbers[3], (int)tie.EDDR[3]), EdgeBar4 = new SectionEdgeBar(tie.EDBarsNumbers[4], (int)tie.EDDR[4])
+            };
+        }
+
+        /// <summary>Puts the bars edited in a grid into the tie; none leaves it.</summary>
+        private static void SetCage(MultiLineBarsG tie, SectionCageBars b)
+        {
+            if (b == null) return;
+            tie.TIEDR = b.TieBar;
+            tie.CORDR = new double[] { 0, b.CornerBar1, b.CornerBar2, b.CornerBar3, b.CornerBar4 };
+            SectionEdgeBar[] edges = { null, b.EdgeBar1, b.EdgeBar2, b.EdgeBar3, b.EdgeBar4 };
+            for (int j = 1; j <= 4; j++)
+                if (edges[j] != null) { tie.EDBarsNumbers[j] = edges[j].Number; tie.EDDR[j] = edges[j].Size; }
         }
 
         /// <summary>The name of a material, empty for none.</summary>

@@ -172,9 +172,9 @@ namespace MIBEZO.Tests
                     g.Cover = 50; g.Concrete = "C25";
                 });
                 Drag(designer, 600, 250, 600, 250);
-                EditGrid<TeeSectionGrid>(designer, g => { Assert.Equal(400, g.Width); g.FlangeThickness = 120; });
-                // The tee's flange now ends 120 below its top.
-                Assert.Equal(180, designer.TeeShape[1].PointYReal[3]);
+                EditGrid<TeeSectionGrid>(designer, g => { Assert.Equal(new[] { 400, 10.0 }, new[] { g.Width, g.WebRebar.TieBar }); g.FlangeThickness = 120; g.WebRebar.TieBar = 12; });
+                // The tee's flange now ends 120 below its top; its tie is of 12.
+                Assert.Equal(new[] { 180, 12.0 }, new[] { designer.TeeShape[1].PointYReal[3], designer.RecLineBar[1].TIEDR });
                 Tool(designer, "sectionSave");
 
                 StructuralSection section = SectionStoreAccess.EnsureSection(Section.SelectedToDraw);
