@@ -119,7 +119,7 @@ namespace MIBEZO
             pictureBox1 = new PictureBox { Dock = DockStyle.Fill, BackColor = Color.Transparent };
             pictureBox2.Controls.Add(pictureBox1);
             Controls.Add(pictureBox2);
-            ToolStrip tools = new ToolStrip { Name = "sectionTools", Dock = DockStyle.Top };
+            ToolStrip tools = new ToolStrip { Name = "sectionTools", Dock = DockStyle.Top, LayoutStyle = ToolStripLayoutStyle.Flow };
             tools.Items.Add(ToolButton("Select", "تحديد", "Выбор", 0));
             tools.Items.Add(ToolButton("Rectangle", "مستطيل", "Прямоугольник", 1));
             tools.Items.Add(ToolButton("Flanged Wall", "جدار ذو أجنحة", "Стена с полками", 2));
@@ -244,6 +244,11 @@ namespace MIBEZO
             {
                 LineBarsNumber = LineBarsNumber + 1;
                 LineBar[LineBarsNumber] = new LineBarsG { Scale = 1, X1R = _dragX, Y1R = _dragY, X2R = x, Y2R = y, DR = 16, BarsNumbers = 3, Distance = Math.Sqrt(w * w + h * h) / 2 };
+                for (int j = 0; j < 3; j++)
+                {
+                    BarsNumber = BarsNumber + 1;
+                    FrameConcreteDesignModel.InsertSingleBar(BarsNumber, _dragX + (x - _dragX) * j / 2, _dragY + (y - _dragY) * j / 2, 0, 16, 1, 0, 0, 0, 0, LineBarsNumber, 1f, 0);
+                }
             }
             if (_tool == 9)
             {
@@ -255,6 +260,7 @@ namespace MIBEZO
                 for (int i = 1; i <= CircleShapeNumber; i++)
                     if (Math.Sqrt((cx - CircleShape[i].CenterX) * (cx - CircleShape[i].CenterX) + (cy - CircleShape[i].CenterY) * (cy - CircleShape[i].CenterY)) < CircleShape[i].Diameter / 2)
                     { c.InCircleShape = i; CircleShape[i].ApplyedToCircleBars = CircleBarsNumber; CircleShape[i].HasReinforcment = 1; break; }
+                PlaceCircleBars(CircleBarsNumber);
             }
             if (_tool == 10)
             {
@@ -262,6 +268,26 @@ namespace MIBEZO
                 Clip[ClipsNumber] = new ClipsG { X1R = _dragX, Y1R = _dragY, X2R = x, Y2R = y, DR = 10, DR1 = 16, DR2 = 16 };
             }
             ShapesChanged();
+        }
+
+        /// <summary>
+        /// Puts the bars of circle of bars k on it, evenly from its right and inside its tie, in
+        /// place of the bars it had.
+        /// </summary>
+        private void PlaceCircleBars(int k)
+        {
+            int kept = 0;
+            for (int i = 1; i <= BarsNumber; i++)
+                if (Bar[i].InCircle != k) Bar[++kept] = Bar[i];
+            BarsNumber = kept;
+            CircleLineBars c = CircleLineBar[k];
+            double r = (c.Diameter - 2 * c.TIEDR - c.DR) / 2;
+            for (int j = 0; j < c.BarsNumbers; j++)
+            {
+                BarsNumber = BarsNumber + 1;
+                double a = 2 * Math.PI * j / c.BarsNumbers;
+                FrameConcreteDesignModel.InsertSingleBar(BarsNumber, c.CenterX + r * Math.Cos(a), c.CenterY + r * Math.Sin(a), 0, c.DR, 1, 0, 0, 0, k, 0, 1f, 0);
+            }
         }
 
         /// <summary>The 32 points 1..32 of a circle of diameter d about (cx, cy), from its right going anticlockwise.</summary>
@@ -514,6 +540,7 @@ namespace MIBEZO
                 bars.DR = grid.BarDiameter; bars.BarsNumbers = grid.BarCount; bars.TIEDR = grid.TieDiameter; bars.TIESh = grid.TieSpacing;
                 bars.CenterX = c.CenterX; bars.CenterY = c.CenterY; bars.Diameter = c.Diameter - 2 * c.CoverR;
                 Ring(bars.CenterX, bars.CenterY, bars.Diameter, bars.PointXR, bars.PointYR);
+                PlaceCircleBars(c.ApplyedToCircleBars);
             }
             FillDocument();
             d.ConcreteMaterial = MaterialId(grid.Concrete, d.ConcreteMaterial);

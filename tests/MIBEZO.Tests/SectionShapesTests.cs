@@ -171,6 +171,9 @@ namespace MIBEZO.Tests
                     Assert.Equal(new[] { 500.0, 8, 16 }, new double[] { g.Diameter, g.BarCount, g.BarDiameter });
                     g.Cover = 50; g.Concrete = "C25";
                 });
+                // Its 8 bars sit inside the tie of the circle 400 across: 0.5 x (400 - 2 x 10 - 16) from the centre.
+                Assert.Equal(8, designer.BarsNumber);
+                Assert.Equal(182, designer.Bar[1].XR, 9);
                 Drag(designer, 600, 250, 600, 250);
                 EditGrid<TeeSectionGrid>(designer, g => { Assert.Equal(new[] { 400, 10.0 }, new[] { g.Width, g.WebRebar.TieBar }); g.FlangeThickness = 120; g.WebRebar.TieBar = 12; });
                 // The tee's flange now ends 120 below its top; its tie is of 12.
