@@ -99,7 +99,11 @@ namespace MIBEZO
                 EditInModel(() =>
                 {
                     using (var form = new SectionPropertyGridForm(UiLang.T("Properties", "الخصائص", "Свойства"), item))
-                        return form.ShowDialog(this) == DialogResult.OK;
+                    {
+                        if (form.ShowDialog(this) != DialogResult.OK) return false;
+                        if (item is StructuralSection) SetFrameSectionProperties((StructuralSection)item);
+                        return true;
+                    }
                 });
         }
 
