@@ -15,8 +15,8 @@ namespace MIBEZO.Tests
     /// </summary>
     public class SectionShapesTests
     {
-        /// <summary>The concrete C25 (E 25000 MPa, nu 0.2); its index.</summary>
-        static int C25(AMSAPI api, string name = "C25", double e = 25000)
+        /// <summary>A concrete (C25: E 25000 MPa, nu 0.2); its index.</summary>
+        static int Concrete(AMSAPI api, string name = "C25", double e = 25000)
         {
             int mat = api.EnsureMaterial(name, e, 0.2, 25, 0, 0);
             MaterialStoreAccess.EnsureMaterial(mat).MType = (int)MaterialKind.Concrete;
@@ -54,7 +54,7 @@ namespace MIBEZO.Tests
             using (MainForm main = NewProject())
             {
                 var api = new AMSAPI(main);
-                int c25 = C25(api);
+                int c25 = Concrete(api);
                 AnswerDialog<DefineListForm>(() => Menu(main, "Define", "Frame Sections..."), list =>
                     AnswerDialog<SectionPropertyGridForm>(() => list.Controls.OfType<Button>().Single(b => b.Text == "Add...").PerformClick(), f =>
                     {
@@ -79,8 +79,8 @@ namespace MIBEZO.Tests
             using (MainForm main = NewProject())
             {
                 var api = new AMSAPI(main);
-                int sec = api.EnsureFrameSection("R400x600", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.6, Width = 0.4 }, C25(api));
-                int c30 = C25(api, "C30", 30000);
+                int sec = api.EnsureFrameSection("R400x600", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.6, Width = 0.4 }, Concrete(api));
+                int c30 = Concrete(api, "C30", 30000);
                 AnswerDialog<DefineListForm>(() => Menu(main, "Define", "Frame Sections..."), list =>
                     AnswerDialog<SectionPropertyGridForm>(() => list.Controls.OfType<Button>().Single(b => b.Text == "Modify...").PerformClick(), f =>
                     {
@@ -109,7 +109,7 @@ namespace MIBEZO.Tests
             using (MainForm main = NewProject())
             {
                 var api = new AMSAPI(main);
-                int c25 = C25(api);
+                int c25 = Concrete(api);
                 SectionDrawForm designer = OpenDesigner(main);
                 Tool(designer, "sectionTool1");
                 Drag(designer, -200, 300, 200, -300);
@@ -151,7 +151,7 @@ namespace MIBEZO.Tests
         {
             using (MainForm main = NewProject())
             {
-                int c25 = C25(new AMSAPI(main));
+                int c25 = Concrete(new AMSAPI(main));
                 SectionDrawForm designer = OpenDesigner(main);
                 Tool(designer, "sectionTool4");
                 Drag(designer, -250, 250, 250, -250);
