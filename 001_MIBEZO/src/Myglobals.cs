@@ -48,10 +48,10 @@ namespace MIBEZO
         /// pixels from the view origin.
         /// </summary>
         public static float Aperture = 1f;
-        public static int ArchEllipseObjectNumber;
-        public static int ArchEllipseObjectNumberE;
-        public static int ArchObjectNumber;
-        public static int ArchObjectNumberE;
+        public static int ArchEllipseObjectNumber { get => StructuralModelStore.Instance.Model.GraphicArchEllipses.Count; set => GraphicStoreAccess.EnsureArchEllipseSlots(value, false); }
+        public static int ArchEllipseObjectNumberE { get => StructuralModelStore.Instance.Model.GraphicArchEllipsesE.Count; set => GraphicStoreAccess.EnsureArchEllipseSlots(value, true); }
+        public static int ArchObjectNumber { get => StructuralModelStore.Instance.Model.GraphicArches.Count; set => GraphicStoreAccess.EnsureArchSlots(value, false); }
+        public static int ArchObjectNumberE { get => StructuralModelStore.Instance.Model.GraphicArchesE.Count; set => GraphicStoreAccess.EnsureArchSlots(value, true); }
         public static int AriaNo;
         public static int AriaNoELEV;
         /// <summary>Plan scratch grid; allocated by the plan drawing for each redraw.</summary>
@@ -80,8 +80,8 @@ namespace MIBEZO
         public static int CadLevelorElevation;
         public static int CheckerboardLive;
         public static int CircleBarsNumber;
-        public static int CircleObjectNumber;
-        public static int CircleObjectNumberE;
+        public static int CircleObjectNumber { get => StructuralModelStore.Instance.Model.GraphicCircles.Count; set => GraphicStoreAccess.EnsureCircleSlots(value, false); }
+        public static int CircleObjectNumberE { get => StructuralModelStore.Instance.Model.GraphicCirclesE.Count; set => GraphicStoreAccess.EnsureCircleSlots(value, true); }
         /// <summary>Points around a circular section; at most 18 fit the plan shape slots.</summary>
         public static int CirclePoints = 16;
         public static int CircleShapeNumber;
@@ -93,8 +93,8 @@ namespace MIBEZO
         public static int DiagramIncludeFrames;
         public static int DiagramIncludePiers;
         public static int DiagramValue;
-        public static int DimensionObjectNumber;
-        public static int DimensionObjectNumberE;
+        public static int DimensionObjectNumber { get => StructuralModelStore.Instance.Model.GraphicDimensions.Count; set => GraphicStoreAccess.EnsureDimensionSlots(value, false); }
+        public static int DimensionObjectNumberE { get => StructuralModelStore.Instance.Model.GraphicDimensionsE.Count; set => GraphicStoreAccess.EnsureDimensionSlots(value, true); }
         public static int DoDesignPlease;
         public static int DrawArchDoorMode;
         public static int DrawArchOpeningMode;
@@ -122,8 +122,8 @@ namespace MIBEZO
         public static double[,] elevPointY = new double[ModelLimits.AbsoluteMaxElevations + 1, ElevPointSlots + 1];
         public static double[,] elevPointZ = new double[ModelLimits.AbsoluteMaxElevations + 1, ElevPointSlots + 1];
         public static int ElivationOrPlane;
-        public static int EllipseObjectNumber;
-        public static int EllipseObjectNumberE;
+        public static int EllipseObjectNumber { get => StructuralModelStore.Instance.Model.GraphicEllipses.Count; set => GraphicStoreAccess.EnsureEllipseSlots(value, false); }
+        public static int EllipseObjectNumberE { get => StructuralModelStore.Instance.Model.GraphicEllipsesE.Count; set => GraphicStoreAccess.EnsureEllipseSlots(value, true); }
         public static int ExtrudedArchWall;
         public static int ExtrudedFrame;
         public static int ExtrudedRoof;
@@ -168,8 +168,8 @@ namespace MIBEZO
         public static int LineMove3dVisible;
         public static int LineMoveelevFVisible;
         public static int LineMoveelevVisible;
-        public static int LineObjectNumber;
-        public static int LineObjectNumberE;
+        public static int LineObjectNumber { get => StructuralModelStore.Instance.Model.GraphicLines.Count; set => GraphicStoreAccess.EnsureLineSlots(value, false); }
+        public static int LineObjectNumberE { get => StructuralModelStore.Instance.Model.GraphicLinesE.Count; set => GraphicStoreAccess.EnsureLineSlots(value, true); }
         /// <summary>Dash patterns; sized by LegacyLineSaAllocator.</summary>
         public static int[] LineSa1;
         public static int[] LineSa2;
@@ -236,8 +236,8 @@ namespace MIBEZO
         public static int PropHighlightBlinkOn;
         public static int RecBarsNumber;
         public static int RecShapeNumber;
-        public static int RegionObjectNumber;
-        public static int RegionObjectNumberE;
+        public static int RegionObjectNumber { get => StructuralModelStore.Instance.Model.GraphicRegions.Count; set => GraphicStoreAccess.EnsureRegionSlots(value, false); }
+        public static int RegionObjectNumberE { get => StructuralModelStore.Instance.Model.GraphicRegionsE.Count; set => GraphicStoreAccess.EnsureRegionSlots(value, true); }
         public static int ReinforcementLineNumber;
         public static int ReleaseOnlySecondary1;
         public static int ReleaseOnlySecondary2;
@@ -359,8 +359,8 @@ namespace MIBEZO
         public static int TempSelectedFile;
         public static int TempSelectedFileArch;
         public static int TempSelectedFileArchE;
-        public static int TextObjectNumber;
-        public static int TextObjectNumberE;
+        public static int TextObjectNumber { get => StructuralModelStore.Instance.Model.GraphicTexts.Count; set => GraphicStoreAccess.EnsureTextSlots(value, false); }
+        public static int TextObjectNumberE { get => StructuralModelStore.Instance.Model.GraphicTextsE.Count; set => GraphicStoreAccess.EnsureTextSlots(value, true); }
         /// <summary>Folder of the program data (Property Libraries, Blocks, TempFiles).</summary>
         public static string theApplicationData = ApplicationDataFolder();
         public static int TheFileIsChanged;
