@@ -120,6 +120,9 @@ namespace MIBEZO
                 AmsDraw.BeamsWithPlan();
             ForSchemes forSchemes = new ForSchemes();
             forSchemes.OnForm1Plan(previous);
+            // A redraw nested in the switch (e.g. when the departing story's emptied scheme is
+            // deleted) puts the tab's old story back into the global.
+            Myglobals.SelectedStory = story;
             new DROWcls().RenamePlan();
             DocumentViewService.ApplyPlanStoryChangeAndRefresh();
         }

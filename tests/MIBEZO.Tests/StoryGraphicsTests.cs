@@ -74,5 +74,23 @@ namespace MIBEZO.Tests
                 Assert.Equal(new[] { 0.0, 2.0, 3.0 }, new[] { main.LineObject[1].X1Real, main.LineObject[1].X2Real, main.LineObject[1].Z1Real });
             }
         }
+
+        [Fact]
+        public void AStoryWhoseGraphicsWereDeletedSwitchesToTheChosenStory()
+        {
+            using (var main = TwoStoriesWithGraphics())
+            {
+                Menu(main, "View", "Story Down");
+                // The line and the text, picked in the plan's graphics view, are deleted.
+                main.LineObject[1].Selected = 1;
+                main.TextObject[1].Selected = 1;
+                Menu(main, "Edit", "Delete");
+                Assert.Equal("Plan View - Story1 - Z= 3 (m) 000", Shown());
+                SetPlanView(main, "Story2");
+                Assert.Equal(Story2, Shown());
+                Menu(main, "View", "Story Down");
+                Assert.Equal("Plan View - Story1 - Z= 3 (m) 000", Shown());
+            }
+        }
     }
 }
