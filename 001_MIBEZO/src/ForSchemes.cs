@@ -511,6 +511,10 @@ namespace MIBEZO
                     GraphicDocument.CapturePlanFromLive(save);
                     PersistCurrentPlanArch(fs, save, userNavigation);
                 }
+                // With no storey marked as loaded (as after File > Open), live elements that belong
+                // to the target itself are kept for the restore below.
+                else if (LoadedPlanArchStory < 1 && fs.thereIsArchElements() == 1)
+                    GraphicDocument.CapturePlanFromLive(targetStory);
             }
 
             // selectedSchemPlane is also cleared inside SetEmptyArch. It is set again only after

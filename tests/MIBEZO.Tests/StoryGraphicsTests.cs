@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using MIBEZO.Classes.ViewHosting;
@@ -90,6 +91,23 @@ namespace MIBEZO.Tests
                 Assert.Equal(Story2, Shown());
                 Menu(main, "View", "Story Down");
                 Assert.Equal("Plan View - Story1 - Z= 3 (m) 000", Shown());
+            }
+        }
+
+        [Fact]
+        public void EachStoryKeepsItsGraphicsAfterTheProjectIsWrittenAndOpened()
+        {
+            using (var main = TwoStoriesWithGraphics())
+            {
+                Myglobals.TheFileName = Path.Combine(FreshAppData(), "stories.Amsf");
+                main.SaveProjectFile(0);
+                Assert.Equal(1, main.theSaveIsDone);
+                main.OpenProjectFile(0, Myglobals.TheFileName);
+                Assert.Equal(Story2, Shown());
+                Menu(main, "View", "Story Down");
+                Assert.Equal(Story1, Shown());
+                SetPlanView(main, "Story2");
+                Assert.Equal(Story2, Shown());
             }
         }
     }
