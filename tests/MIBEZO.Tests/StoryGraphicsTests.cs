@@ -82,7 +82,7 @@ namespace MIBEZO.Tests
             using (var main = TwoStoriesWithGraphics())
             {
                 Menu(main, "View", "Story Down");
-                // The line and the text, picked in the plan's graphics view, are deleted.
+                // The line and the text are selected, as a pick in the graphics view does, and deleted.
                 main.LineObject[1].Selected = 1;
                 main.TextObject[1].Selected = 1;
                 Menu(main, "Edit", "Delete");
