@@ -50,17 +50,19 @@ namespace MIBEZO
             switch (kind)
             {
                 case "action:": RunExplorerCommand(tag.Substring(7)); return;
-                case "planstory:": if (n > 0) ActivateOrShowPlanStory(n); return;
+                // With the Rendered 3D View active, stories, elevations and Full 3D View cut that view.
+                case "planstory:": if (n > 0 && !(GlExplorerSectionNav.IsOpenGlViewActive() && GlExplorerSectionNav.TryApplyStoryTopSection(n))) ActivateOrShowPlanStory(n); return;
                 case "elev:":
                     {
                         string[] parts = tag.Split(':');
                         int gl = 0;
                         if (parts.Length > 2) int.TryParse(parts[2], out gl);
-                        if (n > 0) ActivateExistingOrOpenElevation(n, gl);
+                        if (n > 0 && !(GlExplorerSectionNav.IsOpenGlViewActive() && GlExplorerSectionNav.TryApplyElevationSection(n, gl))) ActivateExistingOrOpenElevation(n, gl);
                         return;
                     }
                 case "view3d:":
                     {
+                        if (GlExplorerSectionNav.IsOpenGlViewActive() && GlExplorerSectionNav.TryApplyFull3DView()) return;
                         var vp = FindDocumentViewport(s => s.Kind == ViewKind.View3D);
                         if (vp == null || !SelectDocumentViewport(vp)) OpenDocumentView(ViewKind.View3D);
                         return;
@@ -90,7 +92,8 @@ namespace MIBEZO
                     return;
                 case "jaez:": if (n > 0) OpenBeamDetailingTabForJaez(n); return;
                 case "aamood:": if (n > 0) OpenColumnDetailingTabForAamood(n); return;
-                case "footingsec:": ShowMenuDialog(() => new FootingPropertiesForm()); return;
+                case "footingsec:": ShowMenuDialog(() => { var f = new FootingPropertiesForm(); f.Shown += (s, e) => f.SelectAndShowProperties(n); return f; }); return;
+                case "aspring:": ShowMenuDialog(() => { var f = new AreaSpringPropertiesForm(); f.Shown += (s, e) => f.SelectAndShowProperties(n); return f; }); return;
                 case "massSource:": ShowDefineList(CreateDefineList("massSources")); return;
             }
             // A property node: the property grid of that one item.
@@ -134,6 +137,7 @@ namespace MIBEZO
                 case "loadCases":
                 case "modalCases": ShowMenuDialog(() => new DefineLoadCasesPropertiesForm()); return;
                 case "footingSections": ShowMenuDialog(() => new FootingPropertiesForm()); return;
+                case "areaSprings": ShowMenuDialog(() => new AreaSpringPropertiesForm()); return;
                 case "newSheet": NewDrawingSheet(); return;
                 case "beamGroups": AmsDraw.OrderBeams(); RefreshExplorerAndViews(); return;
                 case "columnGroups": AmsDraw.OrderColumns(); RefreshExplorerAndViews(); return;
@@ -168,6 +172,17 @@ namespace MIBEZO
             int n = TagNumber(tag);
             if (n < 1) return;
             string kind = tag.Substring(0, tag.IndexOf(':') + 1);
+            if (kind == "footingsec:")
+            {
+                // The footing list deletes the section and applies at once; one in use, or the last one, stays.
+                bool deleted = false;
+                ShowMenuDialog(() => { var f = new FootingPropertiesForm(); f.Shown += (s, e) => { deleted = f.TryDeleteSection(n); if (!deleted) f.Close(); }; return f; });
+                if (!deleted)
+                    UiLang.MsgError("The footing section is assigned to footings, or it is the only one, and cannot be deleted.",
+                        "مقطع الأساس مسند إلى أساسات، أو هو الوحيد، ولا يمكن حذفه.",
+                        "Сечение фундамента назначено фундаментам или является единственным и не может быть удалено.");
+                return;
+            }
             if (kind == "frame:" || kind == "shell:")
             {
                 // The element alone is selected and Edit > Delete removes it.
@@ -182,7 +197,6 @@ namespace MIBEZO
                 case "section:": error = DeleteFrameSection(n); break;
                 case "slabsec:": error = DeleteShellSection(n, 1); break;
                 case "wallsec:": error = DeleteShellSection(n, 2); break;
-                case "footingsec:": error = DeleteShellSection(n, 4); break;
                 case "stairsec:": error = DeleteStairSection(n); break;
                 default: return;
             }

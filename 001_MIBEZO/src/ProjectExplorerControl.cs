@@ -413,6 +413,8 @@ namespace MIBEZO
                     else if (tag == "action:pointSprings") node.Text = UiLang.T("Define Point Springs", "تعريف النوابض النقطية", "Определить точечные пружины");
                     else if (tag == "root:lineSprings") node.Text = UiLang.T("Line Springs", "نوابض خطية", "Линейные пружины");
                     else if (tag == "action:lineSprings") node.Text = UiLang.T("Define Line Springs", "تعريف النوابض الخطية", "Определить линейные пружины");
+                    else if (tag == "root:areaSprings") node.Text = UiLang.T("Area Springs", "نوابض مساحية", "Поверхностные пружины");
+                    else if (tag == "action:areaSprings") node.Text = UiLang.T("Define Area Springs", "تعريف النوابض المساحية", "Определить поверхностные пружины");
                     else if (tag == "root:diaphragms") node.Text = UiLang.T("Diaphragms", "الديافرامات", "Диафрагмы");
                     else if (tag == "action:diaphragms") node.Text = UiLang.T("Define Diaphragms", "تعريف الديافرامات", "Определить диафрагмы");
                     else if (tag == "root:groups") node.Text = UiLang.T("Groups", "المجموعات", "Группы");
@@ -612,6 +614,21 @@ namespace MIBEZO
                     }
                     catch { }
                     springs.Nodes.Add(lineSprs);
+                    var areaSprs = ListingFolder("Area Springs", "نوابض مساحية", "Поверхностные пружины",
+                        "root:areaSprings", "Define Area Springs", "تعريف النوابض المساحية", "Определить поверхностные пружины",
+                        "action:areaSprings");
+                    try
+                    {
+                        for (int i = 1; i <= AreaSpring.Number; i++)
+                        {
+                            MIBEZO.Classes.StructuralAreaSpring asp;
+                            if (!MIBEZO.Core.Model.SpringStoreAccess.TryGetAreaSpring(i, out asp) || asp == null) continue;
+                            string label = string.IsNullOrWhiteSpace(asp.Name) ? ("ASpr" + i.ToString()) : asp.Name;
+                            areaSprs.Nodes.Add(new TreeNode(label) { Tag = "aspring:" + i.ToString() });
+                        }
+                    }
+                    catch { }
+                    springs.Nodes.Add(areaSprs);
                     props.Nodes.Add(springs);
 
                     var diaphs = ListingFolder(
@@ -1236,6 +1253,7 @@ namespace MIBEZO
                 || tag.StartsWith("stairsec:", StringComparison.Ordinal)
                 || tag.StartsWith("pspring:", StringComparison.Ordinal)
                 || tag.StartsWith("lspring:", StringComparison.Ordinal)
+                || tag.StartsWith("aspring:", StringComparison.Ordinal)
                 || tag.StartsWith("diaph:", StringComparison.Ordinal)
                 || tag.StartsWith("massSource:", StringComparison.Ordinal))
                 ActionRequested?.Invoke(this, tag);

@@ -731,6 +731,8 @@ namespace MIBEZO.Classes.ViewHosting
         /// </summary>
         public static void RefreshAuthoringViewsAfterGlSelection()
         {
+            // Select By Piers: a wall shell picked (or dropped, with Ctrl) takes its whole pier along.
+            MIBEZO.ShearWallDesigner.PierViewOptions.SyncSelectionToPiers((Control.ModifierKeys & Keys.Control) == Keys.Control);
             try { MainForm.TryGetMainForm()?.FillSellectedList(); } catch { }
 
             // Without tab hosting, all three classic views are redrawn directly.

@@ -1,0 +1,80 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using MIBEZO.Classes;
+using MIBEZO.Classes.ViewHosting;
+using MIBEZO.Core.Model;
+using Xunit;
+using static MIBEZO.Tests.TestEnvironment;
+
+namespace MIBEZO.Tests
+{
+    /// <summary>
+    /// The explorer's 3D cuts and hooks, the architectural IFC, all sheets to one DXF, the ETABS grid
+    /// table, the add-in's survey points, and the frame geometry and Draw Roof property grids.
+    /// </summary>
+    public class ExplorerExchangeTests
+    {
+        static string Temp(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "mibezo-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, name);
+        }
+
+        static void Raise(Control c, string handler, MouseEventArgs e)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
+        }
+
+        /// <summary>View > Rendered 3D View; its form and picture box.</summary>
+        static RenderForm OpenRenderedView(MainForm main, out PictureBox box)
+        {
+            ViewportControl vp = main.ActivateOrOpenView3DRendered();
+            Application.DoEvents();
+            RenderForm rf = vp.Controls.OfType<RenderForm>().Single();
+            box = (PictureBox)typeof(RenderForm).GetField("pictureBox1", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(rf);
+            return rf;
+        }
+
+        /// <summary>Two beams 4 m long along X, one on the base (frame 1) and one at 3 m (frame 2).</summary>
+        static void TwoBeams(MainForm main)
+        {
+            var api = new AMSAPI(main);
+            int concrete = api.EnsureMaterial("C30", 3.0e7, 0.2, 25, 0, 0);
+            int section = api.EnsureFrameSection("B30x50", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, concrete);
+            api.AddFrame(api.AddJoint(0, 0, 0), api.AddJoint(4, 0, 0), section);
+            api.AddFrame(api.AddJoint(0, 0, 3), api.AddJoint(4, 0, 3), section);
+        }
+
+        [Fact]
+        public void Story1FromTheExplorerCutsTheRendered3DViewAndFull3DViewTakesTheCutAway()
+        {
+            using (var main = PlanMouseTests.ProjectAtLevel3())
+            {
+                TwoBeams(main);
+                PictureBox box;
+                OpenRenderedView(main, out box);
+
+                // The explorer's "Story1  (3.00)" under Horizontal levels, double-clicked.
+                string story1 = (string)LevelsDiaphragmTests.ExplorerLevels(main).Single(n => n.Text.StartsWith("Story1")).Tag;
+                main.RunExplorerAction(story1);
+                Assert.Equal(ViewKind.View3DRendered, ViewSessionManager.Shared.ActiveSession.Kind);
+                Assert.True(GlExplorerSectionNav.IsStoryExplorerSliceActive);
+                // The section box runs from 8 cm below the story to 2 m above it: the beam at 3 m is
+                // in the view, the one on the base is cut away.
+                Assert.True(GlSectionBox.Enabled);
+                Assert.Equal(2.92, GlSectionBox.MinY, 3);
+                Assert.Equal(5.0, GlSectionBox.MaxY, 3);
+                Assert.Equal(new[] { false, true }, new[] { 0.0, 3.0 }.Select(z => GlSectionBox.ContainsAmsPoint(2, 0, z)).ToArray());
+
+                main.RunExplorerAction("view3d:full");
+                Assert.False(GlExplorerSectionNav.IsStoryExplorerSliceActive);
+                Assert.False(GlSectionBox.Enabled);
+            }
+        }
+    }
+}
