@@ -216,7 +216,9 @@ namespace MIBEZO
                 Command("IFC File...", "ملف IFC...", "Файл IFC...", MenuIconKind.ImportIfc, ImportIfcFile),
                 Command("DXF File...", "ملف DXF...", "Файл DXF...", MenuIconKind.ImportDxf, ImportDxfFile));
             var export = SubMenu("Export", "تصدير", "Экспорт", MenuIconKind.FileExport,
-                Command("IFC File...", "ملف IFC...", "Файл IFC...", MenuIconKind.ExportIfc, ExportIfcFile),
+                Command("IFC File...", "ملف IFC...", "Файл IFC...", MenuIconKind.ExportIfc, () => ExportIfcFile()),
+                Command("IFC Architectural File...", "ملف IFC معماري...", "Архитектурный файл IFC...", MenuIconKind.ExportIfc, ExportIfcArchitecturalFile),
+                Command("IFC File with Reinforcement...", "ملف IFC مع التسليح...", "Файл IFC с армированием...", MenuIconKind.ExportIfc, ExportIfcRebarFile),
                 Command("DXF File...", "ملف DXF...", "Файл DXF...", MenuIconKind.ExportDxf, DXFExport.Export),
                 Command("ETABS .e2k Text File...", "ملف ETABS النصي ‎.e2k...", "Текстовый файл ETABS .e2k...", MenuIconKind.ExportE2k, () => E2kExporter.ExportWithDialog(this)),
                 Command("CSV File...", "ملف CSV...", "Файл CSV...", MenuIconKind.ExportCsv, ExportCsvFile),
@@ -300,10 +302,12 @@ namespace MIBEZO
             return true;
         }
 
-        /// <summary>File > Export > IFC: the structural model with the current IFC export choices.</summary>
-        void ExportIfcFile()
+        /// <summary>File > Export > IFC: the structural model with the current IFC export choices (or those <paramref name="choices"/> gives; null: cancelled).</summary>
+        void ExportIfcFile(Func<ExportOptions> choices = null)
         {
             if (!License.CanSaveOrExport()) { License.ShowExportBlocked(this); return; }
+            ExportOptions options = choices == null ? ExportOptions.FromLegacyFlags(IFCExportMode.Structural) : choices();
+            if (options == null) return;
             string path;
             using (var dlg = new SaveFileDialog())
             {
@@ -317,7 +321,7 @@ namespace MIBEZO
                 if (dlg.ShowDialog(this) != DialogResult.OK) return;
                 path = dlg.FileName;
             }
-            ExportResult result = new IFCExporter(this, CurrentLanguageSettings(), ExportOptions.FromLegacyFlags(IFCExportMode.Structural)).Export(path);
+            ExportResult result = new IFCExporter(this, CurrentLanguageSettings(), options).Export(path);
             if (result != null && result.IsSuccess)
                 UiLang.MsgInfo("The IFC file was written:\n" + path, "تم حفظ ملف IFC:\n" + path, "Файл IFC записан:\n" + path);
         }
@@ -586,7 +590,7 @@ namespace MIBEZO
                 Command("Draw Window", "رسم نافذة", "Нарисовать окно", MenuIconKind.DrawWindow, () => { LeaveDrawTools(); Myglobals.DrawArchWindowMode = (int)WindowDrawMode.PickType; }),
                 Command("Draw Opening", "رسم فتحة", "Нарисовать проём", MenuIconKind.DrawOpening, () => { LeaveDrawTools(); Myglobals.DrawArchOpeningMode = (int)OpeningDrawMode.PickType; }),
                 Command("Draw Stairs", "رسم درج", "Нарисовать лестницу", MenuIconKind.DrawStairs, () => ArmMenuDrawTool(GlDrawTool.Stair)),
-                Command("Draw Roof", "رسم سقف مائل", "Нарисовать кровлю", MenuIconKind.DrawRoof, () => ArmMenuDrawTool(GlDrawTool.Roof)),
+                Command("Draw Roof", "رسم سقف مائل", "Нарисовать кровлю", MenuIconKind.DrawRoof, () => { ArmMenuDrawTool(GlDrawTool.Roof); ShowRoofDrawProperties(); }),
                 Command("Draw Railing", "رسم درابزين", "Нарисовать ограждение", MenuIconKind.Railing, () => ArmMenuDrawTool(GlDrawTool.Railing)),
                 Separator(),
                 Command("Draw Slab Opening", "رسم فتحة بلاطة", "Нарисовать проём в плите", MenuIconKind.DrawSlabOpening, () => { LeaveDrawTools(); Myglobals.DrawSlabOpeningMode = 1; }),

@@ -76,5 +76,35 @@ namespace MIBEZO.Tests
                 Assert.False(GlSectionBox.Enabled);
             }
         }
+        [Fact]
+        public void TheArchitecturalIfcHoldsTheArchitecturalWallAndIsRefusedWithoutALicence()
+        {
+            using (var main = PlanMouseTests.ProjectAtLevel3())
+            {
+                Menu(main, "Draw", "Draw Beam/Column");
+                PlanMouseTests.Clicks(main, 0, 0, 4, 0);
+                ArchWallS.SelectedToDraw = new AMSAPI(main).SetArchWallSection(new ArchWallSectionInfo { Name = "W20", Height = 3, TotalThickness = 0.2 });
+                Menu(main, "Draw", "Draw Architectural Wall");
+                PlanMouseTests.Clicks(main, 0, 8, 8, 8);
+                Menu(main, "Select", "Select Tool");
+
+                // Unlicensed, the command stops at the notice, before any file dialog.
+                string notice = AnswerMessageBox(() => Menu(main, "File", "Export", "IFC Architectural File..."));
+                Assert.Contains(MIBEZO.Licensing.LicenseMessages.ExportBlocked(), notice);
+
+                // What the command exports once licensed: the beam and the architectural wall; the
+                // structural export leaves the wall out.
+                var language = new LanguageSettings { LanguageCode = Myglobals.TheLanguage };
+                string arch = Temp("arch.ifc"), structural = Temp("structural.ifc");
+                Assert.True(new IFCExporter(main, language, ExportOptions.FromLegacyFlags(IFCExportMode.Structural)).Export(structural).IsSuccess);
+                ExportOptions choices = ExportOptions.FromLegacyFlags(IFCExportMode.Structural);
+                // The exporter keeps the last choices as the shared ones; the next tests get theirs back.
+                try { Assert.True(new IFCExporter(main, language, main.IfcExportOptions(IFCExportMode.Architectural, false)).Export(arch).IsSuccess); }
+                finally { choices.ApplyToLegacyFlags(); }
+                IFCProductCounts read = IFCParser.CountArchitecturalProducts(arch);
+                Assert.Equal(new[] { 1, 1 }, new[] { read.Beams, read.Walls });
+                Assert.Equal(0, IFCParser.CountArchitecturalProducts(structural).Walls);
+            }
+        }
     }
 }

@@ -159,7 +159,13 @@ namespace MIBEZO.Classes
                 return;
             }
 
-            if (mode == IFCExportMode.Architectural || mode == IFCExportMode.Revit)
+            if (mode == IFCExportMode.Architectural)
+            {
+                IFCArchitecturalWriter.Write(filePath, mainForm, options);
+                return;
+            }
+
+            if (mode == IFCExportMode.Revit)
             {
                 IFCRevitWriter.Write(filePath, mainForm, options);
                 return;
