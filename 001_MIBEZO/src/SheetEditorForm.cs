@@ -126,6 +126,7 @@ namespace MIBEZO
             _btnUndo      = AddBtn(UiLang.T("Undo", "تراجع", "Отмена"), () => UndoSheetChanges(), MenuIconKind.Undo);
             _btnRedo      = AddBtn(UiLang.T("Redo", "إعادة", "Повтор"), () => RedoSheetChanges(), MenuIconKind.Redo);
             _tools.Items.Add(new ToolStripSeparator());
+            AddBtn(UiLang.T("New sheet", "لوحة جديدة", "Новый лист"), NewSheet, MenuIconKind.NewSheet);
             AddBtn(UiLang.T("Sheet props", "خصائص اللوحة", "Свойства листа"), EditSheet, MenuIconKind.Sheet);
             AddBtn(UiLang.T("Project info", "معلومات المشروع", "Сведения о проекте"), EditProjectInfo, MenuIconKind.Report);
             _tools.Items.Add(new ToolStripSeparator());
@@ -157,6 +158,7 @@ namespace MIBEZO
             AddBtn(UiLang.T("Refresh", "تحديث", "Обновить"), RefreshSheetContent, MenuIconKind.Update);
             _tools.Items.Add(new ToolStripSeparator());
             AddBtn(UiLang.T("Export DXF", "تصدير DXF", "Экспорт DXF"), ExportDxf, MenuIconKind.ImportExport);
+            AddBtn(UiLang.T("Export all sheets to DXF", "تصدير كل اللوحات إلى DXF", "Экспорт всех листов в DXF"), () => SheetDxfExporter.ExportAll(this), MenuIconKind.ExportDxf);
             AddBtn(UiLang.T("Print / PDF", "طباعة / PDF", "Печать / PDF"), PrintSheet, MenuIconKind.Print);
             UpdateHistoryButtons();
 

@@ -106,5 +106,52 @@ namespace MIBEZO.Tests
                 Assert.Equal(0, IFCParser.CountArchitecturalProducts(structural).Walls);
             }
         }
+        /// <summary>
+        /// Runs <paramref name="open"/>, which shows a save-file dialog; another thread types
+        /// <paramref name="path"/> into it and presses Save.
+        /// </summary>
+        static void AnswerSaveDialog(Action open, string path)
+        {
+            var answer = new System.Threading.Thread(() =>
+            {
+                Form dialog = WaitForForm<Form>(f => f.Visible && f.GetType().Name == "DialogForm");
+                if (dialog == null) return;
+                dialog.Invoke(new Action(() =>
+                {
+                    ProjectFileTests.AllControls(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                    ProjectFileTests.AllControls(dialog).OfType<Button>().First(b => b.Text.Replace("&", "") == "Save").PerformClick();
+                }));
+            });
+            answer.IsBackground = true;
+            answer.Start();
+            open();
+            Assert.True(answer.Join(Remaining()), "the file dialog was not answered");
+        }
+
+        [Fact]
+        public void TheSheetEditorMakesANewSheetAndWritesBothSheetsToOneDxf()
+        {
+            using (var main = NewProject())
+            {
+                AnswerDialog<NewSheetForm>(() => Menu(main, "View", "New Sheet..."), f => f.AcceptButton.PerformClick(), true);
+                SheetEditorForm editor = ProjectFileTests.AllControls(main).OfType<SheetEditorForm>().Single();
+                ToolStripItemCollection tools = ProjectFileTests.AllControls(editor).OfType<ToolStrip>().First().Items;
+                AnswerDialog<NewSheetForm>(() => tools.OfType<ToolStripButton>().Single(b => b.Text == "New sheet").PerformClick(), f => f.AcceptButton.PerformClick(), true);
+                Assert.Equal(2, DrawingSheetStore.Sheets.Count);
+
+                string path = Temp("sheets.dxf");
+                string saved = AnswerMessageBox(() => AnswerSaveDialog(() => tools.OfType<ToolStripButton>().Single(b => b.Text == "Export all sheets to DXF").PerformClick(), path));
+                Assert.Contains(path, saved);
+                var cad = new CADImage();
+                cad.LoadFromFile(path);
+                var lines = new System.Collections.Generic.List<DXFLine>();
+                cad.Iterate(e => { if (e is DXFLine l) lines.Add(l); });
+                // The second sheet is drawn below the first with a 40 mm gap.
+                double w, h;
+                DrawingSheetStore.Sheets[0].GetPaperSizeMm(out w, out h);
+                Assert.Contains(lines, l => l.Point1.Y >= 0);
+                Assert.Contains(lines, l => l.Point1.Y <= -(h + 40) + 1e-6);
+            }
+        }
     }
 }
