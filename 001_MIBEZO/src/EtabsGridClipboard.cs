@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Text;
+using System.Windows.Forms;
 
 namespace MIBEZO
 {
@@ -114,6 +116,25 @@ namespace MIBEZO
                 if (iVis >= 0) data[o + iVis] = "Yes";
             }
             return data;
+        }
+    }
+
+    /// <summary>
+    /// The grid lines as the ETABS table <see cref="EtabsGridTable.TableKey"/> on the clipboard:
+    /// a header row of <see cref="EtabsGridTable.DefaultKeys"/>, then one tab-separated row a line.
+    /// </summary>
+    internal static class EtabsGridClipboard
+    {
+        public static string Copy(string gridSystem, IList<EtabsGridInput> lines)
+        {
+            EtabsGridTable.MakeUniqueIds(lines);
+            string[] keys = EtabsGridTable.DefaultKeys;
+            string[] data = EtabsGridTable.Build(keys, gridSystem, lines);
+            var text = new StringBuilder(string.Join("\t", keys)).Append("\r\n");
+            for (int r = 0; r < lines.Count; r++)
+                text.Append(string.Join("\t", data, r * keys.Length, keys.Length)).Append("\r\n");
+            Clipboard.SetText(text.ToString());
+            return text.ToString();
         }
     }
 }

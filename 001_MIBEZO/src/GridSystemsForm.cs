@@ -43,7 +43,18 @@ namespace MIBEZO
                 else DialogResult = DialogResult.OK;
             };
 
-            Controls.AddRange(new Control[] { xLabel, yLabel, xGrid, yGrid, ok, cancel });
+            Button etabs = new Button { Text = UiLang.T("Copy for ETABS", "نسخ إلى ETABS", "Копировать для ETABS"), Location = new Point(12, 264), Size = new Size(120, 26) };
+            etabs.Click += (s, e) =>
+            {
+                string error;
+                var xs = ReadRows(xGrid, out error);
+                var ys = xs == null ? null : ReadRows(yGrid, out error);
+                if (ys == null) { UiLang.MsgError(error, error, error); return; }
+                EtabsGridClipboard.Copy("G1", xs.Select(r => new EtabsGridInput { Kind = 0, Id = r.Key, X1 = r.Value })
+                    .Concat(ys.Select(r => new EtabsGridInput { Kind = 1, Id = r.Key, Y1 = r.Value })).ToList());
+            };
+
+            Controls.AddRange(new Control[] { xLabel, yLabel, xGrid, yGrid, ok, cancel, etabs });
             AcceptButton = ok;
             CancelButton = cancel;
 

@@ -153,5 +153,32 @@ namespace MIBEZO.Tests
                 Assert.Contains(lines, l => l.Point1.Y <= -(h + 40) + 1e-6);
             }
         }
+        [Fact]
+        public void GridSystemsCopiesTheGridTableForEtabs()
+        {
+            using (var main = NewProject())
+            {
+                AnswerDialog<GridSystemsForm>(() => Menu(main, "Define", "Grid Systems..."), form =>
+                {
+                    DataGridView[] grids = form.Controls.OfType<DataGridView>().ToArray();
+                    grids[0].Rows.Clear();
+                    grids[1].Rows.Clear();
+                    grids[0].Rows.Add("A", "0");
+                    grids[0].Rows.Add("B", "6.5");
+                    grids[1].Rows.Add("1", "0");
+                    grids[1].Rows.Add("2", "4");
+                    form.Controls.OfType<Button>().Single(b => b.Text == "Copy for ETABS").PerformClick();
+                }, false);
+                string[] rows = Clipboard.GetText().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Equal(new[]
+                {
+                    "Name\tLineType\tID\tOrdinate\tAngle\tX1\tY1\tX2\tY2\tBubbleLoc\tVisible",
+                    "G1\tX (Cartesian)\tA\t0\t\t\t\t\t\tEnd\tYes",
+                    "G1\tX (Cartesian)\tB\t6.5\t\t\t\t\t\tEnd\tYes",
+                    "G1\tY (Cartesian)\t1\t0\t\t\t\t\t\tStart\tYes",
+                    "G1\tY (Cartesian)\t2\t4\t\t\t\t\t\tStart\tYes",
+                }, rows);
+            }
+        }
     }
 }
