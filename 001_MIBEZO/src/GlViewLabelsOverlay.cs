@@ -12,7 +12,7 @@ namespace MIBEZO
     /// <summary>
     /// Name labels of the 3D view: joint numbers (Joint.UniqueNamesJshow), frame numbers
     /// (Frame.UniqueNamesFshow), frame section names (Frame.SectionsShow) and shell numbers
-    /// (shell unique-name flag). The labels are drawn into a viewport-sized bitmap through the
+    /// (shell unique-name flag), and the survey points. The labels are drawn into a viewport-sized bitmap through the
     /// current GL matrices and blitted over the scene, the same way the load labels are.
     /// </summary>
     internal static class GlViewLabelsOverlay
@@ -29,7 +29,8 @@ namespace MIBEZO
                 return Joint.UniqueNamesJshow == 1
                     || Frame.UniqueNamesFshow == 1
                     || Frame.SectionsShow == 1
-                    || StructuralModelAnalysisBridge.GetShellUniqueNameShow() == 1;
+                    || StructuralModelAnalysisBridge.GetShellUniqueNameShow() == 1
+                    || GlSurveyPoints.NeedDraw();
             }
         }
 
@@ -67,6 +68,12 @@ namespace MIBEZO
                             any |= DrawFrameLabels(g, fnt, vw, vh, model, proj, viewport);
                         if (StructuralModelAnalysisBridge.GetShellUniqueNameShow() == 1)
                             any |= DrawShellLabels(g, fnt, vw, vh, model, proj, viewport);
+                        // The survey points the add-in API adds, as crosses with their names.
+                        if (GlSurveyPoints.NeedDraw())
+                        {
+                            GlSurveyPoints.Draw(g, fnt, vw, vh);
+                            any = true;
+                        }
                     }
                 }
                 // An empty bitmap is not uploaded.

@@ -180,5 +180,30 @@ namespace MIBEZO.Tests
                 }, rows);
             }
         }
+        [Fact]
+        public void ASurveyPointAnAddInAddsIsDrawnOverTheRendered3DView()
+        {
+            using (var main = NewProject())
+            {
+                PictureBox box;
+                RenderForm rf = OpenRenderedView(main, out box);
+                // The overlay's texture takes the size of the view once a bitmap of labels or
+                // points has been drawn into it; no name labels are on.
+                FieldInfo texW = typeof(GlViewLabelsOverlay).GetField("_texW", BindingFlags.Static | BindingFlags.NonPublic);
+                Action redraw = () => typeof(RenderForm).GetMethod("callUpdate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(rf, null);
+                texW.SetValue(null, 0);
+                redraw();
+                Assert.Equal(0, (int)texW.GetValue(null));
+
+                IAMSSurveyPointApi api = new AMSAPI(main);
+                int id = api.AddSurveyPoint(new SurveyPointData { Name = "SP1", X = 2, Y = 1, Z = 0 });
+                try
+                {
+                    redraw();
+                    Assert.Equal(box.ClientSize.Width, (int)texW.GetValue(null));
+                }
+                finally { api.DeleteSurveyPoint(id); }
+            }
+        }
     }
 }
