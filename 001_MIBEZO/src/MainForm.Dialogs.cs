@@ -49,7 +49,7 @@ namespace MIBEZO
 
         /// <summary>
         /// Opens the property dialog of the element under the pointer (arch wall, roof, stair,
-        /// joint, link, cable); false for kinds without one, which then get the context menu.
+        /// joint, link, cable, frame); false for kinds without one, which then get the context menu.
         /// </summary>
         public bool TryOpenGlHitElementProperties(GlPick.Hit hit)
         {
@@ -81,6 +81,9 @@ namespace MIBEZO
                     break;
                 case GlPick.Kind.Cable:
                     dialog = new CableElementPropertiesForm(hit.Index);
+                    break;
+                case GlPick.Kind.Frame:
+                    dialog = new SectionPropertyGridForm(UiLang.T("Frame Geometry", "هندسة الإطار", "Геометрия стержня"), new FrameGeometryPropertyModel(hit.Index));
                     break;
             }
             if (dialog == null) return false;

@@ -205,5 +205,28 @@ namespace MIBEZO.Tests
                 finally { api.DeleteSurveyPoint(id); }
             }
         }
+        [Fact]
+        public void ARightClickOnAFrameShowsItsGeometryWithItsLength()
+        {
+            using (var main = NewProject())
+            {
+                TwoBeams(main);
+                PictureBox box;
+                RenderForm rf = OpenRenderedView(main, out box);
+                typeof(RenderForm).GetMethod("PreparePickMatrices", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(rf, new object[] { box.ClientSize.Width, box.ClientSize.Height });
+                float sx, sy;
+                Assert.True(GlPick.TryProjectDraderexToClient(2, 0, 3, out sx, out sy));
+                var right = new MouseEventArgs(MouseButtons.Right, 1, (int)Math.Round(sx), (int)Math.Round(sy), 0);
+                double[] shown = null;
+                AnswerDialog<SectionPropertyGridForm>(() => { Raise(box, "OnMouseDown", right); Raise(box, "OnMouseUp", right); }, form =>
+                {
+                    var geometry = (FrameGeometryPropertyModel)form.Controls.OfType<PropertyGrid>().Single().SelectedObject;
+                    shown = new[] { geometry.EndIJoint, geometry.EndIZ, geometry.EndJX, geometry.Length };
+                }, true);
+                // The beam at 3 m: joints 3 and 4, (0,0,3) to (4,0,3), 4 m long.
+                Assert.Equal(new[] { 3.0, 3.0, 4.0, 4.0 }, shown);
+            }
+        }
     }
 }
