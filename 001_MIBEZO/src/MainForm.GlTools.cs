@@ -80,6 +80,7 @@ namespace MIBEZO
             graphicTextPlacing = false;
             graphicDrawKind = SheetPaperDrawKind.None;
             SetDocumentCursors(Cursors.Default);
+            if (Myglobals.PropertyGridchoice == RoofDrawPropertyChoice) HidePropertyPanel();
             try { DocumentViewService.RedrawActivePlanAfterToolModeChange(); } catch { }
         }
 

@@ -228,5 +228,44 @@ namespace MIBEZO.Tests
                 Assert.Equal(new[] { 3.0, 3.0, 4.0, 4.0 }, shown);
             }
         }
+        [Fact]
+        public void DrawRoofShowsTheRoofsPropertiesAndTheEditedLevelOffsetRaisesTheNextRoof()
+        {
+            using (var main = PlanMouseTests.ProjectAtLevel3())
+            {
+                double keptOffset = Myglobals.RoofDrawLevelOffset;
+                int keptStory = Myglobals.RoofDrawReferenceStory;
+                try
+                {
+                    Menu(main, "Draw", "Draw Roof");
+                    PropertyGrid grid = main.propertyGridMain;
+                    var roof = (RoofPropertyModel)grid.SelectedObject;
+                    Assert.Equal(new object[] { "Story1", 0.0 }, new object[] { roof.ReferenceStory, roof.LevelOffset });
+
+                    // The Level Offset row edited to 0.5 m, as the grid reports an edit.
+                    GridItem root = grid.SelectedGridItem;
+                    while (root.Parent != null) root = root.Parent;
+                    Func<GridItem, System.Collections.Generic.IEnumerable<GridItem>> all = null;
+                    all = g => new[] { g }.Concat(g.GridItems.Cast<GridItem>().SelectMany(all));
+                    GridItem row = all(root).Single(g => g.PropertyDescriptor?.Name == "LevelOffset");
+                    row.PropertyDescriptor.SetValue(roof, 0.5);
+                    typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(grid, new object[] { new PropertyValueChangedEventArgs(row, 0.0) });
+
+                    PlanMouseTests.Clicks(main, 0, 0, 6, 0, 6, 4, 0, 4, 0, 0);
+                    main.ActivateSelectTool();
+                    Assert.Null(grid.SelectedObject);
+                    StructuralRoofElement drawn;
+                    Assert.True(RoofStoreAccess.TryGet(1, out drawn));
+                    // Story1 at 3 m plus the 0.5 m offset.
+                    Assert.Equal(3.5, drawn.BaseLevel, 6);
+                }
+                finally
+                {
+                    Myglobals.RoofDrawLevelOffset = keptOffset;
+                    Myglobals.RoofDrawReferenceStory = keptStory;
+                }
+            }
+        }
     }
 }
