@@ -267,5 +267,40 @@ namespace MIBEZO.Tests
                 }
             }
         }
+        [Fact]
+        public void TheReinforcementIfcTakesTheBarsOfTheColumnsAndBeamsPicked()
+        {
+            using (var main = NewProject())
+            {
+                ConcretePortal(new AMSAPI(main), 25, SupportType.Fixed, "DEAD-P", "Dead", 10000);
+                main.RunExplorerAction("action:beamGroups");
+                main.RunExplorerAction("action:columnGroups");
+                // The pickers list columns C1, C2 and beam B1: column 2 and the beam are checked.
+                var picks = new System.Collections.Generic.Queue<int>(new[] { 1, 0 });
+                var answer = new System.Threading.Thread(() =>
+                {
+                    while (picks.Count > 0)
+                    {
+                        Form picker = WaitForForm<Form>(f => f.Modal && f.Visible && f.Text.Contains("rebar export"));
+                        if (picker == null) return;
+                        int pick = picks.Dequeue();
+                        picker.Invoke(new Action(() =>
+                        {
+                            CheckedListBox list = ProjectFileTests.AllControls(picker).OfType<CheckedListBox>().Single();
+                            for (int i = 0; i < list.Items.Count; i++) list.SetItemChecked(i, i == pick);
+                            picker.AcceptButton.PerformClick();
+                        }));
+                        while (!picker.IsDisposed) System.Threading.Thread.Sleep(50);
+                    }
+                });
+                answer.IsBackground = true;
+                answer.Start();
+                ExportOptions options = main.IfcExportOptions(IFCExportMode.Revit, true);
+                Assert.True(answer.Join(Remaining()));
+                Assert.True(options.IncludeColumnRebar && options.IncludeBeamRebar);
+                Assert.Equal(new[] { 2 }, options.ColumnRebarIndices.ToArray());
+                Assert.Equal(new[] { 1 }, options.BeamRebarIndices.ToArray());
+            }
+        }
     }
 }
