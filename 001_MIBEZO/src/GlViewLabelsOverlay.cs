@@ -12,8 +12,9 @@ namespace MIBEZO
     /// <summary>
     /// Name labels of the 3D view: joint numbers (Joint.UniqueNamesJshow), frame numbers
     /// (Frame.UniqueNamesFshow), frame section names (Frame.SectionsShow) and shell numbers
-    /// (shell unique-name flag), and the survey points. The labels are drawn into a viewport-sized bitmap through the
-    /// current GL matrices and blitted over the scene, the same way the load labels are.
+    /// (shell unique-name flag), and the survey points. The labels are drawn into a
+    /// viewport-sized bitmap through the current GL matrices and blitted over the scene, the same
+    /// way the load labels are.
     /// </summary>
     internal static class GlViewLabelsOverlay
     {
