@@ -301,5 +301,22 @@ namespace MIBEZO.Tests
                 Assert.Equal(new[] { 1 }, options.BeamRebarIndices.ToArray());
             }
         }
+        [Fact]
+        public void TheExplorerDeletesAnUnusedFootingSectionAndKeepsTheLastOne()
+        {
+            using (var main = NewProject())
+            {
+                FootingStoreAccess.EnsureFooting(1).Name = "F1";
+                FootingStoreAccess.EnsureFooting(2).Name = "F2";
+                MIBEZO.Footing.Number = 2;
+                main.DeleteFromExplorer("footingsec:2");
+                Assert.Equal(1, MIBEZO.Footing.Number);
+                // The footing list keeps at least one section: nothing changes.
+                string box = AnswerMessageBox(() => main.DeleteFromExplorer("footingsec:1"));
+                Assert.Contains("cannot be deleted", box);
+                Assert.Equal(1, MIBEZO.Footing.Number);
+                Assert.Equal("F1", FootingStoreAccess.EnsureFooting(1).Name);
+            }
+        }
     }
 }
