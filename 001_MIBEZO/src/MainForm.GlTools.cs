@@ -81,6 +81,7 @@ namespace MIBEZO
             graphicTextPlacing = false;
             graphicDrawKind = SheetPaperDrawKind.None;
             SetDocumentCursors(Cursors.Default);
+            if (Myglobals.PropertyGridchoice == RoofDrawPropertyChoice) HidePropertyPanel();
             try { DocumentViewService.RedrawActivePlanAfterToolModeChange(); } catch { }
         }
 
