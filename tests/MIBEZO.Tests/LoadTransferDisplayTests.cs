@@ -1,0 +1,102 @@
+using System;
+using System.Drawing;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Forms;
+using MIBEZO.Classes.ViewHosting;
+using MIBEZO.Core.Model;
+using Xunit;
+using static MIBEZO.Tests.TestEnvironment;
+
+namespace MIBEZO.Tests
+{
+    /// <summary>
+    /// Support reaction values, the Assign commands that transfer wall and stair loads to the
+    /// frames and delete transferred loads, the temperature load display and the View toggles
+    /// of transparency and merged wall corners.
+    /// </summary>
+    public class LoadTransferDisplayTests
+    {
+        /// <summary>The plan's pixels that pass the test.</summary>
+        static int PlanPixels(MainForm main, Func<Color, bool> which)
+        {
+            var image = (Bitmap)DocumentViewService.GetActivePlanViewport().BaseBox.Image;
+            int n = 0;
+            for (int x = 0; x < image.Width; x++)
+                for (int y = 0; y < image.Height; y++)
+                    if (which(image.GetPixel(x, y))) n++;
+            return n;
+        }
+
+        static bool Blue(Color c) { return c.B > 200 && c.R < 90 && c.G < 90; }
+
+        /// <summary>Analyze > Support Reactions with the given components ticked, for the first case.</summary>
+        static void ShowReactions(MainForm main, params string[] components)
+        {
+            AnswerDialog<ReactionsForm>(() => Menu(main, "Analyze", "Support Reactions..."), form =>
+            {
+                foreach (string c in new[] { "Fx", "Fy", "Fz", "Mx", "My", "Mz" })
+                    ((CheckBox)form.Controls.Find("checkBox" + c, true)[0]).Checked = components.Contains(c);
+                ((RadioButton)form.Controls.Find("radioButton7", true)[0]).Checked = true;
+                form.AcceptButton.PerformClick();
+            }, true);
+        }
+
+        /// <summary>The joint reactions table's row of a joint and case: Fx, Fy, Fz in kN.</summary>
+        static double[] TableReaction(MainForm main, int joint, string loadCase)
+        {
+            int oldN = Myglobals.SelectedTablesN, oldFlag = Myglobals.SelectedTables[1];
+            string oldName = Myglobals.SelectedTablesS[1];
+            Myglobals.SelectedTablesN = 1;
+            Myglobals.SelectedTables[1] = 1;
+            Myglobals.SelectedTablesS[1] = "Joint Reactions";
+            try
+            {
+                using (var tables = new ResultsTablesForm())
+                {
+                    tables.Show(main);
+                    DataGridViewRow row = tables.Controls.OfType<DataGridView>().First().Rows.Cast<DataGridViewRow>()
+                        .Single(r => !r.IsNewRow && Convert.ToString(r.Cells[1].Value) == joint.ToString() && Convert.ToString(r.Cells[2].Value) == loadCase);
+                    tables.Close();
+                    return Enumerable.Range(3, 3).Select(c => Convert.ToDouble(row.Cells[c].Value, CultureInfo.InvariantCulture)).ToArray();
+                }
+            }
+            finally
+            {
+                Myglobals.SelectedTablesN = oldN;
+                Myglobals.SelectedTables[1] = oldFlag;
+                Myglobals.SelectedTablesS[1] = oldName;
+            }
+        }
+
+        /// <summary>
+        /// A portal analysed; Analyze > Support Reactions with no component ticked writes no
+        /// value at the bases, with Fx and Fz it writes them (blue joint numbers over the values):
+        /// the values it writes are the joint reactions table's, Fz = w L / 2 = 30 kN at each base.
+        /// </summary>
+        [Fact]
+        public void SupportReactionsWritesTheTickedComponentsAtTheBasesAsTheTableGivesThem()
+        {
+            using (MainForm main = NewProject())
+            {
+                var api = new AMSAPI(main);
+                ConcretePortal(api, 0, SupportType.Pinned, "LIVE-X", "Live", 10000);
+                Assert.Equal(1, main.ApiRunAnalysis());
+                main.ActivateOrShowPlanStory(1);
+                ShowReactions(main);
+                Assert.Equal(0, PlanPixels(main, Blue));
+                ShowReactions(main, "Fx", "Fz");
+                Assert.True(PlanPixels(main, Blue) > 10, "no joint numbered at the bases");
+                Assert.Equal(new[] { 1, 0, 1, 0, 0, 0 }, new[] { Myglobals.ShowFxReaction, Myglobals.ShowFyReaction, Myglobals.ShowFzReaction,
+                    Myglobals.ShowMxReaction, Myglobals.ShowMyReaction, Myglobals.ShowMzReaction });
+                foreach (int b in new[] { 1, 4 })
+                {
+                    double[] table = TableReaction(main, b, "LIVE-X");
+                    Assert.Equal(30.0, table[2], 3);
+                    Assert.Equal(table[0], Globals.PNodeReactionsD[0, b - 1] / 1000, 3);
+                    Assert.Equal(table[2], Globals.PNodeReactionsD[2, b - 1] / 1000, 3);
+                }
+            }
+        }
+    }
+}
