@@ -98,5 +98,62 @@ namespace MIBEZO.Tests
                 }
             }
         }
+
+        /// <summary>
+        /// The portal of <see cref="TestEnvironment.ConcretePortal"/> without weight, with a
+        /// self-weight pattern DEAD-W beside its LIVE-W; returns the beam.
+        /// </summary>
+        static int WeightlessPortal(MainForm main, out AMSAPI api)
+        {
+            api = new AMSAPI(main);
+            ConcretePortal(api, 0, SupportType.Pinned, "LIVE-W", "Live", 10000);
+            api.EnsureLoadPattern("DEAD-W", "Dead", 1);
+            return 2;
+        }
+
+        /// <summary>The sum of the Fz reactions of the bases in the pattern.</summary>
+        static double BaseFz(AMSAPI api, string pattern)
+        {
+            double fz = 0;
+            foreach (int b in new[] { 1, 4 })
+            {
+                JointResultRange r;
+                Assert.True(api.TryGetJointReaction(b, pattern, out r), "no reaction at joint " + b);
+                fz += r.Max[2];
+            }
+            return fz;
+        }
+
+        /// <summary>
+        /// A 3 m high architectural wall, 0.2 m thick of 18 kN/m3 (3.6 kN/m2), standing on the
+        /// portal's 6 m beam: Assign > Transferred Loads > Wall Loads to Frames gives the beam
+        /// 3 x 0.2 x 18 = 10.8 kN/m down along its whole length in the self-weight pattern.
+        /// </summary>
+        [Fact]
+        public void WallLoadsToFramesGiveTheBeamUnderAWallItsHeightTimesThicknessTimesUnitWeight()
+        {
+            using (MainForm main = NewProject())
+            {
+                AMSAPI api;
+                int beam = WeightlessPortal(main, out api);
+                int sec = api.SetArchWallSection(new ArchWallSectionInfo { Name = "AW20-W", Height = 3, Weight = 0.2 * 18, TotalThickness = 0.2 });
+                api.AddArchWall(new[] { P(0, 0, 4), P(6, 0, 4), P(6, 0, 7), P(0, 0, 7) }, sec);
+                Menu(main, "Assign", "Transferred Loads", "Wall Loads to Frames");
+
+                int dead = api.EnsureLoadPattern("DEAD-W", "Dead", 1) - 1;
+                double covered = 0;
+                for (int k = 1; k <= StructuralModelAnalysisBridge.GetFrameLoadDNumber(beam); k++)
+                {
+                    if (StructuralModelAnalysisBridge.GetFrameLoadDPattern(beam, k) != dead) continue;
+                    Assert.Equal(10800.0, StructuralModelAnalysisBridge.GetFrameLoadDValue2(beam, k), 6);
+                    covered += StructuralModelAnalysisBridge.GetFrameLoadDDistance2(beam, k) - StructuralModelAnalysisBridge.GetFrameLoadDDistance1(beam, k);
+                }
+                Assert.Equal(1.0, covered, 6);
+                Assert.Equal(1, main.ApiRunAnalysis());
+                Assert.Equal(10800.0 * 6, BaseFz(api, "DEAD-W"), 1);
+            }
+        }
+
+        static ArchPoint3D P(double x, double y, double z) { return new ArchPoint3D { X = x, Y = y, Z = z }; }
     }
 }
