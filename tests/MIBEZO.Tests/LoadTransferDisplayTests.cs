@@ -127,10 +127,11 @@ namespace MIBEZO.Tests
         /// <summary>
         /// A 3 m high architectural wall, 0.2 m thick of 18 kN/m3 (3.6 kN/m2), standing on the
         /// portal's 6 m beam: Assign > Transferred Loads > Wall Loads to Frames gives the beam
-        /// 3 x 0.2 x 18 = 10.8 kN/m down along its whole length in the self-weight pattern.
+        /// 3 x 0.2 x 18 = 10.8 kN/m down along its whole length in the self-weight pattern;
+        /// Delete Transferred Frame Loads takes it off again.
         /// </summary>
         [Fact]
-        public void WallLoadsToFramesGiveTheBeamUnderAWallItsHeightTimesThicknessTimesUnitWeight()
+        public void WallLoadsToFramesGiveTheBeamUnderAWallItsHeightTimesThicknessTimesUnitWeightUntilDeleted()
         {
             using (MainForm main = NewProject())
             {
@@ -151,6 +152,44 @@ namespace MIBEZO.Tests
                 Assert.Equal(1.0, covered, 6);
                 Assert.Equal(1, main.ApiRunAnalysis());
                 Assert.Equal(10800.0 * 6, BaseFz(api, "DEAD-W"), 1);
+                // Delete Transferred Frame Loads takes them off every frame; the beam's own load stays.
+                Menu(main, "Assign", "Transferred Loads", "Delete Transferred Frame Loads");
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameLoadDNumber(beam));
+                Assert.Equal(0, StructuralModelAnalysisBridge.GetFrameLoadDPattern(beam, 1));
+            }
+        }
+
+        /// <summary>
+        /// The wall's 10.8 kN/m on the portal's beam and 5 kN down at a top joint (as the slab
+        /// transfer leaves it on a joint: in the joint load and in its transferred part) in the
+        /// self-weight pattern: the bases carry 64.8 + 5 kN. Assign > Transferred Loads > Delete
+        /// Transferred Loads of Selected Frames (all selected) and Delete Transferred Joint Loads
+        /// leave no load in the pattern, so its reactions are zero, and the beam's own 10 kN/m
+        /// stays.
+        /// </summary>
+        [Fact]
+        public void TransferredLoadsDeletedFromTheMenuLeaveNoReactionInTheirPattern()
+        {
+            using (MainForm main = NewProject())
+            {
+                AMSAPI api;
+                WeightlessPortal(main, out api);
+                int dead = api.EnsureLoadPattern("DEAD-W", "Dead", 1) - 1;
+                int sec = api.SetArchWallSection(new ArchWallSectionInfo { Name = "AW20-W", Height = 3, Weight = 0.2 * 18, TotalThickness = 0.2 });
+                api.AddArchWall(new[] { P(0, 0, 4), P(6, 0, 4), P(6, 0, 7), P(0, 0, 7) }, sec);
+                Menu(main, "Assign", "Transferred Loads", "Wall Loads to Frames");
+                StructuralModelAnalysisBridge.SetPowerZ(2, dead, -5000);
+                StructuralModelAnalysisBridge.SetPowerZs(2, dead, -5000);
+                StructuralModelMutationService.CommitJoint(2);
+                Menu(main, "Analyze", "Run Analysis");
+                Assert.Equal(64800.0 + 5000, BaseFz(api, "DEAD-W"), 1);
+
+                Menu(main, "Select", "Select All");
+                Menu(main, "Assign", "Transferred Loads", "Delete Transferred Loads of Selected Frames");
+                Menu(main, "Assign", "Transferred Loads", "Delete Transferred Joint Loads");
+                Menu(main, "Analyze", "Run Analysis");
+                Assert.Equal(0.0, BaseFz(api, "DEAD-W"), 6);
+                Assert.Equal(60000.0, BaseFz(api, "LIVE-W"), 1);
             }
         }
 
