@@ -193,6 +193,49 @@ namespace MIBEZO.Tests
             }
         }
 
+        /// <summary>
+        /// A flat 4 m stair, 1 m wide, drawn on the plan at level 3 between two beams across its
+        /// ends, under 10 kN/m: Assign > Transferred Loads > Stair Loads to Frames puts each end's
+        /// reaction, 10 x 4 / 2 = 20 kN, on its landing beam as 20 kN/m over the stair's 1 m.
+        /// </summary>
+        [Fact]
+        public void StairLoadsToFramesPutEachEndsReactionOnItsLandingBeam()
+        {
+            using (MainForm main = PlanMouseTests.ProjectAtLevel3())
+            {
+                var api = new AMSAPI(main);
+                int mat = api.EnsureMaterial("C25-S", 25000, 0.2, 25, 400, 500);
+                int beamSec = api.EnsureFrameSection("B300x500-S", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
+                api.EnsureLoadPattern("LIVE-S", "Live");
+                var sec = StairSectionStoreAccess.Ensure(1);
+                sec.LABEL = "ST-S"; sec.B = 1.0; sec.D = 0.15; sec.A = 0.15; sec.Material = mat;
+                sec.I33 = 0.15 * 0.15 * 0.15 / 12; sec.I22 = 0.15 / 12; sec.AS2 = sec.AS3 = 0.125; sec.J = 0.15 * 0.15 * 0.15 / 3;
+                sec.ModifiersArea = sec.ModifiersShear2 = sec.ModifiersShear3 = sec.ModifiersTorsional = 1;
+                sec.ModifiersI2 = sec.ModifiersI3 = sec.ModifiersMass = sec.ModifiersWeight = 1;
+                int[] beams = new[] { 10.0, 14.0 }.Select(x => api.AddFrame(api.AddJoint(x, -1, 3), api.AddJoint(x, 1, 3), beamSec)).ToArray();
+                // The stair section and width chosen for drawing.
+                StairSection.Number = 1;
+                StairSection.SelectedToDraw = 1;
+                StairSection.WidthToDraw = 1.0;
+                Menu(main, "Draw", "Draw Stairs");
+                PlanMouseTests.Clicks(main, 10, 0, 14, 0);
+                PlanMouseTests.PlanClick(main, 14, 0, MouseButtons.Right);
+                Menu(main, "Select", "Select Tool");
+                var stair = main.StairElement[Stair.Number];
+                stair.LoadDNumber = 1; stair.LoadDUniform[1] = 10000; stair.LoadDDirection[1] = 6;
+                stair.LoadDPattern[1] = 0; stair.LoadDType[1] = 1;
+                Menu(main, "Assign", "Transferred Loads", "Stair Loads to Frames");
+                foreach (int b in beams)
+                {
+                    Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameLoadDNumber(b));
+                    Assert.Equal(0, StructuralModelAnalysisBridge.GetFrameLoadDPattern(b, 1));
+                    Assert.Equal(20000.0, StructuralModelAnalysisBridge.GetFrameLoadDValue2(b, 1), 3);
+                    Assert.Equal(0.25, StructuralModelAnalysisBridge.GetFrameLoadDDistance1(b, 1), 6);
+                    Assert.Equal(0.75, StructuralModelAnalysisBridge.GetFrameLoadDDistance2(b, 1), 6);
+                }
+            }
+        }
+
         static ArchPoint3D P(double x, double y, double z) { return new ArchPoint3D { X = x, Y = y, Z = z }; }
     }
 }
