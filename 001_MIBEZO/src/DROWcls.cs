@@ -843,6 +843,12 @@ namespace MIBEZO {
                 if (!(Myglobals.DrawDiagram == 3) || planFastPan)
                     DrawFrame2d();
 
+                // Show Frame Loads of a temperature load: a tick and the value at each frame.
+                if (!planFastPan && Frame.WantsTemperatureLoads)
+                    using (Graphics gTemperature = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image))
+                    using (Font fontTemperature = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel))
+                        DrawFrameTemperatureLabelsPlan(gTemperature, fontTemperature, Brushes.Black);
+
                 try
                 {
                     CableElementDraw.PaintPlan();

@@ -181,6 +181,12 @@ namespace MIBEZO
 
         private void ApplyLoadDisplay()
         {
+            if (radioTemperature.Checked)
+            {
+                // Temperature mode keeps the previously saved direction.
+                DocumentViewService.ShowShellTemperatureLoadsAfterAssign(comboBox1.SelectedIndex);
+                return;
+            }
             // The index is saved so the dialog reopens on the same pattern.
             Myglobals.SelectedLoadPatterntoShow = comboBox1.SelectedIndex;
             // Joint and frame display are turned off and shell display is turned on.
@@ -197,11 +203,6 @@ namespace MIBEZO
             {
                 Shell.LoadDisplayMode = 2;
                 Shell.LoadDisplayDirection = comboDirContour.SelectedIndex;
-            }
-            else if (radioTemperature.Checked)
-            {
-                // Temperature mode keeps the previously saved direction.
-                Shell.LoadDisplayMode = 3;
             }
             else
             {

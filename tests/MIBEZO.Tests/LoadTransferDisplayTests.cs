@@ -236,6 +236,38 @@ namespace MIBEZO.Tests
             }
         }
 
+        static bool Dark(Color c) { return c.R < 100 && c.G < 100 && c.B < 100; }
+
+        /// <summary>
+        /// A beam on the plan's level with a +20 C temperature load: Analyze > Show Frame Loads
+        /// with Temperature and values ticked writes "+20 C" by its middle on the plan.
+        /// </summary>
+        [Fact]
+        public void ShowFrameLoadsMarksAFrameTemperatureLoadOnThePlan()
+        {
+            using (MainForm main = PlanMouseTests.ProjectAtLevel3())
+            {
+                var api = new AMSAPI(main);
+                int sec = api.EnsureFrameSection("B300x500-T", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, api.EnsureMaterial("C25-T", 25000, 0.2, 25, 400, 500));
+                int pat = api.EnsureLoadPattern("TEMP-T", "Other");
+                int beam = api.AddFrame(api.AddJoint(1, -4, 3), api.AddJoint(5, -4, 3), sec);
+                StructuralModelAnalysisBridge.SetFrameLoadTNumber(beam, 1);
+                StructuralModelAnalysisBridge.SetFrameTemperatureLoad(beam, 1, pat - 1, 20, 0);
+                StructuralModelMutationService.CommitFrame(beam);
+                main.RefreshView();
+                int before = PlanPixels(main, Dark);
+
+                AnswerDialog<ShowFrameLoadsFrm>(() => Menu(main, "Analyze", "Show Frame Loads..."), form =>
+                {
+                    ((ComboBox)form.Controls.Find("comboBox1", true)[0]).SelectedItem = "TEMP-T";
+                    ((RadioButton)form.Controls.Find("radioTemperature", true)[0]).Checked = true;
+                    ((CheckBox)form.Controls.Find("checkBox2", true)[0]).Checked = true;
+                    ((Button)form.Controls.Find("button1", true)[0]).PerformClick();
+                }, true);
+                Assert.True(PlanPixels(main, Dark) > before + 20, "no temperature value on the plan");
+            }
+        }
+
         static ArchPoint3D P(double x, double y, double z) { return new ArchPoint3D { X = x, Y = y, Z = z }; }
     }
 }
