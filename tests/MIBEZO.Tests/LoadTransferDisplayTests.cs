@@ -268,6 +268,49 @@ namespace MIBEZO.Tests
             }
         }
 
+        /// <summary>The plan's pixels, row by row.</summary>
+        static int[] PlanImage(MainForm main)
+        {
+            var image = (Bitmap)DocumentViewService.GetActivePlanViewport().BaseBox.Image;
+            return Enumerable.Range(0, image.Width * image.Height).Select(k => image.GetPixel(k % image.Width, k / image.Width).ToArgb()).ToArray();
+        }
+
+        /// <summary>
+        /// View > Transparency > Frames and View > Merge Wall Corners > Plan turn their flags on
+        /// and off, ticked when their submenu opens; two walls meeting at a corner are drawn
+        /// otherwise on the plan once their corner is merged.
+        /// </summary>
+        [Fact]
+        public void TransparencyAndWallCornerTogglesTurnTheirViewFlagsOnAndOff()
+        {
+            using (MainForm main = PlanMouseTests.ProjectAtLevel3())
+            {
+                Assert.Equal(0, Myglobals.TransparencyFrameObjects);
+                Menu(main, "View", "Transparency", "Frames");
+                Assert.Equal(1, Myglobals.TransparencyFrameObjects);
+                ToolStripMenuItem transparency = MenuItem(main, "View", "Transparency");
+                transparency.ShowDropDown();
+                Assert.Equal(new[] { true, false, false, false, false }, transparency.DropDownItems.Cast<ToolStripMenuItem>().Select(m => m.Checked).ToArray());
+                transparency.HideDropDown();
+                Menu(main, "View", "Transparency", "Frames");
+                Assert.Equal(0, Myglobals.TransparencyFrameObjects);
+
+                var api = new AMSAPI(main);
+                int sec = api.SetArchWallSection(new ArchWallSectionInfo { Name = "AW30-V", Height = 3, Weight = 3, TotalThickness = 0.3 });
+                api.AddArchWall(new[] { P(0, -4, 3), P(4, -4, 3), P(4, -4, 6), P(0, -4, 6) }, sec);
+                api.AddArchWall(new[] { P(4, -4, 3), P(4, -8, 3), P(4, -8, 6), P(4, -4, 6) }, sec);
+                Myglobals.Zoom2d = 50;
+                main.RefreshView();
+                int[] apart = PlanImage(main);
+                Menu(main, "View", "Merge Wall Corners", "Plan");
+                Assert.Equal(1, Myglobals.MergeArchWallCorners);
+                Assert.NotEqual(apart, PlanImage(main));
+                Menu(main, "View", "Merge Wall Corners", "Plan");
+                Assert.Equal(0, Myglobals.MergeArchWallCorners);
+                Assert.Equal(apart, PlanImage(main));
+            }
+        }
+
         static ArchPoint3D P(double x, double y, double z) { return new ArchPoint3D { X = x, Y = y, Z = z }; }
     }
 }
