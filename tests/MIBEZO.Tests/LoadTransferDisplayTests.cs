@@ -96,6 +96,8 @@ namespace MIBEZO.Tests
                     Assert.Equal(table[0], Globals.PNodeReactionsD[0, b - 1] / 1000, 3);
                     Assert.Equal(table[2], Globals.PNodeReactionsD[2, b - 1] / 1000, 3);
                 }
+                // No diagram is left to the tests that follow.
+                Myglobals.DrawDiagram = 0;
             }
         }
 
@@ -264,6 +266,9 @@ namespace MIBEZO.Tests
                     ((CheckBox)form.Controls.Find("checkBox2", true)[0]).Checked = true;
                     ((Button)form.Controls.Find("button1", true)[0]).PerformClick();
                 }, true);
+                // The next Show Frame Loads starts on forces again.
+                Frame.ShowPower = 0;
+                Frame.LoadDisplayMode = 0;
                 Assert.True(PlanPixels(main, Dark) > before + 20, "no temperature value on the plan");
             }
         }
