@@ -17,15 +17,17 @@ namespace MIBEZO.Tests
     /// </summary>
     public class LoadTransferDisplayTests
     {
-        /// <summary>The plan's pixels that pass the test.</summary>
-        static int PlanPixels(MainForm main, Func<Color, bool> which)
+        /// <summary>The pixels of the active plan view, row by row.</summary>
+        static int[] PlanImage()
         {
             var image = (Bitmap)DocumentViewService.GetActivePlanViewport().BaseBox.Image;
-            int n = 0;
-            for (int x = 0; x < image.Width; x++)
-                for (int y = 0; y < image.Height; y++)
-                    if (which(image.GetPixel(x, y))) n++;
-            return n;
+            return Enumerable.Range(0, image.Width * image.Height).Select(k => image.GetPixel(k % image.Width, k / image.Width).ToArgb()).ToArray();
+        }
+
+        /// <summary>The number of the plan's pixels that pass the test.</summary>
+        static int PlanPixels(Func<Color, bool> which)
+        {
+            return PlanImage().Count(argb => which(Color.FromArgb(argb)));
         }
 
         static bool Blue(Color c) { return c.B > 200 && c.R < 90 && c.G < 90; }
@@ -84,9 +86,9 @@ namespace MIBEZO.Tests
                 Assert.Equal(1, main.ApiRunAnalysis());
                 main.ActivateOrShowPlanStory(1);
                 ShowReactions(main);
-                Assert.Equal(0, PlanPixels(main, Blue));
+                Assert.Equal(0, PlanPixels(Blue));
                 ShowReactions(main, "Fx", "Fz");
-                Assert.True(PlanPixels(main, Blue) > 10, "no joint numbered at the bases");
+                Assert.True(PlanPixels(Blue) > 10, "no joint numbered at the bases");
                 Assert.Equal(new[] { 1, 0, 1, 0, 0, 0 }, new[] { Myglobals.ShowFxReaction, Myglobals.ShowFyReaction, Myglobals.ShowFzReaction,
                     Myglobals.ShowMxReaction, Myglobals.ShowMyReaction, Myglobals.ShowMzReaction });
                 foreach (int b in new[] { 1, 4 })
@@ -110,6 +112,7 @@ namespace MIBEZO.Tests
             api = new AMSAPI(main);
             ConcretePortal(api, 0, SupportType.Pinned, "LIVE-W", "Live", 10000);
             api.EnsureLoadPattern("DEAD-W", "Dead", 1);
+            // Column, beam, column.
             return 2;
         }
 
@@ -257,7 +260,7 @@ namespace MIBEZO.Tests
                 StructuralModelAnalysisBridge.SetFrameTemperatureLoad(beam, 1, pat - 1, 20, 0);
                 StructuralModelMutationService.CommitFrame(beam);
                 main.RefreshView();
-                int before = PlanPixels(main, Dark);
+                int before = PlanPixels(Dark);
 
                 AnswerDialog<ShowFrameLoadsFrm>(() => Menu(main, "Analyze", "Show Frame Loads..."), form =>
                 {
@@ -269,15 +272,8 @@ namespace MIBEZO.Tests
                 // The next Show Frame Loads starts on forces again.
                 Frame.ShowPower = 0;
                 Frame.LoadDisplayMode = 0;
-                Assert.True(PlanPixels(main, Dark) > before + 20, "no temperature value on the plan");
+                Assert.True(PlanPixels(Dark) > before + 20, "no temperature value on the plan");
             }
-        }
-
-        /// <summary>The plan's pixels, row by row.</summary>
-        static int[] PlanImage(MainForm main)
-        {
-            var image = (Bitmap)DocumentViewService.GetActivePlanViewport().BaseBox.Image;
-            return Enumerable.Range(0, image.Width * image.Height).Select(k => image.GetPixel(k % image.Width, k / image.Width).ToArgb()).ToArray();
         }
 
         /// <summary>
@@ -306,13 +302,13 @@ namespace MIBEZO.Tests
                 api.AddArchWall(new[] { P(4, -4, 3), P(4, -8, 3), P(4, -8, 6), P(4, -4, 6) }, sec);
                 Myglobals.Zoom2d = 50;
                 main.RefreshView();
-                int[] apart = PlanImage(main);
+                int[] apart = PlanImage();
                 Menu(main, "View", "Merge Wall Corners", "Plan");
                 Assert.Equal(1, Myglobals.MergeArchWallCorners);
-                Assert.NotEqual(apart, PlanImage(main));
+                Assert.NotEqual(apart, PlanImage());
                 Menu(main, "View", "Merge Wall Corners", "Plan");
                 Assert.Equal(0, Myglobals.MergeArchWallCorners);
-                Assert.Equal(apart, PlanImage(main));
+                Assert.Equal(apart, PlanImage());
             }
         }
 
