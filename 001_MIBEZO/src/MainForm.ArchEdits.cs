@@ -83,10 +83,7 @@ namespace MIBEZO
                 int member = index;
                 menu.Items.Add(Command("Add Vertex", "إضافة رأس", "Добавить вершину", MenuIconKind.ReshapeObject, () =>
                 {
-                    if (!GraphicPolyLineGeom.SplitMemberAtMidpoint(LineObject[member].InPolyLine, false, false, member)) return;
-                    // The new half is added to the store directly, so the counter is re-read from it.
-                    Myglobals.LineObjectNumber = StructuralModelStore.Instance.Model.GraphicLines.Count;
-                    CommitPlanGraphics();
+                    if (GraphicPolyLineGeom.SplitMemberAtMidpoint(LineObject[member].InPolyLine, false, false, member)) CommitPlanGraphics();
                 }));
             }
             else
