@@ -17,10 +17,10 @@ namespace MIBEZO.Tests
     /// </summary>
     public class LoadTransferDisplayTests
     {
-        /// <summary>The pixels of the active plan view, row by row.</summary>
+        /// <summary>The pixels of the image the plan is drawn into, row by row.</summary>
         static int[] PlanImage()
         {
-            var image = (Bitmap)DocumentViewService.GetActivePlanViewport().BaseBox.Image;
+            var image = (Bitmap)ViewRenderTargets.PlanBaseOr(null).Image;
             return Enumerable.Range(0, image.Width * image.Height).Select(k => image.GetPixel(k % image.Width, k / image.Width).ToArgb()).ToArray();
         }
 
