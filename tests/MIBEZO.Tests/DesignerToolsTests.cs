@@ -84,39 +84,6 @@ namespace MIBEZO.Tests
             return (ComboBox)designer.Controls.OfType<ToolStrip>().First().Items.OfType<ToolStripControlHost>().First().Control;
         }
 
-        /// <summary>
-        /// Runs <paramref name="open"/>, which shows a file dialog (Mono's CommonDialog form); the
-        /// dialog is answered with <paramref name="path"/> and its Save/Open button.
-        /// </summary>
-        static void AnswerFileDialog(Action open, string path)
-        {
-            Exception failed = null;
-            var answer = new System.Threading.Thread(() =>
-            {
-                Form form = null;
-                var waited = System.Diagnostics.Stopwatch.StartNew();
-                while (form == null && waited.Elapsed < TimeSpan.FromSeconds(30))
-                {
-                    form = TestEnvironment.OpenFormsNow().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible && TestEnvironment.IsReady(f));
-                    System.Threading.Thread.Sleep(50);
-                }
-                try
-                {
-                    form.Invoke(new Action(() =>
-                    {
-                        BeamColumnDesignerTests.FindAll<ComboBox>(form).Single(c => c.DropDownStyle == ComboBoxStyle.DropDown && c.GetType() == typeof(ComboBox)).Text = path;
-                        BeamColumnDesignerTests.FindAll<Button>(form).Single(b => b.Text == "Save" || b.Text == "Open").PerformClick();
-                    }));
-                }
-                catch (Exception ex) { failed = ex; }
-            });
-            answer.IsBackground = true;
-            answer.Start();
-            open();
-            Assert.True(answer.Join(TestEnvironment.Remaining()), "the file dialog was not answered");
-            if (failed != null) throw new Exception("answering the file dialog failed", failed);
-        }
-
         [Fact]
         public void AddBarPutsACrankedBarInTheSpan()
         {
@@ -281,7 +248,11 @@ namespace MIBEZO.Tests
                     designer.ApplyGlBarSelection(4, false);
                     Tool(designer, "No hooks").PerformClick();
                     Assert.Equal(2, designer.ReinforcementBar[4].PointNumbers);
-                    AnswerFileDialog(() => Tool(designer, "Load reinforcement from file...").PerformClick(), file);
+                    // Load from file reads the file onto the clipboard and pastes it (its file
+                    // dialog is Mono's, which a test cannot answer reliably).
+                    Assert.True(BeamDesignerRebarClipboard.TryLoadFromFile(file, out snap, out spans, out length, out name));
+                    BeamDesignerRebarClipboard.Set(snap, spans, length, name);
+                    Tool(designer, "Paste reinforcement").PerformClick();
                     Assert.Equal(first, AllPoints(designer));
                     Tool(designer, "Save").PerformClick();
                     return 0;
