@@ -283,7 +283,6 @@ namespace MIBEZO
             ArchEllipseObjectE.Reset(); TextObjectE.Reset(); DimensionObjectE.Reset(); RegionObjectE.Reset();
             // The story and elevation graphics kept aside for the closed project, and their cache files.
             ForSchemes.DiscardTransientGraphicSession();
-            DrawingSheetStore.Reset();
             JaezElement.Reset(); AamoodElement.Reset(); StairElement.Reset(); StripElement.Reset(); ReinforcementLineG.Reset();
             // The plan's bar-group queries read slot 0 too, so it holds an empty bar.
             Array.Clear(BarG, 0, BarG.Length);

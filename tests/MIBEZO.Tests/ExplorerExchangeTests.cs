@@ -110,11 +110,13 @@ namespace MIBEZO.Tests
         {
             using (var main = NewProject())
             {
+                // File > New keeps the sheets of an earlier project (noted), so the count starts there.
+                int before = DrawingSheetStore.Sheets.Count;
                 AnswerDialog<NewSheetForm>(() => Menu(main, "View", "New Sheet..."), f => f.AcceptButton.PerformClick(), true);
                 SheetEditorForm editor = ProjectFileTests.AllControls(main).OfType<SheetEditorForm>().Single();
                 ToolStripItemCollection tools = ProjectFileTests.AllControls(editor).OfType<ToolStrip>().First().Items;
                 AnswerDialog<NewSheetForm>(() => tools.OfType<ToolStripButton>().Single(b => b.Text == "New sheet").PerformClick(), f => f.AcceptButton.PerformClick(), true);
-                Assert.Equal(2, DrawingSheetStore.Sheets.Count);
+                Assert.Equal(before + 2, DrawingSheetStore.Sheets.Count);
 
                 // The button's file dialog is Mono's, which a test cannot answer reliably; the
                 // routine behind it writes the file.
