@@ -297,9 +297,10 @@ namespace MIBEZO
             Myglobals.BarsNumber = 0; Myglobals.RecBarsNumber = 0; Myglobals.LineBarsNumber = 0;
             Myglobals.RecShapeNumber = 0; Myglobals.TeeShapeNumber = 0; Myglobals.FlangedWallShapeNumber = 0;
             Myglobals.CircleShapeNumber = 0; Myglobals.CircleBarsNumber = 0;
-            // Reference levels, elevation definitions and areas kept in Myglobals and the grid
-            // counts belong to the project too.
+            // Reference levels, elevation definitions, the chosen elevation and areas kept in
+            // Myglobals and the grid counts belong to the project too.
             Myglobals.LevelNumbers = 0; Myglobals.elevNumbers = 0; Myglobals.AriaNo = 0; Myglobals.AriaNoELEV = 0;
+            Myglobals.Selectedelev = 0; Myglobals.SelectedelevN = 0;
             GridLine.OnX = 0; GridLine.OnY = 0; GridLine.OnXY = 0; GridPoint.Number2d = 0; GridPoint.Number3d = 0;
             Spectrum.Number = 0; Diaphragms.Number = 0;
             // The optional tail stores (link elements, tags, piles, survey points, add-in data,

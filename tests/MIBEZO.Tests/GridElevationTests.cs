@@ -73,6 +73,26 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void FileNewForgetsTheClosedProjectsElevation()
+        {
+            using (var main = NewProject())
+            {
+                DefineGrids(main);
+                // The elevation along grid line 2, the project's last, shown, then its tab closed.
+                main.ActivateExistingOrOpenElevation(4, 4);
+                ViewportControl shown = DocumentViewService.LastActivated;
+                Assert.True(main.DocumentSplitHost.HostContaining(shown).CloseViewport(shown));
+                Myglobals.TheFileIsChanged = 0;
+                Menu(main, "File", "New");
+                DefineGrids(main);
+
+                Menu(main, "View", "New Elevation View");
+                Assert.StartsWith("Elevation View - A", DocumentViewService.LastActivated.Session.Title);
+                Assert.Equal(Myglobals.elevGridLine[Myglobals.Selectedelev], Myglobals.SelectedelevN);
+            }
+        }
+
+        [Fact]
         public void SavedGridsOpenAgain()
         {
             using (var main = NewProject())
