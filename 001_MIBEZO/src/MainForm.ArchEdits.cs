@@ -230,10 +230,23 @@ namespace MIBEZO
             zoomWindowArmed = true;
         }
 
-        /// <summary>View > Zoom In / Zoom Out: one step in the Rendered 3D View, else in the 3D view about its orbit pivot.</summary>
+        /// <summary>
+        /// View > Zoom In / Zoom Out: one wheel notch about the centre of the active plan or
+        /// elevation, else one step in the Rendered 3D View, else in the 3D view about its orbit pivot.
+        /// </summary>
         void ZoomStep3D(bool zoomIn)
         {
-            if (ViewSessionManager.Shared.ActiveSession?.Kind != ViewKind.View3D && RenderForm.ZoomActiveHostFromToolbar(zoomIn)) return;
+            ViewSession session = ViewSessionManager.Shared.ActiveSession;
+            if (session?.Kind == ViewKind.Plan || session?.Kind == ViewKind.Elev)
+            {
+                PictureBox box = session.Kind == ViewKind.Plan ? ViewRenderTargets.PlanOverlayOr(this) : ViewRenderTargets.ElevOverlayOr(this);
+                var notch = new MouseEventArgs(MouseButtons.None, 0, box.Width / 2, box.Height / 2, zoomIn ? 120 : -120);
+                if (session.Kind == ViewKind.Plan) DocumentView_PlanMouseWheel(box, notch);
+                else DocumentView_ElevMouseWheel(box, notch);
+                session.CaptureFromMyglobals(false, false, false);
+                return;
+            }
+            if (session?.Kind != ViewKind.View3D && RenderForm.ZoomActiveHostFromToolbar(zoomIn)) return;
             if (View3DZoom.ZoomAtOrbitPivot(zoomIn ? WheelZoomStep : 1.0 / WheelZoomStep)) new DROWcls().Render3d();
         }
 

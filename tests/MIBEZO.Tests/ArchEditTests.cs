@@ -14,7 +14,8 @@ namespace MIBEZO.Tests
 {
     /// <summary>
     /// Doors, windows, railings and polylines edited from the plan's right-click menu, openings
-    /// and railings selected on the plan, the plan underlay dragged, and the 3D zoom window.
+    /// and railings selected on the plan, the plan underlay dragged, the 3D zoom window and the
+    /// zoom steps.
     /// </summary>
     public class ArchEditTests
     {
@@ -201,6 +202,36 @@ namespace MIBEZO.Tests
                 Assert.Equal(newZoom, Myglobals.Zoom3d, 9);
                 Assert.Equal((int)Math.Round(200 - (200 - sx) / zoom * newZoom) + (int)Math.Round(w * 0.5 - 200), Myglobals.startX3d);
                 Assert.Equal((int)Math.Round(140 - (140 - sy) / zoom * newZoom) + (int)Math.Round(h * 0.5 - 140), Myglobals.startY3d);
+            }
+        }
+
+        [Fact]
+        public void ZoomInAndOutStepThePlanAndTheElevationAboutTheirCentres()
+        {
+            using (var main = NewProject())
+            {
+                Menu(main, "View", "New Plan View");
+                PictureBox box = ViewRenderTargets.PlanOverlayOr(main);
+                int cx = box.Width / 2, cy = box.Height / 2;
+                double zoom = Myglobals.Zoom2d, zoom3d = Myglobals.Zoom3d;
+                double wx = (cx - Myglobals.startX2d) / zoom, wy = (Myglobals.startY2d - cy) / zoom;
+
+                // One wheel step: 1.2 times the pixels a metre, the world point at the centre stays
+                // there, and the plan is drawn and kept at that scale; the 3D view is left alone.
+                Menu(main, "View", "Zoom In");
+                Assert.Equal(zoom * 1.2, Myglobals.Zoom2d, 9);
+                Assert.Equal((int)Math.Round(cx - wx * zoom * 1.2), Myglobals.startX2d);
+                Assert.Equal((int)Math.Round(cy + wy * zoom * 1.2), Myglobals.startY2d);
+                Assert.Equal(Myglobals.Zoom2d, AmsDraw.Zoom2d);
+                Assert.Equal(Myglobals.Zoom2d, ViewSessionManager.Shared.ActiveSession.Zoom2d);
+                Assert.Equal(zoom3d, Myglobals.Zoom3d);
+
+                Menu(main, "View", "New Elevation View");
+                double zoomElev = Myglobals.Zoomelev;
+                Menu(main, "View", "Zoom Out");
+                Assert.Equal(zoomElev / 1.2, Myglobals.Zoomelev, 9);
+                Assert.Equal(Myglobals.Zoomelev, ViewSessionManager.Shared.ActiveSession.ZoomElev);
+                Assert.Equal(zoom3d, Myglobals.Zoom3d);
             }
         }
     }
