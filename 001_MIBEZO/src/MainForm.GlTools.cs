@@ -328,6 +328,7 @@ namespace MIBEZO
             double top;
             TryGetGlArchWallDrawTopZ(glStartZ, out top);
             SetTempQuad(glStartX, glStartY, x, y, glStartZ, top);
+            ArchWallS.SelectedToDraw = SectionToDraw(ArchWallS.SelectedToDraw, ArchWallS.Number);
             AmsDraw.addArchWall(0, true);
             CopyDrawnToAllStories(1);
             Myglobals.PointNumbersTemp = 0;

@@ -80,9 +80,15 @@ namespace MIBEZO.Tests
         {
             using (var main = PlanMouseTests.ProjectAtLevel3())
             {
+                // A project holding an architectural wall section, saved (the save behind the
+                // licence check of File > Save) and opened; no section is chosen for drawing.
+                new AMSAPI(main).SetArchWallSection(new ArchWallSectionInfo { Name = "W20", Height = 3, TotalThickness = 0.2 });
+                Myglobals.TheFileName = Temp("walls.Amsf");
+                main.SaveProjectFile(0);
+                main.OpenProjectFile(1, Myglobals.TheFileName);
+                Menu(main, "View", "Story Up");
                 Menu(main, "Draw", "Draw Beam/Column");
                 PlanMouseTests.Clicks(main, 0, 0, 4, 0);
-                ArchWallS.SelectedToDraw = new AMSAPI(main).SetArchWallSection(new ArchWallSectionInfo { Name = "W20", Height = 3, TotalThickness = 0.2 });
                 Menu(main, "Draw", "Draw Architectural Wall");
                 PlanMouseTests.Clicks(main, 0, 8, 8, 8);
                 Menu(main, "Select", "Select Tool");
