@@ -274,12 +274,13 @@ namespace MIBEZO
         }
 
         /// <summary>
-        /// Removes only the distributed loads whose style equals hala, keeping every other style.
-        /// Point loads are not affected.
+        /// Removes only the distributed and point loads whose style equals hala, keeping every
+        /// other style.
         /// </summary>
         private static void DeleteAllLoadsFromFrame(int i, int hala)
         {
             CompactFrameDistributedLoads(i, style => style == hala);
+            CompactFramePointLoads(i, style => style == hala);
         }
 
         /// <summary>

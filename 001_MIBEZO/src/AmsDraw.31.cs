@@ -51,6 +51,13 @@ namespace MIBEZO
 
             MainForm myform = (MainForm)MainForm.TryGetMainForm();
 
+            // The wall loads of an earlier run (style -1 on frames and stairs) come off first, as
+            // the shell loads do in Run, so re-running replaces them instead of adding to them.
+            for (int F = 1; F <= MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount(); F++)
+                DeleteAllLoadsFromFrame(F, -1);
+            for (int K = 1; K <= Stair.Number; K++)
+                DeleteAllLoadsFromStair(K, -1);
+
             // The beam-side transfer runs before the stair pass. Both passes feed the frame loads
             // committed at the end.
             ArchWallLoadTransfer.Run();

@@ -33,6 +33,11 @@ namespace MIBEZO
             double len;
             var mainForm = MainForm.TryGetMainForm();
 
+            // The stair loads of an earlier run (style -2) come off first, so re-running replaces
+            // them instead of adding to them.
+            for (j = 1; j <= MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount(); j++)
+                DeleteAllLoadsFromFrame(j, -2);
+
             AnalysisModel model = new AnalysisModel();
             Myglobals.IfAnalysisBeam = 1;
 
@@ -361,8 +366,8 @@ namespace MIBEZO
                                         // 12, so the total is kept.
                                         double q = val / bestWt;
                                         // Each new load takes the slot after the frame's current
-                                        // count, so loads from earlier runs or load cases on the
-                                        // same beam are added to, not overwritten.
+                                        // count, so the other loads and load cases on the same
+                                        // beam are added to, not overwritten.
                                         int lNo = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDNumber(h.Frame) + 1;
                                         MIBEZO.Core.Model.StructuralModelAnalysisBridge.SetFrameDistributedLoad(
                                             h.Frame, lNo, col, 1, 5, -2,

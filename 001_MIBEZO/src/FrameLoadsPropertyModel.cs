@@ -18,6 +18,8 @@ namespace MIBEZO
         // Loads added to every selected frame on apply; a zero value adds nothing.
         private readonly FrameLoadDraft newDistributed = new FrameLoadDraft(true) { Direction = FrameLoadDirections.Gravity };
         private readonly FrameLoadDraft newPoint = new FrameLoadDraft(false) { Direction = FrameLoadDirections.Gravity };
+        // With no pattern chosen (index -1, shown blank) the new temperature load adds nothing.
+        private readonly FrameTempLoadDraft newTemperature = new FrameTempLoadDraft { PatternIndex = -1 };
 
         public FrameLoadsPropertyModel(int frameIndex)
         { f = frameIndex; ReloadFromModel(); }
@@ -98,12 +100,14 @@ namespace MIBEZO
             for (int s = 1; s <= StructuralModelAnalysisBridge.GetFrameCount(); s++)
             {
                 if (StructuralModelAnalysisBridge.GetFrameSelected(s) != 1) continue;
-                FrameLoadDraft d = newDistributed, p = newPoint;
+                FrameLoadDraft d = newDistributed, p = newPoint; FrameTempLoadDraft t = newTemperature;
                 double length = StructuralModelAnalysisBridge.GetFrameLength(s), k = length == 0 ? 0 : FrameLength / length;
                 if (d.Uniform != 0 || d.Value1 != 0 || d.Value2 != 0)
                     StructuralModelAnalysisBridge.SetFrameDistributedLoad(s, StructuralModelAnalysisBridge.GetFrameLoadDNumber(s) + 1, d.PatternIndex, d.Type, d.Direction, 0, d.Uniform, d.Value1, d.Value2, 0, 0, d.Distance1 * k, d.Distance2 * k, d.Distance2 * k, d.Distance2 * k);
                 if (p.Value1 != 0)
                     StructuralModelAnalysisBridge.SetFramePointLoad(s, StructuralModelAnalysisBridge.GetFrameLoadPNumber(s) + 1, p.PatternIndex, p.Type, p.Direction, 0, p.Value1, p.Distance1 * k);
+                if (t.PatternIndex >= 0 && t.UniformTemperatureChange != 0)
+                    StructuralModelAnalysisBridge.SetFrameTemperatureLoad(s, StructuralModelAnalysisBridge.GetFrameLoadTNumber(s) + 1, t.PatternIndex, t.UniformTemperatureChange, t.IncludeJointTemperatures);
                 StructuralModelMutationService.CommitFrame(s);
             }
         }
@@ -124,6 +128,8 @@ namespace MIBEZO
         public FrameLoadItem NewDistributed { get { return new FrameLoadItem(this, newDistributed); } }
         [LangCategory("Add to Selected Frames", "إضافة إلى الإطارات المحددة", "Добавить к выбранным стержням"), LangDisplayName("New Point", "نقطية جديدة", "Новая сосредоточенная")]
         public FrameLoadItem NewPoint { get { return new FrameLoadItem(this, newPoint); } }
+        [LangCategory("Add to Selected Frames", "إضافة إلى الإطارات المحددة", "Добавить к выбранным стержням"), LangDisplayName("New Temperature", "حرارة جديدة", "Новая температурная")]
+        public FrameTempLoadItem NewTemperature { get { return new FrameTempLoadItem(newTemperature); } }
     }
 
     internal sealed class FrameLoadDraft

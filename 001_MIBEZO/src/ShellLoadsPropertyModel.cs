@@ -21,6 +21,11 @@ namespace MIBEZO
         /// </summary>
         private readonly List<ShellLoadDraft> loads = new List<ShellLoadDraft>();
         private readonly List<ShellTempLoadDraft> temperature = new List<ShellTempLoadDraft>();
+        /// <summary>
+        /// A temperature load added to every selected shell on apply. With no pattern chosen
+        /// (index -1, shown blank) or a zero change it adds nothing.
+        /// </summary>
+        private readonly ShellTempLoadDraft newTemperature = new ShellTempLoadDraft { PatternIndex = -1 };
 
         public ShellLoadsPropertyModel(int shellIndex)
         {
@@ -109,6 +114,17 @@ namespace MIBEZO
             // Runs only after both lists are written, so the commit sees the complete set of
             // loads.
             StructuralModelMutationService.CommitShell(s);
+
+            // The new temperature load goes after the existing ones of every selected shell.
+            ShellTempLoadDraft t = newTemperature;
+            if (t.PatternIndex < 0 || t.UniformTemperatureChange == 0) return;
+            for (int k = 1; k <= StructuralModelAnalysisBridge.GetShellCount(); k++)
+            {
+                if (StructuralModelAnalysisBridge.GetShellSelected(k) != 1) continue;
+                StructuralModelAnalysisBridge.SetShellTemperatureLoad(k, StructuralModelAnalysisBridge.GetShellLoadTNumber(k) + 1,
+                    t.PatternIndex, t.UniformTemperatureChange, t.IncludeJointTemperatures);
+                StructuralModelMutationService.CommitShell(k);
+            }
         }
 
         [LangCategory("Loads", "الحمولات", "Нагрузки")]
@@ -127,6 +143,13 @@ namespace MIBEZO
         public ShellTempLoadCollection Temperature
         {
             get { return new ShellTempLoadCollection(temperature); }
+        }
+
+        [LangCategory("Add to Selected Shells", "إضافة إلى القشريات المحددة", "Добавить к выбранным оболочкам")]
+        [LangDisplayName("New Temperature", "حرارة جديدة", "Новая температурная")]
+        public ShellTempLoadItem NewTemperature
+        {
+            get { return new ShellTempLoadItem(newTemperature); }
         }
     }
 

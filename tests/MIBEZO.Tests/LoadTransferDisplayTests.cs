@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
@@ -163,6 +164,33 @@ namespace MIBEZO.Tests
         }
 
         /// <summary>
+        /// Wall Loads to Frames with no wall leaves the portal's loads as they were; with the
+        /// wall of the test above, run twice, the beam carries its 10.8 kN/m once beside its own
+        /// 10 kN/m, and the bases 64.8 kN in the self-weight pattern.
+        /// </summary>
+        [Fact]
+        public void WallLoadsToFramesRunTwiceReplaceTheirLoadsAndKeepTheOthers()
+        {
+            using (MainForm main = NewProject())
+            {
+                AMSAPI api;
+                int beam = WeightlessPortal(main, out api);
+                Menu(main, "Assign", "Transferred Loads", "Wall Loads to Frames");
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameLoadDNumber(beam));
+                int sec = api.SetArchWallSection(new ArchWallSectionInfo { Name = "AW20-W", Height = 3, Weight = 0.2 * 18, TotalThickness = 0.2 });
+                api.AddArchWall(new[] { P(0, 0, 4), P(6, 0, 4), P(6, 0, 7), P(0, 0, 7) }, sec);
+                Menu(main, "Assign", "Transferred Loads", "Wall Loads to Frames");
+                int once = StructuralModelAnalysisBridge.GetFrameLoadDNumber(beam);
+                Menu(main, "Assign", "Transferred Loads", "Wall Loads to Frames");
+                Assert.Equal(once, StructuralModelAnalysisBridge.GetFrameLoadDNumber(beam));
+                Assert.Equal(0, StructuralModelAnalysisBridge.GetFrameLoadDStyle(beam, 1));
+                Assert.Equal(1, main.ApiRunAnalysis());
+                Assert.Equal(10800.0 * 6, BaseFz(api, "DEAD-W"), 1);
+                Assert.Equal(60000.0, BaseFz(api, "LIVE-W"), 1);
+            }
+        }
+
+        /// <summary>
         /// The wall's 10.8 kN/m on the portal's beam and 5 kN down at a top joint (as the slab
         /// transfer leaves it on a joint: in the joint load and in its transferred part) in the
         /// self-weight pattern: the bases carry 64.8 + 5 kN. Assign > Transferred Loads > Delete
@@ -199,7 +227,8 @@ namespace MIBEZO.Tests
         /// <summary>
         /// A flat 4 m stair, 1 m wide, drawn on the plan at level 3 between two beams across its
         /// ends, under 10 kN/m: Assign > Transferred Loads > Stair Loads to Frames puts each end's
-        /// reaction, 10 x 4 / 2 = 20 kN, on its landing beam as 20 kN/m over the stair's 1 m.
+        /// reaction, 10 x 4 / 2 = 20 kN, on its landing beam as 20 kN/m over the stair's 1 m, once
+        /// when run twice; Wall Loads to Frames with no wall leaves them.
         /// </summary>
         [Fact]
         public void StairLoadsToFramesPutEachEndsReactionOnItsLandingBeam()
@@ -228,6 +257,8 @@ namespace MIBEZO.Tests
                 stair.LoadDNumber = 1; stair.LoadDUniform[1] = 10000; stair.LoadDDirection[1] = 6;
                 stair.LoadDPattern[1] = 0; stair.LoadDType[1] = 1;
                 Menu(main, "Assign", "Transferred Loads", "Stair Loads to Frames");
+                Menu(main, "Assign", "Transferred Loads", "Stair Loads to Frames");
+                Menu(main, "Assign", "Transferred Loads", "Wall Loads to Frames");
                 foreach (int b in beams)
                 {
                     Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameLoadDNumber(b));
@@ -242,21 +273,51 @@ namespace MIBEZO.Tests
         static bool Dark(Color c) { return c.R < 100 && c.G < 100 && c.B < 100; }
 
         /// <summary>
-        /// A beam on the plan's level with a +20 C temperature load: Analyze > Show Frame Loads
-        /// with Temperature and values ticked writes "+20 C" by its middle on the plan.
+        /// A beam on the plan's level between two pinned joints and a slab on pinned corners
+        /// beside it, all selected: Assign > Frame Loads and Shell Loads with a new +20 C
+        /// temperature row and no pattern add nothing, with a pattern they add it to the beam and
+        /// the slab. Analyze > Show Frame Loads with Temperature and values ticked writes "+20 C"
+        /// by the beam's middle on the plan, and the analysis presses the restrained beam by
+        /// E A alpha dT.
         /// </summary>
         [Fact]
-        public void ShowFrameLoadsMarksAFrameTemperatureLoadOnThePlan()
+        public void ATemperatureLoadFromAssignFrameLoadsIsShownOnThePlanAndPressesARestrainedBeam()
         {
             using (MainForm main = PlanMouseTests.ProjectAtLevel3())
             {
                 var api = new AMSAPI(main);
-                int sec = api.EnsureFrameSection("B300x500-T", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, api.EnsureMaterial("C25-T", 25000, 0.2, 25, 400, 500));
+                int mat = api.EnsureMaterial("C25-T", 25000, 0.2, 25, 400, 500);
+                int sec = api.EnsureFrameSection("B300x500-T", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
                 int pat = api.EnsureLoadPattern("TEMP-T", "Other");
-                int beam = api.AddFrame(api.AddJoint(1, -4, 3), api.AddJoint(5, -4, 3), sec);
-                StructuralModelAnalysisBridge.SetFrameLoadTNumber(beam, 1);
-                StructuralModelAnalysisBridge.SetFrameTemperatureLoad(beam, 1, pat - 1, 20, 0);
-                StructuralModelMutationService.CommitFrame(beam);
+                int a = api.AddJoint(1, -4, 3), b = api.AddJoint(5, -4, 3);
+                int beam = api.AddFrame(a, b, sec);
+                api.SetSupport(a, SupportType.Pinned);
+                api.SetSupport(b, SupportType.Pinned);
+                MIBEZO.Classes.StructuralSlab slab = SlabStoreAccess.EnsureSlab(1);
+                slab.Name = "S20-T"; slab.Thickness = 0.2; slab.SlabThickness = 0.2; slab.MaterialIndex = mat;
+                Slab.Number = Math.Max(Slab.Number, 1);
+                int[] corners = { api.AddJoint(1, 0, 3), api.AddJoint(5, 0, 3), api.AddJoint(5, 4, 3), api.AddJoint(1, 4, 3) };
+                int shell = api.AddShell(corners, ShellKind.Slab, 1);
+                foreach (int c in corners) api.SetSupport(c, SupportType.Pinned);
+                foreach (string pattern in new[] { null, "TEMP-T" })
+                {
+                    Menu(main, "Select", "Select All");
+                    MenuDialog<FrameLoadsPropertyModel>(main, m =>
+                    {
+                        if (pattern != null) m.NewTemperature.Pattern = pattern;
+                        m.NewTemperature.TemperatureChange = 20;
+                    }, true, "Assign", "Frame", "Frame Loads...");
+                    Menu(main, "Select", "Select All");
+                    MenuDialog<ShellLoadsPropertyModel>(main, m =>
+                    {
+                        if (pattern != null) m.NewTemperature.Pattern = pattern;
+                        m.NewTemperature.TemperatureChange = 20;
+                    }, true, "Assign", "Shell", "Shell Loads...");
+                    int n = pattern == null ? 0 : 1;
+                    Assert.Equal(new[] { n, n }, new[] { StructuralModelAnalysisBridge.GetFrameLoadTNumber(beam), StructuralModelAnalysisBridge.GetShellLoadTNumber(shell) });
+                }
+                Assert.Equal(new[] { 20.0, pat - 1 }, new[] { StructuralModelAnalysisBridge.GetFrameLoadTUniform(beam, 1), StructuralModelAnalysisBridge.GetFrameLoadTPattern(beam, 1) });
+                Assert.Equal(new[] { 20.0, pat - 1 }, new[] { StructuralModelAnalysisBridge.GetShellLoadTUniform(shell, 1), StructuralModelAnalysisBridge.GetShellLoadTPattern(shell, 1) });
                 main.RefreshView();
                 int before = PlanPixels(Dark);
 
@@ -271,6 +332,16 @@ namespace MIBEZO.Tests
                 Frame.ShowPower = 0;
                 Frame.LoadDisplayMode = 0;
                 Assert.True(PlanPixels(Dark) > before + 20, "no temperature value on the plan");
+
+                double alpha = MaterialStoreAccess.EnsureMaterial(mat).ThermalExpansion;
+                Assert.True(alpha > 0, "the material gives no alpha");
+                // The slab's corner-only supports are told of in a box.
+                int outcome = 0;
+                AnswerMessageBox(() => outcome = main.ApiRunAnalysis());
+                Assert.Equal(1, outcome);
+                IReadOnlyList<FrameForceRange> st;
+                Assert.True(api.TryGetFrameForces(beam, "TEMP-T", out st), "no forces for the beam");
+                Assert.Equal(-25000e6 * 0.15 * alpha * 20, st[0].Max.AxialP, 1);
             }
         }
 
