@@ -448,6 +448,9 @@ namespace MIBEZO
             WriteArrayPart(w, FlangedWallShapeG, Myglobals.FlangedWallShapeNumber);
             WriteArrayPart(w, CircleShapeG, Myglobals.CircleShapeNumber);
             WriteArrayPart(w, CircleLineBarG, Myglobals.CircleBarsNumber);
+            // The sections' circles, flanged walls and tees with their outline points, which the
+            // MODEL block leaves out and the designer draws from.
+            StructuralSectionDesigner.WriteOptionalExtendedBlock(w, Section.Number);
         }
 
         /// <summary>Writes the count and slots 1..count of one section-designer array.</summary>
@@ -562,6 +565,9 @@ namespace MIBEZO
             Myglobals.FlangedWallShapeNumber = ReadArrayPart(r, FlangedWallShapeG);
             Myglobals.CircleShapeNumber = ReadArrayPart(r, CircleShapeG);
             Myglobals.CircleBarsNumber = ReadArrayPart(r, CircleLineBarG);
+            StructuralSectionDesigner.ReadOptionalExtendedBlockThenNextLine(new AmsProjectFileIO.PushbackLineReader(r), Section.Number);
+            // The designer opens a section from its draft.
+            for (int i = 1; i <= Section.Number; i++) SectionStoreAccess.EnsureSection(i).DraftDesigner.CopyExtendedShapesFrom(SectionStoreAccess.EnsureSection(i).Designer);
         }
 
         private static int ReadArrayPart<T>(StreamReader r, T[] items) where T : class

@@ -204,6 +204,7 @@ namespace MIBEZO.Tests
                 Drag(designer, 2000, 250, 2500, -250);
                 Tool(designer, "sectionSave");
                 int section = Section.SelectedToDraw;
+                double[] drawn = PickAndDraw(designer, section);
 
                 Myglobals.TheFileName = path;
                 main.SaveProjectFile(0);
@@ -214,11 +215,32 @@ namespace MIBEZO.Tests
                 Assert.Equal(new[] { 1, 1 }, new[] { d.FlangedWallShapeNumber, d.CircleShapeNumber });
                 Assert.Equal(3000, d.FlangedWalls[0].Length);
                 Assert.Equal(new[] { 500.0, 2250 }, new[] { d.CircleShapes[0].Diameter, d.CircleShapes[0].CenterX });
-                // The designer opens it with both.
+                // The designer opens it with both, drawn where they were in a view fitted as before.
                 Section.SelectedToDraw = section;
                 designer = OpenDesigner(main);
                 Assert.Equal(new[] { 1, 1 }, new[] { designer.FlangedWallShapeNumber, designer.CircleShapeNumber });
+                Assert.Equal(drawn, PickAndDraw(designer, section));
             }
+        }
+
+        /// <summary>
+        /// Picks the section in the designer's section box; the outlines of its flanged wall and
+        /// circle that the designer draws, once it checks that they are drawn centred in the view
+        /// across 0.8 of it, as the fitted view shows a section.
+        /// </summary>
+        static double[] PickAndDraw(SectionDrawForm designer, int section)
+        {
+            ToolStripComboBox box = designer.Controls.OfType<ToolStrip>().Single().Items.OfType<ToolStripComboBox>().Single();
+            box.SelectedIndex = section - 1;
+            typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(box.ComboBox, new object[] { EventArgs.Empty });
+            FlangedWallsG wall = designer.FlangedWallShape[1];
+            CircleShapesG circle = designer.CircleShape[1];
+            float[] xs = wall.PointX2D.Skip(1).Concat(circle.PointX2D.Skip(1).Take(32)).ToArray(), ys = wall.PointY2D.Skip(1).Concat(circle.PointY2D.Skip(1).Take(32)).ToArray();
+            int w = designer.pictureBox1.Width, h = designer.pictureBox1.Height;
+            Assert.InRange((xs.Min() + xs.Max() - w) / 2.0, -2, 2);
+            Assert.InRange((ys.Min() + ys.Max() - h) / 2.0, -2, 2);
+            Assert.Equal(0.8, Math.Max((xs.Max() - xs.Min()) / w, (ys.Max() - ys.Min()) / h), 2);
+            return wall.PointXReal.Concat(wall.PointYReal).Concat(circle.PointXR).Concat(circle.PointYR).Select(v => Math.Round(v, 6)).ToArray();
         }
 
         [Fact]
