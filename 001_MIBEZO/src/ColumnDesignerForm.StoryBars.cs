@@ -8,8 +8,9 @@ namespace MIBEZO
         private ToolStripButton _toolStoryBars;
 
         /// <summary>
-        /// Options of the story-by-story design (ForColumnDesigner.kokiDowntoUp from the top story
-        /// down, kokiUptoDown from the bottom up), edited in a property-grid prompt.
+        /// Options of the story-by-story design (ForColumnDesigner.kokiUptoDown from the top story
+        /// down, kokiDowntoUp from the bottom up; the designer's story 1 is the top one), edited in
+        /// a property-grid prompt.
         /// </summary>
         public sealed class StoryBarsOptions
         {
@@ -50,8 +51,8 @@ namespace MIBEZO
             };
             calc.CaptureDesignEnvelope();
             calc.LoadReinforcement();
-            if (_storyBars.TopToBottom) calc.kokiDowntoUp();
-            else calc.kokiUptoDown();
+            if (_storyBars.TopToBottom) calc.kokiUptoDown();
+            else calc.kokiDowntoUp();
             ApplyReinforcementCalculationResults(calc);
             calc.CalculateAsawerandBars(selectedAamood, 1);
             try { CaptureLastDesignLoadSnapshot(); } catch { }

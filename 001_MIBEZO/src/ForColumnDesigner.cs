@@ -159,8 +159,8 @@ namespace MIBEZO
 
         /// <summary>
         /// Fills the per-story end forces for the selected pattern or combination. Results are
-        /// indexed from the bottom story (1) to the top (SpanNumber), while SpanBeams, SpanLength
-        /// and SpanSec are indexed from the top. Index 0 stays zero and acts as the base value for
+        /// indexed from the top story (1) to the bottom (SpanNumber), while SpanBeams, SpanLength
+        /// and SpanSec are indexed from the bottom. Index 0 stays zero and acts as the base value for
         /// the running sums.
         /// </summary>
         public void CalculateLoads()
@@ -525,8 +525,8 @@ namespace MIBEZO
                         bool hasV3 = frVP1 != null && frVP1.ResultValue4 != null;
                         bool hasU2 = frVP1 != null && frVP1.ResultValue8 != null;
                         bool hasU3 = frVP1 != null && frVP1.ResultValue9 != null;
-                        // Pattern mode: the story loop runs bottom (i = 1) to top. The frame at
-                        // the matching top-based index is read, and its results at the end
+                        // Pattern mode: the story loop runs top (i = 1) to bottom. The frame at
+                        // the matching bottom-based index is read, and its results at the end
                         // stations are divided by 1000.
                         for (i = 1; i <= number; i++)
                         {
@@ -867,7 +867,7 @@ namespace MIBEZO
         }
 
         /// <summary>
-        /// Designs story i (counted from the bottom) with the given bar sizes and section sizes in
+        /// Designs story i (counted from the top) with the given bar sizes and section sizes in
         /// mm. It stores the chosen amount, spacing, count, diameter, ratio and bar layout. A
         /// failed design leaves BarsAmount at -1 in ReinforcementAmount[i].
         /// </summary>
@@ -1513,7 +1513,7 @@ namespace MIBEZO
         }
 
         /// <summary>
-        /// Bottom-to-top sweep. Each story tries every allowed bar diameter and takes the one with
+        /// Top-to-bottom sweep. Each story tries every allowed bar diameter and takes the one with
         /// the least steel, subject to the "achieve" rules. When nothing fits, the section grows
         /// according to radioButtonChec (3 width, 4 height, 5 whichever is cheaper, 6 locked).
         /// </summary>
@@ -1526,7 +1526,7 @@ namespace MIBEZO
             int BarN = 0;
             int BarDRCornerTemp;
 
-            // Keeps startD <= startD0 <= endD. startD0 is the lower bar limit for the top story
+            // Keeps startD <= startD0 <= endD. startD0 is the lower bar limit for the bottom story
             // only.
             if (startD0 < startD) startD0 = startD;
             if (endD < startD) endD = startD;
@@ -1538,8 +1538,8 @@ namespace MIBEZO
             double[] diameterUP = new double[number + 2];
             SectionUnsatisfied = new int[number + 2];
 
-            // Story 0 has a negative sentinel, so the bottom story can never take the "reuse the
-            // story below" branch.
+            // Story 0 has a negative sentinel, so the top story can never take the "reuse the
+            // story above" branch.
             ReinforcementAmount[0] = -1000;
 
             numberUP[0] = 0;
@@ -1548,7 +1548,7 @@ namespace MIBEZO
             WidthSec[0] = WidthRecStart;
             HeightSec[0] = HeightRecStart;
 
-            // With Fromsection the bottom story starts from its own section size, because the base
+            // With Fromsection the top story starts from its own section size, because the base
             // width and height are 0.
             if (Fromsection == 1)
             {
@@ -1556,7 +1556,7 @@ namespace MIBEZO
                 HeightSec[0] = 0;
             }
 
-            // Sentinels above the top story. This sweep does not read them.
+            // Sentinels below the bottom story. This sweep does not read them.
             numberUP[number + 1] = 1000;
             diameterUP[number + 1] = 1000;
             WidthSec[number + 1] = 1000;
@@ -1566,14 +1566,14 @@ namespace MIBEZO
             {
                 int i5k = number - i + 1;
                 int k4 = SpanSec[i5k];
-                // Each story starts from the size of the story below.
+                // Each story starts from the size of the story above.
                 double width0 = WidthSec[i - 1] * 1000;
                 double height0 = HeightSec[i - 1] * 1000;
 
                 if (Fromsection == 1)
                 {
                     // Fromsection raises a size to the story's own section size when that is
-                    // larger than the story below.
+                    // larger than the story above.
                     if (WidthSec[i - 1] < (SectionStoreAccess.TryGetSection(k4, out var _s4) && _s4 != null ? _s4.B : 0))
                     {
                         width0 = (SectionStoreAccess.TryGetSection(k4, out var _s5) && _s5 != null ? _s5.B : 0) * 1000;
@@ -1615,7 +1615,7 @@ namespace MIBEZO
                     {
                         y = DR[z];
                         int dmin = startD;
-                        // The top story (i == number) uses startD0 as its minimum diameter.
+                        // The bottom story (i == number) uses startD0 as its minimum diameter.
                         if (i == number) dmin = startD0;
                         if (y >= dmin & y <= endD)
                         {
@@ -1645,8 +1645,8 @@ namespace MIBEZO
                         }
                     }
 
-                    // If the cheapest feasible layout here needs less steel than the story below,
-                    // the story below's layout is reused: same diameter if Achievediameter is set,
+                    // If the cheapest feasible layout here needs less steel than the story above,
+                    // the story above's layout is reused: same diameter if Achievediameter is set,
                     // and no larger diameter if Achievenumber is set. zz1 = -1 marks the reuse.
                     if (min < ReinforcementAmount[i - 1])
                     {
@@ -1681,7 +1681,7 @@ namespace MIBEZO
 
                             if (feasible[zz] > 0)
                             {
-                                // Keep the story below's layout; it already covers this story.
+                                // Keep the story above's layout; it already covers this story.
                                 zz1 = -1;
                                 break;
                             }
@@ -1695,8 +1695,8 @@ namespace MIBEZO
                     {
                         int comp1a = 0;
 
-                        // Achievediameter drops diameters smaller than the story below.
-                        // Achievenumber drops counts smaller than the story below.
+                        // Achievediameter drops diameters smaller than the story above.
+                        // Achievenumber drops counts smaller than the story above.
                         if (Achievediameter == 1 & dsel1[z] < diameterUP[i - 1] & dsel1[z] != diameterUP[i - 1]) comp1a = 1;
 
                         int comp2a = 0;
@@ -1880,8 +1880,8 @@ namespace MIBEZO
                     numberUP[i] = numberUP[i - 1];
                     diameterUP[i] = diameterUP[i - 1];
                     // zz still indexes the cheapest feasible diameter found, not necessarily the
-                    // story below's. The count and diameter limits carry over from the story
-                    // below.
+                    // story above's. The count and diameter limits carry over from the story
+                    // above.
                     CalculateReinforcement(i, DR[zz], DR[zz], width0, height0);
                 }
             }
@@ -1889,9 +1889,9 @@ namespace MIBEZO
 
 
         /// <summary>
-        /// Top-to-bottom sweep. A story may not exceed the size, diameter or count of the story
-        /// above. Sentinels of 1000 above the top story leave the top story unconstrained (1000 m
-        /// and 1000 mm bars).
+        /// Bottom-to-top sweep. A story may not exceed the size, diameter or count of the story
+        /// below. Sentinels of 1000 below the bottom story leave it unconstrained (1000 m and
+        /// 1000 mm bars).
         /// </summary>
         public void kokiDowntoUp()
         {
@@ -1924,7 +1924,7 @@ namespace MIBEZO
                 int k4 = SpanSec[i5k];
 
                 // Each story starts from the start size. Fromsection instead takes the smaller of
-                // the section size and the story above.
+                // the section size and the story below.
                 double width0 = WidthRecStart * 1000;
                 double height0 = HeightRecStart * 1000;
 
@@ -1996,7 +1996,7 @@ namespace MIBEZO
                     for (z = 1; z <= 12; z++)
                     {
                         int comp1a = 0;
-                        // Candidates larger than the story above in diameter, count or size are
+                        // Candidates larger than the story below in diameter, count or size are
                         // rejected.
                         if (Achievediameter == 1 & dsel1[z] > diameterUP[i + 1]) comp1a = 1;
 
@@ -2036,7 +2036,7 @@ namespace MIBEZO
                                 canW = height0;
 
                                 // Growth is allowed only while the new size stays within the story
-                                // above. Once no growth fits, the story falls to the no-layout
+                                // below. Once no growth fits, the story falls to the no-layout
                                 // branch below.
                                 if (width0 + increasevalue <= WidthSec[i + 1] * 1000)
                                 {
@@ -2154,7 +2154,7 @@ namespace MIBEZO
                     HeightSec[i] = height0 / 1000;
                 }
 
-                // Stored for the next story down to compare against.
+                // Stored for the next story up to compare against.
                 numberUP[i] = ReinforcementNumber[i];
                 diameterUP[i] = ReinforcementDiameter[i];
             }
@@ -2178,7 +2178,7 @@ namespace MIBEZO
             if (number < 1) return;
             for (int iStory = 1; iStory <= number; iStory++)
             {
-                // WidthSec is bottom-based and SpanBeams is top-based, hence the mirrored index.
+                // WidthSec is top-based and SpanBeams is bottom-based, hence the mirrored index.
                 int secIdx = number - iStory + 1;
 
                 if (!(secIdx >= 0 && secIdx < WidthSec.Length) ||

@@ -133,6 +133,9 @@ namespace MIBEZO.Tests
                     Tool(designer, "Quantities").PerformClick();
                     Application.DoEvents();
                     BeamDesignerQuantitiesForm quantities = TestEnvironment.OpenFormsNow().OfType<BeamDesignerQuantitiesForm>().Single();
+                    // Shown as the program's other tool windows, owned by the main window.
+                    Assert.True(quantities.Visible);
+                    Assert.Same(window.Main, quantities.Owner);
                     DataGridView grid = BeamColumnDesignerTests.Find<DataGridView>(quantities);
                     // The designed Ø14 bars: 4 at each support (1.75 m), 4 over the middle (4.2 m)
                     // and 4 at the bottom with 0.21 m legs (6.3 + 2·0.21 = 6.72 m): 57.68 m at
@@ -164,6 +167,8 @@ namespace MIBEZO.Tests
                     Tool(designer, "Location").PerformClick();
                     Application.DoEvents();
                     Form location = TestEnvironment.OpenFormsNow().Single(f => f.GetType().Name == "BeamLocationGlForm");
+                    Assert.True(location.Visible);
+                    Assert.Same(window.Main, location.Owner);
                     // Of the six frames only frame 2, the first storey's beam, is marked.
                     bool[] marked = (bool[])location.GetType().GetField("_highlight", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(location);
                     Assert.Equal(new[] { false, true, false, false, false, false }, marked.Skip(1).ToArray());
@@ -318,6 +323,21 @@ namespace MIBEZO.Tests
             }
         }
 
+        /// <summary>
+        /// Column Designer > Bars through stories... with the options set; the table's rows: story
+        /// (1 the top one), section, width, height, count, Ø and mm².
+        /// </summary>
+        static string[] CarryColumnBars(MainWindowFixture window, Action<ColumnDesignerForm.StoryBarsOptions> set)
+        {
+            TestEnvironment.Menu(window.Main, "Design", "Column Designer");
+            ColumnDesignerForm designer = BeamColumnDesignerTests.Find<ColumnDesignerForm>(window.Main);
+            ToolStrip strip = (ToolStrip)designer.Controls.Find("toolStrip1", true).Single();
+            TestEnvironment.AnswerDialog<SectionPropertyGridForm>(() => strip.Items.Cast<ToolStripItem>().Single(b => b.Text == "Bars through stories...").PerformClick(),
+                f => set((ColumnDesignerForm.StoryBarsOptions)f.Controls.OfType<PropertyGrid>().Single().SelectedObject), true);
+            return ((DataGridView)designer.Controls.Find("SpansData1", true).Single()).Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow)
+                .Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Take(8).Select(c => Convert.ToString(c.Value, System.Globalization.CultureInfo.InvariantCulture).Trim()))).ToArray();
+        }
+
         [Fact]
         public void ColumnBarsAreCarriedFromTheTopStoryDown()
         {
@@ -325,23 +345,40 @@ namespace MIBEZO.Tests
             {
                 window.Do(() =>
                 {
-                    TestEnvironment.Menu(window.Main, "Design", "Column Designer");
-                    ColumnDesignerForm designer = BeamColumnDesignerTests.Find<ColumnDesignerForm>(window.Main);
-                    ToolStrip strip = (ToolStrip)designer.Controls.Find("toolStrip1", true).Single();
-                    TestEnvironment.AnswerDialog<SectionPropertyGridForm>(() => strip.Items.Cast<ToolStripItem>().Single(b => b.Text == "Bars through stories...").PerformClick(), f =>
-                    {
-                        var options = (ColumnDesignerForm.StoryBarsOptions)f.Controls.OfType<PropertyGrid>().Single().SelectedObject;
-                        options.SmallestBar = 14;
-                        options.LargestBar = 16;
-                    }, true);
-                    string[] bars = ((DataGridView)designer.Controls.Find("SpansData1", true).Single()).Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow)
-                        .Select(r => string.Join(" | ", r.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value, System.Globalization.CultureInfo.InvariantCulture)))).ToArray();
+                    string[] bars = CarryColumnBars(window, o => { o.SmallestBar = 14; o.LargestBar = 16; });
                     // Both storeys carry only the 1 % minimum, 0.01·400·400 = 1600 mm². Of Ø14 and
                     // Ø16 the least steel is 8 Ø16 (1600/201.1 = 7.96, 1608 mm²) against 12 Ø14
                     // (1847 mm²); the top storey takes it and the one below keeps its diameter and
                     // count.
-                    Assert.Equal(new[] { "1 |  | C400x400-P | 0.4 | 0.4 | 8 | 16 | 1608", "2 |  | C400x400-P | 0.4 | 0.4 | 8 | 16 | 1608" },
-                        bars.Select(r => string.Join(" | ", r.Split('|').Take(8).Select(c => c.Trim()))).ToArray());
+                    Assert.Equal(new[] { "1 |  | C400x400-P | 0.4 | 0.4 | 8 | 16 | 1608", "2 |  | C400x400-P | 0.4 | 0.4 | 8 | 16 | 1608" }, bars);
+                    return 0;
+                });
+            }
+            Myglobals.ColumnsGroupDesigner = 0;
+        }
+
+        [Fact]
+        public void ColumnBarsAreCarriedFromTheBottomStoryUp()
+        {
+            using (var window = TwoStoreyPortal())
+            {
+                window.Do(() =>
+                {
+                    // The second storey's columns (frames 4 and 5) become 300 x 300.
+                    var api = new AMSAPI(window.Main);
+                    var lower = SectionStoreAccess.EnsureSection(StructuralModelAnalysisBridge.GetFrameSection(4));
+                    int k = api.EnsureFrameSection("C300x300-P", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.3, Width = 0.3 }, lower.Material);
+                    var upper = SectionStoreAccess.EnsureSection(k);
+                    upper.DesignType = 1; upper.RebarMaterial1 = lower.RebarMaterial1; upper.RebarMaterial2 = lower.RebarMaterial2;
+                    upper.CoverTop = 50; upper.CoverBottom = 50; upper.ClearCover = 40;
+                    api.SetFrameSection(4, k); api.SetFrameSection(5, k);
+                    Assert.Equal(1, window.Main.ApiRunAnalysis());
+                    string[] bars = CarryColumnBars(window, o => { o.TopToBottom = false; o.SmallestBar = 14; o.LargestBar = 20; });
+                    // Only the 1 % minimum governs: 1600 mm² below, 0.01·300·300 = 900 mm² above.
+                    // The bottom storey takes its least steel, 8 Ø16 (1608 mm², against 12 Ø14
+                    // 1847 or 8 Ø18 2036); the top one may not pass that diameter or count, and its
+                    // least is then 8 Ø14 (1232 mm²).
+                    Assert.Equal(new[] { "1 |  | C300x300-P | 0.3 | 0.3 | 8 | 14 | 1232", "2 |  | C400x400-P | 0.4 | 0.4 | 8 | 16 | 1608" }, bars);
                     return 0;
                 });
             }
