@@ -316,8 +316,9 @@ namespace MIBEZO
         }
 
         /// <summary>
-        /// Selection command: 0 clears the selection of joints, frames, shells and cables; 1
-        /// selects every visible joint, frame and shell and every cable; 2 inverts the selection.
+        /// Selection command: 0 clears the selection of joints, frames, shells, cables, doors,
+        /// windows, openings, railings and graphics; 1 selects every visible joint, frame and
+        /// shell and every cable; 2 inverts the selection of joints, frames, shells and cables.
         /// </summary>
         public void SellectStructur(int what)
         {
@@ -343,6 +344,12 @@ namespace MIBEZO
             for (int i = 1; i <= nc; i++)
                 CableUi.SetSelected(i, NewSelection(what, CableUi.IsSelected(i) ? 1 : 0) == 1);
             if (what != 1) CableUi.Highlight = 0;
+            if (what == 0)
+            {
+                ClearArchSelection();
+                GraphicStore.ClearPlanSelection();
+                GraphicStore.ClearElevSelection();
+            }
             FillSellectedList();
             RefreshView();
         }

@@ -1,5 +1,7 @@
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using MIBEZO.Classes.ViewHosting;
 
@@ -48,10 +50,31 @@ namespace MIBEZO
             public string Name { get; set; } = "Block1";
         }
 
-        /// <summary>What Edit > Insert Block asks for: the block's name and whether the new elements form a group.</summary>
-        public sealed class InsertBlockDraft : BlockDraft
+        /// <summary>What Edit > Insert Block asks for: the block's name (one Save Block wrote) and whether the new elements form a group.</summary>
+        public sealed class InsertBlockDraft
         {
+            [TypeConverter(typeof(SavedBlockNameConverter))]
+            public string Name { get; set; } = SavedBlockNameConverter.Names().FirstOrDefault();
             public bool GroupElements { get; set; }
+        }
+
+        /// <summary>The blocks Save Block wrote: the names of the .abf files of the Blocks folder.</summary>
+        public sealed class SavedBlockNameConverter : StringConverter
+        {
+            public static string[] Names()
+            {
+                string dir = Myglobals.theApplicationData + "/Blocks";
+                return Directory.Exists(dir) ? Directory.GetFiles(dir, "*.abf").Select(Path.GetFileNameWithoutExtension).OrderBy(n => n).ToArray() : new string[0];
+            }
+
+            public override bool GetStandardValuesSupported(ITypeDescriptorContext context) { return true; }
+
+            public override bool GetStandardValuesExclusive(ITypeDescriptorContext context) { return true; }
+
+            public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
+            {
+                return new StandardValuesCollection(Names());
+            }
         }
 
         enum EditTransformTool { None, Rotate, Mirror, Scale, SaveBlock, InsertBlock }
@@ -65,7 +88,16 @@ namespace MIBEZO
         void MirrorCommand() { ArmEditTransform(EditTransformTool.Mirror, new MirrorDraft(), UiLang.T("Mirror", "عكس", "Зеркально")); }
         void ScaleCommand() { ArmEditTransform(EditTransformTool.Scale, new ScaleDraft(), UiLang.T("Scale", "تحجيم", "Масштаб")); }
         void SaveBlockCommand() { ArmEditTransform(EditTransformTool.SaveBlock, new BlockDraft(), UiLang.T("Save Block", "حفظ كتلة", "Сохранить блок")); }
-        void InsertBlockCommand() { ArmEditTransform(EditTransformTool.InsertBlock, new InsertBlockDraft(), UiLang.T("Insert Block", "إدراج كتلة", "Вставить блок")); }
+        void InsertBlockCommand()
+        {
+            var d = new InsertBlockDraft();
+            if (d.Name == null)
+            {
+                MessageBox.Show(this, UiLang.T("No block has been saved yet (Edit > Save Block).", "لم تحفظ أي كتلة بعد (تحرير > حفظ كتلة).", "Ещё не сохранено ни одного блока (Правка > Сохранить блок)."), Text);
+                return;
+            }
+            ArmEditTransform(EditTransformTool.InsertBlock, d, UiLang.T("Insert Block", "إدراج كتلة", "Вставить блок"));
+        }
 
         /// <summary>
         /// Edit > Replicate: the selection is moved or copied at once by the typed step, on the

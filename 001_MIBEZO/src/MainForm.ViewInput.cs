@@ -681,6 +681,10 @@ namespace MIBEZO
                     break;
                 case SheetPaperDrawKind.Polyline:
                     AmsDraw.AddLineObjectel(z, lx, ly, wx, wy);
+                    // The segments form one polyline: the first segment opens it.
+                    if (n == 1) PolyLineObject.InLayer[++PolyLineObject.Number] = 1;
+                    LineObject[Myglobals.LineObjectNumber].InPolyLine = PolyLineObject.Number;
+                    GraphicPolyLineGeom.NoteSegmentAdded(PolyLineObject.Number, false, lx, ly, z, wx, wy, z, false);
                     AppendTempPoint(wx, wy, z);
                     CommitPlanGraphics();
                     return true;

@@ -160,6 +160,52 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void ClearSelectionDropsTheGraphicsDoorAndRailingSoReplicateCopiesNothing()
+        {
+            using (var main = WallWith("Draw Door"))
+            {
+                Menu(main, "Draw", "Draw Railing");
+                PlanMouseTests.Clicks(main, 10, 4, 14, 4);
+                PlanMouseTests.PlanClick(main, 14, 4, MouseButtons.Right);
+                Menu(main, "Draw", "Graphics", "Line");
+                PlanMouseTests.Clicks(main, 0, 2, 4, 2);
+                Menu(main, "Select", "Select Tool");
+                PlanMouseTests.PlanClick(main, -1, 5, MouseButtons.Left, null, 15, -1);
+                Menu(main, "Select", "Doors, Windows and Openings");
+                StructuralShellArchDoor door;
+                StructuralRailingElement railing;
+                Assert.True(ArchOpeningStoreAccess.TryGetDoor(1, out door));
+                Assert.True(RailingStoreAccess.TryGet(1, out railing));
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { door.Selected, railing.Selected, main.LineObject[1].Selected });
+
+                Menu(main, "Select", "Clear Selection");
+                Assert.Equal(new[] { 0, 0, 0 }, new[] { door.Selected, railing.Selected, main.LineObject[1].Selected });
+                MenuDialog<MainForm.ReplicateDraft>(main, d => { d.Copies = 2; d.Dy = 5; }, true, "Edit", "Replicate");
+                Assert.Equal(new[] { 1, 1, 1 }, new[] { Myglobals.LineObjectNumber, ShellArchDoor.Number, Railing.Number });
+            }
+        }
+
+        [Fact]
+        public void AVertexIsAddedToADrawnPolyline()
+        {
+            using (var main = PlanMouseTests.ProjectAtLevel3())
+            {
+                Menu(main, "Draw", "Graphics", "Polyline");
+                PlanMouseTests.Clicks(main, 0, 0, 4, 0, 4, 4, 0, 4);
+                PlanMouseTests.PlanClick(main, 0, 4, MouseButtons.Right);
+                Menu(main, "Select", "Select Tool");
+                Assert.Equal(1, PolyLineObject.Number);
+                RightClickMenu(main, 4, 1, "Add Vertex");
+
+                StructuralGraphicPolyLine pl = GraphicPolyLineGeom.Get(1, false);
+                Assert.Equal(5, pl.VertexCount);
+                Assert.Contains(Tuple.Create(4.0, 2.0), Enumerable.Range(0, 5).Select(k => Tuple.Create(pl.VertexX[k], pl.VertexY[k])));
+                Assert.Equal(4, Myglobals.LineObjectNumber);
+                Assert.All(Enumerable.Range(1, 4), i => Assert.Equal(1, main.LineObject[i].InPolyLine));
+            }
+        }
+
+        [Fact]
         public void TheSelectedUnderlayIsDraggedByTheMouseTravel()
         {
             using (var main = PlanMouseTests.ProjectAtLevel3())

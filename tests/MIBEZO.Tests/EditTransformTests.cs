@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 using MIBEZO.Core.Model;
@@ -128,6 +129,9 @@ namespace MIBEZO.Tests
         {
             using (var main = PlanMouseTests.ProjectAtLevel3())
             {
+                // Save Block writes to the Blocks folder of the data folder; this test gives it one of its own.
+                string data = Myglobals.theApplicationData;
+                Myglobals.theApplicationData = Environment.GetEnvironmentVariable("AMS_APPDATA");
                 var api = new AMSAPI(main);
                 int mat = api.EnsureMaterial("C30-E", 30000, 0.2, 2.5, 30, 30);
                 int sec = api.EnsureFrameSection("R30-E", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.3, Width = 0.3 }, mat);
@@ -137,7 +141,14 @@ namespace MIBEZO.Tests
 
                 MenuDialog<MainForm.BlockDraft>(main, x => x.Name = "Bay", true, "Edit", "Save Block");
                 PlanMouseTests.PlanClick(main, 0, 0);
-                MenuDialog<MainForm.InsertBlockDraft>(main, x => x.Name = "Bay", true, "Edit", "Insert Block");
+                // The prompt offers only the saved blocks, "Bay" first.
+                MenuDialog<MainForm.InsertBlockDraft>(main, x =>
+                {
+                    TypeConverter names = TypeDescriptor.GetProperties(x)["Name"].Converter;
+                    Assert.True(names.GetStandardValuesExclusive());
+                    Assert.Equal(new[] { "Bay" }, names.GetStandardValues().Cast<string>());
+                    Assert.Equal("Bay", x.Name);
+                }, true, "Edit", "Insert Block");
                 // Base (0, 0, 3) to (10, 0, 3): each new member is 10 m further along X.
                 PlanMouseTests.PlanClick(main, 10, 0);
 
@@ -151,6 +162,22 @@ namespace MIBEZO.Tests
                     new[] { (14.0, 0.0, 0.0), (14.0, 0.0, 3.0) },
                 }, ends);
                 Assert.Equal(1, Myglobals.TheFileIsChanged);
+                Myglobals.theApplicationData = data;
+            }
+        }
+
+        [Fact]
+        public void InsertBlockWithNoBlockSavedTellsSoAndChangesNothing()
+        {
+            using (var main = PlanMouseTests.ProjectAtLevel3())
+            {
+                string data = Myglobals.theApplicationData;
+                Myglobals.theApplicationData = Environment.GetEnvironmentVariable("AMS_APPDATA");
+                var shown = RunClosingWindows(() => Menu(main, "Edit", "Insert Block"));
+                Assert.Contains("No block has been saved", Assert.Single(shown));
+                PlanMouseTests.PlanClick(main, 10, 0);
+                Assert.Equal(0, new AMSAPI(main).FrameCount);
+                Myglobals.theApplicationData = data;
             }
         }
     }
