@@ -67,7 +67,7 @@ namespace MIBEZO
                 oe.YReal = Math.Round(y1e + sign * Point1.X * Math.Sin(ang), roundme);
                 oe.ZReal = Math.Round((double)Point1.Y, roundme);
                 oe.Diameter = Math.Round(radius * 2f, roundme);
-                oe.AtElevation = Myglobals.CadAtElevation;
+                oe.AtElevation = Myglobals.elevGridLine[Myglobals.CadAtElevation];
             }
         }
     }

@@ -202,7 +202,7 @@ namespace MIBEZO
                             mainForm.EllipseObjectE[Myglobals.EllipseObjectNumberE].Diameter2 = Math.Round(s2 * 2f, roundme);
                             mainForm.EllipseObjectE[Myglobals.EllipseObjectNumberE].RotatedAngle = rotation;
                             // Records which elevation the ellipse belongs to.
-                            mainForm.EllipseObjectE[Myglobals.EllipseObjectNumberE].AtElevation = Myglobals.CadAtElevation;
+                            mainForm.EllipseObjectE[Myglobals.EllipseObjectNumberE].AtElevation = Myglobals.elevGridLine[Myglobals.CadAtElevation];
                         }
                     }
                 }
@@ -278,7 +278,7 @@ namespace MIBEZO
                             mainForm.ArchEllipseObjectE[Myglobals.ArchEllipseObjectNumberE].RotatedAngle = rotation;
                             mainForm.ArchEllipseObjectE[Myglobals.ArchEllipseObjectNumberE].Angle1 = sAngle;
                             mainForm.ArchEllipseObjectE[Myglobals.ArchEllipseObjectNumberE].Angle2 = sweep;
-                            mainForm.ArchEllipseObjectE[Myglobals.ArchEllipseObjectNumberE].AtElevation = Myglobals.CadAtElevation;
+                            mainForm.ArchEllipseObjectE[Myglobals.ArchEllipseObjectNumberE].AtElevation = Myglobals.elevGridLine[Myglobals.CadAtElevation];
                             // The elevation variant receives the grid-mapped centre rather than
                             // Point1.
                             AmsDraw.CalculateArchEllipseTwoPointsE(Myglobals.ArchEllipseObjectNumberE, pointX, pointY, pointZ, s1, s2, sAngle, sweep, rotation);

@@ -27,6 +27,15 @@ namespace MIBEZO
         public const int KindEllipse = 4;
         public const int KindText = 5;
 
+        /// <summary>A model point to a 2D view's pixels; false when the view does not show it.</summary>
+        public delegate bool ViewProjector(double x, double y, double z, out double sx, out double sy);
+
+        /// <summary>
+        /// Set while a 2D view (an elevation, which always draws its graphics) is picked: the
+        /// hit tests project through it instead of the GL view's matrices.
+        /// </summary>
+        public static ViewProjector InView;
+
         /// <summary>Plan screen hit: same layer visibility rules as GL draw (<see cref="GraphicPlanHit"/>).</summary>
         static bool LayerOn(int layer)
         {
@@ -64,7 +73,7 @@ namespace MIBEZO
             // Dist starts at MaxValue so the first candidate always wins in Offer; Index stays 0
             // when nothing is offered, which is how callers tell a miss.
             hit = new Hit { Dist = double.MaxValue };
-            if (Myglobals.ShowGraphicInOpenGl == 0) return false;
+            if (InView == null && Myglobals.ShowGraphicInOpenGl == 0) return false;
             StructuralModel m = StructuralModelStore.Instance.Model;
             if (m == null) return false;
 
@@ -82,7 +91,7 @@ namespace MIBEZO
             // Elevation lists are offered before plan lists, and Offer only replaces on a strictly
             // smaller distance, so an elevation item wins a tie with a plan item at the same
             // screen distance.
-            if (navE || (m.GraphicLinesE != null && m.GraphicLinesE.Count >= 1))
+            if (InView != null || navE || (m.GraphicLinesE != null && m.GraphicLinesE.Count >= 1))
             {
                 ConsiderLinesE(m, mouseX, mouseY, ref hit);
                 ConsiderCirclesE(m, mouseX, mouseY, ref hit);
@@ -90,11 +99,15 @@ namespace MIBEZO
                 ConsiderEllipsesE(m, mouseX, mouseY, ref hit);
                 ConsiderTextsE(m, mouseX, mouseY, ref hit);
             }
-            ConsiderLines(m, mouseX, mouseY, ref hit);
-            ConsiderCircles(m, mouseX, mouseY, ref hit);
-            ConsiderArches(m, mouseX, mouseY, ref hit);
-            ConsiderEllipses(m, mouseX, mouseY, ref hit);
-            ConsiderTexts(m, mouseX, mouseY, ref hit);
+            // An elevation view draws no plan graphics, so it picks none.
+            if (InView == null)
+            {
+                ConsiderLines(m, mouseX, mouseY, ref hit);
+                ConsiderCircles(m, mouseX, mouseY, ref hit);
+                ConsiderArches(m, mouseX, mouseY, ref hit);
+                ConsiderEllipses(m, mouseX, mouseY, ref hit);
+                ConsiderTexts(m, mouseX, mouseY, ref hit);
+            }
 
             // A text can be offered at up to its own larger tolerance (see ConsiderTextPoint), but
             // the overall hit still fails unless the best distance is within CapturePx.
@@ -135,7 +148,7 @@ namespace MIBEZO
 
         public static bool SelectInScreenRect(int x0, int y0, int x1, int y1, bool additive)
         {
-            if (Myglobals.ShowGraphicInOpenGl == 0) return false;
+            if (InView == null && Myglobals.ShowGraphicInOpenGl == 0) return false;
             StructuralModel m = StructuralModelStore.Instance.Model;
             if (m == null) return false;
 
@@ -157,11 +170,14 @@ namespace MIBEZO
             n += SelectArchesE(m, minX, minY, maxX, maxY, crossing);
             n += SelectEllipsesE(m, minX, minY, maxX, maxY, crossing);
             n += SelectTextsE(m, minX, minY, maxX, maxY, crossing);
-            n += SelectLines(m, minX, minY, maxX, maxY, crossing);
-            n += SelectCircles(m, minX, minY, maxX, maxY, crossing);
-            n += SelectArches(m, minX, minY, maxX, maxY, crossing);
-            n += SelectEllipses(m, minX, minY, maxX, maxY, crossing);
-            n += SelectTexts(m, minX, minY, maxX, maxY, crossing);
+            if (InView == null)
+            {
+                n += SelectLines(m, minX, minY, maxX, maxY, crossing);
+                n += SelectCircles(m, minX, minY, maxX, maxY, crossing);
+                n += SelectArches(m, minX, minY, maxX, maxY, crossing);
+                n += SelectEllipses(m, minX, minY, maxX, maxY, crossing);
+                n += SelectTexts(m, minX, minY, maxX, maxY, crossing);
+            }
             return n > 0;
         }
 
@@ -203,7 +219,12 @@ namespace MIBEZO
 
         static bool Project(double x, double y, double z, out float sx, out float sy)
         {
-            return GlPick.TryProjectDraderexToClient(x, y, z, out sx, out sy);
+            if (InView == null) return GlPick.TryProjectDraderexToClient(x, y, z, out sx, out sy);
+            double dx, dy;
+            bool shown = InView(x, y, z, out dx, out dy);
+            sx = (float)dx;
+            sy = (float)dy;
+            return shown;
         }
 
         /// <summary>

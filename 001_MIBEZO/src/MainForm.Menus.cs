@@ -264,7 +264,7 @@ namespace MIBEZO
             RefreshExplorerAndViews();
         }
 
-        /// <summary>File > Import > DXF: the drawing's lines, circles and ellipses become graphic objects on the plan level shown.</summary>
+        /// <summary>File > Import > DXF: the drawing's lines, circles and ellipses become graphic objects on the plan level or the elevation shown.</summary>
         void ImportDxfFile()
         {
             string path, error;
@@ -293,8 +293,10 @@ namespace MIBEZO
                 return false;
             }
             if (cad.FEntities == null) { error = "No ENTITIES section."; return false; }
-            Myglobals.CadLevelorElevation = 1;
+            // With an elevation shown the drawing goes on it (DXF x along its grid line, y as height), otherwise on the plan.
+            Myglobals.CadLevelorElevation = DocumentViewService.IsActiveElevView() ? 2 : 1;
             Myglobals.CadAtLevel = Myglobals.SelectedStory;
+            Myglobals.CadAtElevation = Myglobals.Selectedelev;
             Myglobals.CadElimentEllipse = 1;
             Myglobals.CadElimentArcEllipse = 1;
             cad.InsertValues();

@@ -890,7 +890,7 @@ namespace MIBEZO
         }
 
         /// <summary>
-        /// Selects (or with Shift/Ctrl toggles) the joint, frame, link, cable, plan graphic or shell of
+        /// Selects (or with Shift/Ctrl toggles) the joint, frame, link, cable, graphic or shell of
         /// the view nearest to the pointer (a shell when the pointer is inside it or on its edge).
         /// </summary>
         static void PickInView(ScreenProjector project, int sx, int sy, bool additive, bool plan)
@@ -922,7 +922,8 @@ namespace MIBEZO
             else if (bestFrame > 0)
                 StructuralModelAnalysisBridge.SetFrameSelected(bestFrame, additive && StructuralModelAnalysisBridge.GetFrameSelected(bestFrame) == 1 ? 0 : 1);
             else if (!LinkElementDraw.TrySelectProjected(sx, sy, 1, plan) && !CableElementDraw.TrySelectProjected(sx, sy, plan) && !PickArchInView(sx, sy, plan)
-                && !(plan && SheetModelGraphicEdit.TryPickPlanAt(GraphicCurveMath.PlanToWorldX(sx), GraphicCurveMath.PlanToWorldY(sy), PickTolerancePx / Math.Max(1e-9, Myglobals.Zoom2d), additive)))
+                && !(plan ? SheetModelGraphicEdit.TryPickPlanAt(GraphicCurveMath.PlanToWorldX(sx), GraphicCurveMath.PlanToWorldY(sy), PickTolerancePx / Math.Max(1e-9, Myglobals.Zoom2d), additive)
+                    : PickElevGraphic(project, sx, sy, additive)))
             {
                 int ns = StructuralModelAnalysisBridge.GetShellCount();
                 for (int s = ns; s >= 1; s--)
@@ -938,7 +939,7 @@ namespace MIBEZO
             }
         }
 
-        /// <summary>Window: joints, frames, shells, links, cables and plan graphics fully inside; crossing: also those that cross the rectangle.</summary>
+        /// <summary>Window: joints, frames, shells, links, cables and graphics fully inside; crossing: also those that cross the rectangle.</summary>
         void SelectInViewRect(ScreenProjector project, PlanSelectionRect.Mode mode, bool additive, bool plan)
         {
             if (project == null) return;
@@ -986,8 +987,26 @@ namespace MIBEZO
             {
                 LinkElementDraw.SelectInElevRect(minX, maxX, minY, maxY, window);
                 CableElementDraw.SelectInElevRect(minX, maxX, minY, maxY, window);
+                InElevation(project, () => GlGraphicPick.SelectInScreenRect(rubberStart.X, rubberStart.Y, rubberEnd.X, rubberEnd.Y, true));
             }
             SelectRailingsInViewRect(minX, maxX, minY, maxY, window, plan);
+        }
+
+        /// <summary>The elevation's graphic nearest the pointer is selected (joins the selection when additive); false when none is near.</summary>
+        static bool PickElevGraphic(ScreenProjector project, int sx, int sy, bool additive)
+        {
+            GlGraphicPick.Hit hit = default(GlGraphicPick.Hit);
+            if (!InElevation(project, () => GlGraphicPick.TryHit(sx, sy, out hit))) return false;
+            GlGraphicPick.ApplyHit(hit, additive);
+            return true;
+        }
+
+        /// <summary>A graphics pick of the 3D view (<see cref="GlGraphicPick"/>) run on the elevation shown, through its projection.</summary>
+        static bool InElevation(ScreenProjector project, Func<bool> pick)
+        {
+            GlGraphicPick.InView = new GlGraphicPick.ViewProjector(project);
+            try { return pick(); }
+            finally { GlGraphicPick.InView = null; }
         }
 
         /// <summary>Screen points of the shown corners of a shell that lie in the view's plane; their count.</summary>
@@ -1031,6 +1050,7 @@ namespace MIBEZO
             CableUi.ClearSelection();
             ClearArchSelection();
             SheetModelGraphicEdit.ClearPlanSelection();
+            GraphicStore.ClearElevSelection();
         }
 
         static double DistanceToSegment(double px, double py, double ax, double ay, double bx, double by)

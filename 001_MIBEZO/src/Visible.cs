@@ -151,7 +151,7 @@ public override void InsertValues()
 				((MainForm)ParentsForm).LineObjectE[Myglobals.LineObjectNumberE].Y2Real=Math.Round(yyy2,roundme);
 				((MainForm)ParentsForm).LineObjectE[Myglobals.LineObjectNumberE].Z2Real=Math.Round(zzz2,roundme);
 				((MainForm)ParentsForm).LineObjectE[Myglobals.LineObjectNumberE].InReinforcementLine = 0;
-				((MainForm)ParentsForm).LineObjectE[Myglobals.LineObjectNumberE].AtElevation = Myglobals.CadAtElevation;
+				((MainForm)ParentsForm).LineObjectE[Myglobals.LineObjectNumberE].AtElevation = Myglobals.elevGridLine[Myglobals.CadAtElevation];
 
 
 				}
