@@ -328,9 +328,6 @@ namespace MIBEZO.Tests
                     ((CheckBox)form.Controls.Find("checkBox2", true)[0]).Checked = true;
                     ((Button)form.Controls.Find("button1", true)[0]).PerformClick();
                 }, true);
-                // The next Show Frame Loads starts on forces again.
-                Frame.ShowPower = 0;
-                Frame.LoadDisplayMode = 0;
                 Assert.True(PlanPixels(Dark) > before + 20, "no temperature value on the plan");
 
                 double alpha = MaterialStoreAccess.EnsureMaterial(mat).ThermalExpansion;

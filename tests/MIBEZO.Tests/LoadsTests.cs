@@ -310,6 +310,7 @@ namespace MIBEZO.Tests
                     form.Invoke(new Action(() =>
                     {
                         Find<ComboBox>(form, "comboBox1").SelectedItem = "WATER-T";
+                        Find<RadioButton>(form, "radioSpanForces").Checked = true;
                         Button ok = ButtonOf(form, "OK");
                         canShow = ok.Enabled;
                         ok.PerformClick();
