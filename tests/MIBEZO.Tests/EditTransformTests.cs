@@ -68,14 +68,17 @@ namespace MIBEZO.Tests
             {
                 GridElevationTests.DefineGrids(main);
                 Menu(main, "View", "New Elevation View");
-                // A line on grid A (x = 0) from (0, 1, 0) to (0, 3, 0), selected.
+                // The elevation's own zoom, which its view keeps.
                 Myglobals.Zoomelev = 50;
+                MIBEZO.Classes.ViewHosting.DocumentViewService.LastActivated.Session.CaptureFromMyglobals();
+                // A line on grid A (x = 0) from (0, 1, 0) to (0, 3, 0), selected.
                 Myglobals.LineObjectNumberE = 1;
                 main.LineObjectE[1] = new LineObjectsE { Y1Real = 1, Y2Real = 3, AtElevation = Myglobals.SelectedelevN, Selected = 1, Color = "Black", Width = 1, Style = 1 };
                 main.RefreshView();
                 MenuDialog<MainForm.RotateDraft>(main, d => { d.Angle = 90; d.Copies = 1; d.DeleteOriginal = true; }, true, "Edit", "Rotate");
-                AmsDraw.getElevationPoint(0, 1, 0);
-                main.DocumentView_ElevMouseDown(null, new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(AmsDraw.Xdouble), (int)Math.Round(AmsDraw.Ydouble), 0));
+                // A click on the line's end (0, 1, 0) where it is drawn.
+                var drawn = main.LineObjectE[1];
+                main.DocumentView_ElevMouseDown(null, new MouseEventArgs(MouseButtons.Left, 1, (int)Math.Round(drawn.X12d), (int)Math.Round(drawn.Y12d), 0));
 
                 // Along the grid (+Y) turned a quarter counterclockwise is up: (0, 3, 0) goes to (0, 1, 2).
                 var l = main.LineObjectE[1];

@@ -220,6 +220,7 @@ namespace MIBEZO.Tests
                 designer = OpenDesigner(main);
                 Assert.Equal(new[] { 1, 1 }, new[] { designer.FlangedWallShapeNumber, designer.CircleShapeNumber });
                 Assert.Equal(drawn, PickAndDraw(designer, section));
+                Section.SelectedToDraw = 0;
             }
         }
 
