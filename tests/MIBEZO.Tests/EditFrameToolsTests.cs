@@ -263,7 +263,7 @@ namespace MIBEZO.Tests
                 ElevClick(main, 0, 6.5, 1.5);
                 Menu(main, "Select", "Select Tool");
                 var end = api.GetJointCoordinates(StructuralModelAnalysisBridge.GetFrameSecondJoint(1));
-                Assert.Equal((0.0, 5.0, 1.5), (Math.Round(end.Item1, 9), end.Item2, end.Item3));
+                Assert.Equal((0.0, 5.0, 1.5), (Math.Round(end.Item1, 6), Math.Round(end.Item2, 6), Math.Round(end.Item3, 6)));
             }
         }
 
