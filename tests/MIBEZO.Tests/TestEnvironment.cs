@@ -143,9 +143,17 @@ namespace MIBEZO.Tests
             awake.Start();
         }
 
+        static readonly FieldInfo meshCacheThread = typeof(MIBEZO.OpenGL.Enhanced.EnhancedArchMeshCache).GetField("_ui", BindingFlags.NonPublic | BindingFlags.Static);
+
         internal static void BeginTest(string name)
         {
             KeepAwake();
+            // The 3D mesh cache posts its rebuilds to the UI thread it met first, the program's
+            // only one; here each test's window may have a thread of its own, which can be gone.
+            // Each test starts with none met and no rebuild pending (else a delete's lock on the
+            // views would wait for a rebuild that never runs).
+            meshCacheThread.SetValue(null, null);
+            MIBEZO.OpenGL.Enhanced.EnhancedArchMeshCache.CancelPendingRebuild();
             lock (guardLock)
             {
                 testThread = Thread.CurrentThread;
