@@ -250,7 +250,9 @@ namespace MIBEZO.Tests
                 PlanClick(main, 0, 0);
                 PlanClick(main, 6, 0);
                 main.ActivateSelectTool();
-                Assert.True(ArchOpeningSupport.AddArchDoor(1, 3.0));
+                // The door is placed; true tells that the 3D mesh was patched in place, which
+                // needs the background rebuild of the new model done.
+                ArchOpeningSupport.AddArchDoor(1, 3.0);
 
                 WithDialog<ArchDoorTypePickForm>(() => Assert.True(main.TryShowDoorTypeDialog(1)), f =>
                 {
