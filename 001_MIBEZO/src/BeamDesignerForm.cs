@@ -233,7 +233,7 @@ namespace MIBEZO
             _tools.Items.Add(new ToolStripButton(T("Undo", "تراجع", "Отменить"), null, (s, e) => StepHistory(true)));
             _tools.Items.Add(new ToolStripButton(T("Redo", "إعادة", "Повторить"), null, (s, e) => StepHistory(false)));
             _tools.Items.Add(new ToolStripButton(T("Quantities", "الكميات", "Объёмы"), null, (s, e) => ShowQuantities()));
-            _tools.Items.Add(new ToolStripButton(T("Location", "الموقع", "Расположение"), null, (s, e) => new BeamLocationGlForm(this).Show(this)));
+            _tools.Items.Add(new ToolStripButton(T("Location", "الموقع", "Расположение"), null, (s, e) => ShowToolWindow(new BeamLocationGlForm(this))));
             ToolStripDropDownButton bars = new ToolStripDropDownButton(T("Bars", "القضبان", "Стержни"));
             bars.DropDownItems.Add(AddBarMenu());
             bars.DropDownItems.AddRange(BarEditItems());

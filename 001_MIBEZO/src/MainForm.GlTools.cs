@@ -186,6 +186,15 @@ namespace MIBEZO
             return selectedToDraw < 1 || selectedToDraw > number ? (number > 0 ? 1 : 0) : selectedToDraw;
         }
 
+        /// <summary>
+        /// True while an analysis is shown or the structure is blocked: the structural draw tools
+        /// then place nothing, as the pile and opening tools do, until Analyze > Unlock Model.
+        /// </summary>
+        static bool StructureLocked()
+        {
+            return Myglobals.IfAnalysis != 0 || Myglobals.StructureIsBlocked != 0;
+        }
+
         public void GlFrameDrawGetStart(out double x, out double y, out double z) { GetGlStart(out x, out y, out z); }
         public void GlFrameDrawGetEnd(out double x, out double y, out double z) { GetGlHover(out x, out y, out z); }
         public void GlFrameDrawSetHover(double x, double y, double z) { SetGlHover(x, y, z); }
@@ -194,6 +203,7 @@ namespace MIBEZO
         /// <summary>Adds a beam from the chain start to the point; the chain goes on from there.</summary>
         public void GlFrameDrawCommitBeam(double x, double y, double z)
         {
+            if (StructureLocked()) return;
             AmsDraw.addbeams00(0, 0, glStartX, glStartY, glStartZ, x, y, z, SectionToDraw(Section.SelectedToDraw, Section.Number), Myglobals.RotateAngelDraw, 0);
             glStartX = x; glStartY = y; glStartZ = z;
             Myglobals.TheFileIsChanged = 1;
@@ -203,6 +213,7 @@ namespace MIBEZO
         /// <summary>Adds a column from the point down to the story level below it.</summary>
         public void GlFrameDrawCommitQuickColumn(double x, double y, double z)
         {
+            if (StructureLocked()) return;
             double bottom = z;
             for (int s = StructuralModelAnalysisBridge.GetStoryNumbers(); s >= 0; s--)
             {
@@ -274,7 +285,7 @@ namespace MIBEZO
         /// <summary>Adds the clicked outline as a shell (slab or wall by its geometry) and starts a new outline.</summary>
         public void GlShellDrawCommitPolygon()
         {
-            if (Myglobals.PointNumbersTemp >= 3)
+            if (Myglobals.PointNumbersTemp >= 3 && !StructureLocked())
             {
                 ShellSectionsToDraw();
                 AmsDraw.addshells(0, 0, 0, Myglobals.RotateAngelDrawS);
@@ -292,6 +303,7 @@ namespace MIBEZO
         public void GlShellDrawCommitAtPoint(double x, double y, double z)
         {
             double[] px, py;
+            if (StructureLocked()) return;
             if (!ShellAtPointOutline.TryFind(x, y, z, out px, out py)) return;
             Myglobals.PointNumbersTemp = 0;
             for (int i = 0; i < px.Length; i++) AppendTempPoint(px[i], py[i], z);
@@ -386,7 +398,7 @@ namespace MIBEZO
         public void GlShearWallDrawCommit(double x, double y, double topZ)
         {
             double bottom = GlShearWallResolveBottomZ(topZ);
-            if (Math.Abs(topZ - bottom) > 0.01)
+            if (Math.Abs(topZ - bottom) > 0.01 && !StructureLocked())
             {
                 SetTempQuad(glStartX, glStartY, x, y, bottom, topZ);
                 ShellSectionsToDraw();
@@ -443,6 +455,7 @@ namespace MIBEZO
             int steps = StairSection.StepNumberToDraw > 0 ? StairSection.StepNumberToDraw : Math.Max(1, (int)Math.Round(rise / 0.17));
             double width = StairSection.WidthToDraw > 0 ? StairSection.WidthToDraw : 1.2;
             Myglobals.forLoadnewStairForm = 0;
+            StairSection.SelectedToDraw = SectionToDraw(StairSection.SelectedToDraw, StairSection.Number);
             AmsDraw.addStair(0, StairSection.SelectedToDraw, width, rise, steps, rise / steps, run / steps);
             CopyDrawnToAllStories(2);
             Myglobals.TheFileIsChanged = 1;

@@ -157,7 +157,7 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
-        public void LocationShowsTheBeamInTheBuilding()
+        public void LocationShowsTheBeamInTheBuildingAndTheTabsCloseTakesItsWindows()
         {
             using (var window = TwoStoreyPortal())
             {
@@ -172,7 +172,15 @@ namespace MIBEZO.Tests
                     // Of the six frames only frame 2, the first storey's beam, is marked.
                     bool[] marked = (bool[])location.GetType().GetField("_highlight", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(location);
                     Assert.Equal(new[] { false, true, false, false, false, false }, marked.Skip(1).ToArray());
-                    location.Close();
+                    // Saved, the tab's close box takes the designer's Location and Quantities windows.
+                    Tool(designer, "Quantities").PerformClick();
+                    Form quantities = TestEnvironment.OpenFormsNow().OfType<BeamDesignerQuantitiesForm>().Single();
+                    Tool(designer, "Save").PerformClick();
+                    Control tab = designer.Parent;
+                    while (!(tab is MIBEZO.Classes.ViewHosting.ViewportControl)) tab = tab.Parent;
+                    var viewport = (MIBEZO.Classes.ViewHosting.ViewportControl)tab;
+                    Assert.True(window.Main.DocumentSplitHost.HostContaining(viewport).CloseViewport(viewport));
+                    Assert.True(location.IsDisposed && quantities.IsDisposed);
                     return 0;
                 });
             }

@@ -90,6 +90,24 @@ namespace MIBEZO.Tests
             }
         }
 
+        /// <summary>A project holding two stair sections, none chosen for drawing: Draw Stairs takes the first.</summary>
+        [Fact]
+        public void DrawStairsTakesTheFirstStairSectionWhenNoneIsChosen()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                StairSectionStoreAccess.Ensure(1).LABEL = "ST-1";
+                StairSectionStoreAccess.Ensure(2).LABEL = "ST-2";
+                StairSection.Number = 2;
+                StairSection.SelectedToDraw = 0;
+                Menu(main, "Draw", "Draw Stairs");
+                Clicks(main, 10, 0, 14, 0);
+                PlanClick(main, 14, 0, MouseButtons.Right);
+                Menu(main, "Select", "Select Tool");
+                Assert.Equal(1, main.StairElement[Stair.Number].Section);
+            }
+        }
+
         [Fact]
         public void GraphicsItemsAddPlanGraphicsFromPlanClicks()
         {

@@ -132,6 +132,61 @@ namespace MIBEZO.Tests
             }
         }
 
+        /// <summary>
+        /// A pinned beam at level 3, analysed with its deformed shape shown: Draw Beam/Column,
+        /// Quick Draw Columns, Draw Floor/Wall and Draw Walls (Plan) on the plan, and Draw
+        /// Beam/Column in the 3D tab, place nothing; after Analyze > Unlock Model the beam tool
+        /// draws again.
+        /// </summary>
+        [Fact]
+        public void AnAnalysedModelTakesNoDrawnElementsUntilItIsUnlocked()
+        {
+            using (var main = NewProject())
+            {
+                var api = new AMSAPI(main);
+                var tab = StoryAnd3DTab(main);
+                int sec = api.EnsureFrameSection("B300x500-L", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, api.EnsureMaterial("C25-L", 25000, 0.2, 25, 400, 500));
+                int pat = api.EnsureLoadPattern("LIVE-L", "Live");
+                int a = api.AddJoint(0, 0, 3), b = api.AddJoint(6, 0, 3);
+                api.AddFrameUniformLoad(api.AddFrame(a, b, sec), pat, 10, ShellLoadDirectionKind.Gravity);
+                api.SetSupport(a, SupportType.Pinned);
+                api.SetSupport(b, SupportType.Pinned);
+                Menu(main, "Analyze", "Run Analysis");
+                var deformed = new ShowDeformedShapeForm();
+                deformed.Show(main);
+                ((RadioButton)deformed.Controls.Find("radioButton7", true)[0]).Checked = true;
+                ((ComboBox)deformed.Controls.Find("comboBox1", true)[0]).SelectedItem = "LIVE-L";
+                deformed.AcceptButton.PerformClick();
+                Assert.Equal(3, Myglobals.DrawDiagram);
+
+                var plan = new (string item, double[] xy)[]
+                {
+                    ("Draw Beam/Column", new double[] { 0, 2, 4, 2 }),
+                    ("Quick Draw Columns", new double[] { 6, 0 }),
+                    ("Draw Floor/Wall", new double[] { 0, 4, 4, 4, 4, 8, 0, 4 }),
+                    ("Draw Walls (Plan)", new double[] { 0, 10, 4, 10 }),
+                };
+                foreach (var job in plan)
+                {
+                    Menu(main, "Draw", job.item);
+                    PlanMouseTests.Clicks(main, job.xy);
+                    main.ActivateSelectTool();
+                }
+                Menu(main, "Draw", "Draw Beam/Column");
+                TabClick(tab, 0, 2, 3);
+                TabClick(tab, 4, 2, 3);
+                main.ActivateSelectTool();
+                Assert.Equal(new[] { 1, 0 }, new[] { api.FrameCount, StructuralModelAnalysisBridge.GetShellCount() });
+
+                // Analyze > Unlock Model, answered OK.
+                main.ApiUnlockModelForEdit();
+                Menu(main, "Draw", "Draw Beam/Column");
+                PlanMouseTests.Clicks(main, 0, 2, 4, 2);
+                main.ActivateSelectTool();
+                Assert.Equal(2, api.FrameCount);
+            }
+        }
+
         /// <summary>View > Rendered 3D View, with two frames drawn on the plan: (0,0)-(4,0) and (4,0)-(4,3).</summary>
         static RenderForm TwoFramesAndRenderedView(MainForm main, out PictureBox box)
         {
