@@ -302,8 +302,8 @@ namespace MIBEZO
         /// </summary>
         public void GlShellDrawCommitAtPoint(double x, double y, double z)
         {
-            double[] px, py;
             if (StructureLocked()) return;
+            double[] px, py;
             if (!ShellAtPointOutline.TryFind(x, y, z, out px, out py)) return;
             Myglobals.PointNumbersTemp = 0;
             for (int i = 0; i < px.Length; i++) AppendTempPoint(px[i], py[i], z);

@@ -23,9 +23,9 @@ namespace MIBEZO.Tests
         }
 
         /// <summary>Shows a result window, picks the case and presses OK.</summary>
-        void PressOk(Form form, string loadCase)
+        internal static void PressOk(Form owner, Form form, string loadCase)
         {
-            form.Show(window.Main);
+            form.Show(owner);
             ((RadioButton)form.Controls.Find("radioButton7", true)[0]).Checked = true;
             ((ComboBox)form.Controls.Find("comboBox1", true)[0]).SelectedItem = loadCase;
             form.AcceptButton.PerformClick();
@@ -72,13 +72,13 @@ namespace MIBEZO.Tests
 
                 // The Analyze result windows draw the case when OK is pressed: the moment 3-3
                 // diagram, the support reactions (w L in all) and the deformed shape.
-                using (var diagrams = new FramesDiagramChoiceForm()) PressOk(diagrams, "LIVE-R");
+                using (var diagrams = new FramesDiagramChoiceForm()) PressOk(window.Main, diagrams, "LIVE-R");
                 Assert.Equal(1, Myglobals.DrawDiagram);
                 Assert.Equal(45.0, Math.Abs(StructuralModelAnalysisBridge.FrameResults.ResultValue3D[f, mid.StationIndex]), 6);
-                using (var reactions = new ReactionsForm()) PressOk(reactions, "LIVE-R");
+                using (var reactions = new ReactionsForm()) PressOk(window.Main, reactions, "LIVE-R");
                 Assert.Equal(2, Myglobals.DrawDiagram);
                 Assert.Equal(60.0, Globals.PNodeReactionsD[2, a - 1] + Globals.PNodeReactionsD[2, b - 1], 6);
-                using (var deformed = new ShowDeformedShapeForm()) PressOk(deformed, "LIVE-R");
+                using (var deformed = new ShowDeformedShapeForm()) PressOk(window.Main, deformed, "LIVE-R");
                 Assert.Equal(3, Myglobals.DrawDiagram);
                 Assert.True(Myglobals.DeformationScale > 1, "scale " + Myglobals.DeformationScale);
                 return "ok";

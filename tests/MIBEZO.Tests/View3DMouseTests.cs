@@ -152,11 +152,7 @@ namespace MIBEZO.Tests
                 api.SetSupport(a, SupportType.Pinned);
                 api.SetSupport(b, SupportType.Pinned);
                 Menu(main, "Analyze", "Run Analysis");
-                var deformed = new ShowDeformedShapeForm();
-                deformed.Show(main);
-                ((RadioButton)deformed.Controls.Find("radioButton7", true)[0]).Checked = true;
-                ((ComboBox)deformed.Controls.Find("comboBox1", true)[0]).SelectedItem = "LIVE-L";
-                deformed.AcceptButton.PerformClick();
+                using (var deformed = new ShowDeformedShapeForm()) AnalysisResultsTests.PressOk(main, deformed, "LIVE-L");
                 Assert.Equal(3, Myglobals.DrawDiagram);
 
                 var plan = new (string item, double[] xy)[]
