@@ -274,7 +274,7 @@ namespace MIBEZO
         }
 
         /// <summary>Empties the model, this form's arrays and the side stores, and zeroes the counts.</summary>
-        private void ClearModel()
+        internal void ClearModel()
         {
             StructuralModelStore.Instance.Reset();
             LineObject.Reset(); CircleObject.Reset(); ArchObject.Reset(); EllipseObject.Reset();

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using MIBEZO.Classes;
+using MIBEZO.Core.Model;
 using Xunit;
 
 namespace MIBEZO.Tests
@@ -149,6 +150,106 @@ namespace MIBEZO.Tests
             List<string> boxes = w.DoClosingBoxes(() => read = new IFCImporter(w.Main, new LanguageSettings { LanguageCode = Myglobals.TheLanguage }, new ImportOptions()).Import(path));
             Assert.True(read.IsSuccess, read.ErrorMessage + " " + string.Join(" | ", boxes));
             Assert.Equal(before, Frames());
+        }
+
+        /// <summary>
+        /// Runs a step on the UI thread while another thread answers what it shows: the file
+        /// dialog opens <paramref name="path"/>, a message box takes <paramref name="button"/>
+        /// or its only one. Gives the boxes' texts.
+        /// </summary>
+        List<string> DoAnswering(Action step, string path, string button)
+        {
+            var texts = new List<string>();
+            Form[] before = TestEnvironment.OpenFormsNow();
+            bool done = false;
+            var answer = new Thread(() =>
+            {
+                var answered = new List<Form>();
+                while (!Volatile.Read(ref done))
+                {
+                    Thread.Sleep(100);
+                    Form f = TestEnvironment.OpenFormsNow().FirstOrDefault(x => !(x is MainForm) && !before.Contains(x) && !answered.Contains(x) && x.Visible && x.IsHandleCreated);
+                    if (f == null) continue;
+                    answered.Add(f);
+                    f.BeginInvoke(new Action(() =>
+                    {
+                        if (!TestEnvironment.IsMessageBox(f))
+                            f.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
+                        else lock (texts) texts.Add(TestEnvironment.BoxText(f));
+                        string press = TestEnvironment.IsMessageBox(f) ? button : "Open";
+                        Button[] buttons = f.Controls.OfType<Button>().ToArray();
+                        (buttons.FirstOrDefault(b => b.Text.Replace("&", "") == press) ?? buttons.Single()).PerformClick();
+                    }));
+                }
+            });
+            answer.IsBackground = true;
+            answer.Start();
+            using (TestEnvironment.ExpectMessageBoxes())
+                try { w.Do(step); }
+                finally { Volatile.Write(ref done, true); answer.Join(TimeSpan.FromSeconds(5)); }
+            lock (texts) return texts.ToList();
+        }
+
+        [Fact]
+        public void AnIfcImportedOverAnAnalysedModelDropsItsAnalysisAndGroups()
+        {
+            // A two-story frame written to IFC: three more joints than the portal it is read over.
+            string path = Temp("two-story.ifc");
+            w.Do(() =>
+            {
+                Myglobals.TheFileIsChanged = 0;
+                w.Main.MakeNewFile(0);
+                var api = new AMSAPI(w.Main);
+                TestEnvironment.ConcretePortal(api, 25, SupportType.Fixed, "LIVE", "Live", 10000);
+                int column = api.EnsureFrameSection("C400x400-P", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.4, Width = 0.4 }, 1);
+                int a = api.AddJoint(0, 0, 8, 0.01, false), b = api.AddJoint(6, 0, 8, 0.01, false), c = api.AddJoint(12, 0, 8, 0.01, false);
+                api.AddFrame(2, a, column); api.AddFrame(3, b, column); api.AddFrame(a, b, column); api.AddFrame(b, c, column);
+                ExportResult written = new IFCExporter(w.Main, new LanguageSettings { LanguageCode = Myglobals.TheLanguage },
+                    ExportOptions.FromLegacyFlags(IFCExportMode.Structural)).Export(path);
+                Assert.True(written.IsSuccess, written.ErrorMessage);
+            });
+            List<string> twoStory = Frames();
+
+            // The portal analysed, with its beam and column groups, its deformed shape shown.
+            w.Do(() =>
+            {
+                Myglobals.TheFileIsChanged = 0;
+                w.Main.MakeNewFile(0);
+                TestEnvironment.ConcretePortal(new AMSAPI(w.Main), 25, SupportType.Fixed, "LIVE", "Live", 10000);
+                w.Main.RunExplorerAction("action:beamGroups");
+                w.Main.RunExplorerAction("action:columnGroups");
+                Assert.Equal(1, w.Main.ApiRunAnalysis());
+                using (var deformed = new ShowDeformedShapeForm()) AnalysisResultsTests.PressOk(w.Main, deformed, "LIVE");
+                Myglobals.TheFileIsChanged = 1;
+            });
+            List<string> portal = Frames();
+            Action import = () => TestEnvironment.MenuItem(w.Main, "File", "Import", "IFC File...").PerformClick();
+
+            // Cancel at the save prompt keeps the portal, its analysis and its groups.
+            Assert.Single(DoAnswering(import, path, "Cancel"));
+            Assert.Equal(portal, Frames());
+            Assert.Equal(new[] { 1, 1, 1, 2 }, new[] { Myglobals.IfAnalysis, Myglobals.StructureIsBlocked, Jaez.Number, Aamood.Number });
+
+            // No: the two stories come in as a new model, with no message, analysis or group of the portal.
+            Assert.Single(DoAnswering(import, path, "No"));
+            Assert.Equal(twoStory, Frames());
+            Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { Myglobals.IfAnalysis, Myglobals.StructureIsBlocked, Jaez.Number, Aamood.Number });
+
+            // Its own analysis: the file names the concrete but carries no stiffness, so it is given
+            // as Define > Materials would; fixed at the base, 1 kN/m down on its seven members (34 m).
+            double[] reactions = w.Do(() =>
+            {
+                var api = new AMSAPI(w.Main);
+                var concrete = MaterialStoreAccess.EnsureMaterial(1);
+                concrete.Elastisity = 25000; concrete.PoissonRatio = 0.2; concrete.ShearModulus = 25000 / 2.4;
+                int dead = api.EnsureLoadPattern("DEAD", "Dead");
+                for (int f = 1; f <= api.FrameCount; f++) api.AddFrameUniformLoad(f, dead, 1000, ShellLoadDirectionKind.Gravity);
+                int[] bases = api.GetJointList().Where(p => p.Z < 1e-6).Select(p => p.Index).ToArray();
+                foreach (int j in bases) api.SetSupport(j, SupportType.Fixed);
+                Assert.Equal(1, w.Main.ApiRunAnalysis());
+                return bases.Select(j => { JointResultRange r; Assert.True(api.TryGetJointReaction(j, "DEAD", out r)); return r.Max[2]; }).ToArray();
+            });
+            Assert.Equal(34000, reactions.Sum(), 3);
         }
 
         [Fact]

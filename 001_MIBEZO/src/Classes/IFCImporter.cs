@@ -30,10 +30,10 @@ namespace MIBEZO.Classes
 
         /// <summary>
         /// Steps run in a fixed order: validate the path, settle unsaved changes, reset the UI
-        /// state, parse, build, convert into the stores, sync the store, then redraw. Any step that
-        /// fails stops the rest. File read errors and other errors each show a message box and
-        /// return Failure. Cancelling the save prompt returns Cancelled before the current model is
-        /// touched.
+        /// state, parse, build, clear the current project, convert into the stores, sync the store,
+        /// then redraw. Any step that fails stops the rest. File read errors and other errors each
+        /// show a message box and return Failure. Cancelling the save prompt returns Cancelled
+        /// before the current model is touched.
         /// </summary>
         public ImportResult Import(string filePath)
         {
@@ -63,6 +63,9 @@ namespace MIBEZO.Classes
                 _ifcData = ParseIFCFile(filePath);
                 _structuralModel = BuildStructuralModel(_ifcData);
                 
+                // The file replaces the project, so the old project's analysis, groups and side
+                // stores go as in File > New.
+                _mainForm.ClearModel();
                 converToAMS();
 
                 // Runs only after converToAMS has filled the legacy numbered slots, so the store
