@@ -251,6 +251,18 @@ namespace MIBEZO
         }
 
         /// <summary>
+        /// View > Fit to Model: the Rendered 3D Views, and the 3D tab when it is the active view,
+        /// as its middle double-click fits it.
+        /// </summary>
+        void FitToModel()
+        {
+            RenderForm.FitAllOpenGlHostsToModel();
+            if (ViewSessionManager.Shared.ActiveSession?.Kind != ViewKind.View3D) return;
+            View3DCubeTransition.FitExtents3d(this);
+            new DROWcls().Render3d();
+        }
+
+        /// <summary>
         /// The zoom window in the 3D view: a press (<paramref name="phase"/> 0) starts the
         /// rectangle, a move (1) stretches it, the release (2) zooms to it. False when none runs.
         /// </summary>

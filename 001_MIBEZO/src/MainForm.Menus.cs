@@ -427,7 +427,7 @@ namespace MIBEZO
                 Command("Rendered 3D View", "عرض ثلاثي الأبعاد مُظلَّل", "3D-вид с визуализацией", MenuIconKind.Rendered3DView, () => ActivateOrOpenView3DRendered()),
                 Command("New Sheet...", "لوحة رسم جديدة...", "Новый лист...", MenuIconKind.NewSheet, NewDrawingSheet),
                 Separator(),
-                Command("Fit to Model", "ملاءمة النموذج", "Показать модель целиком", MenuIconKind.Fit, RenderForm.FitAllOpenGlHostsToModel),
+                Command("Fit to Model", "ملاءمة النموذج", "Показать модель целиком", MenuIconKind.Fit, FitToModel),
                 Command("Zoom Window", "تكبير بنافذة", "Увеличить рамкой", MenuIconKind.RubberBandZoom, ArmZoomWindow),
                 Command("Zoom In", "تكبير", "Увеличить", MenuIconKind.ZoomIn, () => ZoomStep3D(true)),
                 Command("Zoom Out", "تصغير", "Уменьшить", MenuIconKind.ZoomOut, () => ZoomStep3D(false)),

@@ -19,6 +19,8 @@ namespace MIBEZO
     {
         const double WheelZoomStep = 1.2;
         const int PickTolerancePx = 6;
+        /// <summary>Degrees the 3D tab turns a pixel of Shift + middle drag, about the Rendered 3D View's rate.</summary>
+        const double OrbitDegPerPixel = 0.4;
 
         Point panLast;
         bool panning;
@@ -310,7 +312,13 @@ namespace MIBEZO
         public void DocumentView_View3DMouseDown(object sender, MouseEventArgs e)
         {
             if (View3DZoomWindowMouse(sender, e, 0)) return;
-            if (e.Button == MouseButtons.Middle) BeginPan(e, 3);
+            if (e.Button == MouseButtons.Left && View3DCubeClick((Control)sender, e)) return;
+            // Shift + middle drag turns the view about its pivot; a plain middle drag pans.
+            if (e.Button == MouseButtons.Middle)
+            {
+                BeginPan(e, 3);
+                if ((ModifierKeys & Keys.Shift) == Keys.Shift) Myglobals.Rotate3DVeiw = 1;
+            }
             // The tab takes no keys, so a right click ends a railing (as in the Rendered 3D View)
             // or a stair (there by Escape) from the clicked points.
             else if (e.Button == MouseButtons.Right && (GlRailingDraw.TryFinishOrCancelOnRightClick() || GlStairDraw.TryFinishOrCancelOnEscape()))
@@ -328,14 +336,40 @@ namespace MIBEZO
             if (View3DZoomWindowMouse(sender, e, 1)) return;
             if (!panning)
             {
+                var box = (Control)sender;
+                if (View3DViewCube.UpdateHover(e.X, e.Y, Math.Max(1, box.ClientSize.Width), Math.Max(1, box.ClientSize.Height)))
+                    RefreshView3dCubeOverlay();
                 if (rubberBandPending) rubberEnd = e.Location;
                 else View3DToolMouse(sender, e, false);
                 return;
             }
-            Myglobals.startX3d = (int)Math.Round(Myglobals.startX3d + (double)(e.X - panLast.X));
-            Myglobals.startY3d = (int)Math.Round(Myglobals.startY3d + (double)(e.Y - panLast.Y));
+            if (Myglobals.Rotate3DVeiw == 1)
+                View3DOrbitCamera.ApplyAngles(Myglobals.valDX + (e.X - panLast.X) * OrbitDegPerPixel,
+                    Math.Max(0, Math.Min(180, Myglobals.valDY - (e.Y - panLast.Y) * OrbitDegPerPixel)));
+            else
+            {
+                Myglobals.startX3d = (int)Math.Round(Myglobals.startX3d + (double)(e.X - panLast.X));
+                Myglobals.startY3d = (int)Math.Round(Myglobals.startY3d + (double)(e.Y - panLast.Y));
+            }
             panLast = e.Location;
             new DROWcls().Render3d();
+        }
+
+        /// <summary>
+        /// A left press on the view cube of the 3D tab: its rebuild button rebuilds the model's
+        /// meshes, a face, an edge or a corner turns the view to it, as in the Rendered 3D View;
+        /// false when the press is not on the cube.
+        /// </summary>
+        bool View3DCubeClick(Control box, MouseEventArgs e)
+        {
+            int vw = Math.Max(1, box.ClientSize.Width), vh = Math.Max(1, box.ClientSize.Height);
+            Rectangle cube = View3DViewCube.GetBounds(vw, vh);
+            if (!cube.Contains(e.X, e.Y)) return false;
+            if (View3DViewCube.GetRebuildRect(cube).Contains(e.X, e.Y))
+                View3DViewCube.RequestEmergencyModelRebuild();
+            else if (View3DViewCube.TryResolveClick(e.X, e.Y, vw, vh, Myglobals.valDX, Myglobals.valDY, out double yaw, out double pitch, out _))
+                View3DCubeTransition.AnimateToAngles(yaw, pitch);
+            return true;
         }
 
         public void DocumentView_View3DMouseUp(object sender, MouseEventArgs e)
@@ -445,6 +479,7 @@ namespace MIBEZO
         public void DocumentView_View3DMouseLeave(object sender, EventArgs e)
         {
             HideCursorCoordinates();
+            if (View3DViewCube.ClearHover()) RefreshView3dCubeOverlay();
         }
 
         public void DocumentView_View3DPaint(object sender, PaintEventArgs e)
@@ -515,6 +550,7 @@ namespace MIBEZO
             Myglobals.TahreekMaskat2d = 0;
             Myglobals.TahreekMaskatelev = 0;
             Myglobals.TahreekMaskat3d = 0;
+            Myglobals.Rotate3DVeiw = 0;
             DocumentViewService.RefreshAllOpenViews();
         }
 

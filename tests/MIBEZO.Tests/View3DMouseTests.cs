@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using MIBEZO.Classes.View3D;
 using MIBEZO.Classes.ViewHosting;
 using MIBEZO.Core.Model;
 using Xunit;
@@ -302,6 +303,106 @@ namespace MIBEZO.Tests
                 Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameSelected(1));
                 Menu(main, "Select", "Clear Selection");
                 Assert.False(CableUi.IsSelected(1));
+            }
+        }
+
+        /// <summary>The 3D tab the main window opens beside the plan.</summary>
+        static ViewportControl Opening3DTab()
+        {
+            return DocumentViewService.SplitHost.AllViewports().First(v => v.Session?.Kind == ViewKind.View3D);
+        }
+
+        /// <summary>A pixel of the 3D tab's view cube that shows the face, as the cube is drawn now.</summary>
+        static System.Drawing.Point CubePoint(ViewportControl tab, View3DViewCube.Face face)
+        {
+            int w = tab.OverlayBox.ClientSize.Width, h = tab.OverlayBox.ClientSize.Height;
+            System.Drawing.Rectangle cube = View3DViewCube.GetBounds(w, h);
+            for (int y = cube.Top; y < cube.Bottom; y++)
+                for (int x = cube.Left; x < cube.Right; x++)
+                    if (View3DViewCube.TryResolveClick(x, y, w, h, Myglobals.valDX, Myglobals.valDY, out _, out _, out var shown) && shown == face
+                        && !View3DViewCube.GetRebuildRect(cube).Contains(x, y))
+                        return new System.Drawing.Point(x, y);
+            throw new InvalidOperationException("the cube shows no " + face);
+        }
+
+        /// <summary>Holds Shift down or lets it go, in the keyboard state Mono reports as ModifierKeys.</summary>
+        static void HoldShift(bool down)
+        {
+            object keyboard = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("Keyboard", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var keys = (byte[])keyboard.GetType().GetField("key_state_table", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(keyboard);
+            keys[(int)Keys.ShiftKey] = (byte)(down ? 0x80 : 0);
+        }
+
+        static void MiddleDrag(ViewportControl tab, int x0, int y0, int x1, int y1)
+        {
+            Raise(tab.OverlayBox, "OnMouseDown", new MouseEventArgs(MouseButtons.Middle, 1, x0, y0, 0));
+            Raise(tab.OverlayBox, "OnMouseMove", new MouseEventArgs(MouseButtons.Middle, 0, x1, y1, 0));
+            Raise(tab.OverlayBox, "OnMouseUp", new MouseEventArgs(MouseButtons.Middle, 1, x1, y1, 0));
+        }
+
+        /// <summary>
+        /// A new model's 3D tab shows the default corner view; a click on its cube's FRONT face
+        /// turns it to the front and keeps the selection; Shift + middle drag turns it, a plain
+        /// middle drag pans it.
+        /// </summary>
+        [Fact]
+        public void The3DTabOpensOnACornerAndItsCubeAndShiftMiddleDragTurnIt()
+        {
+            using (var main = NewProject())
+            {
+                ViewportControl tab = Opening3DTab();
+                Assert.Equal(new[] { 35.0, 50.0 }, new[] { tab.Session.OrbitYaw, tab.Session.OrbitPitch });
+                DrawTwoFrames(main);
+                StructuralModelAnalysisBridge.SetFrameSelected(1, 1);
+
+                System.Drawing.Point front = CubePoint(tab, View3DViewCube.Face.Front);
+                var click = new MouseEventArgs(MouseButtons.Left, 1, front.X, front.Y, 0);
+                Raise(tab.OverlayBox, "OnMouseDown", click);
+                Raise(tab.OverlayBox, "OnMouseUp", click);
+                while (View3DCubeTransition.IsRunning)
+                {
+                    Check();
+                    Application.DoEvents();
+                }
+                Assert.Equal(new[] { 0.0, 90.0 }, new[] { tab.Session.OrbitYaw, tab.Session.OrbitPitch });
+                Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameSelected(1));
+
+                // 0.4 degrees a pixel: 50 px right turns the heading by 20, 20 px up tilts by 8.
+                HoldShift(true);
+                try { MiddleDrag(tab, 200, 300, 250, 280); }
+                finally { HoldShift(false); }
+                Assert.Equal(new[] { 20.0, 98.0 }, new[] { Myglobals.valDX, Myglobals.valDY }.Select(a => Math.Round(a, 6)));
+                Assert.Equal(0, Myglobals.Rotate3DVeiw);
+                int startX = Myglobals.startX3d;
+                MiddleDrag(tab, 200, 300, 150, 300);
+                Assert.Equal(new[] { 20.0, 98.0 }, new[] { Myglobals.valDX, Myglobals.valDY }.Select(a => Math.Round(a, 6)));
+                Assert.Equal(startX - 50, Myglobals.startX3d);
+            }
+        }
+
+        /// <summary>
+        /// View > Fit to Model keeps the 3D tab of an empty model as it is, and brings a zoomed-out
+        /// model back to what the tab's middle double-click fits.
+        /// </summary>
+        [Fact]
+        public void FitToModelFitsTheZoomedOut3DTab()
+        {
+            using (var main = NewProject())
+            {
+                ViewportControl tab = Opening3DTab();
+                Func<double[]> camera = () => new[] { Myglobals.Zoom3d, Myglobals.startX3d, Myglobals.startY3d };
+                double[] empty = camera();
+                Menu(main, "View", "Fit to Model");
+                Assert.Equal(empty, camera());
+
+                DrawTwoFrames(main);
+                Raise(tab.OverlayBox, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Middle, 2, 100, 100, 0));
+                double[] fit = camera();
+                main.DocumentView_View3DMouseWheel(tab.OverlayBox, new MouseEventArgs(MouseButtons.None, 0, 20, 20, -360));
+                MiddleDrag(tab, 200, 300, 120, 380);
+                Assert.NotEqual(fit, camera());
+                Menu(main, "View", "Fit to Model");
+                Assert.Equal(fit, camera());
             }
         }
 

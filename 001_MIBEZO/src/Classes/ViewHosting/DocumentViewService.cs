@@ -1650,6 +1650,7 @@ namespace MIBEZO.Classes.ViewHosting
             Myglobals.SelectedStory = ResolveDefaultPlanStoryIndex();
             ApplyDefault3DOrbitAngles();
             SyncSessionsOfKindFromMyglobals(ViewKind.Plan, preservePlanStory: false);
+            SyncSessionsOfKindFromMyglobals(ViewKind.View3D, preservePlanStory: false);
             SyncPlanStoryAndTitles(allPlanTabs: true);
             RefreshTitlesOfKind(ViewKind.Plan);
             RefreshOpenGlHostsAfterDocumentReset();
