@@ -312,6 +312,8 @@ namespace MIBEZO
             // follow the emptied store too.
             LegacyModelBridge.AlignAllLegacyCountersFromStore();
             SyncModelCounts();
+            // The sheets after the counters: their reset rebuilds the explorer, which lists by them.
+            DrawingSheetStore.Reset();
             theSaveIsDone = 0;
             SelectedFlangedWallShape = 0; SelectedRecBar = 0; SelectedRecBar1 = 0; SelectedRecBar2 = 0; SelectedRecBar3 = 0;
             // The section the frame tool and the Section Designer take belongs to the old model,

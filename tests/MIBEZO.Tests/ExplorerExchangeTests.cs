@@ -116,13 +116,11 @@ namespace MIBEZO.Tests
         {
             using (var main = NewProject())
             {
-                // File > New keeps the sheets of an earlier project (noted), so the count starts there.
-                int before = DrawingSheetStore.Sheets.Count;
                 AnswerDialog<NewSheetForm>(() => Menu(main, "View", "New Sheet..."), f => f.AcceptButton.PerformClick(), true);
                 SheetEditorForm editor = ProjectFileTests.AllControls(main).OfType<SheetEditorForm>().Single();
                 ToolStripItemCollection tools = ProjectFileTests.AllControls(editor).OfType<ToolStrip>().First().Items;
                 AnswerDialog<NewSheetForm>(() => tools.OfType<ToolStripButton>().Single(b => b.Text == "New sheet").PerformClick(), f => f.AcceptButton.PerformClick(), true);
-                Assert.Equal(before + 2, DrawingSheetStore.Sheets.Count);
+                Assert.Equal(2, DrawingSheetStore.Sheets.Count);
 
                 // The button's file dialog is Mono's, which a test cannot answer reliably; the
                 // routine behind it writes the file.
@@ -138,6 +136,21 @@ namespace MIBEZO.Tests
                 DrawingSheetStore.Sheets[0].GetPaperSizeMm(out w, out h);
                 Assert.Contains(lines, l => l.Point1.Y >= 0);
                 Assert.Contains(lines, l => l.Point1.Y <= -(h + 40) + 1e-6);
+            }
+        }
+        [Fact]
+        public void FileNewLeavesNoneOfTheClosedProjectsSheets()
+        {
+            using (var main = NewProject())
+            {
+                AnswerDialog<NewSheetForm>(() => Menu(main, "View", "New Sheet..."), f => f.AcceptButton.PerformClick(), true);
+                AnswerDialog<NewSheetForm>(() => Menu(main, "View", "New Sheet..."), f => f.AcceptButton.PerformClick(), true);
+                Myglobals.TheFileIsChanged = 0;
+                Menu(main, "File", "New");
+                Assert.Empty(DrawingSheetStore.Sheets);
+                // The explorer's Sheets node holds only its New Sheet action.
+                TreeNode model = ProjectFileTests.AllControls(main).OfType<TreeView>().SelectMany(t => t.Nodes.Cast<TreeNode>()).Single(n => n.Tag as string == "root:model");
+                Assert.Equal(new[] { "action:newSheet" }, model.Nodes.Cast<TreeNode>().Single(n => n.Tag as string == "root:sheets").Nodes.Cast<TreeNode>().Select(n => n.Tag));
             }
         }
         [Fact]
