@@ -187,6 +187,7 @@ namespace MIBEZO
         static void ClearArchSelection()
         {
             ArchOpeningSupport.SelectAllOpenings((int)Enums.IfSelected.NoSelected);
+            GlSlabOpeningGrip.ClearSelection();
             for (int i = 1; i <= Railing.Number; i++)
             {
                 StructuralRailingElement r;

@@ -985,6 +985,7 @@ namespace MIBEZO
             {
                 LinkElementDraw.SelectInPlanRect(minX, maxX, minY, maxY, window);
                 CableElementDraw.SelectInPlanRect(minX, maxX, minY, maxY, window);
+                GlSlabOpeningGrip.SelectInPlanRect(minX, maxX, minY, maxY, window, CurrentPlanLevel());
                 SheetModelGraphicEdit.SelectPlanInRect(GraphicCurveMath.PlanToWorldX(minX), GraphicCurveMath.PlanToWorldY(minY), GraphicCurveMath.PlanToWorldX(maxX), GraphicCurveMath.PlanToWorldY(maxY), !window, true);
             }
             else

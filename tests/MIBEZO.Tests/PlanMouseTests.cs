@@ -181,6 +181,27 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void AWindowDragSelectsTheSlabOpeningInsideItAndAnEmptyClickClearsIt()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                DrawSquare(main);
+                Menu(main, "Draw", "Quick Draw Floor");
+                Clicks(main, 2, 2);
+                Menu(main, "Draw", "Draw Slab Opening");
+                Clicks(main, 1, 1, 1.5, 1, 1.5, 1.5, 1, 1.5, 1, 1);
+                Clicks(main, 2.5, 2.5, 3, 2.5, 3, 3, 2.5, 3, 2.5, 2.5);
+                Menu(main, "Select", "Select Tool");
+
+                // A window (left to right) round the first opening only.
+                PlanClick(main, 0.8, 1.7, MouseButtons.Left, null, 1.7, 0.8);
+                Assert.Equal(new[] { true, false }, SlabOpeningStore.Items.Select(o => o.Selected));
+                PlanClick(main, 10, 10);
+                Assert.False(SlabOpeningStore.HasSelection());
+            }
+        }
+
+        [Fact]
         public void MoveAndCopyPasteTwoFramesOnThePlan()
         {
             using (var main = NewProject())
