@@ -168,6 +168,8 @@ namespace MIBEZO
             PaintLinkCableRubberBands(e.Graphics, true);
             PaintRubberBand(sender, e.Graphics);
             PlanUnderlayCalibrator.PaintMarker(e.Graphics);
+            GlSlabOpeningGrip.DrawPlan(e.Graphics);
+            GlSlabOpeningPlace.DrawPlanOverlay(e.Graphics);
         }
 
         /// <summary>Repaints the overlay of the active plan view (rubber band, previews).</summary>
@@ -572,6 +574,12 @@ namespace MIBEZO
                 return true;
             }
             if (!down && EditTransformHover(wx, wy, z, false)) return true;
+            if (!down && GlSlabOpeningPlace.IsDrawMode)
+            {
+                GlSlabOpeningPlace.TryUpdatePlanHover(wx, wy, z);
+                (sender as Control)?.Invalidate();
+                return true;
+            }
             if (glDrawTool == GlDrawTool.None) return false;
             rubberBox = sender as PictureBox;
             bool handled = InjectSegmentTool(wx, wy, z, down);

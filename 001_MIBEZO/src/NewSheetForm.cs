@@ -27,7 +27,7 @@ namespace MIBEZO
         {
             _sheet = sheet;
             BuildUi();
-            DrawingSheet src = sheet ?? new DrawingSheet();
+            DrawingSheet src = sheet ?? new DrawingSheet { Number = DrawingSheetStore.NextSheetNumber() };
             _number.Text = src.Number;
             _name.Text = src.Name;
             _paper.SelectedItem = src.Paper;

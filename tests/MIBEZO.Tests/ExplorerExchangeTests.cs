@@ -154,6 +154,24 @@ namespace MIBEZO.Tests
             }
         }
         [Fact]
+        public void NewSheetOffersTheNextNumberAndKeepsTheOneTyped()
+        {
+            using (var main = NewProject())
+            {
+                string offered = null;
+                AnswerDialog<NewSheetForm>(() => Menu(main, "View", "New Sheet..."), f => f.AcceptButton.PerformClick(), true);
+                AnswerDialog<NewSheetForm>(() => Menu(main, "View", "New Sheet..."), f =>
+                {
+                    TextBox number = ProjectFileTests.AllControls(f).OfType<TextBox>().First();
+                    offered = number.Text;
+                    number.Text = "S-201";
+                    f.AcceptButton.PerformClick();
+                }, true);
+                Assert.Equal("A-102", offered);
+                Assert.Equal(new[] { "A-101", "S-201" }, DrawingSheetStore.Sheets.Select(s => s.Number));
+            }
+        }
+        [Fact]
         public void GridSystemsCopiesTheGridTableForEtabs()
         {
             using (var main = NewProject())

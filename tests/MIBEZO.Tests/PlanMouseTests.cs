@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using MIBEZO.Classes.PlanView;
@@ -46,6 +47,15 @@ namespace MIBEZO.Tests
             Menu(main, "Draw", "Draw Beam/Column");
             Clicks(main, 0, 0, 4, 0, 4, 4, 0, 4, 0, 0);
             Menu(main, "Select", "Select Tool");
+        }
+
+        /// <summary>The square, a floor on it and Draw Slab Opening armed.</summary>
+        static void FloorOnTheSquareAndTheSlabOpeningTool(MainForm main)
+        {
+            DrawSquare(main);
+            Menu(main, "Draw", "Quick Draw Floor");
+            Clicks(main, 2, 2);
+            Menu(main, "Draw", "Draw Slab Opening");
         }
 
         [Fact]
@@ -185,10 +195,7 @@ namespace MIBEZO.Tests
         {
             using (var main = ProjectAtLevel3())
             {
-                DrawSquare(main);
-                Menu(main, "Draw", "Quick Draw Floor");
-                Clicks(main, 2, 2);
-                Menu(main, "Draw", "Draw Slab Opening");
+                FloorOnTheSquareAndTheSlabOpeningTool(main);
                 Clicks(main, 1, 1, 1.5, 1, 1.5, 1.5, 1, 1.5, 1, 1);
                 Clicks(main, 2.5, 2.5, 3, 2.5, 3, 3, 2.5, 3, 2.5, 2.5);
                 Menu(main, "Select", "Select Tool");
@@ -198,6 +205,70 @@ namespace MIBEZO.Tests
                 Assert.Equal(new[] { true, false }, SlabOpeningStore.Items.Select(o => o.Selected));
                 PlanClick(main, 10, 10);
                 Assert.False(SlabOpeningStore.HasSelection());
+            }
+        }
+
+        /// <summary>The colour the plan's overlay paint leaves at a world point (white where it draws nothing).</summary>
+        static Color OverlayAt(MainForm main, double x, double y)
+        {
+            int sx, sy;
+            PlanSelectionRect.WorldToScreen(x, y, out sx, out sy);
+            using (var bmp = new Bitmap(9, 9))
+            using (var g = Graphics.FromImage(bmp))
+            {
+                g.Clear(Color.White);
+                g.TranslateTransform(4 - sx, 4 - sy);
+                main.DocumentView_PlanPaint(null, new PaintEventArgs(g, new Rectangle(sx - 4, sy - 4, 9, 9)));
+                // The darkest pixel about the point, so a line a pixel off still counts.
+                Color dark = Color.White;
+                for (int i = 2; i <= 6; i++)
+                    for (int j = 2; j <= 6; j++)
+                        if (bmp.GetPixel(i, j).GetBrightness() < dark.GetBrightness()) dark = bmp.GetPixel(i, j);
+                return dark;
+            }
+        }
+
+        static void PlanMove(MainForm main, double x, double y, MouseButtons button = MouseButtons.None)
+        {
+            int sx, sy;
+            PlanSelectionRect.WorldToScreen(x, y, out sx, out sy);
+            main.DocumentView_PlanMouseMove(null, new MouseEventArgs(button, 0, sx, sy, 0));
+        }
+
+        [Fact]
+        public void TheSlabOpeningBeingDrawnAndTheSelectedOneShowOnThePlanOverlay()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                FloorOnTheSquareAndTheSlabOpeningTool(main);
+                Clicks(main, 1, 1, 3, 1, 3, 3);
+                // The corners placed and the line to the pointer, blue; green over the first corner.
+                PlanMove(main, 1, 3);
+                Color toPointer = OverlayAt(main, 2, 3), side = OverlayAt(main, 3, 2);
+                Assert.True(toPointer.B > 200 && toPointer.R < 150 && side.B > 200 && side.R < 150, toPointer + " " + side);
+                PlanMove(main, 1, 1);
+                side = OverlayAt(main, 3, 2);
+                Assert.True(side.G > side.B && side.G > side.R, side.ToString());
+                Clicks(main, 1, 1);
+                Assert.Single(SlabOpeningStore.Items);
+                Assert.Equal(Color.White.ToArgb(), OverlayAt(main, 3, 2).ToArgb());
+
+                // A window round it shows it selected; its corner (3,1) dragged to (3.5,1) shows the moving edge.
+                Menu(main, "Select", "Select Tool");
+                PlanClick(main, 0.8, 3.2, MouseButtons.Left, null, 3.2, 0.8);
+                Color edge = OverlayAt(main, 3, 2);
+                Assert.True(edge.R > 200 && edge.G > 120 && edge.B < 100, edge.ToString());
+                int sx, sy;
+                PlanSelectionRect.WorldToScreen(3, 1, out sx, out sy);
+                main.DocumentView_PlanMouseDown(null, new MouseEventArgs(MouseButtons.Left, 1, sx, sy, 0));
+                PlanMove(main, 3.5, 1, MouseButtons.Left);
+                edge = OverlayAt(main, 3.25, 2);
+                Assert.True(edge.R > 200 && edge.G > 120 && edge.B < 100, edge.ToString());
+                PlanSelectionRect.WorldToScreen(3.5, 1, out sx, out sy);
+                main.DocumentView_PlanMouseUp(null, new MouseEventArgs(MouseButtons.Left, 1, sx, sy, 0));
+                Assert.Equal(edge.ToArgb(), OverlayAt(main, 3.25, 2).ToArgb());
+                Menu(main, "Select", "Clear Selection");
+                Assert.Equal(Color.White.ToArgb(), OverlayAt(main, 3.25, 2).ToArgb());
             }
         }
 
