@@ -1284,9 +1284,9 @@ namespace MIBEZO
                 // Pan speed scales with distance so a pixel moves about the same fraction of the
                 // view at any zoom.
                 float panScale = _distance * PanScale;
-                _tx += (dx * scX + dy * (float)Math.Sin(pitch) * cyaw) * panScale;
+                _tx += (dx * scX - dy * (float)Math.Sin(pitch) * cyaw) * panScale;
                 _ty += dy * cppitch * panScale;
-                _tz += (dx * scZ + dy * (float)Math.Sin(pitch) * syaw) * panScale;
+                _tz += (dx * scZ - dy * (float)Math.Sin(pitch) * syaw) * panScale;
                 Render();
             }
         }
