@@ -275,7 +275,7 @@ namespace MIBEZO
 
             /// <summary>
             /// Corner order here sets the direction of the mesh lines: Point1 is shell joint 4,
-            /// Point2 joint 1, Point3 joint 2 and Point4 joint 3.
+            /// Point2 joint 1, Point3 joint 3 and Point4 joint 2.
             /// </summary>
             private WallGeometry GetWallGeometry(int shellIndex)
             {
@@ -283,8 +283,8 @@ namespace MIBEZO
                 {
                     Point1 = GetJointCoordinates(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellJointNo(shellIndex, 4)),
                     Point2 = GetJointCoordinates(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellJointNo(shellIndex, 1)),
-                    Point3 = GetJointCoordinates(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellJointNo(shellIndex, 2)),
-                    Point4 = GetJointCoordinates(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellJointNo(shellIndex, 3))
+                    Point3 = GetJointCoordinates(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellJointNo(shellIndex, 3)),
+                    Point4 = GetJointCoordinates(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellJointNo(shellIndex, 2))
                 };
             }
 
