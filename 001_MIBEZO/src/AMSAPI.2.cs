@@ -56,6 +56,7 @@ namespace MIBEZO
                                      CancellationToken cancellationToken = default(CancellationToken),
                                      Action<int, int> progress = null)
         {
+            InvalidateAnalysisForEdit();
             if (frames == null) throw new ArgumentNullException("frames");
             // The request sequence is copied up front, so it is enumerated once on the calling
             // thread and not inside the UI invoke. Requested reflects the copied count.
@@ -105,6 +106,7 @@ namespace MIBEZO
                                     CancellationToken cancellationToken = default(CancellationToken),
                                     Action<int, int> progress = null)
         {
+            InvalidateAnalysisForEdit();
             if (beams == null) throw new ArgumentNullException("beams");
             List<BeamRequest> items = new List<BeamRequest>(beams);
             return Invoke<BatchResult>(() =>
