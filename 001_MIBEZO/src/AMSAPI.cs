@@ -175,9 +175,9 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 		AmsDraw.addbeams(1, 0, firstX, firstY, firstZ, secondX, secondY, secondZ, section, rotateAngel, 0);
 		int frameCount2 = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount();
 		// When the frame count grows, the new count is the new frame's index. When addbeams adds
-		// nothing, for example when it merges with an existing frame, the current count is
-		// returned instead.
-		return (frameCount2 <= frameCount) ? MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount() : frameCount2;
+		// nothing, for example when it merges with an existing frame, 0 is returned, which is
+		// never a valid 1-based frame index.
+		return (frameCount2 <= frameCount) ? 0 : frameCount2;
 	}
 
 	private const double DefaultJointTolerance = 0.01;
