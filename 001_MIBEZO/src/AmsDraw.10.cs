@@ -57,13 +57,12 @@ namespace MIBEZO
                     {
 
                         if (StructuralModelAnalysisBridge.GetShellSelected(i) == 1)
-                            NS++;
+                            NS += StructuralModelAnalysisBridge.GetShellPointNumbers(i);
                     }
 
-                    // Each selected shell is budgeted two crossings and each selected frame two
-                    // slots, and the arrays are sized from that. A shell whose outline crosses the
-                    // member more than twice can write past this budget.
-                    NA = 2 * NS + 2 * NB;
+                    // Each edge of a selected shell is budgeted one crossing and each selected frame
+                    // two slots, and the arrays are sized from that.
+                    NA = NS + 2 * NB;
 
                     double[] L = new double[NA];
                     double[] Xint = new double[NA];
@@ -761,6 +760,13 @@ namespace MIBEZO
                             {
                                 break;
                             }
+                        }
+
+                        if (b1 == 0 | b2 == 0)
+                        {
+                            for (int i4 = 1; i4 <= nclosed; i4++)
+                                StructuralModelAnalysisBridge.SetFrameSelected(ClosedBeam[i4], 0);
+                            continue;
                         }
 
                         // The starting frame is also marked 3 so it is deleted with the rest. Its
