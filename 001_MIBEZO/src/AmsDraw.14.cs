@@ -305,6 +305,13 @@ namespace MIBEZO
                 WLY4 = Math.Round(WLY4 / 4, A_RD2);
                 WLZ4 = Math.Round(WLZ4 / 4, A_RD2);
                 Int_D = Math.Round(Math.Sqrt(Math.Pow(WLX4 - WLXs, 2) + Math.Pow(WLY4 - WLYs, 2) + Math.Pow(WLZ4 - WLZs, 2)), A_RD2);
+                if (Int_D <= 0)
+                {
+                    WLX4 = WLXs - Math.Sin(fc3) * Math.Cos(fc2);
+                    WLY4 = WLYs - Math.Sin(fc3) * Math.Sin(fc2);
+                    WLZ4 = WLZs + Math.Cos(fc3);
+                    Int_D = 1;
+                }
                 WLX1 = WLXs + Int_delta / Int_D * (WLX4 - WLXs);
                 WLY1 = WLYs + Int_delta / Int_D * (WLY4 - WLYs);
                 WLZ1 = WLZs + Int_delta / Int_D * (WLZ4 - WLZs);
@@ -366,6 +373,13 @@ namespace MIBEZO
                 Int_D = Math.Round(
                      Math.Sqrt(Math.Pow(WLX4 - WLXs, 2) +
                     Math.Pow(WLY4 - WLYs, 2) + Math.Pow(WLZ4 - WLZs, 2)), A_RD2);
+                if (Int_D <= 0)
+                {
+                    WLX4 = WLXs - Math.Sin(fc3) * Math.Cos(fc2);
+                    WLY4 = WLYs - Math.Sin(fc3) * Math.Sin(fc2);
+                    WLZ4 = WLZs + Math.Cos(fc3);
+                    Int_D = 1;
+                }
                 WLX1 = WLXs + Int_delta / Int_D * (WLX4 - WLXs);
                 WLY1 = WLYs + Int_delta / Int_D * (WLY4 - WLYs);
                 WLZ1 = WLZs + Int_delta / Int_D * (WLZ4 - WLZs);
