@@ -17,8 +17,8 @@ namespace MIBEZO
         public static int MoveNodesArchWalls(double dX, double dY, double dZ)
         {
             int Answer = 0;
-            // These buffers are 1-based and hold four points at most (slot 0 is unused), so this
-            // only holds for shells with PointNumbers of 4 or fewer.
+            // These buffers are 1-based (slot 0 is unused). They hold four points at first and are
+            // enlarged below for shells with more points.
             double[] xs = new double[5];
             double[] ys = new double[5];
             double[] zs = new double[5];
@@ -33,6 +33,12 @@ namespace MIBEZO
                 // skipped entirely.
                 if (ShellArchStoreAccess.EnsureShellArch(i).Visible == 0)
                 {
+                    int need = ShellArchStoreAccess.EnsureShellArch(i).PointNumbers + 1;
+                    if (xs.Length < need)
+                    {
+                        xs = new double[need]; ys = new double[need]; zs = new double[need];
+                        XREAL = new double[need]; YREAL = new double[need]; ZREAL = new double[need];
+                    }
                     // XREAL/YREAL/ZREAL keep the untouched coordinates, while xs/ys/zs receive the
                     // moved values.
                     for (int o = 1; o <= ShellArchStoreAccess.EnsureShellArch(i).PointNumbers; o++)
@@ -608,6 +614,7 @@ namespace MIBEZO
             {
                 // Editing the stair selected for properties.
                 int j = Stair.SelectedforProp;
+                ((MainForm)__form).StairElement[j].PointNumbers = PointNumbers;
                 for (int i = 1; i <= PointNumbers; i++)
                 {
                     ((MainForm)__form).StairElement[j].PointXR[i] = Myglobals.PointXTemp[i];
@@ -698,12 +705,11 @@ namespace MIBEZO
                 if (st.PointZR[k] > zmax) zmax = st.PointZR[k];
                 if (st.PointZR[k] < zmin) zmin = st.PointZR[k];
             }
-            // Horizontal edges are skipped. horizM is overwritten on each pass, so only the last
-            // sloped segment's plan length is used.
+            // Horizontal edges are skipped. horizM sums the plan lengths of all sloped segments.
             for (int k = 1; k < pn; k++)
             {
                 if (Math.Abs(st.PointZR[k] - st.PointZR[k + 1]) <= 1e-6) continue; // horizontal edge
-                horizM = Length2D(st.PointXR[k], st.PointYR[k], st.PointXR[k + 1], st.PointYR[k + 1]);
+                horizM += Length2D(st.PointXR[k], st.PointYR[k], st.PointXR[k + 1], st.PointYR[k + 1]);
             }
             double rise = zmax - zmin;
             if (horizM < 0.01 || rise < 0.01) return;
