@@ -90,6 +90,8 @@ namespace MIBEZO
 		// Axis 2 points from the midpoint toward that averaged corner point, rescaled to unit
 		// length.
 		length = Math.Sqrt ( Math.Pow ( xus - P11X0 , 2 ) + Math.Pow ( yus - P11Y0 , 2 ) + Math.Pow ( zus - P11Z0 , 2 ) ) ;
+		if ( SecteD0 == 0 )
+		{ xus = P11X0 - Math.Sin(alfa30) * Math.Cos(alfa10) ; yus = P11Y0 - Math.Sin(alfa30) * Math.Sin(alfa10) ; zus = P11Z0 + Math.Cos(alfa30) ; length = 1 ; }
 		P12X0 = P11X0 + ( 1 / length ) * (  xus - P11X0 ) ;
 		P12Y0 = P11Y0 + ( 1 / length ) * ( yus - P11Y0 ) ;
 		P12Z0 = P11Z0 + ( 1 / length ) * ( zus - P11Z0 ) ;
