@@ -94,7 +94,7 @@ namespace MIBEZO
                     // After a removal, the next group has shifted into slot e, so the scan resumes
                     // at the last removed index (ok) instead of starting again at 1.
                     e = ok;
-                    for (; e <= count0; e++)
+                    for (; e <= Aamood.Number; e++)
                     {
                         if (((MainForm)MyForm).AamoodElement[e].Type == 1)
                         {
@@ -183,7 +183,7 @@ namespace MIBEZO
                     int totalFrameC = 0;
                     for (int k = 1; k <= StructuralModelAnalysisBridge.GetFrameCount(); k++)
                     {
-                        if (StructuralModelAnalysisBridge.GetFrameInAamood(k) == "" | StructuralModelAnalysisBridge.GetFrameSelected(k) == 1)
+                        if (StructuralModelAnalysisBridge.GetFrameInAamood(k) == "" & StructuralModelAnalysisBridge.GetFrameSelected(k) == 1)
                         {
                             int point1 = StructuralModelAnalysisBridge.GetFrameFirstJoint(k);
                             int point2 = StructuralModelAnalysisBridge.GetFrameSecondJoint(k);
