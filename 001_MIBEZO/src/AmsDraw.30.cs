@@ -753,13 +753,13 @@ namespace MIBEZO
                         beamAngNormal -= ag;
                         if (beamAngNormal < 0) beamAngNormal = 2*Math.PI + beamAngNormal;
                         
-                        // There is room for the two beam ends plus up to 18 split points; index 0
-                        // is unused.
-                        double[] cpX = new double[20];
-                        double[] cpY = new double[20];
-                        double[] maxD = new double[20];
-                        double[] maxD2 = new double[20];
-                        double[] maxD3 = new double[20];
+                        // There is room for the two beam ends plus one split point per slab
+                        // vertex; index 0 is unused.
+                        double[] cpX = new double[Shell_N + 3];
+                        double[] cpY = new double[Shell_N + 3];
+                        double[] maxD = new double[Shell_N + 3];
+                        double[] maxD2 = new double[Shell_N + 3];
+                        double[] maxD3 = new double[Shell_N + 3];
                         int nx = 1;
                         cpX[1] = X1t;
                         cpY[1] = Y1t;
