@@ -231,9 +231,8 @@ namespace MIBEZO
                             Y2R[j] = F.RecShapeG[i].EDY2R[j] + dy;
                         }
 
-                        // Index 0 is never set, so it stays at the default (0,0) and becomes a
-                        // vertex of the fill. Slots 1..4 hold the corners and slot 5 repeats
-                        // corner 1 to close the ring.
+                        // Index 0 is never set and is left out of the fill. Slots 1..4 hold the
+                        // corners and slot 5 repeats corner 1 to close the ring.
                         var PT = new PointF[PN+2];
                         for (var j = 1; j <= PN; j++)
                         {
@@ -251,7 +250,7 @@ namespace MIBEZO
                         // A 25% grey hatch over a nearly transparent white background lets the
                         // plan beneath stay visible through the moved shape.
                         var HB1 = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
-                        G.FillPolygon(HB1, PT);
+                        G.FillPolygon(HB1, PT.Skip(1).ToArray());
                     }
                 }
             }
@@ -266,7 +265,7 @@ namespace MIBEZO
                 if (F.FlangedWallShapeG[i].Selected == 2 || F.FlangedWallShapeG[i].Selected == 1)
                 {
                     const int PN = 12;
-                    // Index 0 keeps its default (0,0) and joins the filled polygon. Slots 1..12
+                    // Index 0 is unused and left out of the filled polygon. Slots 1..12
                     // are the outline points and slot 13 repeats point 1.
                     var PT = new PointF[PN+2];
                     double[] PtXR = new double[PN + 2];
@@ -303,7 +302,7 @@ namespace MIBEZO
                     PT[13].X = PT[1].X;
                     PT[13].Y = PT[1].Y;
                     var HB1 = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
-                    G.FillPolygon(HB1, PT);
+                    G.FillPolygon(HB1, PT.Skip(1).ToArray());
                 }
             }
 
@@ -314,7 +313,7 @@ namespace MIBEZO
                 if (F.TeeShapeG[i].Selected == 2 || F.TeeShapeG[i].Selected == 1)
                 {
                     const int PN = 8;
-                    // Index 0 keeps its default (0,0) and joins the filled polygon. Slots 1..8 are
+                    // Index 0 is unused and left out of the filled polygon. Slots 1..8 are
                     // the outline points and slot 9 repeats point 1.
                     var PT = new PointF[PN + 2];
                     double[] PtXR = new double[PN + 2];
@@ -351,9 +350,10 @@ namespace MIBEZO
                     PT[9].X = PT[1].X;
                     PT[9].Y = PT[1].Y;
                     var HB1 = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
-                    G.FillPolygon(HB1, PT);
+                    G.FillPolygon(HB1, PT.Skip(1).ToArray());
                 }
             }
+            G.Dispose();
         }
     }
 }
