@@ -1782,7 +1782,7 @@ namespace MIBEZO
                         F.FlangedWallShapeG[Myglobals.FlangedWallShapeNumber] = FW;
 
                         F.FlangedWallShapeG[Myglobals.FlangedWallShapeNumber].Scale = F.FlangedWallShapeG[i].Scale;
-                        F.FlangedWallShapeG[Myglobals.FlangedWallShapeNumber].RotationAngle = (float)(rotation + BeamNumber * Angle);
+                        F.FlangedWallShapeG[Myglobals.FlangedWallShapeNumber].RotationAngle = (float)(rotation + b * Angle);
                         
                         F.FlangedWallShapeG[Myglobals.FlangedWallShapeNumber].StemSurrounded = F.FlangedWallShapeG[i].StemSurrounded;
                         F.FlangedWallShapeG[Myglobals.FlangedWallShapeNumber].LeftFlangSurrounded = F.FlangedWallShapeG[i].LeftFlangSurrounded;
@@ -1944,7 +1944,7 @@ namespace MIBEZO
                         F.TeeShapeG[Myglobals.TeeShapeNumber] = T;
 
                         F.TeeShapeG[Myglobals.TeeShapeNumber].Scale = F.TeeShapeG[i].Scale;
-                        F.TeeShapeG[Myglobals.TeeShapeNumber].RotationAngle = (float)(trotation + BeamNumber * Angle);
+                        F.TeeShapeG[Myglobals.TeeShapeNumber].RotationAngle = (float)(trotation + b * Angle);
 
                         F.TeeShapeG[Myglobals.TeeShapeNumber].ED1CoverR = F.TeeShapeG[i].ED1CoverR;
                         F.TeeShapeG[Myglobals.TeeShapeNumber].ED2CoverR = F.TeeShapeG[i].ED2CoverR;
