@@ -702,7 +702,7 @@ namespace MIBEZO
 						// elements underneath stay visible during the preview.
 						int alpha = (int)(100);
 						SolidBrush RegAreaBrush = new SolidBrush(Color.FromArgb(alpha, Color.FromName("LightGray")));
-						G.FillPolygon(RegAreaBrush, RegP);
+						G.FillPolygon(RegAreaBrush, RegP.Skip(1).ToArray());
 						for (int j = 1; j <= Points; j++)
 						{
 							// The last vertex connects back to vertex 1 to close the outline.
@@ -961,7 +961,7 @@ namespace MIBEZO
 						// The 25 percent gray hatch is laid over a nearly transparent white, so
 						// the fill marks the area while the plan behind it stays visible.
 						HatchBrush RecRegionBrush = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
-						G.FillPolygon(RecRegionBrush, RecRect);
+						G.FillPolygon(RecRegionBrush, RecRect.Skip(1).ToArray());
 
 					}
 				}
@@ -1021,7 +1021,7 @@ namespace MIBEZO
 					SecPoint[13].X = SecPoint[1].X; ;
 					SecPoint[13].Y = SecPoint[1].Y;
 					HatchBrush SecondRegionBrush = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
-					G.FillPolygon(SecondRegionBrush, SecPoint);
+					G.FillPolygon(SecondRegionBrush, SecPoint.Skip(1).ToArray());
 
 				}
 			}
@@ -1077,7 +1077,7 @@ namespace MIBEZO
 					SecPoint[9].X = SecPoint[1].X;
 					SecPoint[9].Y = SecPoint[1].Y;
 					HatchBrush TeeRegionBrush = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
-					G.FillPolygon(TeeRegionBrush, SecPoint);
+					G.FillPolygon(TeeRegionBrush, SecPoint.Skip(1).ToArray());
 				}
 			}
 

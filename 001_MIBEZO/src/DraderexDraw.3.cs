@@ -486,7 +486,7 @@ namespace MIBEZO
 						// Alpha 100 of 255 keeps the gray fill see-through, so the drawing under
 						// the preview stays visible.
 						var BrushAreGray = new SolidBrush(Color.FromArgb(tr, Color.FromName("LightGray")));
-						graph.FillPolygon(BrushAreGray, XYarray);
+						graph.FillPolygon(BrushAreGray, XYarray.Skip(1).ToArray());
 						for (int j_4 = 1; j_4 <= pc; j_4++)
 						{
 							// The last edge joins back to point 1 and closes the outline.
@@ -792,7 +792,7 @@ namespace MIBEZO
 						// A 25% gray hatch over a nearly clear white (alpha 30) marks the shape
 						// without hiding what lies under it.
 						var TheHatchBrush = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
-						graph.FillPolygon(TheHatchBrush, Polycorners);
+						graph.FillPolygon(TheHatchBrush, Polycorners.Skip(1).ToArray());
 					}
 				}
 			}
@@ -855,7 +855,7 @@ namespace MIBEZO
 					Polycorners[13].X = Polycorners[1].X;
 					Polycorners[13].Y = Polycorners[1].Y;
 					var TheHatchBrush = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
-					graph.FillPolygon(TheHatchBrush, Polycorners);
+					graph.FillPolygon(TheHatchBrush, Polycorners.Skip(1).ToArray());
 				}
 			}
 
@@ -916,7 +916,7 @@ namespace MIBEZO
 					Polycorners[9].X = Polycorners[1].X;
 					Polycorners[9].Y = Polycorners[1].Y;
 					var TheHatchBrush = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
-					graph.FillPolygon(TheHatchBrush, Polycorners);
+					graph.FillPolygon(TheHatchBrush, Polycorners.Skip(1).ToArray());
 				}
 			}
 		}
