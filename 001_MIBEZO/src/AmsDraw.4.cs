@@ -712,18 +712,18 @@ namespace MIBEZO
                     Yresult = Y2;
 
                 // The flag is set when the point is on or beyond a corner of the segment's box in
-                // some axis, which suits lengthening the segment.
-                if (Xresult >= X1 && Xresult >= X2)
+                // some axis the segment spans, which suits lengthening the segment.
+                if (Xresult >= X1 && Xresult >= X2 && Math.Abs(X1 - X2) > TOADO)
                     INTERSECTION = 1;
-                if (Xresult <= X1 && Xresult <= X2)
+                if (Xresult <= X1 && Xresult <= X2 && Math.Abs(X1 - X2) > TOADO)
                     INTERSECTION = 1;
                 if (Yresult >= Y1 && Yresult >= Y2)
                     INTERSECTION = 1;
                 if (Yresult <= Y1 && Yresult <= Y2)
                     INTERSECTION = 1;
-                // Then cleared when the point shares an endpoint's Y and lies at or left of that
-                // endpoint's X.
-                if ((Yresult == Y1) && (Xresult <= X1) || (Yresult == Y2) && (Xresult <= X2))
+                // Then cleared when the point shares an endpoint's Y and lies within the segment's
+                // X range.
+                if (((Yresult == Y1) || (Yresult == Y2)) && (Xresult >= Math.Min(X1, X2)) && (Xresult <= Math.Max(X1, X2)))
                     INTERSECTION = 0;
                 return INTERSECTION;
             }
@@ -753,15 +753,15 @@ namespace MIBEZO
                 if (Math.Abs(Y2 - Yresult) <= TOADO)
                     Yresult = Y2;
 
-                if (Xresult >= X1 && Xresult >= X2)
+                if (Xresult >= X1 && Xresult >= X2 && Math.Abs(X1 - X2) > TOADO)
                     intersection1on = 1;
-                if (Xresult <= X1 && Xresult <= X2)
+                if (Xresult <= X1 && Xresult <= X2 && Math.Abs(X1 - X2) > TOADO)
                     intersection1on = 1;
                 if (Yresult >= Y1 && Yresult >= Y2)
                     intersection1on = 1;
                 if (Yresult <= Y1 && Yresult <= Y2)
                     intersection1on = 1;
-                if ((Yresult == Y1) && (Xresult <= X1) || (Yresult == Y2) && (Xresult <= X2))
+                if (((Yresult == Y1) || (Yresult == Y2)) && (Xresult >= Math.Min(X1, X2)) && (Xresult <= Math.Max(X1, X2)))
                     intersection1on = 0;
 
                 Xresult = intersection2.X;
@@ -775,15 +775,15 @@ namespace MIBEZO
                 if (Math.Abs(Y2 - Yresult) <= TOADO)
                     Yresult = Y2;
 
-                if (Xresult >= X1 && Xresult >= X2)
+                if (Xresult >= X1 && Xresult >= X2 && Math.Abs(X1 - X2) > TOADO)
                     intersection2on = 1;
-                if (Xresult <= X1 && Xresult <= X2)
+                if (Xresult <= X1 && Xresult <= X2 && Math.Abs(X1 - X2) > TOADO)
                     intersection2on = 1;
                 if (Yresult >= Y1 && Yresult >= Y2)
                     intersection2on = 1;
                 if (Yresult <= Y1 && Yresult <= Y2)
                     intersection2on = 1;
-                if ((Yresult == Y1) && (Xresult <= X1) || (Yresult == Y2) && (Xresult <= X2))
+                if (((Yresult == Y1) || (Yresult == Y2)) && (Xresult >= Math.Min(X1, X2)) && (Xresult <= Math.Max(X1, X2)))
                     intersection2on = 0;
 
 
@@ -962,15 +962,15 @@ namespace MIBEZO
                 if (Math.Abs(Y2 - Yresult) <= TOADO)
                     Yresult = Y2;
 
-                if (Xresult >= X1 && Xresult >= X2)
+                if (Xresult >= X1 && Xresult >= X2 && Math.Abs(X1 - X2) > TOADO)
                     INTERSECTION = 1;
-                if (Xresult <= X1 && Xresult <= X2)
+                if (Xresult <= X1 && Xresult <= X2 && Math.Abs(X1 - X2) > TOADO)
                     INTERSECTION = 1;
                 if (Yresult >= Y1 && Yresult >= Y2)
                     INTERSECTION = 1;
                 if (Yresult <= Y1 && Yresult <= Y2)
                     INTERSECTION = 1;
-                if ((Yresult == Y1) && (Xresult <= X1) || (Yresult == Y2) && (Xresult <= X2))
+                if (((Yresult == Y1) || (Yresult == Y2)) && (Xresult >= Math.Min(X1, X2)) && (Xresult <= Math.Max(X1, X2)))
                     INTERSECTION = 0;
 
                 //tính góc của điểm giao nhau so với điểm trung tâm. Nếu góc này nằm trong khoảng giữa Angle1 đến Angle2 thì cung tròn gía định có giao nhau, ngược lại thì không
@@ -1027,15 +1027,15 @@ namespace MIBEZO
                 if (Math.Abs(Y2 - Yresult) <= TOADO)
                     Yresult = Y2;
 
-                if (Xresult >= X1 && Xresult >= X2)
+                if (Xresult >= X1 && Xresult >= X2 && Math.Abs(X1 - X2) > TOADO)
                     intersection1on = 1;
-                if (Xresult <= X1 && Xresult <= X2)
+                if (Xresult <= X1 && Xresult <= X2 && Math.Abs(X1 - X2) > TOADO)
                     intersection1on = 1;
                 if (Yresult >= Y1 && Yresult >= Y2)
                     intersection1on = 1;
                 if (Yresult <= Y1 && Yresult <= Y2)
                     intersection1on = 1;
-                if ((Yresult == Y1) && (Xresult <= X1) || (Yresult == Y2) && (Xresult <= X2))
+                if (((Yresult == Y1) || (Yresult == Y2)) && (Xresult >= Math.Min(X1, X2)) && (Xresult <= Math.Max(X1, X2)))
                     intersection1on = 0;
 
                 // The angle test is repeated for the first point and combined with its segment
@@ -1073,15 +1073,15 @@ namespace MIBEZO
                 if (Math.Abs(Y2 - Yresult) <= TOADO)
                     Yresult = Y2;
 
-                if (Xresult >= X1 && Xresult >= X2)
+                if (Xresult >= X1 && Xresult >= X2 && Math.Abs(X1 - X2) > TOADO)
                     intersection2on = 1;
-                if (Xresult <= X1 && Xresult <= X2)
+                if (Xresult <= X1 && Xresult <= X2 && Math.Abs(X1 - X2) > TOADO)
                     intersection2on = 1;
                 if (Yresult >= Y1 && Yresult >= Y2)
                     intersection2on = 1;
                 if (Yresult <= Y1 && Yresult <= Y2)
                     intersection2on = 1;
-                if ((Yresult == Y1) && (Xresult <= X1) || (Yresult == Y2) && (Xresult <= X2))
+                if (((Yresult == Y1) || (Yresult == Y2)) && (Xresult >= Math.Min(X1, X2)) && (Xresult <= Math.Max(X1, X2)))
                     intersection2on = 0;
 
 
