@@ -623,8 +623,10 @@ namespace MIBEZO
                                 points[t1].X = (float)(X[t1]);
                                 points[t1].Y = (float)(Y[t1]);
                             }
-                            // The first vertex is copied to the end so the polygon returns to its
-                            // start.
+                            // The first vertex is copied to slot 0 and to the end so the polygon
+                            // starts and ends on it.
+                            points[0].X = points[1].X;
+                            points[0].Y = points[1].Y;
                             points[PointNumbers + 1].X = points[1].X;
                             points[PointNumbers + 1].Y = points[1].Y;
 
