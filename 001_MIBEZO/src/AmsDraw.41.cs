@@ -1254,7 +1254,7 @@ namespace MIBEZO
                                     for (int j2 = 0; j2 < TieBarArray.Length; j2++)
                                     {
                                         int q = TieBarArray[j2];
-                                        AddBarsToTieMirror(q, X1, Y1, X2, Y2, 0, q, 0, 1);
+                                        AddBarsToTieMirror(q, X1, Y1, X2, Y2, 0, ii, 0, 1);
                                     }
                                 }
                             }
@@ -1388,12 +1388,12 @@ namespace MIBEZO
                             for (int j = 0; j < FlBarArray.Length; j++)
                             {
                                 int ii = FlBarArray[j];
-                                AddTieToRecMirror(ii, X1, Y1, X2, Y2, 0, i, 0, 0);
+                                AddTieToRecMirror(ii, X1, Y1, X2, Y2, 0, i, 0, 1);
                                 int[] TieBarArray = BarArray.Where(x => ((MainForm)F).BarG[x].InREC == ii).ToArray();
                                 for (int j2 = 0; j2 < TieBarArray.Length; j2++)
                                 {
                                     int q = TieBarArray[j2];
-                                    AddBarsToTieMirror(q, X1, Y1, X2, Y2, 0, Myglobals.RecBarsNumber, 0, 1);
+                                    AddBarsToTieMirror(q, X1, Y1, X2, Y2, 0, ii, 0, 1);
                                 }
                             }
                         }
@@ -1537,12 +1537,12 @@ namespace MIBEZO
                             for (int j = 0; j < TeeBarArray.Length; j++)
                             {
                                 int ii = TeeBarArray[j];
-                                AddTieToRecMirror(ii, X1, Y1, X2, Y2, 0, 0, i, 0);
+                                AddTieToRecMirror(ii, X1, Y1, X2, Y2, 0, 0, i, 1);
                                 int[] TieBarArray = BarArray.Where(x => ((MainForm)F).BarG[x].InREC == ii).ToArray();
                                 for (int j2 = 0; j2 < TieBarArray.Length; j2++)
                                 {
                                     int q = TieBarArray[j2];
-                                    AddBarsToTieMirror(q, X1, Y1, X2, Y2, 0, Myglobals.RecBarsNumber, 0, 1);
+                                    AddBarsToTieMirror(q, X1, Y1, X2, Y2, 0, ii, 0, 1);
                                 }
                             }
                         }
