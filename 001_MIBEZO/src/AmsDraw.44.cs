@@ -466,8 +466,8 @@ namespace MIBEZO
 
 
                         // Sized number+2 so that slot number+1 can repeat the first vertex and
-                        // close the ring. Slot 0 stays at (0,0) and is still passed to
-                        // FillPolygon, so the fill also reaches the origin.
+                        // close the ring. Slot 0 is also set to the first vertex, so it adds no
+                        // extra point to FillPolygon.
                         PointF[] poi = new PointF[number + 2];
                         for (int ii = 1; ii <= number; ii++)
                         {
@@ -481,6 +481,7 @@ namespace MIBEZO
 
                         poi[number + 1].X = poi[1].X;
                         poi[number + 1].Y = poi[1].Y;
+                        poi[0] = poi[1];
 
 
                         int transp = (int)100;
@@ -489,7 +490,7 @@ namespace MIBEZO
                         System.Drawing.Brush bru = new System.Drawing.SolidBrush(Color.FromArgb(transp, Color.FromName("LightGray")));
                         g.FillPolygon(bru, poi);
                         // The outline is drawn edge by edge, and the last edge wraps back to
-                        // vertex 1. This leaves out the unused slot 0 that the fill includes.
+                        // vertex 1. This leaves out slot 0, which only repeats vertex 1.
                         for (int ii = 1; ii <= number; ii++)
                         {
                             if (ii != number)
@@ -703,9 +704,9 @@ namespace MIBEZO
 
                         X1P = X + (X1P - X) * ScaleFactor;
                         Y1P = Y + (Y1P - Y) * ScaleFactor;
-                        // Text size has no Abs applied, so a negative factor stores a negative
-                        // size, unlike the diameters above.
-                        size1 *= ScaleFactor;
+                        // Abs keeps the text size non-negative when the factor is negative, like
+                        // the diameters above.
+                        size1 = System.Math.Abs(size1 * ScaleFactor);
 
                         ((MainForm)f1).TextObject[i].XReal = X1P;
                         ((MainForm)f1).TextObject[i].YReal = Y1P;
