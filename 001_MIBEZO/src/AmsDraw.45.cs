@@ -212,6 +212,7 @@ namespace MIBEZO
 
                         curvePoints[N + 1].X = curvePoints[1].X;
                         curvePoints[N + 1].Y = curvePoints[1].Y;
+                        curvePoints[0] = curvePoints[1];
 
                         // A fill alpha of 100 out of 255 keeps objects under the region visible.
                         int alpha = 100;
