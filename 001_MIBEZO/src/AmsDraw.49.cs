@@ -157,8 +157,8 @@ namespace MIBEZO
 
         // ---------------------------------------------------------------
         // V26.9.4: EXTEND INTERIOR CUTS — each cut whose midpoint lies
-        // strictly inside the shell is replaced by the longest chord of the
-        // shell along the cut's own direction. Cuts whose midpoint is not
+        // strictly inside the shell is replaced by the chord of the shell
+        // through its midpoint along the cut's own direction. Cuts whose midpoint is not
         // inside the shell are left alone.
         // Returns a new list; original cuts list is not modified.
         // ---------------------------------------------------------------
@@ -212,9 +212,9 @@ namespace MIBEZO
                 var ray = gf.CreateLineString(new[] { a, b });
                 Geometry raySh;
                 try { raySh = shell.Intersection(ray); } catch { outList.Add(cut); continue; }
-                var best = LongestLineString(raySh, gf, tol);
-                // For a concave shell the ray may cross it in several pieces. Only the longest
-                // chord is used, so the chosen span may not be the one holding the original cut.
+                var best = ChordNearestPoint(raySh, gf.CreatePoint(mid), tol);
+                // For a concave shell the ray may cross it in several pieces. The chord nearest
+                // the cut midpoint is used, so the chosen span is the one holding the original cut.
                 if (best != null && best.Length > tol) outList.Add(best);
                 else outList.Add(cut);
             }
@@ -493,6 +493,23 @@ namespace MIBEZO
                 return faces != null && faces.Count >= 2;
             }
             catch { faces = null; cutsOut = null; return false; }
+        }
+
+        // Return the line part of a geometry (at least tol long) nearest the given point.
+        private static LineString ChordNearestPoint(Geometry g, Point p, double tol)
+        {
+            if (g == null || g.IsEmpty) return null;
+            LineString best = null;
+            double bestD = double.MaxValue;
+            for (int i = 0; i < g.NumGeometries; i++)
+            {
+                if (g.GetGeometryN(i) is LineString ls && ls.Length >= tol)
+                {
+                    double dd = ls.Distance(p);
+                    if (dd < bestD) { bestD = dd; best = ls; }
+                }
+            }
+            return best;
         }
 
         // Return the LongestLineString inside any geometry (handles MultiLineString and GeometryCollection).
