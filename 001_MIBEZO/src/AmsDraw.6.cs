@@ -277,7 +277,8 @@ namespace MIBEZO
                 }
                 if (YUZE == 0) SECOND = 0;
 
-                // When neither point passes, INTERCEPTED stays 2 from above.
+                // When neither point passes, INTERCEPTED is 0.
+                if (FIRST == 0 & SECOND == 0) INTERCEPTED = 0;
                 if (FIRST == 1 & SECOND == 1) INTERCEPTED = 2;
                 if (FIRST == 0 & SECOND == 1) INTERCEPTED = 12;
                 if (FIRST == 1 & SECOND == 0) INTERCEPTED = 11;
