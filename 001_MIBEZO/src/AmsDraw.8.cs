@@ -39,8 +39,13 @@ public partial class AmsDraw
                     if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSelected(i) == 1 & MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameType(i) == 1) SelectedBeamCount += 1;
 
                 int SelectedShellCount = 0;
+                int SelectedShellEdgeCount = 0;
                 for (int i = 1; i <= MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellCount(); i++)
-                    if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellSelected(i) == 1) SelectedShellCount += 1;
+                    if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellSelected(i) == 1)
+                    {
+                        SelectedShellCount += 1;
+                        SelectedShellEdgeCount += MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellPointNumbers(i);
+                    }
                 int[] SelectedLineID = ((MainForm)F).ID.Where(x => ((MainForm)F).LineObject[x].Selected == 1).ToArray();
                 int[] SelectedCircleID = ((MainForm)F).ID1.Where(x => ((MainForm)F).CircleObject[x].Selected == 1).ToArray();
                 int[] SelectedArchID = ((MainForm)F).ID2.Where(x => ((MainForm)F).ArchObject[x].Selected == 1).ToArray();
@@ -56,12 +61,12 @@ public partial class AmsDraw
                     int ALLAY = SelectedRegionID[kx];
                     if (((MainForm)F).RegionObject[ALLAY].PointNumbers > FromPointMax) FromPointMax = ((MainForm)F).RegionObject[ALLAY].PointNumbers;
                 }
-                // Upper bound on intersections collected below, e.g. 1 shell, 2 beams, 3 lines and
-                // 1 ellipse gives 2+4+6+4 = 16 slots. Lines, beams and each shell add at most one
-                // point per object per edge as counted here, circles and arcs at most two,
-                // ellipses reserve four. If a shell yields more edge hits than two, the arrays
-                // overflow, so the factors must grow with any new source of points.
-                int TotalNumberOfIntermediatePoints = 2 * SelectedShellCount + 2 * SelectedBeamCount + 2 * SelectedLineID.Length + 2 * SelectedCircleID.Length + 2 * SelectedArchID.Length + 4 * SelectedEllipseID.Length + 4 * SelectedArchEllipseID.Length + 2 * FromPointMax * SelectedRegionID.Length;
+                // Upper bound on intersections collected below, e.g. 1 triangular shell, 2 beams,
+                // 3 lines and 1 ellipse gives 3+4+6+4 = 17 slots. Lines, beams and each shell edge
+                // add at most one point per object per edge as counted here, circles and arcs at
+                // most two, ellipses reserve four. The factors must grow with any new source of
+                // points.
+                int TotalNumberOfIntermediatePoints = SelectedShellEdgeCount + 2 * SelectedBeamCount + 2 * SelectedLineID.Length + 2 * SelectedCircleID.Length + 2 * SelectedArchID.Length + 4 * SelectedEllipseID.Length + 4 * SelectedArchEllipseID.Length + 2 * FromPointMax * SelectedRegionID.Length;
 
                 double[] XPoint = new double[TotalNumberOfIntermediatePoints];
                 double[] YPoint = new double[TotalNumberOfIntermediatePoints];

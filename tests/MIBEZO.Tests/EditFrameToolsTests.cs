@@ -61,6 +61,29 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void TrimAtAUShapedSlabThatTheBeamCrossesFourTimes()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                // 1: (0,0)-(10,0); a U-shaped slab whose outline it crosses at x = 1, 3, 7 and 9.
+                Beams(main, 3, 0, 0, 10, 0);
+                var api = new AMSAPI(main);
+                var slab = SlabStoreAccess.EnsureSlab(1);
+                slab.Name = "S20-E"; slab.Thickness = 0.2; slab.SlabThickness = 0.2;
+                Slab.Number = Math.Max(Slab.Number, 1);
+                var corners = new[] { 1, -1, 9, -1, 9, 1, 7, 1, 7, -0.5, 3, -0.5, 3, 1, 1, 1 };
+                int shell = api.AddShell(Enumerable.Range(0, 8).Select(k => api.AddJoint(corners[2 * k], corners[2 * k + 1], 3, 0.01, false)).ToArray(), ShellKind.Slab, 1);
+                StructuralModelAnalysisBridge.SetShellSelected(shell, 1);
+
+                // A click before the first crossing takes the part up to it.
+                Menu(main, "Edit", "Trim");
+                PlanClick(main, 0.5, 0);
+                Menu(main, "Select", "Select Tool");
+                Assert.Equal("1,0-10,0", Ends(1));
+            }
+        }
+
+        [Fact]
         public void DivideASixMetreBeamIntoThreeKeepingItsEndReleases()
         {
             using (var main = ProjectAtLevel3())
