@@ -31,7 +31,7 @@ namespace MIBEZO
 
                 int npatt = 0;
                 for (int i = 1; i <= MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellCount(); i++)
-                { if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellSelected(i) == 1) { npatt = npatt + 1; } }
+                { if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellSelected(i) == 1) { npatt = npatt + MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellPointNumbers(i); } }
 
 
                 // Each drawn-object list is filtered to the selected entries, and only those take
@@ -57,10 +57,11 @@ namespace MIBEZO
                     }
                 }
 
-                // Upper bound on candidate hits. Each source reserves slots: two per shell, frame,
-                // line, circle or arc, four per ellipse or elliptic arc, and two per region point.
-                // Example: one shell, two frames and three lines give 2 + 4 + 6 = 12 slots.
-                int NumberOfSegments = (2 * npatt + 2 * patt +
+                // Upper bound on candidate hits, plus one spare slot so index 0 always exists.
+                // Each source reserves slots: two per shell point, two per frame, line, circle or
+                // arc, four per ellipse or elliptic arc, and two per region point.
+                // Example: one four-point shell, two frames and three lines give 1 + 8 + 4 + 6 = 19 slots.
+                int NumberOfSegments = 1 + (2 * npatt + 2 * patt +
                                2 * myvalueint1.Length +
                                2 * myvalueint2.Length +
                                2 * myvalueint3.Length +
