@@ -52,8 +52,8 @@ public partial class AmsDraw
 
                 int JointNo1 = 0, JointNo2 = 0;
 
-                // 1 means the first joint end and 2 the second. Only the frame-target branch and
-                // the two-point choices read it.
+                // 1 means the first joint end and 2 the second. Only the two-point choices read
+                // it.
                 int WhichEnd = 1;
 
                 xx = ((MainForm)form1temp).ClickedPointXFrame;
@@ -161,11 +161,9 @@ public partial class AmsDraw
                                 // once a joint is reused.
                                 int Endwhichjoint = 0;
 
-                                // For a frame target, the end that moves is always the one nearer
-                                // the clicked point (WhichEnd), whichever side the intersection is
-                                // on. The shell and guide-shape branches below choose the end by
-                                // distance to the found point instead.
-                                if (WhichEnd == 1)
+                                // For a frame target, the end that moves is the one nearer the
+                                // found point, as in the shell and guide-shape branches below.
+                                if (Length3D(PX, PY, PZ, X1frame, Y1frame, Z1frame) < Length3D(PX, PY, PZ, X2frame, Y2frame, Z2frame))
                                 {
                                     JointNoo1 = jointfirstNo;
                                     Endwhichjoint = 1;

@@ -84,6 +84,23 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void ExtendClickedNearTheFarEndLengthensTheBeamTowardTheTarget()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                // 1: (0,3)-(2,3); 2: (6,2)-(6,6), the target.
+                Beams(main, 3, 0, 3, 2, 3, 6, 2, 6, 6);
+
+                // Beam 1 clicked near its first end still grows at its second end, toward beam 2.
+                PlanClick(main, 6, 5);
+                Menu(main, "Edit", "Extend");
+                PlanClick(main, 0.2, 3);
+                Menu(main, "Select", "Select Tool");
+                Assert.Equal("0,3-6,3", Ends(1));
+            }
+        }
+
+        [Fact]
         public void DivideASixMetreBeamIntoThreeKeepingItsEndReleases()
         {
             using (var main = ProjectAtLevel3())
