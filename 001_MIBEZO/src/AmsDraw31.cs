@@ -18,19 +18,23 @@ public partial class AmsDraw
     {
         // The duplicate check runs for a fresh draw, and for a copy only when hala == 1. A plain
         // copy from a source with hala != 0 skips it and always adds a new area.
+        // A closing point that repeats the first is left out of the duplicate compare.
+        int checkCount = Myglobals.PointNumbersTemp;
+        if (checkCount > 1 && Math.Abs(Myglobals.PointXTemp[checkCount] - Myglobals.PointXTemp[1]) <= 0.01 && Math.Abs(Myglobals.PointYTemp[checkCount] - Myglobals.PointYTemp[1]) <= 0.01 && Math.Abs(Myglobals.PointZTemp[checkCount] - Myglobals.PointZTemp[1]) <= 0.01)
+            checkCount--;
         if (AnyShell == 0 || hala == 1) {
             for (int shellIndex = 1; shellIndex <= MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellCount(); shellIndex++) {
                 // Only areas with the same point count can be duplicates, so other shells are
                 // skipped before any coordinate compare.
-                if (Myglobals.PointNumbersTemp == MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellPointNumbers(shellIndex)) {
+                if (checkCount == MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellPointNumbers(shellIndex)) {
                     // When copying, an area whose average joint Z differs from the outline's
                     // average by more than 0.01 is on another level, so it is passed over. For
                     // example, a mean of 3.00 against 3.02 is skipped.
-                    if (hala == 1 && Myglobals.PointNumbersTemp > 0) {
+                    if (hala == 1 && checkCount > 0) {
                         double sumPointZ = 0;
                         double sumShellJointZ = 0;
                         int resolvedJointCount = 0;
-                        for (int pointIndex = 1; pointIndex <= Myglobals.PointNumbersTemp; pointIndex++) {
+                        for (int pointIndex = 1; pointIndex <= checkCount; pointIndex++) {
                             sumPointZ += Myglobals.PointZTemp[pointIndex];
                             int shellJointNumber = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellJointNo(shellIndex, pointIndex);
                             if (shellJointNumber > 0) {
@@ -41,7 +45,7 @@ public partial class AmsDraw
                         // If none of the candidate's joints resolve, there is no Z to compare, and
                         // the coordinate test below decides alone.
                         if (resolvedJointCount > 0) {
-                            sumPointZ /= Myglobals.PointNumbersTemp;
+                            sumPointZ /= checkCount;
                             sumShellJointZ /= resolvedJointCount;
                             if (Math.Abs(sumPointZ - sumShellJointZ) > 0.01) {
                                 continue;
@@ -52,7 +56,7 @@ public partial class AmsDraw
                     // This counts outline points that sit within 0.01 on each axis of some joint
                     // of the candidate. The order is ignored, so the same outline picked from
                     // another start corner or direction still counts as a duplicate.
-                    for (int pointIndex = 1; pointIndex <= Myglobals.PointNumbersTemp; pointIndex++) {
+                    for (int pointIndex = 1; pointIndex <= checkCount; pointIndex++) {
                         double pointX = Myglobals.PointXTemp[pointIndex];
                         double pointY = Myglobals.PointYTemp[pointIndex];
                         double pointZ = Myglobals.PointZTemp[pointIndex];
@@ -69,7 +73,7 @@ public partial class AmsDraw
                     }
 
                     // Every point matched, so the area already exists and nothing is created.
-                    if (matchedPoints == Myglobals.PointNumbersTemp) {
+                    if (matchedPoints == checkCount) {
                         return;
                     }
                 }
@@ -375,7 +379,9 @@ public partial class AmsDraw
                 secondWrapped = 1;
             }
 
-            if (firstAngle > secondAngle)
+            // A step from above to below the +X axis (only the second angle wrapped, gap over π)
+            // is clockwise as well.
+            if (firstAngle > secondAngle || (firstWrapped == 0 && secondWrapped == 1 && secondAngle - firstAngle > Math.PI))
             {
                 // When only the first angle wrapped, the step from point 1 to point 2 crosses the
                 // +X axis counter-clockwise, so the order is kept. Otherwise a first angle larger
