@@ -404,7 +404,7 @@ namespace MIBEZO
                         float dCome = (float)(diameter1 * Myglobals.Zoom2d);
                         float d2Come = (float)(diameter2 * Myglobals.Zoom2d);
                         // The transform left over from an earlier object is cleared here. Lines,
-                        // circles, arcs and regions drawn after a rotated item in the next call
+                        // circles and arcs drawn after a rotated item in the next call
                         // would still use the stale transform until something resets it.
                         g.ResetTransform();
                         g.RotateTransform(-(float)angle1);
@@ -420,11 +420,12 @@ namespace MIBEZO
                 {
                     if (((MainForm)f).RegionObject[i].Selected == 1 | ((MainForm)f).RegionObject[i].Selected == 2)
                     {
+                        g.ResetTransform();
                         int ii = ((MainForm)f).RegionObject[i].PointNumbers;
                         double[] X11 = new double[ii + 1];
                         double[] Y11 = new double[ii + 1];
-                        // The array has ii + 2 slots. Slot 0 stays at (0, 0) and is still passed
-                        // to FillPolygon, so the filled shape includes the screen origin. Slot ii
+                        // The array has ii + 2 slots. Slot 0 stays at (0, 0) and is skipped
+                        // when filling. Slot ii
                         // + 1 repeats the first vertex.
                         Point[] POINT = new Point[ii+2];
                         for (j = 1; j <= ii; j++)
@@ -448,7 +449,7 @@ namespace MIBEZO
                         int transparancy = 100;
                         System.Drawing.Brush brush = new System.Drawing.SolidBrush
                             (System.Drawing.Color.FromArgb(transparancy, Color.FromName("LightGray")));
-                        g.FillPolygon(brush,POINT);
+                        g.FillPolygon(brush,POINT.Skip(1).ToArray());
                         // The outline wraps from the last vertex back to vertex 1.
                         for (int k = 1; k <= ii; k++)
                         {
