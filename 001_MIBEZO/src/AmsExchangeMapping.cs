@@ -559,8 +559,12 @@ namespace MIBEZO
                 PickPoint = s.PickPoint,
                 Visible = s.Visible,
             };
+            int k = 0;
             foreach (var p in s.GeometryPoints)
+            {
+                if (k++ >= s.PointNumbers) break;
                 if (p != null) dto.Points.Add(new ArchPoint3D { X = p.X, Y = p.Y, Z = p.Z });
+            }
             return dto;
         }
 
