@@ -395,9 +395,9 @@ namespace MIBEZO
                 acp = tw * hOut + (bFlange - tw) * input.TfMm;
                 if (acp < 1)
                     acp = bFlange * hOut;
-                // Tee and angle perimeter 2h + bf + bw assumes each flange overhang's vertical
-                // edge is counted in h.
-                pcp = 2 * hOut + bFlange + tw;
+                // Tee and angle perimeter 2(h + bf) includes the flange overhang undersides and
+                // their vertical edges.
+                pcp = 2 * (hOut + bFlange);
                 return;
             }
 

@@ -103,6 +103,22 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void TeeBeamTorsionPerimeterRunsRoundTheFlangeUndersides()
+        {
+            // A tee 600 deep with an 800 x 120 flange on a 300 web: the outside faces are the
+            // flange top 800, two flange edges 2 x 120, two undersides 2 x 250, two web sides
+            // 2 x 480 and the web bottom 300, so Pcp = 2(h + bf) = 2800 mm.
+            var input = new AmsLiveBeamShearInput
+            {
+                SectionType = "T", HeightMm = 600, WidthMm = 300, BfMm = 800, TfMm = 120, TwMm = 300, TwbMm = 300,
+                CoverTopMm = 40, CoverBottomMm = 40, CoverSideMm = 40, Fc = 25, Fy = 400
+            };
+            Assert.True(AmsLiveBeamRc.TrySectionCore(input, out _, out _, out double acp, out double pcp, out _, out _));
+            Assert.Equal(300 * 600 + 500 * 120, acp, 6);
+            Assert.Equal(2800, pcp, 6);
+        }
+
+        [Fact]
         public void BeamDetailingShowsTheBarsTheBeamDesignerStored()
         {
             using (var window = AnalysedPortal())
