@@ -297,9 +297,9 @@ namespace MIBEZO
             {
                 var s = SpringStoreAccess.EnsureAreaSpring(i);
                 sw.WriteLine(string.IsNullOrEmpty(s.Name) ? "ASpr" + i : s.Name);
-                sw.WriteLine(s.Translation1);
-                sw.WriteLine(s.Translation2);
-                sw.WriteLine(s.Translation3);
+                sw.WriteLine(Inv(s.Translation1));
+                sw.WriteLine(Inv(s.Translation2));
+                sw.WriteLine(Inv(s.Translation3));
             }
         }
 
@@ -458,6 +458,7 @@ namespace MIBEZO
                 // reader, with the tag pushed back so that reader can match it.
                 if (string.Equals(head, CableDefinitionFileTag, StringComparison.Ordinal))
                 {
+                    StructuralModelCoordinator.EnsureLegacyLinkPropertySlots(0);
                     reader.Unread(head);
                     return ReadOptionalCableDefinitionsThenMassSourceName(reader);
                 }
