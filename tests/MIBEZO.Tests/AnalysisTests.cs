@@ -248,6 +248,23 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void AMomentInTheSpanOfAShearFlexibleFixedBeamLeavesBothEndsAtRest()
+        {
+            // A 2 m deep beam fixed at both ends carries a 10 kN-m moment about local 3 at 0.5 m;
+            // phi = 12EI/(G As L^2) = 0.018. The in-span field added to the fixed-end forces
+            // must come back to zero rotation and deflection at end J.
+            double e = 3e10, i33 = 0.003125, g = 1.25e10, as2 = 0.125, l = 2.0;
+            double phi = MIBEZO.Analysis.FrameConsistentField.Phi(e, i33, g, as2, l);
+            var load = new MIBEZO.Analysis.FrameConsistentField.SpanLoad { Axis = 2, Kind = 2, Point = true, X1 = 0.5, Q1 = 10000 };
+            double du = 0, dv2 = 0, dv3 = 0, dr2 = 0, dr3 = 0;
+            MIBEZO.Analysis.FrameConsistentField.AddParticular(ref du, ref dv2, ref dv3, ref dr2, ref dr3,
+                l, l, phi, 0, 3e10 * 0.15, e * 0.001125, e * i33, g * as2, g * as2, load, false);
+            // For scale, a 0.5 m cantilever under the same moment turns 5.3e-5 rad.
+            Assert.Equal(0.0, dr3, 9);
+            Assert.Equal(0.0, dv2, 9);
+        }
+
+        [Fact]
         public void HeadlessAnalysisIsRefusedWithoutALicence()
         {
             string appData = TestEnvironment.FreshAppData();

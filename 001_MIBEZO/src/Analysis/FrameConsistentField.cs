@@ -256,8 +256,8 @@ namespace MIBEZO.Analysis
         }
 
         /// <summary>
-        /// Derivatives of the DispN functions with respect to x; these give the work-equivalent end
-        /// forces for a concentrated moment.
+        /// Timoshenko rotation shape functions paired with DispN (with phi=0 they equal the
+        /// x-derivatives of DispN); these give the work-equivalent end forces for a concentrated moment.
         /// </summary>
         private static void ThetaN(double L, double phi, double x, out double tV, out double tI, out double tJ, out double tR)
         {
@@ -265,10 +265,10 @@ namespace MIBEZO.Analysis
             double l3 = l2 * L;
             double x2 = x * x;
             double c = 1d / (l3 * (1d + phi));
-            double t1n = 6d * x2 - 6d * L * x - phi * l2;
-            double t2n = 3d * L * x2 - 2d * l2 * (2d + phi / 2d) * x + l3 * (1d + phi / 2d);
-            double t3n = -6d * x2 + 6d * L * x + phi * l2;
-            double t4n = 3d * L * x2 - 2d * l2 * (1d - phi / 2d) * x - phi * l3 / 2d;
+            double t1n = 6d * x2 - 6d * L * x;
+            double t2n = 3d * L * x2 - (4d + phi) * l2 * x + l3 * (1d + phi);
+            double t3n = -6d * x2 + 6d * L * x;
+            double t4n = 3d * L * x2 - (2d - phi) * l2 * x;
             tV = c * t1n; tI = c * t2n; tJ = c * t3n; tR = c * t4n;
         }
 
