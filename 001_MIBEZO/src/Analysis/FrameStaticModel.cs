@@ -181,7 +181,10 @@ namespace MIBEZO.Analysis
         {
             Elem e = _elems[elem];
             var f = new double[12];
-            FrameLocalStiffness.PointLoadLocal(p, distFromI, e.Length, localAxis, f);
+            double lClear = e.Length - e.OffsetI - e.OffsetJ;
+            if (lClear <= e.Length * 1.0e-4) lClear = e.Length;
+            FrameLocalStiffness.PointLoadLocal(p, distFromI - e.OffsetI, lClear, localAxis, f);
+            FrameLocalStiffness.TransformLoadThroughRigidArms(f, e.OffsetI, e.OffsetJ);
             AddLocalLoad(e, f);
         }
 
