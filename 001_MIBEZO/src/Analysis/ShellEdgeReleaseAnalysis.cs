@@ -436,10 +436,14 @@ namespace MIBEZO.Analysis
         {
             var matrix = new double[n, n];
             var inv = new double[n, n];
+            double scale = 0.0;
             for (int i = 0; i < n; i++)
             {
                 for (int j = 0; j < n; j++)
+                {
                     matrix[i, j] = a[i, j];
+                    scale = Math.Max(scale, Math.Abs(a[i, j]));
+                }
                 inv[i, i] = 1.0;
             }
 
@@ -457,10 +461,10 @@ namespace MIBEZO.Analysis
                     }
                 }
 
-                // The singularity threshold scales with the first diagonal entry rather than with
-                // each column. It throws InvalidOperationException, which the callers catch as
-                // their failure path.
-                if (best < 1e-14 * (1.0 + Math.Abs(matrix[0, 0])))
+                // The singularity threshold scales with the largest entry of the original matrix
+                // rather than with each column. It throws InvalidOperationException, which the
+                // callers catch as their failure path.
+                if (best < 1e-14 * (1.0 + scale))
                     throw new InvalidOperationException("Singular release block.");
 
                 if (pivot != col)
