@@ -345,7 +345,7 @@ namespace MIBEZO.Analysis
             // from wall loads.
             int hit = m.AddNode(4.0 * (nDiv / 2) / nDiv, 4, 3);
             // No wall self-weight is applied here, so the wall carries no load in this run.
-            m.Fix(colBase, true, true, true, false, false, false);
+            m.Fix(colBase, true, true, true, true, true, true);
             int eCol = m.AddFrame(colBase, colTop, colSect, 0, 0, 1);
             int eBeam = m.AddFrame(colTop, hit, beamSect, 0, 0, 1);
             m.AddFrameSelfWeight(eCol, 25000.0 * colSect.A);
