@@ -224,6 +224,7 @@ namespace MIBEZO.Analysis {
                 return 0;
             }
 
+            ShiftHostPieces(shell);
             var finalIds = new List<int>(createdShells.Count);
             // Removing the parent shifts every shell index above it down by one, so children
             // created after the parent are stored one lower. Example: parent 7 with children 12
@@ -271,6 +272,7 @@ namespace MIBEZO.Analysis {
                 var sh = others[i];
                 if (sh == keep) continue;
                 try { StructuralModelMutationService.RemoveShell(sh); } catch { return 0; }
+                ShiftHostPieces(sh);
                 // A removal below the kept shell shifts it down by one. Example: keep 5, remove 3,
                 // and the kept shell becomes 4.
                 if (keep > sh) keep--;
@@ -338,6 +340,7 @@ namespace MIBEZO.Analysis {
             for (var i = 0; i < others.Count; i++) {
                 var sh = others[i];
                 try { StructuralModelMutationService.RemoveShell(sh); } catch { return false; }
+                ShiftHostPieces(sh);
                 // Removing a piece with a lower index shifts the kept shell down by one, the same
                 // as in ResplitHost.
                 if (keep > sh) keep--;
@@ -347,6 +350,15 @@ namespace MIBEZO.Analysis {
             RebuildLinks();
             try { StructuralModelMutationService.RemoveUnconnectedJoints(); } catch { }
             return true;
+        }
+
+        /// <summary>Lower every stored host piece above a removed shell index by one.</summary>
+        private static void ShiftHostPieces(int removed) {
+            var hosts = SlabOpeningStore.Hosts;
+            for (var h = 0; h < hosts.Count; h++) {
+                var pieces = hosts[h].Pieces;
+                for (var i = 0; i < pieces.Count; i++) if (pieces[i] > removed) pieces[i] = pieces[i] - 1;
+            }
         }
 
         private static void RebuildLinks() {
@@ -763,17 +775,17 @@ namespace MIBEZO.Analysis {
             if (n == 0) return null; // Outer None: no boundary shares to preserve.
 
             // Parent outer outline corners.
-            var o = new int[5];
-            // Only the first four outline joints are read, so only edges of a 4-corner outline are
+            var cnt = StructuralModelAnalysisBridge.GetShellPointNumbers(shell);
+            var o = new int[Math.Max(cnt, 0) + 1];
+            // Every outline joint is read, so edges of an outline with any corner count are
             // captured.
-            for (var k = 1; k <= 4; k++) o[k] = StructuralModelAnalysisBridge.GetShellJointNo(shell, k);
-            // Outer outline lines of the parent (1-2, 2-3, 3-4, 4-1).
-            var pairs = new int[,] { { 1, 2 }, { 2, 3 }, { 3, 4 }, { 4, 1 } };
+            for (var k = 1; k <= cnt; k++) o[k] = StructuralModelAnalysisBridge.GetShellJointNo(shell, k);
+            // Outer outline lines of the parent (1-2, 2-3, ..., n-1).
 
             var list = new List<EdgeShare>();
-            for (var p = 0; p < 4; p++) {
-                var ja = o[pairs[p, 0]];
-                var jb = o[pairs[p, 1]];
+            for (var p = 1; p <= cnt; p++) {
+                var ja = o[p];
+                var jb = o[p % cnt + 1];
                 if (ja < 1 || jb < 1) continue;
                 // Only where both end joints record the restraint.
                 var ax1 = StructuralModelAnalysisBridge.GetFixX(ja);
