@@ -139,11 +139,18 @@ namespace MIBEZO.Analysis
             shells.Reverse();
 
             int changed = 0;
+            var splitHosts = new List<int>();
             for (int i = 0; i < shells.Count; i++)
             {
                 // Each SplitOne removes one shell and appends its pieces. The appended pieces have
                 // higher ids and are not in this list, so they are never split again.
-                changed += SplitOne(shells[i]);
+                int made = SplitOne(shells[i]);
+                if (made == 0) continue;
+                changed += made;
+                // Pieces recorded for hosts split earlier move down past the removed shell.
+                for (int h = 0; h < splitHosts.Count; h++) ShiftPieces(splitHosts[h], shells[i]);
+                foreach (var w in WallOpeningStore.ForShell(shells[i]))
+                    if (w.HostId != 0 && !splitHosts.Contains(w.HostId)) splitHosts.Add(w.HostId);
             }
 
             if (changed > 0)
@@ -300,6 +307,7 @@ namespace MIBEZO.Analysis
                 catch { return 0; }
                 if (parent > p) parent--;
             }
+            foreach (var w in openings) w.ShellIndex = parent;
             // The old piece list is cleared before SplitOne, which records the new pieces through
             // SetHostPieces.
             host.Pieces.Clear();
@@ -387,6 +395,19 @@ namespace MIBEZO.Analysis
             RebuildLinks();
             try { StructuralModelMutationService.RemoveUnconnectedJoints(); } catch { }
             return true;
+        }
+
+        private static void ShiftPieces(int hostId, int removed)
+        {
+            WallHost host;
+            if (!WallOpeningStore.TryGetHost(hostId, out host) || host == null) return;
+            var pieces = new List<int>(host.Pieces.Count);
+            for (int i = 0; i < host.Pieces.Count; i++)
+            {
+                int p = host.Pieces[i];
+                pieces.Add(p > removed ? p - 1 : p);
+            }
+            WallOpeningStore.SetHostPieces(hostId, pieces);
         }
 
         private static void RebuildLinks()
