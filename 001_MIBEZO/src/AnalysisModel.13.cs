@@ -206,7 +206,7 @@ namespace MIBEZO
                     HtFromBaseToCurrentStory = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetStoryLevel(Story) - MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetStoryLevel(k);
                     WeightOfStory = StoryWeight[Story];
                     // The forces are weighted linearly by height times weight, as in ReqCode 0.
-                    MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadPattern(theselected).FS[Dir, Story] = (MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadPattern(theselected).Vbase[Dir] - MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadPattern(theselected).Ubc.Ft[Dir]) * WeightOfStory * HtFromBaseToCurrentStory / HWfactor;
+                    MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadPattern(theselected).FS[Dir, Story] = MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadPattern(theselected).Vbase[Dir] * WeightOfStory * HtFromBaseToCurrentStory / HWfactor;
                 }
             }
         }
