@@ -183,10 +183,10 @@ namespace MIBEZO
         }
         private void ResponseSpectrumProcedure1()
         {
-            // Result arrays are sized with the mode count of modal case 0. Later, ZT is reset per
-            // case from that case's own modal case, so that case's mode count must not exceed this
-            // size.
+            // Result arrays are sized with the largest mode count over all modal cases. Later, ZT
+            // is reset per case from that case's own modal case, which never exceeds this size.
             int ZT = Modals.ModesN[0];
+            for (int m = 1; m < Modals.NumberAll; m++) if (Modals.ModesN[m] > ZT) ZT = Modals.ModesN[m];
             Modals.SaX = new double[1, 10, 200];
             Modals.SaY = new double[1, 10, 200];
             Modals.SaZ = new double[1, 10, 200];
