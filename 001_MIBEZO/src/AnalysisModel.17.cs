@@ -59,7 +59,7 @@ namespace MIBEZO
             double SecondY = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(SecondJoint);
             double SecondZ = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(SecondJoint);
             double L = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLength(AnyBeam);
-            if (L <= 0) L = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLength(AnyBeam);
+            if (L <= 0) L = AmsDraw.Length3D(FirstX, FirstY, FirstZ, SecondX, SecondY, SecondZ);
 
             // These are the direction cosines of the member, taken from the stored length L. For a
             // member from (0,0,0) to (3,4,0) with L = 5, they are cx = 0.6, cy = 0.8 and cz = 0.
