@@ -228,7 +228,7 @@ namespace MIBEZO
             bool singleKgPass = !pdeltaActive || (!anyPDeltaOff && finalKg);
             // Only elastic work remains, so one elastic pass serves the static and modal/seismic
             // cases alike.
-            bool singleElasticPass = pdeltaActive && anyPDeltaOff && !anyPDeltaOn && !finalKg;
+            bool singleElasticPass = pdeltaActive && !anyPDeltaOn && !finalKg;
 
             if (singleKgPass || singleElasticPass)
             {
