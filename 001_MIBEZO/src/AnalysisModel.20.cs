@@ -636,10 +636,10 @@ namespace MIBEZO
         /// </summary>
         public void EnsureWallMeshExists()
         {
-            EnsureWallMeshExistsStatic();
+            EnsureWallMeshExistsStatic(true);
         }
 
-        public static void EnsureWallMeshExistsStatic()
+        public static void EnsureWallMeshExistsStatic(bool rethrow = false)
         {
             int shells = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellCount();
             if (shells == 0) return;
@@ -689,7 +689,7 @@ namespace MIBEZO
                     dr.CalculateMeshJoints(i);
                 }
             }
-            catch (Exception ex) { DiagLog($"EnsureWallMeshExists failed: {ex.Message}"); }
+            catch (Exception ex) { DiagLog($"EnsureWallMeshExists failed: {ex.Message}"); if (rethrow) throw; }
             DiagLog("EnsureWallMeshExists: ShellMesh.Number now " + ShellMesh.Number);
         }
 
