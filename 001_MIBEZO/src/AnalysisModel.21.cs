@@ -1119,6 +1119,16 @@ namespace MIBEZO
                                 shellkLocal[element, 6 * nodeRow + 5, 6 * nodeColumn + 1] = drillK[element, 3 * nodeRow + 2, 3 * nodeColumn + 1];
                                 shellkLocal[element, 6 * nodeRow + 5, 6 * nodeColumn + 5] = drillK[element, 3 * nodeRow + 2, 3 * nodeColumn + 2];
                             }
+
+                            // plateK's w and two rotation columns (3n, 3n+1, 3n+2) map to shell
+                            // slots 6n+2, 6n+3 and 6n+4.
+                            for (int plateI = 0; plateI < 3; plateI++)
+                            {
+                                for (int plateJ = 0; plateJ < 3; plateJ++)
+                                {
+                                    shellkLocal[element, 6 * nodeRow + 2 + plateI, 6 * nodeColumn + 2 + plateJ] = plateK[element, 3 * nodeRow + plateI, 3 * nodeColumn + plateJ];
+                                }
+                            }
                         }
                     }
                     for (int row = 0; row < 24; row++)
