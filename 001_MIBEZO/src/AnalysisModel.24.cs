@@ -48,12 +48,12 @@ namespace MIBEZO
 				}
 			}
 
-			LoadPatterns = new int[MassSource.PatternsNumber + 1];
-			ScaleFactor = new double[MassSource.PatternsNumber + 1];
+			LoadPatterns = new int[MassSource.PatternsNumber * Loads.Number + 1];
+			ScaleFactor = new double[MassSource.PatternsNumber * Loads.Number + 1];
 			CountLoads = 0;
 			// A mass-source pattern that matches several loads by name gets several entries.
-			// CountLoads can then go past PatternsNumber, and the arrays, sized PatternsNumber +
-			// 1, would overflow.
+			// CountLoads can then go past PatternsNumber, so the arrays are sized to hold every
+			// possible match.
 			for (int I = 1; I <= MassSource.PatternsNumber; I++)
 			{
 				string LoadPattern = MassSource.LoadName[I];
@@ -103,9 +103,9 @@ namespace MIBEZO
 				// Distributed And Point Loads Mass
 				if (MassSource.SpecifiedLoadPatterns == 1)
 				{
-					// This reads only the first PatternsNumber entries gathered above. Unmatched
-					// entries keep pattern 0 and a factor of 0, so they add nothing.
-					for (int J = 1; J <= MassSource.PatternsNumber; J++)
+					// This reads every entry gathered above. Unused entries keep pattern 0 and a
+					// factor of 0, so they add nothing.
+					for (int J = 1; J <= CountLoads; J++)
 					{
 						int LoadP = LoadPatterns[J];
 						double FactorP = ScaleFactor[J];
@@ -304,7 +304,7 @@ namespace MIBEZO
 				double PowerZ;
 				for (int I = 1; I <= MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetJointCount(); I++) // Named Wrappers Are Used
 				{
-					for (int J = 1; J <= MassSource.PatternsNumber; J++)
+					for (int J = 1; J <= CountLoads; J++)
 					{
 						int LoadP = LoadPatterns[J];
 						double FactorP = ScaleFactor[J];
@@ -408,9 +408,9 @@ namespace MIBEZO
 						// Column
 						int A = FrameElement[N].FirstJoint;
 						int B = FrameElement[N].SecondJoint;
-						// The joint with the greater Z is taken as the bottom joint. PartTarteeb 1
+						// The joint with the lower Z is taken as the bottom joint. PartTarteeb 1
 						// fixes that end, 2 fixes the other end, and 3 fixes both.
-						int Bottomjoint = JointZReal[A] >= JointZReal[B] ? A : B;
+						int Bottomjoint = JointZReal[A] <= JointZReal[B] ? A : B;
 						int Topjoint = Bottomjoint == A ? B : A;
 						int BottomjointNew = JointOrder[Bottomjoint];
 						int TopjointNew = JointOrder[Topjoint];
