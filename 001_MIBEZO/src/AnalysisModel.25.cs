@@ -14,7 +14,7 @@ namespace MIBEZO
         /// </summary>
         private void BasicMatrices1WITHOFFSETS(int local)
         {
-            double offsetFactor = 0.74357;
+            double offsetFactor = 1.0;
             // K0 is reused for every member. Each iteration assigns the same set of entries, and
             // every other entry stays zero.
             double[,] K0 = new double[12, 12];
@@ -268,8 +268,8 @@ namespace MIBEZO
                 K0[11, 5] = K0[5, 11];
 
                 // Rigid-end coupling of the translations with the end rotations
-                double shiftHead = -offsetJ * offsetFactor;
-                double shiftTail = offsetI * offsetFactor;
+                double shiftHead = -offsetI * offsetFactor;
+                double shiftTail = offsetJ * offsetFactor;
                 F_IJ[1, 5] = -shiftHead;
                 F_IJ[2, 4] = shiftHead;
                 F_IJ[7, 11] = -shiftTail;
