@@ -71,22 +71,22 @@ namespace MIBEZO
                     offIy = rigidI * axisY;
                     offIz = rigidI * axisZ;
                     EccentricallyMatrix[elem, 0, 3] = 0.0;
-                    EccentricallyMatrix[elem, 0, 4] = 0.0 - offJz;
-                    EccentricallyMatrix[elem, 0, 5] = offJy;
-                    EccentricallyMatrix[elem, 1, 3] = offJz;
+                    EccentricallyMatrix[elem, 0, 4] = 0.0 - offIz;
+                    EccentricallyMatrix[elem, 0, 5] = offIy;
+                    EccentricallyMatrix[elem, 1, 3] = offIz;
                     EccentricallyMatrix[elem, 1, 4] = 0.0;
-                    EccentricallyMatrix[elem, 1, 5] = 0.0 - offJx;
-                    EccentricallyMatrix[elem, 2, 3] = 0.0 - offJy;
-                    EccentricallyMatrix[elem, 2, 4] = offJx;
+                    EccentricallyMatrix[elem, 1, 5] = 0.0 - offIx;
+                    EccentricallyMatrix[elem, 2, 3] = 0.0 - offIy;
+                    EccentricallyMatrix[elem, 2, 4] = offIx;
                     EccentricallyMatrix[elem, 2, 5] = 0.0;
                     EccentricallyMatrix[elem, 6, 9] = 0.0;
-                    EccentricallyMatrix[elem, 6, 10] = 0.0 - offIz;
-                    EccentricallyMatrix[elem, 6, 11] = offIy;
-                    EccentricallyMatrix[elem, 7, 9] = offIz;
+                    EccentricallyMatrix[elem, 6, 10] = 0.0 - offJz;
+                    EccentricallyMatrix[elem, 6, 11] = offJy;
+                    EccentricallyMatrix[elem, 7, 9] = offJz;
                     EccentricallyMatrix[elem, 7, 10] = 0.0;
-                    EccentricallyMatrix[elem, 7, 11] = 0.0 - offIx;
-                    EccentricallyMatrix[elem, 8, 9] = 0.0 - offIy;
-                    EccentricallyMatrix[elem, 8, 10] = offIx;
+                    EccentricallyMatrix[elem, 7, 11] = 0.0 - offJx;
+                    EccentricallyMatrix[elem, 8, 9] = 0.0 - offJy;
+                    EccentricallyMatrix[elem, 8, 10] = offJx;
                     EccentricallyMatrix[elem, 8, 11] = 0.0;
                 }
                 // The release arrays are indexed 1-based by element number, unlike the other
