@@ -247,7 +247,7 @@ namespace MIBEZO
                 }
             }
 
-            if (value > 1E+8)
+            if (value >= 1E+8)
                 value = 1;
 
             // A 2 % margin keeps the first step just below first yield, and the result is never
