@@ -548,8 +548,8 @@ namespace MIBEZO
                     var formI22 = mpI22 > CbPdTol && (uminI22 >= 1.0 || uminI22 > uminI33 && uminI22 >= 0.95);
                     if (!formI33 && !formI22)
                     {
-                        if (uminI33 >= uminI22) formI33 = uminI33 >= 0.95;
-                        else formI22 = uminI22 >= 0.95;
+                        if (uminI33 >= uminI22) formI33 = mpI33 > CbPdTol;
+                        else formI22 = mpI22 > CbPdTol;
                     }
                     if (formI33)
                         ApplySoftHingeEnd(elem1, true, true, Math.Max(absI33, mpI33), mpI33, rMaxI33,
@@ -572,8 +572,8 @@ namespace MIBEZO
                     var formJ22 = mpJ22 > CbPdTol && (uminJ22 >= 1.0 || uminJ22 > uminJ33 && uminJ22 >= 0.95);
                     if (!formJ33 && !formJ22)
                     {
-                        if (uminJ33 >= uminJ22) formJ33 = uminJ33 >= 0.95;
-                        else formJ22 = uminJ22 >= 0.95;
+                        if (uminJ33 >= uminJ22) formJ33 = mpJ33 > CbPdTol;
+                        else formJ22 = mpJ22 > CbPdTol;
                     }
                     if (formJ33)
                         ApplySoftHingeEnd(elem1, false, true, Math.Max(absJ33, mpJ33), mpJ33, rMaxJ33,
