@@ -66,13 +66,15 @@ namespace MIBEZO
                     }
                     if (hala == 0 || hala == 2)
                     {
-                        // PushOver rows are 1-based but pattern indices are 0-based, so row pcase
-                        // reads pattern pcase - 1 and scales it by ScaleFactor[pcase].
+                        // PushOver rows are 1-based and are matched to load patterns by name, as
+                        // the frame loads are; each matching pattern is scaled by ScaleFactor[pcase].
                         for (int pcase = 1; pcase <= PushOver.NumberRow; pcase++)
                         {
+                            for (int pat = 0; pat < Loads.Number; pat++)
+                            if (LoadsStoreAccess.EnsureLoadPattern(pat + 1).Name == PushOver.LoadName[pcase])
                             {
                                 double jfx, jfy, jfz, jmx, jmy, jmz;
-                                StructuralModelAnalysisBridge.GetJointLoadForcesMomentsForAnalysis(jndrow, pcase - 1,
+                                StructuralModelAnalysisBridge.GetJointLoadForcesMomentsForAnalysis(jndrow, pat,
                                     out jfx, out jfy, out jfz, out jmx, out jmy, out jmz);
                                 sumPx += jfx * PushOver.ScaleFactor[pcase];
                                 sumPy += jfy * PushOver.ScaleFactor[pcase];
@@ -83,12 +85,12 @@ namespace MIBEZO
                                 sumMx += jmy * PushOver.ScaleFactor[pcase];
                                 sumMy += jmx * PushOver.ScaleFactor[pcase];
                                 sumMz += jmz * PushOver.ScaleFactor[pcase];
-                                sumUx += StructuralModelAnalysisBridge.GetTranslationX(jndrow, pcase - 1) * PushOver.ScaleFactor[pcase];
-                                sumUy += StructuralModelAnalysisBridge.GetTranslationY(jndrow, pcase - 1) * PushOver.ScaleFactor[pcase];
-                                sumUz += StructuralModelAnalysisBridge.GetTranslationZ(jndrow, pcase - 1) * PushOver.ScaleFactor[pcase];
-                                sumRx += StructuralModelAnalysisBridge.GetRotationX(jndrow, pcase - 1) * PushOver.ScaleFactor[pcase];
-                                sumRy += StructuralModelAnalysisBridge.GetRotationY(jndrow, pcase - 1) * PushOver.ScaleFactor[pcase];
-                                sumRz += StructuralModelAnalysisBridge.GetRotationZ(jndrow, pcase - 1) * PushOver.ScaleFactor[pcase];
+                                sumUx += StructuralModelAnalysisBridge.GetTranslationX(jndrow, pat) * PushOver.ScaleFactor[pcase];
+                                sumUy += StructuralModelAnalysisBridge.GetTranslationY(jndrow, pat) * PushOver.ScaleFactor[pcase];
+                                sumUz += StructuralModelAnalysisBridge.GetTranslationZ(jndrow, pat) * PushOver.ScaleFactor[pcase];
+                                sumRx += StructuralModelAnalysisBridge.GetRotationX(jndrow, pat) * PushOver.ScaleFactor[pcase];
+                                sumRy += StructuralModelAnalysisBridge.GetRotationY(jndrow, pat) * PushOver.ScaleFactor[pcase];
+                                sumRz += StructuralModelAnalysisBridge.GetRotationZ(jndrow, pat) * PushOver.ScaleFactor[pcase];
                             }
                         }
                     }
@@ -652,7 +654,8 @@ namespace MIBEZO
                                     LoadDUniform[ielem, loadd] = SW;
                                 }
                                 // Between the end offsets when there is no rigid zone.
-                                if ((ElementSelfWeightOption[ielem - 1] == 0 || ElementSelfWeightOption[ielem - 1] == 2) && ElementRigidzonefactor[ielem - 1] == 0)
+                                if ((ElementSelfWeightOption[ielem - 1] == 0 || ElementSelfWeightOption[ielem - 1] == 2) && ElementRigidzonefactor[ielem - 1] == 0
+                                    && (!RigidLinkMode || !RLElem.ContainsKey(ielem)))
                                 {
                                     loadd = LoadDNumber[ielem] + 1;
                                     LoadDDirection[ielem, loadd] = 5;

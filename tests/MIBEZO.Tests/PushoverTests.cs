@@ -27,6 +27,63 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void APushoverGravityRowTakesTheJointLoadsOfItsNamedPattern()
+        {
+            string done = window.Do(() =>
+            {
+                var api = new AMSAPI(window.Main);
+                api.CleanModel();
+                int mat = api.EnsureMaterial("C30-P", 30000, 0.2, 25, 400, 500);
+                int sec = api.EnsureFrameSection("R300x500-P", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.5, Width = 0.3 }, mat);
+                int pat = api.EnsureLoadPattern("PUSH-P", "Other");
+                int grav = api.EnsureLoadPattern("GRAV-P", "Dead");
+                // The same 6 m by 3 m portal, pushed by 100 N at its left top joint; the gravity
+                // pattern, listed second, loads both top joints downwards only.
+                int a = api.AddJoint(0, 0, 0, 0.01, false), b = api.AddJoint(6, 0, 0, 0.01, false);
+                int c = api.AddJoint(0, 0, 3, 0.01, false), d = api.AddJoint(6, 0, 3, 0.01, false);
+                api.SetSupport(a, SupportType.Fixed);
+                api.SetSupport(b, SupportType.Fixed);
+                foreach (int f in new[] { api.AddFrame(a, c, sec), api.AddFrame(b, d, sec), api.AddFrame(c, d, sec) })
+                {
+                    StructuralModelAnalysisBridge.SetFrameRigidzonefactor(f, 0);
+                    StructuralModelMutationService.CommitFrame(f);
+                }
+                api.SetJointForces(c, pat, 100, 0, 0, 0, 0, 0);
+                api.SetJointForces(c, grav, 0, 0, -1000, 0, 0, 0);
+                api.SetJointForces(d, grav, 0, 0, -1000, 0, 0, 0);
+                TestEnvironment.MenuDialog<PushOverOptionsPropertyModel>(window.Main, o =>
+                {
+                    o.Run = true;
+                    o.LoadPattern = "PUSH-P";
+                    o.ControlJoint = c;
+                    o.Direction = PushOverDirection.X;
+                    o.MaxDisplacement = 5;
+                    o.MaxSteps = 5;
+                    o.HingeIterations = 1;
+                    o.MpAccuracy = 100;
+                }, true, "Define", "PushOver Options...");
+                // One gravity row of the pushover case, named after its pattern.
+                PushOver.NumberRow = 1;
+                PushOver.LoadName[1] = "GRAV-P";
+                PushOver.ScaleFactor[1] = 1;
+                try
+                {
+                    Assert.Equal(1, window.Main.ApiRunAnalysis());
+                }
+                finally
+                {
+                    PushOver.Do = 0;
+                    PushOver.MpAccuracy = 0;
+                    PushOver.NumberRow = 0;
+                }
+                // The gravity row adds no sideways load, so the first point is the push of 100 N.
+                Assert.Equal(100, Globals.BaseShearPush[0], 6);
+                return "ok";
+            });
+            Assert.Equal("ok", done);
+        }
+
+        [Fact]
         public void APushedPortalFrameShowsItsStepsInThePushoverWindowsAndFollowsTheArrows()
         {
             string done = window.Do(() =>
