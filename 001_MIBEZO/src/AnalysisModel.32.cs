@@ -270,9 +270,10 @@ namespace MIBEZO
                         if (ValueI1 == 0 && ValueI2 == 0) continue;
                         // Segments shorter than CbPdTol are skipped, as are segments whose end
                         // values are both zero. This protects the divisions by (Distance2 -
-                        // Distance1) below. Reversed distances are still accepted, because the
-                        // formulas use the signed difference.
+                        // Distance1) below. Reversed distances are put in ascending order, with
+                        // their end values swapped together.
                         if (Math.Abs(Distance2 - Distance1) < CbPdTol) continue;
+                        if (Distance2 < Distance1) { double dt = Distance1; Distance1 = Distance2; Distance2 = dt; double vt = ValueI1; ValueI1 = ValueI2; ValueI2 = vt; }
 
                         Direction = LoadDDirection[i, k];
                         LoadType = LoadDType[i, k];
