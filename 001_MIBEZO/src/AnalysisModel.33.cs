@@ -476,12 +476,12 @@ namespace MIBEZO
                         TempPNode[0, idx] = 0; TempPNode[1, idx] = 0; TempPNode[5, idx] = 0;
                     }
                     index = JointOrder[AnyJointDiaph[i]] - 1;
-                    // The master's own entries start from PNode, not from TempPNode. This is
-                    // needed because the loop above zeroed the master too when it was listed among
-                    // the diaphragm nodes.
-                    TempPNode[0, index] = PNode[0, index] + planarX;
-                    TempPNode[1, index] = PNode[1, index] + planarY;
-                    TempPNode[5, index] = PNode[5, index] + rotMoment;
+                    // The master's own entries start from TempPNode. When the master is listed
+                    // among the diaphragm nodes, its load is already in the sums and its entries
+                    // were zeroed by the loop above.
+                    TempPNode[0, index] = TempPNode[0, index] + planarX;
+                    TempPNode[1, index] = TempPNode[1, index] + planarY;
+                    TempPNode[5, index] = TempPNode[5, index] + rotMoment;
                 }
             }
 
