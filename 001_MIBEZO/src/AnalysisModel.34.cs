@@ -102,6 +102,8 @@ namespace MIBEZO
                         }
                         // k here is whichever part was adjusted last. Only that part's distributed
                         // loads are rescaled.
+                        if (FAi1 == 0 & FAj1 == 0) ELL = ElementL[k];
+                        double partShift = FAj1 != 0 ? FAj1 : FAi1;
                         for (iii = 1; iii <= LoadDNumber[k + 1]; iii++)
                         {
                             if (LoadDValue1[k + 1, iii] != 0 || LoadDValue2[k + 1, iii] != 0 || LoadDValue3[k + 1, iii] != 0 || LoadDValue4[k + 1, iii] != 0)
@@ -111,14 +113,14 @@ namespace MIBEZO
                                 // example, ratio 0.5, old length 4, FAj1 -1 and new length 3 give
                                 // (2 - 1) / 3 = 0.333. Rounding to 15 digits removes
                                 // representation noise before the clamp.
-                                distanceRatio = (Math.Round((LoadDDistance1[k + 1, iii] * ELL + FAj1) / ElementL[k], 15));
+                                distanceRatio = (Math.Round((LoadDDistance1[k + 1, iii] * ELL + partShift) / ElementL[k], 15));
                                 if (distanceRatio < 0) distanceRatio = 0; if (distanceRatio > 1) distanceRatio = 1;
                                 LoadDDistance1[k + 1, iii] = distanceRatio;
-                                // Distances 2 and 3 are overwritten with the distance 1 result.
-                                // After this step the load keeps only its start and end points.
-                                LoadDDistance2[k + 1, iii] = distanceRatio;
-                                LoadDDistance3[k + 1, iii] = distanceRatio;
-                                distanceRatio = (Math.Round((LoadDDistance4[k + 1, iii] * ELL + FAj1) / ElementL[k], 15));
+                                // Distances 2 and 3 are re-expressed the same way, so the load
+                                // keeps all four of its points.
+                                LoadDDistance2[k + 1, iii] = Math.Min(1, Math.Max(0, Math.Round((LoadDDistance2[k + 1, iii] * ELL + partShift) / ElementL[k], 15)));
+                                LoadDDistance3[k + 1, iii] = Math.Min(1, Math.Max(0, Math.Round((LoadDDistance3[k + 1, iii] * ELL + partShift) / ElementL[k], 15)));
+                                distanceRatio = (Math.Round((LoadDDistance4[k + 1, iii] * ELL + partShift) / ElementL[k], 15));
                                 if (distanceRatio < 0) distanceRatio = 0; if (distanceRatio > 1) distanceRatio = 1;
                                 LoadDDistance4[k + 1, iii] = distanceRatio;
                             }
@@ -146,12 +148,13 @@ namespace MIBEZO
                             {
                                 if (LoadDValue1[k + 1, iii] != 0 || LoadDValue2[k + 1, iii] != 0 || LoadDValue3[k + 1, iii] != 0 || LoadDValue4[k + 1, iii] != 0)
                                 {
-                                    distanceRatio = (Math.Round((LoadDDistance1[k + 1, iii] * ELL + FAj1) / ElementL[k], 15));
+                                    double distanceShift = (j == 2 ? FAi1 : 0) + (j == FramePartsN[i] - 1 ? FAj1 : 0);
+                                    distanceRatio = (Math.Round((LoadDDistance1[k + 1, iii] * ELL + distanceShift) / ElementL[k], 15));
                                     if (distanceRatio < 0) distanceRatio = 0; if (distanceRatio > 1) distanceRatio = 1;
                                     LoadDDistance1[k + 1, iii] = distanceRatio;
-                                    LoadDDistance2[k + 1, iii] = distanceRatio;
-                                    LoadDDistance3[k + 1, iii] = distanceRatio;
-                                    distanceRatio = (Math.Round((LoadDDistance4[k + 1, iii] * ELL + FAj1) / ElementL[k], 15));
+                                    LoadDDistance2[k + 1, iii] = Math.Min(1, Math.Max(0, Math.Round((LoadDDistance2[k + 1, iii] * ELL + distanceShift) / ElementL[k], 15)));
+                                    LoadDDistance3[k + 1, iii] = Math.Min(1, Math.Max(0, Math.Round((LoadDDistance3[k + 1, iii] * ELL + distanceShift) / ElementL[k], 15)));
+                                    distanceRatio = (Math.Round((LoadDDistance4[k + 1, iii] * ELL + distanceShift) / ElementL[k], 15));
                                     if (distanceRatio < 0) distanceRatio = 0; if (distanceRatio > 1) distanceRatio = 1;
                                     LoadDDistance4[k + 1, iii] = distanceRatio;
                                 }
@@ -160,10 +163,10 @@ namespace MIBEZO
                             {
                                 if (LoadPValue[k + 1, iii] != 0)
                                 {
-                                    // Point loads are shifted by FAi1, not FAj1, and they are not
-                                    // clamped. A ratio can therefore fall outside [0, 1] if the
-                                    // surplus exceeds the load's distance.
-                                    LoadPDistance[k + 1, iii] = (Math.Round((LoadPDistance[k + 1, iii] * ELL + FAi1) / ElementL[k], 15));
+                                    // Point loads take the same shift as the distributed loads and
+                                    // are not clamped. A ratio can therefore fall outside [0, 1] if
+                                    // the surplus exceeds the load's distance.
+                                    LoadPDistance[k + 1, iii] = (Math.Round((LoadPDistance[k + 1, iii] * ELL + (j == 2 ? FAi1 : 0) + (j == FramePartsN[i] - 1 ? FAj1 : 0)) / ElementL[k], 15));
                                 }
                             }
                         }
