@@ -211,11 +211,11 @@ namespace MIBEZO
                             {
                                 if (LoadDValue1[jj + 1, j] != 0 || LoadDValue2[jj + 1, j] != 0 || LoadDValue3[jj + 1, j] != 0 || LoadDValue4[jj + 1, j] != 0)
                                 {
-                                    ForceTempA = 2 * Math.Round(((LoadDDistance1[jj + 1, j] * farkL) + NormalKuvvetLoc) / ElementL[jj], 15);
+                                    ForceTempA = Math.Round(((LoadDDistance1[jj + 1, j] * farkL) + NormalKuvvetLoc) / ElementL[jj], 15);
                                     LoadDDistance1[jj + 1, j] = ForceTempA;
                                     LoadDDistance2[jj + 1, j] = ForceTempA;
                                     LoadDDistance3[jj + 1, j] = ForceTempA;
-                                    ForceTempA = 2 * Math.Round(((LoadDDistance4[jj + 1, j] * farkL) + NormalKuvvetLoc) / ElementL[jj], 15);
+                                    ForceTempA = Math.Round(((LoadDDistance4[jj + 1, j] * farkL) + NormalKuvvetLoc) / ElementL[jj], 15);
                                     LoadDDistance4[jj + 1, j] = ForceTempA;
                                 }
                             }
@@ -226,7 +226,7 @@ namespace MIBEZO
                                 {
                                     // Same rescaling for point loads. A zero-valued load keeps its
                                     // old position.
-                                    LoadPDistance[jj + 1, i] = 2 * Math.Round(((LoadPDistance[jj + 1, i] * farkL) + NormalKuvvetLoc) / ElementL[jj], 15);
+                                    LoadPDistance[jj + 1, i] = Math.Round(((LoadPDistance[jj + 1, i] * farkL) + NormalKuvvetLoc) / ElementL[jj], 15);
                                 }
                             }
                         }
