@@ -148,10 +148,10 @@ namespace MIBEZO
                     int GAlfaR = MaxColorRedB - MinColorGreenB;
                     int BAlfaR = MaxColorRedG - MinColorGreenG;
 
-                    // Rounding to 3 decimals means near-zero peaks draw nothing. This check also
-                    // controls the deformed-shape mode (3), where maxDeformD stays 0 unless it is
-                    // set elsewhere.
-                    if (Math.Round(maxDeformD, 3) != 0)
+                    // Rounding to 3 decimals means near-zero peaks draw nothing. The
+                    // deformed-shape mode (3) does not use maxDeformD and always passes
+                    // this check.
+                    if (Myglobals.DrawDiagram == 3 || Math.Round(maxDeformD, 3) != 0)
                     {
 
                         for (int frame = 1; frame <= StructuralModelAnalysisBridge.GetFrameCount(); frame++)
