@@ -141,7 +141,7 @@ namespace MIBEZO
 						// Extra diaphragms in the file are skipped line by line to keep later
 						// blocks aligned; the count must match the number of fields read in the
 						// branch above.
-						for (int discard = 0; discard < 11; discard++) h.ReadLine();
+						for (int discard = 0; discard < 12; discard++) h.ReadLine();
 					}
 				}
 				for (int j2 = 1; j2 <= Engine.GetStoryNumbers(); j2++)
