@@ -111,7 +111,7 @@ namespace MIBEZO
                     {
                         if (LoadsStoreAccess.EnsureLoadPattern(i).Type != "Seismic")
                         {
-                            num11 += LoadsStoreAccess.EnsureLoadPattern(i).Asce.DirNum;
+                            num11++;
                         }
                     }
                 }
@@ -127,10 +127,10 @@ namespace MIBEZO
                         }
                     }
                 }
-                // Non-seismic patterns occupy one slot per direction (Asce.DirNum), counted over
-                // earlier non-seismic patterns. Seismic patterns come after all num7 non-seismic
-                // patterns, plus the step counts of earlier seismic patterns. The step is clamped
-                // to 1..SeismicStepCount.
+                // Non-seismic patterns occupy one slot each, counted over earlier non-seismic
+                // patterns. Seismic patterns come after all num7 non-seismic patterns, plus the
+                // step counts of earlier seismic patterns. The step is clamped to
+                // 1..SeismicStepCount.
                 num = (num11 + num9) - 1;
             }
             // For a single pattern, the chosen slot is copied directly with no scaling.
