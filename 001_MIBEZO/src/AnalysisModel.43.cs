@@ -104,7 +104,7 @@ namespace MIBEZO
 					{
 						if (LoadsStoreAccess.EnsureLoadPattern(k).Type != "Seismic")
 						{
-							offset += LoadsStoreAccess.EnsureLoadPattern(k).Asce.DirNum;
+							offset++;
 						}
 					}
 				}
@@ -287,7 +287,7 @@ namespace MIBEZO
 					{
 						if (LoadsStoreAccess.EnsureLoadPattern(k).Type != "Seismic")
 						{
-							offset += LoadsStoreAccess.EnsureLoadPattern(k).Asce.DirNum;
+							offset++;
 						}
 					}
 				}
