@@ -519,15 +519,15 @@ namespace MIBEZO
                             centery = tempLineY1[k];
                             centerx2 = tempLineX2[k];
                             centery2 = tempLineY2[k];
-                            // Exact equality is used here, unlike elsewhere; it works because work
-                            // points were copied from the same values as line ends.
-                            if (s1 == centerx && s2 == centery)
+                            // The same tolerance as elsewhere is used, so a work point matched to
+                            // a line end within tolerance is attached to that line.
+                            if (Math.Abs(s1 - centerx) <= dtemp && Math.Abs(s2 - centery) <= dtemp)
                             {
                                 workLineNode1[k] = z;
                                 LinesNumberAtNode[z] += 1;
                                 nodeLineIndex[z, LinesNumberAtNode[z]] = k;
                             }
-                            if (s1 == centerx2 && s2 == centery2)
+                            if (Math.Abs(s1 - centerx2) <= dtemp && Math.Abs(s2 - centery2) <= dtemp)
                             {
                                 workLineNode2[k] = z;
                                 LinesNumberAtNode[z] += 1;
