@@ -242,6 +242,8 @@ namespace MIBEZO
             double[] PointYSharpCorner = new double[Myglobals.PointNumbersTemp + 1];
             double[] PointXTemp = new double[Myglobals.PointNumbersTemp + 1];
             double[] PointYTemp = new double[Myglobals.PointNumbersTemp + 1];
+            double[] PointZSharpCorner = new double[Myglobals.PointNumbersTemp + 1];
+            double[] PointZTemp = new double[Myglobals.PointNumbersTemp + 1];
             double x1, y1, x2, y2, x3, y3, ss, tt;
             int pointnumbertemp = 0;
             int yy = 0;
@@ -285,10 +287,12 @@ namespace MIBEZO
                 if (zz > Myglobals.PointNumbersTemp) zz -= Myglobals.PointNumbersTemp;
                 PointXSharpCorner[yy] = Myglobals.PointXTemp[zz];
                 PointYSharpCorner[yy] = Myglobals.PointYTemp[zz];
+                PointZSharpCorner[yy] = Myglobals.PointZTemp[zz];
             }
 
             PointXTemp[1] = PointXSharpCorner[1];
             PointYTemp[1] = PointYSharpCorner[1];
+            PointZTemp[1] = PointZSharpCorner[1];
 
             for (int i = 1; i <= Myglobals.PointNumbersTemp - 1; i++)
             {
@@ -310,6 +314,7 @@ namespace MIBEZO
                         PointNumber = PointNumber + 1;
                         PointXTemp[PointNumber] = PointXSharpCorner[j];
                         PointYTemp[PointNumber] = PointYSharpCorner[j];
+                        PointZTemp[PointNumber] = PointZSharpCorner[j];
 
                         // Resumes the scan at the corner just kept, skipping the collinear points
                         // before it.
@@ -341,7 +346,7 @@ namespace MIBEZO
                 // small drawing noise does not create duplicate joints.
                 double x = Math.Round(PointXTemp[i], rounding);
                 double y = Math.Round(PointYTemp[i], rounding);
-                double z = Math.Round(Myglobals.PointZTemp[i], rounding);
+                double z = Math.Round(PointZTemp[i], rounding);
 
                 int isExisting = 0;
                 int indexJoint = 0;
@@ -409,7 +414,7 @@ namespace MIBEZO
                 {
                     // Any change of z between consecutive kept points marks the shell as a wall
                     // (type 2). A flat outline stays a slab (type 1).
-                    if (Myglobals.PointZTemp[i] != Myglobals.PointZTemp[i + 1]) cornerNumber = 2;
+                    if (PointZTemp[i] != PointZTemp[i + 1]) cornerNumber = 2;
                 }
 
                 ShellJointNo[ShellNumber, i] = indexJoint;
