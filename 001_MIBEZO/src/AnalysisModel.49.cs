@@ -321,6 +321,7 @@ namespace MIBEZO
                 // convert the trapizoid load to two point loads
                 double q1 = (-Val1) * Factor1;
                 double q2 = (-Val2) * Factor1;
+                if (q1 == 0 && q2 == 0) continue;
                 double Deltaa = Dis2 - Dis1;
                 double Fr = ((q1 + q2) * Deltaa) / 2;
                 // Resultant of a linear load from q1 to q2 acts at Deltaa/3·(2q2+q1)/(q1+q2) from
@@ -412,6 +413,7 @@ namespace MIBEZO
                     double P2 = 0;
                     double q1 = (-Val1) * val1;
                     double q2 = (-Val2) * val2;
+                    if (q1 == 0 && q2 == 0) continue;
                     double Deltaa = Dis2 - Dis1;
                     double Fr = ((q1 + q2) * Deltaa) / 2;
                     double r = Deltaa / 3 * ((2 * q2 + q1) / (q1 + q2)) + Dis1;
