@@ -206,12 +206,21 @@ namespace MIBEZO
             {
                 // Cross-modal correlation disabled: sum the absolute modal contributions.
                 double absSum = 0.0;
-                for (int m = 0; m < ModeCount; m++) absSum += Math.Abs(raw(m));
+                for (int m = 0; m < ModeCount; m++) absSum += Math.Abs(raw(m)) * Sp(m);
                 return absSum;
             }
             if (_rsUseAbs)
             {
-                if (_rsRho == null) return 0.0;
+                if (_rsRho == null)
+                {
+                    double absSq = 0.0;
+                    for (int m = 0; m < ModeCount; m++)
+                    {
+                        double v = raw(m) * Sp(m);
+                        absSq += v * v;
+                    }
+                    return absSq > 0.0 ? Math.Sqrt(absSq) : 0.0;
+                }
                 return CqcCombine(_rsRho, ModeCount, m => Math.Abs(raw(m)) * Sp(m));
             }
             else
