@@ -312,7 +312,7 @@ namespace MIBEZO
             // never becomes the root.
             List<int> rootCandidates = jointKeys.OrderBy(x => JointN[x]).ToList();
             // nmin stays 0 when every joint has no connections; minLevelJoints is then empty and
-            // sortedOrder[0] below throws.
+            // the joints are numbered in index order.
             int nmin = 0;
             for (int i = 0; i < rootCandidates.Count; i++)
             {
@@ -328,6 +328,12 @@ namespace MIBEZO
                     minLevelJoints.Add(candidate);
                 else
                     break;
+            }
+            if (minLevelJoints.Count == 0)
+            {
+                for (int i = 1; i <= jointCount; i++)
+                    MIBEZO.Core.Model.StructuralModelAnalysisBridge.SetJointOrder(i, i);
+                return;
             }
             // Each candidate root is scored by maxWidth / nLevel of its breadth-first level
             // structure; the lowest score (narrow and deep) wins. Example: widest level 4 over 8
