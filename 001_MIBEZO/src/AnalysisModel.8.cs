@@ -250,10 +250,10 @@ namespace MIBEZO
                     tw = (tw + twb) / 2;
                     // IT is reassigned on the next line, so this value is never used.
                     IT = (bf * tf * System.Math.Pow(tf, 3.0) + F1 * tw * System.Math.Pow(tw, 3.0)) / 3;
-                    IT = bf * tf * System.Math.Pow(tf, 3.0) * (0.3333333333333333 - 0.21 * (tf / bf) * (1 - (System.Math.Pow(tf, 4.0) / (12 * System.Math.Pow(bf, 4.0)))));
+                    IT = bf * System.Math.Pow(tf, 3.0) * (0.3333333333333333 - 0.21 * (tf / bf) * (1 - (System.Math.Pow(tf, 4.0) / (12 * System.Math.Pow(bf, 4.0)))));
                     // The web term uses 0.105 and 192 in place of 0.21 and 12, treating the web as
                     // free at one end only.
-                    IT += F2 * tw * System.Math.Pow(tw, 3.0) * (0.3333333333333333 - 0.105 * (tw / F2) * (1 - (System.Math.Pow(tw, 4.0) / (192 * System.Math.Pow(F2, 4.0)))));
+                    IT += F2 * System.Math.Pow(tw, 3.0) * (0.3333333333333333 - 0.105 * (tw / F2) * (1 - (System.Math.Pow(tw, 4.0) / (192 * System.Math.Pow(F2, 4.0)))));
                     double F3 = tf;
                     double F4 = tw;
                     double F5 = tw;
