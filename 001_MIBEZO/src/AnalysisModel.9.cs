@@ -180,10 +180,10 @@ namespace MIBEZO
                     List<double> PXC77 = new List<double>();
                     List<double> PYC77 = new List<double>();
                     PXC77.Add(0); PYC77.Add(0);
-                    PXC77.Add(minX77 - dWallY); PYC77.Add(minY77 - dWallX);
-                    PXC77.Add(minX77 + dWallY); PYC77.Add(minY77 + dWallX);
-                    PXC77.Add(maxX77 + dWallY); PYC77.Add(maxY77 + dWallX);
-                    PXC77.Add(maxX77 - dWallY); PYC77.Add(maxY77 - dWallX);
+                    PXC77.Add(minX77 - dWallY); PYC77.Add(minY77 + dWallX);
+                    PXC77.Add(minX77 + dWallY); PYC77.Add(minY77 - dWallX);
+                    PXC77.Add(maxX77 + dWallY); PYC77.Add(maxY77 - dWallX);
+                    PXC77.Add(maxX77 - dWallY); PYC77.Add(maxY77 + dWallX);
                     AmsDraw.CheckIfPointInAria2D(NodeX[i1], NodeY[i1], 4, PXC77, PYC77, 0);
                     if (AmsDraw.INTERSECTION == 1)
                     {
