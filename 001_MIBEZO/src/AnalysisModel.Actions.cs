@@ -462,8 +462,8 @@ namespace MIBEZO
                         }
                     }
                 }
-                // If no usable pivot was found the column is left as it is and elimination moves
-                // on. The only singular check is the final one on the last diagonal entry.
+                // If no usable pivot was found the matrix is singular and null is returned.
+                if (Math.Abs(id[i, i]) <= 1E-21) return null;
                 if (Math.Abs(id[i, i]) > 1E-21)
                 {
                     // Divide all entries by the diagonal entry to set leading one
