@@ -294,7 +294,7 @@ namespace MIBEZO
             double velam = 1.3 * gMod / (bShrt * (1 - poi));
             // Plate flexural rigidity of the footing. When no material is found, E is zero and the
             // rigidity is zero too.
-            double flx = elast * Math.Pow(th, 3) / 12.0 / Math.Pow(1 - springPoissonRatio, 2);
+            double flx = elast * Math.Pow(th, 3) / 12.0 / (1 - springPoissonRatio * springPoissonRatio);
 
             double g1 = 0;
             // Double sine series over the first five modes in each direction. Even modes give zero
