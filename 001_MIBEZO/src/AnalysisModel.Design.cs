@@ -271,8 +271,8 @@ namespace MIBEZO
                                         if (SD1 == 0.15) Cu = 1.6;
                                         if (SD1 <= 0.1) Cu = 1.7;
                                         if (SD1 > 0.2 && SD1 < 0.3) Cu = 1.4 + (0.3 - SD1);
-                                        if (SD1 > 0.15 && SD1 < 0.2) Cu = 1.5 + (0.2 - SD1);
-                                        if (SD1 > 0.1 && SD1 < 0.15) Cu = 1.6 + (0.15 - SD1);
+                                        if (SD1 > 0.15 && SD1 < 0.2) Cu = 1.5 + 2.0 * (0.2 - SD1);
+                                        if (SD1 > 0.1 && SD1 < 0.15) Cu = 1.6 + 2.0 * (0.15 - SD1);
 
                                         // The modal period is used as long as it does not exceed
                                         // Cu*Ta. Example: with Ta = 0.6, Cu = 1.4 and a modal
