@@ -529,11 +529,11 @@ namespace MIBEZO
                             {
                                 for (int ii = 0; ii <= 2; ii++)
                                 {
-                                    Qeffect[ii, n2] += EGforceEX[j, ii];
+                                    Qeffect[ii, n2] += EGforceEX[j, ii + 6];
                                 }
                                 for (int ii = 6; ii <= 8; ii++)
                                 {
-                                    Qreaction[ii - 6, n1] += EGforceEX[j, ii];
+                                    Qreaction[ii - 6, n1] += EGforceEX[j, ii - 6];
                                 }
                             }
                         }
