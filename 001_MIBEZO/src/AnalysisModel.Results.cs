@@ -419,7 +419,7 @@ namespace MIBEZO
                             double num69 = num18 * JointMesh.YReal[num67];
                             double num70 = num19 * JointMesh.ZReal[num67];
                             double num71 = num68 + num69 + num70;
-                            if (Math.Abs(num71 + num20) > Myglobals.ElevationTollerance)
+                            if (Math.Abs(num71 + num20) / Math.Sqrt(num17 * num17 + num18 * num18 + num19 * num19) > Myglobals.ElevationTollerance)
                             {
                                 onPlane = false;
                                 break;
