@@ -239,7 +239,7 @@ namespace MIBEZO
                         }
                     }
 
-                    // Remove the summed drilling strain from every gauss point
+                    // Remove the mean drilling strain from every gauss point
                     double[,] drillingMean = new double[3, 12];
                     for (int g = 0; g < 4; g++)
                     {
@@ -247,10 +247,9 @@ namespace MIBEZO
                         {
                             for (int node = 0; node < 4; node++)
                             {
-                                // The sum is weighted by the determinant and is not divided by the
-                                // number of points. That whole sum is subtracted at every gauss
-                                // point.
-                                drillingMean[row, 3 * node + 2] = drillingMean[row, 3 * node + 2] + strainMatrix[g, row, 3 * node + 2] * determinant;
+                                // The sum is divided by the number of points, giving the mean.
+                                // That mean is subtracted at every gauss point.
+                                drillingMean[row, 3 * node + 2] = drillingMean[row, 3 * node + 2] + strainMatrix[g, row, 3 * node + 2] / 4d;
                             }
                         }
                     }
@@ -312,9 +311,9 @@ namespace MIBEZO
                         rotationRow[0, 3 * node + 1] = -0.5 * (dXiDx * centerDerivatives[node, 0] + dEtaDx * centerDerivatives[node, 1]);
                         double rotation = dXiDy * DrillingEdgeTerm(drillX, centerDerivatives, node, 2) + dEtaDy * DrillingEdgeTerm(drillX, centerDerivatives, node, 3);
                         rotation = rotation - dXiDx * DrillingEdgeTerm(drillY, centerDerivatives, node, 2) - dEtaDx * DrillingEdgeTerm(drillY, centerDerivatives, node, 3);
-                        // The -0.25 is the value every bilinear N_i takes at the centre, which
+                        // The 0.25 is the value every bilinear N_i takes at the centre, which
                         // weights the nodal rotation.
-                        rotationRow[0, 3 * node + 2] = 0.5 * rotation - 0.25;
+                        rotationRow[0, 3 * node + 2] = 0.5 * rotation + 0.25;
                     }
                     for (int column = 0; column < 12; column++)
                     {
