@@ -291,7 +291,7 @@ namespace MIBEZO {
                                 LoadDUniform[u, LoadNumberD1] = spow;
                             }
                             // Clear length between the end offsets.
-                            if ((ElementSelfWeightOption[u - 1] == 0 || ElementSelfWeightOption[u - 1] == 2) && ElementRigidzonefactor[u - 1] == 0) {
+                            if ((ElementSelfWeightOption[u - 1] == 0 || ElementSelfWeightOption[u - 1] == 2) && ElementRigidzonefactor[u - 1] == 0 && (!RigidLinkMode || !RLElem.ContainsKey(u))) {
                                 LoadNumberD1 = LoadDNumber[u] + 1; LoadDDirection[u, LoadNumberD1] = 5; LoadDType[u, LoadNumberD1] = 1; LoadDNumber[u] = LoadNumberD1;
                                 // Clear span as fractions of L. Example: L=6, offset I=0.3, offset
                                 // J=0.6 gives a load from 0.05 to 0.9 at full spow.
