@@ -279,6 +279,21 @@ namespace MIBEZO
             return picked;
         }
 
+        private static int CountSelectedOpenings()
+        {
+            var n = 0;
+            for (int k = 1; k <= ShellArchDoor.Number; k++)
+                if (Model.ArchOpeningStoreAccess.TryGetDoor(k, out var d) && d != null && d.Visible == 0 && d.Selected == 1)
+                    n++;
+            for (int k = 1; k <= ShellArchWindow.Number; k++)
+                if (Model.ArchOpeningStoreAccess.TryGetWindow(k, out var w) && w != null && w.Visible == 0 && w.Selected == 1)
+                    n++;
+            for (int k = 1; k <= ShellArchOpening.Number; k++)
+                if (Model.ArchOpeningStoreAccess.TryGetOpening(k, out var o) && o != null && o.Visible == 0 && o.Selected == 1)
+                    n++;
+            return n;
+        }
+
         /// <summary>
         /// Determina o vão seleccionado. Devolve false também se houver portas/janelas/aberturas
         /// selecccionadas em simultâneo, sem assumir "sempre a porta tem prioridade".
@@ -311,11 +326,11 @@ namespace MIBEZO
             var d = GetSingleSelectedDoorIndex();
             var w = GetSingleSelectedWindowIndex();
             var o = GetSingleSelectedVoidIndex();
-            // Each kind counts at most once, because a kind with two or more selected items
-            // already returned 0. So cnt is 1 only when exactly one opening of exactly one kind is
-            // selected, and a door plus a window yields false rather than a preferred kind.
+            // Each kind counts at most once, and a kind with two or more selected items returns 0,
+            // so the total of selected items is also checked. A door plus a window yields false
+            // rather than a preferred kind.
             var cnt = (d > 0 ? 1 : 0) + (w > 0 ? 1 : 0) + (o > 0 ? 1 : 0);
-            if (cnt != 1)
+            if (cnt != 1 || CountSelectedOpenings() != 1)
                 return false;
 
             if (d > 0)
