@@ -486,7 +486,7 @@ namespace MIBEZO
                             var leaves = new[]
                             {
                                 (0, op.S0, mid),
-                                (1, mid, op.S1),
+                                (1, op.S1, mid),
                             };
                             foreach (var leaf in leaves)
                             {
