@@ -170,7 +170,7 @@ namespace MIBEZO
         /// </summary>
         private void button3_Click(object sender, EventArgs e)
         {
-            if (Number < 1)
+            if (Number < 1 || listBox1.SelectedIndex < 0)
                 return;
             int index = listBox1.SelectedIndex + 1;
             Number--;
