@@ -121,9 +121,13 @@ namespace MIBEZO
             }
 
             double v1 = 0.0, v2 = 0.0, v3 = 0.0;
-            if (textBox1.Text != "") v1 = Convert.ToDouble(textBox1.Text);
-            if (textBox2.Text != "") v2 = Convert.ToDouble(textBox2.Text);
-            if (textBox3.Text != "") v3 = Convert.ToDouble(textBox3.Text);
+            if ((textBox1.Text != "" && !double.TryParse(textBox1.Text, out v1)) ||
+                (textBox2.Text != "" && !double.TryParse(textBox2.Text, out v2)) ||
+                (textBox3.Text != "" && !double.TryParse(textBox3.Text, out v3)))
+            {
+                MessageBox.Show(Myglobals.TheLanguage == 1 ? "يجب إدخال قيمة رقمية لثوابت النابض!" : "Spring constants must be numeric values!");
+                return;
+            }
 
             int k = AreaSpring.Selected;
             // New and copy modes append at Number+1 and make it the selected slot.
