@@ -29,7 +29,7 @@ namespace MIBEZO
 
             for (int c = 0; c < cells.Length && c < colW.Length; c++)
             {
-                modelSpace.AddLine(borderLayer, AcColor.acWhite, x, yTop, x, yTop - rowH);
+                AddLine(modelSpace, borderLayer, AcColor.acWhite, x, yTop, x, yTop - rowH);
 
                 // Only column 1 of a body row is left-inset; header cells are always centred.
                 bool centered = header || c != 1;
@@ -47,36 +47,36 @@ namespace MIBEZO
                     tx = x + inset;
                 }
                 if (!string.IsNullOrEmpty(cells[c]))
-                    modelSpace.AddLabel(labelLayer, cells[c], tx, textY, textH, AcColor.acWhite, false, centered);
+                    AddLabel(modelSpace, labelLayer, cells[c], tx, textY, textH, AcColor.acWhite, false, centered);
                 x += colW[c];
             }
 
-            modelSpace.AddLine(borderLayer, AcColor.acWhite, x, yTop, x, yTop - rowH);
-            modelSpace.AddLine(borderLayer, AcColor.acWhite, x0, yTop - rowH, x, yTop - rowH);
+            AddLine(modelSpace, borderLayer, AcColor.acWhite, x, yTop, x, yTop - rowH);
+            AddLine(modelSpace, borderLayer, AcColor.acWhite, x0, yTop - rowH, x, yTop - rowH);
         }
 
         private static void AddLeader(dynamic ms, string layer, double x1, double y1, double x2, double y2, double x3, double y3)
         {
-            ms.AddLine(layer, AcColor.acWhite, x1, y1, x2, y2);
-            ms.AddLine(layer, AcColor.acWhite, x2, y2, x3, y3);
+            AddLine(ms, layer, AcColor.acWhite, x1, y1, x2, y2);
+            AddLine(ms, layer, AcColor.acWhite, x2, y2, x3, y3);
         }
 
         /// <summary>Adds white text to model space.</summary>
         public static void AddLabel(dynamic ms, string layer, string text, double x, double y, double height)
         {
-            ms.AddLabel(layer, text, x, y, height, AcColor.acWhite, false);
+            AddLabel(ms, layer, text, x, y, height, AcColor.acWhite, false, false);
         }
 
         /// <summary>Adds text to model space with an explicit AutoCAD color.</summary>
         public static void AddLabel(dynamic ms, string layer, string text, double x, double y, double height, AcColor color)
         {
-            ms.AddLabel(layer, text, x, y, height, color, false);
+            AddLabel(ms, layer, text, x, y, height, color, false, false);
         }
 
         /// <summary>Adds text to model space with explicit alignment.</summary>
         public static void AddLabel(dynamic ms, string layer, string text, double x, double y, double height, AcColor color, bool rightAlign)
         {
-            ms.AddLabel(layer, text, x, y, height, color, rightAlign, false);
+            AddLabel(ms, layer, text, x, y, height, color, rightAlign, false);
         }
     }
 }
