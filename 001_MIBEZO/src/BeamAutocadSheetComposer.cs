@@ -242,10 +242,11 @@ namespace MIBEZO
                         double twbM = d.SpanTWB[spanIdx];
                         // originX and originY are each shifted by half the section size and then
                         // shifted straight back. The net result is originX = cursorX and originY =
-                        // 0. For example, with h = 0.6 and secScale = 4: -1.2 + 1.2 = 0.
+                        // the sheet's Y offset. For example, with no offset, h = 0.6 and
+                        // secScale = 4: -1.2 + 1.2 = 0.
                         originX = (float)(cursorX + bfM / 2.0 * secScale);
-                        originY = (float)(-hT / 2.0 * secScale);
-                        float mirrorY = (float)(-hT / 2.0 * secScale);
+                        originY = (float)(sheetOriginY * u - hT / 2.0 * secScale);
+                        float mirrorY = (float)(sheetOriginY * u - hT / 2.0 * secScale);
                         originX = (float)(originX - bfM / 2.0 * secScale);
                         // This overwrites the elevation origin. Later R sections, bar Y positions
                         // and tableY all use whatever value the last T or L branch left here.
@@ -274,8 +275,9 @@ namespace MIBEZO
                         {
                             for (int k = 1; k <= 9; k++)
                             {
-                                // Each point is reflected about mirrorY = -h/2*secScale, so y' =
-                                // 2*mirrorY - y. With h = 0.6 and scale 4, mirrorY = -1.2, and the
+                                // Each point is reflected about mirrorY = offset - h/2*secScale, so
+                                // y' = 2*mirrorY - y. With no sheet offset, h = 0.6 and scale 4,
+                                // mirrorY = -1.2, and the
                                 // top edge at y = 0 moves to -2.4. The flange ends up at the
                                 // bottom.
                                 double oldD = ptsT[k].Y - mirrorY;
@@ -314,9 +316,9 @@ namespace MIBEZO
                         double wWeb = BeamSectionOutlineHelper.WebWidthM(tw, twb, wL);
                         halfWidth = wWeb / 2d;
                         webWidth = wWeb;
-                        // L sections are always drawn with their top edge at Y = 0, whatever the
-                        // elevation origin was.
-                        originY = 0f;
+                        // L sections are always drawn with their top edge at the sheet's Y offset,
+                        // whatever the elevation origin was.
+                        originY = (float)(sheetOriginY * u);
                         double[] cadLProfile = BeamSectionOutlineHelper.BuildLOutlineCadXy(
                             cursorX, originY,
                             secScale, wL, hw, tft, tw, twb);
@@ -396,8 +398,8 @@ namespace MIBEZO
 
                 // 4) Bar and stirrup schedules to the right of the sections
                 double tableX = cursorX + Math.Max(secWidth * secScale, 1d * u) + sectionGap;
-                // tableY follows originY, which may already have been reset to 0 by a T or L
-                // section.
+                // tableY follows originY, which may already have been reset to the sheet's Y
+                // offset by a T or L section.
                 double tableY = originY + 0.5 * u;
                 double barTableBottom = BeamAutocadSectionDetails.DrawBeamScheduleTable(acad.ActiveDocument.ModelSpace,
                     layerNames.Labels, layerNames.Borders, tableX, tableY,
