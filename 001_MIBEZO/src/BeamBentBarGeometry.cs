@@ -986,7 +986,7 @@ namespace MIBEZO
 
             // On a straight bar, shifting a hooked end changes the hook's length, and shifting an
             // unhooked end moves its X. The whole bar is then rebuilt.
-            if (IsMergeableLongitudinal(bar))
+            if (IsMergeableLongitudinal(bar) && !HasMultiLevelHorizontalChords(bar))
             {
                 GetLongitudinalRun(bar, out double x1, out double x2, out double zr);
                 GetEndHookLengths(bar, out double leftHook, out double rightHook);
@@ -1399,9 +1399,12 @@ namespace MIBEZO
             // If the two run levels at the join differ by more than 0.25 m, the merge is refused.
             if (Math.Abs(zAtJoin1 - zAtJoin2) > 0.25) return false;
 
+            // A bar lying wholly inside the other adds nothing past the outer bar's ends.
+            if (otherHi < hi - 1e-9) second = first;
+
             // The merged bar keeps only the first bar's left hook and the second bar's right hook.
-            GetEndHookLengths(first, out double leftHook, out _);
-            GetEndHookLengths(second, out _, out double rightHook);
+            GetEndHookLengths(first, out double leftHook, out double firstRightHook);
+            GetEndHookLengths(second, out double secondLeftHook, out double rightHook);
 
             double[] xr = new double[MaxPoints + 1];
             double[] yr = new double[MaxPoints + 1];
@@ -1418,6 +1421,7 @@ namespace MIBEZO
                 double dx = bx - ax;
                 if (Math.Abs(dx) <= 1e-9)
                 {
+                    if (i + 1 == first.PointNumbers && firstRightHook > 1e-4) break;
                     if (ax <= joinX + 1e-7)
                         AppendPolyPoint(xr, yr, zr, ref n, bx, by, bz);
                     else break;
@@ -1447,6 +1451,7 @@ namespace MIBEZO
                 {
                     if (Math.Abs(dx) <= 1e-9)
                     {
+                        if (i == 1 && secondLeftHook > 1e-4) continue;
                         if (ax + 1e-7 < joinX) continue;
                         AppendPolyPoint(xr, yr, zr, ref n, ax, ay, az);
                         AppendPolyPoint(xr, yr, zr, ref n, bx, by, bz);
