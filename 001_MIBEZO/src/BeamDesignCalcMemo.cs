@@ -366,16 +366,17 @@ namespace MIBEZO
                 r.ShearOk = r.AstReq >= 0.0;
             }
 
-            // Span shear is the largest of the mid-span value and both support-face values at the
-            // same index, which reports one worst value per span.
-            double vu = Math.Max(Safe(d.ShearSpVal, span), Math.Max(Safe(d.ShearSuLVal, span), Safe(d.ShearSuRVal, span)));
+            // Span shear is the largest of the mid-span value and the span's two support faces
+            // (right face of its left support, left face of its right support), which reports one
+            // worst value per span.
+            double vu = Math.Max(Safe(d.ShearSpVal, span), Math.Max(Safe(d.ShearSuLVal, span + 1), Safe(d.ShearSuRVal, span)));
             r.VuKN = vu / 1000.0;
 
-            double tu = Math.Max(Safe(d.TorsionSpVal, span), Math.Max(Safe(d.TorsionSuLVal, span), Safe(d.TorsionSuRVal, span)));
+            double tu = Math.Max(Safe(d.TorsionSpVal, span), Math.Max(Safe(d.TorsionSuLVal, span + 1), Safe(d.TorsionSuRVal, span)));
             r.TuKNm = tu / 1000.0;
             // Al is taken as the largest longitudinal torsion steel area among mid-span and the
             // two faces.
-            r.AlTorsion = Math.Max(Safe(d.TorsionAlSp, span), Math.Max(Safe(d.TorsionAlSuL, span), Safe(d.TorsionAlSuR, span)));
+            r.AlTorsion = Math.Max(Safe(d.TorsionAlSp, span), Math.Max(Safe(d.TorsionAlSuL, span + 1), Safe(d.TorsionAlSuR, span)));
 
             r.SpanMm = Safe(d.BeamLength, span) * 1000.0;
 

@@ -152,9 +152,9 @@ namespace MIBEZO
                         MuPosKNm = SafeArr(designer.DesignMPosSp, i),
                         MuNegKNm = SafeArr(designer.DesignMNegSp, i),
                         VuKN = Math.Max(SafeArr(designer.ShearSpVal, i),
-                            Math.Max(SafeArr(designer.ShearSuLVal, i), SafeArr(designer.ShearSuRVal, i))) / 1000.0,
+                            Math.Max(SafeArr(designer.ShearSuLVal, i + 1), SafeArr(designer.ShearSuRVal, i))) / 1000.0,
                         TuKNm = Math.Max(SafeArr(designer.TorsionSpVal, i),
-                            Math.Max(SafeArr(designer.TorsionSuLVal, i), SafeArr(designer.TorsionSuRVal, i))) / 1000.0,
+                            Math.Max(SafeArr(designer.TorsionSuLVal, i + 1), SafeArr(designer.TorsionSuRVal, i))) / 1000.0,
                         MuPosCombo = lcName, MuNegCombo = lcName, VuCombo = lcName, TuCombo = lcName
                     };
                 }
@@ -236,9 +236,9 @@ namespace MIBEZO
                     double mpos = SafeArr(eng.DesignMPosSp, i);
                     double mneg = SafeArr(eng.DesignMNegSp, i);
                     double vu = Math.Max(SafeArr(eng.ShearSpVal, i),
-                        Math.Max(SafeArr(eng.ShearSuLVal, i), SafeArr(eng.ShearSuRVal, i))) / 1000.0;
+                        Math.Max(SafeArr(eng.ShearSuLVal, i + 1), SafeArr(eng.ShearSuRVal, i))) / 1000.0;
                     double tu = Math.Max(SafeArr(eng.TorsionSpVal, i),
-                        Math.Max(SafeArr(eng.TorsionSuLVal, i), SafeArr(eng.TorsionSuRVal, i))) / 1000.0;
+                        Math.Max(SafeArr(eng.TorsionSuLVal, i + 1), SafeArr(eng.TorsionSuRVal, i))) / 1000.0;
 
                     // The 1e-9 margin means a tie keeps the earlier combination, so the reported
                     // governor is stable in list order.
