@@ -428,11 +428,11 @@ namespace MIBEZO
                     .Append(r.MaxAsReqBot.ToString("0")).Append(',')
                     .Append(r.MaxAsProvBot.ToString("0")).Append(',')
                     .Append((r.MaxUtilBot * 100.0).ToString("0")).Append(',')
-                    .Append(r.MaxVuKN.ToString("0.##")).Append(',')
-                    .Append(r.MaxTuKNm.ToString("0.##")).Append(',')
+                    .Append(r.MaxVuKN.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)).Append(',')
+                    .Append(r.MaxTuKNm.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)).Append(',')
                     .Append(r.MaxAl.ToString("0")).Append(',')
-                    .Append(r.MaxDeltaLtMm.ToString("0.##")).Append(',')
-                    .Append(r.MaxCrackWmm.ToString("0.###")).Append(',')
+                    .Append(r.MaxDeltaLtMm.ToString("0.##", System.Globalization.CultureInfo.InvariantCulture)).Append(',')
+                    .Append(r.MaxCrackWmm.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture)).Append(',')
                     .Append(r.MaxLdMm.ToString("0")).Append(',')
                     .Append(Csv(r.Status)).AppendLine();
             }
