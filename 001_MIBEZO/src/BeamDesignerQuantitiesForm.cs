@@ -393,7 +393,7 @@ namespace MIBEZO
                 if (dlg.ShowDialog(this) != DialogResult.OK) return;
                 // UTF-8 with a byte-order mark so spreadsheet programs detect Arabic and Russian
                 // text.
-                File.WriteAllText(dlg.FileName, csv, new UTF8Encoding(true));
+                File.WriteAllText(dlg.FileName, TabsToCsv(csv), new UTF8Encoding(true));
             }
         }
 
@@ -485,6 +485,29 @@ namespace MIBEZO
             e.HasMorePages = false;
             // Resets at the end so printing again from the preview dialog starts at row 0.
             _printRowIndex = 0;
+        }
+
+        private static string TabsToCsv(string text)
+        {
+            var sb = new StringBuilder();
+            using (var reader = new StringReader(text))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    string[] cells = line.Split('\t');
+                    for (int i = 0; i < cells.Length; i++)
+                    {
+                        if (i > 0) sb.Append(',');
+                        string c = cells[i];
+                        if (c.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
+                            c = "\"" + c.Replace("\"", "\"\"") + "\"";
+                        sb.Append(c);
+                    }
+                    sb.AppendLine();
+                }
+            }
+            return sb.ToString();
         }
 
         private static string SanitizeFileName(string name)
