@@ -959,6 +959,11 @@ namespace MIBEZO
             return new BeamAutocadExportOptions
             {
                 SectionScale = o.SectionScale,
+                DrawTitleBlock = o.DrawTitleBlock,
+                DrawBarSchedule = o.DrawBarSchedule,
+                DrawStirrupSchedule = o.DrawStirrupSchedule,
+                DrawSections = o.DrawSections,
+                DrawElevation = o.DrawElevation,
                 IncludeGeneralNotes = o.IncludeGeneralNotes,
                 ThicknessLongitudinal = o.ThicknessLongitudinal,
                 ThicknessCrossSection = o.ThicknessCrossSection,
