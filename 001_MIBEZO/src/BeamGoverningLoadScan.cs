@@ -215,6 +215,7 @@ namespace MIBEZO
                 return r;
             }
 
+            var failedCombos = new List<string>();
             for (int c = 0; c < r.Combinations.Count; c++)
             {
                 var row = r.Combinations[c];
@@ -228,7 +229,7 @@ namespace MIBEZO
                     eng.CalculateValues();
                     eng.CalculateReinforcement(designer.SelectedJaezForDesign, 1);
                 }
-                catch { continue; }
+                catch { failedCombos.Add(row.Name); continue; }
 
                 for (int i = 1; i <= spans; i++)
                 {
@@ -289,6 +290,12 @@ namespace MIBEZO
                 }
             }
 
+            if (failedCombos.Count == r.Combinations.Count)
+            {
+                r.Note = "Design rerun failed for every combination.";
+                return r;
+            }
+
             r.Scanned = true;
             // Note is always empty at this point, so one of the mode messages is always set.
             if (string.IsNullOrEmpty(r.Note))
@@ -297,6 +304,8 @@ namespace MIBEZO
                     : patternOrCombo == 3
                         ? "Governing loads from Envelope mode over the design combination set (most critical per quantity)."
                         : "Governing loads from design combination envelope scan (mid-span and support faces).";
+            if (failedCombos.Count > 0)
+                r.Note += " Design rerun failed for " + string.Join(", ", failedCombos) + "; not included in governors.";
             return r;
         }
 
