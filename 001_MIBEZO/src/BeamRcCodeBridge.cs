@@ -228,8 +228,8 @@ namespace MIBEZO
 
             if (Bf < 1.0) Bf = input.WidthMm;
 
-            double coverComp = posMoment ? input.CoverBottomMm : input.CoverTopMm;
-            double coverTen = posMoment ? input.CoverTopMm : input.CoverBottomMm;
+            double coverComp = input.MomentKNm > 0.0 ? input.CoverBottomMm : input.CoverTopMm;
+            double coverTen = input.MomentKNm > 0.0 ? input.CoverTopMm : input.CoverBottomMm;
             double h0 = input.HeightMm - coverComp;
             if (h0 < 1.0)
             {

@@ -98,6 +98,26 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void Sp63IBeamUnderAHoggingMomentTakesItsDepthToTheTopSteel()
+        {
+            int code = Globals.codeNo;
+            try
+            {
+                // A symmetric I beam: hogging with the top steel 80 mm in and the bottom 40 mm is
+                // the mirror of sagging with the covers swapped; both design with h0 = 600 - 80.
+                Globals.codeNo = (int)ColumnDesignCodeKind.Sp63;
+                var input = new AmsLiveBeamFlexureInput { SectionType = "I", MemberKind = 1, Fc = 25, Fy = 400, Es = 200000, HeightMm = 600, WidthMm = 300, BfMm = 300, TfMm = 100, TwMm = 200, TwbMm = 200, BfbMm = 300, TfbMm = 100 };
+                input.MomentKNm = -150; input.CoverTopMm = 80; input.CoverBottomMm = 40;
+                Assert.True(BeamRcCodeBridge.TryFlexure(input, out AmsLiveBeamFlexureResult hogging));
+                input.MomentKNm = 150; input.CoverTopMm = 40; input.CoverBottomMm = 80;
+                Assert.True(BeamRcCodeBridge.TryFlexure(input, out AmsLiveBeamFlexureResult sagging));
+                Assert.True(sagging.AsBot > 0);
+                Assert.Equal(sagging.AsBot, hogging.AsTop, 1);
+            }
+            finally { Globals.codeNo = code; }
+        }
+
+        [Fact]
         public void BeamDesignerQuantitiesWeighTheBarsByTheirBentLength()
         {
             using (var designer = new BeamDesignerForm())
