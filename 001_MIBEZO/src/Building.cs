@@ -148,6 +148,7 @@ namespace MIBEZO
             try { h ^= WallOpeningStore.GeometryStamp() * 16974231; } catch { }
             try { h ^= ((ShellMesh.Number & 0xFFFF)) * 0x10501; } catch { }
             h ^= GlGroupColor.Stamp();
+            h ^= (az | (el << 9)) * 0x10F0D;
             return h;
         }
 
@@ -2164,6 +2165,7 @@ namespace MIBEZO
                         if (n < 3) continue;
 
                         int idx = m;
+                        EmitNormalFromSurface(SurfaceShell.XReal, SurfaceShell.YReal, SurfaceShell.ZReal, m, n);
                         SetShellOrGroup(shel, SunBaseR, SunBaseG, SunBaseB, aradig);
                         // Wall shells with openings draw their mesh panels so the openings stay
                         // open. The flat polygon would cover them.
@@ -2172,7 +2174,6 @@ namespace MIBEZO
                             EmitWallShellMeshQuads(shel, aradig);
                             continue;
                         }
-                        EmitNormalFromSurface(SurfaceShell.XReal, SurfaceShell.YReal, SurfaceShell.ZReal, m, n);
                         EmitShellPolyTriangulated(idx, n,
                             j => (float)SurfaceShell.XReal[idx, j],
                             j => (float)SurfaceShell.ZReal[idx, j],
