@@ -493,7 +493,7 @@ namespace MIBEZO
             csv.Read();
 
             // Integers and doubles read with the invariant culture do not depend on the machine's
-            // decimal separator. The load values below use the current culture instead.
+            // decimal separator. The load values below use the invariant culture as well.
             e.PointNumbers = int.Parse(csv.GetField(1), CultureInfo.InvariantCulture);
             // Skips the header row of the point table; each point row then holds X, Y, Z in
             // columns 1 to 3.
@@ -526,31 +526,31 @@ namespace MIBEZO
             {
                 // Column 1 of a load row is never read; the values begin at column 2.
                 csv.Read();
-                e.LoadDValue1[j] = double.Parse(csv.GetField(2));
-                e.LoadDValue2[j] = double.Parse(csv.GetField(3));
-                e.LoadDValue3[j] = double.Parse(csv.GetField(4));
-                e.LoadDValue4[j] = double.Parse(csv.GetField(5));
-                e.LoadDDistance1[j] = double.Parse(csv.GetField(6));
-                e.LoadDDistance2[j] = double.Parse(csv.GetField(7));
-                e.LoadDDistance3[j] = double.Parse(csv.GetField(8));
-                e.LoadDDistance4[j] = double.Parse(csv.GetField(9));
-                e.LoadDType[j] = int.Parse(csv.GetField(10));
-                e.LoadDUniform[j] = double.Parse(csv.GetField(11));
-                e.LoadDDirection[j] = int.Parse(csv.GetField(12));
-                e.LoadDPattern[j] = int.Parse(csv.GetField(13));
-                e.LoadDStyle[j] = int.Parse(csv.GetField(14));
+                e.LoadDValue1[j] = double.Parse(csv.GetField(2), CultureInfo.InvariantCulture);
+                e.LoadDValue2[j] = double.Parse(csv.GetField(3), CultureInfo.InvariantCulture);
+                e.LoadDValue3[j] = double.Parse(csv.GetField(4), CultureInfo.InvariantCulture);
+                e.LoadDValue4[j] = double.Parse(csv.GetField(5), CultureInfo.InvariantCulture);
+                e.LoadDDistance1[j] = double.Parse(csv.GetField(6), CultureInfo.InvariantCulture);
+                e.LoadDDistance2[j] = double.Parse(csv.GetField(7), CultureInfo.InvariantCulture);
+                e.LoadDDistance3[j] = double.Parse(csv.GetField(8), CultureInfo.InvariantCulture);
+                e.LoadDDistance4[j] = double.Parse(csv.GetField(9), CultureInfo.InvariantCulture);
+                e.LoadDType[j] = int.Parse(csv.GetField(10), CultureInfo.InvariantCulture);
+                e.LoadDUniform[j] = double.Parse(csv.GetField(11), CultureInfo.InvariantCulture);
+                e.LoadDDirection[j] = int.Parse(csv.GetField(12), CultureInfo.InvariantCulture);
+                e.LoadDPattern[j] = int.Parse(csv.GetField(13), CultureInfo.InvariantCulture);
+                e.LoadDStyle[j] = int.Parse(csv.GetField(14), CultureInfo.InvariantCulture);
             }
             csv.Read();
             e.LoadPNumber = int.Parse(csv.GetField(1), CultureInfo.InvariantCulture);
             for (int j = 1; j <= e.LoadPNumber; j++)
             {
                 csv.Read();
-                e.LoadPValue[j] = double.Parse(csv.GetField(2));
-                e.LoadPDistance[j] = double.Parse(csv.GetField(3));
-                e.LoadPType[j] = int.Parse(csv.GetField(4));
-                e.LoadPDirection[j] = int.Parse(csv.GetField(5));
-                e.LoadPPattern[j] = int.Parse(csv.GetField(6));
-                e.LoadPStyle[j] = int.Parse(csv.GetField(7));
+                e.LoadPValue[j] = double.Parse(csv.GetField(2), CultureInfo.InvariantCulture);
+                e.LoadPDistance[j] = double.Parse(csv.GetField(3), CultureInfo.InvariantCulture);
+                e.LoadPType[j] = int.Parse(csv.GetField(4), CultureInfo.InvariantCulture);
+                e.LoadPDirection[j] = int.Parse(csv.GetField(5), CultureInfo.InvariantCulture);
+                e.LoadPPattern[j] = int.Parse(csv.GetField(6), CultureInfo.InvariantCulture);
+                e.LoadPStyle[j] = int.Parse(csv.GetField(7), CultureInfo.InvariantCulture);
                 
             }
             // Skips the bar table header; the table has one row per stair point, so PointNumbers
