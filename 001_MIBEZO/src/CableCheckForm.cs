@@ -228,7 +228,7 @@ namespace MIBEZO
             _banner.Dock = DockStyle.Top;
             _banner.Height = 26;
 
-            Panel bottom = new Panel { Dock = DockStyle.Bottom, Height = 140 };
+            Panel bottom = new Panel { Dock = DockStyle.Bottom, Height = 140, Width = ClientSize.Width };
             _lblNot.Location = new Point(10, 4);
             _notChecked.SetBounds(10, 22, 780, 80);
             _notChecked.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
