@@ -142,8 +142,8 @@ namespace MIBEZO
             int source = _list.SelectedIndex;
             if (source < 0) return;
             var draft = _drafts[source].Clone();
-            // A copy has no store slot yet. Index 0 makes PersistDraft and OkClick place it by its
-            // list position.
+            // A copy has no store slot yet. Index 0 makes PersistDraft give it the next free slot
+            // and OkClick place it by its list position.
             draft.Index = 0;
             draft.Name = NextName(draft.Name);
             if (!Edit(draft)) return;
@@ -179,11 +179,12 @@ namespace MIBEZO
             if (draftIndex < 0 || draftIndex >= _drafts.Count) return;
             if (Myglobals.IfAnalysis == 1) return;
             var draft = _drafts[draftIndex];
-            // A draft that was never stored has Index 0. In that case its list position plus one
-            // is used as the 1-based store slot, so list position 2 maps to slot 3.
-            int storeIndex = draft.Index > 0 ? draft.Index : (draftIndex + 1);
+            // A draft that was never stored has Index 0. In that case the first slot past every
+            // stored and listed slot is used, and recorded in Index for later edits.
+            int storeIndex = draft.Index > 0 ? draft.Index : NextFreeSlot();
             var stored = CableDefinitionStoreAccess.Ensure(storeIndex);
             stored.CopyFrom(draft);
+            draft.Index = storeIndex;
             // Raises the definition count when the slot lies past the current total, so the rest
             // of the program sees the new slot.
             if (CableDefinition.Number < storeIndex) CableDefinition.Number = storeIndex;
@@ -205,6 +206,13 @@ namespace MIBEZO
             }
             catch { }
             Myglobals.TheFileIsChanged = 1;
+        }
+
+        private int NextFreeSlot()
+        {
+            int max = CableDefinition.Number;
+            foreach (var d in _drafts) if (d != null && d.Index > max) max = d.Index;
+            return max + 1;
         }
 
         void DeleteClick(object sender, EventArgs e)
@@ -276,6 +284,9 @@ namespace MIBEZO
         {
             // Drafts are written back by list position. After a delete, every later definition
             // moves down one slot, so stored slots always match the list order after OK.
+            var slotMap = new Dictionary<int, int>();
+            for (int i = 0; i < _drafts.Count; i++)
+                if (_drafts[i].Index > 0) slotMap[_drafts[i].Index] = i + 1;
             for (int i = 0; i < _drafts.Count; i++)
             {
                 var stored = CableDefinitionStoreAccess.Ensure(i + 1);
@@ -302,6 +313,8 @@ namespace MIBEZO
                     for (int i = 0; i < cables.Count; i++)
                     {
                         int idx = cables[i].DefinitionIndex;
+                        // Cables follow their definition to its new slot in list order.
+                        if (slotMap.TryGetValue(idx, out int moved)) idx = moved;
                         // Cables pointing outside 1..draft count keep the values they already hold
                         // rather than being reassigned.
                         if (idx < 1 || idx > _drafts.Count) continue;   // orphan: keep its stored values

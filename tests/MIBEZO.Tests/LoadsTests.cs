@@ -406,6 +406,34 @@ namespace MIBEZO.Tests
             }
         }
 
+        [Fact]
+        public void DeletingACableDefinitionKeepsLaterCablesOnTheirOwnDefinition()
+        {
+            using (MainForm main = TestEnvironment.NewProject())
+            {
+                var api = new AMSAPI(main);
+                api.EnsureCableSection("CS-T", 1e-3, 1.6e11, 100, 0.04);
+                int cable = api.AddCable(api.AddJoint(0, 0, 5), api.AddJoint(10, 0, 5), "CS-T");
+                api.AddCableDefinition("DEF-A", "CS-T", 100e3, 2);
+                api.SetCableDefinition(cable, api.AddCableDefinition("DEF-B", "CS-T", 300e3, 2));
+
+                // Define > Cable Definitions: the unused DEF-A deleted, then OK.
+                RunMenu(main, () =>
+                {
+                    var defs = WaitForForm<CableDefinitionsForm>();
+                    defs.Invoke(new Action(() =>
+                    {
+                        ListBox list = defs.Controls.OfType<ListBox>().Single();
+                        list.SelectedIndex = list.Items.IndexOf("DEF-A");
+                        ButtonOf(defs, CableUi.TxtDeleteDef).PerformClick();
+                        ButtonOf(defs, UiLang.Ok).PerformClick();
+                    }));
+                }, "Define", CableUi.TxtCableDefs);
+                Assert.Equal(0, api.FindCableDefinition("DEF-A"));
+                Assert.Equal(api.FindCableDefinition("DEF-B"), api.GetCableDefinitionIndex(cable));
+            }
+        }
+
         static string WriteTemp(string text)
         {
             string path = Path.Combine(Path.GetTempPath(), "mibezo-tests", Guid.NewGuid().ToString("N") + ".txt");
