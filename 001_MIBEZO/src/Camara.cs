@@ -572,7 +572,16 @@ namespace MIBEZO
             Gl.glMatrixMode(Gl.GL_MODELVIEW);
             Gl.glLoadIdentity();
             // Classic view: plan uses X right / −ETABS Y up; vertical uses Z up → GL (X, Z, −Y)
-            Glu.gluLookAt(ex, ez, -ey, rx, rz, -ry, 0.0, 1.0, 0.0);
+            double upY = 1.0, upZ = 0.0;
+            double hx = ex - rx, hy = ey - ry;
+            // Straight above or below the pivot, up lies in plan, flipped by side as in
+            // GetNearVerticalBasis, so X stays to the right.
+            if (hx * hx + hy * hy < 1e-12)
+            {
+                upY = 0.0;
+                upZ = ez >= rz ? -1.0 : 1.0;
+            }
+            Glu.gluLookAt(ex, ez, -ey, rx, rz, -ry, 0.0, upY, upZ);
         }
 
         /// <summary>Perspective FOV (degrees) scaled from the current zoom against the last fit zoom, clamped to 10..75.</summary>
