@@ -266,12 +266,15 @@ namespace MIBEZO
         {
             if (masks == null || masks.Count == 0) return masks ?? new List<LoadMask>();
             // Every mask can add one pattern and one case for each live source, and both tables
-            // are capped at 99 here. Example: with 90 patterns and 95 cases the allowance is
-            // min(9, 4) = 4 masks.
+            // are capped at 99 here. Example: with 90 patterns, 95 cases and one live source the
+            // allowance is min(9, 4) = 4 masks.
             int patternAllowance = 99 - Loads.Number;
             int caseAllowance = 99 - LoadsCase.Number;
             int allowance = patternAllowance < caseAllowance ? patternAllowance : caseAllowance;
             if (allowance < 0) allowance = 0;
+            int sources = 0;
+            for (int i = 0; i < Loads.Number; i++) if (IsSplittablePatternIndex(i)) sources++;
+            if (sources > 1) allowance /= sources;
             // The trailing masks are the ones dropped, so rib masks go before slab masks when the
             // allowance runs short.
             if (masks.Count <= allowance) return masks;
