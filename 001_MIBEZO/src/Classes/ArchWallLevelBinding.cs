@@ -200,9 +200,9 @@ namespace MIBEZO.Classes
                 StructuralShellArchElement wall = ShellArchStoreAccess.EnsureShellArch(w);
                 sw.WriteLine(wall.LevelBound);
                 sw.WriteLine(wall.BottomStory);
-                sw.WriteLine(wall.BottomOffset);
+                sw.WriteLine(wall.BottomOffset.ToString(CultureInfo.InvariantCulture));
                 sw.WriteLine(wall.TopStory);
-                sw.WriteLine(wall.TopOffset);
+                sw.WriteLine(wall.TopOffset.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -214,9 +214,9 @@ namespace MIBEZO.Classes
                 StructuralShellArchElement wall = ShellArchStoreAccess.EnsureShellArch(w);
                 wall.LevelBound  = Convert.ToInt32(sw.ReadLine());
                 wall.BottomStory = Convert.ToInt32(sw.ReadLine());
-                wall.BottomOffset = Convert.ToDouble(sw.ReadLine());
+                wall.BottomOffset = Convert.ToDouble(sw.ReadLine()?.Replace(',', '.'), CultureInfo.InvariantCulture);
                 wall.TopStory = Convert.ToInt32(sw.ReadLine());
-                wall.TopOffset = Convert.ToDouble(sw.ReadLine());
+                wall.TopOffset = Convert.ToDouble(sw.ReadLine()?.Replace(',', '.'), CultureInfo.InvariantCulture);
             }
         }
 
