@@ -1031,7 +1031,8 @@ namespace MIBEZO.Classes
         /// Computes section properties from the stored dimensions for each designation. It then
         /// fills A, J, I33, I22, AS2, AS3 and the S values only where the stored value is 0, so
         /// values read from the file win. Z33, Z22, R33, R22 and the centroid X and Y are always
-        /// overwritten. The working variables are not reset between sections.
+        /// overwritten. The working variables are reset for each section; a designation with no
+        /// formula keeps its stored X and Y and gets 0 for the computed values.
         /// </summary>
         private void CalcSections()
         {
@@ -1060,6 +1061,9 @@ namespace MIBEZO.Classes
                 TW = (MIBEZO.Core.Model.SectionStoreAccess.TryGetSection(i, out var ss6) ? ss6 : null) != null ? (MIBEZO.Core.Model.SectionStoreAccess.TryGetSection(i, out var ss6c) ? ss6c : null).TW : 0;
                 B = (MIBEZO.Core.Model.SectionStoreAccess.TryGetSection(i, out var ss7) ? ss7 : null) != null ? (MIBEZO.Core.Model.SectionStoreAccess.TryGetSection(i, out var ss7c) ? ss7c : null).B : 0;
                 TWB = (MIBEZO.Core.Model.SectionStoreAccess.TryGetSection(i, out var ss8) ? ss8 : null) != null ? (MIBEZO.Core.Model.SectionStoreAccess.TryGetSection(i, out var ss8c) ? ss8c : null).TWB : 0;
+                Area = 0; i33 = 0; i22 = 0; AS2 = 0; AS3 = 0; J = 0; S33POS = 0; S33NEG = 0; S22POS = 0; S22NEG = 0; Z33 = 0; Z22 = 0; R22 = 0; R33 = 0;
+                Ybar = MIBEZO.Core.Model.SectionStoreAccess.EnsureSection(i).X;
+                Zbar = MIBEZO.Core.Model.SectionStoreAccess.EnsureSection(i).Y;
                 // Solid rectangle. For example, D 0.5 and B 0.3 give Area 0.15 and I33 0.5³ × 0.3
                 // / 12 = 0.003125.
                 if (MIBEZO.Core.Model.SectionStoreAccess.EnsureSection(i).Designation == "R")
