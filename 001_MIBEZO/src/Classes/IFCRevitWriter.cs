@@ -579,7 +579,7 @@ namespace MIBEZO.Classes
             // height and overall width, in that order.
             string extra = (ifcType == "IFCDOOR" || ifcType == "IFCWINDOW")
                 ? ",$," + Num(heightMm) + "," + Num(widthMm)
-                : ",$";
+                : ",$,$";
             int product = Ent(ifcType + "('" + IfcGuid() + "',#" + _ownerHistory + ",'" + Sanitize(name) + "',$,$,#" + placement + ",#" + shapes + extra + ");");
             AddContained(storey.Id, product);
             return product;
@@ -1011,7 +1011,7 @@ namespace MIBEZO.Classes
             string name = !string.IsNullOrEmpty(bar.Name) ? bar.Name
                 : (bar.IsStirrup ? "Stirrup" : "Bar") + index;
             string tag = !string.IsNullOrEmpty(bar.HostKey) ? bar.HostKey : "R" + index;
-            int product = Ent("IFCREINFORCINGBAR('" + IfcGuid() + "',#" + _ownerHistory + ",'" + Sanitize(name) + "',$,$,#" + placement + ",#" + shapes + ",'" + Sanitize(tag) + "',$, " + Num(diaMm) + "," + Num(area) + "," + Num(lenMm) + ",.NOTDEFINED.);");
+            int product = Ent("IFCREINFORCINGBAR('" + IfcGuid() + "',#" + _ownerHistory + ",'" + Sanitize(name) + "',$,$,#" + placement + ",#" + shapes + ",'" + Sanitize(tag) + "',$, " + Num(diaMm) + "," + Num(area) + "," + Num(lenMm) + ",.NOTDEFINED.,$);");
 
             // A bar belongs to the storey of its lowest point.
             StoreyRec storey = FindStorey(bar.MinZ());
@@ -1309,6 +1309,7 @@ namespace MIBEZO.Classes
         /// </summary>
         private int PerpRefDirection(double ax, double ay, double az, double rotateDeg)
         {
+            Normalize(ref ax, ref ay, ref az);
             double x, y, z;
             if (Math.Abs(az) < 0.9)
             {
