@@ -646,6 +646,8 @@ namespace MIBEZO.Classes
             string extra;
             if (ifcType == "IFCDOOR" || ifcType == "IFCWINDOW")
                 extra = ",$," + Num(heightMm) + "," + Num(widthMm); // OverallHeight, OverallWidth
+            else if (ifcType == "IFCBUILDINGELEMENTPROXY")
+                extra = ",$,$"; // Tag, CompositionType
             else
                 extra = ",$";
 
@@ -1379,6 +1381,7 @@ namespace MIBEZO.Classes
             if (Math.Abs(rotateDeg) > MinSizeM)
             {
                 double rad = rotateDeg * Math.PI / 180.0;
+                Normalize(ref ax, ref ay, ref az);
                 RotateAround(ref crossX, ref crossY, ref crossZ, ax, ay, az, rad);
             }
 
