@@ -135,8 +135,8 @@ namespace MIBEZO.Classes
             Dims d = ReadDims(sec);
 
             int pos = 0;
-            // Every parametric profile gets a rotated 2D placement. ARB profiles carry no
-            // position, and their points are written as stored.
+            // Every parametric profile gets a rotated 2D placement; 2L and 2C pairs rotate as a
+            // whole instead. ARB profiles carry no position, and their points are written as stored.
             if (kind != "ARB")
                 pos = WritePlacement2D(sec, e);
 
@@ -193,13 +193,13 @@ namespace MIBEZO.Classes
             }
             else if (kind == "2L")
             {
-                int single = WriteLProfile(name + "_L", pos, d, e);
-                profile = WriteCompositePair(name, "2L", single, d.BFB, e);
+                int single = WriteLProfile(name + "_L", WritePlacement2D(null, e), d, e);
+                profile = WriteRotated(name, WriteCompositePair(name, "2L", single, -(Flange(d) + d.BFB), e), sec, e);
             }
             else if (kind == "2C")
             {
-                int single = WriteUProfile(name + "_C", pos, d, e);
-                profile = WriteCompositePair(name, "2C", single, d.BFB, e);
+                int single = WriteUProfile(name + "_C", WritePlacement2D(null, e), d, e);
+                profile = WriteRotated(name, WriteCompositePair(name, "2C", single, -(Flange(d) + d.BFB), e), sec, e);
             }
             else
             {
@@ -315,7 +315,7 @@ namespace MIBEZO.Classes
             {
                 var L = LShape(d);
 
-                double gap = d.BFB * LengthUnit;
+                double gap = -(Math.Max(Flange(d) * LengthUnit, 1) + d.BFB * LengthUnit);
 
                 solids.Add(SolidRing(CopyRing(L)));
                 solids.Add(SolidRing(MirrorX(L, gap)));
@@ -324,7 +324,7 @@ namespace MIBEZO.Classes
             {
                 var C = UShape(d);
 
-                double gap = d.BFB * LengthUnit;
+                double gap = -(Math.Max(Flange(d) * LengthUnit, 1) + d.BFB * LengthUnit);
 
                 solids.Add(SolidRing(CopyRing(C)));
                 solids.Add(SolidRing(MirrorX(C, gap)));
@@ -613,7 +613,7 @@ namespace MIBEZO.Classes
         private static int WriteCompositePair(string name, string label, int parentId, double gapM, Emit e)
         {
             // The first axis (-1,0) with the second axis (0,1) makes a mirror about Y. The origin
-            // then shifts the copy by the back-to-back gap BFB, converted to mm.
+            // then shifts the copy by the given offset, converted to mm.
             int axis1 = e.Direction2(-1, 0);
             int axis2 = e.Direction2(0, 1);
             int origin = e.Point2(gapM * LengthUnit, 0);
@@ -622,6 +622,15 @@ namespace MIBEZO.Classes
             int mirrored = e.Ent("IFCDERIVEDPROFILEDEF(.AREA.,$,#" + parentId + ",#" + op + ",$);");
 
             return e.Ent("IFCCOMPOSITEPROFILEDEF(.AREA.,'" + name + "',(#" + parentId + ",#" + mirrored + "),'" + label + "');");
+        }
+
+        private static int WriteRotated(string name, int parentId, StructuralSection sec, Emit e)
+        {
+            double rad = RotationDegrees(sec) * Math.PI / 180.0;
+            int axis1 = e.Direction2(Math.Cos(rad), Math.Sin(rad));
+            int axis2 = e.Direction2(-Math.Sin(rad), Math.Cos(rad));
+            int op = e.Ent("IFCCARTESIANTRANSFORMATIONOPERATOR2D(#" + axis1 + ",#" + axis2 + ",#" + e.Point2(0, 0) + ",1.);");
+            return e.Ent("IFCDERIVEDPROFILEDEF(.AREA.,'" + name + "',#" + parentId + ",#" + op + ",$);");
         }
 
         private static int WriteArbitrary(StructuralSection sec, string name, Emit e)
