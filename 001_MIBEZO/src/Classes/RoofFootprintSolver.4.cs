@@ -320,7 +320,8 @@ namespace MIBEZO.Classes
             {
                 if (def[i] == 0) continue;
                 if (s0 < 0) s0 = i;
-                else { s1 = i; break; }
+                else if (s1 < 0) s1 = i;
+                else return false;
             }
             if (s0 < 0 || s1 < 0) return false;
             // The two sloped edges must be opposite each other (indices differ by 2). Adjacent
