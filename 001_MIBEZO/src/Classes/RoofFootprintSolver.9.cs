@@ -636,9 +636,9 @@ namespace MIBEZO.Classes
                     double crs = dx * ey - dy * ex, dt = dx * ex + dy * ey;
                     double ang = Math.Atan2(crs, dt);
                     if (ang < 0) ang += 2 * Math.PI;
-                    // A zero angle is a straight return along the same line; ranking it last
-                    // avoids taking it ahead of a real turn.
-                    if (ang < 1e-12) ang = 2 * Math.PI; // collinear back-tracking
+                    // A reversal back along the same line is ranked last, which avoids taking
+                    // it ahead of a real turn.
+                    if (Math.Abs(crs) < 1e-12 && dt < 0) ang = 2 * Math.PI; // collinear back-tracking
                     // The smallest counter-clockwise turn from the incoming direction picks the
                     // left-most next edge.
                     if (ang < bestAng) { bestAng = ang; best = nxt; }
