@@ -598,6 +598,7 @@ namespace MIBEZO.Classes
             // Profiles with more than 4 points are normalized back to a 4-point quad.
             if (wall.PointNumbers > 4)
             {
+                double zKeep1 = wall.PointZReal[t1], zKeep2 = wall.PointZReal[t2];
                 wall.PointNumbers = 4;
                 wall.PointXReal[1] = x1;
                 wall.PointYReal[1] = y1;
@@ -607,10 +608,10 @@ namespace MIBEZO.Classes
                 wall.PointZReal[2] = zb2;
                 wall.PointXReal[3] = x2;
                 wall.PointYReal[3] = y2;
-                wall.PointZReal[3] = wall.PointZReal[t2];
+                wall.PointZReal[3] = zKeep2;
                 wall.PointXReal[4] = x1;
                 wall.PointYReal[4] = y1;
-                wall.PointZReal[4] = wall.PointZReal[t1];
+                wall.PointZReal[4] = zKeep1;
                 changed = true;
             }
             return changed;
