@@ -58,9 +58,9 @@ namespace MIBEZO.Classes
             if (marker != ExtensionMarkerV1 && !v2) return null;
 
             List<int> addedStairs = ReadPasteStairs(sw, dX, dY, dZ, tah);
-            // V1 blocks have no railing section, so the stream goes straight from stairs to arch
-            // openings.
-            if (v2) ReadPasteRailings(sw, dX, dY, dZ);
+            // V1 blocks carry a railing section with the older marker and no type index, so the
+            // railing reader handles both versions.
+            ReadPasteRailings(sw, dX, dY, dZ);
             int[] archGlobalByLocal = null;
             if (nShellArch > 0)
             {
@@ -356,9 +356,9 @@ namespace MIBEZO.Classes
             for (int l = 1; l <= nStairs; l++)
             {
                 if (sw.EndOfStream) break;
-                // Stairs are numbered after the current last one. Stair.Number is only raised once
-                // the loop finishes, so UniqueStairName checks only the stairs that existed before
-                // the paste.
+                // Stairs are numbered after the current last one. Stair.Number is the live stair
+                // count, which SetStair raises as each stair is stored, so UniqueStairName also
+                // checks the stairs added earlier in this paste.
                 int toN = fromStair + l;
                 var st = new StairElements();
                 st.Selected = 0;
