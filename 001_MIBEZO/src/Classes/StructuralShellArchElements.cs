@@ -571,7 +571,7 @@ namespace MIBEZO.Classes
                 while (GroupInIndices.Count < value)
                     GroupInIndices.Add(0);
 
-                while (GroupInIndices.Count > value)
+                while (GroupInIndices.Count > value && GroupInIndices.Count > 0)
                     GroupInIndices.RemoveAt(GroupInIndices.Count - 1);
             }
         }
