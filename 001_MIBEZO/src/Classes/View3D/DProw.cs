@@ -246,8 +246,8 @@ namespace MIBEZO.Classes.View3D
                 _draw.DrawNavigationLod(true);
                 var hostForm = MainForm.TryGetMainForm();
                 // The base box is invalidated so the navigation draw reaches the screen. If
-                // View3DBaseOr returns null, this throws.
-                if (hostForm != null) MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(hostForm).Invalidate();
+                // View3DBaseOr returns null, nothing is invalidated.
+                if (hostForm != null) MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(hostForm)?.Invalidate();
                 return;
             }
 

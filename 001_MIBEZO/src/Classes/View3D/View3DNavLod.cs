@@ -48,7 +48,7 @@ namespace MIBEZO.Classes.View3D
             var solid = MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(mf);
             int w = Myglobals.BitampWidth3d;
             int h = Myglobals.BitampHight3d;
-            if (w <= 0 || h <= 0) return;
+            if (solid == null || w <= 0 || h <= 0) return;
 
             var bmp = solid.Image as Bitmap;
             if (bmp == null || bmp.Width != w || bmp.Height != h)
