@@ -190,21 +190,21 @@ namespace MIBEZO.Classes.View3D
         }
 
         /// <summary>
-        /// Arrays grow by doubling from 256 and are replaced, not copied, so this is only safe
-        /// before any segment is stored, as at the start of Rebuild.
+        /// Arrays grow by doubling from 256 and keep their existing contents, so this is safe
+        /// both at the start of Rebuild and while segments are being stored.
         /// </summary>
         static void EnsureSegCapacity(int n)
         {
             if (_wx1.Length >= n) return;
             int nb = Math.Max(n, _wx1.Length == 0 ? 256 : _wx1.Length * 2);
             while (nb < n) nb *= 2;
-            _wx1 = new double[nb];
-            _wy1 = new double[nb];
-            _wz1 = new double[nb];
-            _wx2 = new double[nb];
-            _wy2 = new double[nb];
-            _wz2 = new double[nb];
-            _segKind = new int[nb];
+            Array.Resize(ref _wx1, nb);
+            Array.Resize(ref _wy1, nb);
+            Array.Resize(ref _wz1, nb);
+            Array.Resize(ref _wx2, nb);
+            Array.Resize(ref _wy2, nb);
+            Array.Resize(ref _wz2, nb);
+            Array.Resize(ref _segKind, nb);
         }
 
         static void AddSeg(double sx1, double sy1, double sx2, double sy2, int tag, int segKind,
