@@ -153,10 +153,10 @@ namespace MIBEZO.Classes.ViewHosting {
         public void ClearAllViews() {
             // Removes from the end so each index stays valid while the list shrinks. The one-view
             // minimum of CloseViewport does not apply here, and dirty-change prompts can still
-            // cancel a removal. If a prompt is cancelled, Count never drops and this loop does not
-            // end.
+            // cancel a removal. If a prompt is cancelled, the loop stops and the remaining views
+            // stay open.
             while (_viewports.Count > 0)
-                RemoveViewportCore(_viewports[_viewports.Count - 1], activateAfter: false, destroy: true);
+                if (!RemoveViewportCore(_viewports[_viewports.Count - 1], activateAfter: false, destroy: true)) break;
             ViewSessionManager.Shared.ClearActiveIfMissing();
         }
 
@@ -208,13 +208,13 @@ namespace MIBEZO.Classes.ViewHosting {
 
             // Each embedded editor or designer may prompt to save. A false return (the user
             // cancelled) aborts the close before anything is removed. An exception from the prompt
-            // is swallowed and the close goes ahead.
+            // aborts the close as well.
             if (destroy) {
                 var sheetResult = vp.EmbeddedSheetEditor;
                 if (sheetResult != null) {
                     try {
                         if (!sheetResult.PromptAndFlushDirtyChanges()) return false;
-                    } catch { }
+                    } catch { return false; }
                 }
                 var beamResult = vp.EmbeddedBeamDesigner;
                 // Designers flagged with SuppressCloseSideEffects are closed without any prompt or
@@ -222,19 +222,19 @@ namespace MIBEZO.Classes.ViewHosting {
                 if (beamResult != null && !beamResult.SuppressCloseSideEffects) {
                     try {
                         if (!beamResult.PromptAndFlushDirtyChanges()) return false;
-                    } catch { }
+                    } catch { return false; }
                 }
                 var columnResult = vp.EmbeddedColumnDesigner;
                 if (columnResult != null && !columnResult.SuppressCloseSideEffects) {
                     try {
                         if (!columnResult.PromptAndFlushDirtyChanges()) return false;
-                    } catch { }
+                    } catch { return false; }
                 }
                 var stairResult = vp.EmbeddedStairDesigner;
                 if (stairResult != null && !stairResult.SuppressCloseSideEffects) {
                     try {
                         if (!stairResult.PromptAndFlushDirtyChanges()) return false;
-                    } catch { }
+                    } catch { return false; }
                 }
             }
 
