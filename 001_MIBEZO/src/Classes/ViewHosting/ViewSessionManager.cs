@@ -35,7 +35,10 @@ namespace MIBEZO.Classes.ViewHosting
             // Only when the removed session was active does a new one get picked: the most
             // recently added survivor, or null when none remain. No change event is raised here.
             if (removed && ReferenceEquals(ActiveSession, session))
+            {
                 ActiveSession = _sessions.Count > 0 ? _sessions[_sessions.Count - 1] : null;
+                ActiveSession?.ApplyToMyglobals();
+            }
             return removed;
         }
 
