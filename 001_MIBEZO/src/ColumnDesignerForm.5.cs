@@ -251,11 +251,11 @@ namespace MIBEZO
 
             if (anySide == 2 | anySide == 4)
             {
-                valX = (float)(valX + FrameDeltaY2[1] * Zoom2d);
+                valX = (float)(valX + directXRight * FrameDeltaY2[1] * Zoom2d);
             }
             else
             {
-                valX = (float)(valX + FrameDeltaX2[1] * Zoom2d);
+                valX = (float)(valX + directXRight * FrameDeltaX2[1] * Zoom2d);
             }
 
             // Level marks sit half the section width plus 0.5 units left of the axis; the tick is
@@ -584,9 +584,9 @@ namespace MIBEZO
                                 ? (float)(valX + Math.Round(directXRight * FrameDeltaY2[sx - Int1 + 1], 3) * Zoom2d)
                                 : (float)(valX + Math.Round(directXRight * FrameDeltaX2[sx - Int1 + 1], 3) * Zoom2d);
                             int sideSign = X1 > sideX ? -1 : 1;
-                            X2 = (float)(X1 + sideSign * 0.05 * Zoom2d);
-                            Y2 = (float)(Y1 + 0.05 * Zoom2d);
-                            g.DrawLine(activePen, X1, Y1, X2, Y2);
+                            float startHookX = (float)(X1 + sideSign * 0.05 * Zoom2d);
+                            float startHookY = (float)(Y1 + 0.05 * Zoom2d);
+                            g.DrawLine(activePen, X1, Y1, startHookX, startHookY);
                         }
 
                         // The end hook leans up toward the axis.

@@ -110,11 +110,11 @@ namespace MIBEZO
 						baseY = originY;
 						if (anySide == 2 || anySide == 4)
 						{
-							baseX = (float)(baseX + FrameDeltaY2[1] * scale);
+							baseX = (float)(baseX + sideSign * FrameDeltaY2[1] * scale);
 						}
 						else
 						{
-							baseX = (float)(baseX + FrameDeltaX2[1] * scale);
+							baseX = (float)(baseX + sideSign * FrameDeltaX2[1] * scale);
 						}
 						// The level dimension line sits half the widest section plus 0.5 left of
 						// the column, with ticks extending 0.2 beyond it on each side. With
@@ -556,27 +556,31 @@ namespace MIBEZO
 									Line.color = Autodesk.AutoCAD.Interop.Common.ACAD_COLOR.acGreen;
 									// Only the first and last segments of a bar get an end hook.
 									// Interior bends are drawn as plain segments.
-									if (point != 1 && point != pointCount - 1)
+									for (int end = 1; end <= 2; end++)
 									{
-										continue;
+										bool atStart = end == 1;
+										if (atStart ? point != 1 : point != pointCount - 1)
+										{
+											continue;
+										}
+										// The hook points back toward the column axis. An end to the
+										// right of axisX gets −1 and bends left. The first end bends
+										// down and the last end bends up, 0.05 × scale each way. With
+										// scale 1 and an end at x 0.2 right of the axis, the hook runs
+										// from (0.2, y) to (0.15, y − 0.05).
+										int hookDirection = (atStart ? x1 : x2) > axisX ? -1 : 1;
+										float hookStartX = atStart ? x1 : x2;
+										float hookStartY = atStart ? y1 : y2;
+										float hookEndY = atStart ? (float)(hookStartY - 0.05 * scale) : (float)(hookStartY + 0.05 * scale);
+										float hookEndX = (float)(hookStartX + hookDirection * 0.05 * scale);
+										Point1[0] = hookStartX;
+										Point1[1] = hookStartY;
+										Point2[0] = hookEndX;
+										Point2[1] = hookEndY;
+										Line = (Autodesk.AutoCAD.Interop.Common.AcadLine)acadApp.ActiveDocument.ModelSpace.AddLine(Point1, Point2);
+										Line.Layer = layerNames[4];
+										Line.color = Autodesk.AutoCAD.Interop.Common.ACAD_COLOR.acGreen;
 									}
-									// The hook points back toward the column axis. An end to the
-									// right of axisX gets −1 and bends left. The first end bends
-									// down and the last end bends up, 0.05 × scale each way. With
-									// scale 1 and an end at x 0.2 right of the axis, the hook runs
-									// from (0.2, y) to (0.15, y − 0.05).
-									int hookDirection = (point == 1 ? x1 : x2) > axisX ? -1 : 1;
-									float hookStartX = point == 1 ? x1 : x2;
-									float hookStartY = point == 1 ? y1 : y2;
-									float hookEndY = point == 1 ? (float)(hookStartY - 0.05 * scale) : (float)(hookStartY + 0.05 * scale);
-									float hookEndX = (float)(hookStartX + hookDirection * 0.05 * scale);
-									Point1[0] = hookStartX;
-									Point1[1] = hookStartY;
-									Point2[0] = hookEndX;
-									Point2[1] = hookEndY;
-									Line = (Autodesk.AutoCAD.Interop.Common.AcadLine)acadApp.ActiveDocument.ModelSpace.AddLine(Point1, Point2);
-									Line.Layer = layerNames[4];
-									Line.color = Autodesk.AutoCAD.Interop.Common.ACAD_COLOR.acGreen;
 								}
 							}
 						}
