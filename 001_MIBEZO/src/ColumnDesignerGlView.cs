@@ -49,7 +49,7 @@ namespace MIBEZO
             get { return _showConnectedBeams; }
             // A toggle discards the beam lists, so the next render recompiles them in the new
             // state.
-            set { if (_showConnectedBeams == value) return; _showConnectedBeams = value; DisposeConnectedBeamsList(); }
+            set { if (_showConnectedBeams == value) return; _showConnectedBeams = value; try { if (BindGl()) DisposeConnectedBeamsList(); } catch { } }
         }
 
         public bool ShowCoverClash;
@@ -2079,12 +2079,11 @@ namespace MIBEZO
             return found;
         }
 
-        // Picks the bar closest to the cursor in screen space and returns its PickTag
-        // (0 or negative == not pickable).
-        private bool TryPickRebar(int mx, int my, out int pickTag)
+        // Projects every pickable bar to the screen (Y down): { PickTag, x1, y1, x2, y2 } each.
+        private List<double[]> ProjectPickableBars()
         {
-            pickTag = 0;
-            if (!IsReady || !BindGl()) return false;
+            List<double[]> segments = new List<double[]>();
+            if (!IsReady || !BindGl()) return segments;
             int w = Math.Max(2, _host.ClientSize.Width);
             int h = Math.Max(2, _host.ClientSize.Height);
 
@@ -2107,7 +2106,6 @@ namespace MIBEZO
             Gl.glMatrixMode(Gl.GL_MODELVIEW);
             Gl.glPopMatrix();
 
-            double best = 14.0; // max click→segment screen distance (pixels)
             for (int i = 0; i < _bars.Count; i++)
             {
                 BarGL b = _bars[i];
@@ -2117,14 +2115,24 @@ namespace MIBEZO
                 double sx1, sy1, sz1, sx2, sy2, sz2;
                 if (Glu.gluProject(ax, ay, az, modelView, projection, viewport, out sx1, out sy1, out sz1) == 0) continue;
                 if (Glu.gluProject(bx, by, bz, modelView, projection, viewport, out sx2, out sy2, out sz2) == 0) continue;
-                sy1 = h - sy1;
-                sy2 = h - sy2;
+                segments.Add(new double[] { b.PickTag, sx1, h - sy1, sx2, h - sy2 });
+            }
+            return segments;
+        }
 
-                double d = DistPointToSegment(mx, my, sx1, sy1, sx2, sy2);
+        // Picks the bar closest to the cursor in screen space and returns its PickTag
+        // (0 or negative == not pickable).
+        private bool TryPickRebar(int mx, int my, out int pickTag)
+        {
+            pickTag = 0;
+            double best = 14.0; // max click→segment screen distance (pixels)
+            foreach (double[] seg in ProjectPickableBars())
+            {
+                double d = DistPointToSegment(mx, my, seg[1], seg[2], seg[3], seg[4]);
                 if (d < best)
                 {
                     best = d;
-                    pickTag = b.PickTag;
+                    pickTag = (int)seg[0];
                 }
             }
             return pickTag > 0;
@@ -2151,6 +2159,22 @@ namespace MIBEZO
             double ex = px - dx;
             double ey = py - dy;
             return Math.Sqrt(ex * ex + ey * ey);
+        }
+
+        // Returns the PickTags of bars with a segment fully inside the screen rectangle (Y down).
+        private List<int> PickRebarsInRect(int x0, int y0, int x1, int y1)
+        {
+            List<int> tags = new List<int>();
+            int minX = Math.Min(x0, x1), maxX = Math.Max(x0, x1);
+            int minY = Math.Min(y0, y1), maxY = Math.Max(y0, y1);
+            foreach (double[] seg in ProjectPickableBars())
+            {
+                if (tags.Contains((int)seg[0])) continue;
+                if (seg[1] >= minX && seg[1] <= maxX && seg[2] >= minY && seg[2] <= maxY
+                    && seg[3] >= minX && seg[3] <= maxX && seg[4] >= minY && seg[4] <= maxY)
+                    tags.Add((int)seg[0]);
+            }
+            return tags;
         }
 
         // Maps the cursor to design coordinates: end-point grips keep their plan position and change
@@ -2182,9 +2206,13 @@ namespace MIBEZO
             Gl.glPopMatrix();
             double gy = h - my;
             double ux, uy, uz;
-            // A depth of 0.5 is used because the projection is orthographic: the unprojected X/Y/Z
-            // still follow the cursor, and depth only slides the point along the view direction.
-            if (Glu.gluUnProject(mx, gy, 0.5, modelView, projection, viewport, out ux, out uy, out uz) == 0) return false;
+            // The cursor is unprojected at the window depth of the bar point, so the result lies on
+            // the view plane through the point being dragged.
+            float cgx, cgy, cgz;
+            ToGl(hx, hy, hz, out cgx, out cgy, out cgz);
+            double psx, psy, psz;
+            if (Glu.gluProject(cgx, cgy, cgz, modelView, projection, viewport, out psx, out psy, out psz) == 0) return false;
+            if (Glu.gluUnProject(mx, gy, psz, modelView, projection, viewport, out ux, out uy, out uz) == 0) return false;
             // The inverse of ToGl: GL Y plus _zBase gives elevation, and negated GL Z gives design
             // Y.
             if (grip.VerticalEdit)
@@ -2408,9 +2436,9 @@ namespace MIBEZO
                     bool additive = (Control.ModifierKeys & Keys.Control) != 0 || (Control.ModifierKeys & Keys.Shift) != 0;
                     if (rectDrawn)
                     {
-                        int tag;
-                        // A finished rectangle resolves only the bar nearest the release point.
-                        if (TryPickRebar(e.X, e.Y, out tag)) _form.ApplyGlBarSelection(tag, additive);
+                        // A finished rectangle selects every bar with a segment inside it.
+                        List<int> tags = PickRebarsInRect(_selRectX0, _selRectY0, e.X, e.Y);
+                        for (int i = 0; i < tags.Count; i++) _form.ApplyGlBarSelection(tags[i], additive || i > 0);
                         SyncSelectionHighlight();
                         Render();
                     }
