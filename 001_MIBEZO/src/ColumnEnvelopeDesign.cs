@@ -152,7 +152,7 @@ namespace MIBEZO
                         // A negative amount means sizing failed for this storey.
                         bool fail = amt < 0;
                         // record this combination when it is the first, a failure, or the new worst
-                        bool update = !hasDesign[i] || fail || asMax[i] < 0 || amt > asMax[i] + 1e-6;
+                        bool update = !hasDesign[i] || (asMax[i] >= 0 && (fail || amt > asMax[i] + 1e-6));
                         if (update)
                         {
                             hasDesign[i] = true;
@@ -295,9 +295,9 @@ namespace MIBEZO
                         row.Passed = false;
                         pass = false;
                     }
-                    // The count uses the local pass value, so a failure set only inside
-                    // EnrichStoryGeometryAndDetailing is not counted here.
-                    if (!pass) failed++;
+                    // The count uses row.Passed, so a failure set only inside
+                    // EnrichStoryGeometryAndDetailing is counted here too.
+                    if (!row.Passed) failed++;
                     if (util > maxUtil) maxUtil = util;
                     result.Stories[i - 1] = row;
                 }

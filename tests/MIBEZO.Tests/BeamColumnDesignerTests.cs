@@ -151,6 +151,41 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void ColumnEnvelopeKeepsAStoreyFailedByAnEarlierCombination()
+        {
+            using (var window = new MainWindowFixture())
+            {
+                ColumnEnvelopeResult envelope = window.Do(() =>
+                {
+                    Myglobals.TheFileIsChanged = 0;
+                    window.Main.MakeNewFile(0);
+                    var api = new AMSAPI(window.Main);
+                    TestEnvironment.ConcretePortal(api, 2.5, SupportType.Pinned, "DEAD-E", "Dead", 20000);
+                    // Combination 1 is 5000 DEAD (300 MN on a 400 x 400 column, which cannot be
+                    // designed); combination 2 is the plain 1.5 DEAD.
+                    LoadsStoreAccess.EnsureLoadCombination(1).ScaleFactor[1] = 5000;
+                    var plain = LoadsStoreAccess.EnsureLoadCombination(2);
+                    plain.Name = "COMB2-E";
+                    plain.NumberRow = 1;
+                    plain.LoadName[1] = "DEAD-E";
+                    plain.ScaleFactor[1] = 1.5;
+                    LoadsCombination.Number = 2;
+                    window.Main.RunExplorerAction("action:columnGroups");
+                    Assert.Equal(1, window.Main.ApiRunAnalysis());
+                    TestEnvironment.Menu(window.Main, "Design", "Column Designer");
+                    ColumnDesignerForm designer = Find<ColumnDesignerForm>(window.Main);
+                    return ColumnEnvelopeDesign.DesignAllCombinations(designer, 14, false);
+                });
+                // The failure of combination 1 stands although combination 2 designs the storey.
+                Assert.Equal(2, envelope.CombinationCount);
+                Assert.True(envelope.Stories.Single().DesignFailed);
+                Assert.Equal(1, envelope.FailedStories);
+                Assert.Equal("NG", envelope.Message);
+            }
+            Myglobals.ColumnsGroupDesigner = 0;
+        }
+
+        [Fact]
         public void ColumnDesignerGivesTheHandCheckedSteelAndItsDetailingShowsIt()
         {
             using (var window = AnalysedPortal())
