@@ -56,14 +56,14 @@ namespace MIBEZO.Core.Model
 
         /// <summary>
         /// Clears first, so a null snapshot leaves the store empty. Inner maps from the snapshot
-        /// are stored as is, not copied again.
+        /// are copied, so later Set calls do not change the snapshot.
         /// </summary>
         public static void Restore(List<KeyValuePair<int, Dictionary<string, string>>>[] snap)
         {
             Clear();
             if (snap == null) return;
             for (int i = 0; i < byKind.Length && i < snap.Length; i++)
-                foreach (var kv in snap[i]) byKind[i][kv.Key] = kv.Value;
+                foreach (var kv in snap[i]) byKind[i][kv.Key] = new Dictionary<string, string>(kv.Value, StringComparer.Ordinal);
         }
 
         /// <summary>
