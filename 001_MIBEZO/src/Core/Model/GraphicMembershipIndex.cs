@@ -30,6 +30,7 @@ namespace MIBEZO.Core.Model
         public static void NoteChanged() { Version++; GraphicSpatialIndex.Invalidate(); }
 
         private readonly int _builtAt;
+        [System.ThreadStatic] private static int _scanStamp;
         private readonly System.Collections.Generic.Dictionary<int, int[]> _polyLines;
         private readonly System.Collections.Generic.Dictionary<int, int[]> _polyArcs;
         private readonly System.Collections.Generic.Dictionary<int, int[]> _blockLines;
@@ -53,10 +54,9 @@ namespace MIBEZO.Core.Model
             System.Collections.Generic.Dictionary<int, int[]> blockDimensions,
             System.Collections.Generic.Dictionary<int, int[]> blockRegions)
         {
-            // Stamps the content version at construction. Build reads the collections first and
-            // constructs last, so a bump during the scan leaves this stamp newer than what was
-            // read.
-            _builtAt = Version;
+            // Stamps the content version that Build read before scanning the collections, so a
+            // bump during the scan leaves this index stale.
+            _builtAt = _scanStamp;
             _polyLines = polyLines;
             _polyArcs = polyArcs;
             _blockLines = blockLines;
@@ -128,6 +128,7 @@ namespace MIBEZO.Core.Model
             IndexedEntityCollection<StructuralGraphicDimension> dimensions,
             IndexedEntityCollection<StructuralGraphicRegion> regions)
         {
+            _scanStamp = Version;
             var pL = new Dictionary<int, List<int>>();
             var pA = new Dictionary<int, List<int>>();
             var bL = new Dictionary<int, List<int>>();
