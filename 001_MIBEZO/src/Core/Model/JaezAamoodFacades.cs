@@ -59,14 +59,22 @@ namespace MIBEZO.Core.Model
         {
             if (oneBasedIndex <= 0) throw new ArgumentOutOfRangeException(nameof(oneBasedIndex), "AMS uses 1-based jaez indexing.");
             EnsureJaezCapacity(oneBasedIndex);
-            return (JaezElements)StructuralModelStore.Instance.Model.Jaezes[oneBasedIndex];
+            var raw = StructuralModelStore.Instance.Model.Jaezes;
+            var jaez = raw[oneBasedIndex] as JaezElements;
+            // A base-type entity in the slot is replaced so edits through the returned element
+            // reach the store.
+            if (jaez == null) raw.Replace(oneBasedIndex, jaez = new JaezElements { Index = oneBasedIndex });
+            return jaez;
         }
 
         public static AamoodElements EnsureAamood(int oneBasedIndex)
         {
             if (oneBasedIndex <= 0) throw new ArgumentOutOfRangeException(nameof(oneBasedIndex), "AMS uses 1-based aamood indexing.");
             EnsureAamoodCapacity(oneBasedIndex);
-            return (AamoodElements)StructuralModelStore.Instance.Model.Aamoods[oneBasedIndex];
+            var raw = StructuralModelStore.Instance.Model.Aamoods;
+            var aamood = raw[oneBasedIndex] as AamoodElements;
+            if (aamood == null) raw.Replace(oneBasedIndex, aamood = new AamoodElements { Index = oneBasedIndex });
+            return aamood;
         }
 
         /// <summary>
