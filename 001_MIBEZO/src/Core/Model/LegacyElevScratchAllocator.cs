@@ -40,12 +40,12 @@ namespace MIBEZO.Core.Model
             // reports less than what is in use.
             SyncCapacityIfNeeded();
             // Already large enough: existing arrays and their data are kept as they are.
-            if (_capacity > 0 && _capacity >= capacity)
+            if (_capacity > 0 && _capacity >= capacity && Myglobals.AriaPointNoELEV != null)
                 return;
             if (_capacity > 0 && _capacity < capacity)
                 EnsureCapacity(capacity, showError: false);
             else
-                AllocateFresh(capacity);
+                AllocateFresh(Math.Max(capacity, _capacity));
         }
 
         public static bool EnsureCapacity(int requiredRowIndex, bool showError = true)
