@@ -75,7 +75,8 @@ namespace MIBEZO.Core.Model
         private static void SyncCapacityIfNeeded()
         {
             int actualCount = Myglobals.PointNumbersTemp;
-            if (actualCount > _capacity)
+            if (actualCount > _capacity && Myglobals.PointXTemp != null
+                && ModelLimits.RequiredArrayLength(actualCount) <= Myglobals.PointXTemp.Length)
                 _capacity = actualCount;
         }
 
