@@ -56,7 +56,7 @@ namespace MIBEZO.Core.Model
             SyncCapacityIfNeeded();
 
             // The first call seeds at least 5000, so a small index still gets the default block.
-            if (_capacity <= 0)
+            if (_capacity <= 0 && requiredIndex <= 500000)
                 AllocateInitial(Math.Max(5000, requiredIndex));
 
             if (requiredIndex <= _capacity)
