@@ -77,7 +77,7 @@ namespace MIBEZO.Core.Model
             SyncCapacityIfNeeded();
 
             // A first use seeds at least 20,000 or the required index, whichever is larger.
-            if (_capacity <= 0)
+            if (_capacity <= 0 && requiredIndex <= 2000000)
                 AllocateInitial(Math.Max(20000, requiredIndex));
 
             if (requiredIndex <= _capacity)
