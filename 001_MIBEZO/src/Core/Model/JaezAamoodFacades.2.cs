@@ -554,7 +554,7 @@ namespace MIBEZO.Core.Model
     public sealed class AamoodSpanBeamsNumberFacade : AamoodSpanIntFacade
     {
         public AamoodSpanBeamsNumberFacade(StructuralAamoodElement element)
-            : base(element, s => s.Beams.Count, (s, n) => LegacyListHelper.EnsureCount(s.Beams, n, () => 0))
+            : base(element, s => s.Beams.Count, (s, n) => { LegacyListHelper.EnsureCount(s.Beams, n, () => 0); LegacyListHelper.TrimCount(s.Beams, n); })
         { }
     }
 

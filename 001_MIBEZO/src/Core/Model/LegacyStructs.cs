@@ -280,7 +280,7 @@ namespace MIBEZO.Core.Model
     public sealed class JaezSpanBeamsNumberFacade : JaezSpanIntFacade
     {
         public JaezSpanBeamsNumberFacade(StructuralJaezElement element)
-            : base(element, s => s.Beams.Count, (s, n) => LegacyListHelper.EnsureCount(s.Beams, n, () => 0))
+            : base(element, s => s.Beams.Count, (s, n) => { LegacyListHelper.EnsureCount(s.Beams, n, () => 0); LegacyListHelper.TrimCount(s.Beams, n); })
         {
         }
     }
