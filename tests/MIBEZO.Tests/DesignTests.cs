@@ -546,6 +546,39 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void AssigningAPileCapDefinitionLeavesTheOtherCapsOfTheOldDefinitionAsTheyWere()
+        {
+            using (var window = new DesignWindow())
+            {
+                window.Build((api, mat, steel) =>
+                {
+                    PinnedPortal(api, mat);
+                    // Two caps of the default definition, one at each column base.
+                    var first = PileFoundationStoreAccess.DefinitionOrDefault();
+                    string error;
+                    Assert.True(PileFoundationPlacement.PlaceAt(0, 0, 0, out error), error);
+                    Assert.True(PileFoundationPlacement.PlaceAt(6, 0, 0, out error), error);
+                    // A second definition 1 m larger each way, assigned to the selected left cap only.
+                    var larger = PileFoundationStoreAccess.Add(first);
+                    larger.Name = "PF2";
+                    larger.CapLength = first.CapLength + 1;
+                    larger.CapWidth = first.CapWidth + 1;
+                    var caps = StructuralModelStore.Instance.Model.PileFoundations.Where(p => p != null && !p.IsDefinition).ToArray();
+                    Assert.Equal(2, caps.Length);
+                    StructuralModelAnalysisBridge.SetShellSelected(caps[0].ShellIndex, 1);
+                    Assert.Equal(1, PileFoundationPlacement.AssignDefinitionToSelected(larger.Index, out error));
+                    // The right cap keeps the sizes of the first definition.
+                    MIBEZO.Classes.StructuralFooting right, left;
+                    Assert.True(FootingStoreAccess.TryGetFooting(caps[1].FootingSectionIndex, out right));
+                    Assert.Equal(first.CapLength, right.Length, 6);
+                    Assert.Equal(first.CapWidth, right.Width, 6);
+                    Assert.True(FootingStoreAccess.TryGetFooting(caps[0].FootingSectionIndex, out left));
+                    Assert.Equal(larger.CapLength, left.Length, 6);
+                });
+            }
+        }
+
+        [Fact]
         public void QuantitiesListTheConcreteOfTheGroupedBeamAndColumns()
         {
             using (var window = new DesignWindow())

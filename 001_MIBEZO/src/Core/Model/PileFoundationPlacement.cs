@@ -177,8 +177,8 @@ namespace MIBEZO.Core.Model
 
         /// <summary>
         /// The instance keeps its own name when the definition's name is blank. It reuses its
-        /// existing footing section without renaming it, and only creates or looks up the
-        /// definition's PileCap section when its own is missing.
+        /// existing footing section without renaming it only when that section is already the
+        /// definition's PileCap section; otherwise it creates or looks up that section.
         /// </summary>
         static bool ApplyDefinitionToInstance(StructuralPileFoundation inst, StructuralPileFoundation def)
         {
@@ -190,7 +190,8 @@ namespace MIBEZO.Core.Model
 
             int capIdx = inst.FootingSectionIndex;
             StructuralFooting fz;
-            if (capIdx > 0 && FootingStoreAccess.TryGetFooting(capIdx, out fz) && fz != null)
+            if (capIdx > 0 && FootingStoreAccess.TryGetFooting(capIdx, out fz) && fz != null &&
+                string.Equals(fz.Name, "PileCap-" + def.Index.ToString(CultureInfo.InvariantCulture), StringComparison.Ordinal))
                 ApplyCap(fz, def, false);
             else
             {
