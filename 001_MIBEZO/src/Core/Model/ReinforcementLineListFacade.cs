@@ -12,7 +12,7 @@ namespace MIBEZO.Core.Model
     public sealed class ReinforcementLineListFacade
     {
         private int _reservedCapacity;
-        private StructuralReinforcementLineG _zero = new StructuralReinforcementLineG();
+        private StructuralReinforcementLineG _zero = new ReinforcementLinesG();
         /// <summary>
         /// Unlike the graphic facades, a non-positive capacity is kept here as given.
         /// </summary>
