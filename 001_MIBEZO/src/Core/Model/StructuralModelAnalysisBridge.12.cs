@@ -453,8 +453,9 @@ namespace MIBEZO.Core.Model
             {
                 int count = Convert.ToInt32(ReadFrameAmsfLine(reader));
                 if (count < 0) count = 0;
-                // At most 32 hinges are read. A higher stored count leaves the remaining lines
-                // unread.
+                int storedCount = count;
+                // At most 32 hinges are kept. A higher stored count has its remaining lines
+                // read and discarded so the stream stays aligned.
                 if (count > 32) count = 32;
                 List<StructuralFrameHingeAssignment> loaded = new List<StructuralFrameHingeAssignment>();
                 for (int i = 0; i < count; i++)
@@ -473,6 +474,11 @@ namespace MIBEZO.Core.Model
                         DropAfterE = dropAfterE,
                         PropertyName = propName
                     });
+                }
+                for (int i = count; i < storedCount; i++)
+                {
+                    for (int k = 0; k < 5; k++)
+                        ReadFrameAmsfLine(reader);
                 }
                 SetFrameHinges(oneBasedIndex, loaded);
             }
