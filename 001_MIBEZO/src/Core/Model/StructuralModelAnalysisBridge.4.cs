@@ -677,8 +677,8 @@ namespace MIBEZO.Core.Model
         }
 
         /// <summary>
-        /// Group slots start at 0, unlike outline points and axes. This getter reads only the
-        /// current store and returns 0 when the frame or slot is absent there.
+        /// Group slots start at 0, unlike outline points and axes. This getter reads the current
+        /// store, else the older one, and returns 0 when the frame or slot is absent in both.
         /// </summary>
         public static int GetFrameGroupIN(int frameIndex, int groupIndex)
         {
@@ -687,7 +687,12 @@ namespace MIBEZO.Core.Model
                 && groupIndex >= 0
                 && groupIndex < domainFrame.GroupMembership.Length
                 ? domainFrame.GroupMembership[groupIndex]
-                : 0;
+                : TryGetFrame(frameIndex, out StructuralFrameElement frame)
+                    && frame.GroupMembership != null
+                    && groupIndex >= 0
+                    && groupIndex < frame.GroupMembership.Length
+                    ? frame.GroupMembership[groupIndex]
+                    : 0;
         }
 
         /// <summary>
