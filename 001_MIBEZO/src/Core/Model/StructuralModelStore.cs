@@ -69,6 +69,9 @@ namespace MIBEZO.Core.Model
             JointPlan.Number = 0;
             JointSEC.Number = 0;
 
+            Classes.PlanView.PlanFrameShapeCache.InvalidateAll();
+            Classes.View3D.View3DOsnapAccel.Invalidate();
+
             NotifyChanged();
         }
 
