@@ -113,16 +113,18 @@ namespace MIBEZO.Core.Model
         private readonly Func<StructuralSurfaceRoofFace, int, int> _get;
         private readonly Action<StructuralSurfaceRoofFace, int, int> _set;
         private readonly int _secondaryLength;
+        private readonly Func<int, int> _clamp;
 
         /// <summary>
-        /// The clamp argument is not stored; the indexer always uses the point clamp whatever
-        /// secondaryLength is.
+        /// The clamp argument is stored and the indexer applies it to the secondary index;
+        /// without one, the point clamp is used.
         /// </summary>
         public SurfaceRoofInt2D(Func<StructuralSurfaceRoofFace, int, int> get, Action<StructuralSurfaceRoofFace, int, int> set, int secondaryLength, Func<int, int> clamp)
         {
             _get = get;
             _set = set;
             _secondaryLength = secondaryLength;
+            _clamp = clamp ?? SurfaceRoofStoreAccess.ClampPoint;
         }
 
         public int Length => SurfaceRoofStoreAccess.FacadeLength;
@@ -138,14 +140,13 @@ namespace MIBEZO.Core.Model
         {
             get
             {
-                // The index is clamped to PointSlots even if _secondaryLength differs, so
-                // GetLength(1) may not match the indices that can actually be reached.
-                int p = SurfaceRoofStoreAccess.ClampPoint(secondary);
+                // The secondary index is passed through the clamp given at construction.
+                int p = _clamp(secondary);
                 return SurfaceRoofStoreAccess.TryGet(index, out var f) && f != null ? _get(f, p) : 0;
             }
             set
             {
-                int p = SurfaceRoofStoreAccess.ClampPoint(secondary);
+                int p = _clamp(secondary);
                 _set(SurfaceRoofStoreAccess.Ensure(index), p, value);
             }
         }
