@@ -326,7 +326,7 @@ namespace DRADEREX.Analysis
             double lo = 0.5 * chord;
             double hi = chord;
             // bracket
-            while (Sag(xI, xJ, hi, EA, w) < sagMid) hi *= 1.5;
+            while (w != 0.0 && Sag(xI, xJ, hi, EA, w) < sagMid) hi *= 1.5;
             for (int it = 0; it < 200; it++)
             {
                 double mid = 0.5 * (lo + hi);
