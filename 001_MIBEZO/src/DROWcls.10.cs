@@ -95,6 +95,7 @@ namespace MIBEZO
                         // The last point repeats the first to close the fill outline.
                         RecPoint[5].X = RecPoint[1].X;
                         RecPoint[5].Y = RecPoint[1].Y;
+                        RecPoint[0] = RecPoint[1];
 
                         // A 25% gray hatch over white at alpha 30 shades the section lightly while
                         // keeping the outline lines visible.
@@ -158,6 +159,7 @@ namespace MIBEZO
 
                     PointArray[33].X = X2Rec;
                     PointArray[33].Y = Y2Rec;
+                    PointArray[0] = PointArray[1];
 
                     HatchBrush hatchBrush = new HatchBrush(
                                           HatchStyle.Percent25,
@@ -213,6 +215,7 @@ namespace MIBEZO
                     }
                     PointArray[9].X = PointArray[1].X;
                     PointArray[9].Y = PointArray[1].Y;
+                    PointArray[0] = PointArray[1];
 
                     HatchBrush hatchBrush = new HatchBrush(
                                           HatchStyle.Percent25,
@@ -268,6 +271,7 @@ namespace MIBEZO
                     }
                     PointArray[13].X = PointArray[1].X;
                     PointArray[13].Y = PointArray[1].Y;
+                    PointArray[0] = PointArray[1];
 
                     HatchBrush hatchBrush = new HatchBrush(
                                           HatchStyle.Percent25,
