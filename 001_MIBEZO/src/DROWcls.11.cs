@@ -489,6 +489,7 @@ namespace MIBEZO
                             }
                             pointsL[SurfaceArchWall.PointNumbers[s] + 1].X = pointsL[1].X;
                             pointsL[SurfaceArchWall.PointNumbers[s] + 1].Y = pointsL[1].Y;
+                            pointsL[0] = pointsL[1];
                             if (!PlanViewportBounds.PointsAabbVisible(pointsL, SurfaceArchWall.PointNumbers[s])) continue;
 
                             {
