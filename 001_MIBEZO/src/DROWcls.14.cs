@@ -247,8 +247,8 @@ namespace MIBEZO
                             {
                                 dxe = WW;
                                 dye = -LL / 2f;
-                                dx2dd = (int)(dxe * Math.Cos(ang) + dye * Math.Sin(ang));
-                                dy2dd = (int)(-dxe * Math.Sin(ang) + dye * Math.Cos(ang));
+                                dx2dd = (float)(dxe * Math.Cos(ang) + dye * Math.Sin(ang));
+                                dy2dd = (float)(-dxe * Math.Sin(ang) + dye * Math.Cos(ang));
                                 x12Lin = F.LineObjectE[i].X12d + dx2dd;
                                 y12Lin = F.LineObjectE[i].Y12d + dy2dd;
                                 P2d[0].X = x12Lin;
@@ -256,8 +256,8 @@ namespace MIBEZO
 
                                 dxe = WW;
                                 dye = LL / 2f;
-                                dx2dd = (int)(dxe * Math.Cos(ang) + dye * Math.Sin(ang));
-                                dy2dd = (int)(-dxe * Math.Sin(ang) + dye * Math.Cos(ang));
+                                dx2dd = (float)(dxe * Math.Cos(ang) + dye * Math.Sin(ang));
+                                dy2dd = (float)(-dxe * Math.Sin(ang) + dye * Math.Cos(ang));
                                 x12Lin = F.LineObjectE[i].X12d + dx2dd;
                                 y12Lin = F.LineObjectE[i].Y12d + dy2dd;
                                 P2d[2].X = x12Lin;
