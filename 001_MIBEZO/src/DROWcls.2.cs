@@ -334,6 +334,7 @@ namespace MIBEZO
                 // Slot 5 repeats corner 1 to close the outline of corners 1 to 4.
                 pionts[5].X = pionts[1].X;
                 pionts[5].Y = pionts[1].Y;
+                pionts[0] = pionts[1];
                 // Alpha 70 of 255 leaves the floor highlight mostly see-through.
                 using (Brush Brush1 = new SolidBrush(Color.FromArgb(70, Color.Cyan)))
                 {
