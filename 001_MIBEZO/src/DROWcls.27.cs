@@ -161,6 +161,8 @@ namespace MIBEZO
 
                             points_a[MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellPointNumbers(shell) + 1].X = points_a[1].X;
                             points_a[MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellPointNumbers(shell) + 1].Y = points_a[1].Y;
+                            // Slot 0 also repeats joint 1, so whole-array fills add no stray vertex.
+                            points_a[0] = points_a[1];
                             // Off-screen shells are skipped before any fill, selection or label is
                             // drawn.
                             if (!PlanViewportBounds.PointsAabbVisible(points_a, MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellPointNumbers(shell))) continue;
@@ -362,9 +364,9 @@ namespace MIBEZO
                                         if (MIBEZO.Core.Model.FootingStoreAccess.TryGetFooting(shLayerIdx, out var ftMat) && ftMat != null)
                                         {
                                             int mi = ftMat.MaterialIndex;
-                                            // The footing's material name is taken from Mname at
-                                            // position MaterialIndex − 1.
-                                            drawMat = Mname[mi - 1];
+                                            // The footing's material name is looked up by its
+                                            // MaterialIndex.
+                                            drawMat = MaterialStoreAccess.TryGetMaterial(mi, out var fMat) && fMat != null ? fMat.Name : string.Empty;
                                         }
                                     }
                                     int offset = Convert.ToInt32(planGfx.MeasureString(drawMat, MyFont).Width / 2);
@@ -1090,6 +1092,8 @@ namespace MIBEZO
                                     }
                                     pointsWall[5].X = pointsWall[1].X;
                                     pointsWall[5].Y = pointsWall[1].Y;
+                                    // Slot 0 also repeats corner 1, so whole-array fills add no stray vertex.
+                                    pointsWall[0] = pointsWall[1];
                                     // This check comes after the shape points are stored.
                                     // Off-screen walls still get updated geometry but skip fills,
                                     // selection, handles and labels.
