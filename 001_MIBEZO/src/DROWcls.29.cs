@@ -213,6 +213,7 @@ namespace MIBEZO
                                     }
                                     points[StructuralModelAnalysisBridge.GetShellShapePointNumberE(ss) + 1].X = points[1].X;
                                     points[StructuralModelAnalysisBridge.GetShellShapePointNumberE(ss) + 1].Y = points[1].Y;
+                                    points[0] = points[1];
                                     if (StructuralModelAnalysisBridge.GetShellType(ss) == 2)
                                     {
                                         if (StructuralModelAnalysisBridge.GetShellGroupNUM(ss) > 0 & Myglobals.ColorbyGroups == 1)
@@ -334,6 +335,7 @@ namespace MIBEZO
                                 }
                                 points[StructuralModelAnalysisBridge.GetShellPointNumbers(ss) + 1].X = points[1].X;
                                 points[StructuralModelAnalysisBridge.GetShellPointNumbers(ss) + 1].Y = points[1].Y;
+                                points[0] = points[1];
                                 // Walls get the group colour or a translucent red. Floors and
                                 // footings lying in the plane are outlined only.
                                 if (StructuralModelAnalysisBridge.GetShellType(ss) == 2)
