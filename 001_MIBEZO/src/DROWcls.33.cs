@@ -492,7 +492,7 @@ namespace MIBEZO
                 var polygons = polygonizer.GetPolygons();
 
                 // 6) استخلاص النتائج
-                if (polygons.Count > 1)
+                if (polygons.Count > 0)
                 {
                     AriaNo = polygons.Count;
                     Myglobals.AriaNo = AriaNo;
