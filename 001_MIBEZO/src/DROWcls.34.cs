@@ -39,8 +39,8 @@ namespace MIBEZO
                     num2 = System.Math.Round(num2, 3);
                     num3 = System.Math.Round(num3, 3);
                     bool outside = ((num2 > X3) & (num2 > X4)) | ((num2 < X3) & (num2 < X4)) |
-                        ((num3 > Y3) & (num3 > Y4)) | ((num3 < Y3) & (num3 < Y4)) |
-                        ((num2 > X1) & (num2 > X2)) | ((num2 < X1) & (num2 < X2)) |
+                        ((num3 > System.Math.Round(Y3, 3)) & (num3 > System.Math.Round(Y4, 3))) | ((num3 < System.Math.Round(Y3, 3)) & (num3 < System.Math.Round(Y4, 3))) |
+                        ((num2 > System.Math.Round(X1, 3)) & (num2 > System.Math.Round(X2, 3))) | ((num2 < System.Math.Round(X1, 3)) & (num2 < System.Math.Round(X2, 3))) |
                         ((num3 > Y1) & (num3 > Y2)) | ((num3 < Y1) & (num3 < Y2));
                     if (!outside)
                         num = 1;
@@ -62,7 +62,7 @@ namespace MIBEZO
                     num3 = System.Math.Round(num3, 3);
                     bool outside = ((num2 > X3) & (num2 > X4)) | ((num2 < X3) & (num2 < X4)) |
                         ((num3 > Y3) & (num3 > Y4)) | ((num3 < Y3) & (num3 < Y4)) |
-                        ((num2 > X1) & (num2 > X2)) | ((num2 < X1) & (num2 < X2)) |
+                        ((num2 > System.Math.Round(X1, 3)) & (num2 > System.Math.Round(X2, 3))) | ((num2 < System.Math.Round(X1, 3)) & (num2 < System.Math.Round(X2, 3))) |
                         ((num3 > Y1) & (num3 > Y2)) | ((num3 < Y1) & (num3 < Y2));
                     if (!outside)
                         num = 1;
@@ -178,7 +178,7 @@ namespace MIBEZO
                     {
                         num3 = Z3 * deltaY2 + Y1 * deltaZ2 - Y3 * deltaZ2 - Z1 * deltaY2;
                         num1 = num3 / num4;
-                        num2 = (X1 + num1 * deltaX1 - X3) / deltaX2;
+                        num2 = (Y1 + num1 * deltaY1 - Y3) / deltaY2;
                         num8 = X1 + num1 * deltaX1;
                         num9 = X3 + num2 * deltaX2;
                     }
