@@ -173,7 +173,7 @@ namespace MIBEZO
 							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(num10, 3).ToString(), font1, solidBrush1, num1, num2 - 15f);
 						}
 
-						if (StructuralModelAnalysisBridge.GetMassNode(num10, 1) != 0d)
+						if (StructuralModelAnalysisBridge.GetMassNode(num10, 2) != 0d)
 						{
 							num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
 							num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
@@ -188,7 +188,7 @@ namespace MIBEZO
 							num3 = num1 + 4f;
 							num4 = num2 + 8f;
 							plan.DrawLine(pen5, num1, num2, num3, num4);
-							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(num10, 1).ToString(), font1, solidBrush1, num1, num2 - 15f);
+							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(num10, 2).ToString(), font1, solidBrush1, num1, num2 - 15f);
 						}
 
 						// Component 4 points down with a four-barb head, so it differs from the
