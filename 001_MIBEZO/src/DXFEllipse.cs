@@ -99,12 +99,12 @@ namespace MIBEZO
                 double levelValue = DROWcls.levelValue[Myglobals.CadAtLevel];
 
                 float s1, s2;
-                // Only an axis with X exactly 0 swaps the sizes. With radius 10 and ratio 0.5, a
-                // vertical axis gives s1 5, s2 10. Any other axis gives s1 10, s2 5.
+                // No axis swaps the sizes, since rotation already carries the axis direction. With
+                // radius 10 and ratio 0.5, every axis gives s1 10, s2 5.
                 if (radPt.X == 0f)
                 {
-                    s1 = Math.Abs(radius * ratio);
-                    s2 = radius;
+                    s1 = radius;
+                    s2 = Math.Abs(radius * ratio);
                 }
                 else
                 {
