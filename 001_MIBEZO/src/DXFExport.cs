@@ -33,7 +33,7 @@ namespace MIBEZO
                     if (!string.Equals(Path.GetExtension(NamDXF), ".dxf", StringComparison.OrdinalIgnoreCase)) NamDXF = NamDXF + ".dxf";
                     WriteFile(NamDXF);
                 }
-                catch { };
+                catch (Exception ex) { MessageBox.Show(ex.Message, "DXF Export", MessageBoxButtons.OK, MessageBoxIcon.Error); };
             }
         }
 
