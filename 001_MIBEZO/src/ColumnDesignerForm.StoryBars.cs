@@ -35,7 +35,12 @@ namespace MIBEZO
             if (selectedAamood == 0) return;
             using (SectionPropertyGridForm form = new SectionPropertyGridForm(UiLang.T("Bars through the stories", "التسليح عبر الطوابق", "Армирование по этажам"), _storyBars))
                 if (form.ShowDialog(this) != DialogResult.OK) return;
-            try { CalculateLoads(); } catch { }
+            try { CalculateLoads(); }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, "AMS", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
             ForColumnDesigner calc = new ForColumnDesigner(this)
             {
                 selectedAamood = selectedAamood,

@@ -692,9 +692,14 @@ namespace MIBEZO
                 }
                 else
                 {
-                    // Load-calculation failures are swallowed, but failures in the later steps
-                    // propagate once the finally block restores the cursor.
-                    try { CalculateLoads(); } catch { }
+                    // A load-calculation failure is reported and stops the design; failures in the
+                    // later steps propagate once the finally block restores the cursor.
+                    try { CalculateLoads(); }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(this, ex.Message, "AMS", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        return;
+                    }
                     CalculateReinforcementALL();
                     FillInTable();
                     GetAllAmountsAll();
