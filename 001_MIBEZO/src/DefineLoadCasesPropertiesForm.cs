@@ -259,6 +259,18 @@ namespace MIBEZO
             // feeding a spectrum case is kept too.
             if (Number > 1 & CheckIfAssigned(theselected - 1) == 0)
             {
+                if (Typed[theselected] == 1)
+                {
+                    int removedModal = 0;
+                    for (int i = 1; i < theselected; i++)
+                    {
+                        if (Typed[i] == 1) removedModal++;
+                    }
+                    for (int i = 1; i <= Number; i++)
+                    {
+                        if (Typed[i] == 2 & ModalCase[i] > removedModal) ModalCase[i]--;
+                    }
+                }
                 Number = Number - 1;
                 // Each later case moves down one slot. Example: deleting slot 2 of 5 sets Number
                 // to 4 and copies slots 3 to 5 into 2 to 4. Slot 5 keeps its old data but lies

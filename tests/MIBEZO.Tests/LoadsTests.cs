@@ -248,6 +248,42 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void DeletingAModalCaseKeepsTheSpectrumCaseOnItsModalCase()
+        {
+            using (MainForm main = TestEnvironment.NewProject())
+            {
+                // Two modal cases and a spectrum case on the second one, after the default cases.
+                int n = LoadsCase.Number;
+                int modalsBefore = Enumerable.Range(1, n).Count(i => LoadsStoreAccess.EnsureLoadCase(i).Type == 1);
+                string[] names = { "MOD-A", "MOD-B", "RS-T" };
+                int[] types = { 1, 1, 2 };
+                for (int k = 0; k < 3; k++)
+                {
+                    StructuralLoadCase c = LoadsStoreAccess.EnsureLoadCase(n + 1 + k);
+                    c.Name = names[k]; c.Type = types[k]; c.CaseAType = "Linear";
+                }
+                LoadsCase.Number = n + 3;
+                // ModalCase counts modal cases from 0, so MOD-B is modalsBefore + 1.
+                LoadsStoreAccess.EnsureLoadCase(n + 3).ModalCase = modalsBefore + 1;
+
+                RunMenu(main, () =>
+                {
+                    DefineLoadCasesPropertiesForm cases = WaitForForm<DefineLoadCasesPropertiesForm>();
+                    cases.Invoke(new Action(() =>
+                    {
+                        cases.listBox6.SelectedIndex = n;
+                        ButtonOf(cases, "Delete Load Case").PerformClick();
+                        ButtonOf(cases, "Ok").PerformClick();
+                    }));
+                }, "Define", "Load Cases...");
+
+                Assert.Equal(n + 2, LoadsCase.Number);
+                Assert.Equal("RS-T", LoadsStoreAccess.EnsureLoadCase(n + 2).Name);
+                Assert.Equal(modalsBefore, LoadsStoreAccess.EnsureLoadCase(n + 2).ModalCase);
+            }
+        }
+
+        [Fact]
         public void ANonUniformShellLoadIsStoredOnTheSelectedShellAndTheLoadsAreShown()
         {
             using (MainForm main = TestEnvironment.NewProject())
