@@ -144,11 +144,11 @@ namespace MIBEZO
                                 ElementL[k] = ElementL[k] + FAj1;
                                 if (releaseJ == 0) offsetShift[k] = offsetI * (1 - MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameRigidzonefactor(i));
                             }
+                            double distanceShift = (j == 2 ? FAi1 : 0) + (j == FramePartsN[i] - 1 ? FAj1 : 0);
                             for (iii = 1; iii <= LoadDNumber[k + 1]; iii++)
                             {
                                 if (LoadDValue1[k + 1, iii] != 0 || LoadDValue2[k + 1, iii] != 0 || LoadDValue3[k + 1, iii] != 0 || LoadDValue4[k + 1, iii] != 0)
                                 {
-                                    double distanceShift = (j == 2 ? FAi1 : 0) + (j == FramePartsN[i] - 1 ? FAj1 : 0);
                                     distanceRatio = (Math.Round((LoadDDistance1[k + 1, iii] * ELL + distanceShift) / ElementL[k], 15));
                                     if (distanceRatio < 0) distanceRatio = 0; if (distanceRatio > 1) distanceRatio = 1;
                                     LoadDDistance1[k + 1, iii] = distanceRatio;
@@ -166,7 +166,7 @@ namespace MIBEZO
                                     // Point loads take the same shift as the distributed loads and
                                     // are not clamped. A ratio can therefore fall outside [0, 1] if
                                     // the surplus exceeds the load's distance.
-                                    LoadPDistance[k + 1, iii] = (Math.Round((LoadPDistance[k + 1, iii] * ELL + (j == 2 ? FAi1 : 0) + (j == FramePartsN[i] - 1 ? FAj1 : 0)) / ElementL[k], 15));
+                                    LoadPDistance[k + 1, iii] = (Math.Round((LoadPDistance[k + 1, iii] * ELL + distanceShift) / ElementL[k], 15));
                                 }
                             }
                         }

@@ -209,20 +209,9 @@ namespace MIBEZO
                 for (int m = 0; m < ModeCount; m++) absSum += Math.Abs(raw(m)) * Sp(m);
                 return absSum;
             }
-            if (_rsUseAbs)
-            {
-                if (_rsRho == null)
-                {
-                    double absSq = 0.0;
-                    for (int m = 0; m < ModeCount; m++)
-                    {
-                        double v = raw(m) * Sp(m);
-                        absSq += v * v;
-                    }
-                    return absSq > 0.0 ? Math.Sqrt(absSq) : 0.0;
-                }
+            // With no rho held, the absolute values combine by the same SRSS as the signed ones.
+            if (_rsUseAbs && _rsRho != null)
                 return CqcCombine(_rsRho, ModeCount, m => Math.Abs(raw(m)) * Sp(m));
-            }
             else
             {
                 if (_rsRho == null)

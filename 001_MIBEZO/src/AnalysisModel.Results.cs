@@ -401,6 +401,7 @@ namespace MIBEZO
                     }
                     Brush brush3 = new SolidBrush(Color.FromArgb(80, Color.Red));
                     Pen pen2 = new Pen(Color.White, 1f);
+                    double planeNormalLength = Math.Sqrt(num17 * num17 + num18 * num18 + num19 * num19);
                     // Shell panels are drawn only when every corner joint lies within
                     // ElevationTollerance of the elevation plane. Panels that cross the view are
                     // skipped entirely.
@@ -419,7 +420,7 @@ namespace MIBEZO
                             double num69 = num18 * JointMesh.YReal[num67];
                             double num70 = num19 * JointMesh.ZReal[num67];
                             double num71 = num68 + num69 + num70;
-                            if (Math.Abs(num71 + num20) / Math.Sqrt(num17 * num17 + num18 * num18 + num19 * num19) > Myglobals.ElevationTollerance)
+                            if (Math.Abs(num71 + num20) / planeNormalLength > Myglobals.ElevationTollerance)
                             {
                                 onPlane = false;
                                 break;

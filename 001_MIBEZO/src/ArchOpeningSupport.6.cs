@@ -326,11 +326,9 @@ namespace MIBEZO
             var d = GetSingleSelectedDoorIndex();
             var w = GetSingleSelectedWindowIndex();
             var o = GetSingleSelectedVoidIndex();
-            // Each kind counts at most once, and a kind with two or more selected items returns 0,
-            // so the total of selected items is also checked. A door plus a window yields false
-            // rather than a preferred kind.
-            var cnt = (d > 0 ? 1 : 0) + (w > 0 ? 1 : 0) + (o > 0 ? 1 : 0);
-            if (cnt != 1 || CountSelectedOpenings() != 1)
+            // Exactly one opening of any kind must be selected, so then exactly one of d, w and o
+            // is set. A door plus a window yields false rather than a preferred kind.
+            if (CountSelectedOpenings() != 1)
                 return false;
 
             if (d > 0)

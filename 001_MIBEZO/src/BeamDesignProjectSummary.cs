@@ -440,7 +440,7 @@ namespace MIBEZO
             return sb.ToString();
         }
 
-        private static string Csv(string s)
+        internal static string Csv(string s)
         {
             if (string.IsNullOrEmpty(s))
             {

@@ -494,18 +494,7 @@ namespace MIBEZO
             {
                 string line;
                 while ((line = reader.ReadLine()) != null)
-                {
-                    string[] cells = line.Split('\t');
-                    for (int i = 0; i < cells.Length; i++)
-                    {
-                        if (i > 0) sb.Append(',');
-                        string c = cells[i];
-                        if (c.IndexOfAny(new[] { ',', '"', '\r', '\n' }) >= 0)
-                            c = "\"" + c.Replace("\"", "\"\"") + "\"";
-                        sb.Append(c);
-                    }
-                    sb.AppendLine();
-                }
+                    sb.AppendLine(string.Join(",", Array.ConvertAll(line.Split('\t'), BeamDesignProjectSummary.Csv)));
             }
             return sb.ToString();
         }

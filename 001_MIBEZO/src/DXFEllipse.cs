@@ -98,19 +98,9 @@ namespace MIBEZO
                 MainForm mainForm = (MainForm)MainForm.TryGetMainForm();
                 double levelValue = DROWcls.levelValue[Myglobals.CadAtLevel];
 
-                float s1, s2;
                 // No axis swaps the sizes, since rotation already carries the axis direction. With
                 // radius 10 and ratio 0.5, every axis gives s1 10, s2 5.
-                if (radPt.X == 0f)
-                {
-                    s1 = radius;
-                    s2 = Math.Abs(radius * ratio);
-                }
-                else
-                {
-                    s1 = radius;
-                    s2 = Math.Abs(radius * ratio);
-                }
+                float s1 = radius, s2 = Math.Abs(radius * ratio);
 
                 // Sweep is end minus start, e.g. start 30 and end 120 give 90. When end is below
                 // start, the start is first passed through Conversion_Angle.

@@ -107,13 +107,14 @@ namespace MIBEZO
         public static void DrawElev(Graphics g, Font font, Brush brush, int vw, int vh,
                                     double varA, double varB, double varC, double varD)
         {
+            double normalLength = Math.Sqrt(varA * varA + varB * varB + varC * varC);
             Draw(g, font, brush, vw, vh, (double x, double y, double z, out float sx, out float sy) =>
             {
                 double cross = varA * x + varB * y + varC * z + varD;
                 // A point is off the plane when its distance |A·x + B·y + C·z + D| / |(A, B, C)| is
                 // over the tolerance. Its outputs are set to zero only because out parameters must
                 // be assigned.
-                if (Math.Abs(cross) / Math.Sqrt(varA * varA + varB * varB + varC * varC) > Myglobals.ElevationTollerance) { sx = sy = 0; return false; }
+                if (Math.Abs(cross) / normalLength > Myglobals.ElevationTollerance) { sx = sy = 0; return false; }
                 AmsDraw.getElevationPoint(x, y, z);
                 sx = (float)AmsDraw.Xdouble; sy = (float)AmsDraw.Ydouble; return true;
             }, true);
