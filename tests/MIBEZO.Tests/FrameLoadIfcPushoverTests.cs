@@ -109,17 +109,7 @@ namespace MIBEZO.Tests
                     StructuralModelMutationService.CommitFrame(f);
                 }
                 api.SetJointForces(j, pat, 100, 0, 0, 0, 0, 0);
-                TestEnvironment.MenuDialog<PushOverOptionsPropertyModel>(window.Main, o =>
-                {
-                    o.Run = true;
-                    o.LoadPattern = "PUSH-F";
-                    o.ControlJoint = j;
-                    o.Direction = PushOverDirection.X;
-                    o.MaxDisplacement = 30;
-                    o.MaxSteps = 80;
-                    o.HingeIterations = 4;
-                    o.MpAccuracy = 100;
-                }, true, "Define", "PushOver Options...");
+                TestEnvironment.PushOverOptions(window.Main, "PUSH-F", j, 30, 80, 4);
                 try { Assert.Equal(1, window.Main.ApiRunAnalysis()); }
                 finally { PushOver.Do = 0; PushOver.MpAccuracy = 0; }
 

@@ -51,17 +51,7 @@ namespace MIBEZO.Tests
                 api.SetJointForces(c, pat, 100, 0, 0, 0, 0, 0);
                 api.SetJointForces(c, grav, 0, 0, -1000, 0, 0, 0);
                 api.SetJointForces(d, grav, 0, 0, -1000, 0, 0, 0);
-                TestEnvironment.MenuDialog<PushOverOptionsPropertyModel>(window.Main, o =>
-                {
-                    o.Run = true;
-                    o.LoadPattern = "PUSH-P";
-                    o.ControlJoint = c;
-                    o.Direction = PushOverDirection.X;
-                    o.MaxDisplacement = 5;
-                    o.MaxSteps = 5;
-                    o.HingeIterations = 1;
-                    o.MpAccuracy = 100;
-                }, true, "Define", "PushOver Options...");
+                TestEnvironment.PushOverOptions(window.Main, "PUSH-P", c, 5, 5, 1);
                 // One gravity row of the pushover case, named after its pattern.
                 PushOver.NumberRow = 1;
                 PushOver.LoadName[1] = "GRAV-P";
@@ -114,17 +104,7 @@ namespace MIBEZO.Tests
                 // The pushover case through Define > PushOver Options: the pattern pushed until
                 // the top joint moves 180 mm along X; an Mp accuracy of 100 % lets a yielded end
                 // keep its plastic moment. OK stores the pattern by its 0-based position.
-                TestEnvironment.MenuDialog<PushOverOptionsPropertyModel>(window.Main, o =>
-                {
-                    o.Run = true;
-                    o.LoadPattern = "PUSH-P";
-                    o.ControlJoint = c;
-                    o.Direction = PushOverDirection.X;
-                    o.MaxDisplacement = 180;
-                    o.MaxSteps = 80;
-                    o.HingeIterations = 4;
-                    o.MpAccuracy = 100;
-                }, true, "Define", "PushOver Options...");
+                TestEnvironment.PushOverOptions(window.Main, "PUSH-P", c, 180, 80, 4);
                 Assert.Equal(1, PushOver.Do);
                 Assert.Equal(pat - 1, PushOver.LoadPattern);
                 // Cancel leaves the settings as OK stored them.

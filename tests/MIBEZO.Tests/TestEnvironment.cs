@@ -449,6 +449,25 @@ namespace MIBEZO.Tests
         }
 
         /// <summary>
+        /// Define > PushOver Options, OK: the pattern pushed along X at the control joint, with an
+        /// Mp accuracy of 100 %.
+        /// </summary>
+        public static void PushOverOptions(MainForm main, string pattern, int controlJoint, double maxDisplacement, int maxSteps, int hingeIterations)
+        {
+            MenuDialog<PushOverOptionsPropertyModel>(main, o =>
+            {
+                o.Run = true;
+                o.LoadPattern = pattern;
+                o.ControlJoint = controlJoint;
+                o.Direction = PushOverDirection.X;
+                o.MaxDisplacement = maxDisplacement;
+                o.MaxSteps = maxSteps;
+                o.HingeIterations = hingeIterations;
+                o.MpAccuracy = 100;
+            }, true, "Define", "PushOver Options...");
+        }
+
+        /// <summary>
         /// A concrete portal on the open model: 4 m columns 400 x 400 and a 6 m beam 300 x 500
         /// (fc 25, bars fy 400) on <paramref name="bases"/>, <paramref name="load"/> N/m on the beam
         /// in the pattern and one design combination, 1.5 x that pattern.
