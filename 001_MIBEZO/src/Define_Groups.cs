@@ -585,13 +585,14 @@ namespace MIBEZO
                             int xx = 0;
                             for (int j = 1; j <= num; j++)
                             {
-                                if (FrameElementsGroupIN[i, j] == groupNUMB) xx = 1;
+                                if (FrameElementsGroupIN[i, j] == groupNUMB) { xx++; continue; }
                                 // Every membership number above the deleted group is lowered by
                                 // one, matching the renumbered rows. Elements that held the
-                                // deleted group lose one from their count.
+                                // deleted group lose that entry and one from their count.
                                 if (FrameElementsGroupIN[i, j] > groupNUMB) FrameElementsGroupIN[i, j] = FrameElementsGroupIN[i, j] - 1;
+                                FrameElementsGroupIN[i, j - xx] = FrameElementsGroupIN[i, j];
                             }
-                            if (xx == 1) FrameElementsGroupNUM[i]--;
+                            FrameElementsGroupNUM[i] -= xx;
                         }
                         for (int i = 1; i <= Stair.Number; i++)
                         {
@@ -599,10 +600,11 @@ namespace MIBEZO
                             int xx = 0;
                             for (int j = 1; j <= num; j++)
                             {
-                                if (StairElementsGroupIN[i, j] == groupNUMB) xx = 1;
+                                if (StairElementsGroupIN[i, j] == groupNUMB) { xx++; continue; }
                                 if (StairElementsGroupIN[i, j] > groupNUMB) StairElementsGroupIN[i, j] = StairElementsGroupIN[i, j] - 1;
+                                StairElementsGroupIN[i, j - xx] = StairElementsGroupIN[i, j];
                             }
-                            if (xx == 1) StairElementsGroupNUM[i]--;
+                            StairElementsGroupNUM[i] -= xx;
                         }
                         for (int i = 1; i <= StructuralModelAnalysisBridge.GetShellCount(); i++)
                         {
@@ -610,10 +612,11 @@ namespace MIBEZO
                             int xx = 0;
                             for (int j = 1; j <= num; j++)
                             {
-                                if (ShellGroupIN[i, j] == groupNUMB) xx = 1;
+                                if (ShellGroupIN[i, j] == groupNUMB) { xx++; continue; }
                                 if (ShellGroupIN[i, j] > groupNUMB) ShellGroupIN[i, j] = ShellGroupIN[i, j] - 1;
+                                ShellGroupIN[i, j - xx] = ShellGroupIN[i, j];
                             }
-                            if (xx == 1) ShellGroupNUM[i]--;
+                            ShellGroupNUM[i] -= xx;
                         }
                         for (int i = 1; i <= ShellArch.Number; i++)
                         {
@@ -621,10 +624,11 @@ namespace MIBEZO
                             int xx = 0;
                             for (int j = 1; j <= num; j++)
                             {
-                                if (ShellArchGroupIN[i, j] == groupNUMB) xx = 1;
+                                if (ShellArchGroupIN[i, j] == groupNUMB) { xx++; continue; }
                                 if (ShellArchGroupIN[i, j] > groupNUMB) ShellArchGroupIN[i, j] = ShellArchGroupIN[i, j] - 1;
+                                ShellArchGroupIN[i, j - xx] = ShellArchGroupIN[i, j];
                             }
-                            if (xx == 1) ShellArchGroupNUM[i]--;
+                            ShellArchGroupNUM[i] -= xx;
                         }
 
                         // The group table shifts down by one from the deleted number. For example,

@@ -173,6 +173,33 @@ namespace MIBEZO.Tests
             }
         }
 
+        [Fact]
+        public void DeletingGroupOneKeepsABeamInItsOtherGroup()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                Beams(main, 3, 0, 0, 4, 0);
+                Func<Define_Groups, string, object> field = (f, name) => typeof(Define_Groups).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(f);
+                AnswerDialog<Define_Groups>(() => Menu(main, "Define", "Groups..."), f =>
+                {
+                    for (int i = 0; i < 3; i++) ((Button)field(f, "button1")).PerformClick();
+                    ((Button)field(f, "button3")).PerformClick();
+                }, true);
+                // The beam is in groups 1 and 3; deleting group 1 makes group 3 the new group 2.
+                StructuralModelAnalysisBridge.SetFrameGroupNUM(1, 2);
+                StructuralModelAnalysisBridge.SetFrameGroupIN(1, 1, 1);
+                StructuralModelAnalysisBridge.SetFrameGroupIN(1, 2, 3);
+                AnswerDialog<Define_Groups>(() => Menu(main, "Define", "Groups..."), f =>
+                {
+                    var grid = (DataGridView)field(f, "dataGridView2");
+                    grid.CurrentCell = grid.Rows[1].Cells[1];
+                    ((Button)field(f, "button2")).PerformClick();
+                    ((Button)field(f, "button3")).PerformClick();
+                }, true);
+                Assert.Equal((1, 2), (StructuralModelAnalysisBridge.GetFrameGroupNUM(1), StructuralModelAnalysisBridge.GetFrameGroupIN(1, 1)));
+            }
+        }
+
         /// <summary>Assign > Groups...: (a new group added first,) group 1 picked, the option checked, OK.</summary>
         static void GroupsDialog(MainForm main, bool addGroup, string option)
         {
