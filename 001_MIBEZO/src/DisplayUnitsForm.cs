@@ -207,8 +207,19 @@ namespace MIBEZO
         /// </summary>
         void Reset_Click(object sender, EventArgs e)
         {
+            // The previous values are put back after the refill, so only OK applies the reset rows.
+            string[] len = new string[18], force = new string[18], unit = new string[18];
+            int[] dec = new int[18], sig = new int[18];
+            double[] tol = new double[18];
+            for (int i = 0; i < 18; i++)
+            {
+                DisplayQty q = (DisplayQty)i;
+                len[i] = DisplayUnits.LengthUnit(q); force[i] = DisplayUnits.ForceUnit(q); unit[i] = DisplayUnits.ExplicitUnit(q);
+                dec[i] = DisplayUnits.Decimals(q); sig[i] = DisplayUnits.MinSig(q); tol[i] = DisplayUnits.ZeroTol(q);
+            }
             DisplayUnits.ResetFactory();
             Fill();
+            for (int i = 0; i < 18; i++) DisplayUnits.Set((DisplayQty)i, len[i], force[i], unit[i], dec[i], sig[i], tol[i]);
         }
 
         /// <summary>
