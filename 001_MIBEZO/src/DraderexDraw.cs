@@ -82,7 +82,7 @@ namespace MIBEZO
                                     }
                                     frm++;
                                 }
-                                if (!skipJoint && !linked)
+                                if (!skipJoint && !linked && (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetSelected(jnt2) == 0 || jnt2 < jnt))
                                     targetJoint = jnt2;
                                 // Only the first coincident joint is considered. The search stops
                                 // there even if that joint cannot take the merge.

@@ -183,6 +183,26 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void TwoSelectedColumnBasesMovedByTheirSpacingEachMoveOnce()
+        {
+            using (var main = TestEnvironment.NewProject())
+            {
+                var api = new AMSAPI(main);
+                int concrete = api.EnsureMaterial("C30", 3.0e7, 0.2, 25, 0, 0);
+                int section = api.EnsureFrameSection("C30x30", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.3, Width = 0.3 }, concrete);
+                int a = api.AddJoint(0, 0, 0), b = api.AddJoint(1, 0, 0);
+                int left = api.AddFrame(a, api.AddJoint(0, 0, 3), section);
+                int right = api.AddFrame(b, api.AddJoint(1, 0, 3), section);
+                StructuralModelAnalysisBridge.SetSelected(a, 1);
+                StructuralModelAnalysisBridge.SetSelected(b, 1);
+
+                // The left base lands where the right one was, while that one moves on too.
+                Assert.True(MIBEZO.Classes.StructuralMoveRefresh.TryApplyAndCommit(1, 0, 0, main));
+                Assert.Equal(new[] { 1.0, 2.0 }, new[] { left, right }.Select(f => StructuralModelAnalysisBridge.GetX(StructuralModelAnalysisBridge.GetFrameFirstJoint(f))));
+            }
+        }
+
+        [Fact]
         public void ThreeDViewAndSheetOpenAsDocumentTabs()
         {
             using (var main = TestEnvironment.NewProject())
