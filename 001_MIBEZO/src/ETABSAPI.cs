@@ -174,6 +174,19 @@ namespace MIBEZO
                 return null;
             }
 
+            // A load-pattern entry stores its pattern as a 1-based ordinal among the Dead and
+            // Live patterns, in pattern order. An ordinal out of range gives null.
+            string DeadLivePatternName(double ordinal)
+            {
+                var count = 0;
+                for (int p = 1; p <= Loads.Number; p++)
+                {
+                    var pattern = LoadsStoreAccess.EnsureLoadPattern(p);
+                    if ((pattern.Type == "Dead" || pattern.Type == "Live") && ++count == ordinal) return pattern.Name;
+                }
+                return null;
+            }
+
             // grid lines
             gridLineArr = new[] { "Name", "Grid Line Type", "ID", "Ordinate", "Angle", "X1", "Y1", "X2", "Y2", "Bubble Location", "Visible" };
             // There is one record for each X, Y and general grid line. Each record has 11 fields,
@@ -575,13 +588,12 @@ namespace MIBEZO
                     tableKey = "Modal Case Definitions - Eigen";
                     tableVersion = 0;
                     var appliedLoads = loadCase.LoadsAppliedN;
-                    // numberRecords falls back to 1 when LoadsAppliedN is 0, but tableData is
-                    // sized from LoadsAppliedN itself. The record count then does not match the
-                    // array length.
+                    // numberRecords falls back to 1 when LoadsAppliedN is 0, and tableData is
+                    // sized from numberRecords, so the record count matches the array length.
                     if (appliedLoads > 1) numberRecords = appliedLoads;
-                    tableData = new string[18 * appliedLoads];
+                    tableData = new string[18 * numberRecords];
                     offset = 0;
-                    for (int k = 1; k <= appliedLoads; k++)
+                    for (int k = 1; k <= numberRecords; k++)
                     {
                         tableData[offset] = loadCase.Name;
                         // Case-level fields appear only on a case's first row. Later rows leave
@@ -598,7 +610,7 @@ namespace MIBEZO
                             for (int c = 1; c <= 4; c++) tableData[c + offset] = "";
                         }
 
-                        if (loadCase.LoadType[k] == 1)
+                        if (k <= appliedLoads && loadCase.LoadType[k] == 1)
                         {
                             tableData[5 + offset] = "Accel";
                             tableData[6 + offset] = AccelerationName(loadCase.LoadName[k]);
@@ -606,12 +618,11 @@ namespace MIBEZO
                             tableData[8 + offset] = YesNo(loadCase.StaticCorrection[k]);
                         }
 
-                        if (loadCase.LoadType[k] == 2)
+                        if (k <= appliedLoads && loadCase.LoadType[k] == 2)
                         {
                             tableData[5 + offset] = "Load";
-                            // This takes the pattern at index n, which is the load case index, not
-                            // at entry k.
-                            tableData[6 + offset] = LoadsStoreAccess.EnsureLoadPattern(n).Name;
+                            // This takes the Dead/Live pattern named by entry k.
+                            tableData[6 + offset] = DeadLivePatternName(loadCase.LoadName[k]);
                             tableData[7 + offset] = "99";
                             tableData[8 + offset] = YesNo(loadCase.StaticCorrection[k]);
                         }
@@ -677,7 +688,7 @@ namespace MIBEZO
                         if (loadCase.LoadType[k] == 2)
                         {
                             tableData[5 + offset] = "Load";
-                            tableData[6 + offset] = LoadsStoreAccess.EnsureLoadPattern(n).Name;
+                            tableData[6 + offset] = DeadLivePatternName(loadCase.LoadName[k]);
                             tableData[7 + offset] = "0";
                             tableData[8 + offset] = "99";
                         }
@@ -1065,7 +1076,7 @@ namespace MIBEZO
                 if (designType == 2)
                 {
                     // The two top and two bottom rebar areas are divided by 1e6, from mm2 to m2.
-                    // The last argument repeats ReinBottomI where the J-end bottom area goes.
+                    // The last argument is the J-end bottom area.
                     ReturnValue = SapModel.PropFrame.SetRebarBeam(
                         rebarSection != null ? rebarSection.Label : string.Empty,
                         MaterialName(rebarSection != null ? rebarSection.RebarMaterial1 : 0),
@@ -1075,7 +1086,7 @@ namespace MIBEZO
                         (rebarSection != null ? rebarSection.ReinTopI : 0d) / 1e6,
                         (rebarSection != null ? rebarSection.ReinTopJ : 0d) / 1e6,
                         (rebarSection != null ? rebarSection.ReinBottomI : 0d) / 1e6,
-                        (rebarSection != null ? rebarSection.ReinBottomI : 0d) / 1e6);
+                        (rebarSection != null ? rebarSection.ReinBottomJ : 0d) / 1e6);
                 }
                 else
                 {
@@ -1161,11 +1172,11 @@ namespace MIBEZO
                     // A value of -1 means the end is fixed. Any other value releases that DOF.
                     releaseI[d] = startValue != -1d;
                     // A non-zero value is also stored as partial fixity, divided by 1000. Zero
-                    // leaves the previous frame's value in the reused array.
-                    if (startValue != 0d) startFixity[d] = startValue / 1000d;
+                    // clears the value in the reused array.
+                    startFixity[d] = startValue != 0d ? startValue / 1000d : 0d;
 
                     releaseJ[d] = endValue != -1d;
-                    if (endValue != 0d) endFixity[d] = endValue / 1000d;
+                    endFixity[d] = endValue != 0d ? endValue / 1000d : 0d;
                 }
 
                 ReturnValue = SapModel.FrameObj.SetReleases(frameName, ref releaseI, ref releaseJ, ref startFixity, ref endFixity, eItemType.Objects);

@@ -605,11 +605,11 @@ namespace MIBEZO
                         if (LoadsStoreAccess.EnsureLoadCase(i).LoadType[j] == 2)
                         {
                             modType1 = "Load Pattern";
-                            // For pattern loads, LoadName is a 0-based position among only the
-                            // Dead and Live patterns, in pattern order. Starting at -1 makes the
-                            // first match count as 0. For example, with patterns Dead, Wind, Live,
-                            // the value 1 picks Live.
-                            int count = -1;
+                            // For pattern loads, LoadName is a 1-based position among only the
+                            // Dead and Live patterns, in pattern order, as the load case form
+                            // stores it. For example, with patterns Dead, Wind, Live, the value 2
+                            // picks Live.
+                            int count = 0;
                             // If no Dead or Live pattern reaches that position, the loop ends
                             // without a match and modType2 keeps its earlier value.
                             for (int k = 1; k <= Loads.Number; k++)
@@ -701,9 +701,9 @@ namespace MIBEZO
                         if (LoadsStoreAccess.EnsureLoadCase(i).LoadType[j] == 2)
                         {
                             modType1 = "Load Pattern";
-                            // Same 0-based position among the Dead and Live patterns as in the
+                            // Same 1-based position among the Dead and Live patterns as in the
                             // Ritz table.
-                            int count = -1;
+                            int count = 0;
                             for (int k = 1; k <= Loads.Number; k++)
                             {
                                 if (LoadsStoreAccess.EnsureLoadPattern(k).Type == "Dead" ||
