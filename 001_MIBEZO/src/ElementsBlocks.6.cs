@@ -122,9 +122,9 @@ namespace MIBEZO
                 ((MainForm)preform).LineObject[i].Style = Convert.ToInt32(oku.ReadLine());
             }
 
-            // This runs after every line has been read, so the arc loop below still sees the old
-            // polyline count.
-            PolyLineObject.Number = allPolylineObjReal;
+            // This runs after every line has been read. The arc loop below raises it again for
+            // any polyline id that only arcs carry.
+            PolyLineObject.Number = firstPolylineNum + allPolylineObjReal;
 
             //Circles
             int tempCircleObjectNumber = Myglobals.CircleObjectNumber;
@@ -151,7 +151,8 @@ namespace MIBEZO
 
             //Arcs
             int tempArchObjectNumber = Myglobals.ArchObjectNumber;
-            // Arcs keep the InPolyLine value as stored, without the remapping used for lines.
+            // Arcs map their InPolyLine value through the same remapping used for lines. An arc
+            // in no polyline (0) stays at 0.
             int tempArchNumber = Convert.ToInt32(oku.ReadLine());
             Myglobals.ArchObjectNumber = Myglobals.ArchObjectNumber + tempArchNumber;
             for (int i = tempArchObjectNumber + 1; i <= Myglobals.ArchObjectNumber; i++)
@@ -166,7 +167,27 @@ namespace MIBEZO
                 ((MainForm)preform).ArchObject[i].Angle1 = Convert.ToDouble(oku.ReadLine());
                 ((MainForm)preform).ArchObject[i].Angle2 = Convert.ToDouble(oku.ReadLine());
                 ((MainForm)preform).ArchObject[i].InBlock = Convert.ToInt32(oku.ReadLine());
-                ((MainForm)preform).ArchObject[i].InPolyLine = Convert.ToInt32(oku.ReadLine());
+                int archPolylineNum = Convert.ToInt32(oku.ReadLine());
+                int archPolylineReal = 0;
+                for (int j = 1; j <= allPolylineObjReal && archPolylineNum != 0; j++)
+                {
+                    if (tempPolylineObject[j] == archPolylineNum)
+                    {
+                        archPolylineReal = PolylineObjectRealNumber[j];
+                        break;
+                    }
+                }
+
+                if (archPolylineReal == 0 && archPolylineNum != 0)
+                {
+                    allPolylineObjReal++;
+                    tempPolylineObject[allPolylineObjReal] = archPolylineNum;
+                    PolylineObjectRealNumber[allPolylineObjReal] = firstPolylineNum + allPolylineObjReal;
+                    archPolylineReal = PolylineObjectRealNumber[allPolylineObjReal];
+                    PolyLineObject.Number = firstPolylineNum + allPolylineObjReal;
+                }
+
+                ((MainForm)preform).ArchObject[i].InPolyLine = archPolylineReal;
                 ((MainForm)preform).ArchObject[i].InLayer = Convert.ToInt32(oku.ReadLine());
                 ((MainForm)preform).ArchObject[i].Color = Convert.ToString(oku.ReadLine());
                 ((MainForm)preform).ArchObject[i].Width = Convert.ToInt32(oku.ReadLine());
