@@ -223,7 +223,9 @@ namespace MIBEZO
                 {
                     Gl.glDisable(Gl.GL_LIGHTING);
                     Gl.glDisable(Gl.GL_BLEND);
+                    Gl.glDepthMask(Gl.GL_FALSE);
                     if (_concreteList != 0) Gl.glCallList(_concreteList);
+                    Gl.glDepthMask(Gl.GL_TRUE);
                     // Centrelines of the rebar cage during navigation (rotate /
                     // pan / zoom).  Cheap thin lines; the full shaded lights +
                     // tubes are restored when navigation ends via RenderCore(false).
@@ -303,6 +305,7 @@ namespace MIBEZO
             Gl.glLightfv(Gl.GL_LIGHT0, Gl.GL_POSITION, pos0);
             Gl.glLightfv(Gl.GL_LIGHT0, Gl.GL_AMBIENT, ambient);
             Gl.glLightfv(Gl.GL_LIGHT0, Gl.GL_DIFFUSE, diffuse);
+            Gl.glEnable(Gl.GL_LIGHT0);
         }
 
         private void ApplyCamera()
@@ -633,29 +636,28 @@ namespace MIBEZO
                 return;
             }
 
-            // Tay Zui: band = closest 2B/(L+B) fraction around the column along
-            // the SHORT axis; the rest of the bars are distributed evenly outside.
+            // Tay Zui: band = closest 2B/(L+B) fraction of the short-direction bars,
+            // width B around the column along the LONG axis; the rest are distributed evenly outside.
             double bandFrac = 2.0 / (ratio + 1.0);
             bool shortIsB = LF >= BF;   // B = short (intermediate col axis y)
 
             if (shortIsB)
             {
-                // Short axis along y → dense band around the column on that axis.
-                // Long-axis bars (Dir2) stay uniform.
-                AddMatDir2(N2, LFnet, BFnet, z2, D2);
-                // d1 (long-direction) bars: dense within y-band ±(shortSide/2) around colCy,
-                // uniform outside along y.
-                AddBandedDir1(N1, LFnet, BFnet, z1, D1, colCy, shortSide, bandFrac);
+                // Short axis along y → long-direction bars (Dir1) stay uniform.
+                AddMatDir1(N1, LFnet, BFnet, z1, D1);
+                // d2 (short-direction) bars: dense within x-band ±(shortSide/2) around colCx,
+                // uniform outside along x.
+                AddBandedDir2(N2, LFnet, BFnet, z2, D2, colCx, shortSide, bandFrac);
             }
             else
             {
-                AddMatDir1(N1, LFnet, BFnet, z1, D1);
-                AddBandedDir2(N2, LFnet, BFnet, z2, D2, colCx, shortSide, bandFrac);
+                AddMatDir2(N2, LFnet, BFnet, z2, D2);
+                AddBandedDir1(N1, LFnet, BFnet, z1, D1, colCy, shortSide, bandFrac);
             }
         }
 
         /// <summary>
-        /// Long-axis bars: N1 bars along Dir1 with x fixed (D1) across the short
+        /// Dir1 bars: N1 bars along Dir1 with x fixed (D1) across the
         /// width range −BF/2..BF/2. About floor(N1*bandFrac) of them are dense in
         /// y ∈ [colCy − shortSide/2, colCy + shortSide/2]; the remaining bars
         /// allocated to the outside y-bands are distributed evenly there.
