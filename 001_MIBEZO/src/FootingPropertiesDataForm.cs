@@ -92,6 +92,13 @@ namespace MIBEZO
                 return;
             }
 
+            if (!double.TryParse(Lengthtxt.Text, out double length) || !double.TryParse(Widthtxt.Text, out double width)
+                || !double.TryParse(Thicknesstxt.Text, out double thickness) || !double.TryParse(LevelTxt.Text, out double baseLevel))
+            {
+                MessageBox.Show("Length, width, thickness and base level must be valid numbers!");
+                return;
+            }
+
             // The new footing takes the next number and becomes the selection. Its list row,
             // Selected - 1, then lines up with the row that Items.Add appends.
             num = Footing.Selected;
@@ -113,11 +120,11 @@ namespace MIBEZO
             // soil row is stored as SoilIndex 2, and no selection (-1) is stored as 0.
             sel.Draft.MType = MTypetxt.SelectedIndex + 1;
             sel.Draft.ProType = ProTypetxt.SelectedIndex + 1;
-            sel.Draft.Length = Convert.ToDouble(Lengthtxt.Text);
-            sel.Draft.Width = Convert.ToDouble(Widthtxt.Text);
-            sel.Draft.Thickness = Convert.ToDouble(Thicknesstxt.Text);
+            sel.Draft.Length = length;
+            sel.Draft.Width = width;
+            sel.Draft.Thickness = thickness;
             sel.Draft.SoilIndex = Soilcmb.SelectedIndex + 1;
-            sel.Draft.BaseLevel = Convert.ToDouble(LevelTxt.Text);
+            sel.Draft.BaseLevel = baseLevel;
             // The code is 1 when "Auto" is checked and 0 otherwise. The level value is stored
             // either way.
             sel.Draft.BaseLevelType = 0;
@@ -234,7 +241,7 @@ namespace MIBEZO
                     SelectComboByMaterialIndex(Materialtxt, init.Draft.MaterialIndex);
                     SelectComboByMaterialIndex(Rebartxt, init.Draft.Material2Index);
                     // A SoilIndex of 0 means no soil was stored, and the combo is left unselected.
-                    if (init.Draft.SoilIndex > 0)
+                    if (init.Draft.SoilIndex > 0 && init.Draft.SoilIndex <= Soilcmb.Items.Count)
                     {
                         Soilcmb.SelectedIndex = init.Draft.SoilIndex - 1;
                     }
