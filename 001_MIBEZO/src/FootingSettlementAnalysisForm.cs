@@ -502,14 +502,40 @@ namespace MIBEZO
 
         /// <summary>
         /// Every setting is written to forFootingDesigner before any check runs. An early return
-        /// for missing Si/Sc, validation errors or a declined warning therefore leaves the new
-        /// values stored while the dialog stays open. Only the Close at the end dismisses it.
+        /// for missing Si/Sc, validation errors or a declined warning puts the previous values
+        /// back while the dialog stays open. Only the Close at the end dismisses it.
         /// </summary>
         private void button1_Click(object sender, EventArgs e)
         {
             // This is captured before the flags are cleared, although checkBox1 itself is not
             // changed by the clearing.
             bool wantAnalysis = checkBox1.Checked;
+
+            var prevA = forFootingDesigner.DoFootingAnalyse;
+            var prevIter = forFootingDesigner.IterativeFootingAnalyse;
+            var prevSi = forFootingDesigner.CaculateSi;
+            var prevSc = forFootingDesigner.CaculateSc;
+            var prevOrder = forFootingDesigner.CaculateScSiByOrder;
+            var prevDyn = forFootingDesigner.IncludeInDynamic;
+            var prevCap = forFootingDesigner.ApplySettlementCap;
+            var prevCycles = forFootingDesigner.SettlementMaxCycles;
+            var prevTol = forFootingDesigner.SettlementTolMm;
+            var prevCapMm = forFootingDesigner.CapSettlementMm;
+            var prevDiff = forFootingDesigner.WarnDifferentialMm;
+            Action restore = delegate
+            {
+                forFootingDesigner.DoFootingAnalyse = prevA;
+                forFootingDesigner.IterativeFootingAnalyse = prevIter;
+                forFootingDesigner.CaculateSi = prevSi;
+                forFootingDesigner.CaculateSc = prevSc;
+                forFootingDesigner.CaculateScSiByOrder = prevOrder;
+                forFootingDesigner.IncludeInDynamic = prevDyn;
+                forFootingDesigner.ApplySettlementCap = prevCap;
+                forFootingDesigner.SettlementMaxCycles = prevCycles;
+                forFootingDesigner.SettlementTolMm = prevTol;
+                forFootingDesigner.CapSettlementMm = prevCapMm;
+                forFootingDesigner.WarnDifferentialMm = prevDiff;
+            };
 
             // All flags are cleared first so each ends up exactly 0 or 1, whatever value it held
             // before.
@@ -561,6 +587,7 @@ namespace MIBEZO
                     else
                         reqMsg = "Enable Si and/or Sc before running settlement analysis.";
                     MessageBox.Show(this, reqMsg, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    restore();
                     return;
                 }
 
@@ -579,6 +606,7 @@ namespace MIBEZO
                     foreach (string err in errors)
                         msb.AppendLine("• " + err);
                     MessageBox.Show(this, msb.ToString(), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    restore();
                     return;
                 }
                 if (warnings.Count > 0)
@@ -610,10 +638,13 @@ namespace MIBEZO
                     }
                     DialogResult dr = MessageBox.Show(this, wsb.ToString(), this.Text,
                         MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
-                    // Any answer other than Yes keeps the dialog open with the settings already
-                    // stored.
+                    // Any answer other than Yes keeps the dialog open with the previous settings
+                    // put back.
                     if (dr != DialogResult.Yes)
+                    {
+                        restore();
                         return;
+                    }
                 }
             }
 
