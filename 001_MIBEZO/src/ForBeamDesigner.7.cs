@@ -949,9 +949,8 @@ namespace MIBEZO
                     mergedSpanLength = MAXExtendS + 2.0;
                     break;
             }
-            // When a plan y-range exists, its rounded midpoint is passed instead of the kind-based
-            // offset.
-            double merSpanL = minY <= maxY ? Math.Round((minY + maxY) / 2.0, 3) : mergedSpanLength;
+            // The kind-based offset is passed as the drawing offset.
+            double merSpanL = mergedSpanLength;
             BeamBentBarGeometry.ApplyStraightWithOptionalEndHooks(bar, x1, x2, merSpanL, z, leftHook, rightHook);
             ReinforcementBar[ReinforcementBarNumber] = bar;
             double firstPos = Math.Round(minY, 3);
