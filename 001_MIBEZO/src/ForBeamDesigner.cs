@@ -305,6 +305,7 @@ namespace MIBEZO
                 Poin[4].X = (float)(StartY - widthReal / 2 * zoom);
                 Poin[4].Y = (float)(StartZ + hightReal * zoom);
                 Poin[5] = Poin[1];
+                Poin[0] = Poin[1];
                 g.DrawLine(pen, Poin[1], Poin[2]);
                 g.DrawLine(pen, Poin[2], Poin[3]);
                 g.DrawLine(pen, Poin[3], Poin[4]);
@@ -367,6 +368,7 @@ namespace MIBEZO
                 g.DrawLine(pen, Poin[6], Poin[7]);
                 g.DrawLine(pen, Poin[7], Poin[8]);
                 g.DrawLine(pen, Poin[8], Poin[1]);
+                Poin[0] = Poin[1];
 
                 // create hatch brush
                 string properyValue = HatchStyle.Percent50.ToString();
@@ -411,6 +413,7 @@ namespace MIBEZO
                     g.DrawLine(pen, Poin[4], Poin[5]);
                     g.DrawLine(pen, Poin[5], Poin[6]);
                     g.DrawLine(pen, Poin[6], Poin[1]);
+                    Poin[0] = Poin[1];
                     // create hatch brush
                     string properyValue = HatchStyle.Percent50.ToString();
                     HatchStyle hatchStyle = (HatchStyle)Enum.Parse(typeof(HatchStyle), properyValue, true);
