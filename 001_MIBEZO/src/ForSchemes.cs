@@ -20,6 +20,8 @@ namespace MIBEZO
         public static int LoadedPlanArchStory = 0;
         /// <summary>When true, OpenArch/OpenArchE rebuild live arrays without replacing arch .tmprecord undo slots.</summary>
         public static bool SuppressArchUndoTemp = false;
+        /// <summary>When true, SwitchPlanArchToStory keeps the arch undo stack on a storey change (background round trips).</summary>
+        private static bool KeepPlanUndoOnSwitch = false;
         /// <summary>
         /// Tolerance for matching a storey's level Z, and for matching an elevation number stored
         /// as a double.
@@ -425,6 +427,8 @@ namespace MIBEZO
             // never drawn. The previous setting is restored in finally.
             DocumentViewService.SuppressAutoRender = true;
             int liveStory = LoadedPlanArchStory > 0 ? LoadedPlanArchStory : Myglobals.SelectedStory;
+            bool prevKeepUndo = KeepPlanUndoOnSwitch;
+            KeepPlanUndoOnSwitch = LoadedPlanArchStory > 0;
             try
             {
                 if (GraphicDocument.HasPlanStory(story) &&
@@ -450,6 +454,7 @@ namespace MIBEZO
                     catch { }
                 }
                 DocumentViewService.SuppressAutoRender = prevRender;
+                KeepPlanUndoOnSwitch = prevKeepUndo;
             }
         }
 
@@ -566,10 +571,10 @@ namespace MIBEZO
             try { DocumentViewService.RebuildPlanPickGeometryFromLiveCamera(); }
             catch { }
             // Undo history is reset and the sheet geometry cache invalidated only on a real storey
-            // change. Reloading the same storey keeps its undo history.
+            // change. Reloading the same storey, or a background round trip, keeps its undo history.
             if (previousLive != targetStory)
             {
-                ResetPlanArchUndoStackForLoadedStory();
+                if (!KeepPlanUndoOnSwitch) ResetPlanArchUndoStackForLoadedStory();
                 try { SheetViewGeomCache.InvalidateModel(); } catch { }
             }
         }
@@ -1334,17 +1339,19 @@ namespace MIBEZO
             {
                 // The loop works on a snapshot of the keys, so restores and persists inside it
                 // cannot change the set being iterated.
+                bool livePlanIntact = true;
                 foreach (int story in new List<int>(GraphicDocument.PlanStoryKeys))
                 {
-                    // The loaded storey is persisted straight from the live slots, which still
-                    // hold it at this point.
-                    if (story == savedPlan)
+                    // The loaded storey is persisted straight from the live slots while they still
+                    // hold it; otherwise it is restored like any other storey.
+                    if (story == savedPlan && livePlanIntact)
                     {
                         PersistCurrentPlanArch(fs, story, userNavigation: false);
                         continue;
                     }
                     // Every other storey is moved into the live slots so SaveArch can write it.
                     // Storeys that fail to restore are skipped.
+                    livePlanIntact = false;
                     if (!GraphicDocument.TryRestorePlanToLive(story)) continue;
                     PersistCurrentPlanArch(fs, story, userNavigation: false);
                 }
@@ -1353,13 +1360,15 @@ namespace MIBEZO
                 if (savedPlan > 0) GraphicDocument.TryRestorePlanToLive(savedPlan);
                 else fs.SetEmptyArch();
 
+                bool liveElevIntact = true;
                 foreach (int elevN in new List<int>(GraphicDocument.ElevKeys))
                 {
-                    if (elevN == savedElev)
+                    if (elevN == savedElev && liveElevIntact)
                     {
                         PersistCurrentElevArch(fs, elevN, userNavigation: false);
                         continue;
                     }
+                    liveElevIntact = false;
                     if (!GraphicDocument.TryRestoreElevToLive(elevN)) continue;
                     PersistCurrentElevArch(fs, elevN, userNavigation: false);
                 }
