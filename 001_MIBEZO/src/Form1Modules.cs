@@ -2270,6 +2270,7 @@ namespace MIBEZO
                         }
                     }
 
+                    JointSEC.Number = kept;
                     AmsDraw.MakeAllSurfaceFrames();
                     Form1Modules.GetJointsConnectionsFrames();
                 }
@@ -2402,6 +2403,7 @@ namespace MIBEZO
                     JointSEC.ZReal[kept] = JointSEC.ZReal[i];
                 }
             }
+            JointSEC.Number = kept;
             AmsDraw.MakeAllSurfaceFrames();
             Form1Modules.GetJointsConnectionsFrames();
             MIBEZO.Core.Model.StructuralModelMutationService.RemoveUnconnectedJoints();
