@@ -168,7 +168,7 @@ namespace MIBEZO
             {
                 StructuralSection secStore;
                 string label = (SectionStoreAccess.TryGetSection(i, out secStore) && secStore != null) ? secStore.Label : string.Empty;
-                if (label == sectionProperty)
+                if (!string.IsNullOrEmpty(label) && label == sectionProperty)
                 {
                     sectionNumber = i;
                     break;
