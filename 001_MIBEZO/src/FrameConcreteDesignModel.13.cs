@@ -181,14 +181,14 @@ namespace MIBEZO {
             }
             // With zero moment about this axis the load only has to fall between the first and the
             // last axial values; the polygon test is skipped through the continue.
-            if (XX2 == 0) { if (YY2 <= ptArray[1].Y & YY2 >= ptArray[totalpoint].Y) { LPVv[PN] = 1; continue; } }
+            if (XX2 == 0) { if (YY2 <= ptArray[1].Y & YY2 >= ptArray[totalpoint - 1].Y) { LPVv[PN] = 1; continue; } }
           }
           if (PN == 2) {
             XX2 = YY1;
             for (int j = 1; j < totalpoint; j++) {
               ptArray[j].X = (float)Math.Round(Globals.Mom3[i, j - 1] / 1000000, 2); ptArray[j].Y = (float)Math.Round(Globals.PaL[i, j - 1] / 1000, 2);
             }
-            if (XX2 == 0) { if (YY2 <= ptArray[1].Y & YY2 >= ptArray[totalpoint].Y) { LPVv[PN] = 1; continue; } }
+            if (XX2 == 0) { if (YY2 <= ptArray[1].Y & YY2 >= ptArray[totalpoint - 1].Y) { LPVv[PN] = 1; continue; } }
           }
           // Closes the polygon by repeating the first point in slot totalpoint; the ray cast
           // treats lj = tz - 1 as the edge back to point 1.
