@@ -231,8 +231,8 @@ if (isnegative == 0) // Positive
         // Otherwise the capped block runs into the web. x is the web depth left after the
         // overhangs take their share.
         double x = (areaMax - (bf - bw) * tf) / bw;
-        double Mu1 = 0.765 * fc * x * bf * (d - 0.5 * x);
-        double A_s1 = 0.85 * fc * bf * x / fy;
+        double Mu1 = 0.765 * fc * (x * bw * (d - 0.5 * x) + (bf - bw) * tf * (d - 0.5 * tf));
+        double A_s1 = 0.85 * fc * areaMax / fy;
         double AS_min = BeamAsMin(isbeam, fy, fc, bw, d, h, false);
         double Mu2 = Mu - Mu1;
         

@@ -98,6 +98,36 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void TBeamWhoseCappedBlockReachesTheWebGetsCompressionSteel()
+        {
+            int code = Globals.codeNo;
+            try
+            {
+                // T 500 x 600, flange 60, web 300, covers 50: d = 550, ez = 275, and the capped block
+                // 0.5·(275·300 + 200·60) = 47250 mm² runs 117.5 mm into the web. It carries
+                // 0.765·25·(117.5·300·491.25 + 200·60·520) = 450.5 kN·m with 0.85·25·47250/400 =
+                // 2510 mm², so 600 kN·m needs (600 − 450.5)e6/(0.9·400·500) = 830 mm² each side.
+                Globals.codeNo = (int)ColumnDesignCodeKind.Syrian;
+                TwoMaterials();
+                FrameConcreteDesignModel.HeightRec = 600;
+                FrameConcreteDesignModel.BF = 500;
+                FrameConcreteDesignModel.TF = 60;
+                FrameConcreteDesignModel.TW = 300;
+                FrameConcreteDesignModel.TWB = 300;
+                FrameConcreteDesignModel.CoverTop = 50;
+                FrameConcreteDesignModel.CoverBottom = 50;
+                FrameConcreteDesignModel.ConcreteMaterial = 1;
+                FrameConcreteDesignModel.SteelMaterialID = 2;
+                FrameConcreteDesignModel.SteelMaterial2ID = 2;
+                FrameConcreteDesignModel.M30 = 600;
+                FrameConcreteDesignModel.FindReinforcementBeams(1, "T");
+                Assert.Equal(830.4, FrameConcreteDesignModel.ReinforcementAmount1, 0);
+                Assert.Equal(3340.6, FrameConcreteDesignModel.ReinforcementAmount2, 0);
+            }
+            finally { Globals.codeNo = code; }
+        }
+
+        [Fact]
         public void Sp63IBeamUnderAHoggingMomentTakesItsDepthToTheTopSteel()
         {
             int code = Globals.codeNo;
