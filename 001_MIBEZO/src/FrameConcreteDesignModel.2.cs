@@ -242,8 +242,8 @@ namespace MIBEZO
                     {
                         for (int j = 0; j < Globals.InteractionPointNO - 1; j++)
                         {
-                            double U = Globals.PaL[i, j];
-                            double V = Globals.PaL[i, j + 1];
+                            double U = Globals.PaL[i, j] / 1000;
+                            double V = Globals.PaL[i, j + 1] / 1000;
                             if (P <= U & P >= V)
                             {
                                 double WV = V - U;
@@ -447,7 +447,7 @@ namespace MIBEZO
             double BarSpacin = 0;
 
             double PHA2 = System.Math.Atan2(LoadM20, LoadM30);
-            TheAngle = PHA2;
+            TheAngle = PHA2 * 180 / Math.PI;
             for (int BARC = BARMAX; BARC > 0; BARC--)
             {
                 if (BARC < Globals.MinimumSpacingOfReinforcing)
@@ -587,18 +587,18 @@ namespace MIBEZO
                 {
                     // The bracket is taken with descending axial load, PaLAngle[i] >= P >=
                     // PaLAngle[i+1].
-                    if (PaLAngle[i] >= P & PaLAngle[i + 1] <= P)
+                    if (PaLAngle[i] >= P * 1000 & PaLAngle[i + 1] <= P * 1000)
                     {
-                        PaLValMom2 = Mom2Angle[i + 1] + (Mom2Angle[i] - Mom2Angle[i + 1]) / (PaLAngle[i] - PaLAngle[i + 1]) * (P - PaLAngle[i + 1]); break;
+                        PaLValMom2 = Mom2Angle[i + 1] + (Mom2Angle[i] - Mom2Angle[i + 1]) / (PaLAngle[i] - PaLAngle[i + 1]) * (P * 1000 - PaLAngle[i + 1]); break;
                     }
                 }
 
                 CalculateValuesAngle(0);
                 for (int i = 0; i < Globals.InteractionPointNO; i++)
                 {
-                    if (PaLAngle[i] >= P & PaLAngle[i + 1] <= P)
+                    if (PaLAngle[i] >= P * 1000 & PaLAngle[i + 1] <= P * 1000)
                     {
-                        PaLValMom3 = Mom3Angle[i + 1] + (Mom3Angle[i] - Mom3Angle[i + 1]) / (PaLAngle[i] - PaLAngle[i + 1]) * (P - PaLAngle[i + 1]); break;
+                        PaLValMom3 = Mom3Angle[i + 1] + (Mom3Angle[i] - Mom3Angle[i + 1]) / (PaLAngle[i] - PaLAngle[i + 1]) * (P * 1000 - PaLAngle[i + 1]); break;
                     }
                 }
 
