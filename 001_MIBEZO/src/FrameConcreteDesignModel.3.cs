@@ -211,20 +211,20 @@ namespace MIBEZO
                     CalculateValuesAngle((Math.PI / 2.0));
                     for (int i = 0; i < Globals.InteractionPointNO; i++)
                     {
-                        if (PaLAngle[i] >= P && PaLAngle[i + 1] <= P)
+                        if (PaLAngle[i] >= P * 1000 && PaLAngle[i + 1] <= P * 1000)
                         {
                             // For example, with P between points of 1000 and 800 having moments 50
                             // and 80, P=900 gives 80 + (50-80)/(200)*100 = 65.
-                            TheM2DC = (Mom2Angle[i + 1] + (Mom2Angle[i] - Mom2Angle[i + 1]) / (PaLAngle[i] - PaLAngle[i + 1]) * (P - PaLAngle[i + 1]));
+                            TheM2DC = (Mom2Angle[i + 1] + (Mom2Angle[i] - Mom2Angle[i + 1]) / (PaLAngle[i] - PaLAngle[i + 1]) * (P * 1000 - PaLAngle[i + 1]));
                             break;
                         }
                     }
                     CalculateValuesAngle(0);
                     for (int i = 0; i < Globals.InteractionPointNO; i++)
                     {
-                        if (PaLAngle[i] >= P && PaLAngle[i + 1] <= P)
+                        if (PaLAngle[i] >= P * 1000 && PaLAngle[i + 1] <= P * 1000)
                         {
-                            TheM3DC = (Mom3Angle[i + 1] + (Mom3Angle[i] - Mom3Angle[i + 1]) / (PaLAngle[i] - PaLAngle[i + 1]) * (P - PaLAngle[i + 1]));
+                            TheM3DC = (Mom3Angle[i + 1] + (Mom3Angle[i] - Mom3Angle[i + 1]) / (PaLAngle[i] - PaLAngle[i + 1]) * (P * 1000 - PaLAngle[i + 1]));
                             break;
                         }
                     }
@@ -298,9 +298,9 @@ namespace MIBEZO
                 }
             }
             #region
-            if (M20 > 0 && M30 < 0) TheAngle = 180 - TheAngle;
-            if (M20 < 0 && M30 < 0) TheAngle = TheAngle + 180;
-            if (M20 < 0 && M30 > 0) TheAngle = 360 - TheAngle;
+            if (M20 > 0 && M30 < 0) TheAngle = Math.PI - TheAngle;
+            if (M20 < 0 && M30 < 0) TheAngle = TheAngle + Math.PI;
+            if (M20 < 0 && M30 > 0) TheAngle = 2 * Math.PI - TheAngle;
             // BarsDistance records the spacing of the last pass run, which is either the accepted
             // one or the one where the search stopped.
             BarsDistance = TheB;
@@ -518,9 +518,9 @@ namespace MIBEZO
                 }
             }
             #region
-            if (M20 > 0 && M30 < 0) TheAngle = 180 - TheAngle;
-            if (M20 < 0 && M30 < 0) TheAngle = TheAngle + 180;
-            if (M20 < 0 && M30 > 0) TheAngle = 360 - TheAngle;
+            if (M20 > 0 && M30 < 0) TheAngle = Math.PI - TheAngle;
+            if (M20 < 0 && M30 < 0) TheAngle = TheAngle + Math.PI;
+            if (M20 < 0 && M30 > 0) TheAngle = 2 * Math.PI - TheAngle;
             BarsDistance = TheB;
             #endregion
         }
@@ -790,9 +790,9 @@ namespace MIBEZO
                     }
                 }
             }
-            if (M20 > 0 && M30 < 0) TheAngle = 180 - TheAngle;
-            if (M20 < 0 && M30 < 0) TheAngle = TheAngle + 180;
-            if (M20 < 0 && M30 > 0) TheAngle = 360 - TheAngle;
+            if (M20 > 0 && M30 < 0) TheAngle = Math.PI - TheAngle;
+            if (M20 < 0 && M30 < 0) TheAngle = TheAngle + Math.PI;
+            if (M20 < 0 && M30 > 0) TheAngle = 2 * Math.PI - TheAngle;
             // The outputs are the arrays of the last pass run, with BarsNumberMax as their bar
             // count.
             BarsNumberGet = BarsNumberMax;
