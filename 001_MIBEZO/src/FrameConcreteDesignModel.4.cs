@@ -373,9 +373,9 @@ namespace MIBEZO
 
             // Adjusts TheAngle by the signs of M20 and M30. The base value comes from Atan2 of the
             // absolute moments.
-            if ((M20 > 0) & (M30 < 0)) TheAngle = 180 - TheAngle; // Πρώτο τεταρτημόριο.
-            if ((M20 < 0) & (M30 < 0)) TheAngle = 180 + TheAngle; // Δεύτερο τεταρτημόριο
-            if ((M20 < 0) & (M30 > 0)) TheAngle = 360 - TheAngle; // Τρίτο τεταρτημόριο
+            if ((M20 > 0) & (M30 < 0)) TheAngle = Math.PI - TheAngle; // Πρώτο τεταρτημόριο.
+            if ((M20 < 0) & (M30 < 0)) TheAngle = Math.PI + TheAngle; // Δεύτερο τεταρτημόριο
+            if ((M20 < 0) & (M30 > 0)) TheAngle = 2 * Math.PI - TheAngle; // Τρίτο τεταρτημόριο
 
             // These outputs always hold the last spacing tried, including when the search ended in
             // failure.
@@ -697,9 +697,9 @@ namespace MIBEZO
             NextD: ;
             }
 
-            if ((M20 > 0) & (M30 < 0)) TheAngle = 180 - TheAngle; // Πρώτο τεταρτημόριο.
-            if ((M20 < 0) & (M30 < 0)) TheAngle = 180 + TheAngle; // Δεύτερο τεταρτημόριο
-            if ((M20 < 0) & (M30 > 0)) TheAngle = 360 - TheAngle; // Τρίτο τεταρτημόριο
+            if ((M20 > 0) & (M30 < 0)) TheAngle = Math.PI - TheAngle; // Πρώτο τεταρτημόριο.
+            if ((M20 < 0) & (M30 < 0)) TheAngle = Math.PI + TheAngle; // Δεύτερο τεταρτημόριο
+            if ((M20 < 0) & (M30 > 0)) TheAngle = 2 * Math.PI - TheAngle; // Τρίτο τεταρτημόριο
 
             // These outputs hold the last spacing tried, whether or not it passed.
             BarsDistance = nD;
