@@ -237,9 +237,9 @@ namespace MIBEZO
                 if (beta < 1) beta = 1;
                 if (beta > 2) beta = 2;
                 // The curve is loaded into arrays starting at 1. Moments are divided by 1e6 and
-                // forces by 1e3, both rounded to 2 decimals. Only NO-1 points are copied, so the
-                // pair test reads Pal[NO] and Mom[NO] still at 0.
-                for (int i = 1; i < NO; i++)
+                // forces by 1e3, both rounded to 2 decimals. All NO points are copied, so the
+                // pair test can read up to Pal[NO] and Mom[NO].
+                for (int i = 1; i <= NO; i++)
                 {
                     Mom[i] = Math.Round(Mom2Angle[i - 1] / 1000000.0, 2)
                         ;
@@ -262,7 +262,7 @@ namespace MIBEZO
                 }
                 //بالنسبة للعزم الحول المحور الكبير / الارتفاع
                 CalculateValuesAngle(0);
-                for (int i = 1; i < NO; i++)
+                for (int i = 1; i <= NO; i++)
                 {
                     Mom[i] = Math.Round(Mom3Angle[i - 1] / 1000000.0, 2)
                         ;
@@ -427,9 +427,9 @@ namespace MIBEZO
                 else
                 {
                     double CBars = Math.PI * BarDR * BarDR / 4.0;
-                    // The bar count is truncated to an integer. Spacing is the gross perimeter
+                    // The bar count is rounded up to a whole number. Spacing is the gross perimeter
                     // divided by the count. Zero bars gives an infinite or undefined spacing.
-                    int CBarsNumber = (int)(ReinforcementAmount / CBars);
+                    int CBarsNumber = (int)Math.Ceiling(ReinforcementAmount / CBars);
 
                     BarsDistance = Math.Round(2.0 * (WidthRec + HeightRec) / CBarsNumber, 2);
                     BarsNumberGet = CBarsNumber;
@@ -620,7 +620,7 @@ namespace MIBEZO
                 // Negative compression steel falls back to the single-reinforced solution from the
                 // moment coefficient Z.
                 z2 = wb;
-                ass1 = (nu * Cd - 0.85 * fc * b * d * d * wb * (1 - 0.5 * wb)) / (CQ * fy1 * (d - aa));
+                ass1 = (nu * Cd - CQ * 0.85 * fc * b * d * d * wb * (1 - 0.5 * wb)) / (CQ * fy1 * (d - aa));
                 if (ass1 > 0)
                 {
                     ass = 0.85 * fc * b * d * wb / fy + fy1 * ass1 / fy - nu / (CQ * fy);
@@ -758,7 +758,7 @@ namespace MIBEZO
                     double T2 = System.Math.Pow(T1, Beta);
                     double T3 = System.Math.Sqrt(1 / System.Math.Pow(-(CR / (2 * T1)), 2) - 1);
                     double Theta = System.Math.Atan(T3);
-                    if (Theta < 0) Theta = Theta + System.Math.PI;
+                    if (CR > 0) Theta = System.Math.PI - Theta;
                     double T4 = T2 * -1;
                     a1 = System.Math.Cos(Theta / 3.0);
                     b1 = System.Math.Sqrt(3.0) * System.Math.Sin(Theta / 3.0);
@@ -940,9 +940,9 @@ namespace MIBEZO
                 R1 = 0.75 * R;
             }
 
-            // Messages are checked in order and the last match wins. TC1 starts at 1, so without a
-            // later flag the result is "structural reinforcement", and TC1 = 2 takes priority over
-            // KKK.
+            // Messages are checked in order and the last match wins. "Structural reinforcement" is
+            // reported only when minimum steel was applied and no later flag is set, and TC1 = 2
+            // takes priority over KKK.
             TheMessage1 = "";
             TheMessageint1 = 0;
 
@@ -971,7 +971,7 @@ namespace MIBEZO
                 TheMessage1 = "لامركزية صغيرة";
                 TheMessageint1 = 5;
             }
-            if (TC1 == 1)
+            if (TC1 == 1 & step == StepMinimum)
             {
                 TheMessage1 = "التسليح إنشائي";
                 TheMessageint1 = 6;
