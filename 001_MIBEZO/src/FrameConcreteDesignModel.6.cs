@@ -303,9 +303,9 @@ namespace MIBEZO
 					double sinThird;
 					rootRadius = Math.Sqrt(Math.Pow(cubicQ, 2) / 4 - cubicDelta); // Ren: (25-6-45-2)
 					radiusRoot = Math.Pow(rootRadius, oneThird); // Ren: (25-6-45-2)
-					// Atan of this root only gives angles in [0, pi/2], so the sign of q is lost
-					// here. The pi shift below cannot fire.
-					tanPhi = Math.Sqrt(1 / Math.Pow(-(cubicQ / (2 * rootRadius)), 2) - 1); // Ren: (25-6-45-2)
+					// The root takes the sign of -q, so Atan gives a negative angle for positive q
+					// and the pi shift below moves it into [pi/2, pi].
+					tanPhi = -Math.Sign(cubicQ) * Math.Sqrt(1 / Math.Pow(-(cubicQ / (2 * rootRadius)), 2) - 1); // Ren: (25-6-45-2)
 					phi = Math.Atan(tanPhi); // Ren: (25-6-45-2)
 					if (phi < 0) phi += 3.141592653589793;
 					negRadiusRoot = radiusRoot * -1; // Ren: (25-6-45-2)
@@ -328,7 +328,7 @@ namespace MIBEZO
 					double sumMinus;
 					double rootMinus;
 					sumPlus = -(cubicQ / 2) + Math.Sqrt(cubicDelta); // Ren: (25-6-45-3)
-					rootPlus = Math.Pow(sumPlus, oneThird); // Ren: (25-6-45-3)
+					rootPlus = Math.Sign(sumPlus) * Math.Pow(Math.Abs(sumPlus), oneThird); // Ren: (25-6-45-3)
 					sumMinus = -(cubicQ / 2) - Math.Sqrt(cubicDelta); // Ren: (25-6-45-3)
 					rootMinus = 0;
 					// Math.Pow returns NaN for a negative base with a fractional exponent, so the
