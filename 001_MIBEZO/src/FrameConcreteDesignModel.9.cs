@@ -218,7 +218,7 @@ namespace MIBEZO
                 TmpMultiLineBarsG.PointXR[4] = (yTmp2 - wdh / 2);
                 TmpMultiLineBarsG.PointYR[4] = (yTmp - hgh / 2);
                 TmpMultiLineBarsG.PointZR[4] = TheZ;
-                TmpMultiLineBarsG.PointXR[5] = TmpMultiLineBarsG.PointXR[5];
+                TmpMultiLineBarsG.PointXR[5] = TmpMultiLineBarsG.PointXR[1];
                 TmpMultiLineBarsG.PointYR[5] = TmpMultiLineBarsG.PointYR[1];
                 TmpMultiLineBarsG.PointZR[5] = TheZ;
                 #endregion
