@@ -326,7 +326,7 @@ namespace MIBEZO
                     PointF[] pointfs = new PointF[l71 + 1];
                     for (int ilt = 0; ilt < Globals.InteractionCurveNO; ilt++)
                     {
-                        for (int i1 = 0; i1 < Globals.InteractionPointNO; i1++)
+                        for (int i1 = 0; i1 < Globals.InteractionPointNO - 1; i1++)
                         {
                             // This finds the segment of curve ilt that brackets P. The moments at
                             // P are then interpolated linearly between its two points. The curve
