@@ -106,11 +106,16 @@ namespace MIBEZO
                 }
             }
 
-            // These arrays have a fixed size of 40, so a combination position or component count
-            // above 39 throws IndexOutOfRangeException. Index 0 is unused in every dimension.
-            int[] In = new int[40];
-            int[,] Loadn = new int[40, 40];
-            double[,] Facn = new double[40, 40];
+            // These arrays hold at least 40 entries per dimension and grow to fit the chosen
+            // combinations and their case entries. Index 0 is unused in every dimension.
+            int maxEntries = 0;
+            for (int j = 1; j <= FrameConcreteDesignModel.DesignLoadsCombinationNumber; j++)
+                maxEntries = Math.Max(maxEntries, LoadsStoreAccess.EnsureLoadCombination(FrameConcreteDesignModel.DesignLoadsCombination[j]).NumberRow * LoadsCase.Number);
+            int combSize = Math.Max(40, FrameConcreteDesignModel.DesignLoadsCombinationNumber + 1);
+            int entrySize = Math.Max(40, maxEntries + 1);
+            int[] In = new int[combSize];
+            int[,] Loadn = new int[combSize, entrySize];
+            double[,] Facn = new double[combSize, entrySize];
 
             for (int j = 1; j <= FrameConcreteDesignModel.DesignLoadsCombinationNumber; j++)
             {
