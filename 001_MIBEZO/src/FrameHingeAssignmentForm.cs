@@ -260,14 +260,15 @@ namespace MIBEZO
                 f.MinimizeBox = false;
 
                 ListBox lb = new ListBox { Left = 12, Top = 12, Width = 296, Height = 200 };
-                // The catalog is 1-based. Null entries are skipped in the list, yet the chosen row
-                // maps back by SelectedIndex + 1, which assumes list rows line up with catalog
-                // indices.
+                // The catalog is 1-based. Null entries are skipped in the list, and each list row
+                // keeps the catalog index it came from so the chosen row maps back correctly.
+                List<int> catalogIndices = new List<int>();
                 for (int i = 1; i <= FrameHingePropertyCatalog.Number; i++)
                 {
                     StructuralFrameHingeProperty r = FrameHingePropertyCatalog.Get(i);
                     if (r == null) continue;
                     lb.Items.Add(r.Name + "  (" + StructuralFrameHingeProperty.BehaviorName(r.Behavior) + ")");
+                    catalogIndices.Add(i);
                 }
                 // With no listable entries the picker returns false without showing, and the
                 // caller then falls through to the Auto data dialog.
@@ -283,7 +284,7 @@ namespace MIBEZO
                 f.CancelButton = cancel;
 
                 if (f.ShowDialog(this) != DialogResult.OK) return false;
-                int sel = lb.SelectedIndex + 1;
+                int sel = catalogIndices[lb.SelectedIndex];
                 prop = FrameHingePropertyCatalog.Get(sel);
                 return prop != null;
             }
