@@ -1498,10 +1498,10 @@ namespace MIBEZO
             float dv = v1 - v0;
             float t0 = 0f, t1 = 1f;
 
-            if (!ClipT(du, umin - u0, ref t0, ref t1)) return false;
-            if (!ClipT(-du, u0 - umax, ref t0, ref t1)) return false;
-            if (!ClipT(dv, vmin - v0, ref t0, ref t1)) return false;
-            if (!ClipT(-dv, v0 - vmax, ref t0, ref t1)) return false;
+            if (!ClipT(-du, u0 - umin, ref t0, ref t1)) return false;
+            if (!ClipT(du, umax - u0, ref t0, ref t1)) return false;
+            if (!ClipT(-dv, v0 - vmin, ref t0, ref t1)) return false;
+            if (!ClipT(dv, vmax - v0, ref t0, ref t1)) return false;
 
             float nu0 = u0 + t0 * du, nv0 = v0 + t0 * dv;
             float nu1 = u0 + t1 * du, nv1 = v0 + t1 * dv;
@@ -2411,8 +2411,8 @@ namespace MIBEZO
                 float fx, fy;
                 FootOnSeg(au0 + du * o, av0 + dv * o,
                     bu0, bv0, bu1, bv1, out fx, out fy);
-                float mx, my;
-                FootOnSeg(ox, oy, bu0, bv0, bu1, bv1, out mx, out my);
+                float mx = (b == bProj0) ? bu0 : bu1;
+                float my = (b == bProj0) ? bv0 : bv1;
 
                 if (gapA >= 0.015f)
                 {
