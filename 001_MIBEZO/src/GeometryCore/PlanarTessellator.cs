@@ -151,13 +151,15 @@ namespace MIBEZO.GeometryCore
         {
             axisU = new GeometryPoint3();
             axisV = new GeometryPoint3();
-            // Normals mostly along Y use a fixed X (or Z) axis. Other normals align U with the
-            // longest edge so the 2D frame follows the outline.
+            // Normals mostly along Y use the X (or Z) axis projected into the plane. Other normals
+            // align U with the longest edge so the 2D frame follows the outline.
             if (Math.Abs(normal.Y) >= 0.9)
             {
                 axisU = new GeometryPoint3(1.0, 0.0, 0.0);
                 if (Math.Abs(Dot(axisU, normal)) > 0.5)
                     axisU = new GeometryPoint3(0.0, 0.0, 1.0);
+                double along = Dot(axisU, normal);
+                axisU = new GeometryPoint3(axisU.X - normal.X * along, axisU.Y - normal.Y * along, axisU.Z - normal.Z * along);
                 if (!Normalize(ref axisU))
                     return false;
                 axisV = Cross(normal, axisU);
