@@ -71,8 +71,8 @@ namespace MIBEZO.GeometryCore
                     if (path.Count >= 3) paths.Add(path);
                 }
             }
-            // Union uses Clipper2's default precision, not Precision, unlike the other operations.
-            PathsD result = Clipper2Lib.Clipper.Union(paths, FillRule.NonZero);
+            // Union uses Precision, like the other operations.
+            PathsD result = Clipper2Lib.Clipper.Union(paths, null, FillRule.NonZero, Precision);
             return FromPaths(result);
         }
 
