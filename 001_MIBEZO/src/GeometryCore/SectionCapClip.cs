@@ -242,10 +242,10 @@ namespace MIBEZO.GeometryCore
         {
             float du = u1 - u0, dv = v1 - v0;
             float t0 = 0f, t1 = 1f;
-            if (!ClipT(du, umin - u0, ref t0, ref t1)) return false;
-            if (!ClipT(-du, u0 - umax, ref t0, ref t1)) return false;
-            if (!ClipT(dv, vmin - v0, ref t0, ref t1)) return false;
-            if (!ClipT(-dv, v0 - vmax, ref t0, ref t1)) return false;
+            if (!ClipT(-du, u0 - umin, ref t0, ref t1)) return false;
+            if (!ClipT(du, umax - u0, ref t0, ref t1)) return false;
+            if (!ClipT(-dv, v0 - vmin, ref t0, ref t1)) return false;
+            if (!ClipT(dv, vmax - v0, ref t0, ref t1)) return false;
             float nu0 = u0 + t0 * du, nv0 = v0 + t0 * dv;
             float nu1 = u0 + t1 * du, nv1 = v0 + t1 * dv;
             u0 = nu0; v0 = nv0; u1 = nu1; v1 = nv1;
