@@ -574,6 +574,7 @@ namespace MIBEZO.GeometryCore
             // contains.
             Array.Sort(order, (a, b) => area[b].CompareTo(area[a]));
             var parent = new int[loops.Count];
+            var depth = new int[loops.Count];
             for (int i = 0; i < parent.Length; i++) parent[i] = -1;
             for (int ai = 0; ai < order.Length; ai++)
             {
@@ -583,20 +584,22 @@ namespace MIBEZO.GeometryCore
                 for (int bi = ai - 1; bi >= 0; bi--)
                 {
                     int cand = order[bi];
-                    // Only parentless loops can be parents, so nesting has two levels: a loop
-                    // inside a hole counts as an outer again.
-                    if (parent[cand] != -1) continue;
+                    // The nearest container decides the role: inside an outer the loop is a
+                    // hole, inside a hole it counts as an outer again.
                     if (!PointIn(probe, loops[cand])) continue;
-                    parent[child] = cand;
+                    depth[child] = depth[cand] + 1;
+                    if (depth[cand] % 2 == 0) parent[child] = cand;
                     break;
                 }
             }
 
-            /// Outers are parentless.
+            /// Top-level outers are parentless; loops lying inside a hole are handled on their own.
             var outers = new List<IList<GeometryPoint2>>();
+            var nested = new List<List<GeometryPoint2>>();
             for (int i = 0; i < loops.Count; i++)
             {
-                if (parent[i] != -1) continue;
+                if (depth[i] >= 2) nested.Add(loops[i]);
+                if (parent[i] != -1 || depth[i] != 0) continue;
                 if (loops[i] == null || loops[i].Count < 3) continue;
                 // This reverses the caller's list in place, so outers leave counterclockwise.
                 if (SignedArea(loops[i]) < 0) loops[i].Reverse();
@@ -614,7 +617,7 @@ namespace MIBEZO.GeometryCore
                 var subtract = new List<IList<GeometryPoint2>>();
                 for (int i = 0; i < loops.Count; i++)
                 {
-                    if (parent[i] == -1) continue;
+                    if (depth[i] != 1) continue;
                     if (loops[i] == null || loops[i].Count < 3) continue;
                     // A hole is assigned to a merged outer by its first vertex only.
                     if (PointIn(loops[i][0], outerGroup)) subtract.Add(loops[i]);
@@ -629,6 +632,7 @@ namespace MIBEZO.GeometryCore
                     result.Add(g);
                 }
             }
+            if (nested.Count > 0) result.AddRange(UnionTouchingOuters(nested));
             return result;
         }
 
@@ -921,18 +925,20 @@ namespace MIBEZO.GeometryCore
             }
             Array.Sort(order, (a, b) => area[b].CompareTo(area[a]));
             var parent = new int[loops.Count];
+            var depth = new int[loops.Count];
             for (int i = 0; i < parent.Length; i++) parent[i] = -1;
             for (int ai = 0; ai < order.Length; ai++)
             {
                 int child = order[ai];
-                // The first vertex stands for the whole loop in the containment test.
+                // The first vertex stands for the whole loop in the containment test. A loop
+                // inside a hole is an outer again.
                 GeometryPoint2 probe = loops[child][0];
                 for (int bi = ai - 1; bi >= 0; bi--)
                 {
                     int cand = order[bi];
-                    if (parent[cand] != -1) continue;
                     if (!PointIn(probe, loops[cand])) continue;
-                    parent[child] = cand;
+                    depth[child] = depth[cand] + 1;
+                    if (depth[cand] % 2 == 0) parent[child] = cand;
                     break;
                 }
             }
