@@ -510,7 +510,8 @@ namespace MIBEZO
                     double d2 = StructuralModelAnalysisBridge.GetFrameLoadDDistance2(i, k);
                     // The ends are put in order here, so the interpolation and station spacing
                     // work with a reversed range.
-                    if (d2 < d1)
+                    bool swapEnds = d2 < d1;
+                    if (swapEnds)
                     {
                         double swapTmp = d1;
                         d1 = d2;
@@ -521,6 +522,12 @@ namespace MIBEZO
                     // the scaling.
                     double m1 = StructuralModelAnalysisBridge.GetFrameLoadDValue1(i, k) * dirFactor + universal;
                     double m2 = StructuralModelAnalysisBridge.GetFrameLoadDValue2(i, k) * dirFactor + universal;
+                    if (swapEnds)
+                    {
+                        double mTmp = m1;
+                        m1 = m2;
+                        m2 = mTmp;
+                    }
                     // The loaded length in model units sets the station count. A zero or reversed
                     // range gives 0 and then the minimum of 2 stations.
                     double loadSpanLen = Math.Max(0.0, (d2 - d1) * frameLen);
