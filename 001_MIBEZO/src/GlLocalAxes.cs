@@ -258,8 +258,8 @@ namespace MIBEZO
         private static void DrawJointPropsAxes()
         {
             double a1x, a1y, a1z, a2x, a2y, a2z, a3x, a3y, a3z;
-            // The shared triad is computed once before the loop and replaced only for joints that
-            // have a per-joint override.
+            // The shared triad is used for joints without a per-joint override; joints that have
+            // one use their own triad.
             JointLocalAxesPropsDisplay.GetPreviewTriad(out a1x, out a1y, out a1z, out a2x, out a2y, out a2z, out a3x, out a3y, out a3z);
 
             double axisLen = JointLocalAxesPropsDisplay.AxisLength;
@@ -292,6 +292,8 @@ namespace MIBEZO
 
                 if (JointLocalAxesPropsDisplay.HasPerJointOverride(i))
                     JointLocalAxesPropsDisplay.GetPreviewTriadForJoint(i, out a1x, out a1y, out a1z, out a2x, out a2y, out a2z, out a3x, out a3y, out a3z);
+                else
+                    JointLocalAxesPropsDisplay.GetPreviewTriad(out a1x, out a1y, out a1z, out a2x, out a2y, out a2z, out a3x, out a3y, out a3z);
 
                 Gl.glLineWidth(localWidth);
                 DrawAxisSegment(jx, jy, jz, jx + a1x * axisLen, jy + a1y * axisLen, jz + a1z * axisLen, 255, 0, 0);
