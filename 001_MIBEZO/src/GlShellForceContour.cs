@@ -1303,7 +1303,7 @@ namespace MIBEZO
             {
                 if (!d.Has[e]) continue;
                 int si = ShellMesh.InShell[e];
-                if (si <= 0 || !AmsDraw.IsShellEffectivelyShown(si)) continue;
+                if (si <= 0 || !ElementShown(e)) continue;
                 int nd = Math.Min(4, ShellMesh.PointNumbers[e]);
                 for (int c = 1; c <= nd; c++)
                 {
