@@ -666,12 +666,13 @@ namespace MIBEZO
 
         private static void RemeshAndRefresh()
         {
+            // The store already holds the change, so the file is marked changed before re-meshing.
+            Myglobals.TheFileIsChanged = 1;
             try
             {
-                // The file is marked changed only if re-meshing does not throw. Any failure here
-                // ends the refresh silently.
-                SlabOpeningAddForm.RemeshAllSlabs();
-                Myglobals.TheFileIsChanged = 1;
+                // A re-mesh failure is reported to the user, and the views are still refreshed.
+                try { SlabOpeningAddForm.RemeshAllSlabs(); }
+                catch (Exception ex) { MessageBox.Show(ex.Message ?? "Re-meshing failed.", "AMS"); }
                 MainForm mf = MainForm.TryGetMainForm();
                 if (mf != null)
                 {
