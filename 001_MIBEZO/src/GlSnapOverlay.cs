@@ -67,6 +67,7 @@ namespace MIBEZO
             if (GlLinkDraw.IsDrawMode && GlLinkDraw.HasHover) return true;
             if (GlCableDraw.IsDrawMode && GlCableDraw.HasHover) return true;
             if (GlPointPick.HasHover) return true;
+            if (GlPileFoundationDraw.IsDrawMode && GlPileFoundationDraw.HasHover) return true;
             if (GlShearWallDraw.IsDrawMode && GlShearWallDraw.HasHover) return true;
             if (GlArchWallDraw.IsDrawMode && GlArchWallDraw.HasHover) return true;
             // Roof, shell, stair and railing tools also show markers while drowclick is 1, even
