@@ -519,11 +519,11 @@ namespace MIBEZO
 			if (FSlope < 0d)
 			{
 				StressVc[points + 2] = fc0 / 5d;
-				// FSlope is used here with its sign, so for a negative slope these tail strains
-				// come out smaller than strainCu, unlike in the stored version.
-				StrainVc[points + 2] = StrainVc[points + 1] + StressVc[points + 1] / (FSlope * ETm) / 2d;
+				// The absolute value of FSlope is used here, so for a negative slope these tail
+				// strains grow past strainCu, as in the stored version.
+				StrainVc[points + 2] = StrainVc[points + 1] + StressVc[points + 1] / (Math.Abs(FSlope) * ETm) / 2d;
 				StressVc[points + 3] = 0d;
-				StrainVc[points + 3] = StrainVc[points + 2] + StressVc[points + 2] / (FSlope * ETm);
+				StrainVc[points + 3] = StrainVc[points + 2] + StressVc[points + 2] / (Math.Abs(FSlope) * ETm);
 			}
 			else
 			{
