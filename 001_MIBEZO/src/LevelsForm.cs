@@ -33,8 +33,9 @@ namespace MIBEZO
 
             for (int i = 0; i < nrows; i++)
             {
-                // Only the Z column must be filled in. An empty ID is stored as an empty string.
-                if (MSFlexGridZ.Rows[i].Cells[1].Value == null)
+                // Only the Z column must be filled in, with a number. An empty ID is stored as an empty string.
+                double z;
+                if (MSFlexGridZ.Rows[i].Cells[1].Value == null || !double.TryParse(Convert.ToString(MSFlexGridZ.Rows[i].Cells[1].Value), out z))
                 {
                     MessageBox.Show(UiLang.EmptyValues);
                     return;
@@ -180,10 +181,17 @@ namespace MIBEZO
             if (e.Column.Index == 1)
             {
                 // Z cells are compared as numbers, parsed with the current culture, so 10 sorts
-                // after 9. Other columns keep the default comparison.
-                e.SortResult = double.Parse(e.CellValue1.ToString()).CompareTo(double.Parse(e.CellValue2.ToString()));
+                // after 9. Cells that are not numbers sort first. Other columns keep the default
+                // comparison.
+                e.SortResult = ParseZ(e.CellValue1).CompareTo(ParseZ(e.CellValue2));
                 e.Handled = true;
             }
+        }
+
+        private static double ParseZ(object value)
+        {
+            double z;
+            return double.TryParse(Convert.ToString(value), out z) ? z : double.NaN;
         }
 
         protected override void Dispose(bool disposing)
