@@ -161,7 +161,7 @@ namespace MIBEZO
             root.Controls.Add(actions);
 
             // Footer (outside header/content): Close button
-            var footer = new Panel { Height = 48, Dock = DockStyle.Bottom, BackColor = FooterBack };
+            var footer = new Panel { Height = 48, Width = ClientSize.Width, Dock = DockStyle.Bottom, BackColor = FooterBack };
             // The position is taken from ClientSize as set earlier in this method, with a 24 px
             // right margin. The Right anchor keeps the button there if the form resizes.
             _close = Btn(UiLang.Close, delegate { Close(); });
