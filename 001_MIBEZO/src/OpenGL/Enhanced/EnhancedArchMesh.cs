@@ -913,7 +913,15 @@ namespace MIBEZO.OpenGL.Enhanced
                 }
                 // The face check reads the shared surface tables. A stair with no faces aborts the
                 // call, even if earlier stairs in the list were already emitted.
-                if (!HasSurfaceStairFaces(idx)) return false;
+                if (!HasSurfaceStairFaces(idx))
+                {
+                    if (sub != null && sub.TriangleOwners.Count > stairStartTri)
+                    {
+                        FinalizeMaterialMutationLightFrom(EnhancedArchMaterial.Stair, stairStartIndex);
+                        NotePartialGpuMutation();
+                    }
+                    return false;
+                }
                 EnhancedStairSolidBuilder.EmitOne(this, idx);
             }
 
@@ -1020,15 +1028,16 @@ namespace MIBEZO.OpenGL.Enhanced
 
             // Every requested owner must have triangles again, or the call fails. The strip has
             // already happened by then.
+            bool allBack = true;
             foreach (int owner in owners)
-                if (!HasRailingOwner(owner)) return false;
+                if (!HasRailingOwner(owner)) allBack = false;
 
             // Starts from 0 because removal compacts the index list, so there is no valid slice to
             // start from.
             FinalizeMaterialMutationLightFrom(EnhancedArchMaterial.Railing, 0);
             // Railing edits use the railing-only upload contract rather than the partial one.
             NoteRailingGpuMutation();
-            return true;
+            return allBack;
         }
 
         /// <summary>
@@ -1185,18 +1194,19 @@ namespace MIBEZO.OpenGL.Enhanced
 
             EnhancedArchSubmesh sub;
             if (!Submeshes.TryGetValue(EnhancedArchMaterial.Slab, out sub)) return false;
+            bool allBack = true;
             foreach (int owner in owners)
             {
                 bool found = false;
                 for (int t = 0; t < sub.TriangleOwners.Count; t++)
                     if (sub.TriangleOwners[t] == owner) { found = true; break; }
-                if (!found) return false;
+                if (!found) allBack = false;
             }
 
             // Runs a full slab finalize from index 0, because stripping compacted the indices.
             FinalizeSlabMutationLight();
             NotePartialGpuMutation();
-            return true;
+            return allBack;
         }
 
         /// <summary>
@@ -1245,7 +1255,12 @@ namespace MIBEZO.OpenGL.Enhanced
                     try { AmsDraw.MakeSurfaceStairs(idx, 1); }
                     catch { /* conservative bbox fallback */ }
                 }
-                if (!HasSurfaceStairFaces(idx)) return false;
+                if (!HasSurfaceStairFaces(idx))
+                {
+                    FinalizeStairMutationLight();
+                    NotePartialGpuMutation();
+                    return false;
+                }
                 EnhancedStairSolidBuilder.EmitOne(this, idx);
             }
 
@@ -1682,6 +1697,8 @@ namespace MIBEZO.OpenGL.Enhanced
             sub.Indices.AddRange(newIdx);
             sub.TriangleOwners.Clear();
             sub.TriangleOwners.AddRange(newOwners);
+            if (material == EnhancedArchMaterial.StructuralFrame) RemapEdgeOwners(_structuralFrameEdgeOwners, deletedSortedAsc);
+            else if (material == EnhancedArchMaterial.Slab) RemapEdgeOwners(_slabEdgeOwners, deletedSortedAsc);
 
             // Without finalize, _triangles still holds the removed keys.
             if (!finalize) return true;
@@ -1787,6 +1804,18 @@ namespace MIBEZO.OpenGL.Enhanced
                 else break;
             }
             return owner - shift;
+        }
+
+        private static void RemapEdgeOwners(Dictionary<string, int> map, int[] deletedSortedAsc)
+        {
+            if (map.Count == 0) return;
+            List<string> keys = new List<string>(map.Keys);
+            for (int i = 0; i < keys.Count; i++)
+            {
+                int remapped = RemapOwnerAfterDeletes(map[keys[i]], deletedSortedAsc);
+                if (remapped > 0) map[keys[i]] = remapped;
+                else map.Remove(keys[i]);
+            }
         }
 
         /// <summary>
