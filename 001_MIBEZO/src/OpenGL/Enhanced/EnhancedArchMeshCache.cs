@@ -265,9 +265,12 @@ namespace MIBEZO.OpenGL.Enhanced
             // A rebuild already in flight would overwrite the in-place edit that follows with a
             // mesh built before it. Bumping the epoch makes that result be discarded.
             _rebuildEpoch++;
+            // An earlier model change that is not yet built keeps the mesh dirty, so the
+            // stale-epoch handler starts a full rebuild that includes it and this edit.
+            if (_dirty && _building) return;
             _building = false;
-            // The edit leaves the mesh current. Clearing dirty stops the stale-epoch handler from
-            // kicking a new full rebuild.
+            // Otherwise the edit leaves the mesh current. Clearing dirty stops the stale-epoch
+            // handler from kicking a new full rebuild.
             _dirty = false;
         }
 
