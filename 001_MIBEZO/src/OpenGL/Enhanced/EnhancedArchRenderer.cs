@@ -1218,7 +1218,7 @@ namespace MIBEZO.OpenGL.Enhanced
         /// <summary>
         /// Builds a complete new set of buffers before touching the current ones. If anything
         /// throws, only the new buffers are deleted and the previously uploaded mesh stays current.
-        /// The mesh and serial are not recorded, so the next call tries again.
+        /// The mesh and serial are not recorded, and the exception goes on to the caller's fallback.
         /// </summary>
         private void UploadIfNeeded(EnhancedArchMesh mesh)
         {
@@ -1272,7 +1272,7 @@ namespace MIBEZO.OpenGL.Enhanced
             catch
             {
                 DeleteGpuBuffers(newVertexBuffer,newVao,newLineBuffer,newIndexBuffers);
-                return;
+                throw;
             }
 
             uint oldVertexBuffer=_vertexBuffer;
