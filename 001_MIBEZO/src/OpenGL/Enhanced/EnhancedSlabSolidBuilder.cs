@@ -184,11 +184,11 @@ namespace MIBEZO.OpenGL.Enhanced
             ax = n.X; ay = n.Y; az = n.Z;
             if (type == ShellFooting)
             {
-                // A footing's normal is flipped to point upward, so the negative t2 always places
-                // the second face below the outline, whatever way the outline winds.
-                if (az < 0) { ax = -ax; ay = -ay; az = -az; }
-                t1 = 0;
-                t2 = -thick / len;
+                // A footing's normal is flipped to point upward, so a negative offset always places
+                // the second face below the outline, whatever way the outline winds. That face takes
+                // t2 when the normal was flipped and t1 otherwise, so both caps face outward.
+                if (az < 0) { ax = -ax; ay = -ay; az = -az; t1 = 0; t2 = -thick / len; }
+                else { t1 = -thick / len; t2 = 0; }
             }
             else
             {
