@@ -2305,15 +2305,20 @@ namespace MIBEZO
                                 double angle = Math.Atan2(m2 - m1, p2 - p1);
                                 double cc = stepWidth * Math.Cos(angle);
                                 double ss = stepWidth * Math.Sin(angle);
+                                // A descending flight is stepped from its low end (corners 3 and 2) back
+                                // towards point km, so the steps still climb.
+                                bool desc = z2 < z1;
+                                if (desc) { cc = -cc; ss = -ss; }
+                                int cl = desc ? 3 : 1, cr = desc ? 2 : 4;
 
                                 for (int step = 0; step < stepsNo; ++step)
                                 {
-                                    double x1 = ((MainForm)F).StairElement[m].PointX3dsubR[km, 1] + cc * step;
-                                    double y1 = ((MainForm)F).StairElement[m].PointY3dsubR[km, 1] + ss * step;
-                                    double z1b = ((MainForm)F).StairElement[m].PointZ3dsubR[km, 1] + stepHeight * step;
+                                    double x1 = ((MainForm)F).StairElement[m].PointX3dsubR[km, cl] + cc * step;
+                                    double y1 = ((MainForm)F).StairElement[m].PointY3dsubR[km, cl] + ss * step;
+                                    double z1b = ((MainForm)F).StairElement[m].PointZ3dsubR[km, cl] + stepHeight * step;
                                     double x2b = x1, y2b = y1, z2_2 = z1b + stepHeight; // riser from z_lower UP to z_upper
-                                    double x3 = ((MainForm)F).StairElement[m].PointX3dsubR[km, 4] + cc * step;
-                                    double y3 = ((MainForm)F).StairElement[m].PointY3dsubR[km, 4] + ss * step;
+                                    double x3 = ((MainForm)F).StairElement[m].PointX3dsubR[km, cr] + cc * step;
+                                    double y3 = ((MainForm)F).StairElement[m].PointY3dsubR[km, cr] + ss * step;
                                     double z3 = z2_2; double x4 = x3, y4 = y3, z4 = z1b;
 
                                     // Riser face

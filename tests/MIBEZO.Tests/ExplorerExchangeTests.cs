@@ -111,6 +111,25 @@ namespace MIBEZO.Tests
                 Assert.Equal(0, IFCParser.CountArchitecturalProducts(structural).Walls);
             }
         }
+
+        [Fact]
+        public void TheArchitecturalIfcStepsOfAStairDrawnFromItsTopStayWithinTheFlight()
+        {
+            using (var main = NewProject())
+            {
+                // A 4 m flight drawn from its top at 3 m down to the base, ten 0.3 m steps.
+                int index = new AMSAPI(main).AddStair(new StairInfo { Name = "ST1", Width = 1.0, StepsNumber = 10, StepHeight = 0.3, StepWidth = 0.4 });
+                var stair = main.StairElement[index];
+                stair.PointNumbers = 2;
+                stair.PointXR[1] = 0; stair.PointYR[1] = 0; stair.PointZR[1] = 3;
+                stair.PointXR[2] = 4; stair.PointYR[2] = 0; stair.PointZR[2] = 0;
+                AmsDraw.CalculatStairPoints(index);
+                double[] z = IFCArchExtrasGeometry.CollectStairFaces(index).SelectMany(f => f).Select(v => v.Z).ToArray();
+                Assert.NotEmpty(z);
+                Assert.InRange(z.Max(), 3 - 1e-6, 3 + 1e-6);
+                Assert.InRange(z.Min(), -1e-6, 1e-6);
+            }
+        }
         [Fact]
         public void TheSheetEditorMakesANewSheetAndWritesBothSheetsToOneDxf()
         {

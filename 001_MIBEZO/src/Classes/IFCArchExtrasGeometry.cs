@@ -272,18 +272,21 @@ namespace MIBEZO.Classes
 
                 double deltaX = sW * Math.Cos(runAngle);
                 double deltaY = sW * Math.Sin(runAngle);
+                bool desc = z2 < z1;
+                if (desc) { deltaX = -deltaX; deltaY = -deltaY; }
+                int cl = desc ? 3 : 1, cr = desc ? 2 : 4;
 
                 for (int j = 0; j < steps; j++)
                 {
-                    // Sub-points 1 and 4 of each run are the two side edges that every step is
-                    // stepped from.
-                    double px = stair.PointX3dsubR[ri, 1] + deltaX * j;
-                    double py = stair.PointY3dsubR[ri, 1] + deltaY * j;
-                    double pz = stair.PointZ3dsubR[ri, 1] + sH * j;
+                    // Sub-points 1 and 4 of each run (3 and 2 when the run descends, stepping back
+                    // from its low end) are the two side edges that every step is stepped from.
+                    double px = stair.PointX3dsubR[ri, cl] + deltaX * j;
+                    double py = stair.PointY3dsubR[ri, cl] + deltaY * j;
+                    double pz = stair.PointZ3dsubR[ri, cl] + sH * j;
 
                     double tx0 = px, ty0 = py, tz0 = pz + sH;
-                    double tx3 = stair.PointX3dsubR[ri, 4] + deltaX * j;
-                    double ty3 = stair.PointY3dsubR[ri, 4] + deltaY * j;
+                    double tx3 = stair.PointX3dsubR[ri, cr] + deltaX * j;
+                    double ty3 = stair.PointY3dsubR[ri, cr] + deltaY * j;
                     double tz3Top = pz + sH;
 
                     faces.Add(Quad(px, py, pz, tx0, ty0, tz0, tx3, ty3, tz3Top, tx3, ty3, pz));

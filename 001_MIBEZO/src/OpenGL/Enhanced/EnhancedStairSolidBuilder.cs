@@ -112,19 +112,24 @@ namespace MIBEZO.OpenGL.Enhanced
                 if (Math.Abs(stair.PointZR[i] - stair.PointZR[i + 1]) <= 1e-9) continue;
 
                 // Each step advances by the tread along the plan direction from point i to point
-                // i+1. For example, a tread of 0.3 at 90° moves each step 0.3 in +Y.
+                // i+1 (from i+1 back to i when the flight descends, so the steps always climb).
+                // For example, a tread of 0.3 at 90° moves each step 0.3 in +Y.
                 double angle = Math.Atan2(stair.PointYR[i + 1] - stair.PointYR[i], stair.PointXR[i + 1] - stair.PointXR[i]);
-                double advanceX = tread * Math.Cos(angle);
-                double advanceY = tread * Math.Sin(angle);
+                bool descending = stair.PointZR[i + 1] < stair.PointZR[i];
+                int startLeft = descending ? 3 : 1;
+                int startRight = descending ? 2 : 4;
+                double advanceX = (descending ? -tread : tread) * Math.Cos(angle);
+                double advanceY = (descending ? -tread : tread) * Math.Sin(angle);
                 for (int step = 0; step < numberOfSteps; step++)
                 {
-                    // Corners 1 and 4 of the flight's sub-polygon are the left and right start
-                    // points; step k begins k treads along and k rises up from corner 1's Z.
-                    double leftX = stair.PointX3dsubR[i, 1] + advanceX * step;
-                    double leftY = stair.PointY3dsubR[i, 1] + advanceY * step;
-                    double rightX = stair.PointX3dsubR[i, 4] + advanceX * step;
-                    double rightY = stair.PointY3dsubR[i, 4] + advanceY * step;
-                    double bottomZ = stair.PointZ3dsubR[i, 1] + rise * step;
+                    // Corners 1 and 4 of the flight's sub-polygon (3 and 2 when it descends) are the
+                    // left and right start points; step k begins k treads along and k rises up from
+                    // the left start corner's Z.
+                    double leftX = stair.PointX3dsubR[i, startLeft] + advanceX * step;
+                    double leftY = stair.PointY3dsubR[i, startLeft] + advanceY * step;
+                    double rightX = stair.PointX3dsubR[i, startRight] + advanceX * step;
+                    double rightY = stair.PointY3dsubR[i, startRight] + advanceY * step;
+                    double bottomZ = stair.PointZ3dsubR[i, startLeft] + rise * step;
                     double topZ = bottomZ + rise;
 
                     // Riser: its bottom edge is left unmarked and suppressed.
