@@ -515,7 +515,8 @@ namespace MIBEZO.OpenGL.Enhanced
                     pieces[i] = new BandSpan
                     {
                         S0 = s0, S1 = s1,
-                        Z0 = BandZ(a, s0), Z1 = BandZ(a, s1)
+                        Z0 = a.S0 <= b.S0 ? BandZ(a, s0) : BandZ(b, s0),
+                        Z1 = a.S1 >= b.S1 ? BandZ(a, s1) : BandZ(b, s1)
                     };
                     pieces.RemoveAt(i + 1);
                     progressed = true;
