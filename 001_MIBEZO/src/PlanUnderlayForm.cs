@@ -382,7 +382,8 @@ namespace MIBEZO
 
         private void OnOk()
         {
-            CommitFields(false);
+            // Enter reaches OK without the box losing focus, so a focused size box keeps the lock.
+            CommitFields(ActiveControl == _width || ActiveControl == _height);
             _commit = true;
             DialogResult = DialogResult.OK;
         }
@@ -779,6 +780,11 @@ namespace MIBEZO
             PlanUnderlayImage img = PlanUnderlayStore.Find(_id);
             // If the image vanished while the dialog was open, OK acts as Cancel.
             if (img == null) { DialogResult = DialogResult.Cancel; return; }
+            // Enter reaches OK without the box losing focus, so the focused box is applied here;
+            // an untouched scale box is not.
+            if (ActiveControl == _scale && _scale.Text != Fmt(img.WidthM / _baseW)) ApplyScaleBox();
+            else if (ActiveControl == _width) ApplySizeBox(true);
+            else if (ActiveControl == _height) ApplySizeBox(false);
             double x, y, w, h, r;
             if (!TryD(_x.Text, out x) || !TryD(_y.Text, out y) ||
                 !TryD(_width.Text, out w) || w <= 0 || !TryD(_height.Text, out h) || h <= 0 ||

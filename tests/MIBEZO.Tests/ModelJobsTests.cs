@@ -387,6 +387,26 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void PlanUnderlayScaleTypedAndEnterGoesToOk()
+        {
+            using (var main = TestEnvironment.NewProject())
+            {
+                PlanUnderlayImage img = AddUnderlay();
+                double width = img.WidthM;
+
+                // The scale box keeps the focus: Enter presses OK without leaving it.
+                WithDialog<PlanUnderlayPropertiesForm>(() => Menu(main, "View", "Plan Underlay Properties..."), f =>
+                {
+                    var boxes = f.Controls.OfType<TextBox>().ToArray();
+                    f.ActiveControl = boxes[0];
+                    boxes[0].Text = "2";
+                    Click(f, UiLang.Ok);
+                });
+                Assert.Equal(2 * width, img.WidthM, 6);
+            }
+        }
+
+        [Fact]
         public void PlanUnderlayPropertyWindowStoresOnApply()
         {
             using (var main = TestEnvironment.NewProject())
