@@ -479,17 +479,22 @@ namespace MIBEZO
             double bx = x2 - Cover - tie - b2 / 2.0, by = y2 - Cover - tie - b2 / 2.0;
             double cx = x2 - Cover - tie - b3 / 2.0, cy = y1 + Cover + tie + b3 / 2.0;
             double dx2 = x1 + Cover + tie + b4 / 2.0, dy2 = y1 + Cover + tie + b4 / 2.0;
-            if (c1 > 0) AddCageBar(ax, ay);
-            if (c2 > 0) AddCageBar(bx, by);
-            if (c3 > 0) AddCageBar(cx, cy);
-            if (c4 > 0) AddCageBar(dx2, dy2);
+            if (c1 > 0) { NextBarDiameter = b1; AddCageBar(ax, ay); }
+            if (c2 > 0) { NextBarDiameter = b2; AddCageBar(bx, by); }
+            if (c3 > 0) { NextBarDiameter = b3; AddCageBar(cx, cy); }
+            if (c4 > 0) { NextBarDiameter = b4; AddCageBar(dx2, dy2); }
 
             // Edge bars fill the spans between corner positions in top, right, bottom, left order,
             // so the n and d arguments must follow that order.
+            NextBarDiameter = dTop;
             AddEdgeBars(ax, ay, bx, by, nTop);
+            NextBarDiameter = dRight;
             AddEdgeBars(bx, by, cx, cy, nRight);
+            NextBarDiameter = dBot;
             AddEdgeBars(cx, cy, dx2, dy2, nBot);
+            NextBarDiameter = dLeft;
             AddEdgeBars(dx2, dy2, ax, ay, nLeft);
+            NextBarDiameter = 0;
         }
 
         private void AddEdgeBars(double x1, double y1, double x2, double y2, int count)
@@ -506,7 +511,7 @@ namespace MIBEZO
 
         private void AddCageBar(double x, double y)
         {
-            // Cage bars skip the spacing check and leave RebarD unset, unlike AddRebar.
+            // Cage bars skip the spacing check, unlike AddRebar.
             if (RebarCount >= RebarX.Length - 1) return;
             // Bars that fall outside the outline or inside the hole, as when a cage is wider than
             // its part, are dropped quietly.
@@ -515,6 +520,7 @@ namespace MIBEZO
             RebarCount++;
             RebarX[RebarCount] = Math.Round(x, 3);
             RebarY[RebarCount] = Math.Round(y, 3);
+            RebarD[RebarCount] = NextBarDiameter > 0 ? NextBarDiameter : BarDiameter;
         }
 
         private void BuildPipeReinforcement()
@@ -667,6 +673,14 @@ namespace MIBEZO
         {
             if (dist < 0 || PointCount < 3) return false;
 
+            double area2 = 0;
+            for (int i = 1; i <= PointCount; i++)
+            {
+                int j = i == PointCount ? 1 : i + 1;
+                area2 += PointXReal[i] * PointYReal[j] - PointXReal[j] * PointYReal[i];
+            }
+            double side = area2 < 0 ? -1 : 1;
+
             for (int i = 1; i <= PointCount; i++)
             {
                 int prev = i == 1 ? PointCount : i - 1;
@@ -682,11 +696,10 @@ namespace MIBEZO
                 // ties or bars.
                 if (al < 1e-6 || bl < 1e-6) return false;
 
-                // Left-hand normal of each edge; it points into the shape only when the outline
-                // runs counter-clockwise, so the outline order decides whether the offset goes
-                // inward.
-                double nax = -ay / al, nay = ax / al;
-                double nbx = -by / bl, nby = bx / bl;
+                // Left-hand normal of each edge, flipped for a clockwise outline, so the offset
+                // always goes inward.
+                double nax = -ay / al * side, nay = ax / al * side;
+                double nbx = -by / bl * side, nby = bx / bl * side;
 
                 double paxx = PointXReal[prev] + nax * dist;
                 double paxy = PointYReal[prev] + nay * dist;
