@@ -730,7 +730,8 @@ namespace MIBEZO
  {
  Kind = ProjectBarScheduleRowKind.StoryTotal,
  StoryName = currentStory,
- BarLabel = "Total"
+ BarLabel = "Total",
+ WeightTon = storyWeights.Values.Sum()
  };
  model.Rows.Add(subRow);
  PackDiameterWeights(subRow, model.DiameterColumns, storyWeights);
