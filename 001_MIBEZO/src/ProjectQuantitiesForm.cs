@@ -364,9 +364,9 @@ namespace MIBEZO
             // The multiplier is stored on the beam element before the rebuild. The builder then
             // reads it back, so the grid shows the clamped value and the totals are recomputed.
             ApplyMultiplierToJaez(row);
-            // The rebuild replaces every row and column while the edit event is still running.
+            // The rebuild, which replaces every row and column, is queued to run after the edit event.
             // Code added after this line must not rely on e.RowIndex or the old cells.
-            RebuildSchedule();
+            BeginInvoke((Action)RebuildSchedule);
             // Flags the project as modified, because the beam element was changed.
             Myglobals.TheFileIsChanged = 1;
         }
@@ -1164,10 +1164,10 @@ namespace MIBEZO
             var enc = Encoding.UTF8;
             const string header =
                 "Version:0.9\r\n" +
-                "StartHTML:<<<<<<<1\r\n" +
-                "EndHTML:<<<<<<<2\r\n" +
-                "StartFragment:<<<<<<<3\r\n" +
-                "EndFragment:<<<<<<<4\r\n";
+                "StartHTML:<<<<<<1\r\n" +
+                "EndHTML:<<<<<<2\r\n" +
+                "StartFragment:<<<<<<3\r\n" +
+                "EndFragment:<<<<<<4\r\n";
             byte[] headerBytes = enc.GetBytes(header);
             byte[] startFrag = enc.GetBytes("<html><body><!--StartFragment-->");
             byte[] frag = enc.GetBytes(htmlFragment);
