@@ -186,9 +186,8 @@ namespace MIBEZO
 			float graphWidth = graphButtonWidth - 50;
 			float graphHeight = graphButtonHeight - 50;
 
-			// Both arrays are read up to PushOver.Steps - 1, so each must hold at least that many
-			// entries.
-			points = PushOver.Steps;
+			// Both arrays are read only up to the smaller of PushOver.Steps and their own lengths.
+			points = System.Math.Min(PushOver.Steps, System.Math.Min(Globals.DispalcementPush.Length, Globals.ForcePush.Length));
 			double maxx=0;
 			double maxy=0;
 			//find max displacement and max force
@@ -493,10 +492,10 @@ namespace MIBEZO
 				{
 					double tForce=Globals.ForcePush[i];
 					double tDisp;
-					// Every force is scaled by the first step's displacement, giving a straight
-					// line through the origin whose slope is set by DispalcementPush[0].
-					if (i==0) tDisp=tForce*Globals.DispalcementPush[0]; 
-					else tDisp=tForce*Globals.DispalcementPush[0];
+					// Every force is scaled by the initial flexibility, giving a straight line
+					// through the origin and the first step's force and displacement.
+					if (i==0) tDisp=tForce*Globals.DispalcementPush[0]/Globals.ForcePush[0]; 
+					else tDisp=tForce*Globals.DispalcementPush[0]/Globals.ForcePush[0];
 					Px[i+1]=startX+(float)(tDisp*ZoomX);
 					Py[i+1]=startY-(float)(tForce*ZoomY);
 				}
