@@ -24,9 +24,9 @@ namespace MIBEZO
             {
                 Form f = MainForm.TryGetMainForm();
                 if (f == null) return;
-                // This Graphics is never disposed here. Each call leaves one Graphics object on
-                // the plan base image for the finalizer to clean up.
-                Graphics gr = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)f).Image);
+                // This Graphics is disposed when drawing ends, so each call releases its hold on
+                // the plan base image.
+                using (Graphics gr = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)f).Image))
                 using (Pen pen = new Pen(Color.DimGray, 1.4f))
                 using (Pen selPen = PlanVisualStyle.SelectionOutlinePen(1.6f))
                 {
@@ -103,8 +103,8 @@ namespace MIBEZO
                 Form f = MainForm.TryGetMainForm();
                 if (f == null) return;
                 // This uses a plain Graphics.FromImage, unlike the plan view's PlanVisualStyle.
-                // The Graphics is not disposed here either.
-                Graphics gr = Graphics.FromImage(ViewRenderTargets.ElevBaseOr((MainForm)f).Image);
+                // The Graphics is disposed when drawing ends.
+                using (Graphics gr = Graphics.FromImage(ViewRenderTargets.ElevBaseOr((MainForm)f).Image))
                 using (Pen pen = new Pen(Color.DimGray, 1.2f))
                 using (Pen selPen = new Pen(Color.Red, 1.6f))
                 {
