@@ -247,7 +247,7 @@ public partial class RenderForm : Form
             try { this.BeginInvoke((Action)NotifyAuthoringViewsSelectionChanged); }
             catch { NotifyAuthoringViewsSelectionChanged(); }
         }
-        else if (Jaez.SelectByJawaez == 1 && Myglobals.NotInVeiwBeam == 0 && GlSelection.IsJaezGroupFrame(hit.Index))
+        else if (hit.Kind == GlPick.Kind.Frame && Jaez.SelectByJawaez == 1 && Myglobals.NotInVeiwBeam == 0 && GlSelection.IsJaezGroupFrame(hit.Index))
         {
             // Clears the previous selection so only this frame and its linked group are selected
             // when the tab opens for the current selection.
@@ -262,7 +262,7 @@ public partial class RenderForm : Form
             try { this.BeginInvoke((Action)NotifyAuthoringViewsSelectionChanged); }
             catch { NotifyAuthoringViewsSelectionChanged(); }
         }
-        else if (Aamood.SelectByAamood == 1 && Myglobals.NotInVeiwColumn == 0 && GlSelection.IsAamoodGroupFrame(hit.Index))
+        else if (hit.Kind == GlPick.Kind.Frame && Aamood.SelectByAamood == 1 && Myglobals.NotInVeiwColumn == 0 && GlSelection.IsAamoodGroupFrame(hit.Index))
         {
             GlSelection.ClearAll();
             StructuralModelAnalysisBridge.SetFrameSelected(hit.Index, 1);
