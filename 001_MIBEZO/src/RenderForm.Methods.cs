@@ -667,12 +667,18 @@ namespace MIBEZO
 
         private void button1_Click(object sender, EventArgs e)
         {
+            double fwdSpeed, rotSpeed, baseLevel;
+            if (!double.TryParse(textBox5.Text, out fwdSpeed) || !double.TryParse(textBox6.Text, out rotSpeed) || !double.TryParse(textBox7.Text, out baseLevel))
+            {
+                MessageBox.Show(this, "Please enter valid numbers for the speed and base level.", "Render", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
             // Each flag is reset before its checkbox is read, so unchecking really clears it.
             MainClass.drawlines = 0;
             if (checkBox3.Checked)
                 MainClass.drawlines = 1;
-            Camara.forwardSpeed = (float)Convert.ToDouble(textBox5.Text);
-            Camara.rotationSpeed = (float)Convert.ToDouble(textBox6.Text);
+            Camara.forwardSpeed = (float)fwdSpeed;
+            Camara.rotationSpeed = (float)rotSpeed;
             MainClass.IsTransparency = 0;
             if (checkBox1.Checked)
                 MainClass.IsTransparency = 1;
@@ -687,7 +693,7 @@ namespace MIBEZO
                 MainClass.DrawReinforcement = 1;
             if (radioButton3.Checked)
                 MainClass.DrawReinforcement = 2;
-            MainClass.BaseLevel = (float)Convert.ToDouble(textBox7.Text);
+            MainClass.BaseLevel = (float)baseLevel;
             // The beam scope is set before CrearObjects so the rebuild uses the current selection.
             ApplyPreviewScopeFromUi();
             moviendo = 0;
