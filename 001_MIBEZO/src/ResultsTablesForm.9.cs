@@ -568,17 +568,16 @@ namespace MIBEZO
             MSFlex1.Columns[6].HeaderText = "Drift Y" + Environment.NewLine + "mm";
             MSFlex1.Columns[7].HeaderText = "Stiffness Y" + Environment.NewLine + "kN/m";
 
-            // index1 advances once for every non-modal case and ignores directions, but rows are
+            // index1 is taken from LoadsCaseorder for every non-modal case, but rows are
             // produced only for response spectrum cases (Type 2).
             int index1 = -1;
             double Sheight1 = 0.0;
             for (int i = 1; i <= LoadsCase.Number; i++)
             {
-                // The increment must come before the Type 2 test so that a spectrum case uses its
-                // own slot. For example, with cases static, spectrum, the spectrum case reads slot
-                // 1.
+                // The slot is set before the Type 2 test so that a spectrum case uses its own
+                // first result slot, LoadsCaseorder[i] - 1, as in the other tables.
                 if (MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCase(i).Type != 1)
-                    index1 = index1 + 1;
+                    index1 = LoadsCaseorder[i] - 1;
                 if (MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCase(i).Type == 2)//Response Spectrum
                 {
                     for (int j = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetStoryNumbers(); j >= 1; j--)
