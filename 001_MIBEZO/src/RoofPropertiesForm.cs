@@ -17,6 +17,7 @@ namespace MIBEZO
         private readonly Label _total;
         private readonly Label _lblName;
         private bool _dirty;
+        private bool _saving;
         private int _current = 1;
 
         /// <summary>
@@ -89,7 +90,7 @@ namespace MIBEZO
 
         private void LoadSelected()
         {
-            if (_list.SelectedIndex < 0) return;
+            if (_list.SelectedIndex < 0 || _saving) return;
             // Store indexes are 1-based, so list row 0 maps to section 1.
             _current = _list.SelectedIndex + 1;
             StructuralRoofSection s;
@@ -141,10 +142,18 @@ namespace MIBEZO
             _dirty = true;
             UpdateTotalLabel(s);
             // ReloadList clears the ListBox, which drops the selection, so the index is saved and
-            // restored. Restoring it fires LoadSelected again.
+            // restored. Restoring it does not reload the grid.
             int keep = _list.SelectedIndex;
-            ReloadList();
-            if (keep >= 0 && keep < _list.Items.Count) _list.SelectedIndex = keep;
+            _saving = true;
+            try
+            {
+                ReloadList();
+                if (keep >= 0 && keep < _list.Items.Count) _list.SelectedIndex = keep;
+            }
+            finally
+            {
+                _saving = false;
+            }
         }
 
         /// <summary>
