@@ -158,6 +158,14 @@ namespace MIBEZO
             // Index 1 means "with reinforcement". Any other index goes to the removal branch.
             if (comboBox1.SelectedIndex == 1)
             {
+                // Read every group field once before any array is changed, so a bad value stops
+                // the click while the section data is still untouched.
+                foreach (TextBox tb in new TextBox[] { textBox19, textBox11, textBox12, textBox13, textBox14, textBox31, textBox30, textBox36, textBox35, textBox41, textBox40, textBox46, textBox45, textBox100, textBox101, textBox102, textBox103,
+                    textBox15, textBox20, textBox18, textBox16, textBox17, textBox68, textBox67, textBox62, textBox61, textBox56, textBox55, textBox26, textBox25, textBox105, textBox104, textBox99, textBox98,
+                    textBox69, textBox73, textBox72, textBox70, textBox71, textBox97, textBox96, textBox91, textBox90, textBox85, textBox84, textBox79, textBox78, textBox109, textBox108, textBox107, textBox106 })
+                    Convert.ToDouble(tb.Text);
+                foreach (TextBox tb in new TextBox[] { textBox29, textBox34, textBox39, textBox44, textBox66, textBox60, textBox54, textBox24, textBox95, textBox89, textBox83, textBox77 })
+                    Convert.ToInt32(tb.Text);
                 // Reset the shared scratch variables, because each group below reuses them.
                 xa = 0;
                 ya = 0;
