@@ -785,8 +785,8 @@ namespace MIBEZO
 
             for (int H = 1; H < _f.RecShapeNumber + 1; H++)
             {
-                // The fill polygon uses re[1] to re[4] plus re[5], which repeats re[1] to close
-                // the ring.
+                // The fill polygon uses re[1] to re[4], with re[0] and re[5] repeating re[1] to
+                // close the ring.
                 PointF[] re = new PointF[6];
                 pn = new Pen(Color.Black, 1);
                 // Each edge takes its own pen, so a single selected edge shows dashed navy while
@@ -856,6 +856,7 @@ namespace MIBEZO
 
                 re[5].X = re[1].X;
                 re[5].Y = re[1].Y;
+                re[0] = re[1];
 
                 HatchBrush hb = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
                 g.FillPolygon(hb, re);
@@ -899,6 +900,7 @@ namespace MIBEZO
 
                 re[13].X = re[1].X;
                 re[13].Y = re[1].Y;
+                re[0] = re[1];
                 HatchBrush hb = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
                 g.FillPolygon(hb, re);
 
@@ -950,6 +952,7 @@ namespace MIBEZO
                 re[32].Y = h2;
                 re[33].X = h3;
                 re[33].Y = h4;
+                re[0] = re[33];
                 HatchBrush hb = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
                 g.FillPolygon(hb, re);
 
@@ -1002,6 +1005,7 @@ namespace MIBEZO
 
                 re[9].X = re[1].X;
                 re[9].Y = re[1].Y;
+                re[0] = re[1];
 
                 HatchBrush hb = new HatchBrush(HatchStyle.Percent25, Color.Gray, Color.FromArgb(30, Color.White));
                 g.FillPolygon(hb, re);
