@@ -42,8 +42,10 @@ namespace MIBEZO
             if (writeSnapshot == null) throw new ArgumentNullException("writeSnapshot");
             string dir = Path.Combine(applicationDataRoot ?? string.Empty, "TempFilesSection");
             Directory.CreateDirectory(dir);
-            // Full history is a silent no-op: count and selection stay unchanged and writeSnapshot
-            // is not called.
+            // Pushing after an undo drops the undone states, as in PushSnapshot.
+            if (_selected < _count) _count = _selected;
+            // Full history is a silent no-op: selection stays unchanged and writeSnapshot is not
+            // called.
             if (_count >= _paths.Length - 1) return;
             ++_count;
             _selected = _count;
