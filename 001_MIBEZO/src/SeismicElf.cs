@@ -189,8 +189,8 @@ namespace MIBEZO
             double c = 1.25 * soil / Math.Pow(Math.Max(t, 0.001), 2.0 / 3.0);
             if (c > 2.75) c = 2.75;
             double vmax = z * ii * c / rw;
-            double vmin = 0.075 * z * ii / rw;
-            // Base shear never drops below 0.075 Z I / Rw, whatever the period.
+            double vmin = 0.075 * z * ii;
+            // Base shear never drops below 0.075 Z I, whatever the period.
             if (vmax < vmin) vmax = vmin;
             return vmax;
         }

@@ -152,5 +152,16 @@ namespace MIBEZO.Tests
                 Assert.Equal(1, lp.Asce.Dir[0]);
             }
         }
+
+        [Fact]
+        public void Ubc94BaseShearIsFlooredAtZeroPoint075ZIAtLongPeriods()
+        {
+            var lp = new StructuralLoadPattern();
+            lp.Asce.ReqCode = SeismicAutoCatalog.Ubc94;
+            lp.Asce.Ss = 0.4; lp.Asce.Siteclass = "S2"; lp.Asce.I = 1; lp.Asce.R = 8;
+            // Z 0.4, S 1.2, Rw 8 at T = 5 s: C = 1.25 x 1.2 / 5^(2/3) = 0.513 and C/Rw = 0.064 is below
+            // 0.075, so V/W = 0.075 x Z x I = 0.03.
+            Assert.Equal(0.03, SeismicElf.Evaluate(lp, 5.0).Cs, 9);
+        }
     }
 }
