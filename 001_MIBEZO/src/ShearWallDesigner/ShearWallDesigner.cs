@@ -463,7 +463,7 @@ namespace MIBEZO.ShearWallDesigner
             foreach (SwLoadItem i in Items) if (i.Selected) sel.Add(i.Key);
             // Pending keys not matched to a current item are written back too, so a selection for
             // items that are absent now is not lost.
-            foreach (string k in _savedSel) if (!sel.Contains(k)) sel.Add(k);
+            foreach (string k in _savedSel) if (!sel.Contains(k) && !Items.Exists(x => x.Key == k)) sel.Add(k);
             sw.WriteLine(sel.Count.ToString());
             // Keys are written one per line, so line breaks inside names are replaced with spaces.
             foreach (string k in sel) sw.WriteLine(k.Replace("\r", " ").Replace("\n", " "));
@@ -511,7 +511,7 @@ namespace MIBEZO.ShearWallDesigner
                 int nSel = I(sr.ReadLine());
                 // Counts are capped so a corrupt count cannot loop without end; a null line at end
                 // of stream throws and is caught below.
-                for (int i = 0; i < nSel && i < 10000; i++) _savedSel.Add(sr.ReadLine());
+                for (int i = 0; i < nSel && i < 10000; i++) { string k = sr.ReadLine(); if (k == null) throw new EndOfStreamException(); _savedSel.Add(k); }
                 int nEdit = I(sr.ReadLine());
                 for (int i = 0; i < nEdit && i < 100000; i++)
                 {
