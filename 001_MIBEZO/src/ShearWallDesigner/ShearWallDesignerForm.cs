@@ -415,7 +415,7 @@ namespace MIBEZO.ShearWallDesigner
             {
                 // The selected story's index is kept before the rows are cleared. A new pier with
                 // fewer stories is clamped to its last story below.
-                int sel = _story != null && _pier != null ? _pier.Stories.IndexOf(_story) : 0;
+                int sel = _story != null && _pier != null ? Math.Max(0, _pier.Stories.IndexOf(_story)) : 0;
                 _grid.Rows.Clear();
                 _storyView.Items.Clear(); _storyView.Items.Add("All stories");
                 if (_pier != null)
@@ -680,7 +680,7 @@ namespace MIBEZO.ShearWallDesigner
                     }
                     string lbl = s.Name + "   " + sp.Curtains + "x V O" + N(sp.DiaV, "0") + "@" + N(sp.SpV, "0") + "  H O" + N(sp.DiaH, "0") + "@" + N(sp.SpH, "0")
                                + (sp.BeBars > 0 ? "   BE " + sp.BeBars + "O" + N(sp.BeDia, "0") + " L=" + N(sp.BeLen, "0") + "  ties O" + N(sp.TieDia, "0") + "@" + N(sp.TieSp, "0") : "")
-                               + "   D/C " + N(Math.Max(s.Result.DcPm, s.Result.DcShear), "0.00");
+                               + "   D/C " + (s.Result != null ? N(Math.Max(s.Result.DcPm, s.Result.DcShear), "0.00") : "-");
                     g.DrawString(lbl, Font, s.Status == "FAIL" ? Brushes.Firebrick : Brushes.Black, x0 + (float)(lw * sc) + 10, (yT + yB) / 2 - 8);
                     g.DrawString(N(s.ZHi, "0.00"), Font, Brushes.Gray, 4, yT - 8);
                 }
@@ -845,7 +845,7 @@ namespace MIBEZO.ShearWallDesigner
             g.DrawString("M3 (kN.m)", Font, Brushes.Black, pl.Right - 70, Y(0) + 4);
             g.DrawString("Pu compression (kN)", Font, Brushes.Black, pl.Left + 4, pl.Top + 2);
             g.DrawString("tick: M = +/- " + N(mMax, "0"), Font, Brushes.Gray, pl.Left, pl.Bottom + 4);
-            g.DrawString("Each dot is one demand (story-end / mesh-row section x load item): green inside, red outside the phi-reduced surface.  D/C (ray method) max = " + N(s.Result.DcPm, "0.000") + " (" + s.Result.GovPm + ")", Font, Brushes.Black, 10, rc.Height - 24);
+            g.DrawString("Each dot is one demand (story-end / mesh-row section x load item): green inside, red outside the phi-reduced surface.  D/C (ray method) max = " + (s.Result != null ? N(s.Result.DcPm, "0.000") + " (" + s.Result.GovPm + ")" : "-"), Font, Brushes.Black, 10, rc.Height - 24);
         }
     }
 }
