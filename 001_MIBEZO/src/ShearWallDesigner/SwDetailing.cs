@@ -132,7 +132,7 @@ namespace MIBEZO.ShearWallDesigner
                     c.Notes.Add("Tie diameter < 10 mm for bars up to 32 mm (ACI 318-19 25.7.2.2).");
                 }
                 // This only adds an advisory note and leaves Ok unchanged.
-                if (nb > 2 && (bcSpacing - pv.BeDia) * 1.0 > 300.0 + 1e-9)
+                if (nb > 2 && (bcSpacing - pv.BeDia) * 1.0 > 150.0 + 1e-9)
                     c.Notes.Add("Clear bar spacing in the boundary zone may leave a bar more than 150 mm from a supported bar (ACI 318-19 25.7.2.3): add cross-ties.");
             }
             return c;
