@@ -363,7 +363,7 @@ namespace MIBEZO
                     // An XOrY tag of 1 or 2 forces the orientation. An untagged (0) line is
                     // classified by its longer component. Diagonal lines (tag 3) are neither, so
                     // they are only stretched along their own direction.
-                    bool mostlyXParallel = (axt == 1) || (axt != 2 && Math.Abs(x2 - x1) < Math.Abs(y2 - y1));
+                    bool mostlyXParallel = (axt == 1) || (axt != 2 && axt != 3 && Math.Abs(x2 - x1) < Math.Abs(y2 - y1));
                     bool mostlyYParallel = (axt == 2) || (axt != 1 && axt != 3 && Math.Abs(y2 - y1) < Math.Abs(x2 - x1));
 
                     if (hasB)
@@ -1174,24 +1174,25 @@ namespace MIBEZO
         private static void AddElevGraphics(SheetViewGeom g, SheetViewport vp, bool hasAxis, double ox, double oy, double ux, double uy)
         {
             int elevN = vp != null ? vp.ElevGridLineId : 0;
-            if (elevN < 1 && vp != null) elevN = vp.ElevIndex;
+            if (elevN < 1 && vp != null && vp.ElevIndex >= 1 && Myglobals.elevGridLine != null && vp.ElevIndex < Myglobals.elevGridLine.Length)
+                elevN = Myglobals.elevGridLine[vp.ElevIndex];
             try
             {
                 if (ForSchemes.LoadedElevArchN > 0 && (elevN < 1 || ForSchemes.LoadedElevArchN == elevN))
                 {
                     var m = StructuralModelStore.Instance.Model;
-                    AddGraphicLinesColE(g, m.GraphicLinesE, hasAxis, ox, oy, ux, uy);
-                    AddGraphicCirclesColE(g, m.GraphicCirclesE, hasAxis, ox, oy, ux, uy);
-                    AddGraphicArchesColE(g, m.GraphicArchesE, hasAxis, ox, oy, ux, uy);
-                    AddGraphicEllipsesColE(g, m.GraphicEllipsesE, hasAxis, ox, oy, ux, uy);
-                    AddGraphicArchEllipsesColE(g, m.GraphicArchEllipsesE, hasAxis, ox, oy, ux, uy);
-                    AddGraphicTextsColE(g, m.GraphicTextsE, hasAxis, ox, oy, ux, uy);
-                    AddGraphicDimsColE(g, m.GraphicDimensionsE, hasAxis, ox, oy, ux, uy);
-                    AddGraphicRegionsColE(g, m.GraphicRegionsE, hasAxis, ox, oy, ux, uy);
-                    AddGraphicPolysColE(g, m.GraphicPolyLinesE, hasAxis, ox, oy, ux, uy);
+                    AddGraphicLinesColE(g, m.GraphicLinesE, true, ox, oy, ux, uy);
+                    AddGraphicCirclesColE(g, m.GraphicCirclesE, true, ox, oy, ux, uy);
+                    AddGraphicArchesColE(g, m.GraphicArchesE, true, ox, oy, ux, uy);
+                    AddGraphicEllipsesColE(g, m.GraphicEllipsesE, true, ox, oy, ux, uy);
+                    AddGraphicArchEllipsesColE(g, m.GraphicArchEllipsesE, true, ox, oy, ux, uy);
+                    AddGraphicTextsColE(g, m.GraphicTextsE, true, ox, oy, ux, uy);
+                    AddGraphicDimsColE(g, m.GraphicDimensionsE, true, ox, oy, ux, uy);
+                    AddGraphicRegionsColE(g, m.GraphicRegionsE, true, ox, oy, ux, uy);
+                    AddGraphicPolysColE(g, m.GraphicPolyLinesE, true, ox, oy, ux, uy);
                 }
                 else if (elevN > 0 && GraphicDocument.TryGetElevSet(elevN, out var ae) && ae != null)
-                    AddGraphicSetPlan(g, ae, hasAxis, ox, oy, ux, uy);
+                    AddGraphicSetPlan(g, ae, true, ox, oy, ux, uy);
             }
             catch { }
         }
