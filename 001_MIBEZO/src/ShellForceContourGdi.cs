@@ -162,7 +162,12 @@ namespace MIBEZO
                             if (!project(JointMesh.XReal[jt], JointMesh.YReal[jt], JointMesh.ZReal[jt], out sx, out sy)) { ok = false; break; }
                         }
                         MeshJointWorld(jt, out double jx, out double jy, out double jz);
-                        if (!project(jx, jy, jz, out sx, out sy)) { ok = false; break; }
+                        if (undeformedPlaneTest)
+                        {
+                            AmsDraw.getElevationPoint(jx, jy, jz);
+                            sx = (float)AmsDraw.Xdouble; sy = (float)AmsDraw.Ydouble;
+                        }
+                        else if (!project(jx, jy, jz, out sx, out sy)) { ok = false; break; }
                         pts[d] = new PointF(sx, sy);
                         // A corner gets NaN when the element has no results or there is no display
                         // range. Only val[0] is tested below, and NaN there gives a flat grey
@@ -196,9 +201,14 @@ namespace MIBEZO
                     {
                         MeshJointWorld(jt, out double fx, out double fy, out double fz);
                         float sx, sy;
-                        // Labels project through the same callback, so in elevation a joint whose
-                        // displayed position leaves the plane gets no label.
-                        if (!project(fx, fy, fz, out sx, out sy)) continue;
+                        // In elevation the joints already passed the plane test on their undeformed
+                        // position, so the displayed position is placed without a second test.
+                        if (undeformedPlaneTest)
+                        {
+                            AmsDraw.getElevationPoint(fx, fy, fz);
+                            sx = (float)AmsDraw.Xdouble; sy = (float)AmsDraw.Ydouble;
+                        }
+                        else if (!project(fx, fy, fz, out sx, out sy)) continue;
                         double v = GlShellForceContour.JointDisplay(jt);
                         string txt = Analysis.ShellForceKernel.FormatDisplay(v,
                             Myglobals.ShellForceOutputKind, Myglobals.RoundingP);
