@@ -166,8 +166,8 @@ namespace MIBEZO
                     li = StructuralModelAnalysisBridge.GetShellLoadNumber(i);
                     // When all four coefficients are zero, Replace behaves like Delete: the old
                     // loads of the pattern are removed and nothing is added.
-                    if (!equationNonZero) continue;
-                    AssignNonUniform(i, li + 1, patternIdx, directionIdx, A, B, C, D, restriction);
+                    if (equationNonZero)
+                        AssignNonUniform(i, li + 1, patternIdx, directionIdx, A, B, C, D, restriction);
                 }
                 else if (radioButton3.Checked)
                 {
