@@ -46,8 +46,10 @@ namespace MIBEZO
 
             double[] stripVal = new double[numPts + 1];
             bool[] edgeScheduled = new bool[numPts + 1];
+            double grossArea = SlabLoadTransferEngine.ComputeShellPolygonArea(shellIndex);
+            double netScale = grossArea > 1e-12 ? SlabLoadTransferEngine.ComputeShellNetArea(shellIndex) / grossArea : 1.0;
             for (int e = 1; e <= numPts; e++)
-                stripVal[e] = SlabLoadTransferEngine.CentroidStripVal(cx, cy, px[e], py[e], px[e + 1], py[e + 1]);
+                stripVal[e] = netScale * SlabLoadTransferEngine.CentroidStripVal(cx, cy, px[e], py[e], px[e + 1], py[e + 1]);
 
             for (int fi = 1; fi <= FrameNumber; fi++)
             {

@@ -1121,8 +1121,10 @@ namespace MIBEZO
 
             double[] stripVal = new double[n + 1];
             var edgeMatched = new int[n + 1];
+            double grossArea = ComputeShellPolygonArea(shellIndex);
+            double netScale = grossArea > 1e-12 ? ComputeShellNetArea(shellIndex) / grossArea : 1.0;
             for (int e = 1; e <= n; e++)
-                stripVal[e] = CentroidStripVal(cx, cy, stX[e], stY[e], stX[e + 1], stY[e + 1]);
+                stripVal[e] = netScale * CentroidStripVal(cx, cy, stX[e], stY[e], stX[e + 1], stY[e + 1]);
 
             int frameCount = StructuralModelAnalysisBridge.GetFrameCount();
             for (int fr = 1; fr <= frameCount; fr++)
