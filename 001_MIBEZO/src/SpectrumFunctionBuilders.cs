@@ -516,7 +516,7 @@ namespace MIBEZO
             if (T2 < T1) T2 = T1;
             if (T3 < T2) T3 = T2;
             double dRatio = p.Damping;
-            if (dRatio < 0) dRatio = 0.05;
+            if (dRatio <= 0) dRatio = 0.05;
             // Damping values above 1 are read as percent, and values of 1 or less as a fraction.
             // Example: 0.05 gives z = 5, and fa = √(7/7) = 1.
             double z = dRatio > 1 ? dRatio : dRatio * 100.0;
@@ -809,7 +809,7 @@ namespace MIBEZO
                     break;
                 case 4: // E
                     Ss = ClampRange(2.0 - 1.1 * a0, 1.0, 1.6);
-                    Cc = 1.15;
+                    Cc = 1.15 * System.Math.Pow(tcStar, -0.40);
                     break;
                 default: // A
                     Ss = 1.0;
