@@ -198,8 +198,8 @@ namespace MIBEZO
         private static string[] SplitLine(string line)
         {
             // Separators are tried in priority order: semicolon, then tab, then comma, then
-            // whitespace. A line like "0,1 0,25" has one comma and splits into two parts, "0" and
-            // "1 0" plus "25".
+            // whitespace. A line like "0,1 0,25" has a comma field with inner whitespace, so it
+            // falls back to whitespace and splits into "0,1" and "0,25".
             if (line.IndexOf(';') >= 0)
                 return line.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             if (line.IndexOf('\t') >= 0)
@@ -208,8 +208,9 @@ namespace MIBEZO
             {
                 string[] p = line.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 // A comma split giving fewer than two parts is treated as a decimal comma and
-                // falls back to whitespace.
-                if (p.Length >= 2) return p;
+                // falls back to whitespace, as is a split whose first two fields hold inner
+                // whitespace.
+                if (p.Length >= 2 && !Regex.IsMatch(p[0].Trim(), @"\s") && !Regex.IsMatch(p[1].Trim(), @"\s")) return p;
             }
             return Regex.Split(line.Trim(), @"\s+");
         }
