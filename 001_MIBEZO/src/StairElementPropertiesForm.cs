@@ -147,6 +147,11 @@ namespace MIBEZO {
             if (!StairStoreAccess.TryGetStair(_stairIndex, out stair) || stair == null)
                 return false;
 
+            // Plan lengths are rebuilt first. Height scaling and base level below touch only Z, so
+            // they work on the new path without changing its plan shape.
+            if (!TryApplySegmentLengths(stair))
+                return false;
+
             // A section id of 0 or less means no section could be resolved, and the stair keeps
             // its current one.
             if (_props.SectionId > 0)
@@ -167,11 +172,6 @@ namespace MIBEZO {
             if (steps < 1) steps = 1;
             if (steps > 500) steps = 500;
             stair.StepsNumber = steps;
-
-            // Plan lengths are rebuilt first. Height scaling and base level below touch only Z, so
-            // they work on the new path without changing its plan shape.
-            if (!TryApplySegmentLengths(stair))
-                return false;
 
             double height = _props.Height;
             if (height < 0.05) height = 0.05;
@@ -244,7 +244,7 @@ namespace MIBEZO {
             foreach (StairSegmentDraft draft in _props.SegmentDrafts) {
                 if (draft.Part < 1 || draft.Part >= pointNumbers)
                     continue;
-                if (draft.Length < 0.05) {
+                if (draft.Length != 0.0 && draft.Length < 0.05) {
                     MessageBox.Show(UiLang.T("Each segment length must be at least 0.05 m.", "يجب أن يكون طول كل جزء 0.05 م على الأقل.", "Длина каждого участка должна быть не менее 0.05 м."),
                         UiLang.Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return false;
