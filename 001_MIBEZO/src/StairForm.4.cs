@@ -108,8 +108,9 @@ namespace MIBEZO
             float availH = Math.Max(40f, ph - pad);
             double spanSum = AllL;
             float availSpan = availW;
-            // It fits whichever of horizontal span AllL and vertical rise AllZ is larger, mapping
-            // span to width and rise to height. With AllL 4, AllZ 3 and a width of 500, availW is
+            // It starts from whichever of horizontal span AllL and vertical rise AllZ is larger,
+            // then limits the zoom so span fits the width and rise fits the height. With AllL 4,
+            // AllZ 3 and a width of 500, availW is
             // 400 and Zoom2d is 100 px per unit.
             if (AllZ > spanSum)
             {
@@ -121,6 +122,8 @@ namespace MIBEZO
                 spanSum = 1.0;
 
             Zoom2d = availSpan / spanSum;
+            if (AllL > 1e-6) Zoom2d = Math.Min(Zoom2d, availW / AllL);
+            if (AllZ > 1e-6) Zoom2d = Math.Min(Zoom2d, availH / AllZ);
             startX2d = 50f;
             // Centres the rise vertically, with screen Y going up by subtraction. With ph 400,
             // AllZ 3 and Zoom2d 100, the base is at 350 and the top at 50.
