@@ -71,9 +71,12 @@ namespace MIBEZO
             }
             int NSteps = ((MainForm)F).StairElement[Stair.SelectedforProp].StepsNumber;
 
-            StepsBarsD = ((MainForm)F).StairElement[Stair.SelectedforProp].StepsBarsD;
-            StepsBarsDSh = ((MainForm)F).StairElement[Stair.SelectedforProp].StepsBarsDSh;
-            StepsBarsPerMeter = ((MainForm)F).StairElement[Stair.SelectedforProp].StepsBarsPerMeter;
+            if (((MainForm)F).StairElement[Stair.SelectedforProp].StepsBarsD != 0 | ((MainForm)F).StairElement[Stair.SelectedforProp].StepsBarsDSh != 0 | ((MainForm)F).StairElement[Stair.SelectedforProp].StepsBarsPerMeter != 0)
+            {
+                StepsBarsD = ((MainForm)F).StairElement[Stair.SelectedforProp].StepsBarsD;
+                StepsBarsDSh = ((MainForm)F).StairElement[Stair.SelectedforProp].StepsBarsDSh;
+                StepsBarsPerMeter = ((MainForm)F).StairElement[Stair.SelectedforProp].StepsBarsPerMeter;
+            }
             for (int i = 1; i <= NSteps; i++)
             {
                 StepBarDSh[i] = ((MainForm)F).StairElement[Stair.SelectedforProp].StepBarDSh[i];
