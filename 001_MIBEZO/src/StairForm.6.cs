@@ -148,8 +148,9 @@ namespace MIBEZO
                 double y = 0.0;
                 double endX = 0.0;
                 double endZ = 0.0;
-                // A sloped span writes two segments: the run from the first profile point to the
-                // start of the slope (skipped when that run has zero length) and the slope itself.
+                // A sloped span writes two segments: the run from the end of the previous slope (or
+                // the first profile point) to the start of the slope (skipped when that run has
+                // zero length) and the slope itself.
                 // For example, x 0,1,3,4 with z 0,0,1.5,1.5 gives segments [0,1], [1,3] and [3,4],
                 // so NDamj is 3.
                 if (slopeState == 1)
@@ -189,6 +190,8 @@ namespace MIBEZO
                         pass++;
                     }
                     while (pass <= 2);
+                    x1 = x2;
+                    firstZ = z;
                 }
                 // On the last span, everything from the end of the most recent slope to the
                 // profile end becomes one segment, so flat spans after a slope are merged. A
