@@ -151,8 +151,9 @@ namespace MIBEZO
                 double XSP = 0.0, YSP = 0.0;
                 double XEP = 0.0, YEP = 0.0;
 
-                // J = 1 emits the flat run from the profile start up to the slope, but only when
-                // that run has length. J = 2 emits the sloped span itself. Setting Diff to 2 stops
+                // J = 1 emits the flat run from the profile start, or from the end of the previous
+                // slope, up to the slope, but only when that run has length. J = 2 emits the sloped
+                // span itself. Setting Diff to 2 stops
                 // this from repeating on the level spans that follow.
                 if (Diff == 1)
                 {//<<<If Diff=1
@@ -262,6 +263,9 @@ namespace MIBEZO
 
                         }//>>>If Q=1
                     }//>>>for J = 1 to 2
+
+                    LongSpanBegin2d = XEE;
+                    LongSpanBeginZ = ZEE;
 
 
                 }//>>>If Diff=1
