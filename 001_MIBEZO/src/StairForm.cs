@@ -788,7 +788,7 @@ namespace MIBEZO
             {
                 return StepsBarsDSh;
             }
-            return DiameterUP > 0 ? DiameterUP : 0.012;
+            return DiameterUP > 0 ? GlDiameterUP : 0.012;
         }
 
         /// <summary>
