@@ -47,8 +47,8 @@ namespace MIBEZO.SteelDesign
                 FillRadius(s, s.I33, s.I22, prodXy, s.Ag);
                 s.ComponentRi = s.Rz;
 
-                if (s.S33 <= 0 && s.I33 > 0 && s.LegDepth > 0) s.S33 = s.I33 / (s.LegDepth / 2);
-                if (s.S22 <= 0 && s.I22 > 0 && s.LegWidth > 0) s.S22 = s.I22 / (s.LegWidth / 2);
+                if (s.S33 <= 0 && s.I33 > 0 && s.LegDepth > s.CentroidY) s.S33 = s.I33 / (s.LegDepth - s.CentroidY);
+                if (s.S22 <= 0 && s.I22 > 0 && s.LegWidth > s.CentroidX) s.S22 = s.I22 / (s.LegWidth - s.CentroidX);
             }
             else
             {
@@ -78,7 +78,7 @@ namespace MIBEZO.SteelDesign
                     s.SymmetryIs33 = withOffset < withDoubling;
                 }
 
-                s.MajorIs33 = s.SymmetryIs33;
+                s.MajorIs33 = !s.SymmetryIs33;
 
                 if (s.R33 <= 0 && s.Ag > 0) s.R33 = Math.Sqrt(Math.Max(s.I33, 0) / s.Ag);
                 if (s.R22 <= 0 && s.Ag > 0) s.R22 = Math.Sqrt(Math.Max(s.I22, 0) / s.Ag);
@@ -88,7 +88,7 @@ namespace MIBEZO.SteelDesign
                 s.Rz = s.ComponentRi;
                 s.RzFromLibrary = false;
 
-                if (s.S33 <= 0 && s.I33 > 0 && s.LegDepth > 0) s.S33 = s.I33 / (s.LegDepth / 2);
+                if (s.S33 <= 0 && s.I33 > 0 && s.LegDepth > s.CentroidY) s.S33 = s.I33 / (s.LegDepth - s.CentroidY);
                 if (s.S22 <= 0 && s.I22 > 0) s.S22 = s.I22 / (s.LegWidth + s.Gap / 2);
             }
 
@@ -474,9 +474,9 @@ namespace MIBEZO.SteelDesign
             if (s == null || s.Fy <= 0 || s.E <= 0) return a;
             if (cb < 1.0) cb = 1.0;
 
-            double modulus = s.SymmetryIs33 ? s.S33 : s.S22;
-            double moduleAbout = s.SymmetryIs33 ? s.S22 : s.S33;
-            double inertia = s.SymmetryIs33 ? s.I22 : s.I33;
+            double modulus = s.SymmetryIs33 ? s.S22 : s.S33;
+            double moduleAbout = s.SymmetryIs33 ? s.S33 : s.S22;
+            double inertia = s.SymmetryIs33 ? s.I33 : s.I22;
             double sc = major ? modulus : moduleAbout;
             if (sc <= 0) return a;
 
@@ -607,7 +607,8 @@ namespace MIBEZO.SteelDesign
 
             double G = s.G > 0 ? s.G : s.E / 2.6;
             double lc = (k > 0 ? k : 1.0) * length;
-            double sig1 = s.Rw > 0 ? Math.PI * Math.PI * s.E / (lc / s.Rw * (lc / s.Rw)) : 0;
+            double rw = s.Rw > 0 ? s.Rw : Math.Max(s.R33, s.R22);
+            double sig1 = rw > 0 ? Math.PI * Math.PI * s.E / (lc / rw * (lc / rw)) : 0;
             double sig2 = Math.PI * Math.PI * s.E / (lc / s.Rz * (lc / s.Rz));
             double sig3 = G * s.J / (s.Ag * ro2);
 
