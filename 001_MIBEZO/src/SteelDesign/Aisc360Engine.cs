@@ -362,7 +362,7 @@ namespace MIBEZO.SteelDesign
             double lrp = 1.03 * r;
             if (lambda <= lr) return 1.0;
             // Linear transition between 0.56 and 1.03·√(E/Fy); it equals 1.0 at the lower limit.
-            if (lambda < lrp) return 1.415 - 0.65 * lambda * Math.Sqrt(fy / e);
+            if (lambda < lrp) return 1.415 - 0.74 * lambda * Math.Sqrt(fy / e);
             double q = 0.69 * e / (fy * lambda * lambda);
             if (q < 0) q = 0;
             if (q > 1) q = 1;
@@ -704,9 +704,10 @@ namespace MIBEZO.SteelDesign
                     if (mne < mn) mn = mne;
                 }
             }
-            if (hFlat > 0 && tAvg > 0)
+            double tWeb = s.BoxUniform ? tAvg : tw;
+            if (hFlat > 0 && tWeb > 0)
             {
-                double wf = hFlat / tAvg;
+                double wf = hFlat / tWeb;
                 double lp = 2.42 * rt;
                 double lr = 5.7 * rt;
                 if (wf > lr)
