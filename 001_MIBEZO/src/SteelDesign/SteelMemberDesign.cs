@@ -244,7 +244,7 @@ namespace MIBEZO.SteelDesign
                             // The geometric axes are not principal axes of an unequal
                             // leg angle. H2 takes the flexure on the principal axes.
                             double mw, mv;
-                            Aisc360Angles.PrincipalMoments(s, m3, m2, out mw, out mv);
+                            Aisc360Angles.PrincipalMoments(s, d.M33 < 0 ? -m3 : m3, d.M22 < 0 ? -m2 : m2, out mw, out mv);
                             mx = Math.Abs(mw);
                             my = Math.Abs(mv);
                         }
