@@ -262,7 +262,7 @@ namespace MIBEZO
 		private void textBox1_TextChanged(object sender, EventArgs e)
 		{
 			Textures.Named[Textures.Selected] = textBox1.Text;
-            if (listBox1.SelectedIndex < 0) return;
+            if (listBox1.SelectedIndex < 0 || listBox1.SelectedIndex + 1 != Textures.Selected) return;
             listBox1.Items[listBox1.SelectedIndex] = textBox1.Text;
 		}
 
