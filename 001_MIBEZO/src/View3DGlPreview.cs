@@ -234,6 +234,13 @@ namespace MIBEZO
             preview.StartPosition = FormStartPosition.Manual;
             if (owner == null || !owner.IsHandleCreated)
             {
+                if (preview.IsHandleCreated)
+                {
+                    var area = Screen.FromControl(preview).WorkingArea;
+                    preview.Location = new Point(area.Left + Math.Max(0, (area.Width - preview.Width) / 2),
+                        area.Top + Math.Max(0, (area.Height - preview.Height) / 2));
+                    return;
+                }
                 preview.StartPosition = FormStartPosition.WindowsDefaultLocation;
                 return;
             }
