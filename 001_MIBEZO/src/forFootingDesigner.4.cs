@@ -341,7 +341,7 @@ namespace MIBEZO
                     // R is a soil-to-plate stiffness ratio from a 5x5 double sine series; when it
                     // is below 0.03 the immediate settlement is reduced by the 0.93 factor.
                     double R2 = 1.3 * SoilG / (loadWidth * (1.0 - SoilVS));
-                    double num = MaterialE * Math.Pow(DF, 3.0) / 12.0 / Math.Pow(1.0 - MaterialVS, 2.0);
+                    double num = MaterialE * Math.Pow(HF, 3.0) / 12.0 / (1.0 - MaterialVS * MaterialVS);
                     double R3 = 0.0;
                     double R4 = 0.0;
                     double RR = 0.0;
@@ -422,7 +422,7 @@ namespace MIBEZO
                         double ck7 = ck / (ck2 * Math.Sqrt(ck * ck + ck2 * ck2 + 1.0));
                         double baseInfluence = (ck3 + ck5) / pi;
                         double depthInfluence = ck2 / (2.0 * pi) * Math.Atan(ck7);
-                        double influence = baseInfluence + (1.0 - 2.0 * SoilVS * SoilVS) / (1.0 - SoilVS) * depthInfluence;
+                        double influence = baseInfluence + (1.0 - 2.0 * SoilVS) / (1.0 - SoilVS) * depthInfluence;
                         double num2 = 0.78;
                         double[,] ck13 = new double[3, 3];
                         if (HB <= 0.2)
