@@ -607,10 +607,10 @@ namespace MIBEZO
             var footingFootingNumber = 0;
             // Sized as the footing designer does, one slot per shell beyond the footing count.
             SizeFootingArrays(StructuralModelAnalysisBridge.GetShellCount());
-            var list1 = new double[20];
-            var list3 = new int[20];
-            var list4 = new int[20];
-            for (var i = 1; i < 20; i++)
+            var list1 = new double[index + 1];
+            var list3 = new int[index + 1];
+            var list4 = new int[index + 1];
+            for (var i = 1; i <= index; i++)
                 list4[i] = i;
             for (var i = 1; i <= StructuralModelAnalysisBridge.GetShellCount(); i++)
             {
@@ -623,7 +623,7 @@ namespace MIBEZO
                 var numberIn = 0;
                 // Reset every slot to 1000.0 so distances from the previous shell can't win the
                 // sort. A real distance above 1000 would tie or lose against empty slots.
-                for (var j = 0; j < 20; j++)
+                for (var j = 0; j < list1.Length; j++)
                     list1[j] = 1000.0;
                 for (var ii = 1; ii <= index; ii++)
                 {
@@ -670,10 +670,9 @@ namespace MIBEZO
                 // it had for this footing, so validation only flags it if that value is 0 or less.
                 if (numberIn > 0)
                 {
-                    // list4 holds slots 1..19, and unused slots keep the 1000.0 distance, so the
+                    // list4 holds slots 1..index, and unused slots keep the 1000.0 distance, so the
                     // first item is the inside joint nearest the shell centre. Slot 0 is left out,
-                    // and at most 19 candidates fit; a 20th inside joint would overrun list3 and
-                    // list1.
+                    // and every support joint has a slot.
                     var data = list4.OrderBy((j => list1[j])).ToList<int>();
                     var index2 = data[0];
                     JointInFooting[footingFootingNumber] = list3[index2];

@@ -213,6 +213,37 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void FootingWithManySupportsInsideTakesTheSupportNearestItsCentre()
+        {
+            using (var window = new MainWindowFixture())
+            {
+                window.Do(() =>
+                {
+                    int steel, mat = NewModel(window, out steel);
+                    var api = new AMSAPI(window.Main);
+                    var slab = SlabStoreAccess.EnsureSlab(1);
+                    slab.Name = "S-F"; slab.MaterialIndex = mat; slab.Thickness = 0.6; slab.SlabThickness = 0.6;
+                    // A 4 x 4 m footing plate with 25 pinned joints inside it on a 0.8 m grid.
+                    var corners = new[] { api.AddJoint(-2, -2, 0, 0.01, false), api.AddJoint(2, -2, 0, 0.01, false), api.AddJoint(2, 2, 0, 0.01, false), api.AddJoint(-2, 2, 0, 0.01, false) };
+                    int shell = api.AddShell(corners, ShellKind.Slab, 1);
+                    StructuralModelAnalysisBridge.SetShellType(shell, 4);
+                    int centre = 0;
+                    for (int x = -2; x <= 2; x++)
+                        for (int y = -2; y <= 2; y++)
+                        {
+                            int j = api.AddJoint(0.8 * x, 0.8 * y, 0, 0.01, false);
+                            api.SetSupport(j, SupportType.Pinned);
+                            if (x == 0 && y == 0) centre = j;
+                        }
+                    forFootingDesigner.findFootings();
+                    Assert.Equal(1, forFootingDesigner.FootingNumber);
+                    Assert.Equal(centre, forFootingDesigner.JointInFooting[1]);
+                    return 0;
+                });
+            }
+        }
+
+        [Fact]
         public void QuantitiesCountTheConcreteOfSlabsAndWalls()
         {
             using (var window = new MainWindowFixture())
