@@ -63,9 +63,9 @@ namespace DRADEREX.AddIns.CollapseSim
             var flow = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true, BackColor = panel.BackColor };
 
             _read = MakeButton(_text.Read); _read.Click += (s, e) => ReloadFromModel();
-            // One button serves both modes: in stay mode it runs the check, otherwise it toggles
-            // the animation.
-            _play = MakeButton(_text.Play); _play.Click += (s, e) => { if (_modeStay.Checked) RunStay(); else TogglePlay(); };
+            // One button serves both modes: in stay mode it runs the check unless the animation
+            // plays, otherwise it toggles the animation.
+            _play = MakeButton(_text.Play); _play.Click += (s, e) => { if (_modeStay.Checked && !_view.Playing) RunStay(); else TogglePlay(); };
             _modeFall = MakeRadio(_text.ModeFall, true); _modeStay = MakeRadio(_text.ModeStay, false);
             _modeFall.CheckedChanged += (s, e) => OnMode();
             _modeStay.CheckedChanged += (s, e) => OnMode();

@@ -98,7 +98,7 @@ namespace DRADEREX.AddIns.CollapseSim {
    _read = MakeButton(_text.Read);
    _read.Click += delegate { ReloadFromModel(); };
    _play = MakeButton(_text.Play);
-   _play.Click += delegate { if (_modeStay.Checked) RunStay(); else TogglePlay(); };
+   _play.Click += delegate { if (_modeStay.Checked && !_view.Playing) RunStay(); else TogglePlay(); };
    _modeFall = MakeRadio(_text.ModeFall, true);
    _modeStay = MakeRadio(_text.ModeStay, false);
    _modeFall.CheckedChanged += delegate { OnMode(); };
