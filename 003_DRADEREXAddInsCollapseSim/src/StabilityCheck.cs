@@ -1073,6 +1073,7 @@ namespace DRADEREX.AddIns.CollapseSim
 
             HashSet<string> declared = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             HashSet<string> excite = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            bool typed = false;
             foreach (LoadPatternInfo p in api.GetLoadPatterns())
             {
                 if (p == null || string.IsNullOrEmpty(p.Name)) continue;
@@ -1088,11 +1089,14 @@ namespace DRADEREX.AddIns.CollapseSim
                 double scale = dead ? 1.0 : liveFactor;
                 // A live factor of 0 leaves live patterns out entirely.
                 if (scale == 0) continue;
+                // A typed pattern whose case has not run is left out, so no zero results count.
+                typed = true;
+                if (!ran.Contains(p.Name)) continue;
                 cases.Add(new CaseScale { Name = p.Name, Scale = scale });
             }
             // Fallback when no pattern is typed dead or live: every case that ran, at scale 1,
             // except seismic and settlement.
-            if (cases.Count == 0)
+            if (cases.Count == 0 && !typed)
                 foreach (string name in ran)
                     if (!excite.Contains(name)) cases.Add(new CaseScale { Name = name, Scale = 1.0 });
 

@@ -494,6 +494,8 @@ namespace DRADEREX.AddIns.CollapseSim
             result.MaxDrop = maxDrop;
 
             var gone = new HashSet<int>(removedFrames);
+            var removedAscending = new List<int>(removedFrames);
+            removedAscending.Sort();
             // A value of -1 stays when no remaining frame could be judged.
             double maxRatio = -1;
             var sectionByIndex = new Dictionary<int, SectionInfo>();
@@ -508,7 +510,9 @@ namespace DRADEREX.AddIns.CollapseSim
             foreach (FrameData frame in api.GetFrameList())
             {
                 if (frame == null) continue;
-                if (gone.Contains(frame.Index)) continue;
+                int original = frame.Index;
+                foreach (int old in removedAscending) if (old <= original) original++;
+                if (gone.Contains(original)) continue;
                 // Only frames that touch a watched joint are checked.
                 if (!watchJoints.Contains(frame.StartJoint) &&
                     !watchJoints.Contains(frame.EndJoint)) continue;
@@ -704,6 +708,7 @@ namespace DRADEREX.AddIns.CollapseSim
 
             var done = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             var excluded = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            bool typed = false;
             foreach (LoadPatternInfo lp in api.GetLoadPatterns())
             {
                 if (lp == null || string.IsNullOrEmpty(lp.Name)) continue;
@@ -721,11 +726,13 @@ namespace DRADEREX.AddIns.CollapseSim
                 // A live factor of 0 drops live patterns rather than adding cases that weigh
                 // nothing.
                 if (factor == 0) continue;
+                typed = true;
+                if (!results.Contains(lp.Name)) continue;
                 cases.Add(new CaseScale { Name = lp.Name, Scale = factor });
             }
             // A model whose patterns carry no dead or live type. Every solved load
             // case is taken, except what is known to be seismic or settlement.
-            if (cases.Count == 0)
+            if (cases.Count == 0 && !typed)
                 foreach (string name in results)
                     if (!excluded.Contains(name))
                         cases.Add(new CaseScale { Name = name, Scale = 1.0 });
