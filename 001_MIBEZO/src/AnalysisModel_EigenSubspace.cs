@@ -907,7 +907,7 @@ namespace MIBEZO
         /// Convert a 1-based ordinal among the Dead/Live load patterns into the pattern index
         /// used by EnsureLoadPattern; 0 if out of range.
         /// </summary>
-        private int ResolveDeadLivePatternIndex(int loadNameOrdinal)
+        internal static int ResolveDeadLivePatternIndex(int loadNameOrdinal)
         {
             if (loadNameOrdinal <= 0) return 0;
             int k = 0;

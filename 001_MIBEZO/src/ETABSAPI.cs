@@ -178,13 +178,8 @@ namespace MIBEZO
             // Live patterns, in pattern order. An ordinal out of range gives null.
             string DeadLivePatternName(double ordinal)
             {
-                var count = 0;
-                for (int p = 1; p <= Loads.Number; p++)
-                {
-                    var pattern = LoadsStoreAccess.EnsureLoadPattern(p);
-                    if ((pattern.Type == "Dead" || pattern.Type == "Live") && ++count == ordinal) return pattern.Name;
-                }
-                return null;
+                int p = AnalysisModel.ResolveDeadLivePatternIndex((int)ordinal);
+                return p > 0 ? LoadsStoreAccess.EnsureLoadPattern(p).Name : null;
             }
 
             // grid lines
