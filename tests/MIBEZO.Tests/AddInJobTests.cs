@@ -15,7 +15,7 @@ namespace MIBEZO.Tests
         {
             string here = AppDomain.CurrentDomain.BaseDirectory;
             string config = new DirectoryInfo(here).Parent.Name;
-            string source = Path.GetFullPath(Path.Combine(here, "..", "..", "..", "..", "..", "001_MIBEZO", "bin", config, "net48", "Plugins"));
+            string source = Path.GetFullPath(Path.Combine(here, "..", "..", "..", "..", "..", "MIBEZO", "bin", config, "net48", "Plugins"));
             string target = Path.Combine(here, "Plugins");
             Directory.CreateDirectory(target);
             foreach (string dll in Directory.GetFiles(source, "*.dll"))
