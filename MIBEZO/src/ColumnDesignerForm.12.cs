@@ -1,8 +1,0 @@
-using System.Windows.Forms;
-
-namespace MIBEZO
-{
-    public partial class ColumnDesignerForm : Form
-    {
-    }
-}

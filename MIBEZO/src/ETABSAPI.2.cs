@@ -1,9 +1,0 @@
-using System.Windows.Forms;
-using ETABSv1;
-
-namespace MIBEZO
-{
-    internal partial class ETABSAPI
-    {
-    }
-}
