@@ -36,7 +36,7 @@ namespace DRADEREX.AddIns.CollapseSim
                 foreach (SectionInfo s in api.GetSectionList())
                     if (s != null) sections[s.Index] = s;
 
-                IAMSSectionApi profiles = api as IAMSSectionApi;
+                IAMSSectionApi profiles = api;
                 // Grid cell size drops with model size so the box count stays bounded: over 2000
                 // elements use 3.0, over 700 use 2.3, otherwise 1.75.
                 int elementCount = api.FrameCount + api.ShellCount;
@@ -97,8 +97,8 @@ namespace DRADEREX.AddIns.CollapseSim
                 }
 
                 // ---- 2) shells: slabs and plain walls ----
-                IAMSShellQueryApi shellApi = api as IAMSShellQueryApi;
-                IAMSModelingApi modelingApi = api as IAMSModelingApi;
+                IAMSShellQueryApi shellApi = api;
+                IAMSModelingApi modelingApi = api;
                 if (shellApi != null)
                 {
                     Dictionary<int, double> slabTh = new Dictionary<int, double>();
@@ -169,7 +169,7 @@ namespace DRADEREX.AddIns.CollapseSim
                 }
 
                 // ---- 3) architecture extension (arch walls, stairs, roofs) ----
-                IAMSArchitectureApi archApi = api as IAMSArchitectureApi;
+                IAMSArchitectureApi archApi = api;
                 if (archApi != null)
                 {
                     if (options.IncludeArchWalls)

@@ -162,7 +162,7 @@ namespace DRADEREX.AddIns.CollapseSim
         private static void ReleaseTransaction(IAMSTransaction2 tx)
         {
             if (tx == null) return;
-            try { ((IDisposable)tx).Dispose(); } catch { }
+            try { tx.Dispose(); } catch { }
         }
 
         // The snapshot is written through the host window. When its temporary files are not initialised,

@@ -40,20 +40,20 @@ namespace MIBEZO
 
         public void DeleteDoor(int index)
         {
-            Invoke((Action)(() => RemoveAt(StructuralModelStore.Instance.Model.ShellArchDoors, index,
-                n => ShellArchDoor.Number = n)));
+            Invoke(() => RemoveAt(StructuralModelStore.Instance.Model.ShellArchDoors, index,
+                n => ShellArchDoor.Number = n));
         }
 
         public void DeleteWindow(int index)
         {
-            Invoke((Action)(() => RemoveAt(StructuralModelStore.Instance.Model.ShellArchWindows, index,
-                n => ShellArchWindow.Number = n)));
+            Invoke(() => RemoveAt(StructuralModelStore.Instance.Model.ShellArchWindows, index,
+                n => ShellArchWindow.Number = n));
         }
 
         public void DeleteOpening(int index)
         {
-            Invoke((Action)(() => RemoveAt(StructuralModelStore.Instance.Model.ShellArchOpenings, index,
-                n => ShellArchOpening.Number = n)));
+            Invoke(() => RemoveAt(StructuralModelStore.Instance.Model.ShellArchOpenings, index,
+                n => ShellArchOpening.Number = n));
         }
 
         // ---- Architecture / typed hosted openings + roof sections ----
@@ -170,19 +170,19 @@ namespace MIBEZO
         public void UpdateRoof(RoofInfo roof)
         {
             if (roof == null) throw new ArgumentNullException("roof");
-            Invoke((Action)(() =>
+            Invoke(() =>
             {
                 // Update goes through Ensure, so an index that does not exist yet is created
                 // rather than rejected.
                 var el = RoofStoreAccess.Ensure(roof.Index);
                 AmsExchangeMapping.ApplyRoof(roof, el);
                 StructuralModelStore.Instance.MarkDirty();
-            }));
+            });
         }
 
         public void DeleteRoof(int index)
         {
-            Invoke((Action)(() => { RoofStoreAccess.RemoveAt(index); }));
+            Invoke(() => { RoofStoreAccess.RemoveAt(index); });
         }
 
         public StairInfo GetStair(int index)
@@ -227,17 +227,17 @@ namespace MIBEZO
         public void UpdateStair(StairInfo stair)
         {
             if (stair == null) throw new ArgumentNullException("stair");
-            Invoke((Action)(() =>
+            Invoke(() =>
             {
                 var s = StairStoreAccess.EnsureStair(stair.Index);
                 AmsExchangeMapping.ApplyStairGeometry(stair, s);
                 StructuralModelStore.Instance.MarkDirty();
-            }));
+            });
         }
 
         public void DeleteStair(int index)
         {
-            Invoke((Action)(() => StairStoreAccess.RemoveStairAt(index)));
+            Invoke(() => StairStoreAccess.RemoveStairAt(index));
         }
 
         #endregion
@@ -345,22 +345,22 @@ namespace MIBEZO
         public void UpdateRailing(RailingInfo railing)
         {
             if (railing == null) throw new ArgumentNullException("railing");
-            Invoke((Action)(() =>
+            Invoke(() =>
             {
                 var member = RailingStoreAccess.Ensure(railing.Index);
                 AmsExchangeMapping.ApplyRailing(railing, member);
                 RailingStoreAccess.MarkDirty();
-            }));
+            });
         }
 
         public void DeleteRailing(int index)
         {
-            Invoke((Action)(() =>
+            Invoke(() =>
             {
                 if (index <= 0 || index > RailingStoreAccess.Count)
                     throw new IndexOutOfRangeException("Railing index " + index + " does not exist.");
                 RailingStoreAccess.RemoveAt(index);
-            }));
+            });
         }
 
         /// <summary>
@@ -459,12 +459,12 @@ namespace MIBEZO
 
         public void DeleteShearWallPierRebar(int index)
         {
-            Invoke((Action)(() =>
+            Invoke(() =>
             {
                 if (index <= 0 || index > ShearWallRebarStoreAccess.Count)
                     throw new IndexOutOfRangeException("Shear-wall pier index " + index + " does not exist.");
                 ShearWallRebarStoreAccess.RemoveAt(index);
-            }));
+            });
         }
 
         public ShearWallDesignSettingsInfo GetShearWallDesignSettings()
@@ -476,7 +476,7 @@ namespace MIBEZO
         public void SetShearWallDesignSettings(ShearWallDesignSettingsInfo settings)
         {
             if (settings == null) throw new ArgumentNullException("settings");
-            Invoke((Action)(() =>
+            Invoke(() =>
             {
                 AmsExchangeMapping.ApplyShearWallSettings(settings, ShearWallRebarStoreAccess.Settings);
                 try
@@ -488,17 +488,17 @@ namespace MIBEZO
                 }
 
                 ShearWallRebarStoreAccess.MarkDirty();
-            }));
+            });
         }
 
         public void SyncShearWallRebarFromDesigner()
         {
-            Invoke((Action)(() => ShearWallRebarStoreAccess.SyncFromDesignerSession()));
+            Invoke(() => ShearWallRebarStoreAccess.SyncFromDesignerSession());
         }
 
         public void PushShearWallRebarToDesignerEdits()
         {
-            Invoke((Action)(() => ShearWallRebarStoreAccess.PushProvidedToDesignerEdits()));
+            Invoke(() => ShearWallRebarStoreAccess.PushProvidedToDesignerEdits());
         }
 
         public string ExportShearWallPierRebarJson(int index)
@@ -584,7 +584,7 @@ namespace MIBEZO
                 {
                     string path = Path.Combine(Path.GetTempPath(),
                         "AMS_api_rollback_" + Guid.NewGuid().ToString("N") + ".tmp");
-                    api.Invoke((Action)(() => api.mainForm.ApiWriteRollbackSnapshot(path)));
+                    api.Invoke(() => api.mainForm.ApiWriteRollbackSnapshot(path));
                     rollbackFile = path;
                 }
                 catch (Exception ex)
@@ -620,7 +620,7 @@ namespace MIBEZO
                 // no longer matches them.
                 api.InvalidateAnalysisForEdit();
                 string path = rollbackFile;
-                api.Invoke((Action)(() => api.mainForm.ApiRestoreRollbackSnapshot(path)));
+                api.Invoke(() => api.mainForm.ApiRestoreRollbackSnapshot(path));
                 IsRolledBack = true;
                 Release();
             }

@@ -31,11 +31,11 @@ namespace MIBEZO
                 // The range check comes before TryGetFrame, so index 0 or a negative index is
                 // rejected without asking the bridge for it.
                 if (frameIndex < 1 || frameIndex > StructuralModelAnalysisBridge.GetFrameCount())
-                    return (FrameEndpointOffsets)null;
+                    return null;
 
                 StructuralFrameElement frame;
                 if (!StructuralModelAnalysisBridge.TryGetFrame(frameIndex, out frame))
-                    return (FrameEndpointOffsets)null;
+                    return null;
 
                 // Offset 1 is read from the X1/Y1/Z1 getters and offset 2 from the X2/Y2/Z2
                 // getters.

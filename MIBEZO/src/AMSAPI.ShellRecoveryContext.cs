@@ -116,7 +116,7 @@ namespace MIBEZO
 			{
 				// Packs slot and element into one key; pairs stay distinct while el is below
 				// 1000000007, e.g. slot 2, element 15 gives 2000000029.
-				long num = (long)slot * 1000000007L + el;
+				long num = slot * 1000000007L + el;
 				if (nodalCache.TryGetValue(num, out var value))
 				{
 					return value;

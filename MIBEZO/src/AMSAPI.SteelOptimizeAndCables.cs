@@ -671,7 +671,7 @@ namespace MIBEZO {
             if (n < 2) throw new System.ArgumentOutOfRangeException("n", "n must be >= 2.");
             return Invoke(() => {
                 CableCaseResult r = CableRes(name, combination, cable);
-                if (r == null) return (double[][])null;
+                if (r == null) return null;
                 var p = new double[n][];
                 for (int i = 0; i < n; i++) p[i] = new double[3];
                 DRADEREX.Analysis.CatenaryCable.Shape(r.XI[cable], r.XJ[cable], r.L0[cable], r.EA[cable],

@@ -451,13 +451,13 @@ namespace MIBEZO
             {
                 List<string> names = new List<string>();
                 string folder = SectionsFrm.LibraryFolderForApi;
-                if (!Directory.Exists(folder)) return (IReadOnlyList<string>)names;
+                if (!Directory.Exists(folder)) return names;
                 foreach (string file in Directory.GetFiles(folder, "*.xml"))
                 {
                     names.Add(Path.GetFileNameWithoutExtension(file));
                 }
                 names.Sort(StringComparer.OrdinalIgnoreCase);
-                return (IReadOnlyList<string>)names;
+                return names;
             });
         }
 

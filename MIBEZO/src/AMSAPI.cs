@@ -547,7 +547,7 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 			return func();
 		}
 		// Control.Invoke returns object, so the result is unboxed back to T.
-		return (T)(object)mainForm.Invoke(func);
+		return (T)mainForm.Invoke(func);
 	}
 
 	public void Invoke(Action action)

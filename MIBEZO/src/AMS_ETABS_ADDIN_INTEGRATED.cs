@@ -67,7 +67,7 @@ namespace MIBEZO
                 var form = root.Owner == null ? null : root.Owner.FindForm();
                 // Posts the reload to the form's message loop so it runs after the click handler
                 // has returned, not while the menu is still handling it.
-                if (form != null && form.IsHandleCreated) form.BeginInvoke((Action)manager.ReloadAll);
+                if (form != null && form.IsHandleCreated) form.BeginInvoke(manager.ReloadAll);
                 else manager.ReloadAll();
             };
             root.DropDownItems.Add(reloadItem);

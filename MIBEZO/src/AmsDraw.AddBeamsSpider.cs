@@ -313,7 +313,7 @@ namespace MIBEZO
             // the unused LZL1[0]. Its point is (0,0,0) unless a real point lies there. The entries
             // are ordered by their distance from the start point.
             var Fa34 = new int[(int)PPoint + 1];
-            for (var i = 1; i <= (int)PPoint; i++) Fa34[(int)i] = (int)i;
+            for (var i = 1; i <= (int)PPoint; i++) Fa34[i] = i;
             var A101 = (from x in Fa34 orderby LZL1[x] select x).ToList();
             var AXX1 = new double[100];
             var AYY1 = new double[100];

@@ -428,7 +428,7 @@ namespace MIBEZO
             {
                 // Side faces are always opaque tan with no texture, regardless of the wall's
                 // layers.
-                R = (int)Color.Tan.R; G = (int)Color.Tan.G; B = (int)Color.Tan.B; Transparency = (int)255;
+                R = Color.Tan.R; G = Color.Tan.G; B = Color.Tan.B; Transparency = 255;
                 for (int o = 1; o <= n; o++)
                 {
                     // Adds one quad per profile edge. Corners 1/2 lie on the inside face and 4/3
@@ -482,7 +482,7 @@ namespace MIBEZO
                     SurfaceArchWall.ColorG[SurfaceArchWall.Number] = G;
                     SurfaceArchWall.ColorB[SurfaceArchWall.Number] = B;
                     SurfaceArchWall.Transparency[SurfaceArchWall.Number] = Transparency;
-                    SurfaceArchWall.Texture[SurfaceArchWall.Number] = (int)0;
+                    SurfaceArchWall.Texture[SurfaceArchWall.Number] = 0;
                 }
             }
         }
@@ -605,7 +605,7 @@ namespace MIBEZO
                 se.StepHeight = StepHeight;
                 se.StepWidth = StepWidth;
                 se.PickPoint = StairSection.PickPointToDraw;
-                ((MainForm)__form).StairElement[Stair.Number] = se;
+                __form.StairElement[Stair.Number] = se;
                 // The corner points must exist before MakeSurfaceStairs reads them.
                 CalculatStairPoints(Stair.Number);
                 MakeSurfaceStairs(Stair.Number, 0);
@@ -614,20 +614,20 @@ namespace MIBEZO
             {
                 // Editing the stair selected for properties.
                 int j = Stair.SelectedforProp;
-                ((MainForm)__form).StairElement[j].PointNumbers = PointNumbers;
+                __form.StairElement[j].PointNumbers = PointNumbers;
                 for (int i = 1; i <= PointNumbers; i++)
                 {
-                    ((MainForm)__form).StairElement[j].PointXR[i] = Myglobals.PointXTemp[i];
-                    ((MainForm)__form).StairElement[j].PointYR[i] = Myglobals.PointYTemp[i];
-                    ((MainForm)__form).StairElement[j].PointZR[i] = Myglobals.PointZTemp[i];
+                    __form.StairElement[j].PointXR[i] = Myglobals.PointXTemp[i];
+                    __form.StairElement[j].PointYR[i] = Myglobals.PointYTemp[i];
+                    __form.StairElement[j].PointZR[i] = Myglobals.PointZTemp[i];
                 }
-                ((MainForm)__form).StairElement[j].Section = section;
-                ((MainForm)__form).StairElement[j].Width = StairWidth;
-                ((MainForm)__form).StairElement[j].Height = AllZ;
-                ((MainForm)__form).StairElement[j].StepsNumber = StepsNumber;
-                ((MainForm)__form).StairElement[j].StepHeight = StepHeight;
-                ((MainForm)__form).StairElement[j].StepWidth = StepWidth;
-                ((MainForm)__form).StairElement[j].PickPoint = StairSection.PickPointToDraw;
+                __form.StairElement[j].Section = section;
+                __form.StairElement[j].Width = StairWidth;
+                __form.StairElement[j].Height = AllZ;
+                __form.StairElement[j].StepsNumber = StepsNumber;
+                __form.StairElement[j].StepHeight = StepHeight;
+                __form.StairElement[j].StepWidth = StepWidth;
+                __form.StairElement[j].PickPoint = StairSection.PickPointToDraw;
                 CalculatStairPoints(j);
                 MakeSurfaceStairs(j, 1);
             }
@@ -640,14 +640,14 @@ namespace MIBEZO
         {
             var __form = MainForm.TryGetMainForm();
             // Builds the corner points of each segment (j → j+1); the last point starts no segment.
-            for (int j = 1; j <= ((MainForm)__form).StairElement[i].PointNumbers; j++)
+            for (int j = 1; j <= __form.StairElement[i].PointNumbers; j++)
             {
-                double x1 = ((MainForm)__form).StairElement[i].PointXR[j];
-                double y1 = ((MainForm)__form).StairElement[i].PointYR[j];
-                double z1 = ((MainForm)__form).StairElement[i].PointZR[j];
-                double x2 = ((MainForm)__form).StairElement[i].PointXR[j + 1];
-                double y2 = ((MainForm)__form).StairElement[i].PointYR[j + 1];
-                double z2 = ((MainForm)__form).StairElement[i].PointZR[j + 1];
+                double x1 = __form.StairElement[i].PointXR[j];
+                double y1 = __form.StairElement[i].PointYR[j];
+                double z1 = __form.StairElement[i].PointZR[j];
+                double x2 = __form.StairElement[i].PointXR[j + 1];
+                double y2 = __form.StairElement[i].PointYR[j + 1];
+                double z2 = __form.StairElement[i].PointZR[j + 1];
 
                 // Offset perpendicular to the segment direction in plan.
                 double ang = Math.Atan2(y2 - y1, x2 - x1);
@@ -655,9 +655,9 @@ namespace MIBEZO
                 // offset is perpendicular to the segment. For example, a segment along +X (ang =
                 // 0) puts corners 1/2 at y − offsetHigh and corners 4/3 at y + offsetLow.
                 double phi = Math.PI / 2 - ang;
-                StairSection.GetWidthExtents(((MainForm)__form).StairElement[i].Width, ((MainForm)__form).StairElement[i].PickPoint, out double offsetHigh, out double offsetLow);
+                StairSection.GetWidthExtents(__form.StairElement[i].Width, __form.StairElement[i].PickPoint, out double offsetHigh, out double offsetLow);
                 // offsetHigh goes to corners 1/2, offsetLow to corners 4/3.
-                if (j != ((MainForm)__form).StairElement[i].PointNumbers)
+                if (j != __form.StairElement[i].PointNumbers)
                 {
                     double X1 = x1 + offsetHigh * Math.Cos(phi);
                     double Y1 = y1 - offsetHigh * Math.Sin(phi);
@@ -666,23 +666,23 @@ namespace MIBEZO
                     // Each pair of corners takes the height of its own end point, so the quad
                     // follows the slope of the segment.
                     double Z1 = z1;
-                    ((MainForm)__form).StairElement[i].PointX3dsubR[j, 1] = X1;
-                    ((MainForm)__form).StairElement[i].PointY3dsubR[j, 1] = Y1;
-                    ((MainForm)__form).StairElement[i].PointZ3dsubR[j, 1] = Z1;
-                    ((MainForm)__form).StairElement[i].PointX3dsubR[j, 4] = X2;
-                    ((MainForm)__form).StairElement[i].PointY3dsubR[j, 4] = Y2;
-                    ((MainForm)__form).StairElement[i].PointZ3dsubR[j, 4] = Z1;
+                    __form.StairElement[i].PointX3dsubR[j, 1] = X1;
+                    __form.StairElement[i].PointY3dsubR[j, 1] = Y1;
+                    __form.StairElement[i].PointZ3dsubR[j, 1] = Z1;
+                    __form.StairElement[i].PointX3dsubR[j, 4] = X2;
+                    __form.StairElement[i].PointY3dsubR[j, 4] = Y2;
+                    __form.StairElement[i].PointZ3dsubR[j, 4] = Z1;
                     X1 = x2 + offsetHigh * Math.Cos(phi);
                     Y1 = y2 - offsetHigh * Math.Sin(phi);
                     X2 = x2 - offsetLow * Math.Cos(phi);
                     Y2 = y2 + offsetLow * Math.Sin(phi);
                     double Z2 = z2;
-                    ((MainForm)__form).StairElement[i].PointX3dsubR[j, 2] = X1;
-                    ((MainForm)__form).StairElement[i].PointY3dsubR[j, 2] = Y1;
-                    ((MainForm)__form).StairElement[i].PointZ3dsubR[j, 2] = Z2;
-                    ((MainForm)__form).StairElement[i].PointX3dsubR[j, 3] = X2;
-                    ((MainForm)__form).StairElement[i].PointY3dsubR[j, 3] = Y2;
-                    ((MainForm)__form).StairElement[i].PointZ3dsubR[j, 3] = Z2;
+                    __form.StairElement[i].PointX3dsubR[j, 2] = X1;
+                    __form.StairElement[i].PointY3dsubR[j, 2] = Y1;
+                    __form.StairElement[i].PointZ3dsubR[j, 2] = Z2;
+                    __form.StairElement[i].PointX3dsubR[j, 3] = X2;
+                    __form.StairElement[i].PointY3dsubR[j, 3] = Y2;
+                    __form.StairElement[i].PointZ3dsubR[j, 3] = Z2;
                 }
             }
         }

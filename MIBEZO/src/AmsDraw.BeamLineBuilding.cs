@@ -20,7 +20,7 @@ namespace MIBEZO
             int[] Type1 = new int[100];
             int[] BeamOrdered = new int[100];
             int BeamOrder;
-            MainForm f = (MainForm)MainForm.TryGetMainForm();
+            MainForm f = MainForm.TryGetMainForm();
 
             // This is the tolerance for equal levels and equal coordinates. The joint-coincidence
             // checks below use a separate tolerance of 0.01.

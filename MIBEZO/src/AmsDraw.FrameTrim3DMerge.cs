@@ -26,7 +26,7 @@ namespace MIBEZO
             if (Myglobals.IfAnalysis == 0 & Myglobals.StructureIsBlocked == 0)
             {
                 {
-                    var withBlock = (MainForm)MainForm.TryGetMainForm();
+                    var withBlock = MainForm.TryGetMainForm();
 
 
                     //Select beams and clicked point

@@ -38,10 +38,10 @@ namespace MIBEZO
             if (A <= 0.0000001 || delta < 0)
             {
                 //kesişim yok
-                intersection1 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection1 = new PointF(float.NaN, float.NaN);
                 // NaN marks an unused slot. NaN never equals anything, so callers must rely on the
                 // return code, not on comparing points.
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection2 = new PointF(float.NaN, float.NaN);
                 return 0;
             }
             else if (delta == 0)
@@ -52,7 +52,7 @@ namespace MIBEZO
                 // arithmetic cancels exactly. A near-tangent line goes to the two-root branch
                 // instead, with two almost equal points.
                 intersection1 = new PointF((float)(X1 + t * (X2 - X1)), (float)(Y1 + t * (Y2 - Y1)));
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection2 = new PointF(float.NaN, float.NaN);
                 int ret1 = 1;
                 double X11 = intersection1.X;
                 double Y11 = intersection1.Y;
@@ -182,8 +182,8 @@ namespace MIBEZO
             if (A <= 0.0000001 || delta < 0)
             {   
                 //kesişim yok
-                intersection1 = new PointF((float)(float.NaN), (float)(float.NaN));
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection1 = new PointF(float.NaN, float.NaN);
+                intersection2 = new PointF(float.NaN, float.NaN);
                 return 0;
             }
             else if (delta == 0)
@@ -192,7 +192,7 @@ namespace MIBEZO
                 //kesişim var
                 double t = -B / (2 * A);
                 intersection1 = new PointF((float)(X1 + t * (X2 - X1)), (float)(Y1 + t * (Y2 - Y1)));
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection2 = new PointF(float.NaN, float.NaN);
                 int ret1 = 1;
                 double X11 = intersection1.X;
                 double Y11 = intersection1.Y;
@@ -338,8 +338,8 @@ namespace MIBEZO
             if (A <= 0.0000001 || delta < 0)
             {
                 //kesişim yok
-                intersection1 = new PointF((float)(float.NaN), (float)(float.NaN));
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection1 = new PointF(float.NaN, float.NaN);
+                intersection2 = new PointF(float.NaN, float.NaN);
                 ret = 0;
             }
             //tek bir kesişim noktasının olması için (teğet)
@@ -354,7 +354,7 @@ namespace MIBEZO
                 xx = x1 + cx;
                 yy = y1 + cy;
                 intersection1 = new PointF((float)xx, (float)yy);
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection2 = new PointF(float.NaN, float.NaN);
                 // A tangent hit counts here only if it lies beyond the segment, giving 1.
                 ret = 0;
 
@@ -452,8 +452,8 @@ namespace MIBEZO
             if (A <= 0.0000001 || delta < 0)
             {
                 //kesişim yok
-                intersection1 = new PointF((float)(float.NaN), (float)(float.NaN));
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection1 = new PointF(float.NaN, float.NaN);
+                intersection2 = new PointF(float.NaN, float.NaN);
                 ret = 0;
             }
             //tek bir kesişim noktasının olması için (teğet)
@@ -466,7 +466,7 @@ namespace MIBEZO
                 xx = x1 + cx;
                 yy = y1 + cy;
                 intersection1 = new PointF((float)xx, (float)yy);
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection2 = new PointF(float.NaN, float.NaN);
                 // Tangent hit is accepted first and dropped below if it falls outside the segment.
                 ret = 1;
 
@@ -563,8 +563,8 @@ namespace MIBEZO
             if (A <= 0.0000001 || delta < 0)
             {
                 //kesişim yok
-                intersection1 = new PointF((float)(float.NaN), (float)(float.NaN));
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection1 = new PointF(float.NaN, float.NaN);
+                intersection2 = new PointF(float.NaN, float.NaN);
                 ret = 0;
             }
             //tek bir kesişim noktasının olması için (teğet)
@@ -577,7 +577,7 @@ namespace MIBEZO
                 xx = x1 + cx;
                 yy = y1 + cy;
                 intersection1 = new PointF((float)xx, (float)yy);
-                intersection2 = new PointF((float)(float.NaN), (float)(float.NaN));
+                intersection2 = new PointF(float.NaN, float.NaN);
                 ret = 0;
 
                 double X11 = intersection1.X;

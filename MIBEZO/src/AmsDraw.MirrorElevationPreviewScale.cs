@@ -484,7 +484,7 @@ namespace MIBEZO
                         poi[0] = poi[1];
 
 
-                        int transp = (int)100;
+                        int transp = 100;
                         // Alpha 100 out of 255 keeps the fill see-through, so elements underneath
                         // stay visible in the preview.
                         System.Drawing.Brush bru = new System.Drawing.SolidBrush(Color.FromArgb(transp, Color.FromName("LightGray")));

@@ -110,10 +110,10 @@ namespace MIBEZO
 						// World-to-screen mapping. Screen X = startX2d + x*Zoom2d, and screen Y is
 						// flipped: startY2d - y*Zoom2d. Example: startX2d 100, zoom 2, x 5 gives
 						// 110.
-						int x_int = (int)((double)Myglobals.startX2d + X1Mirror * (double)Myglobals.Zoom2d);
-						int y_int = (int)((double)Myglobals.startY2d - Y1Mirror * (double)Myglobals.Zoom2d);
-						int x_intend = (int)((double)Myglobals.startX2d + X2Mirror * (double)Myglobals.Zoom2d);
-						int y_intend = (int)((double)Myglobals.startY2d - Y2Mirror * (double)Myglobals.Zoom2d);
+						int x_int = (int)(Myglobals.startX2d + X1Mirror * Myglobals.Zoom2d);
+						int y_int = (int)(Myglobals.startY2d - Y1Mirror * Myglobals.Zoom2d);
+						int x_intend = (int)(Myglobals.startX2d + X2Mirror * Myglobals.Zoom2d);
+						int y_intend = (int)(Myglobals.startY2d - Y2Mirror * Myglobals.Zoom2d);
 						graph.DrawLine(Pblack, x_int, y_int, x_intend, y_intend);
 					}
 				}
@@ -136,9 +136,9 @@ namespace MIBEZO
 						YCircleMirror = YCircleMirror + 2.0 * Thedistance * Math.Sin((90.0 - DeltaToXaxis) * pi);
 						// Only the centre moves. A circle's diameter is unchanged by reflection,
 						// so the diameter is only scaled by the zoom.
-						int d_int = (int)(dCircleMirror * (double)Myglobals.Zoom2d);
-						int x_int = (int)((double)Myglobals.startX2d + XCircleMirror * (double)Myglobals.Zoom2d);
-						int y_int = (int)((double)Myglobals.startY2d - YCircleMirror * (double)Myglobals.Zoom2d);
+						int d_int = (int)(dCircleMirror * Myglobals.Zoom2d);
+						int x_int = (int)(Myglobals.startX2d + XCircleMirror * Myglobals.Zoom2d);
+						int y_int = (int)(Myglobals.startY2d - YCircleMirror * Myglobals.Zoom2d);
 						graph.DrawEllipse(Pblack, x_int - d_int / 2, y_int - d_int / 2, d_int, d_int);
 					}
 				}
@@ -189,9 +189,9 @@ namespace MIBEZO
 						if (AngleMirrorDeg < 0.0)
 							AngleMirrorDeg = 360.0 + AngleMirrorDeg;
 						StartAngleArchMirror = AngleMirrorDeg;
-						float d_int = (float)((double)dArchMirror * (double)Myglobals.Zoom2d);
-						float x_int = (float)((double)Myglobals.startX2d + XArchMirror * (double)Myglobals.Zoom2d);
-						float y_int = (float)((double)Myglobals.startY2d - YArchMirror * (double)Myglobals.Zoom2d);
+						float d_int = (float)((double)dArchMirror * Myglobals.Zoom2d);
+						float x_int = (float)(Myglobals.startX2d + XArchMirror * Myglobals.Zoom2d);
+						float y_int = (float)(Myglobals.startY2d - YArchMirror * Myglobals.Zoom2d);
 
 						// Both angles are negated because screen Y points down, which makes GDI+
 						// angles run clockwise while model angles run counter-clockwise.
@@ -232,10 +232,10 @@ namespace MIBEZO
 						if (AngleMirrorDeg < 0.0)
 							AngleMirrorDeg = 360.0 + AngleMirrorDeg;
 						RotEllipseMirror = AngleMirrorDeg;
-						int dx_int = (int)((double)d_x_EllipseMirror * (double)Myglobals.Zoom2d);
-						int dy_int = (int)((double)d_y_EllipseMirror * (double)Myglobals.Zoom2d);
-						int x_int = (int)((double)Myglobals.startX2d + XEllipseMirror * (double)Myglobals.Zoom2d);
-						int y_int = (int)((double)Myglobals.startY2d - YEllipseMirror * (double)Myglobals.Zoom2d);
+						int dx_int = (int)((double)d_x_EllipseMirror * Myglobals.Zoom2d);
+						int dy_int = (int)((double)d_y_EllipseMirror * Myglobals.Zoom2d);
+						int x_int = (int)(Myglobals.startX2d + XEllipseMirror * Myglobals.Zoom2d);
+						int y_int = (int)(Myglobals.startY2d - YEllipseMirror * Myglobals.Zoom2d);
 						// The rotation is applied first and the translation is appended, so the
 						// ellipse turns about its own centre before it is moved into place. The
 						// angle is negated for the flipped screen Y.
@@ -272,12 +272,12 @@ namespace MIBEZO
 						// Color.FromName takes a known color name. An unknown name gives a color
 						// with zero alpha, so the text would not show.
 						var FontBrush = new SolidBrush(Color.FromName(((MainForm)F).TextObject[I].Color));
-						float FontSize = (float)((double)((MainForm)F).TextObject[I].Size * (double)Myglobals.Zoom2d);
+						float FontSize = (float)(((MainForm)F).TextObject[I].Size * Myglobals.Zoom2d);
 						// The font is sized in pixels as Size*Zoom2d, so the text scales with zoom
 						// like the geometry does.
 						var TextFont = new Font(((MainForm)F).TextObject[I].FontName, FontSize, FontStyle.Regular, GraphicsUnit.Pixel);
-						int x_int = (int)((double)Myglobals.startX2d + XTextMirror * (double)Myglobals.Zoom2d);
-						int y_int = (int)((double)Myglobals.startY2d - YTextMirror * (double)Myglobals.Zoom2d);
+						int x_int = (int)(Myglobals.startX2d + XTextMirror * Myglobals.Zoom2d);
+						int y_int = (int)(Myglobals.startY2d - YTextMirror * Myglobals.Zoom2d);
 						graph.RotateTransform((float)(-RotEllipseMirror));
 						graph.TranslateTransform(x_int, y_int, MatrixOrder.Append);
 						graph.DrawString(Value, TextFont, FontBrush, 0.0f, 0.0f);
@@ -337,20 +337,20 @@ namespace MIBEZO
 								DistanceCalc(X2Arrays[q], Y2Arrays[q], X1, Y1, X2, Y2);
 								X2Arrays[q] = X2Arrays[q] - 2.0 * Thedistance * Math.Cos((90.0 - DeltaToXaxis) * pi);
 								Y2Arrays[q] = Y2Arrays[q] + 2.0 * Thedistance * Math.Sin((90.0 - DeltaToXaxis) * pi);
-								X1Int[q] = (int)((double)Myglobals.startX2d + X1Arrays[q] * (double)Myglobals.Zoom2d);
-								Y1Int[q] = (int)((double)Myglobals.startY2d - Y1Arrays[q] * (double)Myglobals.Zoom2d);
-								X2Int[q] = (int)((double)Myglobals.startX2d + X2Arrays[q] * (double)Myglobals.Zoom2d);
-								Y2Int[q] = (int)((double)Myglobals.startY2d - Y2Arrays[q] * (double)Myglobals.Zoom2d);
+								X1Int[q] = (int)(Myglobals.startX2d + X1Arrays[q] * Myglobals.Zoom2d);
+								Y1Int[q] = (int)(Myglobals.startY2d - Y1Arrays[q] * Myglobals.Zoom2d);
+								X2Int[q] = (int)(Myglobals.startX2d + X2Arrays[q] * Myglobals.Zoom2d);
+								Y2Int[q] = (int)(Myglobals.startY2d - Y2Arrays[q] * Myglobals.Zoom2d);
 							}
 
-							float TextSize = (float)(((MainForm)F).DimensionObject[I].TextSize * (double)Myglobals.Zoom2d);
+							float TextSize = (float)(((MainForm)F).DimensionObject[I].TextSize * Myglobals.Zoom2d);
 							var TextFont0 = new Font("Tahoma", TextSize, FontStyle.Regular, GraphicsUnit.Pixel);
 							Size Tsize = TextRenderer.MeasureText(TextValRes.ToString(), TextFont0);
 							// The measured pixel size is turned back into model units and halved,
 							// so the label can be centred. Example: 40 px wide at zoom 2 gives xg
 							// = 10.
-							double xg = Tsize.Width / (double)Myglobals.Zoom2d / 2.0;
-							double yg = Tsize.Height / (double)Myglobals.Zoom2d / 2.0;
+							double xg = Tsize.Width / Myglobals.Zoom2d / 2.0;
+							double yg = Tsize.Height / Myglobals.Zoom2d / 2.0;
 							// The label centre is the midpoint between the start of line 1 and the
 							// end of line 2, both after reflection. This needs at least two
 							// dimension lines.
@@ -358,8 +358,8 @@ namespace MIBEZO
 							// yg is added, not subtracted, because model Y points up while
 							// DrawString places text from its top-left corner.
 							double Yv = (Y1Arrays[1] + Y2Arrays[2]) / 2.0 + yg;
-							int X_inttext = (int)((double)Myglobals.startX2d + Xv * (double)Myglobals.Zoom2d);
-							int Y_inttext = (int)((double)Myglobals.startY2d - Yv * (double)Myglobals.Zoom2d);
+							int X_inttext = (int)(Myglobals.startX2d + Xv * Myglobals.Zoom2d);
+							int Y_inttext = (int)(Myglobals.startY2d - Yv * Myglobals.Zoom2d);
 							var TextFontN = new Font("Tahoma", TextSize, FontStyle.Regular, GraphicsUnit.Pixel);
 							var FontBrush = new SolidBrush(Color.FromName(((MainForm)F).DimensionObject[I].Color));
 							string Txt = TextValRes.ToString();
@@ -431,10 +431,10 @@ namespace MIBEZO
 						if (StartAngleArchMirror < 0.0)
 							StartAngleArchMirror = StartAngleArchMirror + 360.0;
 
-						float X_int = (float)((double)Myglobals.startX2d + XArchMirror * (double)Myglobals.Zoom2d);
-						float Y_int = (float)((double)Myglobals.startY2d - YArchMirror * (double)Myglobals.Zoom2d);
-						float dX_int = (float)(d_x_ArchMirror * (double)Myglobals.Zoom2d);
-						float dy_int = (float)(d_y_ArchMirror * (double)Myglobals.Zoom2d);
+						float X_int = (float)(Myglobals.startX2d + XArchMirror * Myglobals.Zoom2d);
+						float Y_int = (float)(Myglobals.startY2d - YArchMirror * Myglobals.Zoom2d);
+						float dX_int = (float)(d_x_ArchMirror * Myglobals.Zoom2d);
+						float dy_int = (float)(d_y_ArchMirror * Myglobals.Zoom2d);
 						// Rotate and then append the translation, as for the ellipse. The reset
 						// afterwards keeps the transform from leaking into the next element.
 						graph.RotateTransform(-(float)RotArchellipseMirror);
@@ -476,8 +476,8 @@ namespace MIBEZO
 							DistanceCalc(X1Arrays[j_3], Y1Arrays[j_3], X1, Y1, X2, Y2);
 							X1Arrays[j_3] = X1Arrays[j_3] - 2.0 * Thedistance * Math.Cos((90.0 - DeltaToXaxis) * pi);
 							Y1Arrays[j_3] = Y1Arrays[j_3] + 2.0 * Thedistance * Math.Sin((90.0 - DeltaToXaxis) * pi);
-							XYarray[j_3].X = (int)((double)Myglobals.startX2d + X1Arrays[j_3] * (double)Myglobals.Zoom2d);
-							XYarray[j_3].Y = (int)((double)Myglobals.startY2d - Y1Arrays[j_3] * (double)Myglobals.Zoom2d);
+							XYarray[j_3].X = (int)(Myglobals.startX2d + X1Arrays[j_3] * Myglobals.Zoom2d);
+							XYarray[j_3].Y = (int)(Myglobals.startY2d - Y1Arrays[j_3] * Myglobals.Zoom2d);
 						}
 
 						XYarray[pc + 1].X = XYarray[1].X;
@@ -530,9 +530,9 @@ namespace MIBEZO
 							XCenter = XCenter - 2.0 * Thedistance * Math.Cos((90.0 - DeltaToXaxis) * pi);
 							YCenter = YCenter + 2.0 * Thedistance * Math.Sin((90.0 - DeltaToXaxis) * pi);
 							double Diameter = ((MainForm)F).BarG[j_1].DR;
-							float d_int = (float)(Diameter * (double)Myglobals.Zoom2d);
-							float x_int = (float)((double)Myglobals.startX2d + XCenter * (double)Myglobals.Zoom2d);
-							float y_int = (float)((double)Myglobals.startY2d - YCenter * (double)Myglobals.Zoom2d);
+							float d_int = (float)(Diameter * Myglobals.Zoom2d);
+							float x_int = (float)(Myglobals.startX2d + XCenter * Myglobals.Zoom2d);
+							float y_int = (float)(Myglobals.startY2d - YCenter * Myglobals.Zoom2d);
 							graph.FillEllipse(BrushBlack, x_int - d_int / 2f, y_int - d_int / 2f, d_int, d_int);
 						}
 					}
@@ -562,10 +562,10 @@ namespace MIBEZO
 						DistanceCalc(X2Center, Y2Center, X1, Y1, X2, Y2);
 						X2Center = X2Center - 2.0 * Thedistance * Math.Cos((90.0 - DeltaToXaxis) * pi);
 						Y2Center = Y2Center + 2.0 * Thedistance * Math.Sin((90.0 - DeltaToXaxis) * pi);
-						float x_int = (float)((double)Myglobals.startX2d + X1Center * (double)Myglobals.Zoom2d);
-						float y_int = (float)((double)Myglobals.startY2d - Y1Center * (double)Myglobals.Zoom2d);
-						float x_intend = (float)((double)Myglobals.startX2d + X2Center * (double)Myglobals.Zoom2d);
-						float y_intend = (float)((double)Myglobals.startY2d - Y2Center * (double)Myglobals.Zoom2d);
+						float x_int = (float)(Myglobals.startX2d + X1Center * Myglobals.Zoom2d);
+						float y_int = (float)(Myglobals.startY2d - Y1Center * Myglobals.Zoom2d);
+						float x_intend = (float)(Myglobals.startX2d + X2Center * Myglobals.Zoom2d);
+						float y_intend = (float)(Myglobals.startY2d - Y2Center * Myglobals.Zoom2d);
 						graph.DrawLine(Pblack, x_int, y_int, x_intend, y_intend);
 						for (int k = 0; k < BarsArray.Length; k++)
 						{
@@ -576,9 +576,9 @@ namespace MIBEZO
 							X1Center = X1Center - 2.0 * Thedistance * Math.Cos((90.0 - DeltaToXaxis) * pi);
 							Y1Center = Y1Center + 2.0 * Thedistance * Math.Sin((90.0 - DeltaToXaxis) * pi);
 							double Diameter = ((MainForm)F).BarG[barNum].DR;
-							float d_int = (float)(Diameter * (double)Myglobals.Zoom2d);
-							x_int = (float)((double)Myglobals.startX2d + X1Center * (double)Myglobals.Zoom2d);
-							y_int = (float)((double)Myglobals.startY2d - Y1Center * (double)Myglobals.Zoom2d);
+							float d_int = (float)(Diameter * Myglobals.Zoom2d);
+							x_int = (float)(Myglobals.startX2d + X1Center * Myglobals.Zoom2d);
+							y_int = (float)(Myglobals.startY2d - Y1Center * Myglobals.Zoom2d);
 							graph.FillEllipse(BrushBlack, x_int - d_int / 2f, y_int - d_int / 2f, d_int, d_int);
 						}
 					}
@@ -678,10 +678,10 @@ namespace MIBEZO
 
 						for (int j_3 = 1; j_3 <= LNn + 1; j_3++)
 						{
-							float x_int = (float)((double)Myglobals.startX2d + X1Arrays[j_3] * (double)Myglobals.Zoom2d);
-							float y_int = (float)((double)Myglobals.startY2d - Y1Arrays[j_3] * (double)Myglobals.Zoom2d);
-							float x_intend = (float)((double)Myglobals.startX2d + X2Arrays[j_3] * (double)Myglobals.Zoom2d);
-							float y_intend = (float)((double)Myglobals.startY2d - Y2Arrays[j_3] * (double)Myglobals.Zoom2d);
+							float x_int = (float)(Myglobals.startX2d + X1Arrays[j_3] * Myglobals.Zoom2d);
+							float y_int = (float)(Myglobals.startY2d - Y1Arrays[j_3] * Myglobals.Zoom2d);
+							float x_intend = (float)(Myglobals.startX2d + X2Arrays[j_3] * Myglobals.Zoom2d);
+							float y_intend = (float)(Myglobals.startY2d - Y2Arrays[j_3] * Myglobals.Zoom2d);
 							// TIED2D is used directly as the pen width in pixels, so the tie
 							// thickness does not change with zoom.
 							float TIERec = ((MainForm)F).MultiLineBarsG[j_1].TIED2D;
@@ -692,7 +692,7 @@ namespace MIBEZO
 							//Draw corners
 							//************
 
-							float dd1 = (float)(2.0 * ((MainForm)F).MultiLineBarsG[j_1].CornerDR[j_3] * (double)Myglobals.Zoom2d);
+							float dd1 = (float)(2.0 * ((MainForm)F).MultiLineBarsG[j_1].CornerDR[j_3] * Myglobals.Zoom2d);
 							// Corners smaller than 3 px are skipped because an arc that small does
 							// not render in a useful way.
 							if (dd1 >= 3.0f)
@@ -704,8 +704,8 @@ namespace MIBEZO
 								// the joints.
 								StartAngleCorner = (float)(AngleDegCornerArrays[j_3] - 2d);
 								EndAngleCorner = (float)(((MainForm)F).MultiLineBarsG[j_1].CornerAngle2[j_3] + 4.0);
-								x_int = (float)((double)Myglobals.startX2d + X1CornerArrays[j_3] * (double)Myglobals.Zoom2d);
-								y_int = (float)((double)Myglobals.startY2d - Y1CornerArrays[j_3] * (double)Myglobals.Zoom2d);
+								x_int = (float)(Myglobals.startX2d + X1CornerArrays[j_3] * Myglobals.Zoom2d);
+								y_int = (float)(Myglobals.startY2d - Y1CornerArrays[j_3] * Myglobals.Zoom2d);
 								graph.DrawArc(PenCenter, x_int - dd1 / 2.0f, y_int - dd1 / 2.0f, dd1, dd1, -StartAngleCorner, -EndAngleCorner);
 							}
 						}
@@ -722,9 +722,9 @@ namespace MIBEZO
 							X1Corner = X1Corner - 2.0 * Thedistance * Math.Cos((90.0 - DeltaToXaxis) * pi);
 							Y1Corner = Y1Corner + 2.0 * Thedistance * Math.Sin((90.0 - DeltaToXaxis) * pi);
 							double Diameter = ((MainForm)F).BarG[barNum].DR;
-							float d_int = (float)(Diameter * (double)Myglobals.Zoom2d);
-							float x_int = (float)((double)Myglobals.startX2d + X1Corner * (double)Myglobals.Zoom2d);
-							float y_int = (float)((double)Myglobals.startY2d - Y1Corner * (double)Myglobals.Zoom2d);
+							float d_int = (float)(Diameter * Myglobals.Zoom2d);
+							float x_int = (float)(Myglobals.startX2d + X1Corner * Myglobals.Zoom2d);
+							float y_int = (float)(Myglobals.startY2d - Y1Corner * Myglobals.Zoom2d);
 							graph.FillEllipse(BrushBlack, x_int - d_int / 2f, y_int - d_int / 2f, d_int, d_int);
 						}
 					}
@@ -778,10 +778,10 @@ namespace MIBEZO
 							DistanceCalc(XEnd, YEnd, X1, Y1, X2, Y2);
 							XEnd = XEnd - 2.0 * Thedistance * Math.Cos((90.0 - DeltaToXaxis) * pi);
 							YEnd = YEnd + 2.0 * Thedistance * Math.Sin((90.0 - DeltaToXaxis) * pi);
-							float x_int = (float)((double)Myglobals.startX2d + XStart * (double)Myglobals.Zoom2d);
-							float y_int = (float)((double)Myglobals.startY2d - YStart * (double)Myglobals.Zoom2d);
-							float x_intend = (float)((double)Myglobals.startX2d + XEnd * (double)Myglobals.Zoom2d);
-							float y_intend = (float)((double)Myglobals.startY2d - YEnd * (double)Myglobals.Zoom2d);
+							float x_int = (float)(Myglobals.startX2d + XStart * Myglobals.Zoom2d);
+							float y_int = (float)(Myglobals.startY2d - YStart * Myglobals.Zoom2d);
+							float x_intend = (float)(Myglobals.startX2d + XEnd * Myglobals.Zoom2d);
+							float y_intend = (float)(Myglobals.startY2d - YEnd * Myglobals.Zoom2d);
 							graph.DrawLine(Pblack, x_int, y_int, x_intend, y_intend);
 							Polycorners[j_3].X = x_int;
 							Polycorners[j_3].Y = y_int;
@@ -830,21 +830,21 @@ namespace MIBEZO
 
 					for (int j_3 = 1; j_3 <= n; j_3++)
 					{
-						float x_int = (float)((double)Myglobals.startX2d + TheXArray[j_3] * (double)Myglobals.Zoom2d);
-						float y_int = (float)((double)Myglobals.startY2d - TheYArray[j_3] * (double)Myglobals.Zoom2d);
+						float x_int = (float)(Myglobals.startX2d + TheXArray[j_3] * Myglobals.Zoom2d);
+						float y_int = (float)(Myglobals.startY2d - TheYArray[j_3] * Myglobals.Zoom2d);
 						float x_intend = 0f;
 						float y_intend = 0f;
 						// Each edge runs to the next point, and the last edge runs back to point
 						// 1.
 						if (j_3 < n)
 						{
-							x_intend = (float)((double)Myglobals.startX2d + TheXArray[j_3 + 1] * (double)Myglobals.Zoom2d);
-							y_intend = (float)((double)Myglobals.startY2d - TheYArray[j_3 + 1] * (double)Myglobals.Zoom2d);
+							x_intend = (float)(Myglobals.startX2d + TheXArray[j_3 + 1] * Myglobals.Zoom2d);
+							y_intend = (float)(Myglobals.startY2d - TheYArray[j_3 + 1] * Myglobals.Zoom2d);
 						}
 						else
 						{
-							x_intend = (float)((double)Myglobals.startX2d + TheXArray[1] * (double)Myglobals.Zoom2d);
-							y_intend = (float)((double)Myglobals.startY2d - TheYArray[1] * (double)Myglobals.Zoom2d);
+							x_intend = (float)(Myglobals.startX2d + TheXArray[1] * Myglobals.Zoom2d);
+							y_intend = (float)(Myglobals.startY2d - TheYArray[1] * Myglobals.Zoom2d);
 						}
 
 						graph.DrawLine(Pblack, x_int, y_int, x_intend, y_intend);
@@ -893,19 +893,19 @@ namespace MIBEZO
 
 					for (int j_3 = 1; j_3 <= n; j_3++)
 					{
-						float x_int = (float)((double)Myglobals.startX2d + TheXArray[j_3] * (double)Myglobals.Zoom2d);
-						float y_int = (float)((double)Myglobals.startY2d - TheYArray[j_3] * (double)Myglobals.Zoom2d);
+						float x_int = (float)(Myglobals.startX2d + TheXArray[j_3] * Myglobals.Zoom2d);
+						float y_int = (float)(Myglobals.startY2d - TheYArray[j_3] * Myglobals.Zoom2d);
 						float x_intend = 0f;
 						float y_intend = 0f;
 						if (j_3 < n)
 						{
-							x_intend = (float)((double)Myglobals.startX2d + TheXArray[j_3 + 1] * (double)Myglobals.Zoom2d);
-							y_intend = (float)((double)Myglobals.startY2d - TheYArray[j_3 + 1] * (double)Myglobals.Zoom2d);
+							x_intend = (float)(Myglobals.startX2d + TheXArray[j_3 + 1] * Myglobals.Zoom2d);
+							y_intend = (float)(Myglobals.startY2d - TheYArray[j_3 + 1] * Myglobals.Zoom2d);
 						}
 						else
 						{
-							x_intend = (float)((double)Myglobals.startX2d + TheXArray[1] * (double)Myglobals.Zoom2d);
-							y_intend = (float)((double)Myglobals.startY2d - TheYArray[1] * (double)Myglobals.Zoom2d);
+							x_intend = (float)(Myglobals.startX2d + TheXArray[1] * Myglobals.Zoom2d);
+							y_intend = (float)(Myglobals.startY2d - TheYArray[1] * Myglobals.Zoom2d);
 						}
 
 						graph.DrawLine(Pblack, x_int, y_int, x_intend, y_intend);

@@ -292,7 +292,7 @@ namespace MIBEZO
                     catch { }
                 }
                 Geometry covered = polys.Count > 0 ? UnaryUnionOp.Union(polys) : null;
-                Geometry missing = covered == null ? (Geometry)shell : shell.Difference(covered);
+                Geometry missing = covered == null ? shell : shell.Difference(covered);
                 if (missing == null || missing.IsEmpty) return result;
                 // Slivers along shared edges are numeric noise, not lost area.
                 var pieces = new List<Coordinate[]>();

@@ -17,7 +17,7 @@ namespace MIBEZO
             // Draws a preview of every selected item shifted by (dx, dy) in model units onto the
             // plan overlay image. Nothing is stored back to the items, so the preview can be
             // redrawn freely during a drag.
-            var F = (MainForm)MainForm.TryGetMainForm();
+            var F = MainForm.TryGetMainForm();
             var G = Graphics.FromImage(ViewRenderTargets.PlanOverlayOr(F).Image);
             float x1D = 0;
             float y1D = 0;

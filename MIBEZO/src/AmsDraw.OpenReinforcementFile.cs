@@ -15,7 +15,7 @@ namespace MIBEZO
         /// </summary>
         public static void OpenJawaezFile()
         {
-            var mf = MainForm.TryGetMainForm() as MainForm;
+            var mf = MainForm.TryGetMainForm();
             if (mf == null)
                 return;
 

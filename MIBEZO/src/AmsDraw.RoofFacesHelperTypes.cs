@@ -365,7 +365,7 @@ namespace MIBEZO
                 if (u == v) return;
                 // This is an undirected edge key, so each undirected edge creates exactly one twin
                 // pair. Repeats and self-loops are ignored.
-                long ek = ((long)Math.Min(u, v) << 32) ^ (long)(uint)Math.Max(u, v);
+                long ek = ((long)Math.Min(u, v) << 32) ^ (uint)Math.Max(u, v);
                 if (!edgeSeen.Add(ek)) return;
                 int h1 = half.Count;
                 // Twins are stored adjacently, so a half-edge h always has its twin at h ^ 1.

@@ -20,7 +20,7 @@ namespace MIBEZO
             // and every stored orientation (arc start, ellipse or elliptic arc RotatedAngle) has
             // it subtracted.
             Angle = -Angle;
-            var f = (MainForm)MainForm.TryGetMainForm();
+            var f = MainForm.TryGetMainForm();
             int is_draw = 0;
             double d2r = Math.PI / 180.0;
             // getElevationPoint leaves its result in Xdouble and Ydouble, so it must run before

@@ -25,7 +25,7 @@ namespace MIBEZO
             MainForm F;
             // Every object array read or written below belongs to this form instance, so it must
             // be the same form the drawing is rendered from.
-            F = (MainForm)MainForm.TryGetMainForm();
+            F = MainForm.TryGetMainForm();
 
 
             // Flags that decide which refresh runs at the end. IsLine marks plain drawing items
@@ -753,8 +753,8 @@ namespace MIBEZO
                                 Font MyFont6 = new Font("Tahoma", FontSize6, FontStyle.Regular, GraphicsUnit.Pixel);
                                 Size textSize2;
                                 textSize2 = TextRenderer.MeasureText(val.ToString(), MyFont6);
-                                double newwidth = (double)textSize2.Width / Myglobals.Zoom2d / 2;
-                                double newheight = (double)textSize2.Height / Myglobals.Zoom2d / 2;
+                                double newwidth = textSize2.Width / Myglobals.Zoom2d / 2;
+                                double newheight = textSize2.Height / Myglobals.Zoom2d / 2;
                                 // The label is centred on the mid point between the start of line
                                 // 1 and the end of line 2, moved left by half the text width and
                                 // up by half its height. This needs at least two dimension lines;
@@ -800,8 +800,8 @@ namespace MIBEZO
                                 Font MyFont6 = new Font("Tahoma", FontSize6, FontStyle.Regular, GraphicsUnit.Pixel);
                                 Size textSize2;
                                 textSize2 = TextRenderer.MeasureText(val.ToString(), MyFont6);
-                                double newwidth = (double)textSize2.Width / Myglobals.Zoom2d / 2;
-                                double newheight = (double)textSize2.Height / Myglobals.Zoom2d / 2;
+                                double newwidth = textSize2.Width / Myglobals.Zoom2d / 2;
+                                double newheight = textSize2.Height / Myglobals.Zoom2d / 2;
                                 double newx = (x1[1] + x2[2]) / 2 - newwidth;
                                 double newy = (y1[1] + y2[2]) / 2 + newheight;
 

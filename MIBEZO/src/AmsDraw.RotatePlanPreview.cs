@@ -321,7 +321,7 @@ namespace MIBEZO
 						// origin, before it is moved to (XT, YT). Swapping this order would swing
 						// the ellipse around the image corner instead.
 						G.RotateTransform((float)(-AngleTemp));
-						G.TranslateTransform((float)XT, (float)YT, MatrixOrder.Append);
+						G.TranslateTransform(XT, YT, MatrixOrder.Append);
 						G.DrawEllipse(EditedShapePen, -Dia1T / 2, -Dia2T / 2, Dia1T, Dia2T);
 						// This clears the transform so that later elements in this method are
 						// drawn without this ellipse's rotation and offset.
@@ -392,7 +392,7 @@ namespace MIBEZO
 						// rotate-then-append-translate order as the ellipses. The negative angle
 						// accounts for the screen's Y axis pointing down.
 						G.RotateTransform((float)(-AngleTemp));
-						G.TranslateTransform((float)XT, (float)YT, MatrixOrder.Append);
+						G.TranslateTransform(XT, YT, MatrixOrder.Append);
 						G.DrawString(TextTemp, DrawFont1, YellowBrush1, 0, 0);
 						// This clears the transform so that the next text or shape is not drawn
 						// rotated.
@@ -700,7 +700,7 @@ namespace MIBEZO
 
 						// An alpha of 100 out of 255 makes the light-gray fill translucent, so
 						// elements underneath stay visible during the preview.
-						int alpha = (int)(100);
+						int alpha = 100;
 						SolidBrush RegAreaBrush = new SolidBrush(Color.FromArgb(alpha, Color.FromName("LightGray")));
 						G.FillPolygon(RegAreaBrush, RegP.Skip(1).ToArray());
 						for (int j = 1; j <= Points; j++)

@@ -11,7 +11,7 @@ namespace MIBEZO
 		public static void AddTieToRecRotation(int i, double CenterX, double CenterY, double Angle, int InRecShape, int InFlangedWallShape, int InTeeShape, int hala)
 		{
 			var frm = MainForm.TryGetMainForm();
-			var Tie = ((MainForm)frm).MultiLineBarsG[i];
+			var Tie = frm.MultiLineBarsG[i];
 			int PointNumbers = Tie.PointNumbers;
 			// Converts degrees to radians. Every rotation below passes -Angle into x*cos + y*sin,
 			// -x*sin + y*cos, which turns a point counterclockwise by Angle about (CenterX,
@@ -60,35 +60,35 @@ namespace MIBEZO
 				// index of the last tie. The MultiLineBarsG array must have room for one more
 				// entry.
 				Myglobals.RecBarsNumber++;
-				MultiLineBarsG[] multiLineBarsG = ((MainForm)frm).MultiLineBarsG;
+				MultiLineBarsG[] multiLineBarsG = frm.MultiLineBarsG;
 				int recBarsNumber = Myglobals.RecBarsNumber;
 				var tmp = new MultiLineBarsG();
 				multiLineBarsG[recBarsNumber] = tmp;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].RotationAngle = (float)(Tie.RotationAngle + Angle);
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].PointNumbers = Tie.PointNumbers;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].InRecShape = InRecShape;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].InFlangedWallShape = InFlangedWallShape;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].InTeeShape = InTeeShape;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].IsMain = Tie.IsMain;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].AnyOneInFlanged = Tie.AnyOneInFlanged;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].AnyOneInTee = Tie.AnyOneInTee;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].Scale = Tie.Scale;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].Width = Tie.Width;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].Height = Tie.Height;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].TIEDR = Tie.TIEDR;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].Type = Tie.Type;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDDistance = Tie.EDDistance;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].AnyPoint = Tie.AnyPoint;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].StartL = Tie.StartL;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EndL = Tie.EndL;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].StartAngle = Tie.StartAngle;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EndAngle = Tie.EndAngle;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].StartDIR = Tie.StartDIR;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EndDIR = Tie.EndDIR;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CORDR = Tie.CORDR;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDDR = Tie.EDDR;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDDistance = Tie.EDDistance;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDBarsNumbers = Tie.EDBarsNumbers;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].RotationAngle = (float)(Tie.RotationAngle + Angle);
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].PointNumbers = Tie.PointNumbers;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].InRecShape = InRecShape;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].InFlangedWallShape = InFlangedWallShape;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].InTeeShape = InTeeShape;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].IsMain = Tie.IsMain;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].AnyOneInFlanged = Tie.AnyOneInFlanged;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].AnyOneInTee = Tie.AnyOneInTee;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].Scale = Tie.Scale;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].Width = Tie.Width;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].Height = Tie.Height;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].TIEDR = Tie.TIEDR;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].Type = Tie.Type;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDDistance = Tie.EDDistance;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].AnyPoint = Tie.AnyPoint;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].StartL = Tie.StartL;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].EndL = Tie.EndL;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].StartAngle = Tie.StartAngle;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].EndAngle = Tie.EndAngle;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].StartDIR = Tie.StartDIR;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].EndDIR = Tie.EndDIR;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].CORDR = Tie.CORDR;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDDR = Tie.EDDR;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDDistance = Tie.EDDistance;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDBarsNumbers = Tie.EDBarsNumbers;
 				// The copy reads its source points from the offset arrays, not from Tie. This
 				// keeps the source values separate from what is written into the new entry.
 				if (1 <= PointNumbers + 1)
@@ -99,39 +99,39 @@ namespace MIBEZO
 						rotatedY = -edX1[x] * Math.Sin(DrRad * -Angle) + edY1[x] * Math.Cos(DrRad * -Angle);
 						rotatedX += CenterX;
 						rotatedY += CenterY;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDX1R[x] = rotatedX;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDY1R[x] = rotatedY;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDZ1R[x] = z;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDX1R[x] = rotatedX;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDY1R[x] = rotatedY;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDZ1R[x] = z;
 						rotatedX = edX2[x] * Math.Cos(DrRad * -Angle) + edY2[x] * Math.Sin(DrRad * -Angle);
 						rotatedY = -edX2[x] * Math.Sin(DrRad * -Angle) + edY2[x] * Math.Cos(DrRad * -Angle);
 						rotatedX += CenterX;
 						rotatedY += CenterY;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDX2R[x] = rotatedX;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDY2R[x] = rotatedY;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].EDZ2R[x] = z;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDX2R[x] = rotatedX;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDY2R[x] = rotatedY;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].EDZ2R[x] = z;
 						rotatedX = pointX[x] * Math.Cos(DrRad * -Angle) + pointY[x] * Math.Sin(DrRad * -Angle);
 						rotatedY = -pointX[x] * Math.Sin(DrRad * -Angle) + pointY[x] * Math.Cos(DrRad * -Angle);
 						rotatedX += CenterX;
 						rotatedY += CenterY;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].PointXR[x] = rotatedX;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].PointYR[x] = rotatedY;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].PointZR[x] = z;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].PointXR[x] = rotatedX;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].PointYR[x] = rotatedY;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].PointZR[x] = z;
 						rotatedX = cornerX[x] * Math.Cos(DrRad * -Angle) + cornerY[x] * Math.Sin(DrRad * -Angle);
 						rotatedY = -cornerX[x] * Math.Sin(DrRad * -Angle) + cornerY[x] * Math.Cos(DrRad * -Angle);
 						rotatedX += CenterX;
 						rotatedY += CenterY;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CornerXR[x] = rotatedX;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CornerYR[x] = rotatedY;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CornerZR[x] = z;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].CornerXR[x] = rotatedX;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].CornerYR[x] = rotatedY;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].CornerZR[x] = z;
 					}
 				}
 				rotatedX = centerOffsetX * Math.Cos(DrRad * -Angle) + centerOffsetY * Math.Sin(DrRad * -Angle);
 				rotatedY = -centerOffsetX * Math.Sin(DrRad * -Angle) + centerOffsetY * Math.Cos(DrRad * -Angle);
 				rotatedX += CenterX;
 				rotatedY += CenterY;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CenterX = rotatedX;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CenterY = rotatedY;
-				((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CenterZ = z;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].CenterX = rotatedX;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].CenterY = rotatedY;
+                frm.MultiLineBarsG[Myglobals.RecBarsNumber].CenterZ = z;
 				if (1 <= PointNumbers + 1)
 				{
 					for (x = 1; x <= PointNumbers + 1; x++)
@@ -144,11 +144,11 @@ namespace MIBEZO
 						{
 							cornerAngle -= 360.0;
 						}
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CornerAngle1[x] = (float)cornerAngle;
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CornerAngle2[x] = Tie.CornerAngle2[x];
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].PointSide[x] = Tie.PointSide[x];
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].PointOffset[x] = Tie.PointOffset[x];
-						((MainForm)frm).MultiLineBarsG[Myglobals.RecBarsNumber].CornerDR[x] = Tie.CornerDR[x];
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].CornerAngle1[x] = (float)cornerAngle;
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].CornerAngle2[x] = Tie.CornerAngle2[x];
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].PointSide[x] = Tie.PointSide[x];
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].PointOffset[x] = Tie.PointOffset[x];
+                        frm.MultiLineBarsG[Myglobals.RecBarsNumber].CornerDR[x] = Tie.CornerDR[x];
 					}
 				}
 			}
@@ -166,44 +166,44 @@ namespace MIBEZO
 						{
 							cornerAngle -= 360.0;
 						}
-						((MainForm)frm).MultiLineBarsG[i].CornerAngle1[x] = (float)cornerAngle;
+                        frm.MultiLineBarsG[i].CornerAngle1[x] = (float)cornerAngle;
 						rotatedX = edX1[x] * Math.Cos(DrRad * -Angle) + edY1[x] * Math.Sin(DrRad * -Angle);
 						rotatedY = -edX1[x] * Math.Sin(DrRad * -Angle) + edY1[x] * Math.Cos(DrRad * -Angle);
 						rotatedX += CenterX;
 						rotatedY += CenterY;
-						((MainForm)frm).MultiLineBarsG[i].EDX1R[x] = rotatedX;
-						((MainForm)frm).MultiLineBarsG[i].EDY1R[x] = rotatedY;
-						((MainForm)frm).MultiLineBarsG[i].EDZ1R[x] = z;
+                        frm.MultiLineBarsG[i].EDX1R[x] = rotatedX;
+                        frm.MultiLineBarsG[i].EDY1R[x] = rotatedY;
+                        frm.MultiLineBarsG[i].EDZ1R[x] = z;
 						rotatedX = edX2[x] * Math.Cos(DrRad * -Angle) + edY2[x] * Math.Sin(DrRad * -Angle);
 						rotatedY = -edX2[x] * Math.Sin(DrRad * -Angle) + edY2[x] * Math.Cos(DrRad * -Angle);
 						rotatedX += CenterX;
 						rotatedY += CenterY;
-						((MainForm)frm).MultiLineBarsG[i].EDX2R[x] = rotatedX;
-						((MainForm)frm).MultiLineBarsG[i].EDY2R[x] = rotatedY;
-						((MainForm)frm).MultiLineBarsG[i].EDZ2R[x] = z;
+                        frm.MultiLineBarsG[i].EDX2R[x] = rotatedX;
+                        frm.MultiLineBarsG[i].EDY2R[x] = rotatedY;
+                        frm.MultiLineBarsG[i].EDZ2R[x] = z;
 						rotatedX = pointX[x] * Math.Cos(DrRad * -Angle) + pointY[x] * Math.Sin(DrRad * -Angle);
 						rotatedY = -pointX[x] * Math.Sin(DrRad * -Angle) + pointY[x] * Math.Cos(DrRad * -Angle);
 						rotatedX += CenterX;
 						rotatedY += CenterY;
-						((MainForm)frm).MultiLineBarsG[i].PointXR[x] = rotatedX;
-						((MainForm)frm).MultiLineBarsG[i].PointYR[x] = rotatedY;
-						((MainForm)frm).MultiLineBarsG[i].PointZR[x] = z;
+                        frm.MultiLineBarsG[i].PointXR[x] = rotatedX;
+                        frm.MultiLineBarsG[i].PointYR[x] = rotatedY;
+                        frm.MultiLineBarsG[i].PointZR[x] = z;
 						rotatedX = cornerX[x] * Math.Cos(DrRad * -Angle) + cornerY[x] * Math.Sin(DrRad * -Angle);
 						rotatedY = -cornerX[x] * Math.Sin(DrRad * -Angle) + cornerY[x] * Math.Cos(DrRad * -Angle);
 						rotatedX += CenterX;
 						rotatedY += CenterY;
-						((MainForm)frm).MultiLineBarsG[i].CornerXR[x] = rotatedX;
-						((MainForm)frm).MultiLineBarsG[i].CornerYR[x] = rotatedY;
-						((MainForm)frm).MultiLineBarsG[i].CornerZR[x] = z;
+                        frm.MultiLineBarsG[i].CornerXR[x] = rotatedX;
+                        frm.MultiLineBarsG[i].CornerYR[x] = rotatedY;
+                        frm.MultiLineBarsG[i].CornerZR[x] = z;
 					}
 				}
 				rotatedX = centerOffsetX * Math.Cos(DrRad * -Angle) + centerOffsetY * Math.Sin(DrRad * -Angle);
 				rotatedY = -centerOffsetX * Math.Sin(DrRad * -Angle) + centerOffsetY * Math.Cos(DrRad * -Angle);
 				rotatedX += CenterX;
 				rotatedY += CenterY;
-				((MainForm)frm).MultiLineBarsG[i].CenterX = rotatedX;
-				((MainForm)frm).MultiLineBarsG[i].CenterY = rotatedY;
-				((MainForm)frm).MultiLineBarsG[i].CenterZ = z;
+                frm.MultiLineBarsG[i].CenterX = rotatedX;
+                frm.MultiLineBarsG[i].CenterY = rotatedY;
+                frm.MultiLineBarsG[i].CenterZ = z;
 			}
 		}
 
@@ -217,15 +217,15 @@ namespace MIBEZO
 			var frm = MainForm.TryGetMainForm();
 			// The offset is taken from the bar's position before any write, so the in-place move
 			// rotates from the original point.
-			double offsetX = ((MainForm)frm).BarG[i].XR - CenterX;
-			double offsetY = ((MainForm)frm).BarG[i].YR - CenterY;
+			double offsetX = frm.BarG[i].XR - CenterX;
+			double offsetY = frm.BarG[i].YR - CenterY;
 			// The bar keeps its own z and is not flattened to a tie's plane.
-			double zR = ((MainForm)frm).BarG[i].ZR;
-			double dr = ((MainForm)frm).BarG[i].DR;
-			float scale = ((MainForm)frm).BarG[i].Scale;
-			int type = ((MainForm)frm).BarG[i].Type;
-			int inED = ((MainForm)frm).BarG[i].InED;
-			int corner = ((MainForm)frm).BarG[i].Corner;
+			double zR = frm.BarG[i].ZR;
+			double dr = frm.BarG[i].DR;
+			float scale = frm.BarG[i].Scale;
+			int type = frm.BarG[i].Type;
+			int inED = frm.BarG[i].InED;
+			int corner = frm.BarG[i].Corner;
 			// This is the same counterclockwise rotation as for ties. For Angle 90 the offset
 			// (0,2) becomes (-2,0).
 			double rotatedX = offsetX * Math.Cos(degToRad * -Angle) + offsetY * Math.Sin(degToRad * -Angle);
@@ -238,27 +238,27 @@ namespace MIBEZO
 				// it always holds the index of the last bar. The BarG array needs room for one
 				// more entry.
 				Myglobals.BarsNumber++;
-				BarsG[] barG = ((MainForm)frm).BarG;
+				BarsG[] barG = frm.BarG;
 				int barsNumber = Myglobals.BarsNumber;
 				var tmp = new BarsG();
 				barG[barsNumber] = tmp;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].XR = rotatedX;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].YR = rotatedY;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].ZR = zR;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].DR = dr;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].Scale = scale;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].InLine = InLine;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].Type = type;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].InED = inED;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].InREC = InREC;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].Corner = corner;
-				((MainForm)frm).BarG[Myglobals.BarsNumber].InCircle = InCircle;
+                frm.BarG[Myglobals.BarsNumber].XR = rotatedX;
+                frm.BarG[Myglobals.BarsNumber].YR = rotatedY;
+                frm.BarG[Myglobals.BarsNumber].ZR = zR;
+                frm.BarG[Myglobals.BarsNumber].DR = dr;
+                frm.BarG[Myglobals.BarsNumber].Scale = scale;
+                frm.BarG[Myglobals.BarsNumber].InLine = InLine;
+                frm.BarG[Myglobals.BarsNumber].Type = type;
+                frm.BarG[Myglobals.BarsNumber].InED = inED;
+                frm.BarG[Myglobals.BarsNumber].InREC = InREC;
+                frm.BarG[Myglobals.BarsNumber].Corner = corner;
+                frm.BarG[Myglobals.BarsNumber].InCircle = InCircle;
 			}
 			else
 			{
-				((MainForm)frm).BarG[i].XR = rotatedX;
-				((MainForm)frm).BarG[i].YR = rotatedY;
-				((MainForm)frm).BarG[i].ZR = zR;
+                frm.BarG[i].XR = rotatedX;
+                frm.BarG[i].YR = rotatedY;
+                frm.BarG[i].ZR = zR;
 			}
 		}
 	}

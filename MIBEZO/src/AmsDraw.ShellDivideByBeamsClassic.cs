@@ -767,8 +767,8 @@ namespace MIBEZO
                                     {
                                         continue;
                                     }
-                                    sumX /= (double)(ringCount - 1);
-                                    sumY /= (double)(ringCount - 1);
+                                    sumX /= ringCount - 1;
+                                    sumY /= ringCount - 1;
                                     // The centroid sums keep their sign while the area has lost
                                     // it. A clockwise ring can therefore give a mirrored centroid.
                                     // Each axis's sign is forced to agree with the vertex average,

@@ -165,7 +165,7 @@ namespace MIBEZO
 			double rminX = double.MaxValue, rmaxX = double.MinValue, rminY = double.MaxValue, rmaxY = double.MinValue;
 			for (int i = 0; i < ring.Length; i++)
 			{
-				if ((object)ring[i] == null) return false;
+				if (ring[i] == null) return false;
 				double x = ring[i].X, y = ring[i].Y;
 				if (double.IsNaN(x) || double.IsNaN(y) || double.IsInfinity(x) || double.IsInfinity(y))
 					return false;
@@ -175,7 +175,7 @@ namespace MIBEZO
 					return false;
 				if (Math.Abs(x) > 1e7 || Math.Abs(y) > 1e7)
 					return false;
-				if ((object)parentEnv != null)
+				if (parentEnv != null)
 				{
 					if (x < parentEnv.MinX || x > parentEnv.MaxX) return false;
 					if (y < parentEnv.MinY || y > parentEnv.MaxY) return false;
@@ -197,7 +197,7 @@ namespace MIBEZO
 			var output = new List<NetTopologySuite.Geometries.Coordinate>(ring.Length);
 			for (int i = 0; i < ring.Length; i++)
 			{
-				if ((object)ring[i] == null) return null;
+				if (ring[i] == null) return null;
 				double x = ring[i].X, y = ring[i].Y;
 				// Only joints closer than snap at the same level (within 1e-3 in Z) count; the
 				// nearest one wins and joint 0 means none.
@@ -360,7 +360,7 @@ namespace MIBEZO
 				if (r == null || r.Length < 3) return -1.0;
 				for (int j = 0; j < r.Length; j++)
 				{
-					if ((object)r[j] == null) return -1.0;
+					if (r[j] == null) return -1.0;
 					if (double.IsNaN(r[j].X) || double.IsNaN(r[j].Y)) return -1.0;
 					if (double.IsInfinity(r[j].X) || double.IsInfinity(r[j].Y)) return -1.0;
 					if (Math.Abs(r[j].X) > 100000.0 || Math.Abs(r[j].Y) > 100000.0) return -1.0;

@@ -29,7 +29,7 @@ namespace MIBEZO
             // This is the tolerance for treating two coordinates as the same point. It is used for
             // deduplicating ridge points and for dropping zero-length segments.
             double Error = 1E-3;
-            MainForm v_form = (MainForm)MainForm.TryGetMainForm();
+            MainForm v_form = MainForm.TryGetMainForm();
             SlabLoadTransferEngine.ResetReport();
             // Clear the existing loads of every frame.
             for (int F = 1; F <= StructuralModelAnalysisBridge.GetFrameCount(); F++)

@@ -48,39 +48,39 @@ namespace MIBEZO
                 // IfAnalysisBeam is set to 1 again for each stair, because AnalysisRunStair runs
                 // between stairs. It is cleared only once, after all stairs.
                 Myglobals.IfAnalysisBeam = 1;
-                stairWidth = ((MainForm)mainForm).StairElement[stairIdx].Width;
+                stairWidth = mainForm.StairElement[stairIdx].Width;
 
                 model.AnalysisRunStair(stairIdx);
-                int runStairNumber = ((MainForm)mainForm).StairElement[stairIdx].PointNumbers;
+                int runStairNumber = mainForm.StairElement[stairIdx].PointNumbers;
 
-                var stair = ((MainForm)mainForm).StairElement[stairIdx];
+                var stair = mainForm.StairElement[stairIdx];
 
                 for (i = 1; i <= runStairNumber; i++)
                 {
-                        double rPointX = ((MainForm)mainForm).StairElement[stairIdx].PointXR[i];
-                        double rPointY = ((MainForm)mainForm).StairElement[stairIdx].PointYR[i];
-                        double rPointZ = ((MainForm)mainForm).StairElement[stairIdx].PointZR[i];
+                        double rPointX = mainForm.StairElement[stairIdx].PointXR[i];
+                        double rPointY = mainForm.StairElement[stairIdx].PointYR[i];
+                        double rPointZ = mainForm.StairElement[stairIdx].PointZR[i];
 
                         if (i != runStairNumber)
                         {
-                            runX1 = ((MainForm)mainForm).StairElement[stairIdx].PointX3dsubR[i, 1];
-                            runY1 = ((MainForm)mainForm).StairElement[stairIdx].PointY3dsubR[i, 1];
-                            runZ1 = ((MainForm)mainForm).StairElement[stairIdx].PointZ3dsubR[i, 1];
-                            runX2 = ((MainForm)mainForm).StairElement[stairIdx].PointX3dsubR[i, 4];
-                            runY2 = ((MainForm)mainForm).StairElement[stairIdx].PointY3dsubR[i, 4];
-                            runZ2 = ((MainForm)mainForm).StairElement[stairIdx].PointZ3dsubR[i, 4];
+                            runX1 = mainForm.StairElement[stairIdx].PointX3dsubR[i, 1];
+                            runY1 = mainForm.StairElement[stairIdx].PointY3dsubR[i, 1];
+                            runZ1 = mainForm.StairElement[stairIdx].PointZ3dsubR[i, 1];
+                            runX2 = mainForm.StairElement[stairIdx].PointX3dsubR[i, 4];
+                            runY2 = mainForm.StairElement[stairIdx].PointY3dsubR[i, 4];
+                            runZ2 = mainForm.StairElement[stairIdx].PointZ3dsubR[i, 4];
                         }
                         else
                         {
                             // The last point has no sub-panel of its own, so its edge is taken
                             // from corners 2 and 3 of the previous panel. The other points use
                             // corners 1 and 4 of their own panel.
-                            runX1 = ((MainForm)mainForm).StairElement[stairIdx].PointX3dsubR[(i - 1), 2];
-                            runY1 = ((MainForm)mainForm).StairElement[stairIdx].PointY3dsubR[(i - 1), 2];
-                            runZ1 = ((MainForm)mainForm).StairElement[stairIdx].PointZ3dsubR[(i - 1), 2];
-                            runX2 = ((MainForm)mainForm).StairElement[stairIdx].PointX3dsubR[(i - 1), 3];
-                            runY2 = ((MainForm)mainForm).StairElement[stairIdx].PointY3dsubR[(i - 1), 3];
-                            runZ2 = ((MainForm)mainForm).StairElement[stairIdx].PointZ3dsubR[(i - 1), 3];
+                            runX1 = mainForm.StairElement[stairIdx].PointX3dsubR[(i - 1), 2];
+                            runY1 = mainForm.StairElement[stairIdx].PointY3dsubR[(i - 1), 2];
+                            runZ1 = mainForm.StairElement[stairIdx].PointZ3dsubR[(i - 1), 2];
+                            runX2 = mainForm.StairElement[stairIdx].PointX3dsubR[(i - 1), 3];
+                            runY2 = mainForm.StairElement[stairIdx].PointY3dsubR[(i - 1), 3];
+                            runZ2 = mainForm.StairElement[stairIdx].PointZ3dsubR[(i - 1), 3];
                         }
 
                         var hits = new System.Collections.Generic.List<StairSupportHit>();

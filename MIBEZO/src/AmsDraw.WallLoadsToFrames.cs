@@ -13,7 +13,7 @@ namespace MIBEZO
         /// </summary>
         public static void AddLineObjectel(double theZ, double X1, double Y1, double X2, double Y2)
         {
-            MainForm myform = (MainForm)MainForm.TryGetMainForm();
+            MainForm myform = MainForm.TryGetMainForm();
 
             LineObjects objectt = new LineObjects();
             Myglobals.LineObjectNumber++;
@@ -49,7 +49,7 @@ namespace MIBEZO
 
             double Tolerance = 0.001;
 
-            MainForm myform = (MainForm)MainForm.TryGetMainForm();
+            MainForm myform = MainForm.TryGetMainForm();
 
             // The wall loads of an earlier run (style -1 on frames and stairs) come off first, as
             // the shell loads do in Run, so re-running replaces them instead of adding to them.

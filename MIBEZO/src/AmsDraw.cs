@@ -249,7 +249,7 @@ namespace MIBEZO
                     // index.
                     Strip.Number++;
                     StripElements newStrip = new StripElements();
-                    ((MainForm)f).StripElement[Strip.Number] = newStrip;
+                    f.StripElement[Strip.Number] = newStrip;
                     Strip.SegmentNumber[Strip.Number] = Myglobals.PointNumbersTemp - 1;
                     Strip.Type[Strip.Number] = theType;
                     // Following the model convention, 0 means visible and not selected.

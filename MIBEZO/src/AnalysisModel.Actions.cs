@@ -754,8 +754,8 @@ namespace MIBEZO
             GETDeformationScale();
             DrawDeformedShape();
 
-            ((MainForm)F).button21.Visible = true;
-            ((MainForm)F).button22.Visible = true;
+            F.button21.Visible = true;
+            F.button22.Visible = true;
         }
     }
 }

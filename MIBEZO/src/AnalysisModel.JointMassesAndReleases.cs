@@ -444,7 +444,7 @@ namespace MIBEZO
 			var __pa_main_form = MainForm.TryGetMainForm();
 			if (__pa_main_form != null && Jaez.Number > 0)
 			{
-				var _mf = (MainForm)__pa_main_form;
+				var _mf = __pa_main_form;
 				for (int I = 1; I <= Jaez.Number; I++)
 				{
 					int N = _mf.JaezElement[I].SpanNumber;

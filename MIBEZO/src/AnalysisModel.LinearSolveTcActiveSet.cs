@@ -14,7 +14,7 @@ namespace MIBEZO
     {
         private void BumpAnalysisProgress()
         {
-            MainForm mainForm = F as MainForm;
+            MainForm mainForm = F;
             if (mainForm == null) return;
             ToolStripProgressBar bar = mainForm.toolStripProgressBar1;
             // Negative step values are treated as zero, and the bar value is clamped to its range
@@ -191,7 +191,7 @@ namespace MIBEZO
         {
             StiffnessMatrixE();
             DiagLogWallBaseRestraintProvenance("before-solve");
-            MainForm mainForm = F as MainForm;
+            MainForm mainForm = F;
             if (mainForm != null)
             {
                 BumpAnalysisProgress();

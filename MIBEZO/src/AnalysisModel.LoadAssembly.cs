@@ -535,9 +535,9 @@ namespace MIBEZO
                 // Only patterns whose Exists flag is 1 or 2 are analysed.
                 if ((LoadsStoreAccess.EnsureLoadPattern(ii + 1).Exists == 1) || (LoadsStoreAccess.EnsureLoadPattern(ii + 1).Exists == 2))
                 {
-                    ((MainForm)F).anallyselbl2.Text = LoadsStoreAccess.EnsureLoadPattern(ii + 1).Name;
+                    F.anallyselbl2.Text = LoadsStoreAccess.EnsureLoadPattern(ii + 1).Name;
                     BumpAnalysisProgress();
-                    ((MainForm)F).anallyselbl1.Text = "Load Pattern Analysis";
+                    F.anallyselbl1.Text = "Load Pattern Analysis";
                     // DoEvents redraws the progress labels during the long solve. It also lets
                     // other UI events run partway through the analysis.
                     System.Windows.Forms.Application.DoEvents();
@@ -744,7 +744,7 @@ namespace MIBEZO
                         FramepointLoad();
                         FramedistributedLoad();
                         BumpAnalysisProgress();
-                        ((MainForm)F).anallyselbl1.Text = "Stiffness Matrix_P";
+                        F.anallyselbl1.Text = "Stiffness Matrix_P";
                         System.Windows.Forms.Application.DoEvents();
                         StiffnessMatrixP();
 
@@ -754,7 +754,7 @@ namespace MIBEZO
                         calculateelementNodalLocalforces();
                     }
                     BumpAnalysisProgress();
-                    ((MainForm)F).anallyselbl1.Text = "Analysis Results";
+                    F.anallyselbl1.Text = "Analysis Results";
                     System.Windows.Forms.Application.DoEvents();
                     EslLoadReadPattern = ii;
                     // Results go to the pattern's own result slot.
@@ -780,9 +780,9 @@ namespace MIBEZO
                 LoadDNumber[ielem] = 0;
                 LoadPNumber[ielem] = 0;
             }
-            ((MainForm)F).anallyselbl2.Text = "";
+            F.anallyselbl2.Text = "";
             string _loadTGWG = "Seismic Load Analysis" + "  " + lload + "_Direction " + Dir.ToString();
-            ((MainForm)F).anallyselbl1.Text = _loadTGWG;
+            F.anallyselbl1.Text = _loadTGWG;
             System.Windows.Forms.Application.DoEvents();
             // ii is 1-based here, and the result slot is ii - 1.
             selectedLoadDPattern = ii - 1;
@@ -792,7 +792,7 @@ namespace MIBEZO
             FramepointLoad();
             FramedistributedLoad();
             BumpAnalysisProgress();
-            ((MainForm)F).anallyselbl1.Text = "Stiffness Matrix_P" + _loadTGWG;
+            F.anallyselbl1.Text = "Stiffness Matrix_P" + _loadTGWG;
             System.Windows.Forms.Application.DoEvents();
             StiffnessMatrixP();
 
@@ -800,7 +800,7 @@ namespace MIBEZO
             calculateNodalGlobalDisplacementDirect();
             calculateelementNodalLocalforces();
             BumpAnalysisProgress();
-            ((MainForm)F).anallyselbl1.Text = "Analysis Results" + _loadTGWG;
+            F.anallyselbl1.Text = "Analysis Results" + _loadTGWG;
             System.Windows.Forms.Application.DoEvents();
             AnalysisResults();
             calculateJointsReactions();

@@ -12,9 +12,9 @@ namespace MIBEZO
         /// </summary>
         private void ModalSolver()
         {
-            ((MainForm)F).anallyselbl2.Text = "";
+            F.anallyselbl2.Text = "";
             BumpAnalysisProgress();
-            ((MainForm)F).anallyselbl1.Text = "Mass Procedure";
+            F.anallyselbl1.Text = "Mass Procedure";
             Application.DoEvents();
             MassProcedure();
             MassProcedure1();

@@ -588,9 +588,9 @@ namespace MIBEZO
             {
                 if (!(LoadsStoreAccess.EnsureLoadCase(i).Type == 1)) continue;
 
-                ((MainForm)F).anallyselbl2.Text = "";
+                F.anallyselbl2.Text = "";
                 BumpAnalysisProgress();
-                ((MainForm)F).anallyselbl1.Text = LoadsStoreAccess.EnsureLoadCase(i).Name + "  " + "Modal Solver";
+                F.anallyselbl1.Text = LoadsStoreAccess.EnsureLoadCase(i).Name + "  " + "Modal Solver";
                 // Keeps the progress labels repainting during the long solve loop.
                 Application.DoEvents();
                 EigehOrRitz[Modals.NumberAll] = LoadsStoreAccess.EnsureLoadCase(i).ModMethod;

@@ -445,10 +445,10 @@ namespace MIBEZO
         {
             try
             {
-                ((MainForm)F).toolStripProgressBar1.Visible = false;
-                ((MainForm)F).anallyselbl1.Text = "";
-                ((MainForm)F).anallyselbl1.Visible = false;
-                ((MainForm)F).anallyselbl2.Visible = false;
+                F.toolStripProgressBar1.Visible = false;
+                F.anallyselbl1.Text = "";
+                F.anallyselbl1.Visible = false;
+                F.anallyselbl2.Visible = false;
             }
             catch { }
         }

@@ -36,7 +36,7 @@ namespace MIBEZO
                     {
                         Graphics g = PlanVisualStyle.FromPlanImage(plan.Image);
                         Pen p1 = new Pen(Color.Green, 1);
-                        Font font1 = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+                        Font font1 = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
                         SolidBrush sbStr = new SolidBrush(Color.Black);
                         g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
                         double theValue;
@@ -178,7 +178,7 @@ namespace MIBEZO
                     if (plan?.Image == null) return;
                     Graphics g = PlanVisualStyle.FromPlanImage(plan.Image);
                     Pen p1 = new Pen(Color.Blue, 1);
-                    Font font1 = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+                    Font font1 = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
                     SolidBrush sbStr = new SolidBrush(Color.Blue);
                     SolidBrush sbStr2 = new SolidBrush(Color.Black);
                     g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
@@ -315,7 +315,7 @@ namespace MIBEZO
                 Graphics g = Graphics.FromImage(plan.Image);
                 Pen p1 = new Pen(Color.Green, 1);
                 Pen p2 = new Pen(Color.White, 1);
-                Font font1 = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+                Font font1 = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
                 SolidBrush sbStr = new SolidBrush(Color.Blue);
                 SolidBrush sbStr2 = new SolidBrush(Color.Black);
                 g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;

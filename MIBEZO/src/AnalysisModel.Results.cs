@@ -91,7 +91,7 @@ namespace MIBEZO
                 }
                 Graphics graphics = Graphics.FromImage(pictureBox.Image);
                 Pen pen = new Pen(Color.Green, 1f);
-                Font font = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+                Font font = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
                 SolidBrush brush = new SolidBrush(Color.Black);
                 graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
                 float num21 = 0f;
@@ -266,7 +266,7 @@ namespace MIBEZO
                             // The station position comes from the result's own distance ResultL,
                             // divided by the screen length of the member. The line above that
                             // computes it from equal spacing is overwritten.
-                            num35 = MIBEZO.Core.Model.StructuralModelAnalysisBridge.FrameResults.ResultL[k, l] / num31 * (double)Myglobals.Zoomelev;
+                            num35 = MIBEZO.Core.Model.StructuralModelAnalysisBridge.FrameResults.ResultL[k, l] / num31 * Myglobals.Zoomelev;
                             // The last station is forced to the far joint so the diagram always
                             // closes exactly on the member end.
                             if (l == frameAnalisesSecNumbers)
@@ -278,16 +278,16 @@ namespace MIBEZO
                             // The tip is offset perpendicular to the member by value × shared
                             // scale × zoom. For members steeper than 90 degrees the sin/cos signs
                             // are swapped so the offset stays on a consistent side.
-                            double num40 = (double)num39 * (num34 * num32) * (double)Myglobals.Zoomelev;
+                            double num40 = num39 * (num34 * num32) * Myglobals.Zoomelev;
                             if (num36 > 90.0)
                             {
-                                num27 = (int)((double)num25 + num40 * Math.Sin(num37));
-                                num28 = (int)((double)num26 - num40 * Math.Cos(num37));
+                                num27 = (int)(num25 + num40 * Math.Sin(num37));
+                                num28 = (int)(num26 - num40 * Math.Cos(num37));
                             }
                             else
                             {
-                                num27 = (int)((double)num25 - num40 * Math.Sin(num37));
-                                num28 = (int)((double)num26 + num40 * Math.Cos(num37));
+                                num27 = (int)(num25 - num40 * Math.Sin(num37));
+                                num28 = (int)(num26 + num40 * Math.Cos(num37));
                             }
                             array[l] = new Point(num25, num26);
                             array2[l] = new Point(num27, num28);
@@ -391,8 +391,8 @@ namespace MIBEZO
                             num60 = num60 * num43 * Math.Cos(num62);
                             // Vertical screen position uses the deformed Z directly, with screen Y
                             // pointing down.
-                            array4[num50].X = (float)((double)Myglobals.startXelev + num60 * (double)Myglobals.Zoomelev);
-                            array4[num50].Y = (float)((double)Myglobals.startYelev - num59 * (double)Myglobals.Zoomelev);
+                            array4[num50].X = (float)(Myglobals.startXelev + num60 * Myglobals.Zoomelev);
+                            array4[num50].Y = (float)(Myglobals.startYelev - num59 * Myglobals.Zoomelev);
                         }
                         for (int num63 = 0; num63 < MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(n); num63++)
                         {

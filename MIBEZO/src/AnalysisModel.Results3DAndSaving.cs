@@ -25,7 +25,7 @@ namespace MIBEZO
             try
             {
                 var form = MainForm.TryGetMainForm();
-                var pb = MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr((MainForm)form);
+                var pb = MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(form);
                 // With no target image there is nothing to draw on, so the method returns before
                 // it creates any GDI+ objects.
                 if (pb?.Image == null) return;
@@ -34,7 +34,7 @@ namespace MIBEZO
                 Pen Pen1 = new Pen(Color.Green, 1);
                 Pen Pen2 = new Pen(Color.Green, 2);
                 Pen PenW = new Pen(Color.White, 1);
-                Font Font0 = new Font("Tahoma", (float)Myglobals.TheFontSize, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
+                Font Font0 = new Font("Tahoma", Myglobals.TheFontSize, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
                 SolidBrush MyBrush1 = new SolidBrush(Color.Blue);
                 SolidBrush BlackBrush = new SolidBrush(Color.Black);
                 g.TextRenderingHint = TextRenderingHint.AntiAlias;

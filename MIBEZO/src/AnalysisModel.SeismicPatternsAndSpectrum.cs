@@ -279,8 +279,8 @@ namespace MIBEZO
                 int RV = 0;
                 if (LoadsStoreAccess.EnsureLoadCase(i).Type == 2)
                 {
-                    ((MainForm)F).anallyselbl2.Text = ""; BumpAnalysisProgress();
-                    ((MainForm)F).anallyselbl1.Text = LoadsStoreAccess.EnsureLoadCase(i).Name + "  Response Spectrum Analysis"; Application.DoEvents();
+                    F.anallyselbl2.Text = ""; BumpAnalysisProgress();
+                    F.anallyselbl1.Text = LoadsStoreAccess.EnsureLoadCase(i).Name + "  Response Spectrum Analysis"; Application.DoEvents();
                     int ModalNo = LoadsStoreAccess.EnsureLoadCase(i).ModalCase;
                     ZT = Modals.ModesN[ModalNo];
                     // When several DOF rows name the same direction, the last row wins. A spectrum

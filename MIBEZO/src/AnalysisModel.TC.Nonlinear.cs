@@ -177,9 +177,9 @@ namespace MIBEZO {
             // The array is sized 6 by JointNumber with zero-based joints, unlike the one-based
             // joint arrays above.
             PNode0 = new double[6, JointNumber];
-            ((MainForm)F).anallyselbl2.Text = "";
+            F.anallyselbl2.Text = "";
             BumpAnalysisProgress();
-            ((MainForm)F).anallyselbl1.Text = "P_Delta Analysis";
+            F.anallyselbl1.Text = "P_Delta Analysis";
             // The UI messages are pumped so the progress labels repaint before the long solve.
             System.Windows.Forms.Application.DoEvents();
             int p = PDeltaScratchPattern;

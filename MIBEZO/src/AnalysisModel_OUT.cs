@@ -7,7 +7,7 @@ namespace MIBEZO {
         /// writes into those rows reach the snapshot. T must be an array type, or the cast throws.
         /// </summary>
         private static T RsClone<T>(T a) where T : class {
-            return a != null ? (T)((Array)(object)a).Clone() : (T)null;
+            return a != null ? (T)((Array)(object)a).Clone() : null;
         }
 
         private static T RsBack<T>(T dst, T snap) where T : class {

@@ -207,7 +207,7 @@ namespace MIBEZO
             try
             {
                 var form = MainForm.TryGetMainForm();
-                MainForm mf = form as MainForm;
+                MainForm mf = form;
                 if (mf == null) return;
                 mf.MakeTempFiles(true);
                 AmsDraw.MakeAllSurfaceArchWalls();

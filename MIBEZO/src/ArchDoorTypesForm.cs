@@ -274,7 +274,7 @@ namespace MIBEZO
             {
                 MainForm mf = null;
                 var form = MainForm.TryGetMainForm();
-                mf = form as MainForm;
+                mf = form;
                 if (mf == null) return;
                 mf.MakeTempFiles(true);
                 AmsDraw.MakeAllSurfaceArchWalls();

@@ -669,7 +669,7 @@ namespace MIBEZO
                     return;
                 }
 
-                mf.BeginInvoke((Action)(() =>
+                mf.BeginInvoke(() =>
                 {
                     try
                     {
@@ -686,7 +686,7 @@ namespace MIBEZO
                     catch
                     {
                     }
-                }));
+                });
             }
             catch
             {

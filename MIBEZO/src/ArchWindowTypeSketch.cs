@@ -1182,7 +1182,7 @@ namespace MIBEZO
                     {
                         StructuralArchMuntinSeg s = t.MuntinSegs[i];
                         if (s == null) continue;
-                        Brush b = (i == selectedIndex) ? (Brush)selBrush : barBrush;
+                        Brush b = (i == selectedIndex) ? selBrush : barBrush;
                         if (s.Vertical == 1)
                         {
                             double x0 = s.U * width;

@@ -132,7 +132,7 @@ namespace MIBEZO
             Myglobals.TheFileIsChanged = 1;
             try
             {
-                var main = MainForm.TryGetMainForm() as MainForm;
+                var main = MainForm.TryGetMainForm();
                 if (main != null) main.MakeTempFiles(true);
             }
             catch { }

@@ -175,7 +175,7 @@ namespace MIBEZO
             if (_len < 1e-5f) return;
             if (_lista != 0) { Gl.glDeleteLists(_lista, 1); _lista = 0; }
             _lista = Gl.glGenLists(1);
-            Gl.glNewList(_lista, (int)Gl.GL_COMPILE);
+            Gl.glNewList(_lista, Gl.GL_COMPILE);
 
             // Geometria em eixo Z local [0, length], com disco em cada ponta.
             // A cor não entra na list: pode mudar depois sem recriar a geometria.

@@ -81,7 +81,7 @@ namespace MIBEZO
             // Slot 0 stays unused so that pts[p] lines up with the 1-based bar point arrays.
             double[][] pts = new double[bar.PointNumbers + 1][];
             for (int p = 1; p <= bar.PointNumbers; p++)
-                pts[p] = project((double)bar.PointXR[p], (double)bar.PointZR[p]);
+                pts[p] = project(bar.PointXR[p], bar.PointZR[p]);
 
             var acColor = BeamAutocadExporter.ColorForLongBarKind(bar.Kind);
             if (thicknessSchedule)

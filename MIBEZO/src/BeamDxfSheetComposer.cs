@@ -673,9 +673,9 @@ namespace MIBEZO
                         if (o == 3) w = 1;
                         for (int q = w; q <= lines; q++)
                         {
-                            double stX = (double)(startX + ((double)lineCurrentX + ((double)q * spacing)) * zoome);
-                            double stY1 = (double)(startY - (double)d.SpanShearZ1[i, o] * zoome);
-                            double stY2 = (double)(startY - (double)d.SpanShearZ2[i, o] * zoome);
+                            double stX = (double)(startX + ((double)lineCurrentX + (q * spacing)) * zoome);
+                            double stY1 = (double)(startY - d.SpanShearZ1[i, o] * zoome);
+                            double stY2 = (double)(startY - d.SpanShearZ2[i, o] * zoome);
                             BeamAutocadDetailingThickness.DrawElevationStirrupTickDxf(doc, LShear,
                                 BeamDxfDocument.ColorYellow, stX, stY1, stY2, diameter, (double)zoome, thicknessLongitudinal);
                         }

@@ -153,7 +153,7 @@ namespace MIBEZO
                 int w = Math.Max(2, _view.ClientSize.Width);
                 int h = Math.Max(2, _view.ClientSize.Height);
                 _glContext = GlContextBinder.CreateForWindow(_view, w, h);
-                _hdc = _glContext == null ? 0u : (uint)_glContext.Hdc;
+                _hdc = _glContext == null ? 0u : _glContext.Hdc;
                 _glReady = _glContext != null && _glContext.IsReady && BindGl();
             }
             catch { _glReady = false; }

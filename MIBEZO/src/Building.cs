@@ -795,7 +795,7 @@ namespace MIBEZO
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
             // Stipple pattern 0x0F0F repeats 4 pixels on and 4 pixels off, which gives the dashed
             // look.
-            Gl.glLineStipple(1, (short)0x0F0F);
+            Gl.glLineStipple(1, 0x0F0F);
             Gl.glLineWidth(2.5f);
             Gl.glColor4ub(255, 0, 255, 255);
 
@@ -851,7 +851,7 @@ namespace MIBEZO
             Gl.glDisable(Gl.GL_TEXTURE_2D);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
             // Stipple pattern 0x00FF gives 8 pixels on and 8 pixels off.
-            Gl.glLineStipple(1, (short)0x00FF);
+            Gl.glLineStipple(1, 0x00FF);
             Gl.glLineWidth(2.5f);
             Gl.glColor4ub(0, 220, 255, 255);
 
@@ -2018,7 +2018,7 @@ namespace MIBEZO
 
                         double x1 = xx1, y1 = yy1, z1 = ((MainForm)F).AamoodElement[i].ReinforcementPointZRD[j, 1],
                             x2 = xx1, y2 = yy1, z2 = ((MainForm)F).AamoodElement[i].ReinforcementPointZRD[j, 2];
-                        float d = (float)(((MainForm)F).AamoodElement[i].ReinforcementDiameterD[j] / 1000);
+                        float d = ((MainForm)F).AamoodElement[i].ReinforcementDiameterD[j] / 1000;
 
                         Gl.glVertex3f((float)x1, (float)z1, -(float)y1);
                         Gl.glVertex3f((float)x2, (float)z2, -(float)y2);

@@ -34,7 +34,7 @@ namespace MIBEZO
             for (int i = 1; i <= count; i++)
             {
                 JaezElements e = new JaezElements();
-                ((MainForm)F).JaezElement[i] = e;
+                F.JaezElement[i] = e;
             }
         }
         /// <summary>
@@ -45,7 +45,7 @@ namespace MIBEZO
         private static void ReadJaezData(CsvReader csv, int idx)
         {
             var F = MainForm.TryGetMainForm();
-            JaezElements e = ((MainForm)F).JaezElement[idx];
+            JaezElements e = F.JaezElement[idx];
             csv.Read();
             e.Name = csv.GetField(1);
             csv.Read();
@@ -307,7 +307,7 @@ namespace MIBEZO
             for (int i = 1; i <= count; i++)
             {
                 AamoodElements e = new AamoodElements();
-                ((MainForm)F).AamoodElement[i] = e;
+                F.AamoodElement[i] = e;
             }
         }
         /// <summary>
@@ -317,7 +317,7 @@ namespace MIBEZO
         private static void ReadAamoodData(CsvReader csv, int idx)
         {
             var F = MainForm.TryGetMainForm();
-            AamoodElements e = ((MainForm)F).AamoodElement[idx];
+            AamoodElements e = F.AamoodElement[idx];
             csv.Read();
             e.Name = csv.GetField(1);
             csv.Read();
@@ -476,7 +476,7 @@ namespace MIBEZO
             for (int i = 1; i <= count; i++)
             {
                 StairElements e = new StairElements();
-                ((MainForm)F).StairElement[i] = e;
+                F.StairElement[i] = e;
             }
         }
         /// <summary>
@@ -486,7 +486,7 @@ namespace MIBEZO
         private static void ReadStairData(CsvReader csv, int idx)
         {
             var F = MainForm.TryGetMainForm();
-            StairElements e = ((MainForm)F).StairElement[idx];
+            StairElements e = F.StairElement[idx];
 
             csv.Read();
             e.Name = csv.GetField(1);

@@ -32,7 +32,7 @@ namespace MIBEZO
             Gl.glMatrixMode(Gl.GL_PROJECTION);
             CollapseMatrixStackToBase();
             Gl.glLoadIdentity();
-            float aspect = ViewportHeight > 0 ? (float)ViewportWidth / (float)ViewportHeight : 1f;
+            float aspect = ViewportHeight > 0 ? ViewportWidth / (float)ViewportHeight : 1f;
             if (Myglobals.View3dGlPerspective == 0)
             {
                 // The `!(x > 0)` form also catches NaN, which a plain `<= 0` test would let
@@ -104,7 +104,7 @@ namespace MIBEZO
             }
             else
                 halfH = eyeLen * (float)Math.Tan(25.0 * Math.PI / 180.0);
-            halfW = halfH * ((float)w / (float)h);
+            halfW = halfH * (w / (float)h);
         }
 
         /// <summary>Perspective near/far from current eye distance; far stays beyond ETABS axes but near rises for close zoom (reduces footpath Z-fighting).</summary>
@@ -198,7 +198,7 @@ namespace MIBEZO
             // Yaw is atan2(-x, z) folded into [0, 360). For example, an eye at (0, y, 10) gives
             // 0°, and an eye at (-10, y, 0) gives 90°. GetNearVerticalBasis then yields right =
             // (cos, sin), which matches the not-near-vertical right (eyez, -eyex)/horiz.
-            double y = Math.Atan2(-(double)eyex, (double)eyez) * 180.0 / Math.PI;
+            double y = Math.Atan2(-(double)eyex, eyez) * 180.0 / Math.PI;
             if (y < 0)
                 y += 360.0;
             OrbitYawDeg = y;
@@ -231,7 +231,7 @@ namespace MIBEZO
                 rx = eyez / horiz;
                 rz = -eyex / horiz;
                 ry = 0f;
-                double desiredYaw = Math.Atan2(-(double)eyex, (double)eyez) * 180.0 / Math.PI;
+                double desiredYaw = Math.Atan2(-(double)eyex, eyez) * 180.0 / Math.PI;
                 if (desiredYaw < 0) desiredYaw += 360.0;
                 // This getter also writes OrbitYawDeg, so every frame keeps the yaw locked to the
                 // eye while it is not near-vertical. The near-vertical branch then reuses the last
@@ -323,7 +323,7 @@ namespace MIBEZO
             GlViewCube.SetCamaraYawPitch(yaw, pitch, eye);
             float aspect = 1.5f;
             if (ViewportWidth > 0 && ViewportHeight > 0)
-                aspect = (float)ViewportWidth / (float)ViewportHeight;
+                aspect = ViewportWidth / (float)ViewportHeight;
             if (!(aspect > 0.05f)) aspect = 1.5f;
             // On viewports taller than wide, the half-height grows by 1/aspect so that the
             // horizontal extent still covers the fit range.
@@ -351,22 +351,22 @@ namespace MIBEZO
         {
             Point x = RenderForm.MousePos;
             int difX = MainClass.mouseX - x.X;
-            int difY = MainClass.mouseY - (int)(x.Y);
+            int difY = MainClass.mouseY - x.Y;
             float moveX = 0;
             float moveY = 0;
             // Button code 750 rotates at a fixed 0.07° per pixel and skips the ±89 clamp and the
             // key moves.
             if (pressedButton == 750)
             {
-                angleX -= 0.07f * (float)(difY);
-                angleY -= 0.07f * (float)(difX);
+                angleX -= 0.07f * difY;
+                angleY -= 0.07f * difX;
             }
             if (!(pressedButton == 750))
             {
                 if (Opened == 1)
                 {
-                    angleX -= rotationSpeed * (float)(difY);
-                    angleY -= rotationSpeed * (float)(difX);
+                    angleX -= rotationSpeed * difY;
+                    angleY -= rotationSpeed * difX;
                     // Pitch is limited to ±89° so the free-fly view never flips over the vertical.
                     if (angleX > 89)
                     {
@@ -1081,7 +1081,7 @@ namespace MIBEZO
             if (!HasOrbitCenter || !EyeIsRelativeToOrbit)
             {
                 // Legacy free-fly — mouse dx moves along camera right, dy moves vertically.
-                double ry = ShadowEngine.Helper.DegreeToRad((double)angleY);
+                double ry = ShadowEngine.Helper.DegreeToRad(angleY);
                 float cosR = (float)Math.Cos(ry);
                 float sinR = (float)Math.Sin(ry);
                 // Free-fly pan moves along the yaw's right direction horizontally, and straight up
@@ -1151,7 +1151,7 @@ namespace MIBEZO
             // Free-fly zoom moves 1.6 × forwardSpeed per notch along the yaw heading, without
             // changing the height.
             float step = (wheelDelta > 0 ? 1.6f : -1.6f) * n;
-            double rad = ShadowEngine.Helper.DegreeToRad((double)angleY);
+            double rad = ShadowEngine.Helper.DegreeToRad(angleY);
             eyex += -(float)Math.Sin(rad) * forwardSpeed * step;
             eyez += (float)Math.Cos(rad) * forwardSpeed * step;
         }

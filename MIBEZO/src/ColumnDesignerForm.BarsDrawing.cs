@@ -201,9 +201,9 @@ namespace MIBEZO
                 GridNumberSY = nns;
             }
 
-            int sx = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
-            float valX = (float)startX2d;
-            float valY = (float)startY2d;
+            int sx = F.AamoodElement[selectedAamood].SpanNumber;
+            float valX = startX2d;
+            float valY = startY2d;
             float valX3 = 0;
             float valX4 = 0;
             // Z holds sx + 1 level heights. Z[0] is the first joint of span 1 and Z[i] the second
@@ -212,14 +212,14 @@ namespace MIBEZO
             double[] Z = new double[sx + 1];
             int direction = 0;
 
-            int AamoodFirstBeam = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[1, 1];
+            int AamoodFirstBeam = F.AamoodElement[selectedAamood].SpanBeams[1, 1];
             int AamoodFirstJoint = StructuralModelAnalysisBridge.GetFrameFirstJoint(AamoodFirstBeam);
             double value1 = StructuralModelAnalysisBridge.GetZ(AamoodFirstJoint);
             Z[0] = value1;
             int AamoodFirstJoint2 = 0;
             for (int i = 1; i <= sx; i++)
             {
-                AamoodFirstBeam = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[i, 1];
+                AamoodFirstBeam = F.AamoodElement[selectedAamood].SpanBeams[i, 1];
                 AamoodFirstJoint2 = StructuralModelAnalysisBridge.GetFrameSecondJoint(AamoodFirstBeam);
                 double value2 = StructuralModelAnalysisBridge.GetZ(AamoodFirstJoint2);
                 Z[i] = value2;
@@ -246,8 +246,8 @@ namespace MIBEZO
             if (anySide == 3 | anySide == 4) directXLeft = -1;
 
 
-            valX = (float)startX2d;
-            valY = (float)startY2d;
+            valX = startX2d;
+            valY = startY2d;
 
             if (anySide == 2 | anySide == 4)
             {
@@ -278,10 +278,10 @@ namespace MIBEZO
             {
 
 
-                AamoodFirstBeam = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[i + 1, 1];
+                AamoodFirstBeam = F.AamoodElement[selectedAamood].SpanBeams[i + 1, 1];
 
-                valX = (float)startX2d;
-                valY = (float)startY2d;
+                valX = startX2d;
+                valY = startY2d;
 
                 if (anySide == 2 | anySide == 4)
                 {
@@ -373,7 +373,7 @@ namespace MIBEZO
                         // first bar of a group supplies the drawn zFrom/zTo. Example: four D16
                         // bars of 3.2 and two of 1.5 give "4 D 16 L= 3.2 m" and "2 D 16 L= 1.5 m".
                         double dd12 = Math.Round(zTo - zFrom, 3);
-                        int Di = (int)ReinforcementDiameterD[j];
+                        int Di = ReinforcementDiameterD[j];
                         bool found = false;
                         for (int ii = 0; ii < tnum.Count; ii++)
                         {
@@ -497,8 +497,8 @@ namespace MIBEZO
             }
 
 
-            valX = (float)startX2d;
-            valY = (float)startY2d;
+            valX = startX2d;
+            valY = startY2d;
             if (veiwRenforcement == 1)
             {
                 System.Drawing.Pen penBarR = new System.Drawing.Pen(System.Drawing.Color.OrangeRed, 2.5f);
@@ -521,7 +521,7 @@ namespace MIBEZO
                     // which would leave the span range.
                     if (Int1 < 1 || Int1 > sx) continue;
 
-                    AamoodFirstBeam = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[sx - Int1 + 1, 1];
+                    AamoodFirstBeam = F.AamoodElement[selectedAamood].SpanBeams[sx - Int1 + 1, 1];
                     // Section-local points are turned by 90 degrees minus the frame angle. With a
                     // frame angle of 0, (tx, ty) becomes (-ty, tx).
                     double angle = -StructuralModelAnalysisBridge.GetFrameRotateAngle(AamoodFirstBeam) * Math.PI / 180.0 + Math.PI / 2.0;
@@ -613,7 +613,7 @@ namespace MIBEZO
                     int stirrupIsSpan = stirrupInSpan[c1];
                     // Stirrup spans map to SpanBeams in reverse order, as bar groups do.
                     // stirrupInSpan must lie in 1..sx for this index to exist.
-                    AamoodFirstBeam = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[(sx - stirrupIsSpan) + 1, 1];
+                    AamoodFirstBeam = F.AamoodElement[selectedAamood].SpanBeams[(sx - stirrupIsSpan) + 1, 1];
                     double angle = -StructuralModelAnalysisBridge.GetFrameRotateAngle(AamoodFirstBeam) * Math.PI / 180 + (Math.PI / 2);
                     double ca = Math.Cos(angle);
                     double sa = Math.Sin(angle);
@@ -745,7 +745,7 @@ namespace MIBEZO
             PointF[] A = new PointF[6];
             for (int i = 0; i < sx; i++)
             {
-                AamoodFirstBeam = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[i + 1, 1];
+                AamoodFirstBeam = F.AamoodElement[selectedAamood].SpanBeams[i + 1, 1];
                 int firstJ = StructuralModelAnalysisBridge.GetFrameFirstJoint(AamoodFirstBeam);
                 int secondJ = StructuralModelAnalysisBridge.GetFrameSecondJoint(AamoodFirstBeam);
                 // Each storey's section is centred 3 units left of the origin, at the mid-height

@@ -144,7 +144,7 @@ namespace MIBEZO
             // Returning here leaves _lastSummary unchanged, so the report shows whatever summary
             // came before.
             if (selectedAamood == 0 || ReinforcementAmount == null) return;
-            int storyCount = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+            int storyCount = F.AamoodElement[selectedAamood].SpanNumber;
             ColumnStorySummaryRow[] stories = new ColumnStorySummaryRow[storyCount];
             // Stories are 1-based in the design arrays and 0-based in the summary, hence stories[i
             // - 1].
@@ -394,7 +394,7 @@ namespace MIBEZO
         private void PersistLastDesignSnapshotToAamood()
         {
             if (F == null || selectedAamood < 1) return;
-            AamoodElements am = ((MainForm)F).AamoodElement[selectedAamood];
+            AamoodElements am = F.AamoodElement[selectedAamood];
             if (am == null) return;
             // A mode below 1 means nothing was captured, so the stored values are left as they
             // are.
@@ -430,7 +430,7 @@ namespace MIBEZO
             HasLastDesignSnapshot = false;
             _desPendingCommit = false;
             if (F == null || selectedAamood < 1) return;
-            AamoodElements am = ((MainForm)F).AamoodElement[selectedAamood];
+            AamoodElements am = F.AamoodElement[selectedAamood];
             // A DesignLoadMode below 1 means this column never stored a design load.
             if (am == null || am.DesignLoadMode < 1) return;
             LastDesignPatternOrCombination = am.DesignLoadMode;

@@ -75,7 +75,7 @@ namespace MIBEZO
             if (_comboPmStory == null) return;
             _comboPmStory.Items.Clear();
             if (selectedAamood < 1 || F == null) return;
-            int n = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+            int n = F.AamoodElement[selectedAamood].SpanNumber;
             for (int s = 1; s <= n; s++)
             {
                 string name = "?";
@@ -266,7 +266,7 @@ namespace MIBEZO
             string sName;
             int nSpan = 1;
             // Defaults to one span if the element lookup fails.
-            try { nSpan = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber; } catch { }
+            try { nSpan = F.AamoodElement[selectedAamood].SpanNumber; } catch { }
             TryGetStoryDisplayName(storyIndex, nSpan, out sName);
             caption = string.Format(CultureInfo.InvariantCulture,
                 "{0}  |  P={1:0.0}  M2={2:0.0}  M3={3:0.0}  D/C={4:0.000}  {5}",
@@ -299,7 +299,7 @@ namespace MIBEZO
             bmp2d = ColumnInteractionDiagram.DrawResultantPm(width2d, height2d, er.CurveIndex, P, er.DemandM_kNm, true);
             bmp3d = ColumnInteractionDiagram.Draw3dSurface(width3d, height3d, er.CurveIndex, P, M2, M3, true);
             string el;
-            TryGetStoryDisplayName(storyIndex, ((MainForm)F).AamoodElement[selectedAamood].SpanNumber, out el);
+            TryGetStoryDisplayName(storyIndex, F.AamoodElement[selectedAamood].SpanNumber, out el);
             caption = string.Format(CultureInfo.InvariantCulture,
                 "{0}  |  P={1:0.0}  M2={2:0.0}  M3={3:0.0}  D/C={4:0.000}  {5}",
                 el ?? "#" + storyIndex, P, M2, M3, er.Ok ? er.Utilization : 9.99, er.Ok && er.Inside ? "OK" : "NG");
@@ -318,7 +318,7 @@ namespace MIBEZO
             int customId = 0; double clearCover = 40;
             try
             {
-                int n0 = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+                int n0 = F.AamoodElement[selectedAamood].SpanNumber;
                 // Story indices count the other way from span indices. With n0 = 5, story 1 reads
                 // span 5 and story 5 reads span 1. An el of 0 or one past SpanSec leaves the
                 // section at id 0 with the default cover.
@@ -490,7 +490,7 @@ namespace MIBEZO
             int nSpan = 1;
             try
             {
-                nSpan = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+                nSpan = F.AamoodElement[selectedAamood].SpanNumber;
                 int el = nSpan - storyIndex + 1;
                 // Length is tried at the reversed span index first, then at the story index.
                 // Otherwise it stays at 3 m. The sign is dropped.
@@ -607,7 +607,7 @@ namespace MIBEZO
                     int nvis = Math.Min(nBars, 12);
                     for (int k = 0; k < nvis; k++)
                     {
-                        float p = nvis == 1 ? 0.5f : (float)k / (float)(nvis - 1);
+                        float p = nvis == 1 ? 0.5f : k / (float)(nvis - 1);
                         float xb = xLeft + barR + p * (xRight - xLeft - 2f * barR);
                         g.DrawLine(barPen, xb, yBarTop, xb, yBarBot);
                     }

@@ -84,11 +84,11 @@ namespace MIBEZO
         private void DrawSectionStripAxes(System.Drawing.Graphics g, int secFlip, float theScale)
         {
             if (g == null || selectedAamood == 0) return;
-            int sn = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+            int sn = F.AamoodElement[selectedAamood].SpanNumber;
             if (sn < 1) return;
             // SpanBeams is 1-based, so [1, 1] is the first span's beam; this is why the method
             // returns early when sn < 1.
-            int fr = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[1, 1];
+            int fr = F.AamoodElement[selectedAamood].SpanBeams[1, 1];
             int kj = StructuralModelAnalysisBridge.GetFrameSecondJoint(fr);
             int ij = StructuralModelAnalysisBridge.GetFrameFirstJoint(fr);
             float ox = (float)(startX2d - 3d * Zoom2d);
@@ -183,10 +183,10 @@ namespace MIBEZO
             Pen Black = new Pen(Color.Red, 1);
             int PWidth = pictureBox4.Width;
             int PHeight = pictureBox4.Height;
-            float l1x1 = (float)(0);
+            float l1x1 = 0;
             // The cut line at RedLineYR spans the full picture width.
             float l1y1 = (float)(startY2d - RedLineYR * Zoom2d);
-            float l1x2 = (float)(PWidth);
+            float l1x2 = PWidth;
             float l1y2 = (float)(l1y1);
             myGraphics.DrawLine(Black, l1x1, l1y1, l1x2, l1y2);
 
@@ -235,18 +235,18 @@ namespace MIBEZO
 
             int PWidth = pictureBox4.Width;
             int PHeight = pictureBox4.Height;
-            float l1x1 = (float)(0);
-            float l1y1 = (float)(0);
-            float l1x2 = (float)(0);
-            float l1y2 = (float)(0);
-            float l2x1 = (float)(0);
-            float l2y1 = (float)(0);
-            float l2x2 = (float)(0);
-            float l2y2 = (float)(0);
+            float l1x1 = 0;
+            float l1y1 = 0;
+            float l1x2 = 0;
+            float l1y2 = 0;
+            float l2x1 = 0;
+            float l2y1 = 0;
+            float l2x2 = 0;
+            float l2y2 = 0;
 
             //--------------------------------------
             string mytext = "";
-            int SpNum = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+            int SpNum = F.AamoodElement[selectedAamood].SpanNumber;
             int MinX = 25;
             float MidiumX = pictureBox2.Width / 2;
             float MidiumY = pictureBox2.Height / 2;
@@ -264,7 +264,7 @@ namespace MIBEZO
             for (int Isp = 1; Isp <= SpNum; Isp++)
             {
                 // Frames are read from the last span back to the first.
-                int FR = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[SpNum - Isp + 1, 1];
+                int FR = F.AamoodElement[selectedAamood].SpanBeams[SpNum - Isp + 1, 1];
                 // Offsets are relative to the first span's frame, which is drawn at the picture
                 // centre.
                 float midX = (float)(MidiumX + (FrameDeltaX2[SpNum - Isp + 1] - FrameDeltaX2[1]) * Scale2);
@@ -722,7 +722,7 @@ namespace MIBEZO
             if (selectedAamood == 0) return;
             // The snapshot is taken before Styled changes, so undo restores the previous style.
             PushUndoSnapshot();
-            ((MainForm)F).AamoodElement[selectedAamood].Styled = style;
+            F.AamoodElement[selectedAamood].Styled = style;
             arrangeOverlay();
         }
         //--------------------------------

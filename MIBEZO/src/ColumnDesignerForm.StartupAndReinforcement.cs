@@ -246,7 +246,7 @@ namespace MIBEZO
                 comboBox3.Items.Clear();
                 for (int AamoodR = 1; AamoodR <= Aamood.Number; AamoodR++)
                 {
-                    comboBox3.Items.Add(((MainForm)F).AamoodElement[AamoodR].Name);
+                    comboBox3.Items.Add(F.AamoodElement[AamoodR].Name);
                 }
                 // Setting the index fires comboBox3_SelectedIndexChanged, which loads the first
                 // column. With no columns nothing is selected.
@@ -258,7 +258,7 @@ namespace MIBEZO
                 selectedAamood = 0;
                 for (int AamoodR = 1; AamoodR <= Aamood.Number; AamoodR++)
                 {
-                    if (((MainForm)F).AamoodElement[AamoodR].Name == MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameInAamood(Frame.SelectedforProp))
+                    if (F.AamoodElement[AamoodR].Name == MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameInAamood(Frame.SelectedforProp))
                     {
                         selectedAamood = AamoodR;
                         break;
@@ -269,10 +269,10 @@ namespace MIBEZO
                 // LoadReinforcement comes before overlystyle because overlystyle reads Styled.
                 if (selectedAamood != 0)
                 {
-                    ((MainForm)F).AamoodElement[selectedAamood].Locationd = ((MainForm)F).AamoodElement[selectedAamood].Location;
-                    comboBox4.SelectedIndex = ((MainForm)F).AamoodElement[selectedAamood].Locationd;
+                    F.AamoodElement[selectedAamood].Locationd = F.AamoodElement[selectedAamood].Location;
+                    comboBox4.SelectedIndex = F.AamoodElement[selectedAamood].Locationd;
                     comboBox3.Visible = false;
-                    SetSelectedColumnName(((MainForm)F).AamoodElement[selectedAamood].Name);
+                    SetSelectedColumnName(F.AamoodElement[selectedAamood].Name);
                     CalculateLoads();
                     LoadReinforcement();
                     overlystyle();
@@ -307,7 +307,7 @@ namespace MIBEZO
         private void comboBox4_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (selectedAamood != 0)
-                ((MainForm)F).AamoodElement[selectedAamood].Locationd = comboBox4.SelectedIndex;
+                F.AamoodElement[selectedAamood].Locationd = comboBox4.SelectedIndex;
         }
 
         private void comboBox3_SelectedIndexChanged(object sender, EventArgs e)
@@ -346,9 +346,9 @@ namespace MIBEZO
             selectedAamood = comboBox3.SelectedIndex + 1;
             if (selectedAamood != 0)
             {
-                ((MainForm)F).AamoodElement[selectedAamood].Locationd = ((MainForm)F).AamoodElement[selectedAamood].Location;
-                comboBox4.SelectedIndex = ((MainForm)F).AamoodElement[selectedAamood].Locationd;
-                SetSelectedColumnName(((MainForm)F).AamoodElement[selectedAamood].Name);
+                F.AamoodElement[selectedAamood].Locationd = F.AamoodElement[selectedAamood].Location;
+                comboBox4.SelectedIndex = F.AamoodElement[selectedAamood].Locationd;
+                SetSelectedColumnName(F.AamoodElement[selectedAamood].Name);
             }
 
             CalculateLoads();
@@ -369,23 +369,23 @@ namespace MIBEZO
         /// </summary>
         private void overlystyle()
         {
-            if (((MainForm)F).AamoodElement[selectedAamood].Styled == 1)
+            if (F.AamoodElement[selectedAamood].Styled == 1)
                 radioButton11.Checked = true;
-            if (((MainForm)F).AamoodElement[selectedAamood].Styled == 2)
+            if (F.AamoodElement[selectedAamood].Styled == 2)
                 radioButton12.Checked = true;
-            if (((MainForm)F).AamoodElement[selectedAamood].Styled == 3)
+            if (F.AamoodElement[selectedAamood].Styled == 3)
                 radioButton13.Checked = true;
-            if (((MainForm)F).AamoodElement[selectedAamood].Styled == 4)
+            if (F.AamoodElement[selectedAamood].Styled == 4)
                 radioButton14.Checked = true;
-            if (((MainForm)F).AamoodElement[selectedAamood].Styled == 5)
+            if (F.AamoodElement[selectedAamood].Styled == 5)
                 radioButton15.Checked = true;
-            if (((MainForm)F).AamoodElement[selectedAamood].Styled == 6)
+            if (F.AamoodElement[selectedAamood].Styled == 6)
                 radioButton16.Checked = true;
-            if (((MainForm)F).AamoodElement[selectedAamood].Styled == 7)
+            if (F.AamoodElement[selectedAamood].Styled == 7)
                 radioButton17.Checked = true;
-            if (((MainForm)F).AamoodElement[selectedAamood].Styled == 8)
+            if (F.AamoodElement[selectedAamood].Styled == 8)
                 radioButton18.Checked = true;
-            if (((MainForm)F).AamoodElement[selectedAamood].Styled == 9)
+            if (F.AamoodElement[selectedAamood].Styled == 9)
                 radioButton19.Checked = true;
         }
 
@@ -543,9 +543,9 @@ namespace MIBEZO
         /// </summary>
         public void LoadReinforcement()
         {
-            ((MainForm)F).AamoodElement[selectedAamood].Locationd = ((MainForm)F).AamoodElement[selectedAamood].Location;
-            ((MainForm)F).AamoodElement[selectedAamood].Styled = ((MainForm)F).AamoodElement[selectedAamood].Style;
-            int SpanNumberR = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+            F.AamoodElement[selectedAamood].Locationd = F.AamoodElement[selectedAamood].Location;
+            F.AamoodElement[selectedAamood].Styled = F.AamoodElement[selectedAamood].Style;
+            int SpanNumberR = F.AamoodElement[selectedAamood].SpanNumber;
             // Spans are indexed from 1, and the backfill below also writes index 0. SpanNumber+2
             // slots cover both.
             storyOrder = new int[SpanNumberR + 2];
@@ -555,7 +555,7 @@ namespace MIBEZO
             FrameDeltaY2 = new double[SpanNumberR + 2];
             for (int SpanR = 1; SpanR <= SpanNumberR; SpanR++)
             {
-                int FrameIndexR = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[SpanR, 1];
+                int FrameIndexR = F.AamoodElement[selectedAamood].SpanBeams[SpanR, 1];
                 FrameDeltaX1[SpanR] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameDeltaX1(FrameIndexR);
                 FrameDeltaY1[SpanR] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameDeltaY1(FrameIndexR);
                 FrameDeltaX2[SpanR] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameDeltaX2(FrameIndexR);
@@ -586,7 +586,7 @@ namespace MIBEZO
                 if (storyOrder[SpanR] < 0) storyOrder[SpanR] = 0;
             }
 
-            var element = ((MainForm)F).AamoodElement[selectedAamood];
+            var element = F.AamoodElement[selectedAamood];
             // The bar capacity is never sized below 4 bars per section, even when every span has
             // fewer.
             int maxBarsR = 4;
@@ -692,7 +692,7 @@ namespace MIBEZO
         public void SetReinforcement()
         {
             if (selectedAamood == 0) return;
-            AamoodElements element = ((MainForm)F).AamoodElement[selectedAamood];
+            AamoodElements element = F.AamoodElement[selectedAamood];
             int spanCount = element.SpanNumber;
             if (spanCount < 1) return;
 

@@ -160,7 +160,7 @@ namespace MIBEZO
             int count = 0;
             try
             {
-                var mainForm = (MainForm)F;
+                var mainForm = F;
                 int SpanNumber = mainForm.AamoodElement[selectedAamood].SpanNumber;
                 for (int n = 1; n <= SpanNumber && n < SpanSec.Length; n++)
                 {
@@ -266,13 +266,13 @@ namespace MIBEZO
             try
             {
                 if (selectedAamood > 0)
-                    SpanNumber = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+                    SpanNumber = F.AamoodElement[selectedAamood].SpanNumber;
             }
             catch { }
 
             sw.WriteLine(SpanNumber);
             sw.WriteLine(selectedAamood > 0
-                ? ((MainForm)F).AamoodElement[selectedAamood].Styled
+                ? F.AamoodElement[selectedAamood].Styled
                 : 0);
 
             // The per-story block always writes 15 lines, using 0 when an array is null or too
@@ -311,7 +311,7 @@ namespace MIBEZO
             int SpanNumber = Convert.ToInt32(sr.ReadLine());
             int Styled = Convert.ToInt32(sr.ReadLine());
             if (selectedAamood > 0)
-                ((MainForm)F).AamoodElement[selectedAamood].Styled = Styled;
+                F.AamoodElement[selectedAamood].Styled = Styled;
 
             EnsureDesignArrays(SpanNumber);
 

@@ -32,7 +32,7 @@ namespace MIBEZO
             UpdateDesignStatusBar();
 
             // The interaction diagram is redrawn only when its tab is the selected one.
-            if (_tabInteraction != null && tabControl1 != null && (object)tabControl1.SelectedTab == (object)_tabInteraction)
+            if (_tabInteraction != null && tabControl1 != null && tabControl1.SelectedTab == _tabInteraction)
                 RefreshInteractionDiagram();
         }
 
@@ -62,7 +62,7 @@ namespace MIBEZO
             int SpanCount = 0;
             // If the lookup fails, SpanCount stays 0. maxBarsEver then keeps its floor of 4, and
             // the capacity calls still run.
-            try { SpanCount = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber; } catch { }
+            try { SpanCount = F.AamoodElement[selectedAamood].SpanNumber; } catch { }
             int maxBarsEver = 4;
             if (ReinforcementNumber != null)
                 for (int s = 1; s <= SpanCount && s < ReinforcementNumber.Length; s++)
@@ -74,7 +74,7 @@ namespace MIBEZO
 
         public void FillInTable()
         {
-            int SpanCount = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+            int SpanCount = F.AamoodElement[selectedAamood].SpanNumber;
             SpansData.Rows.Clear();
 
             for (int t = 1; t <= SpanCount; t++)
@@ -164,13 +164,13 @@ namespace MIBEZO
 
             UpdateDesignStatusBar();
 
-            if (_tabInteraction != null && tabControl1 != null && (object)tabControl1.SelectedTab == (object)_tabInteraction)
+            if (_tabInteraction != null && tabControl1 != null && tabControl1.SelectedTab == _tabInteraction)
                 RefreshInteractionDiagram();
         }
 
         public void GetAllAmountsAll()
         {
-            int SpanCount = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+            int SpanCount = F.AamoodElement[selectedAamood].SpanNumber;
             double SumY = 0, SumX = 0;
 
             for (int i = 1; i <= SpanCount; i++)
@@ -203,7 +203,7 @@ namespace MIBEZO
                 return;
 
             int SpanCount;
-            try { SpanCount = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber; }
+            try { SpanCount = F.AamoodElement[selectedAamood].SpanNumber; }
             catch { return; }
             if (SpanCount < 1)
                 return;
@@ -299,7 +299,7 @@ namespace MIBEZO
                 // s and oldS both hold the diameter currently shown in the combo cell.
                 int oldS = s;
                 int w = Rz + 1;
-                int SpanCount = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+                int SpanCount = F.AamoodElement[selectedAamood].SpanNumber;
                 int TT = SpanCount - w + 1;
                 int SpanSection = SpanSec[TT];
                 WidthSec[w] = Convert.ToDouble(SpansData1.Rows[Rz].Cells[3].Value);
@@ -362,11 +362,11 @@ namespace MIBEZO
 
                 int Rz = SpansData2.CurrentCell.RowIndex;
                 int w = Rz + 1;
-                int SpanCount = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+                int SpanCount = F.AamoodElement[selectedAamood].SpanNumber;
                 // The clear height is this story's length minus the support width one index above
                 // it. With SpanCount 5, row 1 uses SpanLength[5] - SupportWeidth[6].
-                double LaHl = ((MainForm)F).AamoodElement[selectedAamood].SpanLength[SpanCount - w + 1]
-                              - ((MainForm)F).AamoodElement[selectedAamood].SupportWeidth[SpanCount - w + 2];
+                double LaHl = F.AamoodElement[selectedAamood].SpanLength[SpanCount - w + 1]
+                              - F.AamoodElement[selectedAamood].SupportWeidth[SpanCount - w + 2];
 
                 AsawerDisTop[w]    = Convert.ToDouble(SpansData2.Rows[Rz].Cells[4].Value);
                 AsawerDisBottom[w] = Convert.ToDouble(SpansData2.Rows[Rz].Cells[6].Value);
@@ -402,7 +402,7 @@ namespace MIBEZO
             if (selectedAamood < 1 || F == null)
                 return false;
 
-            MainForm mf = F as MainForm;
+            MainForm mf = F;
             if (mf == null || mf.AamoodElement == null
                 || selectedAamood >= mf.AamoodElement.Length
                 || mf.AamoodElement[selectedAamood] == null)
@@ -697,7 +697,7 @@ namespace MIBEZO
                 pictureBox3.Image.Dispose();
                 pictureBox3.Image = null;
             }
-            pictureBox3.Image = (Image)bmBImage2;
+            pictureBox3.Image = bmBImage2;
         }
     }
 }

@@ -77,12 +77,12 @@ namespace MIBEZO
 						double[] levels = new double[storyCount + 1];
 						// The base level is the first joint of frame row 1, and level j is the
 						// second joint of row j. Row 1 is therefore the lowest story.
-						int frame = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[1, 1];
+						int frame = F.AamoodElement[selectedAamood].SpanBeams[1, 1];
 						int joint = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameFirstJoint(frame);
 						levels[0] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(joint);
 						for (int j = 1; j <= storyCount; j++)
 						{
-							frame = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[j, 1];
+							frame = F.AamoodElement[selectedAamood].SpanBeams[j, 1];
 							joint = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSecondJoint(frame);
 							levels[j] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(joint);
 						}
@@ -507,7 +507,7 @@ namespace MIBEZO
 								// Group g maps to frame row storyCount − g + 1, so group 1 uses
 								// row 3 when storyCount is 3. Groups outside 1..storyCount are
 								// rejected above because they would index SpanBeams out of range.
-								int barFrame = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[storyCount - barGroup + 1, 1];
+								int barFrame = F.AamoodElement[selectedAamood].SpanBeams[storyCount - barGroup + 1, 1];
 								// Converts the frame rotation from degrees to radians, negates it
 								// and adds a quarter turn. With a rotation of 0 the angle is π/2,
 								// cos is 0 and sin is 1, so a bar point (px, py) maps to rotatedX
@@ -589,7 +589,7 @@ namespace MIBEZO
 							for (int stirrup = 1; stirrup <= stirrupsNumber; stirrup++)
 							{
 								int stirrupSpan = stirrupInSpan[stirrup];
-								int stirrupFrame = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[storyCount - stirrupSpan + 1, 1];
+								int stirrupFrame = F.AamoodElement[selectedAamood].SpanBeams[storyCount - stirrupSpan + 1, 1];
 								double angle = -MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameRotateAngle(stirrupFrame) * Math.PI / 180.0 + Math.PI / 2.0;
 								double cos = Math.Cos(angle);
 								double sin = Math.Sin(angle);

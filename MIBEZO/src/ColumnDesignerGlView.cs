@@ -639,7 +639,7 @@ namespace MIBEZO
         /// </summary>
         private void ApplyProjection(int w, int h)
         {
-            double aspect = (double)Math.Max(w, 1) / (double)Math.Max(h, 1);
+            double aspect = Math.Max(w, 1) / (double)Math.Max(h, 1);
             double half = _distance * 0.45;
             // The lower bound keeps the frustum from becoming degenerate at extreme zoom.
             if (half < 0.05) half = 0.05;

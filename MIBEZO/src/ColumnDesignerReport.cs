@@ -534,7 +534,7 @@ namespace MIBEZO
             opts = null;
             // The saved language is used if one was saved; otherwise the global UI language.
             // Anything outside 0..2 becomes English.
-            int lang = _lastReportLanguage >= 0 ? _lastReportLanguage : (int)Myglobals.TheLanguage;
+            int lang = _lastReportLanguage >= 0 ? _lastReportLanguage : Myglobals.TheLanguage;
             if (lang < 0 || lang > 2) lang = 0;
 
             using (Form form = new Form())

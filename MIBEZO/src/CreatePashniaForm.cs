@@ -941,10 +941,10 @@ namespace MIBEZO
             txtBracingTypes.Text = data.BracingTypes;
             // NumericUpDown throws when a value lies outside 1..100, so a file with a 0 default
             // section is rejected at this point.
-            nudSectionMainChord.Value = (decimal)data.SectionMainChord;
-            nudSectionBracing.Value = (decimal)data.SectionBracing;
-            nudSectionHorizontal.Value = (decimal)data.SectionHorizontal;
-            nudSectionAdditional.Value = (decimal)data.SectionAdditional;
+            nudSectionMainChord.Value = data.SectionMainChord;
+            nudSectionBracing.Value = data.SectionBracing;
+            nudSectionHorizontal.Value = data.SectionHorizontal;
+            nudSectionAdditional.Value = data.SectionAdditional;
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace MIBEZO
             MainForm FF;
 
 
-            FF = (MainForm)F;
+            FF = F;
 
 
             if (Myglobals.NotInVeiwST == 0)
@@ -47,7 +47,7 @@ namespace MIBEZO
                                     // read before the next projection.
                                     AmsDraw.Get3DCoordinate(PX, PY, PZ);
                                     FF.StairElement[i].PointX3d[j] = AmsDraw.Xint;
-                                    FF.StairElement[i].PointY3d[j] = (int)(AmsDraw.Yint);
+                                    FF.StairElement[i].PointY3d[j] = AmsDraw.Yint;
                                     for (int k = 1; k <= 4; ++k)
                                     {
                                         PX = FF.StairElement[i].PointX3dsubR[j, k];
@@ -55,7 +55,7 @@ namespace MIBEZO
                                         PZ = FF.StairElement[i].PointZ3dsubR[j, k];
                                         AmsDraw.Get3DCoordinate(PX, PY, PZ);
                                         FF.StairElement[i].PointX3dsub[j, k] = AmsDraw.Xint;
-                                        FF.StairElement[i].PointY3dsub[j, k] = (int)(AmsDraw.Yint);
+                                        FF.StairElement[i].PointY3dsub[j, k] = AmsDraw.Yint;
                                     }
                                 }
                             }
@@ -79,7 +79,7 @@ namespace MIBEZO
             MainForm FF;
 
 
-            FF = (MainForm)F;
+            FF = F;
 
             if (Myglobals.NotInVeiwST == 0)
             {
@@ -105,14 +105,14 @@ namespace MIBEZO
                                 FaceNumber = FaceNumber + 1;
                                 // FaceMember lets a picked face be traced back to stair element i.
                                 FaceMember[FaceNumber] = i;                                       // record parent element for this face
-                                FaceP3D[FaceNumber, 1].X = (int)(X1);
-                                FaceP3D[FaceNumber, 1].Y = (int)(Y1);
-                                FaceP3D[FaceNumber, 2].X = (int)(X2);
-                                FaceP3D[FaceNumber, 2].Y = (int)(Y2);
-                                FaceP3D[FaceNumber, 3].X = (int)(X3);
-                                FaceP3D[FaceNumber, 3].Y = (int)(Y3);
-                                FaceP3D[FaceNumber, 4].X = (int)(X4);
-                                FaceP3D[FaceNumber, 4].Y = (int)(Y4);
+                                FaceP3D[FaceNumber, 1].X = X1;
+                                FaceP3D[FaceNumber, 1].Y = Y1;
+                                FaceP3D[FaceNumber, 2].X = X2;
+                                FaceP3D[FaceNumber, 2].Y = Y2;
+                                FaceP3D[FaceNumber, 3].X = X3;
+                                FaceP3D[FaceNumber, 3].Y = Y3;
+                                FaceP3D[FaceNumber, 4].X = X4;
+                                FaceP3D[FaceNumber, 4].Y = Y4;
                                 // The fifth vertex repeats the first to close the outline.
                                 FaceP3D[FaceNumber, 5] = FaceP3D[FaceNumber, 1];
                                 CalculateSurfaceDistance(FF.StairElement[i].PointX3dsubR[j, 1], FF.StairElement[i].PointY3dsubR[j, 1], FF.StairElement[i].PointZ3dsubR[j, 1], FF.StairElement[i].PointX3dsubR[j, 2], FF.StairElement[i].PointY3dsubR[j, 2], FF.StairElement[i].PointZ3dsubR[j, 2], FF.StairElement[i].PointX3dsubR[j, 3], FF.StairElement[i].PointY3dsubR[j, 3], FF.StairElement[i].PointZ3dsubR[j, 3], FF.StairElement[i].PointX3dsubR[j, 4], FF.StairElement[i].PointY3dsubR[j, 4], FF.StairElement[i].PointZ3dsubR[j, 4]);
@@ -258,17 +258,17 @@ namespace MIBEZO
                                             // AmsDraw.Xint and Yint. Each pair must be copied
                                             // before the next call.
                                             AmsDraw.Get3DCoordinate(XN[1], YN[1], ZN[1]);
-                                            FaceP3D[FaceNumber, 1].X = (int)(AmsDraw.Xint);
-                                            FaceP3D[FaceNumber, 1].Y = (int)(AmsDraw.Yint);
+                                            FaceP3D[FaceNumber, 1].X = AmsDraw.Xint;
+                                            FaceP3D[FaceNumber, 1].Y = AmsDraw.Yint;
                                             AmsDraw.Get3DCoordinate(XN[2], YN[2], ZN[2]);
-                                            FaceP3D[FaceNumber, 2].X = (int)(AmsDraw.Xint);
-                                            FaceP3D[FaceNumber, 2].Y = (int)(AmsDraw.Yint);
+                                            FaceP3D[FaceNumber, 2].X = AmsDraw.Xint;
+                                            FaceP3D[FaceNumber, 2].Y = AmsDraw.Yint;
                                             AmsDraw.Get3DCoordinate(XN[3], YN[3], ZN[3]);
-                                            FaceP3D[FaceNumber, 3].X = (int)(AmsDraw.Xint);
-                                            FaceP3D[FaceNumber, 3].Y = (int)(AmsDraw.Yint);
+                                            FaceP3D[FaceNumber, 3].X = AmsDraw.Xint;
+                                            FaceP3D[FaceNumber, 3].Y = AmsDraw.Yint;
                                             AmsDraw.Get3DCoordinate(XN[4], YN[4], ZN[4]);
-                                            FaceP3D[FaceNumber, 4].X = (int)(AmsDraw.Xint);
-                                            FaceP3D[FaceNumber, 4].Y = (int)(AmsDraw.Yint);
+                                            FaceP3D[FaceNumber, 4].X = AmsDraw.Xint;
+                                            FaceP3D[FaceNumber, 4].Y = AmsDraw.Yint;
                                             FaceP3D[FaceNumber, 5] = FaceP3D[FaceNumber, 1];
                                             CalculateSurfaceDistance(XN[1], YN[1], ZN[1], XN[2], YN[2], ZN[2], XN[3], YN[3], ZN[3], XN[4], YN[4], ZN[4]);
                                             DistanceP0[FaceNumber] = -System.Math.Abs(Distance);
@@ -312,17 +312,17 @@ namespace MIBEZO
                                                 FaceNumber = FaceNumber + 1;
                                                 FaceMember[FaceNumber] = i;                                       // record parent element for this face
                                                 AmsDraw.Get3DCoordinate(PX[1], PY[1], PZ[1]);
-                                                FaceP3D[FaceNumber, 1].X = (int)(AmsDraw.Xint);
-                                                FaceP3D[FaceNumber, 1].Y = (int)(AmsDraw.Yint);
+                                                FaceP3D[FaceNumber, 1].X = AmsDraw.Xint;
+                                                FaceP3D[FaceNumber, 1].Y = AmsDraw.Yint;
                                                 AmsDraw.Get3DCoordinate(PX[2], PY[2], PZ[2]);
-                                                FaceP3D[FaceNumber, 2].X = (int)(AmsDraw.Xint);
-                                                FaceP3D[FaceNumber, 2].Y = (int)(AmsDraw.Yint);
+                                                FaceP3D[FaceNumber, 2].X = AmsDraw.Xint;
+                                                FaceP3D[FaceNumber, 2].Y = AmsDraw.Yint;
                                                 AmsDraw.Get3DCoordinate(PX[3], PY[3], PZ[3]);
-                                                FaceP3D[FaceNumber, 3].X = (int)(AmsDraw.Xint);
-                                                FaceP3D[FaceNumber, 3].Y = (int)(AmsDraw.Yint);
+                                                FaceP3D[FaceNumber, 3].X = AmsDraw.Xint;
+                                                FaceP3D[FaceNumber, 3].Y = AmsDraw.Yint;
                                                 AmsDraw.Get3DCoordinate(PX[4], PY[4], PZ[4]);
-                                                FaceP3D[FaceNumber, 4].X = (int)(AmsDraw.Xint);
-                                                FaceP3D[FaceNumber, 4].Y = (int)(AmsDraw.Yint);
+                                                FaceP3D[FaceNumber, 4].X = AmsDraw.Xint;
+                                                FaceP3D[FaceNumber, 4].Y = AmsDraw.Yint;
                                                 FaceP3D[FaceNumber, 5] = FaceP3D[FaceNumber, 1];
                                                 CalculateSurfaceDistance(PX[1], PY[1], PZ[1], PX[2], PY[2], PZ[2], PX[3], PY[3], PZ[3], PX[4], PY[4], PZ[4]);
                                                 DistanceP0[FaceNumber] = -System.Math.Abs(Distance);

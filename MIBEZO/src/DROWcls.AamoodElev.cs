@@ -93,14 +93,14 @@ namespace MIBEZO
                 string text = "";
                 // All drawing goes onto the elevation view's image rather than directly onto a
                 // control.
-                Graphics g = Classes.ElevationView.ElevVisualStyle.FromElevImage(Classes.ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+                Graphics g = Classes.ElevationView.ElevVisualStyle.FromElevImage(Classes.ViewHosting.ViewRenderTargets.ElevBaseOr(F).Image);
                 Pen Pen1 = new Pen(Color.Blue, 1);
                 Pen Pen2 = new Pen(Color.Green, 1);
                 Pen Pen3 = new Pen(Color.Green, 2);
                 Pen Pen4 = new Pen(Color.DarkGray, 1);
                 float[] dashValues = { 5, 3, 5, 3 };
 
-                Font DrawFont = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Bold, GraphicsUnit.Pixel);
+                Font DrawFont = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Bold, GraphicsUnit.Pixel);
 
                 g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 
@@ -118,21 +118,21 @@ namespace MIBEZO
                     // Elements of Type 2 are labelled in red and all others in black. The brush is
                     // reset for every element.
                     DrawBrush = new SolidBrush(Color.Black);
-                    if (((MainForm)F).AamoodElement[rnum].Type == 2)
+                    if (F.AamoodElement[rnum].Type == 2)
                         DrawBrush = new SolidBrush(Color.Red);                
                     
                     int T = 1;
                     // T drops to 0 at the first frame of the element that has both joints in the
                     // plane and GetFrameVisible equal to 0. Both loops stop there. Elements with
                     // no such frame are skipped entirely.
-                    for (int i = 1; i <= ((MainForm)F).AamoodElement[rnum].SpanNumber; i++)     // پیدا کردن قاب مورد نظر
+                    for (int i = 1; i <= F.AamoodElement[rnum].SpanNumber; i++)     // پیدا کردن قاب مورد نظر
                     {
-                        for (int k = 1; k <= ((MainForm)F).AamoodElement[rnum].SpanBeamsNumber[i]; k++)
+                        for (int k = 1; k <= F.AamoodElement[rnum].SpanBeamsNumber[i]; k++)
                         {
                             int OK1 = 0;
                             int OK2 = 0;
                             int OK3 = 0;
-                            int N = ((MainForm)F).AamoodElement[rnum].SpanBeams[i, k];
+                            int N = F.AamoodElement[rnum].SpanBeams[i, k];
 
                             x = StructuralModelAnalysisBridge.GetX(StructuralModelAnalysisBridge.GetFrameFirstJoint(N));
                             y = StructuralModelAnalysisBridge.GetY(StructuralModelAnalysisBridge.GetFrameFirstJoint(N));
@@ -163,7 +163,7 @@ namespace MIBEZO
 
                             if ((StructuralModelAnalysisBridge.GetFrameVisible(N) == 0) & (OK3 == 1))
                             {
-                                si = ((MainForm)F).AamoodElement[rnum].SpanBeams[1, 1];
+                                si = F.AamoodElement[rnum].SpanBeams[1, 1];
                                 T = 0;
                                 break;
                             }
@@ -174,16 +174,16 @@ namespace MIBEZO
 
                     if (T == 0)  // قابی که نقاط ابتدا و انتهای آن کسر شود
                     {
-                        int spaannumber = ((MainForm)F).AamoodElement[rnum].SpanNumber;
+                        int spaannumber = F.AamoodElement[rnum].SpanNumber;
                         // Each span is labelled Name_j at the midpoint of its end joints, 5 pixels
                         // to the right.
                         if (Aamood.UniqueNamesShow == 1)
                         {
                             for (int j = 1; j <= spaannumber; j++)
                             {
-                                int Num1 = ((MainForm)F).AamoodElement[rnum].SpanBeams[j, 1];
+                                int Num1 = F.AamoodElement[rnum].SpanBeams[j, 1];
                                 int firstJoint = StructuralModelAnalysisBridge.GetFrameFirstJoint(Num1);
-                                int Num2 = ((MainForm)F).AamoodElement[rnum].SpanBeams[j, ((MainForm)F).AamoodElement[rnum].SpanBeamsNumber[j]];
+                                int Num2 = F.AamoodElement[rnum].SpanBeams[j, F.AamoodElement[rnum].SpanBeamsNumber[j]];
                                 Num2 = StructuralModelAnalysisBridge.GetFrameSecondJoint(Num2);
                                 int rotatef = 0;
                                 double framerotate1 = StructuralModelAnalysisBridge.GetFrameRotateAngle(Num1);
@@ -214,7 +214,7 @@ namespace MIBEZO
                                 float midpointX = (startX + endX) / 2;
                                 float midpointY = (startY + endY) / 2;
 
-                                string Text1 = ((MainForm)F).AamoodElement[rnum].Name + "_" + j.ToString();
+                                string Text1 = F.AamoodElement[rnum].Name + "_" + j.ToString();
                                 int textheight = Convert.ToInt32(g.MeasureString(Text1, DrawFont).Width / 2);
                                 g.DrawString(Text1, DrawFont, DrawBrush, midpointX + 5, midpointY);
 
@@ -222,7 +222,7 @@ namespace MIBEZO
                         }
                         // Sizes, zones, bar groups, bars and stirrups are drawn only for elements
                         // that have at least one bar.
-                        if (((MainForm)F).AamoodElement[rnum].ReinforcementBarNumberD > 0)
+                        if (F.AamoodElement[rnum].ReinforcementBarNumberD > 0)
                         {
                             // نمایش کدهای آرماتوری
                             if ((Aamood.SubReinforcementSShow == 1) || (Aamood.SubReinforcementShow == 1) || (Aamood.UniqueNamesShow == 1))
@@ -233,7 +233,7 @@ namespace MIBEZO
                                 double bmax = 0, hmax = 0;
                                 for (int j = 1; j <= spaannumber; j++)
                                 {
-                                    int N1 = ((MainForm)F).AamoodElement[rnum].SpanBeams[j, 1];
+                                    int N1 = F.AamoodElement[rnum].SpanBeams[j, 1];
                                     double B;
                                     if (SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(N1), out var secB) && secB != null)
                                         B = secB.B;
@@ -253,7 +253,7 @@ namespace MIBEZO
                                 int esopm = 1;
                                 for (int j = 0; j < spaannumber; j++)
                                 {
-                                    int N1 = ((MainForm)F).AamoodElement[rnum].SpanBeams[j + 1, 1];
+                                    int N1 = F.AamoodElement[rnum].SpanBeams[j + 1, 1];
                                     double B = 0;
                                     if (SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(N1), out var secB) && secB != null)
                                         B = secB.B;
@@ -261,7 +261,7 @@ namespace MIBEZO
                                     if (SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(N1), out var secH) && secH != null)
                                         H = secH.D;
                                     int Num1 = StructuralModelAnalysisBridge.GetFrameFirstJoint(N1);
-                                    int Num2 = ((MainForm)F).AamoodElement[rnum].SpanBeams[j + 1, ((MainForm)F).AamoodElement[rnum].SpanBeamsNumber[(j + 1)]];
+                                    int Num2 = F.AamoodElement[rnum].SpanBeams[j + 1, F.AamoodElement[rnum].SpanBeamsNumber[(j + 1)]];
                                     Num2 = StructuralModelAnalysisBridge.GetFrameSecondJoint(Num2);
                                     startX = StructuralModelAnalysisBridge.GetDisplayElevX(Num1);
                                     startY = StructuralModelAnalysisBridge.GetDisplayElevY(Num1);
@@ -325,21 +325,21 @@ namespace MIBEZO
                                         // uses entry spaannumber - j. With 3 spans, j = 0 reads
                                         // entry 3 and j = 2 reads entry 1. The same reversal
                                         // appears wherever spaannumber - j is used below.
-                                        w = u + ((MainForm)F).AamoodElement[rnum].AsawerDisBottom[spaannumber - j];
+                                        w = u + F.AamoodElement[rnum].AsawerDisBottom[spaannumber - j];
                                         zoneStartY = Myglobals.startYelev - (float)(u * Myglobals.Zoomelev);
                                         zoneEndY = Myglobals.startYelev - (float)(w * Myglobals.Zoomelev);
 
                                         g.DrawLine(Pen4, startX, zoneStartY, startX, zoneEndY);
                                         g.DrawLine(Pen4, startX + (float)(0.2 * Myglobals.Zoomelev), zoneEndY, endX1, zoneEndY);
 
-                                        text = "Dis= " + Math.Round(((MainForm)F).AamoodElement[rnum].AsawerDisBottom[spaannumber - j], 3).ToString();
+                                        text = "Dis= " + Math.Round(F.AamoodElement[rnum].AsawerDisBottom[spaannumber - j], 3).ToString();
                                         // The Dis label is centred on the zone by moving up half a
                                         // font height from its midpoint. The S label sits 1.2 font
                                         // heights below it.
                                         zoneStartY = (zoneStartY + zoneEndY) / 2 - DrawFontSF / 2;
                                         g.DrawString(text, DrawFontS2, DrawBrush, startX - 0, zoneStartY);
 
-                                        text = "S= " + Math.Round(((MainForm)F).AamoodElement[rnum].AsawerSBottom[spaannumber - j], 3).ToString();
+                                        text = "S= " + Math.Round(F.AamoodElement[rnum].AsawerSBottom[spaannumber - j], 3).ToString();
                                         zoneStartY += (float)(1.2 * DrawFontSF);
                                         g.DrawString(text, DrawFontS2, DrawBrush, startX - 0, zoneStartY);
 
@@ -347,34 +347,34 @@ namespace MIBEZO
                                         // last ended. With yz 3 and lengths 0.6, 1.8 and 0.6 the
                                         // zones are 3–3.6, 3.6–5.4 and 5.4–6.0.
                                         u = w;
-                                        w = u + ((MainForm)F).AamoodElement[rnum].AsawerDisMiddle[spaannumber - j];
+                                        w = u + F.AamoodElement[rnum].AsawerDisMiddle[spaannumber - j];
                                         zoneStartY = Myglobals.startYelev - (float)(u * Myglobals.Zoomelev);
                                         zoneEndY = Myglobals.startYelev - (float)(w * Myglobals.Zoomelev);
 
                                         g.DrawLine(Pen4, startX, zoneStartY, startX, zoneEndY);
                                         g.DrawLine(Pen4, startX + (float)(0.2 * Myglobals.Zoomelev), zoneEndY, endX1, zoneEndY);
 
-                                        text = "Dis= " + Math.Round(((MainForm)F).AamoodElement[rnum].AsawerDisMiddle[spaannumber - j], 3).ToString();
+                                        text = "Dis= " + Math.Round(F.AamoodElement[rnum].AsawerDisMiddle[spaannumber - j], 3).ToString();
                                         zoneStartY = (zoneStartY + zoneEndY) / 2 - DrawFontSF / 2;
                                         g.DrawString(text, DrawFontS2, DrawBrush, startX - 0, zoneStartY);
 
-                                        text = "S= " + Math.Round(((MainForm)F).AamoodElement[rnum].AsawerSMiddle[spaannumber - j], 3).ToString();
+                                        text = "S= " + Math.Round(F.AamoodElement[rnum].AsawerSMiddle[spaannumber - j], 3).ToString();
                                         zoneStartY += (float)(1.2 * DrawFontSF);
                                         g.DrawString(text, DrawFontS2, DrawBrush, startX - 0, zoneStartY);
 
                                         u = w;
-                                        w = u + ((MainForm)F).AamoodElement[rnum].AsawerDisTop[spaannumber - j];
+                                        w = u + F.AamoodElement[rnum].AsawerDisTop[spaannumber - j];
                                         zoneStartY = Myglobals.startYelev - (float)(u * Myglobals.Zoomelev);
                                         zoneEndY = Myglobals.startYelev - (float)(w * Myglobals.Zoomelev);
 
                                         g.DrawLine(Pen4, startX, zoneStartY, startX, zoneEndY);
                                         g.DrawLine(Pen4, startX + (float)(0.2 * Myglobals.Zoomelev), zoneEndY, endX1, zoneEndY);
 
-                                        text = "Dis= " + Math.Round(((MainForm)F).AamoodElement[rnum].AsawerDisTop[spaannumber - j], 3).ToString();
+                                        text = "Dis= " + Math.Round(F.AamoodElement[rnum].AsawerDisTop[spaannumber - j], 3).ToString();
                                         zoneStartY = (zoneStartY + zoneEndY) / 2 - DrawFontSF / 2;
                                         g.DrawString(text, DrawFontS2, DrawBrush, startX - 0, zoneStartY);
 
-                                        text = "S= " + Math.Round(((MainForm)F).AamoodElement[rnum].AsawerSTop[spaannumber - j], 3).ToString();
+                                        text = "S= " + Math.Round(F.AamoodElement[rnum].AsawerSTop[spaannumber - j], 3).ToString();
                                         zoneStartY += (float)(1.2 * DrawFontSF);
                                         g.DrawString(text, DrawFontS2, DrawBrush, startX - 0, zoneStartY);
                                     }
@@ -389,18 +389,18 @@ namespace MIBEZO
                                         text = "Section: (Width= " + B.ToString() + " x " + "Height= " + H.ToString() + ")";
                                         g.DrawString(text, DrawFontSS, DrawBrush, startX, startY);
                                         startY = startY + (float)(1.2 * DrawFontS);
-                                        text = "Bars: " + ((MainForm)F).AamoodElement[rnum].BarsNumber[spaannumber - j].ToString() + " D " + ((MainForm)F).AamoodElement[rnum].BarsDiameter[spaannumber - j].ToString();
+                                        text = "Bars: " + F.AamoodElement[rnum].BarsNumber[spaannumber - j].ToString() + " D " + F.AamoodElement[rnum].BarsDiameter[spaannumber - j].ToString();
                                         g.DrawString(text, DrawFontSS, DrawBrush, startX, startY);
                                         startY = startY + (float)(1.2 * DrawFontS);
                                         // The label shows the stored AsawerNumber plus one, so a
                                         // stored 0 reads as 1.
-                                        text = "Stirrups: " + (((MainForm)F).AamoodElement[rnum].AsawerNumber[spaannumber - j] + 1).ToString() + " D " + ((MainForm)F).AamoodElement[rnum].AsawerDiameter[spaannumber - j].ToString();
+                                        text = "Stirrups: " + (F.AamoodElement[rnum].AsawerNumber[spaannumber - j] + 1).ToString() + " D " + F.AamoodElement[rnum].AsawerDiameter[spaannumber - j].ToString();
                                         g.DrawString(text, DrawFontSS, DrawBrush, startX, startY);
                                     }
 
                                     if (Aamood.SubReinforcementShow == 1)
                                     {
-                                        int reinforcenumber = ((MainForm)F).AamoodElement[rnum].ReinforcementBarNumberD;
+                                        int reinforcenumber = F.AamoodElement[rnum].ReinforcementBarNumberD;
                                         List<int> readydia = new List<int>();
                                         List<int> readynum = new List<int>();
                                         List<double> readylen = new List<double>();
@@ -409,19 +409,19 @@ namespace MIBEZO
 
                                         for (int i = 1; i <= reinforcenumber; i++)
                                         {
-                                            int numset = ((MainForm)F).AamoodElement[rnum].ReinforcementInGroupD[i];
+                                            int numset = F.AamoodElement[rnum].ReinforcementInGroupD[i];
                                             // Only bars whose group number equals j + 1 are
                                             // collected for this span.
                                             if (numset == j + 1)
                                             {
-                                                double zStart = ((MainForm)F).AamoodElement[rnum].ReinforcementPointZRD[i, 1];
-                                                double zEnd = ((MainForm)F).AamoodElement[rnum].ReinforcementPointZRD[i, 2];
+                                                double zStart = F.AamoodElement[rnum].ReinforcementPointZRD[i, 1];
+                                                double zEnd = F.AamoodElement[rnum].ReinforcementPointZRD[i, 2];
                                                 // Lengths are rounded to 3 decimals before the exact
                                                 // comparison below. Bars whose lengths differ only
                                                 // past the third decimal therefore merge into one
                                                 // group.
                                                 double l = Math.Round((zEnd - zStart), 3);
-                                                int d = ((MainForm)F).AamoodElement[rnum].ReinforcementDiameterD[i];
+                                                int d = F.AamoodElement[rnum].ReinforcementDiameterD[i];
                                                 bool found = false;
                                                 for (int k = 0; k < readydia.Count; k++)
                                                 {
@@ -466,13 +466,13 @@ namespace MIBEZO
                             // نمایش فولاد طولی
                             if (Aamood.LReinforcementShow == 1)
                             {
-                                for (int j = 1; j <= ((MainForm)F).AamoodElement[rnum].ReinforcementBarNumberD; j++)
+                                for (int j = 1; j <= F.AamoodElement[rnum].ReinforcementBarNumberD; j++)
                                 {
-                                    int numset = ((MainForm)F).AamoodElement[rnum].ReinforcementInGroupD[j];
+                                    int numset = F.AamoodElement[rnum].ReinforcementInGroupD[j];
                                     // A group number maps to a span counted from the end, the
                                     // reverse of the order used for tie-zone data. Group 1 uses
                                     // the last span and group spaannumber uses the first.
-                                    int N1 = ((MainForm)F).AamoodElement[rnum].SpanBeams[spaannumber - numset + 1, 1];
+                                    int N1 = F.AamoodElement[rnum].SpanBeams[spaannumber - numset + 1, 1];
                                     int num1 = StructuralModelAnalysisBridge.GetFrameFirstJoint(N1);
 
                                     float A1 = StructuralModelAnalysisBridge.GetDisplayElevX(num1);
@@ -485,8 +485,8 @@ namespace MIBEZO
                                     // turn. The bar's local X/Y is then rotated into the frame-end
                                     // axes.
                                     double A5 = StructuralModelAnalysisBridge.GetFrameRotateAngle(N1) * Math.PI / 180 + Math.PI / 2;
-                                    double A6 = ((MainForm)F).AamoodElement[rnum].ReinforcementPointXRD[j, 1];
-                                    double A7 = ((MainForm)F).AamoodElement[rnum].ReinforcementPointYRD[j, 1];
+                                    double A6 = F.AamoodElement[rnum].ReinforcementPointXRD[j, 1];
+                                    double A7 = F.AamoodElement[rnum].ReinforcementPointYRD[j, 1];
 
 
                                     // With a frame rotation of 0, A5 is π/2, so A8 equals the
@@ -505,8 +505,8 @@ namespace MIBEZO
 
                                     // The bar's vertical ends are the frame-end Z offsets plus the
                                     // bar's own Z values, rounded to 3 decimals before scaling.
-                                    startY = Myglobals.startYelev - (float)(Math.Round(StructuralModelAnalysisBridge.GetFrameDeltaZ1(N1) + ((MainForm)F).AamoodElement[rnum].ReinforcementPointZRD[j, 1], 3) * Myglobals.Zoomelev);  // مختصه بتدای میله گرد به صورت عمودی از روی محور
-                                    endY = Myglobals.startYelev - (float)(Math.Round(StructuralModelAnalysisBridge.GetFrameDeltaZ2(N1) + ((MainForm)F).AamoodElement[rnum].ReinforcementPointZRD[j, 2], 3) * Myglobals.Zoomelev);  // مختصه انتهای میله گرد به صورت عمودی از روی محور
+                                    startY = Myglobals.startYelev - (float)(Math.Round(StructuralModelAnalysisBridge.GetFrameDeltaZ1(N1) + F.AamoodElement[rnum].ReinforcementPointZRD[j, 1], 3) * Myglobals.Zoomelev);  // مختصه بتدای میله گرد به صورت عمودی از روی محور
+                                    endY = Myglobals.startYelev - (float)(Math.Round(StructuralModelAnalysisBridge.GetFrameDeltaZ2(N1) + F.AamoodElement[rnum].ReinforcementPointZRD[j, 2], 3) * Myglobals.Zoomelev);  // مختصه انتهای میله گرد به صورت عمودی از روی محور
 
 
                                     if (rotatef == 1)// چنانچه قاب با محور اصلی موازی نباشد و نسبت به آن چرخیده باشد
@@ -515,9 +515,9 @@ namespace MIBEZO
                                         // are drawn. The other view draws kinds 4, 5, 8, 12, 13
                                         // and 16, so kinds 5 and 13 appear in both views. Any
                                         // other kind is skipped.
-                                        if ((((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 1) || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 5)
-                                             || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 6) || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 9)
-                                             || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 13) || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 14))
+                                        if ((F.AamoodElement[rnum].ReinforcementKindD[j] == 1) || (F.AamoodElement[rnum].ReinforcementKindD[j] == 5)
+                                             || (F.AamoodElement[rnum].ReinforcementKindD[j] == 6) || (F.AamoodElement[rnum].ReinforcementKindD[j] == 9)
+                                             || (F.AamoodElement[rnum].ReinforcementKindD[j] == 13) || (F.AamoodElement[rnum].ReinforcementKindD[j] == 14))
                                         {
                                             startX = A1 + (float)(Math.Round(StructuralModelAnalysisBridge.GetFrameDeltaY2(N1) + A8, 3) * Myglobals.Zoomelev);
                                             endX = startX;  // مختصه انتهای میله گرد به صورت عرضی از روی محور
@@ -525,7 +525,7 @@ namespace MIBEZO
                                             Pen barPen = Pen2;
                                             // Kinds above 8 use the 2-pixel pen, so they stand out
                                             // from the 1-pixel bars.
-                                            if (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] > 8)
+                                            if (F.AamoodElement[rnum].ReinforcementKindD[j] > 8)
                                                 barPen = Pen3;
                                             g.DrawLine(barPen, startX, startY, endX, endY);
 
@@ -550,15 +550,15 @@ namespace MIBEZO
                                     }
                                     else// چنانچه  قاب با محور اصلی موازی باشد
                                     {
-                                        if ((((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 4) || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 5)
-                                            || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 8) || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 12)
-                                            || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 13) || (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] == 16))
+                                        if ((F.AamoodElement[rnum].ReinforcementKindD[j] == 4) || (F.AamoodElement[rnum].ReinforcementKindD[j] == 5)
+                                            || (F.AamoodElement[rnum].ReinforcementKindD[j] == 8) || (F.AamoodElement[rnum].ReinforcementKindD[j] == 12)
+                                            || (F.AamoodElement[rnum].ReinforcementKindD[j] == 13) || (F.AamoodElement[rnum].ReinforcementKindD[j] == 16))
                                         {
                                             startX = A1 + (float)(Math.Round(StructuralModelAnalysisBridge.GetFrameDeltaX2(N1) + A9, 3) * Myglobals.Zoomelev);
                                             endX = startX;
 
                                             Pen barPen = Pen2;
-                                            if (((MainForm)F).AamoodElement[rnum].ReinforcementKindD[j] > 8)
+                                            if (F.AamoodElement[rnum].ReinforcementKindD[j] > 8)
                                                 barPen = Pen3;
                                             g.DrawLine(barPen, startX, startY, endX, endY);
 
@@ -580,32 +580,32 @@ namespace MIBEZO
                             // نمایش قلاب ها
                             if (Aamood.SReinforcementShow == 1)
                             {
-                                if (((MainForm)F).AamoodElement[rnum].stirrupsNumber > 0)
+                                if (F.AamoodElement[rnum].stirrupsNumber > 0)
                                 {
-                                    for (int k = 1; k <= ((MainForm)F).AamoodElement[rnum].stirrupsNumber; k++)
+                                    for (int k = 1; k <= F.AamoodElement[rnum].stirrupsNumber; k++)
                                     {
-                                        int n = ((MainForm)F).AamoodElement[rnum].stirrupInSpan[k];
+                                        int n = F.AamoodElement[rnum].stirrupInSpan[k];
                                         // Stirrups map to spans in the same reversed order as bar
                                         // groups.
-                                        int N1 = ((MainForm)F).AamoodElement[rnum].SpanBeams[spaannumber - n + 1, 1];
+                                        int N1 = F.AamoodElement[rnum].SpanBeams[spaannumber - n + 1, 1];
 
 
                                         double A5 = StructuralModelAnalysisBridge.GetFrameRotateAngle(N1) * Math.PI / 180 + Math.PI / 2;
 
-                                        double A6 = ((MainForm)F).AamoodElement[rnum].stirrupPointXR[k, 1];
-                                        double A7 = ((MainForm)F).AamoodElement[rnum].stirrupPointYR[k, 1];
+                                        double A6 = F.AamoodElement[rnum].stirrupPointXR[k, 1];
+                                        double A7 = F.AamoodElement[rnum].stirrupPointYR[k, 1];
                                         double A8 = A6 * Math.Cos(A5) + A7 * Math.Sin(A5);   // نقاط اول چرخیده در مختصه انتهای قاب برای پیدا کردن طول گیردار
                                         double A9 = A6 * Math.Sin(A5) - A7 * Math.Cos(A5); // نقاط اول چرخیده در مختصه انتهای قاب برای پیدا کردن طول گیردار
 
 
-                                        A6 = ((MainForm)F).AamoodElement[rnum].stirrupPointXR[k, 2];
-                                        A7 = ((MainForm)F).AamoodElement[rnum].stirrupPointYR[k, 2];
+                                        A6 = F.AamoodElement[rnum].stirrupPointXR[k, 2];
+                                        A7 = F.AamoodElement[rnum].stirrupPointYR[k, 2];
                                         double B8 = A6 * Math.Cos(A5) + A7 * Math.Sin(A5);   // نقاط دوم چرخیده در مختصه انتهای قاب برای پیدا کردن طول گیردار
                                         double B9 = A6 * Math.Sin(A5) - A7 * Math.Cos(A5); // نقاط دوم چرخیده در مختصه انتهای قاب برای پیدا کردن طول گیردار
 
 
-                                        A6 = ((MainForm)F).AamoodElement[rnum].stirrupPointXR[k, 4];
-                                        A7 = ((MainForm)F).AamoodElement[rnum].stirrupPointYR[k, 4];
+                                        A6 = F.AamoodElement[rnum].stirrupPointXR[k, 4];
+                                        A7 = F.AamoodElement[rnum].stirrupPointYR[k, 4];
                                         double A10 = A6 * Math.Cos(A5) + A7 * Math.Sin(A5);   // نقاط چهارم چرخیده در مختصه انتهای قاب برای پیدا کردن طول گیردار
                                         double A11 = A6 * Math.Sin(A5) - A7 * Math.Cos(A5); // نقاط چهارم چرخیده در مختصه انتهای قاب برای پیدا کردن طول گیردار
 
@@ -627,17 +627,17 @@ namespace MIBEZO
                                         if (rotatef == 1)
                                         {
                                             startX = A1 + (float)(Math.Round(A8 + StructuralModelAnalysisBridge.GetFrameDeltaY2(N1), 3) * Myglobals.Zoomelev);
-                                            startY = Myglobals.startYelev - (float)(Math.Round(((MainForm)F).AamoodElement[rnum].stirrupPointZR[k, 1], 3) * Myglobals.Zoomelev);
+                                            startY = Myglobals.startYelev - (float)(Math.Round(F.AamoodElement[rnum].stirrupPointZR[k, 1], 3) * Myglobals.Zoomelev);
                                             endX = A1 + (float)(Math.Round(B8 + StructuralModelAnalysisBridge.GetFrameDeltaY2(N1), 3) * Myglobals.Zoomelev);
-                                            endY = Myglobals.startYelev - (float)(Math.Round(((MainForm)F).AamoodElement[rnum].stirrupPointZR[k, 2], 3) * Myglobals.Zoomelev);
+                                            endY = Myglobals.startYelev - (float)(Math.Round(F.AamoodElement[rnum].stirrupPointZR[k, 2], 3) * Myglobals.Zoomelev);
                                             g.DrawLine(Pen2, startX, startY, endX, endY);
                                         }
                                         else
                                         {
                                             startX = A1 + (float)(Math.Round(A9 + StructuralModelAnalysisBridge.GetFrameDeltaX2(N1), 3) * Myglobals.Zoomelev);
-                                            startY = Myglobals.startYelev - (float)(Math.Round(((MainForm)F).AamoodElement[rnum].stirrupPointZR[k, 1], 3) * Myglobals.Zoomelev);
+                                            startY = Myglobals.startYelev - (float)(Math.Round(F.AamoodElement[rnum].stirrupPointZR[k, 1], 3) * Myglobals.Zoomelev);
                                             endX = A1 + (float)(Math.Round(A11 + StructuralModelAnalysisBridge.GetFrameDeltaX2(N1), 3) * Myglobals.Zoomelev);
-                                            endY = Myglobals.startYelev - (float)(Math.Round(((MainForm)F).AamoodElement[rnum].stirrupPointZR[k, 4], 3) * Myglobals.Zoomelev);
+                                            endY = Myglobals.startYelev - (float)(Math.Round(F.AamoodElement[rnum].stirrupPointZR[k, 4], 3) * Myglobals.Zoomelev);
                                             g.DrawLine(Pen2, startX, startY, endX, endY);
                                         }
                                     }

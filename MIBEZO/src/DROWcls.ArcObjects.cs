@@ -16,7 +16,7 @@ namespace MIBEZO
         /// </summary>
         public void DrawArchObject2d()
         {
-            var g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            var g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             var drawColor = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
             System.Drawing.Pen myPen;
             float myDiameter;
@@ -26,16 +26,16 @@ namespace MIBEZO
             {
                 // Arcs on hidden layers are skipped entirely, so their grips and arrows are not
                 // drawn either.
-                if (LayerObject.Visible[((MainForm)F).ArchObject[c].InLayer])
+                if (LayerObject.Visible[F.ArchObject[c].InLayer])
                 {
                     // Only arcs whose elevation lies within tollerance of the selected storey
                     // level are drawn. For example, with a level of 3.00 and a tolerance of 0.01,
                     // an arc at 3.005 is drawn and one at 3.02 is not.
-                    if (Math.Abs((((MainForm)F).ArchObject[c].ZReal) - (levelValue[Myglobals.SelectedStory])) <= tollerance)
+                    if (Math.Abs((F.ArchObject[c].ZReal) - (levelValue[Myglobals.SelectedStory])) <= tollerance)
                     {
-                        myDiameter = GraphicDrawStyle.ScreenWidth(((MainForm)F).ArchObject[c].Width, Myglobals.Zoom2d);
-                        int RLMember = ((MainForm)F).ArchObject[c].InReinforcementLine;
-                        var myColor = GraphicDrawStyle.ResolveEntityColor(((MainForm)F).ArchObject[c].Color, ((MainForm)F).ArchObject[c].InLayer);
+                        myDiameter = GraphicDrawStyle.ScreenWidth(F.ArchObject[c].Width, Myglobals.Zoom2d);
+                        int RLMember = F.ArchObject[c].InReinforcementLine;
+                        var myColor = GraphicDrawStyle.ResolveEntityColor(F.ArchObject[c].Color, F.ArchObject[c].InLayer);
                         // An arc that belongs to a reinforcement line is drawn in gray, at that
                         // line's bar diameter scaled by the zoom, instead of its own Width. This
                         // must come after the colour and width are first resolved so that it
@@ -43,24 +43,24 @@ namespace MIBEZO
                         if (RLMember != 0)
                         {
                             myColor = System.Drawing.Color.Gray;
-                            myDiameter = (float)(((MainForm)F).ReinforcementLineG[(int)RLMember].Diameter * Myglobals.Zoom2d);
+                            myDiameter = (float)(F.ReinforcementLineG[RLMember].Diameter * Myglobals.Zoom2d);
                         }
                         // The pen is built only after the reinforcement-line override, so it
                         // carries the gray colour and the bar width.
-                        myPen = GraphicDrawStyle.CreateStroke(myColor, myDiameter, ((MainForm)F).ArchObject[c].Style);
-                        float mypointX = ((MainForm)F).ArchObject[c].X2d;
-                        float mypointY = ((MainForm)F).ArchObject[c].Y2d;
-                        float myDiameter2d = (float)(((MainForm)F).ArchObject[c].Diameter * Myglobals.Zoom2d);
+                        myPen = GraphicDrawStyle.CreateStroke(myColor, myDiameter, F.ArchObject[c].Style);
+                        float mypointX = F.ArchObject[c].X2d;
+                        float mypointY = F.ArchObject[c].Y2d;
+                        float myDiameter2d = (float)(F.ArchObject[c].Diameter * Myglobals.Zoom2d);
                         // Arcs under 3 px across on screen, or with a sweep below 4 degrees, are
                         // not drawn at all, and neither are their grips or arrows. For example, a
                         // diameter of 0.5 at zoom 5 gives 2.5 px, so that arc is skipped.
-                        if (myDiameter2d > 3 && ((MainForm)F).ArchObject[c].Angle2 >= 4)
+                        if (myDiameter2d > 3 && F.ArchObject[c].Angle2 >= 4)
                         {
-                            double ArchObjectPointAngle1 = ((MainForm)F).ArchObject[c].Angle1;
-                            double ArchObjectPointAngle2 = ((MainForm)F).ArchObject[c].Angle2;
+                            double ArchObjectPointAngle1 = F.ArchObject[c].Angle1;
+                            double ArchObjectPointAngle2 = F.ArchObject[c].Angle2;
                             // Selected 1 and 2 both draw the highlighted arc. Any other value
                             // falls through to the plain draw below.
-                            if (((MainForm)F).ArchObject[c].Selected == 1 || ((MainForm)F).ArchObject[c].Selected == 2)
+                            if (F.ArchObject[c].Selected == 1 || F.ArchObject[c].Selected == 2)
                             {
                                 // A selected reinforcement-line arc starts from a 1 px pen, so the
                                 // selection stroke below falls back to its 1.5 px floor rather
@@ -92,18 +92,18 @@ namespace MIBEZO
                                         // on their point, so the left edge is x - 3. Selected 1
                                         // shows the centre, start and end grips, all in the normal
                                         // grip colour.
-                                        if (((MainForm)F).ArchObject[c].Selected == 1)
+                                        if (F.ArchObject[c].Selected == 1)
                                         {
                                             g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             //point1
-                                            mypointX = ((MainForm)F).ArchObject[c].X2dsub[1];
-                                            mypointY = ((MainForm)F).ArchObject[c].Y2dsub[1];
+                                            mypointX = F.ArchObject[c].X2dsub[1];
+                                            mypointY = F.ArchObject[c].Y2dsub[1];
                                             g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             //point2
-                                            mypointX = ((MainForm)F).ArchObject[c].X2dsub[2];
-                                            mypointY = ((MainForm)F).ArchObject[c].Y2dsub[2];
+                                            mypointX = F.ArchObject[c].X2dsub[2];
+                                            mypointY = F.ArchObject[c].Y2dsub[2];
                                             g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                         }
@@ -112,64 +112,64 @@ namespace MIBEZO
                                         // centre, 2 is the start point and 3 is the end point, and
                                         // the active grip is drawn in gripActive while the others
                                         // use gripColor.
-                                        if (((MainForm)F).ArchObject[c].Selected == 2)
+                                        if (F.ArchObject[c].Selected == 2)
                                         {
                                             // mypointX and mypointY still hold the centre at this
                                             // point, because the Selected 1 block, which moves
                                             // them, does not run when Selected is 2.
-                                            if (((MainForm)F).ArchObject[c].AnyPoint == 1)
+                                            if (F.ArchObject[c].AnyPoint == 1)
                                             {
                                                 brush = new System.Drawing.SolidBrush(gripActive);
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 brush = new System.Drawing.SolidBrush(gripColor);
                                                 //point1
-                                                mypointX = ((MainForm)F).ArchObject[c].X2dsub[1];
-                                                mypointY = ((MainForm)F).ArchObject[c].Y2dsub[1];
+                                                mypointX = F.ArchObject[c].X2dsub[1];
+                                                mypointY = F.ArchObject[c].Y2dsub[1];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 //point2
-                                                mypointX = ((MainForm)F).ArchObject[c].X2dsub[2];
-                                                mypointY = ((MainForm)F).ArchObject[c].Y2dsub[2];
+                                                mypointX = F.ArchObject[c].X2dsub[2];
+                                                mypointY = F.ArchObject[c].Y2dsub[2];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             }
-                                            if (((MainForm)F).ArchObject[c].AnyPoint == 2)
+                                            if (F.ArchObject[c].AnyPoint == 2)
                                             {
                                                 brush = new System.Drawing.SolidBrush(gripActive);
                                                 //point1
-                                                mypointX = ((MainForm)F).ArchObject[c].X2dsub[1];
-                                                mypointY = ((MainForm)F).ArchObject[c].Y2dsub[1];
+                                                mypointX = F.ArchObject[c].X2dsub[1];
+                                                mypointY = F.ArchObject[c].Y2dsub[1];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 brush = new System.Drawing.SolidBrush(gripColor);
-                                                mypointX = ((MainForm)F).ArchObject[c].X2d;
-                                                mypointY = ((MainForm)F).ArchObject[c].Y2d;
+                                                mypointX = F.ArchObject[c].X2d;
+                                                mypointY = F.ArchObject[c].Y2d;
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 //point2
-                                                mypointX = ((MainForm)F).ArchObject[c].X2dsub[2];
-                                                mypointY = ((MainForm)F).ArchObject[c].Y2dsub[2];
+                                                mypointX = F.ArchObject[c].X2dsub[2];
+                                                mypointY = F.ArchObject[c].Y2dsub[2];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             }
 
-                                            if (((MainForm)F).ArchObject[c].AnyPoint == 3)
+                                            if (F.ArchObject[c].AnyPoint == 3)
                                             {
                                                 brush = new System.Drawing.SolidBrush(gripActive);
                                                 //point2
-                                                mypointX = ((MainForm)F).ArchObject[c].X2dsub[2];
-                                                mypointY = ((MainForm)F).ArchObject[c].Y2dsub[2];
+                                                mypointX = F.ArchObject[c].X2dsub[2];
+                                                mypointY = F.ArchObject[c].Y2dsub[2];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 brush = new System.Drawing.SolidBrush(gripColor);
-                                                mypointX = ((MainForm)F).ArchObject[c].X2d;
-                                                mypointY = ((MainForm)F).ArchObject[c].Y2d;
+                                                mypointX = F.ArchObject[c].X2d;
+                                                mypointY = F.ArchObject[c].Y2d;
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 //point1
-                                                mypointX = ((MainForm)F).ArchObject[c].X2dsub[1];
-                                                mypointY = ((MainForm)F).ArchObject[c].Y2dsub[1];
+                                                mypointX = F.ArchObject[c].X2dsub[1];
+                                                mypointY = F.ArchObject[c].Y2dsub[1];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             }
@@ -192,7 +192,7 @@ namespace MIBEZO
                                 g.DrawArc(myPen, (float)mypointX - myDiameter2d / 2, (float)mypointY - myDiameter2d / 2, myDiameter2d, myDiameter2d, (float)-ArchObjectPointAngle1, (float)-ArchObjectPointAngle2);
                             }
 
-                            if (((MainForm)F).ArchObject[c].HasArrow1 == 1 || ((MainForm)F).ArchObject[c].HasArrow2 == 1)
+                            if (F.ArchObject[c].HasArrow1 == 1 || F.ArchObject[c].HasArrow2 == 1)
                             {
                                 // The end angle is the start plus the sweep, wrapped once into the
                                 // 0 to 360 range. For example, 300 + 90 = 390, which becomes 30.
@@ -211,7 +211,7 @@ namespace MIBEZO
                                 double deltaAngle;
                                 float FirstArrowWidth = 0, rotationErrow = 0;
                                 float ArrowX1 = 0, ArrowX2 = 0, ArrowY1 = 0, ArrowY2 = 0;
-                                double myMyRadius = ((MainForm)F).ArchObject[c].Diameter / 2;
+                                double myMyRadius = F.ArchObject[c].Diameter / 2;
                                 // This is the angle that an arrow length of 0.06 subtends at the
                                 // arc's radius. For example, a radius of 1.5 gives atan(0.04),
                                 // which is about 0.04 rad or 2.3 degrees.
@@ -221,15 +221,15 @@ namespace MIBEZO
                                 System.Drawing.Brush arrowBrush = new System.Drawing.SolidBrush(myColor);
                                 System.Drawing.PointF[] curvePoints = new System.Drawing.PointF[4];
                                 double xx1v, xx1p, yy1v, yy1p, xx2v, xx2p, yy2v, yy2p;
-                                if (((MainForm)F).ArchObject[c].HasArrow2 == 1)
+                                if (F.ArchObject[c].HasArrow2 == 1)
                                 {
                                     // The code steps back from the end angle by one arrow length,
                                     // measured along the arc, and then casts a 1000-unit ray from
                                     // the centre to find the point on the arc where the arrow's
                                     // base sits.
                                     anglePoint = arrowAngle2 * Math.PI / 180 - myAngleTan;
-                                    xx1v = ((MainForm)F).ArchObject[c].XReal;
-                                    yy1v = ((MainForm)F).ArchObject[c].YReal;
+                                    xx1v = F.ArchObject[c].XReal;
+                                    yy1v = F.ArchObject[c].YReal;
                                     xx2v = xx1v + 1000 * Math.Cos(anglePoint);
                                     yy2v = yy1v + 1000 * Math.Sin(anglePoint);
                                     // The intersection test reports its hits through
@@ -256,8 +256,8 @@ namespace MIBEZO
                                     xx2p = Myglobals.startX2d + xx2v * Myglobals.Zoom2d;
                                     yy2p = Myglobals.startY2d - yy2v * Myglobals.Zoom2d;
 
-                                    xx1p = ((MainForm)F).ArchObject[c].X2dsub[2];
-                                    yy1p = ((MainForm)F).ArchObject[c].Y2dsub[2];
+                                    xx1p = F.ArchObject[c].X2dsub[2];
+                                    yy1p = F.ArchObject[c].Y2dsub[2];
 
                                     // This is the direction from the arrow tip, at the arc end,
                                     // toward the base point. Screen y is negated so the angle
@@ -272,8 +272,8 @@ namespace MIBEZO
                                     // -1).
                                     myCos = (int)(FirstArrowWidth * Math.Cos(deltaAngle) + rotationErrow * Math.Sin(deltaAngle));
                                     mySin = (int)(-FirstArrowWidth * Math.Sin(deltaAngle) + rotationErrow * Math.Cos(deltaAngle));
-                                    ArrowX1 = ((MainForm)F).ArchObject[c].X2dsub[2] + (float)myCos;
-                                    ArrowY1 = ((MainForm)F).ArchObject[c].Y2dsub[2] + (float)mySin;
+                                    ArrowX1 = F.ArchObject[c].X2dsub[2] + (float)myCos;
+                                    ArrowY1 = F.ArchObject[c].Y2dsub[2] + (float)mySin;
                                     curvePoints[0].X = ArrowX1;
                                     curvePoints[0].Y = ArrowY1;
                                     // This is the mirrored corner at +half width. In the same
@@ -283,12 +283,12 @@ namespace MIBEZO
                                     rotationErrow = mArrowWidth / 2;
                                     myCos = (int)(FirstArrowWidth * Math.Cos(deltaAngle) + rotationErrow * Math.Sin(deltaAngle));
                                     mySin = (int)(-FirstArrowWidth * Math.Sin(deltaAngle) + rotationErrow * Math.Cos(deltaAngle));
-                                    ArrowX2 = ((MainForm)F).ArchObject[c].X2dsub[2] + (float)myCos;
-                                    ArrowY2 = ((MainForm)F).ArchObject[c].Y2dsub[2] + (float)mySin;
+                                    ArrowX2 = F.ArchObject[c].X2dsub[2] + (float)myCos;
+                                    ArrowY2 = F.ArchObject[c].Y2dsub[2] + (float)mySin;
                                     curvePoints[2].X = ArrowX2;
                                     curvePoints[2].Y = ArrowY2;
-                                    curvePoints[1].X = ((MainForm)F).ArchObject[c].X2dsub[2];
-                                    curvePoints[1].Y = ((MainForm)F).ArchObject[c].Y2dsub[2];
+                                    curvePoints[1].X = F.ArchObject[c].X2dsub[2];
+                                    curvePoints[1].Y = F.ArchObject[c].Y2dsub[2];
                                     // Repeating the first corner closes the triangle. The fill
                                     // uses the arc's colour, and the outline uses the current arc
                                     // pen.
@@ -301,11 +301,11 @@ namespace MIBEZO
                                 // The start arrow mirrors the end arrow. It steps forward from
                                 // Angle1 by the same arrow angle and has its tip at the start
                                 // point, X2dsub[1].
-                                if (((MainForm)F).ArchObject[c].HasArrow1 == 1)
+                                if (F.ArchObject[c].HasArrow1 == 1)
                                 {
                                     anglePoint = ArchObjectPointAngle1 * Math.PI / 180 + myAngleTan;
-                                    xx1v = ((MainForm)F).ArchObject[c].XReal;
-                                    yy1v = ((MainForm)F).ArchObject[c].YReal;
+                                    xx1v = F.ArchObject[c].XReal;
+                                    yy1v = F.ArchObject[c].YReal;
                                     xx2v = xx1v + 1000 * Math.Cos(anglePoint);
                                     yy2v = yy1v + 1000 * Math.Sin(anglePoint);
                                     faze = AmsDraw.LineArchIntersection2DTrim(0, xx1v, yy1v, myMyRadius,
@@ -323,28 +323,28 @@ namespace MIBEZO
                                     xx2p = Myglobals.startX2d + xx2v * Myglobals.Zoom2d;
                                     yy2p = Myglobals.startY2d - yy2v * Myglobals.Zoom2d;
 
-                                    xx1p = ((MainForm)F).ArchObject[c].X2dsub[1];
-                                    yy1p = ((MainForm)F).ArchObject[c].Y2dsub[1];
+                                    xx1p = F.ArchObject[c].X2dsub[1];
+                                    yy1p = F.ArchObject[c].Y2dsub[1];
 
                                     deltaAngle = Math.Atan2(yy1p - yy2p, xx2p - xx1p);
                                     FirstArrowWidth = mArrowHeight;
                                     rotationErrow = -mArrowWidth / 2;
                                     myCos = (int)(FirstArrowWidth * Math.Cos(deltaAngle) + rotationErrow * Math.Sin(deltaAngle));
                                     mySin = (int)(-FirstArrowWidth * Math.Sin(deltaAngle) + rotationErrow * Math.Cos(deltaAngle));
-                                    ArrowX1 = ((MainForm)F).ArchObject[c].X2dsub[1] + (float)myCos;
-                                    ArrowY1 = ((MainForm)F).ArchObject[c].Y2dsub[1] + (float)mySin;
+                                    ArrowX1 = F.ArchObject[c].X2dsub[1] + (float)myCos;
+                                    ArrowY1 = F.ArchObject[c].Y2dsub[1] + (float)mySin;
                                     curvePoints[0].X = ArrowX1;
                                     curvePoints[0].Y = ArrowY1;
                                     FirstArrowWidth = mArrowHeight;
                                     rotationErrow = mArrowWidth / 2;
                                     myCos = (int)(FirstArrowWidth * Math.Cos(deltaAngle) + rotationErrow * Math.Sin(deltaAngle));
                                     mySin = (int)(-FirstArrowWidth * Math.Sin(deltaAngle) + rotationErrow * Math.Cos(deltaAngle));
-                                    ArrowX2 = ((MainForm)F).ArchObject[c].X2dsub[1] + (float)myCos;
-                                    ArrowY2 = ((MainForm)F).ArchObject[c].Y2dsub[1] + (float)mySin;
+                                    ArrowX2 = F.ArchObject[c].X2dsub[1] + (float)myCos;
+                                    ArrowY2 = F.ArchObject[c].Y2dsub[1] + (float)mySin;
                                     curvePoints[2].X = ArrowX2;
                                     curvePoints[2].Y = ArrowY2;
-                                    curvePoints[1].X = ((MainForm)F).ArchObject[c].X2dsub[1];
-                                    curvePoints[1].Y = ((MainForm)F).ArchObject[c].Y2dsub[1];
+                                    curvePoints[1].X = F.ArchObject[c].X2dsub[1];
+                                    curvePoints[1].Y = F.ArchObject[c].Y2dsub[1];
                                     curvePoints[3] = curvePoints[0];
                                     g.FillPolygon(arrowBrush, curvePoints);
                                     g.DrawLine(myPen, curvePoints[0].X, curvePoints[0].Y, curvePoints[1].X, curvePoints[1].Y);
@@ -376,13 +376,13 @@ namespace MIBEZO
             for (int c = 1; c <= Myglobals.ArchObjectNumberE; c++)
             {
                 // transformed point
-                double xstart = ((MainForm)F).ArchObjectE[c].XReal;
-                double ystart = ((MainForm)F).ArchObjectE[c].YReal;
-                double zstart = ((MainForm)F).ArchObjectE[c].ZReal;
+                double xstart = F.ArchObjectE[c].XReal;
+                double ystart = F.ArchObjectE[c].YReal;
+                double zstart = F.ArchObjectE[c].ZReal;
                 // Clean point
-                double x1clean = ((MainForm)F).ArchObjectE[c].XReal;
-                double y1clean = ((MainForm)F).ArchObjectE[c].YReal;
-                double z1clean = ((MainForm)F).ArchObjectE[c].ZReal;
+                double x1clean = F.ArchObjectE[c].XReal;
+                double y1clean = F.ArchObjectE[c].YReal;
+                double z1clean = F.ArchObjectE[c].ZReal;
 
                 // getElevationPoint returns its result through AmsDraw.Xdouble and
                 // AmsDraw.Ydouble, so those fields are read straight after the call, before any
@@ -390,17 +390,17 @@ namespace MIBEZO
                 AmsDraw.getElevationPoint(x1clean, y1clean, z1clean);
                 float mypointX = (float)AmsDraw.Xdouble;
                 float mypointY = (float)AmsDraw.Ydouble;
-                ((MainForm)F).ArchObjectE[c].X2d = mypointX;
-                ((MainForm)F).ArchObjectE[c].Y2d = mypointY;
+                F.ArchObjectE[c].X2d = mypointX;
+                F.ArchObjectE[c].Y2d = mypointY;
                 // Project the arc endpoints onto the elevation plane.
                 double xcl = AmsDraw.Xdouble;
                 double ycl = AmsDraw.Ydouble;
                 // The endpoints are placed in screen space around the projected centre, using the
                 // radius scaled by Zoomelev, instead of projecting each endpoint from 3D.
-                double aRadius = ((MainForm)F).ArchObjectE[c].Diameter / 2;
+                double aRadius = F.ArchObjectE[c].Diameter / 2;
                 double aScreenRadius = aRadius * Myglobals.Zoomelev;
-                double aAngle1 = ((MainForm)F).ArchObjectE[c].Angle1;
-                double aAngle2 = ((MainForm)F).ArchObjectE[c].Angle2;
+                double aAngle1 = F.ArchObjectE[c].Angle1;
+                double aAngle2 = F.ArchObjectE[c].Angle2;
                 // The end angle is the start plus the sweep, wrapped once into the 0 to 360 range,
                 // the same as in the plan arrows.
                 double aAngle3 = aAngle1 + aAngle2;
@@ -412,10 +412,10 @@ namespace MIBEZO
                 double ay1 = ycl - aScreenRadius * Math.Sin(aAngle1 * Math.PI / 180);
                 double ax2 = xcl + aScreenRadius * Math.Cos(aAngle3 * Math.PI / 180);
                 double ay2 = ycl - aScreenRadius * Math.Sin(aAngle3 * Math.PI / 180);
-                ((MainForm)F).ArchObjectE[c].X2dsub[1] = (float)ax1;
-                ((MainForm)F).ArchObjectE[c].Y2dsub[1] = (float)ay1;
-                ((MainForm)F).ArchObjectE[c].X2dsub[2] = (float)ax2;
-                ((MainForm)F).ArchObjectE[c].Y2dsub[2] = (float)ay2;
+                F.ArchObjectE[c].X2dsub[1] = (float)ax1;
+                F.ArchObjectE[c].Y2dsub[1] = (float)ay1;
+                F.ArchObjectE[c].X2dsub[2] = (float)ax2;
+                F.ArchObjectE[c].Y2dsub[2] = (float)ay2;
             }
         }
         /// <summary>
@@ -425,31 +425,31 @@ namespace MIBEZO
         /// </summary>
         public void DrawArchObjectelev()
         {
-            var g = GraphicDrawStyle.FromElevImage(ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            var g = GraphicDrawStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(F).Image);
             var drawColor = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
             System.Drawing.Pen myPen;
             float myDiameter;
             for (int c = 1; c <= Myglobals.ArchObjectNumberE; c++)
             {
-                if (LayerObject.Visible[((MainForm)F).ArchObjectE[c].InLayer])
+                if (LayerObject.Visible[F.ArchObjectE[c].InLayer])
                 {
                     // Arcs are matched to the view by elevation number rather than by level
                     // tolerance, so an arc that belongs to another elevation is never drawn here.
-                    if (((MainForm)F).ArchObjectE[c].AtElevation == Myglobals.SelectedelevN)
+                    if (F.ArchObjectE[c].AtElevation == Myglobals.SelectedelevN)
                     {
-                        myDiameter = GraphicDrawStyle.ScreenWidth(((MainForm)F).ArchObjectE[c].Width, Myglobals.Zoomelev);
-                        var myColor = GraphicDrawStyle.ResolveEntityColor(((MainForm)F).ArchObjectE[c].Color, ((MainForm)F).ArchObjectE[c].InLayer);
-                        myPen = GraphicDrawStyle.CreateStroke(myColor, myDiameter, ((MainForm)F).ArchObjectE[c].Style);
-                        float mypointX = ((MainForm)F).ArchObjectE[c].X2d;
-                        float mypointY = ((MainForm)F).ArchObjectE[c].Y2d;
-                        float myDiameter2d = (float)(((MainForm)F).ArchObjectE[c].Diameter * Myglobals.Zoomelev);
+                        myDiameter = GraphicDrawStyle.ScreenWidth(F.ArchObjectE[c].Width, Myglobals.Zoomelev);
+                        var myColor = GraphicDrawStyle.ResolveEntityColor(F.ArchObjectE[c].Color, F.ArchObjectE[c].InLayer);
+                        myPen = GraphicDrawStyle.CreateStroke(myColor, myDiameter, F.ArchObjectE[c].Style);
+                        float mypointX = F.ArchObjectE[c].X2d;
+                        float mypointY = F.ArchObjectE[c].Y2d;
+                        float myDiameter2d = (float)(F.ArchObjectE[c].Diameter * Myglobals.Zoomelev);
                         // Arcs under 3 px across, or with a sweep below 4 degrees, are skipped
                         // along with their grips and arrows.
-                        if (myDiameter2d > 3 && ((MainForm)F).ArchObjectE[c].Angle2 >= 4)
+                        if (myDiameter2d > 3 && F.ArchObjectE[c].Angle2 >= 4)
                         {
-                            double ArchObjectPointAngle1 = ((MainForm)F).ArchObjectE[c].Angle1;
-                            double ArchObjectPointAngle2 = ((MainForm)F).ArchObjectE[c].Angle2;
-                            if (((MainForm)F).ArchObjectE[c].Selected == 1 || ((MainForm)F).ArchObjectE[c].Selected == 2)
+                            double ArchObjectPointAngle1 = F.ArchObjectE[c].Angle1;
+                            double ArchObjectPointAngle2 = F.ArchObjectE[c].Angle2;
+                            if (F.ArchObjectE[c].Selected == 1 || F.ArchObjectE[c].Selected == 2)
                             {
                                 myPen = GraphicDrawStyle.SelectionStroke(Math.Max(myPen.Width, 1.5f));
                                 // The angles are negated for the clockwise GDI+ convention, as in
@@ -469,18 +469,18 @@ namespace MIBEZO
                                         TextPointDiameter = 6;
                                         System.Drawing.Brush brush = new System.Drawing.SolidBrush(gripColor);
 
-                                        if (((MainForm)F).ArchObjectE[c].Selected == 1)
+                                        if (F.ArchObjectE[c].Selected == 1)
                                         {
                                             g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             //point1
-                                            mypointX = ((MainForm)F).ArchObjectE[c].X2dsub[1];
-                                            mypointY = ((MainForm)F).ArchObjectE[c].Y2dsub[1];
+                                            mypointX = F.ArchObjectE[c].X2dsub[1];
+                                            mypointY = F.ArchObjectE[c].Y2dsub[1];
                                             g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             //point2
-                                            mypointX = ((MainForm)F).ArchObjectE[c].X2dsub[2];
-                                            mypointY = ((MainForm)F).ArchObjectE[c].Y2dsub[2];
+                                            mypointX = F.ArchObjectE[c].X2dsub[2];
+                                            mypointY = F.ArchObjectE[c].Y2dsub[2];
                                             g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                         }
@@ -489,61 +489,61 @@ namespace MIBEZO
                                         // end. The active grip is drawn in gripActive. When
                                         // AnyPoint is 1, mypointX still holds the centre, because
                                         // the Selected 1 block did not run.
-                                        if (((MainForm)F).ArchObjectE[c].Selected == 2)
+                                        if (F.ArchObjectE[c].Selected == 2)
                                         {
-                                            if (((MainForm)F).ArchObjectE[c].AnyPoint == 1)
+                                            if (F.ArchObjectE[c].AnyPoint == 1)
                                             {
                                                 brush = new System.Drawing.SolidBrush(gripActive);
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 brush = new System.Drawing.SolidBrush(gripColor);
                                                 //point1
-                                                mypointX = ((MainForm)F).ArchObjectE[c].X2dsub[1];
-                                                mypointY = ((MainForm)F).ArchObjectE[c].Y2dsub[1];
+                                                mypointX = F.ArchObjectE[c].X2dsub[1];
+                                                mypointY = F.ArchObjectE[c].Y2dsub[1];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 //point2
-                                                mypointX = ((MainForm)F).ArchObjectE[c].X2dsub[2];
-                                                mypointY = ((MainForm)F).ArchObjectE[c].Y2dsub[2];
+                                                mypointX = F.ArchObjectE[c].X2dsub[2];
+                                                mypointY = F.ArchObjectE[c].Y2dsub[2];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             }
-                                            if (((MainForm)F).ArchObjectE[c].AnyPoint == 2)
+                                            if (F.ArchObjectE[c].AnyPoint == 2)
                                             {
                                                 brush = new System.Drawing.SolidBrush(gripActive);
                                                 //point1
-                                                mypointX = ((MainForm)F).ArchObjectE[c].X2dsub[1];
-                                                mypointY = ((MainForm)F).ArchObjectE[c].Y2dsub[1];
+                                                mypointX = F.ArchObjectE[c].X2dsub[1];
+                                                mypointY = F.ArchObjectE[c].Y2dsub[1];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 brush = new System.Drawing.SolidBrush(gripColor);
-                                                mypointX = ((MainForm)F).ArchObjectE[c].X2d;
-                                                mypointY = ((MainForm)F).ArchObjectE[c].Y2d;
+                                                mypointX = F.ArchObjectE[c].X2d;
+                                                mypointY = F.ArchObjectE[c].Y2d;
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 //point2
-                                                mypointX = ((MainForm)F).ArchObjectE[c].X2dsub[2];
-                                                mypointY = ((MainForm)F).ArchObjectE[c].Y2dsub[2];
+                                                mypointX = F.ArchObjectE[c].X2dsub[2];
+                                                mypointY = F.ArchObjectE[c].Y2dsub[2];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             }
 
-                                            if (((MainForm)F).ArchObjectE[c].AnyPoint == 3)
+                                            if (F.ArchObjectE[c].AnyPoint == 3)
                                             {
                                                 brush = new System.Drawing.SolidBrush(gripActive);
                                                 //point2
-                                                mypointX = ((MainForm)F).ArchObjectE[c].X2dsub[2];
-                                                mypointY = ((MainForm)F).ArchObjectE[c].Y2dsub[2];
+                                                mypointX = F.ArchObjectE[c].X2dsub[2];
+                                                mypointY = F.ArchObjectE[c].Y2dsub[2];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 brush = new System.Drawing.SolidBrush(gripColor);
-                                                mypointX = ((MainForm)F).ArchObjectE[c].X2d;
-                                                mypointY = ((MainForm)F).ArchObjectE[c].Y2d;
+                                                mypointX = F.ArchObjectE[c].X2d;
+                                                mypointY = F.ArchObjectE[c].Y2d;
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 //point1
-                                                mypointX = ((MainForm)F).ArchObjectE[c].X2dsub[1];
-                                                mypointY = ((MainForm)F).ArchObjectE[c].Y2dsub[1];
+                                                mypointX = F.ArchObjectE[c].X2dsub[1];
+                                                mypointY = F.ArchObjectE[c].Y2dsub[1];
                                                 g.FillRectangle(brush, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                                 g.DrawRectangle(gripPen, (float)mypointX - TextPointDiameter / 2, (float)mypointY - TextPointDiameter / 2, TextPointDiameter, TextPointDiameter);
                                             }
@@ -558,7 +558,7 @@ namespace MIBEZO
                                 g.DrawArc(myPen, (float)mypointX - myDiameter2d / 2, (float)mypointY - myDiameter2d / 2, myDiameter2d, myDiameter2d, (float)-ArchObjectPointAngle1, (float)-ArchObjectPointAngle2);
                             }
 
-                            if (((MainForm)F).ArchObjectE[c].HasArrow1 == 1 || ((MainForm)F).ArchObjectE[c].HasArrow2 == 1)
+                            if (F.ArchObjectE[c].HasArrow1 == 1 || F.ArchObjectE[c].HasArrow2 == 1)
                             {
                                 double arrowAngle2 = ArchObjectPointAngle1 + ArchObjectPointAngle2;
                                 if (arrowAngle2 >= 360)
@@ -571,20 +571,20 @@ namespace MIBEZO
                                 double deltaAngle;
                                 float FirstArrowWidth = 0, rotationErrow = 0;
                                 float ArrowX1 = 0, ArrowX2 = 0, ArrowY1 = 0, ArrowY2 = 0;
-                                double myMyRadius = ((MainForm)F).ArchObjectE[c].Diameter / 2;
+                                double myMyRadius = F.ArchObjectE[c].Diameter / 2;
                                 double myAngleTan = Math.Atan2(0.06, myMyRadius);
                                 double myCos, mySin, anglePoint;
                                 int faze = 0;
                                 System.Drawing.Brush arrowBrush = new System.Drawing.SolidBrush(myColor);
                                 System.Drawing.PointF[] curvePoints = new System.Drawing.PointF[4];
                                 double xx1v, xx1p, yy1v, yy1p, xx2v, xx2p, yy2v, yy2p;
-                                if (((MainForm)F).ArchObjectE[c].HasArrow2 == 1)
+                                if (F.ArchObjectE[c].HasArrow2 == 1)
                                 {
                                     // The arrow base is found by stepping back one arrow length
                                     // along the arc from the end angle, as in the plan view.
                                     anglePoint = arrowAngle2 * Math.PI / 180 - myAngleTan;
-                                    xx1v = ((MainForm)F).ArchObjectE[c].XReal;
-                                    yy1v = ((MainForm)F).ArchObjectE[c].YReal;
+                                    xx1v = F.ArchObjectE[c].XReal;
+                                    yy1v = F.ArchObjectE[c].YReal;
                                     xx2v = xx1v + 1000 * Math.Cos(anglePoint);
                                     yy2v = yy1v + 1000 * Math.Sin(anglePoint);
                                     faze = AmsDraw.LineArchIntersection2DTrim(0, xx1v, yy1v, myMyRadius,
@@ -604,8 +604,8 @@ namespace MIBEZO
                                     xx2p = Myglobals.startXelev + xx2v * Myglobals.Zoomelev;
                                     yy2p = Myglobals.startYelev - yy2v * Myglobals.Zoomelev;
 
-                                    xx1p = ((MainForm)F).ArchObjectE[c].X2dsub[2];
-                                    yy1p = ((MainForm)F).ArchObjectE[c].Y2dsub[2];
+                                    xx1p = F.ArchObjectE[c].X2dsub[2];
+                                    yy1p = F.ArchObjectE[c].Y2dsub[2];
 
                                     deltaAngle = Math.Atan2(yy1p - yy2p, xx2p - xx1p);
                                     FirstArrowWidth = mArrowHeight;
@@ -614,31 +614,31 @@ namespace MIBEZO
                                     // the plan view.
                                     myCos = (int)(FirstArrowWidth * Math.Cos(deltaAngle) + rotationErrow * Math.Sin(deltaAngle));
                                     mySin = (int)(-FirstArrowWidth * Math.Sin(deltaAngle) + rotationErrow * Math.Cos(deltaAngle));
-                                    ArrowX1 = ((MainForm)F).ArchObjectE[c].X2dsub[2] + (float)myCos;
-                                    ArrowY1 = ((MainForm)F).ArchObjectE[c].Y2dsub[2] + (float)mySin;
+                                    ArrowX1 = F.ArchObjectE[c].X2dsub[2] + (float)myCos;
+                                    ArrowY1 = F.ArchObjectE[c].Y2dsub[2] + (float)mySin;
                                     curvePoints[0].X = ArrowX1;
                                     curvePoints[0].Y = ArrowY1;
                                     FirstArrowWidth = mArrowHeight;
                                     rotationErrow = mArrowWidth / 2;
                                     myCos = (int)(FirstArrowWidth * Math.Cos(deltaAngle) + rotationErrow * Math.Sin(deltaAngle));
                                     mySin = (int)(-FirstArrowWidth * Math.Sin(deltaAngle) + rotationErrow * Math.Cos(deltaAngle));
-                                    ArrowX2 = ((MainForm)F).ArchObjectE[c].X2dsub[2] + (float)myCos;
-                                    ArrowY2 = ((MainForm)F).ArchObjectE[c].Y2dsub[2] + (float)mySin;
+                                    ArrowX2 = F.ArchObjectE[c].X2dsub[2] + (float)myCos;
+                                    ArrowY2 = F.ArchObjectE[c].Y2dsub[2] + (float)mySin;
                                     curvePoints[2].X = ArrowX2;
                                     curvePoints[2].Y = ArrowY2;
-                                    curvePoints[1].X = ((MainForm)F).ArchObjectE[c].X2dsub[2];
-                                    curvePoints[1].Y = ((MainForm)F).ArchObjectE[c].Y2dsub[2];
+                                    curvePoints[1].X = F.ArchObjectE[c].X2dsub[2];
+                                    curvePoints[1].Y = F.ArchObjectE[c].Y2dsub[2];
                                     curvePoints[3] = curvePoints[0];
                                     g.FillPolygon(arrowBrush, curvePoints);
                                     g.DrawLine(myPen, curvePoints[0].X, curvePoints[0].Y, curvePoints[1].X, curvePoints[1].Y);
                                     g.DrawLine(myPen, curvePoints[1].X, curvePoints[1].Y, curvePoints[2].X, curvePoints[2].Y);
                                     g.DrawLine(myPen, curvePoints[2].X, curvePoints[2].Y, curvePoints[3].X, curvePoints[3].Y);
                                 }
-                                if (((MainForm)F).ArchObjectE[c].HasArrow1 == 1)
+                                if (F.ArchObjectE[c].HasArrow1 == 1)
                                 {
                                     anglePoint = ArchObjectPointAngle1 * Math.PI / 180 + myAngleTan;
-                                    xx1v = ((MainForm)F).ArchObjectE[c].XReal;
-                                    yy1v = ((MainForm)F).ArchObjectE[c].YReal;
+                                    xx1v = F.ArchObjectE[c].XReal;
+                                    yy1v = F.ArchObjectE[c].YReal;
                                     xx2v = xx1v + 1000 * Math.Cos(anglePoint);
                                     yy2v = yy1v + 1000 * Math.Sin(anglePoint);
                                     faze = AmsDraw.LineArchIntersection2DTrim(0, xx1v, yy1v, myMyRadius,
@@ -656,28 +656,28 @@ namespace MIBEZO
                                     xx2p = Myglobals.startXelev + xx2v * Myglobals.Zoomelev;
                                     yy2p = Myglobals.startYelev - yy2v * Myglobals.Zoomelev;
 
-                                    xx1p = ((MainForm)F).ArchObjectE[c].X2dsub[1];
-                                    yy1p = ((MainForm)F).ArchObjectE[c].Y2dsub[1];
+                                    xx1p = F.ArchObjectE[c].X2dsub[1];
+                                    yy1p = F.ArchObjectE[c].Y2dsub[1];
 
                                     deltaAngle = Math.Atan2(yy1p - yy2p, xx2p - xx1p);
                                     FirstArrowWidth = mArrowHeight;
                                     rotationErrow = -mArrowWidth / 2;
                                     myCos = (int)(FirstArrowWidth * Math.Cos(deltaAngle) + rotationErrow * Math.Sin(deltaAngle));
                                     mySin = (int)(-FirstArrowWidth * Math.Sin(deltaAngle) + rotationErrow * Math.Cos(deltaAngle));
-                                    ArrowX1 = ((MainForm)F).ArchObjectE[c].X2dsub[1] + (float)myCos;
-                                    ArrowY1 = ((MainForm)F).ArchObjectE[c].Y2dsub[1] + (float)mySin;
+                                    ArrowX1 = F.ArchObjectE[c].X2dsub[1] + (float)myCos;
+                                    ArrowY1 = F.ArchObjectE[c].Y2dsub[1] + (float)mySin;
                                     curvePoints[0].X = ArrowX1;
                                     curvePoints[0].Y = ArrowY1;
                                     FirstArrowWidth = mArrowHeight;
                                     rotationErrow = mArrowWidth / 2;
                                     myCos = (int)(FirstArrowWidth * Math.Cos(deltaAngle) + rotationErrow * Math.Sin(deltaAngle));
                                     mySin = (int)(-FirstArrowWidth * Math.Sin(deltaAngle) + rotationErrow * Math.Cos(deltaAngle));
-                                    ArrowX2 = ((MainForm)F).ArchObjectE[c].X2dsub[1] + (float)myCos;
-                                    ArrowY2 = ((MainForm)F).ArchObjectE[c].Y2dsub[1] + (float)mySin;
+                                    ArrowX2 = F.ArchObjectE[c].X2dsub[1] + (float)myCos;
+                                    ArrowY2 = F.ArchObjectE[c].Y2dsub[1] + (float)mySin;
                                     curvePoints[2].X = ArrowX2;
                                     curvePoints[2].Y = ArrowY2;
-                                    curvePoints[1].X = ((MainForm)F).ArchObjectE[c].X2dsub[1];
-                                    curvePoints[1].Y = ((MainForm)F).ArchObjectE[c].Y2dsub[1];
+                                    curvePoints[1].X = F.ArchObjectE[c].X2dsub[1];
+                                    curvePoints[1].Y = F.ArchObjectE[c].Y2dsub[1];
                                     curvePoints[3] = curvePoints[0];
                                     g.FillPolygon(arrowBrush, curvePoints);
                                     g.DrawLine(myPen, curvePoints[0].X, curvePoints[0].Y, curvePoints[1].X, curvePoints[1].Y);
@@ -704,10 +704,10 @@ namespace MIBEZO
             Core.Model.PlanViewportCache.Texts.EnsureCapacity(Myglobals.TextObjectNumber);
             for (int c = 1; c <= Myglobals.TextObjectNumber; c++)
             {
-                ((MainForm)F).TextObject[c].X2d = Core.Model.GraphicCurveMath.PlanToScreenX(
-                    ((MainForm)F).TextObject[c].XReal);
-                ((MainForm)F).TextObject[c].Y2d = Core.Model.GraphicCurveMath.PlanToScreenY(
-                    ((MainForm)F).TextObject[c].YReal);
+                F.TextObject[c].X2d = Core.Model.GraphicCurveMath.PlanToScreenX(
+                    F.TextObject[c].XReal);
+                F.TextObject[c].Y2d = Core.Model.GraphicCurveMath.PlanToScreenY(
+                    F.TextObject[c].YReal);
             }
         }
     }

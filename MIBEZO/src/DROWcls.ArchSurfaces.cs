@@ -16,7 +16,7 @@ namespace MIBEZO
     {
         public void DrawSurfacesArch2d()
         {
-            Graphics G = MIBEZO.Core.Model.GraphicDrawStyle.FromPlanImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics G = MIBEZO.Core.Model.GraphicDrawStyle.FromPlanImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBaseOr(F).Image);
             Pen myPen = new Pen(System.Drawing.Color.Black, 1F);
             Pen pen = new Pen(System.Drawing.Color.Black, 1F);
             float X1 = new float(), Y1 = new float(), X2 = new float(), Y2 = new float();
@@ -24,37 +24,37 @@ namespace MIBEZO
             for (int I = 1; I <= Myglobals.RegionObjectNumber; I++)
             {
                 // A region is drawn only when its Visible flag is 0 and its layer is visible.
-                if (((MainForm)F).RegionObject[I].Visible == 0 && LayerObject.Visible[((MainForm)F).RegionObject[I].InLayer])
+                if (F.RegionObject[I].Visible == 0 && LayerObject.Visible[F.RegionObject[I].InLayer])
                 {
                     // A plan region is drawn only when it has type 10 and its first vertex lies
                     // within tollerance of the selected storey's level. Heights of the other
                     // vertices are not checked.
-                    if (((MainForm)F).RegionObject[I].Type == 10 &&
-                        Math.Abs(((MainForm)F).RegionObject[I].ZReal[1] - levelValue[Myglobals.SelectedStory]) <= (tollerance))
+                    if (F.RegionObject[I].Type == 10 &&
+                        Math.Abs(F.RegionObject[I].ZReal[1] - levelValue[Myglobals.SelectedStory]) <= (tollerance))
                     {
                         // Vertices are stored from index 1, so the array needs PointNumbers + 2
                         // slots. The extra last slot repeats vertex 1 to close the ring.
-                        PointF[] V = new PointF[((MainForm)F).RegionObject[I].PointNumbers + 2];
-                        for (int j = 1; j < ((MainForm)F).RegionObject[I].PointNumbers + 1; j++)
+                        PointF[] V = new PointF[F.RegionObject[I].PointNumbers + 2];
+                        for (int j = 1; j < F.RegionObject[I].PointNumbers + 1; j++)
                         {
-                            V[j].X = ((MainForm)F).RegionObject[I].X2d[j];
-                            V[j].Y = ((MainForm)F).RegionObject[I].Y2d[j];
+                            V[j].X = F.RegionObject[I].X2d[j];
+                            V[j].Y = F.RegionObject[I].Y2d[j];
                         }
-                        V[((MainForm)F).RegionObject[I].PointNumbers + 1].X = V[1].X;
-                        V[((MainForm)F).RegionObject[I].PointNumbers + 1].Y = V[1].Y;
+                        V[F.RegionObject[I].PointNumbers + 1].X = V[1].X;
+                        V[F.RegionObject[I].PointNumbers + 1].Y = V[1].Y;
 
                         int Typ;
                         string ForCol, BackCol;
                         float X11, Y11, X22, Y22;
                         int Opac;
 
-                        Typ = ((MainForm)F).RegionObject[I].HatchType;
-                        ForCol = ((MainForm)F).RegionObject[I].ForeColor;
-                        BackCol = ((MainForm)F).RegionObject[I].BackColor;
-                        X11 = ((MainForm)F).RegionObject[I].MinX;
-                        Y11 = ((MainForm)F).RegionObject[I].MinY;
-                        X22 = ((MainForm)F).RegionObject[I].MaxX;
-                        Y22 = ((MainForm)F).RegionObject[I].MaxY;
+                        Typ = F.RegionObject[I].HatchType;
+                        ForCol = F.RegionObject[I].ForeColor;
+                        BackCol = F.RegionObject[I].BackColor;
+                        X11 = F.RegionObject[I].MinX;
+                        Y11 = F.RegionObject[I].MinY;
+                        X22 = F.RegionObject[I].MaxX;
+                        Y22 = F.RegionObject[I].MaxY;
                         // Alpha 150 of 255 keeps fills semi-transparent, so overlapping regions
                         // and the plan underneath stay visible.
                         Opac = 150;
@@ -68,7 +68,7 @@ namespace MIBEZO
                         }
                         if (Typ == 2)
                         {
-                            String Nam = ((MainForm)F).RegionObject[I].HatchName;
+                            String Nam = F.RegionObject[I].HatchName;
                             // Enum.Parse ignores case here. It throws ArgumentException when
                             // HatchName is not a HatchStyle member, and that ends the whole draw
                             // pass.
@@ -95,7 +95,7 @@ namespace MIBEZO
                         #region Drawing border lines
                         // Selected values 1 and 2 both give a dashed outline of 5 pixels on and 3
                         // pixels off. Any other value draws a solid line.
-                        if (((MainForm)F).RegionObject[I].Selected == 1 || ((MainForm)F).RegionObject[I].Selected == 2)
+                        if (F.RegionObject[I].Selected == 1 || F.RegionObject[I].Selected == 2)
                         {
                             float[] dashValues = { 5, 3, 5, 3 };
                             myPen = new System.Drawing.Pen(System.Drawing.Color.Black, 1F);
@@ -106,22 +106,22 @@ namespace MIBEZO
                             myPen = new System.Drawing.Pen(System.Drawing.Color.Black, 1F);
                         }
 
-                        int pN = ((MainForm)F).RegionObject[I].PointNumbers;
+                        int pN = F.RegionObject[I].PointNumbers;
 
                         for (int j = 1; j <= pN; j++)
                         {
-                            X1 = ((MainForm)F).RegionObject[I].X2d[j];
-                            Y1 = ((MainForm)F).RegionObject[I].Y2d[j];
+                            X1 = F.RegionObject[I].X2d[j];
+                            Y1 = F.RegionObject[I].Y2d[j];
                             // The last edge wraps from vertex pN back to vertex 1.
-                            if (j != ((MainForm)F).RegionObject[I].PointNumbers)
+                            if (j != F.RegionObject[I].PointNumbers)
                             {
-                                X2 = ((MainForm)F).RegionObject[I].X2d[j + 1];
-                                Y2 = ((MainForm)F).RegionObject[I].Y2d[j + 1];
+                                X2 = F.RegionObject[I].X2d[j + 1];
+                                Y2 = F.RegionObject[I].Y2d[j + 1];
                             }
                             else
                             {
-                                X2 = ((MainForm)F).RegionObject[I].X2d[1];
-                                Y2 = ((MainForm)F).RegionObject[I].Y2d[1];
+                                X2 = F.RegionObject[I].X2d[1];
+                                Y2 = F.RegionObject[I].Y2d[1];
                             }
                             G.DrawLine(myPen, X1, Y1, X2, Y2);
 
@@ -134,7 +134,7 @@ namespace MIBEZO
                                     if (Myglobals.ToExtendFactor == 0 && Myglobals.ToTrimFactor == 0 && Myglobals.ToOffsetFactor == 0)
                                     {
 
-                                        if (((MainForm)F).RegionObject[I].Selected == 1 || ((MainForm)F).RegionObject[I].Selected == 2)
+                                        if (F.RegionObject[I].Selected == 1 || F.RegionObject[I].Selected == 2)
                                         {
                                             float[] dashValues = { 5, 3, 5, 3 };
                                             myPen = new System.Drawing.Pen(System.Drawing.Color.Black, 1F);
@@ -144,7 +144,7 @@ namespace MIBEZO
                                             MyCol = System.Drawing.Color.FromName("Blue");
                                             // Only Selected == 2 can show a picked point in red.
                                             // Selected == 1 shows every handle in blue.
-                                            if (((MainForm)F).RegionObject[I].Selected == 2 && ((MainForm)F).RegionObject[I].AnyPoint == j) MyCol = System.Drawing.Color.FromName("Red");
+                                            if (F.RegionObject[I].Selected == 2 && F.RegionObject[I].AnyPoint == j) MyCol = System.Drawing.Color.FromName("Red");
                                             Brush S = new SolidBrush(MyCol);
                                             Pen p = new Pen(System.Drawing.Color.Black, 1F);
                                             int RS = 6;
@@ -160,7 +160,7 @@ namespace MIBEZO
                                             // pN+1..2pN, so edge j's midpoint is pN + j. With pN =
                                             // 4 and AnyPoint = 6, the red marker sits on the edge
                                             // from vertex 2 to vertex 3.
-                                            if (((MainForm)F).RegionObject[I].Selected == 2 && ((MainForm)F).RegionObject[I].AnyPoint == pN + j)
+                                            if (F.RegionObject[I].Selected == 2 && F.RegionObject[I].AnyPoint == pN + j)
                                                 MyCol = System.Drawing.Color.FromName("Red");
                                             S = new SolidBrush(MyCol);
 
@@ -227,31 +227,31 @@ namespace MIBEZO
                     // are expected to stay inside that range. A region with no points keeps the
                     // inverted seeds, with MinX larger than MaxX.
                     float MnX = 1000000, MnY = 1000000, MxX = -1000000, MxY = -1000000;
-                    for (int j = 1; j <= ((MainForm)F).RegionObjectE[I].PointNumbers; j++)
+                    for (int j = 1; j <= F.RegionObjectE[I].PointNumbers; j++)
                     {
                         {
                             double X, Y, Z;
-                            X = ((MainForm)F).RegionObjectE[I].XReal[j];
-                            Y = ((MainForm)F).RegionObjectE[I].YReal[j];
-                            Z = ((MainForm)F).RegionObjectE[I].ZReal[j];
+                            X = F.RegionObjectE[I].XReal[j];
+                            Y = F.RegionObjectE[I].YReal[j];
+                            Z = F.RegionObjectE[I].ZReal[j];
 
                             // The projected coordinates come back through AmsDraw.Xdouble and
                             // AmsDraw.Ydouble. They must be read immediately, before the next
                             // getElevationPoint call replaces them.
                             AmsDraw.getElevationPoint(X, Y, Z);
 
-                            ((MainForm)F).RegionObjectE[I].X2d[j] = (float)AmsDraw.Xdouble;
-                            ((MainForm)F).RegionObjectE[I].Y2d[j] = (float)AmsDraw.Ydouble;
-                            if (((MainForm)F).RegionObjectE[I].X2d[j] > MxX) MxX = ((MainForm)F).RegionObjectE[I].X2d[j];
-                            if (((MainForm)F).RegionObjectE[I].X2d[j] < MnX) MnX = ((MainForm)F).RegionObjectE[I].X2d[j];
-                            if (((MainForm)F).RegionObjectE[I].Y2d[j] > MxY) MxY = ((MainForm)F).RegionObjectE[I].Y2d[j];
-                            if (((MainForm)F).RegionObjectE[I].Y2d[j] < MnY) MnY = ((MainForm)F).RegionObjectE[I].Y2d[j];
+                            F.RegionObjectE[I].X2d[j] = (float)AmsDraw.Xdouble;
+                            F.RegionObjectE[I].Y2d[j] = (float)AmsDraw.Ydouble;
+                            if (F.RegionObjectE[I].X2d[j] > MxX) MxX = F.RegionObjectE[I].X2d[j];
+                            if (F.RegionObjectE[I].X2d[j] < MnX) MnX = F.RegionObjectE[I].X2d[j];
+                            if (F.RegionObjectE[I].Y2d[j] > MxY) MxY = F.RegionObjectE[I].Y2d[j];
+                            if (F.RegionObjectE[I].Y2d[j] < MnY) MnY = F.RegionObjectE[I].Y2d[j];
                         }
                     }
-                    ((MainForm)F).RegionObjectE[I].MinX = MnX;
-                    ((MainForm)F).RegionObjectE[I].MinY = MnY;
-                    ((MainForm)F).RegionObjectE[I].MaxX = MxX;
-                    ((MainForm)F).RegionObjectE[I].MaxY = MxY;
+                    F.RegionObjectE[I].MinX = MnX;
+                    F.RegionObjectE[I].MinY = MnY;
+                    F.RegionObjectE[I].MaxX = MxX;
+                    F.RegionObjectE[I].MaxY = MxY;
 
                 }
             }
@@ -264,42 +264,42 @@ namespace MIBEZO
         /// </summary>
         public void DrawSurfacesArchelev()
         {
-            Graphics G = MIBEZO.Core.Model.GraphicDrawStyle.FromElevImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics G = MIBEZO.Core.Model.GraphicDrawStyle.FromElevImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.ElevBaseOr(F).Image);
             Pen myPen = new Pen(System.Drawing.Color.Black, 1F);
             Pen pen = new Pen(System.Drawing.Color.Black, 1F);
             float X1 = new float(), Y1 = new float(), X2 = new float(), Y2 = new float();
 
             for (int I = 1; I <= Myglobals.RegionObjectNumberE; I++)
             {
-                if (((MainForm)F).RegionObjectE[I].Visible == 0 && LayerObject.Visible[((MainForm)F).RegionObjectE[I].InLayer])
+                if (F.RegionObjectE[I].Visible == 0 && LayerObject.Visible[F.RegionObjectE[I].InLayer])
                 {
                     // In elevation, regions are chosen by the elevation they belong to rather than
                     // by height.
-                    if (((MainForm)F).RegionObjectE[I].AtElevation == Myglobals.SelectedelevN)
+                    if (F.RegionObjectE[I].AtElevation == Myglobals.SelectedelevN)
                     {
                         // This uses the same 1-based layout as the plan view, with one extra slot
                         // that closes the ring.
-                        PointF[] V = new PointF[((MainForm)F).RegionObjectE[I].PointNumbers + 2];
-                        for (int j = 1; j < ((MainForm)F).RegionObjectE[I].PointNumbers + 1; j++)
+                        PointF[] V = new PointF[F.RegionObjectE[I].PointNumbers + 2];
+                        for (int j = 1; j < F.RegionObjectE[I].PointNumbers + 1; j++)
                         {
-                            V[j].X = ((MainForm)F).RegionObjectE[I].X2d[j];
-                            V[j].Y = ((MainForm)F).RegionObjectE[I].Y2d[j];
+                            V[j].X = F.RegionObjectE[I].X2d[j];
+                            V[j].Y = F.RegionObjectE[I].Y2d[j];
                         }
-                        V[((MainForm)F).RegionObjectE[I].PointNumbers + 1].X = V[1].X;
-                        V[((MainForm)F).RegionObjectE[I].PointNumbers + 1].Y = V[1].Y;
+                        V[F.RegionObjectE[I].PointNumbers + 1].X = V[1].X;
+                        V[F.RegionObjectE[I].PointNumbers + 1].Y = V[1].Y;
 
                         int Typ;
                         string ForCol, BackCol;
                         float X11, Y11, X22, Y22;
                         int Opac;
 
-                        Typ = ((MainForm)F).RegionObjectE[I].HatchType;
-                        ForCol = ((MainForm)F).RegionObjectE[I].ForeColor;
-                        BackCol = ((MainForm)F).RegionObjectE[I].BackColor;
-                        X11 = ((MainForm)F).RegionObjectE[I].MinX;
-                        Y11 = ((MainForm)F).RegionObjectE[I].MinY;
-                        X22 = ((MainForm)F).RegionObjectE[I].MaxX;
-                        Y22 = ((MainForm)F).RegionObjectE[I].MaxY;
+                        Typ = F.RegionObjectE[I].HatchType;
+                        ForCol = F.RegionObjectE[I].ForeColor;
+                        BackCol = F.RegionObjectE[I].BackColor;
+                        X11 = F.RegionObjectE[I].MinX;
+                        Y11 = F.RegionObjectE[I].MinY;
+                        X22 = F.RegionObjectE[I].MaxX;
+                        Y22 = F.RegionObjectE[I].MaxY;
                         Opac = 150;
 
                         if (Typ == 1)
@@ -309,7 +309,7 @@ namespace MIBEZO
                         }
                         if (Typ == 2)
                         {
-                            String Nam = ((MainForm)F).RegionObjectE[I].HatchName;
+                            String Nam = F.RegionObjectE[I].HatchName;
                             HatchStyle HS = (HatchStyle)Enum.Parse(typeof(HatchStyle), Nam, true);
                             HatchBrush HBrush = new HatchBrush(HS,
                                                 System.Drawing.Color.FromArgb(Opac, System.Drawing.Color.FromName(ForCol)),
@@ -327,7 +327,7 @@ namespace MIBEZO
                         }
 
                         #region Drawing border lines
-                        if (((MainForm)F).RegionObjectE[I].Selected == 1 || ((MainForm)F).RegionObjectE[I].Selected == 2)
+                        if (F.RegionObjectE[I].Selected == 1 || F.RegionObjectE[I].Selected == 2)
                         {
                             float[] dashValues = { 5, 3, 5, 3 };
                             myPen = new System.Drawing.Pen(System.Drawing.Color.Black, 1F);
@@ -341,21 +341,21 @@ namespace MIBEZO
 
 
 
-                        int pN = ((MainForm)F).RegionObjectE[I].PointNumbers;
+                        int pN = F.RegionObjectE[I].PointNumbers;
 
                         for (int j = 1; j <= pN; j++)
                         {
-                            X1 = ((MainForm)F).RegionObjectE[I].X2d[j];
-                            Y1 = ((MainForm)F).RegionObjectE[I].Y2d[j];
-                            if (j != ((MainForm)F).RegionObjectE[I].PointNumbers)
+                            X1 = F.RegionObjectE[I].X2d[j];
+                            Y1 = F.RegionObjectE[I].Y2d[j];
+                            if (j != F.RegionObjectE[I].PointNumbers)
                             {
-                                X2 = ((MainForm)F).RegionObjectE[I].X2d[j + 1];
-                                Y2 = ((MainForm)F).RegionObjectE[I].Y2d[j + 1];
+                                X2 = F.RegionObjectE[I].X2d[j + 1];
+                                Y2 = F.RegionObjectE[I].Y2d[j + 1];
                             }
                             else
                             {
-                                X2 = ((MainForm)F).RegionObjectE[I].X2d[1];
-                                Y2 = ((MainForm)F).RegionObjectE[I].Y2d[1];
+                                X2 = F.RegionObjectE[I].X2d[1];
+                                Y2 = F.RegionObjectE[I].Y2d[1];
                             }
                             G.DrawLine(myPen, X1, Y1, X2, Y2);
 
@@ -364,7 +364,7 @@ namespace MIBEZO
                             {
                                 if (Myglobals.ToExtendFactor == 0 && Myglobals.ToTrimFactor == 0 && Myglobals.ToOffsetFactor == 0)
                                 {
-                                    if (((MainForm)F).RegionObjectE[I].Selected == 1 || ((MainForm)F).RegionObjectE[I].Selected == 2)
+                                    if (F.RegionObjectE[I].Selected == 1 || F.RegionObjectE[I].Selected == 2)
                                     {
                                         float[] dashValues = { 5, 3, 5, 3 };
                                         myPen = new System.Drawing.Pen(System.Drawing.Color.Black, 1F);
@@ -372,7 +372,7 @@ namespace MIBEZO
                                         System.Drawing.Color MyCol;
 
                                         MyCol = System.Drawing.Color.FromName("Blue");
-                                        if (((MainForm)F).RegionObjectE[I].Selected == 2 && ((MainForm)F).RegionObjectE[I].AnyPoint == j) MyCol = System.Drawing.Color.FromName("Red");
+                                        if (F.RegionObjectE[I].Selected == 2 && F.RegionObjectE[I].AnyPoint == j) MyCol = System.Drawing.Color.FromName("Red");
                                         Brush S = new SolidBrush(MyCol);
                                         Pen p = new Pen(System.Drawing.Color.Black, 1F);
                                         int RS = 6;
@@ -383,7 +383,7 @@ namespace MIBEZO
 
                                         MyCol = System.Drawing.Color.FromName("Blue");
                                         // Edge midpoints are numbered pN + j, as in the plan view.
-                                        if (((MainForm)F).RegionObjectE[I].Selected == 2 && ((MainForm)F).RegionObjectE[I].AnyPoint == pN + j)
+                                        if (F.RegionObjectE[I].Selected == 2 && F.RegionObjectE[I].AnyPoint == pN + j)
                                             MyCol = System.Drawing.Color.FromName("Red");
                                         S = new SolidBrush(MyCol);
 

@@ -15,7 +15,7 @@ namespace MIBEZO
             if (Myglobals.DrawDiagram == 0 & Myglobals.TahreekMaskat2d == 0)
             {
                 Graphics g;
-                g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(((MainForm)F)).Image);
+                g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
                 Font DimFont = new Font("Tahoma", 14, FontStyle.Bold, GraphicsUnit.Pixel);
                 SolidBrush MyBrush = new SolidBrush(Color.Black);
                 Pen MyPen = new Pen(Color.LightGray, 1);
@@ -29,66 +29,66 @@ namespace MIBEZO
                 {
                     // Only rectangles whose centre height lies within tollerance of the selected
                     // storey level are drawn.
-                    if (Math.Abs(((MainForm)F).RecShapeG[I].CenterZ - levelValue[Myglobals.SelectedStory]) <= tollerance)
+                    if (Math.Abs(F.RecShapeG[I].CenterZ - levelValue[Myglobals.SelectedStory]) <= tollerance)
                     {
                         PointF[] RecPoint = new PointF[6];
                         MyPen = new Pen(Color.Black, 1);
                         // Each of the four edges has its own selection flag. The pen is reset to
                         // black before every edge so one edge's highlight does not carry over to
                         // the next.
-                        if (((MainForm)F).RecShapeG[I].EDSelected[1] == 1)
+                        if (F.RecShapeG[I].EDSelected[1] == 1)
                         {
                             MyPen = new Pen(Color.Navy, 2);
                             MyPen.DashPattern = new float[] { 5, 3, 5, 3 };
                         }
-                        X1Rec = ((MainForm)F).RecShapeG[I].EDX12D[1];
-                        Y1Rec = ((MainForm)F).RecShapeG[I].EDY12D[1];
-                        X2Rec = ((MainForm)F).RecShapeG[I].EDX22D[1];
-                        Y2Rec = ((MainForm)F).RecShapeG[I].EDY22D[1];
+                        X1Rec = F.RecShapeG[I].EDX12D[1];
+                        Y1Rec = F.RecShapeG[I].EDY12D[1];
+                        X2Rec = F.RecShapeG[I].EDX22D[1];
+                        Y2Rec = F.RecShapeG[I].EDY22D[1];
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                         // The fill polygon takes the start point of each edge. This relies on the
                         // four edges chaining end to start around the rectangle.
                         RecPoint[1].X = X1Rec;
                         RecPoint[1].Y = Y1Rec;
                         MyPen = new Pen(Color.Black, 1);
-                        if (((MainForm)F).RecShapeG[I].EDSelected[2] == 1)
+                        if (F.RecShapeG[I].EDSelected[2] == 1)
                         {
                             MyPen = new Pen(Color.Navy, 2);
                             MyPen.DashPattern = new float[] { 5, 3, 5, 3 };
                         }
 
-                        X1Rec = ((MainForm)F).RecShapeG[I].EDX12D[2];
-                        Y1Rec = ((MainForm)F).RecShapeG[I].EDY12D[2];
-                        X2Rec = ((MainForm)F).RecShapeG[I].EDX22D[2];
-                        Y2Rec = ((MainForm)F).RecShapeG[I].EDY22D[2];
+                        X1Rec = F.RecShapeG[I].EDX12D[2];
+                        Y1Rec = F.RecShapeG[I].EDY12D[2];
+                        X2Rec = F.RecShapeG[I].EDX22D[2];
+                        Y2Rec = F.RecShapeG[I].EDY22D[2];
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                         RecPoint[2].X = X1Rec;
                         RecPoint[2].Y = Y1Rec;
                         MyPen = new Pen(Color.Black, 1);
-                        if (((MainForm)F).RecShapeG[I].EDSelected[3] == 1)
+                        if (F.RecShapeG[I].EDSelected[3] == 1)
                         {
                             MyPen = new Pen(Color.Navy, 2);
                             MyPen.DashPattern = new float[] { 5, 3, 5, 3 };
                         }
 
-                        X1Rec = ((MainForm)F).RecShapeG[I].EDX12D[3];
-                        Y1Rec = ((MainForm)F).RecShapeG[I].EDY12D[3];
-                        X2Rec = ((MainForm)F).RecShapeG[I].EDX22D[3];
-                        Y2Rec = ((MainForm)F).RecShapeG[I].EDY22D[3];
+                        X1Rec = F.RecShapeG[I].EDX12D[3];
+                        Y1Rec = F.RecShapeG[I].EDY12D[3];
+                        X2Rec = F.RecShapeG[I].EDX22D[3];
+                        Y2Rec = F.RecShapeG[I].EDY22D[3];
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                         RecPoint[3].X = X1Rec;
                         RecPoint[3].Y = Y1Rec;
 
                         MyPen = new Pen(Color.Black, 1);
-                        if (((MainForm)F).RecShapeG[I].EDSelected[4] == 1)
+                        if (F.RecShapeG[I].EDSelected[4] == 1)
                         {
                             MyPen = new Pen(Color.Navy, 2);
                             MyPen.DashPattern = new float[] { 5, 3, 5, 3 };
                         }
-                        X1Rec = ((MainForm)F).RecShapeG[I].EDX12D[4];
-                        Y1Rec = ((MainForm)F).RecShapeG[I].EDY12D[4];
-                        X2Rec = ((MainForm)F).RecShapeG[I].EDX22D[4];
-                        Y2Rec = ((MainForm)F).RecShapeG[I].EDY22D[4];
+                        X1Rec = F.RecShapeG[I].EDX12D[4];
+                        Y1Rec = F.RecShapeG[I].EDY12D[4];
+                        X2Rec = F.RecShapeG[I].EDX22D[4];
+                        Y2Rec = F.RecShapeG[I].EDY22D[4];
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                         RecPoint[4].X = X1Rec;
                         RecPoint[4].Y = Y1Rec;
@@ -106,21 +106,21 @@ namespace MIBEZO
 
 
 
-                        float Scale = ((MainForm)F).RecShapeG[I].Scale;
+                        float Scale = F.RecShapeG[I].Scale;
                         //meshands in 2d
                         MyPen = new Pen(Color.Blue, 1);
                         // The centre cross reaches 0.03 model units each way, scaled by zoom and
                         // the shape's Scale. For example, zoom 100 and Scale 1 give 3 px each
                         // side, a 6 px cross.
-                        X1Rec = (float)(((MainForm)F).RecShapeG[I].CenterX2D + 0.03 * Myglobals.Zoom2d * Scale);
-                        Y1Rec = ((MainForm)F).RecShapeG[I].CenterY2D;
-                        X2Rec = (float)(((MainForm)F).RecShapeG[I].CenterX2D - 0.03 * Myglobals.Zoom2d * Scale);
+                        X1Rec = (float)(F.RecShapeG[I].CenterX2D + 0.03 * Myglobals.Zoom2d * Scale);
+                        Y1Rec = F.RecShapeG[I].CenterY2D;
+                        X2Rec = (float)(F.RecShapeG[I].CenterX2D - 0.03 * Myglobals.Zoom2d * Scale);
                         Y2Rec = Y1Rec;
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
-                        X1Rec = ((MainForm)F).RecShapeG[I].CenterX2D;
-                        Y1Rec = (float)(((MainForm)F).RecShapeG[I].CenterY2D + 0.03 * Myglobals.Zoom2d * Scale);
+                        X1Rec = F.RecShapeG[I].CenterX2D;
+                        Y1Rec = (float)(F.RecShapeG[I].CenterY2D + 0.03 * Myglobals.Zoom2d * Scale);
                         X2Rec = X1Rec;
-                        Y2Rec = (float)(((MainForm)F).RecShapeG[I].CenterY2D - 0.03 * Myglobals.Zoom2d * Scale);
+                        Y2Rec = (float)(F.RecShapeG[I].CenterY2D - 0.03 * Myglobals.Zoom2d * Scale);
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                     }
                 }
@@ -130,9 +130,9 @@ namespace MIBEZO
                     // Slots 1 to 32 hold the circle's vertices and slot 33 repeats vertex 1 to
                     // close the fill.
                     PointF[] PointArray = new PointF[34];
-                    double Diameter = ((MainForm)F).CircleShapeG[i].Diameter;
+                    double Diameter = F.CircleShapeG[i].Diameter;
                     MyPen = new Pen(Color.Black, 1);
-                    if (((MainForm)F).CircleShapeG[i].Selected == 1)
+                    if (F.CircleShapeG[i].Selected == 1)
                     {
                         MyPen = new Pen(Color.Navy, 3);
                         MyPen.DashPattern = new float[] { 2, 1, 2, 1 };
@@ -141,18 +141,18 @@ namespace MIBEZO
                     // drawn after the loop.
                     for (int j = 1; j < 32; j++)
                     {
-                        X1Rec = ((MainForm)F).CircleShapeG[i].PointX2D[j];
-                        Y1Rec = ((MainForm)F).CircleShapeG[i].PointY2D[j];
-                        X2Rec = ((MainForm)F).CircleShapeG[i].PointX2D[j + 1];
-                        Y2Rec = ((MainForm)F).CircleShapeG[i].PointY2D[j + 1];
+                        X1Rec = F.CircleShapeG[i].PointX2D[j];
+                        Y1Rec = F.CircleShapeG[i].PointY2D[j];
+                        X2Rec = F.CircleShapeG[i].PointX2D[j + 1];
+                        Y2Rec = F.CircleShapeG[i].PointY2D[j + 1];
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                         PointArray[j].X = X1Rec;
                         PointArray[j].Y = Y1Rec;
                     }
-                    X1Rec = ((MainForm)F).CircleShapeG[i].PointX2D[32];
-                    Y1Rec = ((MainForm)F).CircleShapeG[i].PointY2D[32];
-                    X2Rec = ((MainForm)F).CircleShapeG[i].PointX2D[1];
-                    Y2Rec = ((MainForm)F).CircleShapeG[i].PointY2D[1];
+                    X1Rec = F.CircleShapeG[i].PointX2D[32];
+                    Y1Rec = F.CircleShapeG[i].PointY2D[32];
+                    X2Rec = F.CircleShapeG[i].PointX2D[1];
+                    Y2Rec = F.CircleShapeG[i].PointY2D[1];
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                     PointArray[32].X = X1Rec;
                     PointArray[32].Y = Y1Rec;
@@ -166,18 +166,18 @@ namespace MIBEZO
                                           Color.Gray, Color.FromArgb(30, Color.White));
                     g.FillPolygon(hatchBrush, PointArray);
 
-                    float Scale = ((MainForm)F).CircleShapeG[i].Scale;
+                    float Scale = F.CircleShapeG[i].Scale;
                     //meshands in 2d
                     MyPen = new Pen(Color.Blue, 1);
-                    X1Rec = (float)(((MainForm)F).CircleShapeG[i].CenterX2D + 0.03 * Myglobals.Zoom2d * Scale);
-                    Y1Rec = ((MainForm)F).CircleShapeG[i].CenterY2D;
-                    X2Rec = Convert.ToInt32(((MainForm)F).CircleShapeG[i].CenterX2D - 0.03 * Myglobals.Zoom2d * Scale);
+                    X1Rec = (float)(F.CircleShapeG[i].CenterX2D + 0.03 * Myglobals.Zoom2d * Scale);
+                    Y1Rec = F.CircleShapeG[i].CenterY2D;
+                    X2Rec = Convert.ToInt32(F.CircleShapeG[i].CenterX2D - 0.03 * Myglobals.Zoom2d * Scale);
                     Y2Rec = Y1Rec;
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
-                    X1Rec = ((MainForm)F).CircleShapeG[i].CenterX2D;
-                    Y1Rec = (float)(((MainForm)F).CircleShapeG[i].CenterY2D + 0.03 * Myglobals.Zoom2d * Scale);
+                    X1Rec = F.CircleShapeG[i].CenterX2D;
+                    Y1Rec = (float)(F.CircleShapeG[i].CenterY2D + 0.03 * Myglobals.Zoom2d * Scale);
                     X2Rec = X1Rec;
-                    Y2Rec = (float)(((MainForm)F).CircleShapeG[i].CenterY2D - 0.03 * Myglobals.Zoom2d * Scale);
+                    Y2Rec = (float)(F.CircleShapeG[i].CenterY2D - 0.03 * Myglobals.Zoom2d * Scale);
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                 }
 
@@ -187,7 +187,7 @@ namespace MIBEZO
                     // Slots 1 to 8 hold the tee outline and slot 9 repeats vertex 1.
                     PointF[] PointArray = new PointF[10];
                     MyPen = new Pen(Color.Black, 1);
-                    if (((MainForm)F).TeeShapeG[i].Selected == 1)
+                    if (F.TeeShapeG[i].Selected == 1)
                     {
                         MyPen = new Pen(Color.Navy, 2);
                         MyPen.DashPattern = new float[] { 5, 3, 5, 3 };
@@ -196,18 +196,18 @@ namespace MIBEZO
                     {
                         if (j < 8)
                         {
-                            X1Rec = ((MainForm)F).TeeShapeG[i].PointX2D[j];
-                            Y1Rec = ((MainForm)F).TeeShapeG[i].PointY2D[j];
-                            X2Rec = ((MainForm)F).TeeShapeG[i].PointX2D[j + 1];
-                            Y2Rec = ((MainForm)F).TeeShapeG[i].PointY2D[j + 1];
+                            X1Rec = F.TeeShapeG[i].PointX2D[j];
+                            Y1Rec = F.TeeShapeG[i].PointY2D[j];
+                            X2Rec = F.TeeShapeG[i].PointX2D[j + 1];
+                            Y2Rec = F.TeeShapeG[i].PointY2D[j + 1];
                         }
                         // The eighth segment wraps from the last vertex back to the first.
                         if (j == 8)
                         {
-                            X1Rec = ((MainForm)F).TeeShapeG[i].PointX2D[8];
-                            Y1Rec = ((MainForm)F).TeeShapeG[i].PointY2D[8];
-                            X2Rec = ((MainForm)F).TeeShapeG[i].PointX2D[1];
-                            Y2Rec = ((MainForm)F).TeeShapeG[i].PointY2D[1];
+                            X1Rec = F.TeeShapeG[i].PointX2D[8];
+                            Y1Rec = F.TeeShapeG[i].PointY2D[8];
+                            X2Rec = F.TeeShapeG[i].PointX2D[1];
+                            Y2Rec = F.TeeShapeG[i].PointY2D[1];
                         }
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                         PointArray[j].X = X1Rec;
@@ -225,15 +225,15 @@ namespace MIBEZO
                     //meshands in 2d
                     MyPen = new Pen(Color.Blue, 1);
                     // This cross omits Scale, so its size follows zoom alone.
-                    X1Rec = (float)(((MainForm)F).TeeShapeG[i].CenterX2D + 0.03 * Myglobals.Zoom2d);
-                    Y1Rec = ((MainForm)F).TeeShapeG[i].CenterY2D;
-                    X2Rec = (float)(((MainForm)F).TeeShapeG[i].CenterX2D - 0.03 * Myglobals.Zoom2d);
+                    X1Rec = (float)(F.TeeShapeG[i].CenterX2D + 0.03 * Myglobals.Zoom2d);
+                    Y1Rec = F.TeeShapeG[i].CenterY2D;
+                    X2Rec = (float)(F.TeeShapeG[i].CenterX2D - 0.03 * Myglobals.Zoom2d);
                     Y2Rec = Y1Rec;
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
-                    X1Rec = ((MainForm)F).TeeShapeG[i].CenterX2D;
-                    Y1Rec = (float)(((MainForm)F).TeeShapeG[i].CenterY2D + 0.03 * Myglobals.Zoom2d);
+                    X1Rec = F.TeeShapeG[i].CenterX2D;
+                    Y1Rec = (float)(F.TeeShapeG[i].CenterY2D + 0.03 * Myglobals.Zoom2d);
                     X2Rec = X1Rec;
-                    Y2Rec = (float)(((MainForm)F).TeeShapeG[i].CenterY2D - 0.03 * Myglobals.Zoom2d);
+                    Y2Rec = (float)(F.TeeShapeG[i].CenterY2D - 0.03 * Myglobals.Zoom2d);
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                 }
 
@@ -243,7 +243,7 @@ namespace MIBEZO
                     // Slots 1 to 12 hold the flanged wall outline and slot 13 repeats vertex 1.
                     PointF[] PointArray = new PointF[14];
                     MyPen = new Pen(Color.Black, 1);
-                    if (((MainForm)F).FlangedWallShapeG[i].Selected == 1)
+                    if (F.FlangedWallShapeG[i].Selected == 1)
                     {
                         MyPen = new Pen(Color.Navy, 2);
                         MyPen.DashPattern = new float[] { 5, 3, 5, 3 };
@@ -252,18 +252,18 @@ namespace MIBEZO
                     {
                         if (j < 12)
                         {
-                            X1Rec = ((MainForm)F).FlangedWallShapeG[i].PointX2D[j];
-                            Y1Rec = ((MainForm)F).FlangedWallShapeG[i].PointY2D[j];
-                            X2Rec = ((MainForm)F).FlangedWallShapeG[i].PointX2D[j + 1];
-                            Y2Rec = ((MainForm)F).FlangedWallShapeG[i].PointY2D[j + 1];
+                            X1Rec = F.FlangedWallShapeG[i].PointX2D[j];
+                            Y1Rec = F.FlangedWallShapeG[i].PointY2D[j];
+                            X2Rec = F.FlangedWallShapeG[i].PointX2D[j + 1];
+                            Y2Rec = F.FlangedWallShapeG[i].PointY2D[j + 1];
                         }
                         // The twelfth segment wraps from the last vertex back to the first.
                         if (j == 12)
                         {
-                            X1Rec = ((MainForm)F).FlangedWallShapeG[i].PointX2D[12];
-                            Y1Rec = ((MainForm)F).FlangedWallShapeG[i].PointY2D[12];
-                            X2Rec = ((MainForm)F).FlangedWallShapeG[i].PointX2D[1];
-                            Y2Rec = ((MainForm)F).FlangedWallShapeG[i].PointY2D[1];
+                            X1Rec = F.FlangedWallShapeG[i].PointX2D[12];
+                            Y1Rec = F.FlangedWallShapeG[i].PointY2D[12];
+                            X2Rec = F.FlangedWallShapeG[i].PointX2D[1];
+                            Y2Rec = F.FlangedWallShapeG[i].PointY2D[1];
                         }
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                         PointArray[j].X = X1Rec;
@@ -281,15 +281,15 @@ namespace MIBEZO
 
                     //meshands in 2d
                     MyPen = new Pen(Color.Blue, 1);
-                    X1Rec = (float)(((MainForm)F).FlangedWallShapeG[i].CenterX2D + 0.03 * Myglobals.Zoom2d);
-                    Y1Rec = ((MainForm)F).FlangedWallShapeG[i].CenterY2D;
-                    X2Rec = (float)(((MainForm)F).FlangedWallShapeG[i].CenterX2D - 0.03 * Myglobals.Zoom2d);
+                    X1Rec = (float)(F.FlangedWallShapeG[i].CenterX2D + 0.03 * Myglobals.Zoom2d);
+                    Y1Rec = F.FlangedWallShapeG[i].CenterY2D;
+                    X2Rec = (float)(F.FlangedWallShapeG[i].CenterX2D - 0.03 * Myglobals.Zoom2d);
                     Y2Rec = Y1Rec;
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
-                    X1Rec = ((MainForm)F).FlangedWallShapeG[i].CenterX2D;
-                    Y1Rec = (float)(((MainForm)F).FlangedWallShapeG[i].CenterY2D + 0.03 * Myglobals.Zoom2d);
+                    X1Rec = F.FlangedWallShapeG[i].CenterX2D;
+                    Y1Rec = (float)(F.FlangedWallShapeG[i].CenterY2D + 0.03 * Myglobals.Zoom2d);
                     X2Rec = X1Rec;
-                    Y2Rec = (float)(((MainForm)F).FlangedWallShapeG[i].CenterY2D - 0.03 * Myglobals.Zoom2d);
+                    Y2Rec = (float)(F.FlangedWallShapeG[i].CenterY2D - 0.03 * Myglobals.Zoom2d);
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                 }
 
@@ -298,7 +298,7 @@ namespace MIBEZO
                 //rebar in 2d
                 for (int I = 1; I <= Myglobals.RecBarsNumber; I++)
                 {
-                    if (Math.Abs(((MainForm)F).MultiLineBarsG[I].EDZ1R[1] - levelValue[Myglobals.SelectedStory]) > tollerance)
+                    if (Math.Abs(F.MultiLineBarsG[I].EDZ1R[1] - levelValue[Myglobals.SelectedStory]) > tollerance)
                     {
 
                     }
@@ -306,13 +306,13 @@ namespace MIBEZO
                     {
                         // TIED2D is used directly as the pen width in pixels, so the drawn tie
                         // line is as thick as the tie.
-                        float TieDish = ((MainForm)F).MultiLineBarsG[I].TIED2D;
+                        float TieDish = F.MultiLineBarsG[I].TIED2D;
                         float TieDishR = TieDish / 2;
 
                         Pen TiePen = new Pen(Color.Gray, TieDish);
                         MyPen = new Pen(Color.Black, 1);
                         int PointNumbers;
-                        PointNumbers = ((MainForm)F).MultiLineBarsG[I].PointNumbers;
+                        PointNumbers = F.MultiLineBarsG[I].PointNumbers;
                         // The loop runs PointNumbers + 1 segments, so the segment and corner
                         // arrays must hold entries up to index PointNumbers + 1.
                         for (int J = 1; J <= (PointNumbers + 1); J++)
@@ -320,18 +320,18 @@ namespace MIBEZO
                             // Only EDSelected[1] is read, so selection highlights every segment of
                             // the bar alike. The highlight pen is 2 px wide whatever the tie
                             // thickness.
-                            if (((MainForm)F).MultiLineBarsG[I].EDSelected[1] == 1)
+                            if (F.MultiLineBarsG[I].EDSelected[1] == 1)
                             {
                                 TiePen = new Pen(Color.Navy, 2);
                                 TiePen.DashPattern = new float[] { 5, 3, 5, 3 };
                             }
-                            X1Rec = ((MainForm)F).MultiLineBarsG[I].EDX12D[J];
-                            Y1Rec = ((MainForm)F).MultiLineBarsG[I].EDY12D[J];
-                            X2Rec = ((MainForm)F).MultiLineBarsG[I].EDX22D[J];
-                            Y2Rec = ((MainForm)F).MultiLineBarsG[I].EDY22D[J];
+                            X1Rec = F.MultiLineBarsG[I].EDX12D[J];
+                            Y1Rec = F.MultiLineBarsG[I].EDY12D[J];
+                            X2Rec = F.MultiLineBarsG[I].EDX22D[J];
+                            Y2Rec = F.MultiLineBarsG[I].EDY22D[J];
                             g.DrawLine(TiePen, X1Rec, Y1Rec, X2Rec, Y2Rec);
 
-                            float CornerDiameter = (float)(((MainForm)F).MultiLineBarsG[I].CornerDR[J] * 2 * Myglobals.Zoom2d);
+                            float CornerDiameter = (float)(F.MultiLineBarsG[I].CornerDR[J] * 2 * Myglobals.Zoom2d);
                             // CornerDR is a radius, doubled and zoomed into a pixel diameter. For
                             // example, 0.02 × 2 × zoom 100 gives 4 px, which is drawn. Arcs under
                             // 3 px are skipped, leaving only the straight legs.
@@ -341,11 +341,11 @@ namespace MIBEZO
                                 // by 4, so each corner arc overlaps the straight legs by 2 degrees
                                 // at both ends. Both angles are negated because DrawArc measures
                                 // clockwise on a screen whose Y axis points down.
-                                float StartAngle = ((MainForm)F).MultiLineBarsG[I].CornerAngle1[J] - 2;
-                                float ArcAngle = ((MainForm)F).MultiLineBarsG[I].CornerAngle2[J] + 4;
+                                float StartAngle = F.MultiLineBarsG[I].CornerAngle1[J] - 2;
+                                float ArcAngle = F.MultiLineBarsG[I].CornerAngle2[J] + 4;
 
-                                X1Rec = ((MainForm)F).MultiLineBarsG[I].CornerX2D[J];
-                                Y1Rec = ((MainForm)F).MultiLineBarsG[I].CornerY2D[J];
+                                X1Rec = F.MultiLineBarsG[I].CornerX2D[J];
+                                Y1Rec = F.MultiLineBarsG[I].CornerY2D[J];
                                 g.DrawArc(TiePen, X1Rec - CornerDiameter / 2, Y1Rec - CornerDiameter / 2, CornerDiameter, CornerDiameter, -StartAngle, -ArcAngle);
                             }
                         }
@@ -358,30 +358,30 @@ namespace MIBEZO
 
                 for (int I = 1; I <= Myglobals.CircleBarsNumber; I++)
                 {
-                    double Diameter = ((MainForm)F).CircleLineBarG[I].Diameter;
-                    float Scale = ((MainForm)F).CircleLineBarG[I].Scale;
-                    float TieDish = ((MainForm)F).CircleLineBarG[I].TIED2D;
-                    double TieDR = ((MainForm)F).CircleLineBarG[I].TIEDR;
-                    double DR = ((MainForm)F).CircleLineBarG[I].DR;
+                    double Diameter = F.CircleLineBarG[I].Diameter;
+                    float Scale = F.CircleLineBarG[I].Scale;
+                    float TieDish = F.CircleLineBarG[I].TIED2D;
+                    double TieDR = F.CircleLineBarG[I].TIEDR;
+                    double DR = F.CircleLineBarG[I].DR;
 
                     MyPen = new Pen(Color.Black, 1);
-                    if (((MainForm)F).CircleLineBarG[I].Selected == 1)
+                    if (F.CircleLineBarG[I].Selected == 1)
                     {
                         MyPen = new Pen(Color.Navy, 3);
                         MyPen.DashPattern = new float[] { 2, 1, 2, 1 };
                     }
                     for (int J = 1; J < 32; J++)
                     {
-                        X1Rec = ((MainForm)F).CircleLineBarG[I].PointX2D[J];
-                        Y1Rec = ((MainForm)F).CircleLineBarG[I].PointY2D[J];
-                        X2Rec = ((MainForm)F).CircleLineBarG[I].PointX2D[J + 1];
-                        Y2Rec = ((MainForm)F).CircleLineBarG[I].PointY2D[J + 1];
+                        X1Rec = F.CircleLineBarG[I].PointX2D[J];
+                        Y1Rec = F.CircleLineBarG[I].PointY2D[J];
+                        X2Rec = F.CircleLineBarG[I].PointX2D[J + 1];
+                        Y2Rec = F.CircleLineBarG[I].PointY2D[J + 1];
                         g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                     }
-                    X1Rec = ((MainForm)F).CircleLineBarG[I].PointX2D[32];
-                    Y1Rec = ((MainForm)F).CircleLineBarG[I].PointY2D[32];
-                    X2Rec = ((MainForm)F).CircleLineBarG[I].PointX2D[1];
-                    Y2Rec = ((MainForm)F).CircleLineBarG[I].PointY2D[1];
+                    X1Rec = F.CircleLineBarG[I].PointX2D[32];
+                    Y1Rec = F.CircleLineBarG[I].PointY2D[32];
+                    X2Rec = F.CircleLineBarG[I].PointX2D[1];
+                    Y2Rec = F.CircleLineBarG[I].PointY2D[1];
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
 
                     // The tie ring is drawn on a diameter reduced by TieDR so it sits inside the
@@ -389,13 +389,13 @@ namespace MIBEZO
                     // is a 55 px box whose corner lies 27.5 px left of and above the centre.
                     Diameter = Diameter - TieDR;
 
-                    X1Rec = (float)(Myglobals.startX2d + (((MainForm)F).CircleLineBarG[I].CenterX - (Diameter / 2)) * Myglobals.Zoom2d);
-                    Y1Rec = (float)(Myglobals.startY2d - (((MainForm)F).CircleLineBarG[I].CenterY + (Diameter / 2)) * Myglobals.Zoom2d);
+                    X1Rec = (float)(Myglobals.startX2d + (F.CircleLineBarG[I].CenterX - (Diameter / 2)) * Myglobals.Zoom2d);
+                    Y1Rec = (float)(Myglobals.startY2d - (F.CircleLineBarG[I].CenterY + (Diameter / 2)) * Myglobals.Zoom2d);
 
                     // DrawEllipse takes the bounding box, so the corner is the centre minus half
                     // the scaled diameter, and the width and height are the full scaled diameter.
-                    X1Rec = (float)(((MainForm)F).CircleLineBarG[I].CenterX2D - (Diameter / 2 * Myglobals.Zoom2d) * Scale);
-                    Y1Rec = (float)(((MainForm)F).CircleLineBarG[I].CenterY2D - (Diameter / 2 * Myglobals.Zoom2d) * Scale);
+                    X1Rec = (float)(F.CircleLineBarG[I].CenterX2D - (Diameter / 2 * Myglobals.Zoom2d) * Scale);
+                    Y1Rec = (float)(F.CircleLineBarG[I].CenterY2D - (Diameter / 2 * Myglobals.Zoom2d) * Scale);
                     X2Rec = (float)((Diameter) * Myglobals.Zoom2d * Scale);
                     Y2Rec = (float)((Diameter) * Myglobals.Zoom2d * Scale);
                     Pen MyPenTie;
@@ -404,22 +404,22 @@ namespace MIBEZO
 
                     //meshands in 2d
                     MyPen = new Pen(Color.Blue, 1);
-                    X1Rec = (float)(((MainForm)F).CircleLineBarG[I].CenterX2D + 0.03 * Myglobals.Zoom2d * Scale);
-                    Y1Rec = ((MainForm)F).CircleLineBarG[I].CenterY2D;
-                    X2Rec = (float)(((MainForm)F).CircleLineBarG[I].CenterX2D - 0.03 * Myglobals.Zoom2d * Scale);
+                    X1Rec = (float)(F.CircleLineBarG[I].CenterX2D + 0.03 * Myglobals.Zoom2d * Scale);
+                    Y1Rec = F.CircleLineBarG[I].CenterY2D;
+                    X2Rec = (float)(F.CircleLineBarG[I].CenterX2D - 0.03 * Myglobals.Zoom2d * Scale);
                     Y2Rec = Y1Rec;
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
-                    X1Rec = ((MainForm)F).CircleLineBarG[I].CenterX2D;
-                    Y1Rec = (float)(((MainForm)F).CircleLineBarG[I].CenterY2D + 0.03 * Myglobals.Zoom2d * Scale);
+                    X1Rec = F.CircleLineBarG[I].CenterX2D;
+                    Y1Rec = (float)(F.CircleLineBarG[I].CenterY2D + 0.03 * Myglobals.Zoom2d * Scale);
                     X2Rec = X1Rec;
-                    Y2Rec = (float)(((MainForm)F).CircleLineBarG[I].CenterY2D - 0.03 * Myglobals.Zoom2d * Scale);
+                    Y2Rec = (float)(F.CircleLineBarG[I].CenterY2D - 0.03 * Myglobals.Zoom2d * Scale);
                     g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                 }
 
                 //LINE BARS
                 for (int I = 1; I <= Myglobals.LineBarsNumber; I++)
                 {
-                    if (Math.Abs(((MainForm)F).LineBarG[I].Z1R - levelValue[Myglobals.SelectedStory]) > tollerance)
+                    if (Math.Abs(F.LineBarG[I].Z1R - levelValue[Myglobals.SelectedStory]) > tollerance)
                     {
                     }
                     else
@@ -427,14 +427,14 @@ namespace MIBEZO
                         MyPen = new Pen(Color.Black, 1);
                         // Line bars are drawn only while selected; an unselected bar on this
                         // storey leaves nothing on the plan.
-                        if (((MainForm)F).LineBarG[I].Selected == 1)
+                        if (F.LineBarG[I].Selected == 1)
                         {
                             MyPen = new Pen(Color.Black, 2);
                             MyPen.DashPattern = new float[] { 5, 3, 5, 3 };
-                            X1Rec = ((MainForm)F).LineBarG[I].X12D;
-                            Y1Rec = ((MainForm)F).LineBarG[I].Y12D;
-                            X2Rec = ((MainForm)F).LineBarG[I].X22D;
-                            Y2Rec = ((MainForm)F).LineBarG[I].Y22D;
+                            X1Rec = F.LineBarG[I].X12D;
+                            Y1Rec = F.LineBarG[I].Y12D;
+                            X2Rec = F.LineBarG[I].X22D;
+                            Y2Rec = F.LineBarG[I].Y22D;
                             g.DrawLine(MyPen, X1Rec, Y1Rec, X2Rec, Y2Rec);
                         }
                     }
@@ -447,28 +447,28 @@ namespace MIBEZO
 
                 for (int I = 1; I <= Myglobals.BarsNumber; I++)
                 {
-                    if (Math.Abs(((MainForm)F).BarG[I].ZR - levelValue[Myglobals.SelectedStory]) > tollerance)
+                    if (Math.Abs(F.BarG[I].ZR - levelValue[Myglobals.SelectedStory]) > tollerance)
                     {
 
                     }
                     else
                     {
                         MyPen = new Pen(Color.Red, 1);
-                        X1Rec = ((MainForm)F).BarG[I].X2D;
-                        Y1Rec = ((MainForm)F).BarG[I].Y2D;
+                        X1Rec = F.BarG[I].X2D;
+                        Y1Rec = F.BarG[I].Y2D;
                         // Each bar is a filled dot of diameter D2D, centred by offsetting half of
                         // D2D.
-                        g.FillEllipse(MyBrush, X1Rec - ((MainForm)F).BarG[I].D2D / 2, Y1Rec - ((MainForm)F).BarG[I].D2D / 2, ((MainForm)F).BarG[I].D2D, ((MainForm)F).BarG[I].D2D);
+                        g.FillEllipse(MyBrush, X1Rec - F.BarG[I].D2D / 2, Y1Rec - F.BarG[I].D2D / 2, F.BarG[I].D2D, F.BarG[I].D2D);
                         float XY1;
                         float XY2;
                         // The red cross reaches D2D each way, which is twice the dot's diameter,
                         // so it stays visible around the dot.
-                        XY2 = ((MainForm)F).BarG[I].D2D;
+                        XY2 = F.BarG[I].D2D;
                         XY1 = -XY2;
                         g.DrawLine(MyPen, X1Rec + XY1, Y1Rec, X1Rec + XY2, Y1Rec);
                         g.DrawLine(MyPen, X1Rec, Y1Rec + XY1, X1Rec, Y1Rec + XY2);
                         // A selected bar also gets a diagonal cross of the same reach.
-                        if (((MainForm)F).BarG[I].Selected == 1)
+                        if (F.BarG[I].Selected == 1)
                         {
                             MyPen = new Pen(Color.MidnightBlue, 2);
                             g.DrawLine(MyPen, X1Rec + XY1, Y1Rec + XY1, X1Rec + XY2, Y1Rec + XY2);

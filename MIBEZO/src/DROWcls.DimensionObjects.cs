@@ -16,20 +16,20 @@ namespace MIBEZO
         /// </summary>
         public void DrawDimensionObject2d()
         {
-            var G = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            var G = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             for (int i = 1; i <= Myglobals.DimensionObjectNumber; i++)
             {
-                var fillBrush = GraphicDrawStyle.CreateFill(((MainForm)F).DimensionObject[i].Color, ((MainForm)F).DimensionObject[i].InLayer);
-                var lineStroke = GraphicDrawStyle.CreateStroke(((MainForm)F).DimensionObject[i].Color, ((MainForm)F).DimensionObject[i].InLayer,1, 1, Myglobals.Zoom2d);
-                if (LayerObject.Visible[((MainForm)F).DimensionObject[i].InLayer])
+                var fillBrush = GraphicDrawStyle.CreateFill(F.DimensionObject[i].Color, F.DimensionObject[i].InLayer);
+                var lineStroke = GraphicDrawStyle.CreateStroke(F.DimensionObject[i].Color, F.DimensionObject[i].InLayer,1, 1, Myglobals.Zoom2d);
+                if (LayerObject.Visible[F.DimensionObject[i].InLayer])
                 {
                     // A dimension belongs to the current storey when the Z of its first line's
                     // start point is within tollerance of that storey's level. The other points
                     // are not checked.
-                    if (Math.Abs(((MainForm)F).DimensionObject[i].Z1Real[1] - levelValue[Myglobals.SelectedStory]) <= tollerance)
+                    if (Math.Abs(F.DimensionObject[i].Z1Real[1] - levelValue[Myglobals.SelectedStory]) <= tollerance)
                     {
-                        double angle = ((MainForm)F).DimensionObject[i].Position;
-                        double ts = ((MainForm)F).DimensionObject[i].TextSize;
+                        double angle = F.DimensionObject[i].Position;
+                        double ts = F.DimensionObject[i].TextSize;
                         // The font size is in pixels and scales with zoom. For example, TextSize
                         // 0.2 at Zoom2d 50 gives 10 px. The Font constructor throws
                         // ArgumentException when this size is zero or negative, so a zero TextSize
@@ -38,14 +38,14 @@ namespace MIBEZO
                         Font fn = new Font("Tahoma", fs, FontStyle.Regular, GraphicsUnit.Pixel);
                         // The displayed value is rounded to Myglobals.RoundingL decimal places and
                         // uses the current culture's number format.
-                        string s = Math.Round(((MainForm)F).DimensionObject[i].Val, Myglobals.RoundingL).ToString();
-                        for (var j = 1; j <= ((MainForm)F).DimensionObject[i].LineNumber; j++)
+                        string s = Math.Round(F.DimensionObject[i].Val, Myglobals.RoundingL).ToString();
+                        for (var j = 1; j <= F.DimensionObject[i].LineNumber; j++)
                         {
-                            float x12 = ((MainForm)F).DimensionObject[i].X12d[j];
-                            float y12 = ((MainForm)F).DimensionObject[i].Y12d[j];
-                            float x22 = ((MainForm)F).DimensionObject[i].X22d[j];
-                            float y22 = ((MainForm)F).DimensionObject[i].Y22d[j];
-                            if (((MainForm)F).DimensionObject[i].Selected == 1 || ((MainForm)F).DimensionObject[i].Selected == 2)
+                            float x12 = F.DimensionObject[i].X12d[j];
+                            float y12 = F.DimensionObject[i].Y12d[j];
+                            float x22 = F.DimensionObject[i].X22d[j];
+                            float y22 = F.DimensionObject[i].Y22d[j];
+                            if (F.DimensionObject[i].Selected == 1 || F.DimensionObject[i].Selected == 2)
                             {
                                 // Selected lines use the selection stroke, never thinner than 1.5.
                                 // lineStroke is replaced here, so later lines of the same object
@@ -67,15 +67,15 @@ namespace MIBEZO
                                         // centred on the point with 3 px on each side.
                                         w = 6;
                                     Brush brush;
-                                    if (((MainForm)F).DimensionObject[i].Selected == 1) {
+                                    if (F.DimensionObject[i].Selected == 1) {
                                         brush = new SolidBrush(grip);
                                         G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
                                         G.DrawRectangle(pen, x12 - w / 2, y12 - w / 2, w, w);
                                         G.FillRectangle(brush, x22 - w / 2, y22 - w / 2, w, w);
                                         G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                     }
-                                    if (((MainForm)F).DimensionObject[i].Selected == 2) {
-                                        if (((MainForm)F).DimensionObject[i].AnyPoint == 1) {
+                                    if (F.DimensionObject[i].Selected == 2) {
+                                        if (F.DimensionObject[i].AnyPoint == 1) {
                                             if (j == 3) {
                                                 brush = new SolidBrush(gripActive); G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
                                                 G.DrawRectangle(pen, x12 - w / 2, y12 - w / 2, w, w);
@@ -89,7 +89,7 @@ namespace MIBEZO
                                                 G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                             }
                                         }
-                                        if (((MainForm)F).DimensionObject[i].AnyPoint == 2) {
+                                        if (F.DimensionObject[i].AnyPoint == 2) {
                                             if (j == 3) {
                                                 brush = new SolidBrush(grip); G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
                                                 G.DrawRectangle(pen, x12 - w / 2, y12 - w / 2, w, w); brush = new SolidBrush(gripActive);
@@ -102,7 +102,7 @@ namespace MIBEZO
                                                 G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                             }
                                         }
-                                        if (((MainForm)F).DimensionObject[i].AnyPoint == 3) {
+                                        if (F.DimensionObject[i].AnyPoint == 3) {
                                             if (j == 3) {
                                                 brush = new SolidBrush(grip); G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
                                                 G.DrawRectangle(pen, x12 - w / 2, y12 - w / 2, w, w); G.FillRectangle(brush, x22 - w / 2, y22 - w / 2, w, w);
@@ -115,7 +115,7 @@ namespace MIBEZO
                                                 G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                             }
                                         }
-                                        if (((MainForm)F).DimensionObject[i].AnyPoint == 4) {
+                                        if (F.DimensionObject[i].AnyPoint == 4) {
                                             if (j == 3) {
                                                 brush = new SolidBrush(grip); G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
                                                 G.DrawRectangle(pen, x12 - w / 2, y12 - w / 2, w, w); G.FillRectangle(brush, x22 - w / 2, y22 - w / 2, w, w);
@@ -128,7 +128,7 @@ namespace MIBEZO
                                                 G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                             }
                                         }
-                                        if (((MainForm)F).DimensionObject[i].AnyPoint == 5) { brush = new SolidBrush(grip);
+                                        if (F.DimensionObject[i].AnyPoint == 5) { brush = new SolidBrush(grip);
                                             G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w); G.DrawRectangle(pen, x12 - w / 2, y12 - w / 2, w, w);
                                             G.FillRectangle(brush, x22 - w / 2, y22 - w / 2, w, w); G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                         }
@@ -142,8 +142,8 @@ namespace MIBEZO
                                     // and never get grips.
                                     G.DrawLine(lineStroke, x12, y12, x22, y22); }
                         }
-                        float xt1 = ((MainForm)F).DimensionObject[i].TextX2d;
-                        float yt1 = ((MainForm)F).DimensionObject[i].TextY2d;
+                        float xt1 = F.DimensionObject[i].TextX2d;
+                        float yt1 = F.DimensionObject[i].TextY2d;
                         // DrawString treats (xt1, yt1) as the top-left corner of the text, not its
                         // centre.
                         G.DrawString(s, fn, fillBrush, xt1, yt1);
@@ -159,16 +159,16 @@ namespace MIBEZO
                             int dy = Convert.ToInt32(G.MeasureString(s, fn).Height / 2);
                             int xt2 = (int)(xt1 + dx);
                             int yt2 = (int)(yt1 + dy);
-                            ((MainForm)F).DimensionObject[i].X12d[0] = xt2;
-                            ((MainForm)F).DimensionObject[i].Y12d[0] = yt2;
+                            F.DimensionObject[i].X12d[0] = xt2;
+                            F.DimensionObject[i].Y12d[0] = yt2;
                             // In the plan view the text grip is also hidden while TahreekMaskat2d
                             // is nonzero. The elevation view has no such check.
-                            if (Myglobals.TahreekMaskat2d == 0 & (((MainForm)F).DimensionObject[i].Selected == 1 || ((MainForm)F).DimensionObject[i].Selected == 2))
+                            if (Myglobals.TahreekMaskat2d == 0 & (F.DimensionObject[i].Selected == 1 || F.DimensionObject[i].Selected == 2))
                             {
                                 Color c = Color.FromName("Blue");
                                 // The text grip is red only when the object is in Selected == 2
                                 // with AnyPoint 5. Every other selected state draws it blue.
-                                if (((MainForm)F).DimensionObject[i].AnyPoint == 5 & ((MainForm)F).DimensionObject[i].Selected == 2) c = Color.FromName("Red");
+                                if (F.DimensionObject[i].AnyPoint == 5 & F.DimensionObject[i].Selected == 2) c = Color.FromName("Red");
                                 Brush b = new SolidBrush(c);
                                 Pen pen = new Pen(Color.Black, 1);
                                 float w = (float)(4 * Myglobals.Zoom2d);
@@ -203,45 +203,45 @@ namespace MIBEZO
                 float YMin2d = 1000000;
                 float XMax2d = -1000000;
                 float YMax2d = -1000000;
-                for (int j = 1; j <= ((MainForm)F).DimensionObjectE[i].LineNumber; j++)
+                for (int j = 1; j <= F.DimensionObjectE[i].LineNumber; j++)
                 {
-                    double xr = ((MainForm)F).DimensionObjectE[i].X1Real[j];
-                    double yr = ((MainForm)F).DimensionObjectE[i].Y1Real[j];
-                    double zr = ((MainForm)F).DimensionObjectE[i].Z1Real[j];
+                    double xr = F.DimensionObjectE[i].X1Real[j];
+                    double yr = F.DimensionObjectE[i].Y1Real[j];
+                    double zr = F.DimensionObjectE[i].Z1Real[j];
                     // getElevationPoint returns its result in AmsDraw.Xdouble/Ydouble. Each pair
                     // has to be read before the next call, which overwrites it.
                     AmsDraw.getElevationPoint(xr, yr, zr);
-                    ((MainForm)F).DimensionObjectE[i].X12d[j] = (float)AmsDraw.Xdouble;
-                    ((MainForm)F).DimensionObjectE[i].Y12d[j] = (float)AmsDraw.Ydouble;
+                    F.DimensionObjectE[i].X12d[j] = (float)AmsDraw.Xdouble;
+                    F.DimensionObjectE[i].Y12d[j] = (float)AmsDraw.Ydouble;
                     // The box covers both endpoints of every line, but not the text position
                     // projected below.
-                    if (((MainForm)F).DimensionObjectE[i].X12d[j] > XMax2d) XMax2d = ((MainForm)F).DimensionObjectE[i].X12d[j];
-                    if (((MainForm)F).DimensionObjectE[i].X12d[j] < XMin2d) XMin2d = ((MainForm)F).DimensionObjectE[i].X12d[j];
-                    if (((MainForm)F).DimensionObjectE[i].Y12d[j] > YMax2d) YMax2d = ((MainForm)F).DimensionObjectE[i].Y12d[j];
-                    if (((MainForm)F).DimensionObjectE[i].Y12d[j] < YMin2d) YMin2d = ((MainForm)F).DimensionObjectE[i].Y12d[j];
-                    xr = ((MainForm)F).DimensionObjectE[i].X2Real[j];
-                    yr = ((MainForm)F).DimensionObjectE[i].Y2Real[j];
-                    zr = ((MainForm)F).DimensionObjectE[i].Z2Real[j];
+                    if (F.DimensionObjectE[i].X12d[j] > XMax2d) XMax2d = F.DimensionObjectE[i].X12d[j];
+                    if (F.DimensionObjectE[i].X12d[j] < XMin2d) XMin2d = F.DimensionObjectE[i].X12d[j];
+                    if (F.DimensionObjectE[i].Y12d[j] > YMax2d) YMax2d = F.DimensionObjectE[i].Y12d[j];
+                    if (F.DimensionObjectE[i].Y12d[j] < YMin2d) YMin2d = F.DimensionObjectE[i].Y12d[j];
+                    xr = F.DimensionObjectE[i].X2Real[j];
+                    yr = F.DimensionObjectE[i].Y2Real[j];
+                    zr = F.DimensionObjectE[i].Z2Real[j];
                     AmsDraw.getElevationPoint(xr, yr, zr);
-                    ((MainForm)F).DimensionObjectE[i].X22d[j] = (float)AmsDraw.Xdouble;
-                    ((MainForm)F).DimensionObjectE[i].Y22d[j] = (float)AmsDraw.Ydouble;
-                    if (((MainForm)F).DimensionObjectE[i].X22d[j] > XMax2d) XMax2d = ((MainForm)F).DimensionObjectE[i].X22d[j];
-                    if (((MainForm)F).DimensionObjectE[i].X22d[j] < XMin2d) XMin2d = ((MainForm)F).DimensionObjectE[i].X22d[j];
-                    if (((MainForm)F).DimensionObjectE[i].Y22d[j] > YMax2d) YMax2d = ((MainForm)F).DimensionObjectE[i].Y22d[j];
-                    if (((MainForm)F).DimensionObjectE[i].Y22d[j] < YMin2d) YMin2d = ((MainForm)F).DimensionObjectE[i].Y22d[j];
+                    F.DimensionObjectE[i].X22d[j] = (float)AmsDraw.Xdouble;
+                    F.DimensionObjectE[i].Y22d[j] = (float)AmsDraw.Ydouble;
+                    if (F.DimensionObjectE[i].X22d[j] > XMax2d) XMax2d = F.DimensionObjectE[i].X22d[j];
+                    if (F.DimensionObjectE[i].X22d[j] < XMin2d) XMin2d = F.DimensionObjectE[i].X22d[j];
+                    if (F.DimensionObjectE[i].Y22d[j] > YMax2d) YMax2d = F.DimensionObjectE[i].Y22d[j];
+                    if (F.DimensionObjectE[i].Y22d[j] < YMin2d) YMin2d = F.DimensionObjectE[i].Y22d[j];
                 }
-                double xtr = ((MainForm)F).DimensionObjectE[i].TextXReal;
-                double ytr = ((MainForm)F).DimensionObjectE[i].TextYReal;
-                double ztr = ((MainForm)F).DimensionObjectE[i].TextZReal;
+                double xtr = F.DimensionObjectE[i].TextXReal;
+                double ytr = F.DimensionObjectE[i].TextYReal;
+                double ztr = F.DimensionObjectE[i].TextZReal;
                 // The text anchor is projected here but is left out of MinX/MinY/MaxX/MaxY, so
                 // clicks on the text do not hit this box.
                 AmsDraw.getElevationPoint(xtr, ytr, ztr);
-                ((MainForm)F).DimensionObjectE[i].TextX2d = (float)AmsDraw.Xdouble;
-                ((MainForm)F).DimensionObjectE[i].TextY2d = (float)AmsDraw.Ydouble;
-                ((MainForm)F).DimensionObjectE[i].MinX = XMin2d;
-                ((MainForm)F).DimensionObjectE[i].MinY = YMin2d;
-                ((MainForm)F).DimensionObjectE[i].MaxX = XMax2d;
-                ((MainForm)F).DimensionObjectE[i].MaxY = YMax2d;
+                F.DimensionObjectE[i].TextX2d = (float)AmsDraw.Xdouble;
+                F.DimensionObjectE[i].TextY2d = (float)AmsDraw.Ydouble;
+                F.DimensionObjectE[i].MinX = XMin2d;
+                F.DimensionObjectE[i].MinY = YMin2d;
+                F.DimensionObjectE[i].MaxX = XMax2d;
+                F.DimensionObjectE[i].MaxY = YMax2d;
             }
         }
         /// <summary>
@@ -250,31 +250,31 @@ namespace MIBEZO
         /// </summary>
         public void DrawDimensionObjectelev()
         {
-            var G = GraphicDrawStyle.FromElevImage(ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            var G = GraphicDrawStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(F).Image);
             for (int i = 1; i <= Myglobals.DimensionObjectNumberE; i++)
             {
-                var fillBrush = GraphicDrawStyle.CreateFill(((MainForm)F).DimensionObjectE[i].Color, ((MainForm)F).DimensionObjectE[i].InLayer);
-                var lineStroke = GraphicDrawStyle.CreateStroke(((MainForm)F).DimensionObjectE[i].Color, ((MainForm)F).DimensionObjectE[i].InLayer,1, 1, Myglobals.Zoomelev);
-                if (LayerObject.Visible[((MainForm)F).DimensionObjectE[i].InLayer])
+                var fillBrush = GraphicDrawStyle.CreateFill(F.DimensionObjectE[i].Color, F.DimensionObjectE[i].InLayer);
+                var lineStroke = GraphicDrawStyle.CreateStroke(F.DimensionObjectE[i].Color, F.DimensionObjectE[i].InLayer,1, 1, Myglobals.Zoomelev);
+                if (LayerObject.Visible[F.DimensionObjectE[i].InLayer])
                 {
                     // The elevation view matches dimensions by their stored elevation number, not
                     // by coordinate tolerance as the plan view does.
-                    if (((MainForm)F).DimensionObjectE[i].AtElevation == Myglobals.SelectedelevN)
+                    if (F.DimensionObjectE[i].AtElevation == Myglobals.SelectedelevN)
                     {
-                        double angle = ((MainForm)F).DimensionObjectE[i].Position;
-                        double ts = ((MainForm)F).DimensionObjectE[i].TextSize;
+                        double angle = F.DimensionObjectE[i].Position;
+                        double ts = F.DimensionObjectE[i].TextSize;
                         // This is the same pixel font sizing as in the plan view, but it uses
                         // Zoomelev. A zero or negative result makes the Font constructor throw.
                         float fs = (float)(ts * Myglobals.Zoomelev);
                         Font fn = new Font("Tahoma", fs, FontStyle.Regular, GraphicsUnit.Pixel);
-                        string s = Math.Round(((MainForm)F).DimensionObjectE[i].Val, Myglobals.RoundingL).ToString();
-                        for (var j = 1; j <= ((MainForm)F).DimensionObjectE[i].LineNumber; j++)
+                        string s = Math.Round(F.DimensionObjectE[i].Val, Myglobals.RoundingL).ToString();
+                        for (var j = 1; j <= F.DimensionObjectE[i].LineNumber; j++)
                         {
-                            float x12 = ((MainForm)F).DimensionObjectE[i].X12d[j];
-                            float y12 = ((MainForm)F).DimensionObjectE[i].Y12d[j];
-                            float x22 = ((MainForm)F).DimensionObjectE[i].X22d[j];
-                            float y22 = ((MainForm)F).DimensionObjectE[i].Y22d[j];
-                            if (((MainForm)F).DimensionObjectE[i].Selected == 1 || ((MainForm)F).DimensionObjectE[i].Selected == 2)
+                            float x12 = F.DimensionObjectE[i].X12d[j];
+                            float y12 = F.DimensionObjectE[i].Y12d[j];
+                            float x22 = F.DimensionObjectE[i].X22d[j];
+                            float y22 = F.DimensionObjectE[i].Y22d[j];
+                            if (F.DimensionObjectE[i].Selected == 1 || F.DimensionObjectE[i].Selected == 2)
                             {
                                 lineStroke = GraphicDrawStyle.SelectionStroke(Math.Max(lineStroke.Width, 1.5f));
                                 G.DrawLine(lineStroke, x12, y12, x22, y22);
@@ -290,15 +290,15 @@ namespace MIBEZO
                                     float w = (float)(4 * Myglobals.Zoomelev);
                                         w = 6;
                                     Brush brush;
-                                    if (((MainForm)F).DimensionObjectE[i].Selected == 1) {
+                                    if (F.DimensionObjectE[i].Selected == 1) {
                                         brush = new SolidBrush(grip);
                                         G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
                                         G.DrawRectangle(pen, x12 - w / 2, y12 - w / 2, w, w);
                                         G.FillRectangle(brush, x22 - w / 2, y22 - w / 2, w, w);
                                         G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                     }
-                                    if (((MainForm)F).DimensionObjectE[i].Selected == 2) {
-                                        if (((MainForm)F).DimensionObjectE[i].AnyPoint == 1) {
+                                    if (F.DimensionObjectE[i].Selected == 2) {
+                                        if (F.DimensionObjectE[i].AnyPoint == 1) {
                                             if (j == 3) {
                                                 brush = new SolidBrush(gripActive);
                                                 G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
@@ -315,7 +315,7 @@ namespace MIBEZO
                                                 G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                             }
                                         }
-                                        if (((MainForm)F).DimensionObjectE[i].AnyPoint == 2) {
+                                        if (F.DimensionObjectE[i].AnyPoint == 2) {
                                             if (j == 3) {
                                                 brush = new SolidBrush(grip);
                                                 G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
@@ -332,7 +332,7 @@ namespace MIBEZO
                                                 G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                             }
                                         }
-                                        if (((MainForm)F).DimensionObjectE[i].AnyPoint == 3) {
+                                        if (F.DimensionObjectE[i].AnyPoint == 3) {
                                             if (j == 3) {
                                                 brush = new SolidBrush(grip);
                                                 G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
@@ -349,7 +349,7 @@ namespace MIBEZO
                                                 G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                             }
                                         }
-                                        if (((MainForm)F).DimensionObjectE[i].AnyPoint == 4) {
+                                        if (F.DimensionObjectE[i].AnyPoint == 4) {
                                             if (j == 3) {
                                                 brush = new SolidBrush(grip);
                                                 G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
@@ -366,7 +366,7 @@ namespace MIBEZO
                                                 G.DrawRectangle(pen, x22 - w / 2, y22 - w / 2, w, w);
                                             }
                                         }
-                                        if (((MainForm)F).DimensionObjectE[i].AnyPoint == 5) {
+                                        if (F.DimensionObjectE[i].AnyPoint == 5) {
                                             brush = new SolidBrush(grip);
                                             G.FillRectangle(brush, x12 - w / 2, y12 - w / 2, w, w);
                                             G.DrawRectangle(pen, x12 - w / 2, y12 - w / 2, w, w);
@@ -381,8 +381,8 @@ namespace MIBEZO
                             {
                                     G.DrawLine(lineStroke, x12, y12, x22, y22); }
                         }
-                        float xt1 = ((MainForm)F).DimensionObjectE[i].TextX2d;
-                        float yt1 = ((MainForm)F).DimensionObjectE[i].TextY2d;
+                        float xt1 = F.DimensionObjectE[i].TextX2d;
+                        float yt1 = F.DimensionObjectE[i].TextY2d;
                         G.DrawString(s, fn, fillBrush, xt1, yt1);
                         if (Myglobals.MoveElements == 0 & Myglobals.RotateElements == 0 & Myglobals.MirrorElements == 0 & Myglobals.ScaleElements == 0)
                         {
@@ -393,12 +393,12 @@ namespace MIBEZO
                             float dy = (float)(G.MeasureString(s, fn).Height / 2);
                             float xt2 = xt1 + dx;
                             float yt2 = yt1 + dy;
-                            ((MainForm)F).DimensionObjectE[i].X12d[0] = xt2;
-                            ((MainForm)F).DimensionObjectE[i].Y12d[0] = yt2;
-                            if (((MainForm)F).DimensionObjectE[i].Selected == 1 || ((MainForm)F).DimensionObjectE[i].Selected == 2)
+                            F.DimensionObjectE[i].X12d[0] = xt2;
+                            F.DimensionObjectE[i].Y12d[0] = yt2;
+                            if (F.DimensionObjectE[i].Selected == 1 || F.DimensionObjectE[i].Selected == 2)
                             {
                                 Color c = Color.FromName("Blue");
-                                if (((MainForm)F).DimensionObjectE[i].AnyPoint == 5 & ((MainForm)F).DimensionObjectE[i].Selected == 2) c = Color.FromName("Red");
+                                if (F.DimensionObjectE[i].AnyPoint == 5 & F.DimensionObjectE[i].Selected == 2) c = Color.FromName("Red");
                                 Brush b = new SolidBrush(c);
                                 Pen pen = new Pen(Color.Black, 1);
                                 float w = (float)(4 * Myglobals.Zoomelev);
@@ -427,19 +427,19 @@ namespace MIBEZO
                 // Same sentinels as the dimension boxes. A region with no points keeps an inverted
                 // box that nothing falls inside.
                 float minX2d = 1000000, minY2d = 1000000, maxX2d = -1000000, maxY2d = -1000000;
-                for (int j = 1; j <= ((MainForm)F).RegionObject[R].PointNumbers; j++)
-                { 
-                    ((MainForm)F).RegionObject[R].X2d[j] = GraphicCurveMath.PlanToScreenX(((MainForm)F).RegionObject[R].XReal[j]);
-                    ((MainForm)F).RegionObject[R].Y2d[j] = GraphicCurveMath.PlanToScreenY(((MainForm)F).RegionObject[R].YReal[j]);
-                    if (((MainForm)F).RegionObject[R].X2d[j] > maxX2d) maxX2d = ((MainForm)F).RegionObject[R].X2d[j];
-                    if (((MainForm)F).RegionObject[R].X2d[j] < minX2d) minX2d = ((MainForm)F).RegionObject[R].X2d[j];
-                    if (((MainForm)F).RegionObject[R].Y2d[j] > maxY2d) maxY2d = ((MainForm)F).RegionObject[R].Y2d[j];
-                    if (((MainForm)F).RegionObject[R].Y2d[j] < minY2d) minY2d = ((MainForm)F).RegionObject[R].Y2d[j];
+                for (int j = 1; j <= F.RegionObject[R].PointNumbers; j++)
+                {
+                    F.RegionObject[R].X2d[j] = GraphicCurveMath.PlanToScreenX(F.RegionObject[R].XReal[j]);
+                    F.RegionObject[R].Y2d[j] = GraphicCurveMath.PlanToScreenY(F.RegionObject[R].YReal[j]);
+                    if (F.RegionObject[R].X2d[j] > maxX2d) maxX2d = F.RegionObject[R].X2d[j];
+                    if (F.RegionObject[R].X2d[j] < minX2d) minX2d = F.RegionObject[R].X2d[j];
+                    if (F.RegionObject[R].Y2d[j] > maxY2d) maxY2d = F.RegionObject[R].Y2d[j];
+                    if (F.RegionObject[R].Y2d[j] < minY2d) minY2d = F.RegionObject[R].Y2d[j];
                 }
-                ((MainForm)F).RegionObject[R].MinX = minX2d;
-                ((MainForm)F).RegionObject[R].MinY = minY2d;
-                ((MainForm)F).RegionObject[R].MaxX = maxX2d;
-                ((MainForm)F).RegionObject[R].MaxY = maxY2d;
+                F.RegionObject[R].MinX = minX2d;
+                F.RegionObject[R].MinY = minY2d;
+                F.RegionObject[R].MaxX = maxX2d;
+                F.RegionObject[R].MaxY = maxY2d;
             }
         }
     }

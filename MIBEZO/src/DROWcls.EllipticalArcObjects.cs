@@ -18,7 +18,7 @@ namespace MIBEZO
         /// </summary>
         public void DrawArchEllipseObject2d()
         {
-            Graphics g = MIBEZO.Core.Model.GraphicDrawStyle.FromPlanImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics g = MIBEZO.Core.Model.GraphicDrawStyle.FromPlanImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBaseOr(F).Image);
             SolidBrush b;
 
             b = new SolidBrush(Color.Black);
@@ -29,24 +29,24 @@ namespace MIBEZO
             {
                 // Arcs on a hidden layer are skipped before any height test. InLayer must be a
                 // valid index into LayerObject.Visible.
-                if (LayerObject.Visible[((MainForm)F).ArchEllipseObject[i].InLayer] == true)
+                if (LayerObject.Visible[F.ArchEllipseObject[i].InLayer] == true)
                 {
                     // Only arcs whose height lies within tollerance of the selected storey's level
                     // are drawn, boundary included. Example: level 3.0 and tolerance 0.01 keep Z
                     // 3.005 and drop Z 3.02.
-                    if (Math.Abs(((MainForm)F).ArchEllipseObject[i].ZReal - levelValue[Myglobals.SelectedStory]) <=
+                    if (Math.Abs(F.ArchEllipseObject[i].ZReal - levelValue[Myglobals.SelectedStory]) <=
                         tollerance)
                     {
                         // Stroke width is scaled by Zoom2d, so line weight follows the zoom.
-                        Pen p = MIBEZO.Core.Model.GraphicDrawStyle.CreateStroke(((MainForm)F).ArchEllipseObject[i].Color, ((MainForm)F).ArchEllipseObject[i].InLayer, ((MainForm)F).ArchEllipseObject[i].Width, ((MainForm)F).ArchEllipseObject[i].Style, Myglobals.Zoom2d);
+                        Pen p = MIBEZO.Core.Model.GraphicDrawStyle.CreateStroke(F.ArchEllipseObject[i].Color, F.ArchEllipseObject[i].InLayer, F.ArchEllipseObject[i].Width, F.ArchEllipseObject[i].Style, Myglobals.Zoom2d);
 
-                        float X = ((MainForm)F).ArchEllipseObject[i].X2d;
-                        float Y = ((MainForm)F).ArchEllipseObject[i].Y2d;
-                        double Angle = ((MainForm)F).ArchEllipseObject[i].RotatedAngle;
+                        float X = F.ArchEllipseObject[i].X2d;
+                        float Y = F.ArchEllipseObject[i].Y2d;
+                        double Angle = F.ArchEllipseObject[i].RotatedAngle;
 
                         double rad = (Angle * Math.PI) / 180.0;
-                        float D1 = (float)(((MainForm)F).ArchEllipseObject[i].Diameter1 * Myglobals.Zoom2d);
-                        float D2 = (float)(((MainForm)F).ArchEllipseObject[i].Diameter2 * Myglobals.Zoom2d);
+                        float D1 = (float)(F.ArchEllipseObject[i].Diameter1 * Myglobals.Zoom2d);
+                        float D2 = (float)(F.ArchEllipseObject[i].Diameter2 * Myglobals.Zoom2d);
 
                         // Arcs 3 pixels or less across on either axis are skipped, and so are
                         // their grips. Example: Diameter1 0.5 at Zoom2d 5 gives 2.5 pixels, so
@@ -55,8 +55,8 @@ namespace MIBEZO
                         {
                             // Selected 1 or 2 draws with the selection stroke, at least 1.5 wide.
                             // Any other value is drawn with the layer stroke and no grips.
-                            if (((MainForm)F).ArchEllipseObject[i].Selected == 1 ||
-                                ((MainForm)F).ArchEllipseObject[i].Selected == 2)
+                            if (F.ArchEllipseObject[i].Selected == 1 ||
+                                F.ArchEllipseObject[i].Selected == 2)
                             {
                                 //  ***     **   SELECTED LINE    ** ***
 
@@ -77,8 +77,8 @@ namespace MIBEZO
                                 // negated for the same reason. Example: Angle1 30 and Angle2 90
                                 // draw from -30 to -120 on screen, which looks like 30 to 120
                                 // counter-clockwise.
-                                g.DrawArc(p, -D1 / 2, -D2 / 2, D1, D2, (float)(-((MainForm)F).ArchEllipseObject[i].Angle1),
-                                    (float)(-((MainForm)F).ArchEllipseObject[i].Angle2));
+                                g.DrawArc(p, -D1 / 2, -D2 / 2, D1, D2, (float)(-F.ArchEllipseObject[i].Angle1),
+                                    (float)(-F.ArchEllipseObject[i].Angle2));
 
                                 // Grips appear only when no move, rotate, mirror or scale command
                                 // is running and TahreekMaskat2d is zero. A selected arc still
@@ -102,7 +102,7 @@ namespace MIBEZO
 
                                         // Selected 1 shows all three grips in the normal colour:
                                         // centre, Point1, Point2.
-                                        if (((MainForm)F).ArchEllipseObject[i].Selected == 1)
+                                        if (F.ArchEllipseObject[i].Selected == 1)
                                         {
                                             // Grip positions are already screen coordinates, so
                                             // the arc's rotation and translation must be cleared
@@ -115,12 +115,12 @@ namespace MIBEZO
                                             g.FillRectangle(b, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
                                             g.DrawRectangle(MyDotPen12, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
 
-                                            float X12d = ((MainForm)F).ArchEllipseObject[i].Point1X2d, Y12d = ((MainForm)F).ArchEllipseObject[i].Point1Y2d;
+                                            float X12d = F.ArchEllipseObject[i].Point1X2d, Y12d = F.ArchEllipseObject[i].Point1Y2d;
 
                                             g.FillRectangle(b, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                             g.DrawRectangle(MyDotPen12, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
 
-                                            float X22d = ((MainForm)F).ArchEllipseObject[i].Point2X2d, Y22d = ((MainForm)F).ArchEllipseObject[i].Point2Y2d;
+                                            float X22d = F.ArchEllipseObject[i].Point2X2d, Y22d = F.ArchEllipseObject[i].Point2Y2d;
 
                                             g.FillRectangle(b, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                             g.DrawRectangle(MyDotPen12, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
@@ -129,9 +129,9 @@ namespace MIBEZO
                                         // With Selected 2, AnyPoint picks the active grip: 1 is
                                         // the centre, 2 is Point1, 3 is Point2. Any other AnyPoint
                                         // value draws no grips at all.
-                                        if (((MainForm)F).ArchEllipseObject[i].Selected == 2)
+                                        if (F.ArchEllipseObject[i].Selected == 2)
                                         {
-                                            if (((MainForm)F).ArchEllipseObject[i].AnyPoint == 1)
+                                            if (F.ArchEllipseObject[i].AnyPoint == 1)
                                             {
                                                 // The active grip is painted first and the others
                                                 // over it. If two grips coincide, the later
@@ -143,23 +143,23 @@ namespace MIBEZO
 
                                                 b = new SolidBrush(TakePointColor);
 
-                                                float X12d = ((MainForm)F).ArchEllipseObject[i].Point1X2d, Y12d = ((MainForm)F).ArchEllipseObject[i].Point1Y2d;
+                                                float X12d = F.ArchEllipseObject[i].Point1X2d, Y12d = F.ArchEllipseObject[i].Point1Y2d;
 
                                                 g.FillRectangle(b, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
 
-                                                float X22d = ((MainForm)F).ArchEllipseObject[i].Point2X2d, Y22d = ((MainForm)F).ArchEllipseObject[i].Point2Y2d;
+                                                float X22d = F.ArchEllipseObject[i].Point2X2d, Y22d = F.ArchEllipseObject[i].Point2Y2d;
 
                                                 g.FillRectangle(b, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                             }
 
-                                            if (((MainForm)F).ArchEllipseObject[i].AnyPoint == 2)
+                                            if (F.ArchEllipseObject[i].AnyPoint == 2)
                                             {
                                                 g.ResetTransform();
                                                 b = new SolidBrush(TakePointColor1);
 
-                                                float X12d = ((MainForm)F).ArchEllipseObject[i].Point1X2d, Y12d = ((MainForm)F).ArchEllipseObject[i].Point1Y2d;
+                                                float X12d = F.ArchEllipseObject[i].Point1X2d, Y12d = F.ArchEllipseObject[i].Point1Y2d;
 
                                                 g.FillRectangle(b, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
@@ -168,25 +168,25 @@ namespace MIBEZO
                                                 g.FillRectangle(b, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
 
-                                                float X22d = ((MainForm)F).ArchEllipseObject[i].Point2X2d, Y22d = ((MainForm)F).ArchEllipseObject[i].Point2Y2d;
+                                                float X22d = F.ArchEllipseObject[i].Point2X2d, Y22d = F.ArchEllipseObject[i].Point2Y2d;
 
                                                 g.FillRectangle(b, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                             }
 
-                                            if (((MainForm)F).ArchEllipseObject[i].AnyPoint == 3)
+                                            if (F.ArchEllipseObject[i].AnyPoint == 3)
                                             {
                                                 g.ResetTransform();
                                                 b = new SolidBrush(TakePointColor1);
 
-                                                float X22d = ((MainForm)F).ArchEllipseObject[i].Point2X2d, Y22d = ((MainForm)F).ArchEllipseObject[i].Point2Y2d;
+                                                float X22d = F.ArchEllipseObject[i].Point2X2d, Y22d = F.ArchEllipseObject[i].Point2Y2d;
 
                                                 g.FillRectangle(b, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                                 b = new SolidBrush(TakePointColor);
                                                 g.FillRectangle(b, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
-                                                float X12d = ((MainForm)F).ArchEllipseObject[i].Point1X2d, Y12d = ((MainForm)F).ArchEllipseObject[i].Point1Y2d;
+                                                float X12d = F.ArchEllipseObject[i].Point1X2d, Y12d = F.ArchEllipseObject[i].Point1Y2d;
                                                 g.FillRectangle(b, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                             }
@@ -200,8 +200,8 @@ namespace MIBEZO
                                 g.ResetTransform();
                                 g.RotateTransform(-(float)Angle);
                                 g.TranslateTransform(X, Y, MatrixOrder.Append); //Translate
-                                g.DrawArc(p, -D1 / 2, -D2 / 2, D1, D2, (float)(-((MainForm)F).ArchEllipseObject[i].Angle1),
-                                    (float)(-((MainForm)F).ArchEllipseObject[i].Angle2));
+                                g.DrawArc(p, -D1 / 2, -D2 / 2, D1, D2, (float)(-F.ArchEllipseObject[i].Angle1),
+                                    (float)(-F.ArchEllipseObject[i].Angle2));
                             }
                         }
                     }
@@ -225,33 +225,33 @@ namespace MIBEZO
             MIBEZO.Core.Model.ElevViewportCache.ArchEllipses.EnsureCapacity(Myglobals.ArchEllipseObjectNumberE);
             for (int i = 1; i <= Myglobals.ArchEllipseObjectNumberE; i++)
             {
-                double XReal = ((MainForm)F).ArchEllipseObjectE[i].XReal, YReal = ((MainForm)F).ArchEllipseObjectE[i].YReal,
-                    ZReal = ((MainForm)F).ArchEllipseObjectE[i].ZReal;
+                double XReal = F.ArchEllipseObjectE[i].XReal, YReal = F.ArchEllipseObjectE[i].YReal,
+                    ZReal = F.ArchEllipseObjectE[i].ZReal;
 
                 // The projected point comes back through AmsDraw.Xdouble and Ydouble, not as a
                 // return value. Each pair is stored before the next projection call.
                 AmsDraw.getElevationPoint(XReal, YReal, ZReal);
 
-                ((MainForm)F).ArchEllipseObjectE[i].X2d = (float)AmsDraw.Xdouble;
-                ((MainForm)F).ArchEllipseObjectE[i].Y2d = (float)AmsDraw.Ydouble;
+                F.ArchEllipseObjectE[i].X2d = (float)AmsDraw.Xdouble;
+                F.ArchEllipseObjectE[i].Y2d = (float)AmsDraw.Ydouble;
 
-                XReal = ((MainForm)F).ArchEllipseObjectE[i].Point1XReal;
-                YReal = ((MainForm)F).ArchEllipseObjectE[i].Point1YReal;
-                ZReal = ((MainForm)F).ArchEllipseObjectE[i].Point1ZReal;
-
-                AmsDraw.getElevationPoint(XReal, YReal, ZReal);
-
-                ((MainForm)F).ArchEllipseObjectE[i].Point1X2d = (float)AmsDraw.Xdouble;
-                ((MainForm)F).ArchEllipseObjectE[i].Point1Y2d = (float)AmsDraw.Ydouble;
-
-                XReal = ((MainForm)F).ArchEllipseObjectE[i].Point2XReal;
-                YReal = ((MainForm)F).ArchEllipseObjectE[i].Point2YReal;
-                ZReal = ((MainForm)F).ArchEllipseObjectE[i].Point2ZReal;
+                XReal = F.ArchEllipseObjectE[i].Point1XReal;
+                YReal = F.ArchEllipseObjectE[i].Point1YReal;
+                ZReal = F.ArchEllipseObjectE[i].Point1ZReal;
 
                 AmsDraw.getElevationPoint(XReal, YReal, ZReal);
 
-                ((MainForm)F).ArchEllipseObjectE[i].Point2X2d = (float)AmsDraw.Xdouble;
-                ((MainForm)F).ArchEllipseObjectE[i].Point2Y2d = (float)AmsDraw.Ydouble;
+                F.ArchEllipseObjectE[i].Point1X2d = (float)AmsDraw.Xdouble;
+                F.ArchEllipseObjectE[i].Point1Y2d = (float)AmsDraw.Ydouble;
+
+                XReal = F.ArchEllipseObjectE[i].Point2XReal;
+                YReal = F.ArchEllipseObjectE[i].Point2YReal;
+                ZReal = F.ArchEllipseObjectE[i].Point2ZReal;
+
+                AmsDraw.getElevationPoint(XReal, YReal, ZReal);
+
+                F.ArchEllipseObjectE[i].Point2X2d = (float)AmsDraw.Xdouble;
+                F.ArchEllipseObjectE[i].Point2Y2d = (float)AmsDraw.Ydouble;
             }
         }
 
@@ -262,33 +262,33 @@ namespace MIBEZO
         /// </summary>
         public void DrawArchEllipseObjectelev()
         {
-            Graphics g = MIBEZO.Core.Model.GraphicDrawStyle.FromElevImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics g = MIBEZO.Core.Model.GraphicDrawStyle.FromElevImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.ElevBaseOr(F).Image);
             SolidBrush b;
 
             b = new SolidBrush(Color.Black);
 
             for (int i = 1; i <= Myglobals.ArchEllipseObjectNumberE; i++)
             {
-                if (LayerObject.Visible[((MainForm)F).ArchEllipseObjectE[i].InLayer])
+                if (LayerObject.Visible[F.ArchEllipseObjectE[i].InLayer])
                 {
                     // The elevation view matches on the exact elevation number, not on a height
                     // tolerance as the plan does.
-                    if (((MainForm)F).ArchEllipseObjectE[i].AtElevation == Myglobals.SelectedelevN)
+                    if (F.ArchEllipseObjectE[i].AtElevation == Myglobals.SelectedelevN)
                     {
-                        Pen p = MIBEZO.Core.Model.GraphicDrawStyle.CreateStroke(((MainForm)F).ArchEllipseObjectE[i].Color, ((MainForm)F).ArchEllipseObjectE[i].InLayer, ((MainForm)F).ArchEllipseObjectE[i].Width, ((MainForm)F).ArchEllipseObjectE[i].Style, Myglobals.Zoomelev);
+                        Pen p = MIBEZO.Core.Model.GraphicDrawStyle.CreateStroke(F.ArchEllipseObjectE[i].Color, F.ArchEllipseObjectE[i].InLayer, F.ArchEllipseObjectE[i].Width, F.ArchEllipseObjectE[i].Style, Myglobals.Zoomelev);
 
-                        float X = ((MainForm)F).ArchEllipseObjectE[i].X2d;
-                        float Y = ((MainForm)F).ArchEllipseObjectE[i].Y2d;
-                        double Angle = ((MainForm)F).ArchEllipseObjectE[i].RotatedAngle;
+                        float X = F.ArchEllipseObjectE[i].X2d;
+                        float Y = F.ArchEllipseObjectE[i].Y2d;
+                        double Angle = F.ArchEllipseObjectE[i].RotatedAngle;
 
                         double rad = (Angle * Math.PI) / 180.0;
-                        float D1 = (float)(((MainForm)F).ArchEllipseObjectE[i].Diameter1 * Myglobals.Zoomelev);
-                        float D2 = (float)(((MainForm)F).ArchEllipseObjectE[i].Diameter2 * Myglobals.Zoomelev);
+                        float D1 = (float)(F.ArchEllipseObjectE[i].Diameter1 * Myglobals.Zoomelev);
+                        float D2 = (float)(F.ArchEllipseObjectE[i].Diameter2 * Myglobals.Zoomelev);
 
                         if (D1 > 3f & D2 > 3f)
                         {
-                            if (((MainForm)F).ArchEllipseObjectE[i].Selected == 1 ||
-                                ((MainForm)F).ArchEllipseObjectE[i].Selected == 2)
+                            if (F.ArchEllipseObjectE[i].Selected == 1 ||
+                                F.ArchEllipseObjectE[i].Selected == 2)
                             {
                                 //  ***     **   SELECTED LINE    ** ***
 
@@ -297,8 +297,8 @@ namespace MIBEZO
                                 g.ResetTransform();
                                 g.RotateTransform(-(float)Angle);
                                 g.TranslateTransform(X, Y, MatrixOrder.Append); //Translate
-                                g.DrawArc(p, -D1 / 2, -D2 / 2, D1, D2, (float)(-((MainForm)F).ArchEllipseObjectE[i].Angle1),
-                                    (float)(-((MainForm)F).ArchEllipseObjectE[i].Angle2));
+                                g.DrawArc(p, -D1 / 2, -D2 / 2, D1, D2, (float)(-F.ArchEllipseObjectE[i].Angle1),
+                                    (float)(-F.ArchEllipseObjectE[i].Angle2));
 
 
                                 // Unlike the plan view, grips here are not suppressed by
@@ -319,26 +319,26 @@ namespace MIBEZO
 
                                         b = new SolidBrush(TakePointColor);
 
-                                        if (((MainForm)F).ArchEllipseObjectE[i].Selected == 1)
+                                        if (F.ArchEllipseObjectE[i].Selected == 1)
                                         {
                                             g.ResetTransform();
                                             g.FillRectangle(b, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
                                             g.DrawRectangle(MyDotPen12, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
 
-                                            float X12d = ((MainForm)F).ArchEllipseObjectE[i].Point1X2d, Y12d = ((MainForm)F).ArchEllipseObjectE[i].Point1Y2d;
+                                            float X12d = F.ArchEllipseObjectE[i].Point1X2d, Y12d = F.ArchEllipseObjectE[i].Point1Y2d;
 
                                             g.FillRectangle(b, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                             g.DrawRectangle(MyDotPen12, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
 
-                                            float X22d = ((MainForm)F).ArchEllipseObjectE[i].Point2X2d, Y22d = ((MainForm)F).ArchEllipseObjectE[i].Point2Y2d;
+                                            float X22d = F.ArchEllipseObjectE[i].Point2X2d, Y22d = F.ArchEllipseObjectE[i].Point2Y2d;
 
                                             g.FillRectangle(b, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                             g.DrawRectangle(MyDotPen12, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                         }
 
-                                        if (((MainForm)F).ArchEllipseObjectE[i].Selected == 2)
+                                        if (F.ArchEllipseObjectE[i].Selected == 2)
                                         {
-                                            if (((MainForm)F).ArchEllipseObjectE[i].AnyPoint == 1)
+                                            if (F.ArchEllipseObjectE[i].AnyPoint == 1)
                                             {
                                                 g.ResetTransform();
                                                 b = new SolidBrush(TakePointColor1);
@@ -347,23 +347,23 @@ namespace MIBEZO
 
                                                 b = new SolidBrush(TakePointColor);
 
-                                                float X12d = ((MainForm)F).ArchEllipseObjectE[i].Point1X2d, Y12d = ((MainForm)F).ArchEllipseObjectE[i].Point1Y2d;
+                                                float X12d = F.ArchEllipseObjectE[i].Point1X2d, Y12d = F.ArchEllipseObjectE[i].Point1Y2d;
 
                                                 g.FillRectangle(b, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
 
-                                                float X22d = ((MainForm)F).ArchEllipseObjectE[i].Point2X2d, Y22d = ((MainForm)F).ArchEllipseObjectE[i].Point2Y2d;
+                                                float X22d = F.ArchEllipseObjectE[i].Point2X2d, Y22d = F.ArchEllipseObjectE[i].Point2Y2d;
 
                                                 g.FillRectangle(b, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                             }
 
-                                            if (((MainForm)F).ArchEllipseObjectE[i].AnyPoint == 2)
+                                            if (F.ArchEllipseObjectE[i].AnyPoint == 2)
                                             {
                                                 g.ResetTransform();
                                                 b = new SolidBrush(TakePointColor1);
 
-                                                float X12d = ((MainForm)F).ArchEllipseObjectE[i].Point1X2d, Y12d = ((MainForm)F).ArchEllipseObjectE[i].Point1Y2d;
+                                                float X12d = F.ArchEllipseObjectE[i].Point1X2d, Y12d = F.ArchEllipseObjectE[i].Point1Y2d;
 
                                                 g.FillRectangle(b, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
@@ -372,25 +372,25 @@ namespace MIBEZO
                                                 g.FillRectangle(b, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
 
-                                                float X22d = ((MainForm)F).ArchEllipseObjectE[i].Point2X2d, Y22d = ((MainForm)F).ArchEllipseObjectE[i].Point2Y2d;
+                                                float X22d = F.ArchEllipseObjectE[i].Point2X2d, Y22d = F.ArchEllipseObjectE[i].Point2Y2d;
 
                                                 g.FillRectangle(b, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                             }
 
-                                            if (((MainForm)F).ArchEllipseObjectE[i].AnyPoint == 3)
+                                            if (F.ArchEllipseObjectE[i].AnyPoint == 3)
                                             {
                                                 g.ResetTransform();
                                                 b = new SolidBrush(TakePointColor1);
 
-                                                float X22d = ((MainForm)F).ArchEllipseObjectE[i].Point2X2d, Y22d = ((MainForm)F).ArchEllipseObjectE[i].Point2Y2d;
+                                                float X22d = F.ArchEllipseObjectE[i].Point2X2d, Y22d = F.ArchEllipseObjectE[i].Point2Y2d;
 
                                                 g.FillRectangle(b, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X22d - PointSize / 2, Y22d - PointSize / 2, PointSize, PointSize);
                                                 b = new SolidBrush(TakePointColor);
                                                 g.FillRectangle(b, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X - PointSize / 2, Y - PointSize / 2, PointSize, PointSize);
-                                                float X12d = ((MainForm)F).ArchEllipseObjectE[i].Point1X2d, Y12d = ((MainForm)F).ArchEllipseObjectE[i].Point1Y2d;
+                                                float X12d = F.ArchEllipseObjectE[i].Point1X2d, Y12d = F.ArchEllipseObjectE[i].Point1Y2d;
                                                 g.FillRectangle(b, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                                 g.DrawRectangle(MyDotPen12, X12d - PointSize / 2, Y12d - PointSize / 2, PointSize, PointSize);
                                             }
@@ -404,8 +404,8 @@ namespace MIBEZO
                                 g.ResetTransform();
                                 g.RotateTransform(-(float)Angle);
                                 g.TranslateTransform(X, Y, MatrixOrder.Append); //Translate
-                                g.DrawArc(p, -D1 / 2, -D2 / 2, D1, D2, (float)(-((MainForm)F).ArchEllipseObjectE[i].Angle1),
-                                    (float)(-((MainForm)F).ArchEllipseObjectE[i].Angle2));
+                                g.DrawArc(p, -D1 / 2, -D2 / 2, D1, D2, (float)(-F.ArchEllipseObjectE[i].Angle1),
+                                    (float)(-F.ArchEllipseObjectE[i].Angle2));
                             }
                         }
                     }
@@ -437,37 +437,37 @@ namespace MIBEZO
                 MaxY = -1000000f;
 
                 // 1-based and inclusive. Both end points of each dimension line widen the box.
-                for (int j = 1; j <= ((MainForm)F).DimensionObject[i].LineNumber; j++)
+                for (int j = 1; j <= F.DimensionObject[i].LineNumber; j++)
                 {
-                    ((MainForm)F).DimensionObject[i].X12d[j] = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenX(((MainForm)F).DimensionObject[i].X1Real[j]);
+                    F.DimensionObject[i].X12d[j] = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenX(F.DimensionObject[i].X1Real[j]);
 
-                    ((MainForm)F).DimensionObject[i].Y12d[j] = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenY(((MainForm)F).DimensionObject[i].Y1Real[j]);
+                    F.DimensionObject[i].Y12d[j] = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenY(F.DimensionObject[i].Y1Real[j]);
 
                     // Each coordinate is tested against both bounds, so a single point sets both
                     // min and max.
-                    if (((MainForm)F).DimensionObject[i].X12d[j] > MaxX) MaxX = ((MainForm)F).DimensionObject[i].X12d[j];
-                    if (((MainForm)F).DimensionObject[i].X12d[j] < MinX) MinX = ((MainForm)F).DimensionObject[i].X12d[j];
-                    if (((MainForm)F).DimensionObject[i].Y12d[j] > MaxY) MaxY = ((MainForm)F).DimensionObject[i].Y12d[j];
-                    if (((MainForm)F).DimensionObject[i].Y12d[j] < MinY) MinY = ((MainForm)F).DimensionObject[i].Y12d[j];
+                    if (F.DimensionObject[i].X12d[j] > MaxX) MaxX = F.DimensionObject[i].X12d[j];
+                    if (F.DimensionObject[i].X12d[j] < MinX) MinX = F.DimensionObject[i].X12d[j];
+                    if (F.DimensionObject[i].Y12d[j] > MaxY) MaxY = F.DimensionObject[i].Y12d[j];
+                    if (F.DimensionObject[i].Y12d[j] < MinY) MinY = F.DimensionObject[i].Y12d[j];
 
-                    ((MainForm)F).DimensionObject[i].X22d[j] = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenX(((MainForm)F).DimensionObject[i].X2Real[j]);
+                    F.DimensionObject[i].X22d[j] = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenX(F.DimensionObject[i].X2Real[j]);
 
-                    ((MainForm)F).DimensionObject[i].Y22d[j] = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenY(((MainForm)F).DimensionObject[i].Y2Real[j]);
+                    F.DimensionObject[i].Y22d[j] = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenY(F.DimensionObject[i].Y2Real[j]);
 
-                    if (((MainForm)F).DimensionObject[i].X22d[j] > MaxX) MaxX = ((MainForm)F).DimensionObject[i].X22d[j];
-                    if (((MainForm)F).DimensionObject[i].X22d[j] < MinX) MinX = ((MainForm)F).DimensionObject[i].X22d[j];
-                    if (((MainForm)F).DimensionObject[i].Y22d[j] > MaxY) MaxY = ((MainForm)F).DimensionObject[i].Y22d[j];
-                    if (((MainForm)F).DimensionObject[i].Y22d[j] < MinY) MinY = ((MainForm)F).DimensionObject[i].Y22d[j];
+                    if (F.DimensionObject[i].X22d[j] > MaxX) MaxX = F.DimensionObject[i].X22d[j];
+                    if (F.DimensionObject[i].X22d[j] < MinX) MinX = F.DimensionObject[i].X22d[j];
+                    if (F.DimensionObject[i].Y22d[j] > MaxY) MaxY = F.DimensionObject[i].Y22d[j];
+                    if (F.DimensionObject[i].Y22d[j] < MinY) MinY = F.DimensionObject[i].Y22d[j];
                 }
 
-                ((MainForm)F).DimensionObject[i].TextX2d = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenX(((MainForm)F).DimensionObject[i].TextXReal);
+                F.DimensionObject[i].TextX2d = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenX(F.DimensionObject[i].TextXReal);
 
-                ((MainForm)F).DimensionObject[i].TextY2d = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenY(((MainForm)F).DimensionObject[i].TextYReal);
+                F.DimensionObject[i].TextY2d = MIBEZO.Core.Model.GraphicCurveMath.PlanToScreenY(F.DimensionObject[i].TextYReal);
 
-                ((MainForm)F).DimensionObject[i].MinX = MinX;
-                ((MainForm)F).DimensionObject[i].MinY = MinY;
-                ((MainForm)F).DimensionObject[i].MaxX = MaxX;
-                ((MainForm)F).DimensionObject[i].MaxY = MaxY;
+                F.DimensionObject[i].MinX = MinX;
+                F.DimensionObject[i].MinY = MinY;
+                F.DimensionObject[i].MaxX = MaxX;
+                F.DimensionObject[i].MaxY = MaxY;
             }
         }
     }

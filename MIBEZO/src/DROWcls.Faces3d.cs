@@ -13,7 +13,7 @@ namespace MIBEZO
             // With no faces nothing is drawn, and OrderdFaces keeps its previous contents.
             if ((FaceNumber > 0))
             {
-                var viewTarget = MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr((MainForm)F);
+                var viewTarget = MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(F);
                 Bitmap viewBitmap = viewTarget.Image as Bitmap;
 
                 var zb = MIBEZO.Classes.View3D.View3DDepthBuffer.Shared;
@@ -169,7 +169,7 @@ namespace MIBEZO
                                     ColorB = GroupsElements.ColorB[Gp];
                                     // The byte cast keeps only the low 8 bits, so a group channel
                                     // outside 0..255 wraps instead of clamping.
-                                    DrawDepthFace(Color.FromArgb(TransparencySh, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                    DrawDepthFace(Color.FromArgb(TransparencySh, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                                 }
                                 else
                                 {
@@ -185,7 +185,7 @@ namespace MIBEZO
                                     ColorR = GroupsElements.ColorR[Gp];
                                     ColorG = GroupsElements.ColorG[Gp];
                                     ColorB = GroupsElements.ColorB[Gp];
-                                    DrawDepthFace(Color.FromArgb(TransparencyFr, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                    DrawDepthFace(Color.FromArgb(TransparencyFr, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                                 }
                                 else
                                 {
@@ -204,7 +204,7 @@ namespace MIBEZO
                                     ColorR = GroupsElements.ColorR[Gp];
                                     ColorG = GroupsElements.ColorG[Gp];
                                     ColorB = GroupsElements.ColorB[Gp];
-                                    DrawDepthFace(Color.FromArgb(TransparencyWa, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                    DrawDepthFace(Color.FromArgb(TransparencyWa, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                                 }
                                 else
                                 {
@@ -222,7 +222,7 @@ namespace MIBEZO
                                     ColorR = GroupsElements.ColorR[Gp];
                                     ColorG = GroupsElements.ColorG[Gp];
                                     ColorB = GroupsElements.ColorB[Gp];
-                                    DrawDepthFace(Color.FromArgb(TransparencyWa, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                    DrawDepthFace(Color.FromArgb(TransparencyWa, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                                 }
                                 else
                                 {
@@ -240,7 +240,7 @@ namespace MIBEZO
                                     ColorR = GroupsElements.ColorR[Gp];
                                     ColorG = GroupsElements.ColorG[Gp];
                                     ColorB = GroupsElements.ColorB[Gp];
-                                    DrawDepthFace(Color.FromArgb(TransparencyWa, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                    DrawDepthFace(Color.FromArgb(TransparencyWa, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                                 }
                                 else
                                 {
@@ -250,13 +250,13 @@ namespace MIBEZO
                             if ((FaceShellType[z] == 7))
                             {
                                 Mem = FaceMember[z];
-                                if (((MainForm)F).StairElement[Mem].GroupNUM > 0 & MIBEZO.Myglobals.ColorbyGroups == 1)
+                                if (F.StairElement[Mem].GroupNUM > 0 & MIBEZO.Myglobals.ColorbyGroups == 1)
                                 {
-                                    Gp = ((MainForm)F).StairElement[Mem].GroupIN[1];
+                                    Gp = F.StairElement[Mem].GroupIN[1];
                                     ColorR = GroupsElements.ColorR[Gp];
                                     ColorG = GroupsElements.ColorG[Gp];
                                     ColorB = GroupsElements.ColorB[Gp];
-                                    DrawDepthFace(Color.FromArgb(Transparencybrunit, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                    DrawDepthFace(Color.FromArgb(Transparencybrunit, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                                 }
                                 else
                                 {
@@ -267,7 +267,7 @@ namespace MIBEZO
                             {
                                 // Diaphragm faces are never coloured by group; their stored face
                                 // colour is always used.
-                                DrawDepthFace(Color.FromArgb(TransparencyDiaphragm, (int)((byte)FaceColorR[z]), (int)((byte)FaceColorG[z]), (int)((byte)FaceColorB[z])), p, z);
+                                DrawDepthFace(Color.FromArgb(TransparencyDiaphragm, (byte)FaceColorR[z], (byte)FaceColorG[z], (byte)FaceColorB[z]), p, z);
                             }
                         }
                         if ((MIBEZO.Myglobals.DrowRealShape == 1) & FaceTypeUsesExtrudedSolid(FaceShellType[z]) & (MIBEZO.Myglobals.IfAnalysis == 0 || MIBEZO.Myglobals.DrawDiagram == 0) & ((Joint.ShowPower == 0) & (Frame.ShowPower == 0)))
@@ -292,7 +292,7 @@ namespace MIBEZO
                                 // Extruded arch faces take their alpha per face, not from the
                                 // shell transparency setting.
                                 Transparency = FaceTransparency[z];
-                                DrawDepthFace(Color.FromArgb(Transparency, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                DrawDepthFace(Color.FromArgb(Transparency, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                             }
                             if ((FaceShellType[z] == 0))
                             {
@@ -303,7 +303,7 @@ namespace MIBEZO
                                 ColorR = Rf + (int)(dR * (Zr - Z) / aaa);
                                 ColorB = Mf + (int)(dM * (Zr - Z) / aaa);
                                 ColorG = Cf + (int)(dC * (Zr - Z) / aaa);
-                                DrawDepthFace(Color.FromArgb(255, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                DrawDepthFace(Color.FromArgb(255, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                             }
                             if ((FaceShellType[z] == 1))
                             {
@@ -311,7 +311,7 @@ namespace MIBEZO
                                 ColorR = Rf + (int)(dR * (Zr - Z) / aaa);
                                 ColorB = Mf + (int)(dM * (Zr - Z) / aaa);
                                 ColorG = Cf + (int)(dC * (Zr - Z) / aaa);
-                                DrawDepthFace(Color.FromArgb(255, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                DrawDepthFace(Color.FromArgb(255, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                             }
                             if ((FaceShellType[z] == 2))
                             {
@@ -322,7 +322,7 @@ namespace MIBEZO
                                 ColorR = Rs + (int)(ddR * (Zr - Z) / aaa);
                                 ColorB = Ms + (int)(ddM * (Zr - Z) / aaa);
                                 ColorG = Cs + (int)(ddC * (Zr - Z) / aaa);
-                                DrawDepthFace(Color.FromArgb(255, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                DrawDepthFace(Color.FromArgb(255, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                             }
                             if ((FaceShellType[z] == 4))
                             {
@@ -331,7 +331,7 @@ namespace MIBEZO
                                 ColorR = Rd + (int)(dRw * (Zr - Z) / aaa);
                                 ColorB = Md + (int)(dMw * (Zr - Z) / aaa);
                                 ColorG = Cd + (int)(dCw * (Zr - Z) / aaa);
-                                DrawDepthFace(Color.FromArgb(255, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                DrawDepthFace(Color.FromArgb(255, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                             }
                             if ((FaceShellType[z] == 7))
                             {
@@ -342,7 +342,7 @@ namespace MIBEZO
                                 ColorR = Rf1s + (int)(dRc * (Zr - Z) / aaa);
                                 ColorB = Dra + (int)(dMc * (Zr - Z) / aaa);
                                 ColorG = Cqi + (int)(dCc * (Zr - Z) / aaa);
-                                DrawDepthFace(Color.FromArgb(255, (int)((byte)ColorR), (int)((byte)ColorG), (int)((byte)ColorB)), p, z);
+                                DrawDepthFace(Color.FromArgb(255, (byte)ColorR, (byte)ColorG, (byte)ColorB), p, z);
                             }
                             if ((FaceShellType[z] == 8))
                             {
@@ -357,7 +357,7 @@ namespace MIBEZO
                                 int rn = baseR + (int)((FaceColorR[z] - baseR) * (Zr - Z) / aaa);
                                 int gn = baseG + (int)((FaceColorG[z] - baseG) * (Zr - Z) / aaa);
                                 int bn = baseB + (int)((FaceColorB[z] - baseB) * (Zr - Z) / aaa);
-                                DrawDepthFace(Color.FromArgb(255, (int)((byte)rn), (int)((byte)gn), (int)((byte)bn)), p, z);
+                                DrawDepthFace(Color.FromArgb(255, (byte)rn, (byte)gn, (byte)bn), p, z);
                             }
                         }
                         // The overlay is drawn after the fill so that the translucent gold blends
@@ -387,7 +387,7 @@ namespace MIBEZO
                 }
 
                 // Edges: draw on the 3D view bitmap.
-                var g = Graphics.FromImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+                var g = Graphics.FromImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(F).Image);
                 bool archOpeningEdges = ArchOpeningSupport.HasAnyInstances();
                 for (int fi = 0; fi <= FaceNumber; fi++)
                 {
@@ -596,7 +596,7 @@ namespace MIBEZO
                             LCname = MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCombination(MIBEZO.Myglobals.SelectedLoadCompination + 1).Name;
                     // Pushover results replace the case name with the pushover step number.
                     if ((MIBEZO.Myglobals.ItIsPushOverResaults == 1)) LCname = "PushOver Diagram " + String.Format("{0}", MIBEZO.Myglobals.SelectedLoadPatternPush);
-                    ((MainForm)F).tabPagePlan.Text = MyText + " - (" + LCname + ")" + tempText;
+                    F.tabPagePlan.Text = MyText + " - (" + LCname + ")" + tempText;
                 }
 
                 // Reactions have no pushover branch, so the pattern or combination name is always
@@ -627,7 +627,7 @@ namespace MIBEZO
                     }
                     else
                         LCname = MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCombination(MIBEZO.Myglobals.SelectedLoadCompinationR + 1).Name;
-                    ((MainForm)F).tabPagePlan.Text = MyText + " - (" + LCname + ")" + tempText;
+                    F.tabPagePlan.Text = MyText + " - (" + LCname + ")" + tempText;
                 }
                 if (MIBEZO.Myglobals.DrawDiagram == 3)
                 {
@@ -657,15 +657,15 @@ namespace MIBEZO
                         else
                             LCname = MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCombination(MIBEZO.Myglobals.SelectedLoadCompinationD + 1).Name;
                     if ((MIBEZO.Myglobals.ItIsPushOverResaults == 1)) LCname = "PushOver Diagram " + String.Format("{0}", MIBEZO.Myglobals.SelectedLoadPatternDPush);
-                    ((MainForm)F).tabPagePlan.Text = MyText + " - (" + LCname + ")" + tempText;
+                    F.tabPagePlan.Text = MyText + " - (" + LCname + ")" + tempText;
                 }
 
                 // With no diagram, only the level title is shown.
-                if (MIBEZO.Myglobals.DrawDiagram == 0) ((MainForm)F).tabPagePlan.Text = MyText;
+                if (MIBEZO.Myglobals.DrawDiagram == 0) F.tabPagePlan.Text = MyText;
             }
             else
             {
-                ((MainForm)F).tabPagePlan.Text = MyText;
+                F.tabPagePlan.Text = MyText;
             }
 
             // The suffix is appended after the result label is set, and the final text is then

@@ -19,7 +19,7 @@ namespace MIBEZO
             // Alpha for group-coloured fills. Color.FromArgb throws unless alpha is 0–255, so
             // transparencyDegreeS must stay between 0 and 8 (3 gives 100, 8 gives 250).
             int colorT = 10 + 30 * Myglobals.transparencyDegreeS;
-            Graphics e2D = Classes.ElevationView.ElevVisualStyle.FromElevImage(Classes.ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics e2D = Classes.ElevationView.ElevVisualStyle.FromElevImage(Classes.ViewHosting.ViewRenderTargets.ElevBaseOr(F).Image);
             // The label font is sized in pixels, so it does not scale with Zoomelev.
             using (var fonD = new Font("Tahoma", 11f, FontStyle.Regular, GraphicsUnit.Pixel))
             using (var tB = new SolidBrush(Color.Black))
@@ -427,7 +427,7 @@ namespace MIBEZO
                             {
                                 string uni = ss.ToString();
                                 int OffsetX = Convert.ToInt32(e2D.MeasureString(uni, fonD).Width / 2);
-                                Classes.PlanView.PlanVisualStyle.TryDrawLabel(e2D, uni, fonD, tB, xAvgS - (int)(OffsetX), yAvgS - 10);
+                                Classes.PlanView.PlanVisualStyle.TryDrawLabel(e2D, uni, fonD, tB, xAvgS - OffsetX, yAvgS - 10);
                             }
                             if (StructuralModelAnalysisBridge.GetShellSectionsShow() == 1)
                             {
@@ -436,7 +436,7 @@ namespace MIBEZO
                                 string labS = slabOnElev ? slabRecElev.Name : string.Empty;
 
                                 int OffsetX = Convert.ToInt32(e2D.MeasureString(labS, fonD).Width / 2);
-                                e2D.DrawString(labS, fonD, tB, xAvgS - (int)(OffsetX), yAvgS - 10);
+                                e2D.DrawString(labS, fonD, tB, xAvgS - OffsetX, yAvgS - 10);
                             }
 
                             if (StructuralModelAnalysisBridge.GetShellMaterialShow() == 1)
@@ -454,7 +454,7 @@ namespace MIBEZO
                                     matS = string.Empty;
 
                                 int OffsetX = Convert.ToInt32(e2D.MeasureString(matS, fonD).Width / 2);
-                                e2D.DrawString(matS, fonD, tB, xAvgS - (int)(OffsetX), yAvgS - 10);
+                                e2D.DrawString(matS, fonD, tB, xAvgS - OffsetX, yAvgS - 10);
                             }
                         }
                     }

@@ -262,22 +262,22 @@ namespace MIBEZO
             if (Myglobals.NotInVeiwST == 0)
             {
                 for (int i = 1; i <= Stair.Number; i++)
-                    if (((MainForm)F).StairElement[i].Visible == 0)
+                    if (F.StairElement[i].Visible == 0)
                     {
                         // Every tread is a four-point face.
                         int g = 4;
                         // N points yield N-1 treads. A stair with one point or none yields no
                         // faces.
-                        for (int j = 1; j < ((MainForm)F).StairElement[i].PointNumbers; j++)
+                        for (int j = 1; j < F.StairElement[i].PointNumbers; j++)
                         {
-                            int X1 = ((MainForm)F).StairElement[i].PointX3dsub[j, 1];
-                            int Y1 = ((MainForm)F).StairElement[i].PointY3dsub[j, 1];
-                            int X2 = ((MainForm)F).StairElement[i].PointX3dsub[j, 2];
-                            int Y2 = ((MainForm)F).StairElement[i].PointY3dsub[j, 2];
-                            int X3 = ((MainForm)F).StairElement[i].PointX3dsub[j, 3];
-                            int Y3 = ((MainForm)F).StairElement[i].PointY3dsub[j, 3];
-                            int X4 = ((MainForm)F).StairElement[i].PointX3dsub[j, 4];
-                            int Y4 = ((MainForm)F).StairElement[i].PointY3dsub[j, 4];
+                            int X1 = F.StairElement[i].PointX3dsub[j, 1];
+                            int Y1 = F.StairElement[i].PointY3dsub[j, 1];
+                            int X2 = F.StairElement[i].PointX3dsub[j, 2];
+                            int Y2 = F.StairElement[i].PointY3dsub[j, 2];
+                            int X3 = F.StairElement[i].PointX3dsub[j, 3];
+                            int Y3 = F.StairElement[i].PointY3dsub[j, 3];
+                            int X4 = F.StairElement[i].PointX3dsub[j, 4];
+                            int Y4 = F.StairElement[i].PointY3dsub[j, 4];
                             FaceNumber++;
                             FaceMember[FaceNumber] = i;
                             FaceP3D[FaceNumber, 1].X = X1;
@@ -291,15 +291,15 @@ namespace MIBEZO
                             FaceP3D[FaceNumber, 5] = FaceP3D[FaceNumber, 1];
                             // Depth comes from the real coordinates, while the screen outline
                             // comes from the projected integer points.
-                            CalculateSurfaceDistance(((MainForm)F).StairElement[i].PointX3dsubR[j, 1], ((MainForm)F).StairElement[i].PointY3dsubR[j, 1], ((MainForm)F).StairElement[i].PointZ3dsubR[j, 1],
-                                ((MainForm)F).StairElement[i].PointX3dsubR[j, 2], ((MainForm)F).StairElement[i].PointY3dsubR[j, 2], ((MainForm)F).StairElement[i].PointZ3dsubR[j, 2],
-                                ((MainForm)F).StairElement[i].PointX3dsubR[j, 3], ((MainForm)F).StairElement[i].PointY3dsubR[j, 3], ((MainForm)F).StairElement[i].PointZ3dsubR[j, 3],
-                                ((MainForm)F).StairElement[i].PointX3dsubR[j, 4], ((MainForm)F).StairElement[i].PointY3dsubR[j, 4], ((MainForm)F).StairElement[i].PointZ3dsubR[j, 4]);
+                            CalculateSurfaceDistance(F.StairElement[i].PointX3dsubR[j, 1], F.StairElement[i].PointY3dsubR[j, 1], F.StairElement[i].PointZ3dsubR[j, 1],
+                                F.StairElement[i].PointX3dsubR[j, 2], F.StairElement[i].PointY3dsubR[j, 2], F.StairElement[i].PointZ3dsubR[j, 2],
+                                F.StairElement[i].PointX3dsubR[j, 3], F.StairElement[i].PointY3dsubR[j, 3], F.StairElement[i].PointZ3dsubR[j, 3],
+                                F.StairElement[i].PointX3dsubR[j, 4], F.StairElement[i].PointY3dsubR[j, 4], F.StairElement[i].PointZ3dsubR[j, 4]);
                             // Uses the same negated absolute depth key as frame faces.
                             DistanceP0[FaceNumber] = -Math.Abs(Distance);
                             FacePNumbers[FaceNumber] = g;
                             FaceShellType[FaceNumber] = 7;
-                            FaceIsSelected[FaceNumber] = ((MainForm)F).StairElement[i].Selected;
+                            FaceIsSelected[FaceNumber] = F.StairElement[i].Selected;
                         }
                     }
             }

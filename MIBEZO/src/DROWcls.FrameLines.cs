@@ -47,7 +47,7 @@ namespace MIBEZO
         public void DrawFrame2d()
         {
             double storyZ = levelValue[Myglobals.SelectedStory];
-            Graphics g = Classes.PlanView.PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics g = Classes.PlanView.PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             const float mark = 8f;
             for (int i = 1; i <= StructuralModelAnalysisBridge.GetFrameCount(); i++)
             {
@@ -84,7 +84,7 @@ namespace MIBEZO
         /// </summary>
         public void DrawFrame3d()
         {
-            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr(F).Image);
             for (int i = 1; i <= StructuralModelAnalysisBridge.GetFrameCount(); i++)
             {
                 if (!FrameShownByType(i)) continue;
@@ -130,9 +130,9 @@ namespace MIBEZO
         /// </summary>
         public void DrawSpecialaxesFrame3d()
         {
-            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr(F).Image);
             Color[] colors = { Color.Empty, Color.Red, Color.Green, Color.Blue };
-            using (var font = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel))
+            using (var font = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel))
             {
                 for (int i = 1; i <= StructuralModelAnalysisBridge.GetFrameCount(); i++)
                 {

@@ -27,9 +27,9 @@ namespace MIBEZO
             int TransFF = 10 + Myglobals.transparencyDegreeF * 30;
             int GrNum = 0;
 
-            Graphics g = MIBEZO.Classes.ElevationView.ElevVisualStyle.FromElevImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics g = MIBEZO.Classes.ElevationView.ElevVisualStyle.FromElevImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.ElevBaseOr(F).Image);
             // The size is in pixels, so text does not grow or shrink with the zoom.
-            Font drawFont = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+            Font drawFont = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
             SolidBrush drawBrush = new SolidBrush(Color.Black);
 
             List<int> zz = new List<int>();

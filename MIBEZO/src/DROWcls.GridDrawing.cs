@@ -184,7 +184,7 @@ namespace MIBEZO
                 int legacyCapElev = AllLevels + Myglobals.elevNumbers + 1;
                 if (!LegacyGridLineAllocator.EnsureCapacity(legacyCapElev, showError: true))
                     return;
-                Graphics g = MIBEZO.Classes.ElevationView.ElevVisualStyle.FromElevImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+                Graphics g = MIBEZO.Classes.ElevationView.ElevVisualStyle.FromElevImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.ElevBaseOr(F).Image);
                 var pen = new Pen(Color.LightGray, 1.3f);
                 var font = new Font("Tahoma", 10, FontStyle.Regular, GraphicsUnit.Pixel);
                 var mySoldBlackBrush = new SolidBrush(Color.Gray);
@@ -265,7 +265,7 @@ namespace MIBEZO
         {
             if (Myglobals.ShowGrid == 1)
             {
-                Graphics g = MIBEZO.Classes.PlanView.PlanVisualStyle.FromPlanImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+                Graphics g = MIBEZO.Classes.PlanView.PlanVisualStyle.FromPlanImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.PlanBaseOr(F).Image);
                 var pen = new Pen(Color.FromArgb(255, 150, 150, 150), 1);
                 var font = new Font("Tahoma", 11, FontStyle.Regular, GraphicsUnit.Pixel);
                 var brush = new SolidBrush(Color.FromArgb(255, 150, 150, 150));
@@ -411,7 +411,7 @@ namespace MIBEZO
         {
             if (Myglobals.ShowGrid == 1)
             {
-                Graphics g = Graphics.FromImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+                Graphics g = Graphics.FromImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(F).Image);
                 var pen = new Pen(Color.LightGray);
                 var font = new Font("Tahoma", 10, FontStyle.Regular, GraphicsUnit.Pixel);
                 var mySoldBlackBrush = new SolidBrush(Color.LightGray);
@@ -580,10 +580,10 @@ namespace MIBEZO
         public void DrawFrame3dLod()
         {
             // With no image there is nothing to draw on, and the batch is not opened.
-            if (MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr((MainForm)F).Image == null) return;
+            if (MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(F).Image == null) return;
             // Begin and End bracket the frame drawing, so End must follow every Begin.
             AmsDraw.Begin3DProjectionNavBatch();
-            Graphics g = Graphics.FromImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+            Graphics g = Graphics.FromImage(MIBEZO.Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(F).Image);
             // Smoothing is off to keep redraws light while the view is moving.
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.None;
             MIBEZO.Classes.View3D.View3DNavLod.DrawFramesOnto(g);

@@ -17,14 +17,14 @@ namespace MIBEZO
 
         private void DrowNet()
         {
-             Graphics  grD = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);//----------13980131
+             Graphics  grD = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);//----------13980131
              // Antialiasing and the half-pixel offset are off, so a line at integer coordinates
              // fills one pixel row or column instead of blurring across two.
              grD.SmoothingMode = SmoothingMode.None;
              grD.PixelOffsetMode = PixelOffsetMode.None;//-------------13980131
              grD.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
-            int PWith = ViewRenderTargets.PlanBaseOr((MainForm)F).Width;
-            int PHight = ViewRenderTargets.PlanBaseOr((MainForm)F).Height;
+            int PWith = ViewRenderTargets.PlanBaseOr(F).Width;
+            int PHight = ViewRenderTargets.PlanBaseOr(F).Height;
           
             
             
@@ -266,70 +266,70 @@ namespace MIBEZO
                          IndxBar[i] = i;//------1398.03.09
                             // The bar's size uses the bar's own Scale. Its position may be changed
                             // again later by the Scale of the group it lies in.
-                            float  TScale = ((MainForm)F).BarG[i].Scale;//--------1398.06.30
+                            float  TScale = F.BarG[i].Scale;//--------1398.06.30
                             // Screen x grows with real x but screen y grows downward, hence the
                             // minus. With startX2d 400, startY2d 300, Zoom2d 20, XR 2 and YR 3 the
                             // point lands at (440, 240).
-                            TempX = (float)(Myglobals.startX2d + ((MainForm)F).BarG[i].XR * Myglobals.Zoom2d);
-                         TempY = (float)(Myglobals.startY2d - ((MainForm)F).BarG[i].YR * Myglobals.Zoom2d);
-                         ((MainForm)F).BarG[i].X2D = TempX;
-                         ((MainForm)F).BarG[i].Y2D = TempY;
-                         ((MainForm)F).BarG[i].D2D = (float)(((MainForm)F).BarG[i].DR * Myglobals.Zoom2d * TScale);
+                            TempX = (float)(Myglobals.startX2d + F.BarG[i].XR * Myglobals.Zoom2d);
+                         TempY = (float)(Myglobals.startY2d - F.BarG[i].YR * Myglobals.Zoom2d);
+                    F.BarG[i].X2D = TempX;
+                    F.BarG[i].Y2D = TempY;
+                    F.BarG[i].D2D = (float)(F.BarG[i].DR * Myglobals.Zoom2d * TScale);
                      }//--------------------------- for (int i = 1; i <= Myglobals.BarsNumber; i++)
                      //===============Line Bars Bounder  1393.2.29
                      for (int i = 1; i <= Myglobals.LineBarsNumber; i++)
                      {
-                         ((MainForm)F).LineBarG[i].X12D = (float)(Myglobals.startX2d + ((MainForm)F).LineBarG[i].X1R * Myglobals.Zoom2d);
-                         ((MainForm)F).LineBarG[i].Y12D = (float)(Myglobals.startY2d - ((MainForm)F).LineBarG[i].Y1R * Myglobals.Zoom2d);
-                         ((MainForm)F).LineBarG[i].X22D = (float)(Myglobals.startX2d + ((MainForm)F).LineBarG[i].X2R * Myglobals.Zoom2d);
-                         ((MainForm)F).LineBarG[i].Y22D = (float)(Myglobals.startY2d - ((MainForm)F).LineBarG[i].Y2R * Myglobals.Zoom2d);
+                    F.LineBarG[i].X12D = (float)(Myglobals.startX2d + F.LineBarG[i].X1R * Myglobals.Zoom2d);
+                    F.LineBarG[i].Y12D = (float)(Myglobals.startY2d - F.LineBarG[i].Y1R * Myglobals.Zoom2d);
+                    F.LineBarG[i].X22D = (float)(Myglobals.startX2d + F.LineBarG[i].X2R * Myglobals.Zoom2d);
+                    F.LineBarG[i].Y22D = (float)(Myglobals.startY2d - F.LineBarG[i].Y2R * Myglobals.Zoom2d);
                      }//--------------------------- for (int i = 1; i <= Myglobals.LineBarsNumber; i++)
 
                      //===============تبدیل مختصات مستطیلی دیوار برشی به مختصات نقطه ای 1397.1.8
                      //--------------جدید 
                      for (int i = 1; i <= Myglobals.RecBarsNumber; i++)
                      {
-                         float TScale = ((MainForm)F).MultiLineBarsG[i].Scale;//--------1398.06.30
-                            TempX = (float)(Myglobals.startX2d + ((MainForm)F).MultiLineBarsG[i].CenterX * Myglobals.Zoom2d);
-                         TempY = (float)(Myglobals.startY2d - ((MainForm)F).MultiLineBarsG[i].CenterY * Myglobals.Zoom2d);
-                         ((MainForm)F).MultiLineBarsG[i].CenterX2D = TempX;
-                         ((MainForm)F).MultiLineBarsG[i].CenterY2D = TempY;
+                         float TScale = F.MultiLineBarsG[i].Scale;//--------1398.06.30
+                            TempX = (float)(Myglobals.startX2d + F.MultiLineBarsG[i].CenterX * Myglobals.Zoom2d);
+                         TempY = (float)(Myglobals.startY2d - F.MultiLineBarsG[i].CenterY * Myglobals.Zoom2d);
+                    F.MultiLineBarsG[i].CenterX2D = TempX;
+                    F.MultiLineBarsG[i].CenterY2D = TempY;
 
-                         ((MainForm)F).MultiLineBarsG[i].TIED2D = (float)(((MainForm)F).MultiLineBarsG[i].TIEDR * Myglobals.Zoom2d) * TScale;
+                    F.MultiLineBarsG[i].TIED2D = (float)(F.MultiLineBarsG[i].TIEDR * Myglobals.Zoom2d) * TScale;
                          // The loop below runs j from 1 to PointNumbers + 2. Every edge, point and
                          // corner array of the group needs at least PointNumbers + 3 slots; slot 0
                          // is not read here.
                          float  TX1, TY1, TX2, TY2;
                         // ---------------------1398.03.09  محاسبه دورخارجی
-                        for (int j = 1; j <= (((MainForm)F).MultiLineBarsG[i].PointNumbers+2); j++)//-----------1400.8.29 قبلا تا 13 بود و نقطه 14 خود نقطه اول بود ولی در اصلاحات ماده سی و شش تبریز برعکس شد
+                        for (int j = 1; j <= (F.MultiLineBarsG[i].PointNumbers+2); j++)//-----------1400.8.29 قبلا تا 13 بود و نقطه 14 خود نقطه اول بود ولی در اصلاحات ماده سی و شش تبریز برعکس شد
                          {
                              // Each point is first mapped to the screen with the plain transform,
                              // then scaled about the group's screen centre. Centre (400, 300),
                              // point (440, 260) and scale 2 give (480, 220).
-                             TX1 = (float)(Myglobals.startX2d + ((MainForm)F).MultiLineBarsG[i].EDX1R[j] * Myglobals.Zoom2d);
-                             TY1 = (float)(Myglobals.startY2d - ((MainForm)F).MultiLineBarsG[i].EDY1R[j] * Myglobals.Zoom2d);
-                             TX2 = (float)(Myglobals.startX2d + ((MainForm)F).MultiLineBarsG[i].EDX2R[j] * Myglobals.Zoom2d);
-                             TY2 = (float)(Myglobals.startY2d - ((MainForm)F).MultiLineBarsG[i].EDY2R[j] * Myglobals.Zoom2d);
-                             ((MainForm)F).MultiLineBarsG[i].EDX12D[j] = (float)(TempX + (TX1 - TempX) * TScale);
-                             ((MainForm)F).MultiLineBarsG[i].EDY12D[j] = (float)(TempY + (TY1 - TempY) * TScale);
-                             ((MainForm)F).MultiLineBarsG[i].EDX22D[j] = (float)(TempX + (TX2 - TempX) * TScale);
-                             ((MainForm)F).MultiLineBarsG[i].EDY22D[j] = (float)(TempY + (TY2 - TempY) * TScale);
+                             TX1 = (float)(Myglobals.startX2d + F.MultiLineBarsG[i].EDX1R[j] * Myglobals.Zoom2d);
+                             TY1 = (float)(Myglobals.startY2d - F.MultiLineBarsG[i].EDY1R[j] * Myglobals.Zoom2d);
+                             TX2 = (float)(Myglobals.startX2d + F.MultiLineBarsG[i].EDX2R[j] * Myglobals.Zoom2d);
+                             TY2 = (float)(Myglobals.startY2d - F.MultiLineBarsG[i].EDY2R[j] * Myglobals.Zoom2d);
+                        F.MultiLineBarsG[i].EDX12D[j] = TempX + (TX1 - TempX) * TScale;
+                        F.MultiLineBarsG[i].EDY12D[j] = TempY + (TY1 - TempY) * TScale;
+                        F.MultiLineBarsG[i].EDX22D[j] = TempX + (TX2 - TempX) * TScale;
+                        F.MultiLineBarsG[i].EDY22D[j] = TempY + (TY2 - TempY) * TScale;
 
                              //--------
-                             TX1 = (float)(Myglobals.startX2d + ((MainForm)F).MultiLineBarsG[i].PointXR[j] * Myglobals.Zoom2d);
-                             TY1 = (float)(Myglobals.startY2d - ((MainForm)F).MultiLineBarsG[i].PointYR[j] * Myglobals.Zoom2d);
-                             ((MainForm)F).MultiLineBarsG[i].PointX2D[j] = (float)(TempX + (TX1 - TempX) * TScale);
-                             ((MainForm)F).MultiLineBarsG[i].PointY2D[j] = (float)(TempY + (TY1 - TempY) * TScale);
+                             TX1 = (float)(Myglobals.startX2d + F.MultiLineBarsG[i].PointXR[j] * Myglobals.Zoom2d);
+                             TY1 = (float)(Myglobals.startY2d - F.MultiLineBarsG[i].PointYR[j] * Myglobals.Zoom2d);
+                        F.MultiLineBarsG[i].PointX2D[j] = TempX + (TX1 - TempX) * TScale;
+                        F.MultiLineBarsG[i].PointY2D[j] = TempY + (TY1 - TempY) * TScale;
 
-                             TX1 = (float)(Myglobals.startX2d + ((MainForm)F).MultiLineBarsG[i].CornerXR[j] * Myglobals.Zoom2d);
-                             TY1 = (float)(Myglobals.startY2d - ((MainForm)F).MultiLineBarsG[i].CornerYR[j] * Myglobals.Zoom2d);
-                             ((MainForm)F).MultiLineBarsG[i].CornerX2D[j] = (float)(TempX + (TX1 - TempX) * TScale);
-                             ((MainForm)F).MultiLineBarsG[i].CornerY2D[j] = (float)(TempY + (TY1 - TempY) * TScale);
+                             TX1 = (float)(Myglobals.startX2d + F.MultiLineBarsG[i].CornerXR[j] * Myglobals.Zoom2d);
+                             TY1 = (float)(Myglobals.startY2d - F.MultiLineBarsG[i].CornerYR[j] * Myglobals.Zoom2d);
+                        F.MultiLineBarsG[i].CornerX2D[j] = TempX + (TX1 - TempX) * TScale;
+                        F.MultiLineBarsG[i].CornerY2D[j] = TempY + (TY1 - TempY) * TScale;
 
                          }//---------------------- for (int j = 1; j <= ((MainForm)F).MultiLineBarsG[i].PointNumbers + 2; j++)
                           //----------------1398.03.09 رسم ستون هایی که به صورت ماتریسی  داغ می شوند-------------------
                             var IndxBar1 = from x in IndxBar
-                                           where ((MainForm)F).BarG[x].InREC == i
+                                           where F.BarG[x].InREC == i
                                            select x;
                             int[] IndxBarX = IndxBar1.ToArray();
 
@@ -347,10 +347,10 @@ namespace MIBEZO
                                  // this test drops it. BarG therefore needs an element at index 0.
                                  if (j != 0)
                                  {
-                                     TX1 = ((MainForm)F).BarG[j].X2D;
-                                     TY1 = ((MainForm)F).BarG[j].Y2D;
-                                     ((MainForm)F).BarG[j].X2D = (float)(TempX + (TX1 - TempX) * TScale);
-                                     ((MainForm)F).BarG[j].Y2D = (float)(TempY + (TY1 - TempY) * TScale);
+                                     TX1 = F.BarG[j].X2D;
+                                     TY1 = F.BarG[j].Y2D;
+                                F.BarG[j].X2D = TempX + (TX1 - TempX) * TScale;
+                                F.BarG[j].Y2D = TempY + (TY1 - TempY) * TScale;
                                  }
                              }
                          }
@@ -360,23 +360,23 @@ namespace MIBEZO
                     //--------------جدید 
                     for (int i = 1; i <= Myglobals.RecShapeNumber; i++)
                      {
-                         float TScale = ((MainForm)F).RecShapeG[i].Scale;//--------1398.06.30
-                            TempX = (float)(Myglobals.startX2d + ((MainForm)F).RecShapeG[i].CenterX * Myglobals.Zoom2d);
-                         TempY = (float)(Myglobals.startY2d - ((MainForm)F).RecShapeG[i].CenterY * Myglobals.Zoom2d);
-                         ((MainForm)F).RecShapeG[i].CenterX2D = TempX;
-                         ((MainForm)F).RecShapeG[i].CenterY2D = TempY;
+                         float TScale = F.RecShapeG[i].Scale;//--------1398.06.30
+                            TempX = (float)(Myglobals.startX2d + F.RecShapeG[i].CenterX * Myglobals.Zoom2d);
+                         TempY = (float)(Myglobals.startY2d - F.RecShapeG[i].CenterY * Myglobals.Zoom2d);
+                    F.RecShapeG[i].CenterX2D = TempX;
+                    F.RecShapeG[i].CenterY2D = TempY;
                          float TX1, TY1, TX2, TY2;
                          // Four edges, at indices 1 to 4.
                          for (int j = 1; j < 5; j++)
                          {
-                             TX1 = (float)(Myglobals.startX2d + ((MainForm)F).RecShapeG[i].EDX1R[j] * Myglobals.Zoom2d);
-                             TY1 = (float)(Myglobals.startY2d - ((MainForm)F).RecShapeG[i].EDY1R[j] * Myglobals.Zoom2d);
-                             TX2 = (float)(Myglobals.startX2d + ((MainForm)F).RecShapeG[i].EDX2R[j] * Myglobals.Zoom2d);
-                             TY2 = (float)(Myglobals.startY2d - ((MainForm)F).RecShapeG[i].EDY2R[j] * Myglobals.Zoom2d);
-                             ((MainForm)F).RecShapeG[i].EDX12D[j] = (float)(TempX + (TX1 - TempX) * TScale);
-                             ((MainForm)F).RecShapeG[i].EDY12D[j] = (float)(TempY + (TY1 - TempY) * TScale);
-                             ((MainForm)F).RecShapeG[i].EDX22D[j] = (float)(TempX + (TX2 - TempX) * TScale);
-                             ((MainForm)F).RecShapeG[i].EDY22D[j] = (float)(TempY + (TY2 - TempY) * TScale);
+                             TX1 = (float)(Myglobals.startX2d + F.RecShapeG[i].EDX1R[j] * Myglobals.Zoom2d);
+                             TY1 = (float)(Myglobals.startY2d - F.RecShapeG[i].EDY1R[j] * Myglobals.Zoom2d);
+                             TX2 = (float)(Myglobals.startX2d + F.RecShapeG[i].EDX2R[j] * Myglobals.Zoom2d);
+                             TY2 = (float)(Myglobals.startY2d - F.RecShapeG[i].EDY2R[j] * Myglobals.Zoom2d);
+                        F.RecShapeG[i].EDX12D[j] = TempX + (TX1 - TempX) * TScale;
+                        F.RecShapeG[i].EDY12D[j] = TempY + (TY1 - TempY) * TScale;
+                        F.RecShapeG[i].EDX22D[j] = TempX + (TX2 - TempX) * TScale;
+                        F.RecShapeG[i].EDY22D[j] = TempY + (TY2 - TempY) * TScale;
                          }//---------------------- for (int j = 1; j < 5; j++)
 
                      }//------------------------ for (int i = 1; i <= Myglobals.RecShapeNumber; i++)
@@ -384,25 +384,25 @@ namespace MIBEZO
                      
                      for (int i = 1; i <= Myglobals.CircleBarsNumber; i++)
                      {
-                         float TScale = ((MainForm)F).CircleLineBarG[i].Scale;//--------1398.06.30
-                            TempX = (float)(Myglobals.startX2d + ((MainForm)F).CircleLineBarG[i].CenterX * Myglobals.Zoom2d);
-                         TempY = (float)(Myglobals.startY2d - ((MainForm)F).CircleLineBarG[i].CenterY * Myglobals.Zoom2d);
-                         ((MainForm)F).CircleLineBarG[i].CenterX2D = TempX;
-                         ((MainForm)F).CircleLineBarG[i].CenterY2D = TempY;
-                         ((MainForm)F).CircleLineBarG[i].TIED2D = (float)(((MainForm)F).CircleLineBarG[i].TIEDR * Myglobals.Zoom2d * TScale);
+                         float TScale = F.CircleLineBarG[i].Scale;//--------1398.06.30
+                            TempX = (float)(Myglobals.startX2d + F.CircleLineBarG[i].CenterX * Myglobals.Zoom2d);
+                         TempY = (float)(Myglobals.startY2d - F.CircleLineBarG[i].CenterY * Myglobals.Zoom2d);
+                    F.CircleLineBarG[i].CenterX2D = TempX;
+                    F.CircleLineBarG[i].CenterY2D = TempY;
+                    F.CircleLineBarG[i].TIED2D = (float)(F.CircleLineBarG[i].TIEDR * Myglobals.Zoom2d * TScale);
                          float TX, TY;
                          // 32 outline points at indices 1 to 32, so PointXR, PointYR, PointX2D and
                          // PointY2D need at least 33 slots.
                          for (int j = 1; j < 33; j++)
                          {
-                             TX = (float)(Myglobals.startX2d + ((MainForm)F).CircleLineBarG[i].PointXR[j] * Myglobals.Zoom2d);
-                             TY = (float)(Myglobals.startY2d - ((MainForm)F).CircleLineBarG[i].PointYR[j] * Myglobals.Zoom2d);
-                             ((MainForm)F).CircleLineBarG[i].PointX2D[j] = (float)(TempX + (TX - TempX) * TScale);
-                             ((MainForm)F).CircleLineBarG[i].PointY2D[j] = (float)(TempY + (TY - TempY) * TScale);
+                             TX = (float)(Myglobals.startX2d + F.CircleLineBarG[i].PointXR[j] * Myglobals.Zoom2d);
+                             TY = (float)(Myglobals.startY2d - F.CircleLineBarG[i].PointYR[j] * Myglobals.Zoom2d);
+                        F.CircleLineBarG[i].PointX2D[j] = TempX + (TX - TempX) * TScale;
+                        F.CircleLineBarG[i].PointY2D[j] = TempY + (TY - TempY) * TScale;
                          }//---------------------- for (int j = 1; j < 33; j++)
                           //----------------1398.03.09 رسم ستون هایی که به صورت ماتریسی  داغ می شوند-------------------
                             var IndxBar3 = from x in IndxBar
-                                           where ((MainForm)F).BarG[x].InCircle == i
+                                           where F.BarG[x].InCircle == i
                                            select x;
                             int[] IndxBarX = IndxBar3.ToArray();
                         // Same rescaling as for the multi-line groups, but members are picked by
@@ -414,10 +414,10 @@ namespace MIBEZO
                                  int j = IndxBarX[k];
                                  if (j != 0)
                                  {
-                                     TX = ((MainForm)F).BarG[j].X2D;
-                                     TY = ((MainForm)F).BarG[j].Y2D;
-                                     ((MainForm)F).BarG[j].X2D = (float)(TempX + (TX - TempX) * TScale);
-                                     ((MainForm)F).BarG[j].Y2D = (float)(TempY + (TY - TempY) * TScale);
+                                     TX = F.BarG[j].X2D;
+                                     TY = F.BarG[j].Y2D;
+                                F.BarG[j].X2D = TempX + (TX - TempX) * TScale;
+                                F.BarG[j].Y2D = TempY + (TY - TempY) * TScale;
                                  }
                              }
                          }
@@ -426,18 +426,18 @@ namespace MIBEZO
                      //===============تبدیل مختصات دایره ای دیوار برشی به مختصات نقطه ای
                     for (int i = 1; i <= Myglobals.CircleShapeNumber; i++)
                      {
-                         float TScale = ((MainForm)F).CircleShapeG[i].Scale;//--------1398.06.30
-                            TempX = (float)(Myglobals.startX2d + ((MainForm)F).CircleShapeG[i].CenterX * Myglobals.Zoom2d);
-                         TempY = (float)(Myglobals.startY2d - ((MainForm)F).CircleShapeG[i].CenterY * Myglobals.Zoom2d);
-                         ((MainForm)F).CircleShapeG[i].CenterX2D = TempX;
-                         ((MainForm)F).CircleShapeG[i].CenterY2D = TempY;
+                         float TScale = F.CircleShapeG[i].Scale;//--------1398.06.30
+                            TempX = (float)(Myglobals.startX2d + F.CircleShapeG[i].CenterX * Myglobals.Zoom2d);
+                         TempY = (float)(Myglobals.startY2d - F.CircleShapeG[i].CenterY * Myglobals.Zoom2d);
+                    F.CircleShapeG[i].CenterX2D = TempX;
+                    F.CircleShapeG[i].CenterY2D = TempY;
                          float TX, TY;
                          for (int j = 1; j < 33; j++)
                          {
-                             TX = (float)(Myglobals.startX2d + ((MainForm)F).CircleShapeG[i].PointXR[j] * Myglobals.Zoom2d);
-                             TY = (float)(Myglobals.startY2d - ((MainForm)F).CircleShapeG[i].PointYR[j] * Myglobals.Zoom2d);
-                             ((MainForm)F).CircleShapeG[i].PointX2D[j] = (float)(TempX + (TX - TempX) * TScale);
-                             ((MainForm)F).CircleShapeG[i].PointY2D[j] = (float)(TempY + (TY - TempY) * TScale);
+                             TX = (float)(Myglobals.startX2d + F.CircleShapeG[i].PointXR[j] * Myglobals.Zoom2d);
+                             TY = (float)(Myglobals.startY2d - F.CircleShapeG[i].PointYR[j] * Myglobals.Zoom2d);
+                        F.CircleShapeG[i].PointX2D[j] = TempX + (TX - TempX) * TScale;
+                        F.CircleShapeG[i].PointY2D[j] = TempY + (TY - TempY) * TScale;
                          }//---------------------- for (int j = 1; j < 33; j++)
 
                      }//------------------------ for (int i = 1; i <= Myglobals.CircleShapeNumber; i++)
@@ -447,28 +447,28 @@ namespace MIBEZO
                      //--------------توانائی رسم جدید 1393.2.28 برای دیوار برشی تی شکل
                      for (int i = 1; i <= Myglobals.TeeShapeNumber; i++)
                      {
-                         ((MainForm)F).TeeShapeG[i].CenterX2D = (float)(Myglobals.startX2d + ((MainForm)F).TeeShapeG[i].CenterX * Myglobals.Zoom2d);
-                         ((MainForm)F).TeeShapeG[i].CenterY2D = (float)(Myglobals.startY2d - ((MainForm)F).TeeShapeG[i].CenterY * Myglobals.Zoom2d);
+                    F.TeeShapeG[i].CenterX2D = (float)(Myglobals.startX2d + F.TeeShapeG[i].CenterX * Myglobals.Zoom2d);
+                    F.TeeShapeG[i].CenterY2D = (float)(Myglobals.startY2d - F.TeeShapeG[i].CenterY * Myglobals.Zoom2d);
                          // Tee shapes get no Scale here: their eight points use only the plain
                          // transform.
                          for (int j = 1; j <= 8; j++)
                          {
-                             ((MainForm)F).TeeShapeG[i].PointX2D[j] = (float)(Myglobals.startX2d + ((MainForm)F).TeeShapeG[i].PointXReal[j] * Myglobals.Zoom2d);
-                             ((MainForm)F).TeeShapeG[i].PointY2D[j] = (float)(Myglobals.startY2d - ((MainForm)F).TeeShapeG[i].PointYReal[j] * Myglobals.Zoom2d);
+                        F.TeeShapeG[i].PointX2D[j] = (float)(Myglobals.startX2d + F.TeeShapeG[i].PointXReal[j] * Myglobals.Zoom2d);
+                        F.TeeShapeG[i].PointY2D[j] = (float)(Myglobals.startY2d - F.TeeShapeG[i].PointYReal[j] * Myglobals.Zoom2d);
                          }//---------------------- for (int j = 1; j <= 8; j++)
                      }//------------------------ for (int i = 1; i <= Myglobals.TeeShapeNumber; i++)
                       //=======================
                       //--------------توانائی رسم جدید 1395.5.21 برای دیوار برشی بال دار
                      for (int i = 1; i <= Myglobals.FlangedWallShapeNumber; i++)
                      {
-                         ((MainForm)F).FlangedWallShapeG[i].CenterX2D = (float)(Myglobals.startX2d + ((MainForm)F).FlangedWallShapeG[i].CenterX * Myglobals.Zoom2d);
-                         ((MainForm)F).FlangedWallShapeG[i].CenterY2D = (float)(Myglobals.startY2d - ((MainForm)F).FlangedWallShapeG[i].CenterY * Myglobals.Zoom2d);
+                    F.FlangedWallShapeG[i].CenterX2D = (float)(Myglobals.startX2d + F.FlangedWallShapeG[i].CenterX * Myglobals.Zoom2d);
+                    F.FlangedWallShapeG[i].CenterY2D = (float)(Myglobals.startY2d - F.FlangedWallShapeG[i].CenterY * Myglobals.Zoom2d);
                          // Flanged walls map their 12 points with the plain transform and are not
                          // scaled.
                          for (int j = 1; j <= 12; j++)
                          {
-                             ((MainForm)F).FlangedWallShapeG[i].PointX2D[j] = (float)(Myglobals.startX2d + ((MainForm)F).FlangedWallShapeG[i].PointXReal[j] * Myglobals.Zoom2d);
-                             ((MainForm)F).FlangedWallShapeG[i].PointY2D[j] = (float)(Myglobals.startY2d - ((MainForm)F).FlangedWallShapeG[i].PointYReal[j] * Myglobals.Zoom2d);
+                        F.FlangedWallShapeG[i].PointX2D[j] = (float)(Myglobals.startX2d + F.FlangedWallShapeG[i].PointXReal[j] * Myglobals.Zoom2d);
+                        F.FlangedWallShapeG[i].PointY2D[j] = (float)(Myglobals.startY2d - F.FlangedWallShapeG[i].PointYReal[j] * Myglobals.Zoom2d);
                          }//---------------------- for (int j = 1; j <= 12; j++)
                      }//------------------------ for (int i = 1; i <= Myglobals.FlangedWallShapeNumber; i++)
                       //=============

@@ -15,11 +15,11 @@ namespace MIBEZO
         {
             // Nothing is drawn in the plan when DrawDiagram is 3, as in the elevation.
             if (Myglobals.DrawDiagram == 3 || Jaez.UniqueNamesShow != 1) return;
-            MainForm mf = (MainForm)F;
+            MainForm mf = F;
             double storyZ = levelValue[Myglobals.SelectedStory];
             Graphics g = Classes.PlanView.PlanVisualStyle.FromPlanImage(Classes.ViewHosting.ViewRenderTargets.PlanBaseOr(mf).Image);
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-            using (Font theFont = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Bold, GraphicsUnit.Pixel))
+            using (Font theFont = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Bold, GraphicsUnit.Pixel))
             {
                 for (int i = 1; i <= Jaez.Number; i++)
                 {
@@ -56,11 +56,11 @@ namespace MIBEZO
         public void DrawAamood2d()
         {
             if (Myglobals.DrawDiagram == 3 || Aamood.UniqueNamesShow != 1) return;
-            MainForm mf = (MainForm)F;
+            MainForm mf = F;
             double storyZ = levelValue[Myglobals.SelectedStory];
             Graphics g = Classes.PlanView.PlanVisualStyle.FromPlanImage(Classes.ViewHosting.ViewRenderTargets.PlanBaseOr(mf).Image);
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
-            using (Font theFont = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Bold, GraphicsUnit.Pixel))
+            using (Font theFont = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Bold, GraphicsUnit.Pixel))
             {
                 for (int i = 1; i <= Aamood.Number; i++)
                 {

@@ -70,11 +70,11 @@ namespace MIBEZO
             xk = 0;
             yk = 0;
 
-            Graphics g = Classes.ElevationView.ElevVisualStyle.FromElevImage(Classes.ViewHosting.ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics g = Classes.ElevationView.ElevVisualStyle.FromElevImage(Classes.ViewHosting.ViewRenderTargets.ElevBaseOr(F).Image);
 
             Pen p1 = new Pen(Color.Blue, 1);
 
-            Font theFont = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Bold, GraphicsUnit.Pixel);
+            Font theFont = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Bold, GraphicsUnit.Pixel);
             Font theFont1 = new Font("Tahoma", 10, FontStyle.Bold, GraphicsUnit.Pixel);
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
             SolidBrush theBrush = new SolidBrush(Color.Black);
@@ -84,23 +84,23 @@ namespace MIBEZO
             for (int i = 1; i <= Jaez.Number; i++)
             {
                 theBrush = new SolidBrush(Color.Black);
-                if (((MainForm)F).JaezElement[i].Type == 2)
+                if (F.JaezElement[i].Type == 2)
                     theBrush = new SolidBrush(Color.Red);
 
                 // checkerror drops to 0 only when some beam of this element has both joints in the
                 // elevation plane and a visible flag of 0. Only then is the element drawn, and
                 // both loops stop at the first such beam.
                 int checkerror = 1;
-                for (int j = 1; j <= ((MainForm)F).JaezElement[i].SpanNumber; j++)
+                for (int j = 1; j <= F.JaezElement[i].SpanNumber; j++)
                 {
-                    for (int jj = 1; jj <= ((MainForm)F).JaezElement[i].SpanBeamsNumber[j]; jj++)
+                    for (int jj = 1; jj <= F.JaezElement[i].SpanBeamsNumber[j]; jj++)
                     {
 
                         int bb = 0;
                         int cc = 0;
                         int dd = 0;
 
-                        int Beam = ((MainForm)F).JaezElement[i].SpanBeams[j, jj];
+                        int Beam = F.JaezElement[i].SpanBeams[j, jj];
 
                         double x3d = StructuralModelAnalysisBridge.GetX(StructuralModelAnalysisBridge.GetFrameFirstJoint(Beam));
                         double y3d = StructuralModelAnalysisBridge.GetY(StructuralModelAnalysisBridge.GetFrameFirstJoint(Beam));
@@ -135,7 +135,7 @@ namespace MIBEZO
                             // The drawing origin is always the first beam of the first span, not
                             // the beam that matched. aheam is read only when checkerror is 0, so
                             // it always belongs to the current element.
-                            aheam = ((MainForm)F).JaezElement[i].SpanBeams[1, 1];
+                            aheam = F.JaezElement[i].SpanBeams[1, 1];
                             checkerror = 0;
                             break;
                         }
@@ -152,11 +152,11 @@ namespace MIBEZO
                     {
                         // One label per span, "Name_j", centred between the span's first and last
                         // joints and 15 px above them.
-                        for (int j = 1; j <= ((MainForm)F).JaezElement[i].SpanNumber; j++)
+                        for (int j = 1; j <= F.JaezElement[i].SpanNumber; j++)
                         {
-                            int startBeam = ((MainForm)F).JaezElement[i].SpanBeams[j, 1];
+                            int startBeam = F.JaezElement[i].SpanBeams[j, 1];
                             startBeam = StructuralModelAnalysisBridge.GetFrameFirstJoint(startBeam);
-                            int EndBeam = ((MainForm)F).JaezElement[i].SpanBeams[j, ((MainForm)F).JaezElement[i].SpanBeamsNumber[j]];
+                            int EndBeam = F.JaezElement[i].SpanBeams[j, F.JaezElement[i].SpanBeamsNumber[j]];
                             EndBeam = StructuralModelAnalysisBridge.GetFrameSecondJoint(EndBeam);
 
                             xi = StructuralModelAnalysisBridge.GetDisplayElevX(startBeam);
@@ -167,7 +167,7 @@ namespace MIBEZO
                             float xLoc = (xi + xj) / 2;
                             float yLoc = (yi + yj) / 2;
 
-                            string strg1 = ((MainForm)F).JaezElement[i].Name + "_" + j.ToString();
+                            string strg1 = F.JaezElement[i].Name + "_" + j.ToString();
                             int len = System.Convert.ToInt32(g.MeasureString(strg1, theFont1).Width / 2);
 
                             g.DrawString(strg1, theFont, theBrush, xLoc - len, yLoc - 15);
@@ -180,14 +180,14 @@ namespace MIBEZO
                         // تعیین عرض برش سطر و عمق تیر مشخص
                         double ymax = -1e6;
                         // Indexed by span from 1; index 0 is unused.
-                        double[] tempd = new double[((MainForm)F).JaezElement[i].SpanNumber + 1];
+                        double[] tempd = new double[F.JaezElement[i].SpanNumber + 1];
 
-                        for (int j = 1; j <= ((MainForm)F).JaezElement[i].SpanNumber; j++)
+                        for (int j = 1; j <= F.JaezElement[i].SpanNumber; j++)
                         {
                             Classes.StructuralSection sec;
                             // A span whose section cannot be found counts with depth 0 and does
                             // not raise ymax.
-                            if (SectionStoreAccess.TryGetSection(((MainForm)F).JaezElement[i].SpanSection[j], out sec) && sec != null)
+                            if (SectionStoreAccess.TryGetSection(F.JaezElement[i].SpanSection[j], out sec) && sec != null)
                                 tempd[j] = sec.D;
                             else
                                 tempd[j] = 0;
@@ -200,7 +200,7 @@ namespace MIBEZO
                         p1 = new Pen(Color.Blue, 1);
 
                         // ابتدای محاسبه محدوده و مختصات
-                        double x = -((MainForm)F).JaezElement[i].SupportWeidth[1] / 2;
+                        double x = -F.JaezElement[i].SupportWeidth[1] / 2;
 
                         double deltax = 0;
                         double len = 0;
@@ -215,7 +215,7 @@ namespace MIBEZO
                         float i2 = StructuralModelAnalysisBridge.GetDisplayElevX(StructuralModelAnalysisBridge.GetFrameFirstJoint(aheam));
                         float j2 = StructuralModelAnalysisBridge.GetDisplayElevY(StructuralModelAnalysisBridge.GetFrameFirstJoint(aheam));
 
-                        if (((MainForm)F).JaezElement[i].anystart[1] == 2)
+                        if (F.JaezElement[i].anystart[1] == 2)
                         {
                             i2 = StructuralModelAnalysisBridge.GetDisplayElevX(StructuralModelAnalysisBridge.GetFrameSecondJoint(aheam));
                             j2 = StructuralModelAnalysisBridge.GetDisplayElevY(StructuralModelAnalysisBridge.GetFrameSecondJoint(aheam));
@@ -223,7 +223,7 @@ namespace MIBEZO
 
                         if (Jaez.SReinforcementShow == 1 | Jaez.SubReinforcementSShow == 1)
                         {
-                            for (int j = 1; j <= ((MainForm)F).JaezElement[i].SpanNumber; j++)
+                            for (int j = 1; j <= F.JaezElement[i].SpanNumber; j++)
                             {
                                 xi = 0;
                                 yi = 0;
@@ -234,7 +234,7 @@ namespace MIBEZO
                                 // Each span starts after its own left support width and its
                                 // SpanShearX[j,1] offset. SpanShearX[j,2] is added once the span's
                                 // zones are done.
-                                x = x + ((MainForm)F).JaezElement[i].SupportWeidth[j] + ((MainForm)F).JaezElement[i].SpanShearX[j, 1];
+                                x = x + F.JaezElement[i].SupportWeidth[j] + F.JaezElement[i].SpanShearX[j, 1];
 
 
                                 // Three zones per span: jj 1 reads the SuR arrays of span j, jj 2
@@ -242,7 +242,7 @@ namespace MIBEZO
                                 // arrays therefore need SpanNumber + 1 entries.
                                 for (int jj = 1; jj <= 3; jj++)
                                 {
-                                    len = ((MainForm)F).JaezElement[i].SpanShearDis[j, jj];
+                                    len = F.JaezElement[i].SpanShearDis[j, jj];
                                     // A zone of zero or negative length draws nothing and does not
                                     // advance x.
                                     if (len > 0)
@@ -251,11 +251,11 @@ namespace MIBEZO
                                         p1 = new Pen(Color.Brown, 1);
                                         deltax = x;
                                         if (jj == 1)
-                                            numbars = ((MainForm)F).JaezElement[i].ShearBarsSuRGR[j];
+                                            numbars = F.JaezElement[i].ShearBarsSuRGR[j];
                                         if (jj == 2)
-                                            numbars = ((MainForm)F).JaezElement[i].ShearBarsSpGR[j];
+                                            numbars = F.JaezElement[i].ShearBarsSpGR[j];
                                         if (jj == 3)
-                                            numbars = ((MainForm)F).JaezElement[i].ShearBarsSuLGR[j + 1];
+                                            numbars = F.JaezElement[i].ShearBarsSuLGR[j + 1];
 
                                         string stg = "";
 
@@ -264,21 +264,21 @@ namespace MIBEZO
 
                                             if (jj == 1)
                                             {
-                                                d1 = ((MainForm)F).JaezElement[i].ShearBarsSuRDis[j, count];
-                                                diameter = ((MainForm)F).JaezElement[i].ShearBarsSuRD[j, count];
-                                                num = ((MainForm)F).JaezElement[i].ShearBarsSuRNo[j, count];
+                                                d1 = F.JaezElement[i].ShearBarsSuRDis[j, count];
+                                                diameter = F.JaezElement[i].ShearBarsSuRD[j, count];
+                                                num = F.JaezElement[i].ShearBarsSuRNo[j, count];
                                             }
                                             if (jj == 2)
                                             {
-                                                d1 = ((MainForm)F).JaezElement[i].ShearBarsSpDis[j, count];
-                                                diameter = ((MainForm)F).JaezElement[i].ShearBarsSpD[j, count];
-                                                num = ((MainForm)F).JaezElement[i].ShearBarsSpNo[j, count];
+                                                d1 = F.JaezElement[i].ShearBarsSpDis[j, count];
+                                                diameter = F.JaezElement[i].ShearBarsSpD[j, count];
+                                                num = F.JaezElement[i].ShearBarsSpNo[j, count];
                                             }
                                             if (jj == 3)
                                             {
-                                                d1 = ((MainForm)F).JaezElement[i].ShearBarsSuLDis[j + 1, count];
-                                                diameter = ((MainForm)F).JaezElement[i].ShearBarsSuLD[j + 1, count];
-                                                num = ((MainForm)F).JaezElement[i].ShearBarsSuLNo[j + 1, count];
+                                                d1 = F.JaezElement[i].ShearBarsSuLDis[j + 1, count];
+                                                diameter = F.JaezElement[i].ShearBarsSuLD[j + 1, count];
+                                                num = F.JaezElement[i].ShearBarsSuLNo[j + 1, count];
                                             }
 
                                             // Groups are joined with " + " and nothing follows the
@@ -323,10 +323,10 @@ namespace MIBEZO
                                                     {
 
                                                         xi = i2 + (float)((deltax + k * d2) * Myglobals.Zoomelev);
-                                                        yi = j2 + (float)(((double)((MainForm)F).JaezElement[i].SpanShearZ1[j, jj] * Myglobals.Zoomelev));
+                                                        yi = j2 + (float)(((double)F.JaezElement[i].SpanShearZ1[j, jj] * Myglobals.Zoomelev));
 
                                                         xj = xi;
-                                                        yj = j2 + (float)(((MainForm)F).JaezElement[i].SpanShearZ2[j, jj] * Myglobals.Zoomelev);
+                                                        yj = j2 + (float)(F.JaezElement[i].SpanShearZ2[j, jj] * Myglobals.Zoomelev);
 
                                                         g.DrawLine(p1, xi, yi, xj, yj);
 
@@ -348,7 +348,7 @@ namespace MIBEZO
                                         yi = j2 + (float)((ymax + 0.2) * Myglobals.Zoomelev);
                                         // x advances even when the band is hidden, so later zones
                                         // keep their positions.
-                                        x = x + ((MainForm)F).JaezElement[i].SpanShearDis[j, jj];
+                                        x = x + F.JaezElement[i].SpanShearDis[j, jj];
                                         xj = i2 + (float)((x) * Myglobals.Zoomelev);
                                         yj = yi;
 
@@ -363,7 +363,7 @@ namespace MIBEZO
                                             // it. stg is reused for the second label.
                                             g.DrawString(stg, theFont1, redBrush, (xi + xj) / 2 - len2, yi - 14);
 
-                                            stg = Math.Round(((MainForm)F).JaezElement[i].SpanShearDis[j, jj], 3).ToString() + "m";
+                                            stg = Math.Round(F.JaezElement[i].SpanShearDis[j, jj], 3).ToString() + "m";
                                             len2 = Convert.ToInt32(g.MeasureString(stg, theFont1).Width / 2);
 
                                             g.DrawString(stg, theFont1, redBrush, (xi + xj) / 2 - len2, yi + 1);
@@ -371,7 +371,7 @@ namespace MIBEZO
                                         }
                                     }
                                 }
-                                x = x + ((MainForm)F).JaezElement[i].SpanShearX[j, 2];
+                                x = x + F.JaezElement[i].SpanShearX[j, 2];
                             }
                         } //If(SReinforcementShow = 1)
 
@@ -382,12 +382,12 @@ namespace MIBEZO
                             // ymin looks only at the first two points of each bar; later points
                             // are not considered.
                             double ymin = 1000000;
-                            for (int j = 1; j <= ((MainForm)F).JaezElement[i].ReinforcementBarNumber; j++)
+                            for (int j = 1; j <= F.JaezElement[i].ReinforcementBarNumber; j++)
                             {
-                                if (ymin > ((MainForm)F).JaezElement[i].ReinforcementPointYR[j, 1])
-                                    ymin = ((MainForm)F).JaezElement[i].ReinforcementPointYR[j, 1];
-                                if (ymin > ((MainForm)F).JaezElement[i].ReinforcementPointYR[j, 2])
-                                    ymin = ((MainForm)F).JaezElement[i].ReinforcementPointYR[j, 2];
+                                if (ymin > F.JaezElement[i].ReinforcementPointYR[j, 1])
+                                    ymin = F.JaezElement[i].ReinforcementPointYR[j, 1];
+                                if (ymin > F.JaezElement[i].ReinforcementPointYR[j, 2])
+                                    ymin = F.JaezElement[i].ReinforcementPointYR[j, 2];
                             }
 
                             // Shifts the sub view so a bar at ymin lands at ymax + 0.5, 0.3 beyond
@@ -398,25 +398,25 @@ namespace MIBEZO
 
                             double overHeightR = ymax - 0.1 - ymin;
 
-                            for (int ii = 1; ii <= ((MainForm)F).JaezElement[i].ReinforcementBarNumber; ii++)
+                            for (int ii = 1; ii <= F.JaezElement[i].ReinforcementBarNumber; ii++)
                             {
-                                int PointNumbers = ((MainForm)F).JaezElement[i].ReinforcementPointNumbers[ii];
+                                int PointNumbers = F.JaezElement[i].ReinforcementPointNumbers[ii];
 
                                 float[] px = new float[PointNumbers + 1];
                                 float[] py = new float[PointNumbers + 1];
                                 float[] pz = new float[PointNumbers + 1];
 
                                 double overHeight2 = overHeight;
-                                if (((MainForm)F).JaezElement[i].ReinforcementKind[ii] == 2)
+                                if (F.JaezElement[i].ReinforcementKind[ii] == 2)
                                     overHeight2 = overHeightR;
-                                if (((MainForm)F).JaezElement[i].ReinforcementKind[ii] == 3)
+                                if (F.JaezElement[i].ReinforcementKind[ii] == 3)
                                     overHeight2 = overHeightR;
 
                                 for (int jj = 1; jj <= PointNumbers; jj++)
                                 {
-                                    px[jj] = i2 + (float)((((MainForm)F).JaezElement[i].ReinforcementPointXR[ii, jj]) * Myglobals.Zoomelev);
-                                    pz[jj] = j2 + (float)((((MainForm)F).JaezElement[i].ReinforcementPointZR[ii, jj]) * Myglobals.Zoomelev);
-                                    py[jj] = j2 + (float)((((MainForm)F).JaezElement[i].ReinforcementPointYR[ii, jj] + overHeight2) * Myglobals.Zoomelev);
+                                    px[jj] = i2 + (float)((F.JaezElement[i].ReinforcementPointXR[ii, jj]) * Myglobals.Zoomelev);
+                                    pz[jj] = j2 + (float)((F.JaezElement[i].ReinforcementPointZR[ii, jj]) * Myglobals.Zoomelev);
+                                    py[jj] = j2 + (float)((F.JaezElement[i].ReinforcementPointYR[ii, jj] + overHeight2) * Myglobals.Zoomelev);
 
                                 }
 
@@ -424,26 +424,26 @@ namespace MIBEZO
                                 string stg = "";
 
                                 stg = "";
-                                stg = ((MainForm)F).JaezElement[i].ReinforcementNumber[ii].ToString() + "D" + ((MainForm)F).JaezElement[i].ReinforcementDiameter[ii].ToString();
+                                stg = F.JaezElement[i].ReinforcementNumber[ii].ToString() + "D" + F.JaezElement[i].ReinforcementDiameter[ii].ToString();
                                 // Hook direction for straight bars: kind 1 turns down on screen,
                                 // kind 2 up, kind 3 flat. Any other kind keeps 1 and reuses the
                                 // pen and brush left from earlier.
                                 int vpup = 1;
 
-                                if (((MainForm)F).JaezElement[i].ReinforcementKind[ii] == 1)
+                                if (F.JaezElement[i].ReinforcementKind[ii] == 1)
                                 {
                                     p1 = new Pen(Color.Purple, 1);
                                     theBrush = new SolidBrush(Color.Purple);
                                 }
 
-                                if (((MainForm)F).JaezElement[i].ReinforcementKind[ii] == 2)
+                                if (F.JaezElement[i].ReinforcementKind[ii] == 2)
                                 {
                                     p1 = new Pen(Color.Green, 1);
                                     theBrush = new SolidBrush(Color.Green);
                                     vpup = -1;
                                 }
 
-                                if (((MainForm)F).JaezElement[i].ReinforcementKind[ii] == 3)
+                                if (F.JaezElement[i].ReinforcementKind[ii] == 3)
                                 {
                                     p1 = new Pen(Color.Teal, 1);
                                     theBrush = new SolidBrush(Color.Teal);
@@ -453,13 +453,13 @@ namespace MIBEZO
                                 // Copies the bar into the model type so the bent-bar test and the
                                 // 3D polyline length use model coordinates, not screen ones.
                                 ReinforcementBars barsR = new ReinforcementBars();
-                                barsR.Kind = ((MainForm)F).JaezElement[i].ReinforcementKind[ii];
+                                barsR.Kind = F.JaezElement[i].ReinforcementKind[ii];
                                 barsR.PointNumbers = PointNumbers;
                                 for (int jj = 1; jj <= PointNumbers; jj++)
                                 {
-                                    barsR.PointXR[jj] = ((MainForm)F).JaezElement[i].ReinforcementPointXR[ii, jj];
-                                    barsR.PointYR[jj] = ((MainForm)F).JaezElement[i].ReinforcementPointYR[ii, jj];
-                                    barsR.PointZR[jj] = ((MainForm)F).JaezElement[i].ReinforcementPointZR[ii, jj];
+                                    barsR.PointXR[jj] = F.JaezElement[i].ReinforcementPointXR[ii, jj];
+                                    barsR.PointYR[jj] = F.JaezElement[i].ReinforcementPointYR[ii, jj];
+                                    barsR.PointZR[jj] = F.JaezElement[i].ReinforcementPointZR[ii, jj];
                                 }
 
                                 bool bentBarR = BeamBentBarGeometry.IsBentDetailingBar(barsR);
@@ -532,7 +532,7 @@ namespace MIBEZO
                                                    + " , L= " + lenText.ToString() + " m";
 
                                 // A bar with fewer than two points draws no line and no label.
-                                for (int k = 1; k < ((MainForm)F).JaezElement[i].ReinforcementPointNumbers[ii]; k++)
+                                for (int k = 1; k < F.JaezElement[i].ReinforcementPointNumbers[ii]; k++)
                                 {
                                     float offset = (float)(0.05 * Myglobals.Zoomelev);
 
@@ -601,20 +601,20 @@ namespace MIBEZO
             {
                 Beamtransparency = 10;
                 Shelltransparency = 20;
-                Graphics g = Graphics.FromImage(Classes.ViewHosting.ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+                Graphics g = Graphics.FromImage(Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(F).Image);
                 for (int i = 1; i <= Jaez.Number; i++)
                 {
                     // Only the first beam of the first span decides visibility here, with no plane
                     // test as in the elevation.
-                    int Beam = ((MainForm)F).JaezElement[i].SpanBeams[1, 1];
+                    int Beam = F.JaezElement[i].SpanBeams[1, 1];
                     if (StructuralModelAnalysisBridge.GetFrameVisible(Beam) == 0)
                     {
-                        int Beam2 = ((MainForm)F).JaezElement[i].SpanBeams[1, 1];
+                        int Beam2 = F.JaezElement[i].SpanBeams[1, 1];
                         int st = StructuralModelAnalysisBridge.GetFrameFirstJoint(Beam2);
                         int en = StructuralModelAnalysisBridge.GetFrameSecondJoint(Beam2);
                         // When anystart[1] is 2 the joints swap, so st is always the element's
                         // start and the local axis points from st to en.
-                        if (((MainForm)F).JaezElement[i].anystart[1] == 2)
+                        if (F.JaezElement[i].anystart[1] == 2)
                         {
                             st = StructuralModelAnalysisBridge.GetFrameSecondJoint(Beam2);
                             en = StructuralModelAnalysisBridge.GetFrameFirstJoint(Beam2);
@@ -633,23 +633,23 @@ namespace MIBEZO
 
                         if (Jaez.LReinforcementShow3D == 1)
                         {
-                            for (int ii = 1; ii <= ((MainForm)F).JaezElement[i].ReinforcementBarNumberD; ii++)
+                            for (int ii = 1; ii <= F.JaezElement[i].ReinforcementBarNumberD; ii++)
                             {
                                 // The diameter is scaled by Zoom3d / 1000 and clamped to 1 px. A
                                 // value of 20 at Zoom3d 25 gives 0.5, which is drawn as 1.
-                                float diameter = (float)(((MainForm)F).JaezElement[i].ReinforcementDiameterD[ii] * Myglobals.Zoom3d / 1000);
+                                float diameter = (float)(F.JaezElement[i].ReinforcementDiameterD[ii] * Myglobals.Zoom3d / 1000);
                                 if (diameter < 1) diameter = 1;
                                 Pen p1 = new Pen(Color.Green, Math.Max(1, diameter));
-                                int NourPoint = ((MainForm)F).JaezElement[i].ReinforcementPointNumbersD[ii];
+                                int NourPoint = F.JaezElement[i].ReinforcementPointNumbersD[ii];
                                 if (NourPoint < 2) NourPoint = 2;   // guarantee at least one segment for single-point rows
                                 for (int j = 1; j < NourPoint; j++)
                                 {
-                                    double IYbar = ((MainForm)F).JaezElement[i].ReinforcementPointXRD[ii, j];
-                                    double JXbar = ((MainForm)F).JaezElement[i].ReinforcementPointYRD[ii, j];
-                                    double J1Xbar = ((MainForm)F).JaezElement[i].ReinforcementPointZRD[ii, j];
-                                    double IYbar2 = ((MainForm)F).JaezElement[i].ReinforcementPointXRD[ii, j + 1];
-                                    double JXbar2 = ((MainForm)F).JaezElement[i].ReinforcementPointYRD[ii, j + 1];
-                                    double J1Xbar2 = ((MainForm)F).JaezElement[i].ReinforcementPointZRD[ii, j + 1];
+                                    double IYbar = F.JaezElement[i].ReinforcementPointXRD[ii, j];
+                                    double JXbar = F.JaezElement[i].ReinforcementPointYRD[ii, j];
+                                    double J1Xbar = F.JaezElement[i].ReinforcementPointZRD[ii, j];
+                                    double IYbar2 = F.JaezElement[i].ReinforcementPointXRD[ii, j + 1];
+                                    double JXbar2 = F.JaezElement[i].ReinforcementPointYRD[ii, j + 1];
+                                    double J1Xbar2 = F.JaezElement[i].ReinforcementPointZRD[ii, j + 1];
 
                                     // Local X runs along the axis, local Y to its right
                                     // (clockwise), and local Z downward from the start. With yyy =
@@ -678,32 +678,32 @@ namespace MIBEZO
 
                         if (Jaez.SReinforcementShow3D == 1)
                         {
-                            for (int ii = 1; ii <= ((MainForm)F).JaezElement[i].stirrupsNumber; ii++)
+                            for (int ii = 1; ii <= F.JaezElement[i].stirrupsNumber; ii++)
                             {
-                                float diameter = (float)(((MainForm)F).JaezElement[i].stirrupDiameter[ii] * Myglobals.Zoom3d / 1000);
+                                float diameter = (float)(F.JaezElement[i].stirrupDiameter[ii] * Myglobals.Zoom3d / 1000);
                                 if (diameter < 1) diameter = 1;
                                 Pen p1 = new Pen(Color.Green, 2);
                                 // n nodes give n segments, the last one closing the loop. A
                                 // one-node stirrup draws a single zero-length line.
-                                for (int j = 1; j <= ((MainForm)F).JaezElement[i].stirrupPointNumbers[ii]; j++)
+                                for (int j = 1; j <= F.JaezElement[i].stirrupPointNumbers[ii]; j++)
                                 {
-                                    double IYbar = ((MainForm)F).JaezElement[i].stirrupPointXR[ii, j];
-                                    double JXbar = ((MainForm)F).JaezElement[i].stirrupPointYR[ii, j];
-                                    double J1Xbar = ((MainForm)F).JaezElement[i].stirrupPointZR[ii, j];
+                                    double IYbar = F.JaezElement[i].stirrupPointXR[ii, j];
+                                    double JXbar = F.JaezElement[i].stirrupPointYR[ii, j];
+                                    double J1Xbar = F.JaezElement[i].stirrupPointZR[ii, j];
 
                                     // The last node closes the stirrup back to its first node.
                                     double IYbar2, JXbar2, J1Xbar2;
-                                    if (j != ((MainForm)F).JaezElement[i].stirrupPointNumbers[ii])
+                                    if (j != F.JaezElement[i].stirrupPointNumbers[ii])
                                     {
-                                        IYbar2 = ((MainForm)F).JaezElement[i].stirrupPointXR[ii, j + 1];
-                                        JXbar2 = ((MainForm)F).JaezElement[i].stirrupPointYR[ii, j + 1];
-                                        J1Xbar2 = ((MainForm)F).JaezElement[i].stirrupPointZR[ii, j + 1];
+                                        IYbar2 = F.JaezElement[i].stirrupPointXR[ii, j + 1];
+                                        JXbar2 = F.JaezElement[i].stirrupPointYR[ii, j + 1];
+                                        J1Xbar2 = F.JaezElement[i].stirrupPointZR[ii, j + 1];
                                     }
                                     else
                                     {
-                                        IYbar2 = ((MainForm)F).JaezElement[i].stirrupPointXR[ii, 1];
-                                        JXbar2 = ((MainForm)F).JaezElement[i].stirrupPointYR[ii, 1];
-                                        J1Xbar2 = ((MainForm)F).JaezElement[i].stirrupPointZR[ii, 1];
+                                        IYbar2 = F.JaezElement[i].stirrupPointXR[ii, 1];
+                                        JXbar2 = F.JaezElement[i].stirrupPointYR[ii, 1];
+                                        J1Xbar2 = F.JaezElement[i].stirrupPointZR[ii, 1];
                                     }
 
                                     double xx1 = st2 + IYbar * Math.Cos(yyy) + JXbar * Math.Sin(yyy);

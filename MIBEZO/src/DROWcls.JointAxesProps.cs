@@ -18,7 +18,7 @@ namespace MIBEZO
         {
             if (!JointLocalAxesPropsDisplay.Active) return;
             double storyZ = levelValue[Myglobals.SelectedStory];
-            Graphics g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             DrawJointLocalAxesPropsOn(g,
                 j => Math.Abs(StructuralModelAnalysisBridge.GetZ(j) - storyZ) <= this.tollerance,
                 (x, y, z) => new PointF(GraphicCurveMath.PlanToScreenX(x), GraphicCurveMath.PlanToScreenY(y)));
@@ -29,7 +29,7 @@ namespace MIBEZO
         public void DrawJointLocalAxesPropsElev()
         {
             if (!JointLocalAxesPropsDisplay.Active) return;
-            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(F).Image);
             DrawJointLocalAxesPropsOn(g,
                 j => Math.Abs(VarA * StructuralModelAnalysisBridge.GetX(j) + VarB * StructuralModelAnalysisBridge.GetY(j)
                               + VarC * StructuralModelAnalysisBridge.GetZ(j) + VarD) <= Myglobals.ElevationTollerance,
@@ -46,7 +46,7 @@ namespace MIBEZO
         {
             if (!JointLocalAxesPropsDisplay.Active) return;
             ViewCamera3D.Shared.ApplyToAmsDraw();
-            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr(F).Image);
             DrawJointLocalAxesPropsOn(g, j => true,
                 (x, y, z) =>
                 {
@@ -84,7 +84,7 @@ namespace MIBEZO
                 corners[k] = new Point(AmsDraw.Xint, AmsDraw.Yint);
             }
             corners[4] = corners[0];
-            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr(F).Image);
             try
             {
                 using (var ground = new SolidBrush(Color.FromArgb(40, Color.OliveDrab)))

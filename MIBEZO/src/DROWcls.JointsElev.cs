@@ -34,7 +34,7 @@ namespace MIBEZO
             var pen = new Pen(Color.Black, 1f);
             var pen2 = new Pen(Color.Green, 2f);
             // The size is in pixels, matching the pixel offsets used for every glyph below.
-            var font = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+            var font = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
             var point = new SolidBrush(Color.Black);
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
             // Only a value of 1 shows the JointSEC markers. They are drawn before the model

@@ -22,7 +22,7 @@ namespace MIBEZO
 			Pen brownPen2dDepan = new Pen(Color.Brown, 2);
 			Pen rplPen = new Pen(Color.Red, 1f);
 			Pen pen5 = new Pen(Color.Black, 1f);
-			Font font1 = new Font("Tahoma", (float) Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+			Font font1 = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
 			SolidBrush solidBrush1 = new SolidBrush(Color.Black);
 			// Anti-aliasing affects only the joint, spring, mass and diaphragm labels drawn with
 			// DrawString.
@@ -49,15 +49,15 @@ namespace MIBEZO
 				// to Number.
 				for (int i = 1; i <= JointPlan.Number; i++)
 				{
-					num1 = (float) (JointPlan.X2d[i] - 4);
-					num2 = (float) (JointPlan.Y2d[i] - 4);
-					num3 = (float) (JointPlan.X2d[i] + 4);
-					num4 = (float) (JointPlan.Y2d[i] + 4);
+					num1 = JointPlan.X2d[i] - 4;
+					num2 = JointPlan.Y2d[i] - 4;
+					num3 = JointPlan.X2d[i] + 4;
+					num4 = JointPlan.Y2d[i] + 4;
 					plan.DrawLine(rplPen, num1, num2, num3, num4);
-					num1 = (float) (JointPlan.X2d[i] + 4);
-					num2 = (float) (JointPlan.Y2d[i] - 4);
-					num3 = (float) (JointPlan.X2d[i] - 4);
-					num4 = (float) (JointPlan.Y2d[i] + 4);
+					num1 = JointPlan.X2d[i] + 4;
+					num2 = JointPlan.Y2d[i] - 4;
+					num3 = JointPlan.X2d[i] - 4;
+					num4 = JointPlan.Y2d[i] + 4;
 					plan.DrawLine(rplPen, num1, num2, num3, num4);
 				}
 			}
@@ -73,15 +73,15 @@ namespace MIBEZO
 					// storey level still count as on it.
 					if (Math.Abs(JointSEC.ZReal[i] - levelValue[Myglobals.SelectedStory]) <= tollerance)
 					{
-						num1 = (float) (JointSEC.X2d[i] - 4);
-						num2 = (float) (JointSEC.Y2d[i] - 4);
-						num3 = (float) (JointSEC.X2d[i] + 4);
-						num4 = (float) (JointSEC.Y2d[i] + 4);
+						num1 = JointSEC.X2d[i] - 4;
+						num2 = JointSEC.Y2d[i] - 4;
+						num3 = JointSEC.X2d[i] + 4;
+						num4 = JointSEC.Y2d[i] + 4;
 						plan.DrawLine(rplPen, num1, num2, num3, num4);
-						num1 = (float) (JointSEC.X2d[i] + 4);
-						num2 = (float) (JointSEC.Y2d[i] - 4);
-						num3 = (float) (JointSEC.X2d[i] - 4);
-						num4 = (float) (JointSEC.Y2d[i] + 4);
+						num1 = JointSEC.X2d[i] + 4;
+						num2 = JointSEC.Y2d[i] - 4;
+						num3 = JointSEC.X2d[i] - 4;
+						num4 = JointSEC.Y2d[i] + 4;
 						plan.DrawLine(rplPen, num1, num2, num3, num4);
 					}
 				}
@@ -103,24 +103,24 @@ namespace MIBEZO
 					if (StructuralModelAnalysisBridge.GetDiaphragmIndex(num10) > 0 & num7 == 1)
 					{
 						int num11 = StructuralModelAnalysisBridge.GetDiaphragmIndex(num10);
-						sumXDia[num11] += (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						sumYDia[num11] += (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						sumXDia[num11] += StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+						sumYDia[num11] += StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 						countDia[num11]++;
 					}
 					// With diagram mode 2, joints that have a support glyph get a blue number even
 					// when joint names are hidden.
 					if (Myglobals.DrawDiagram == 2 && GlRestraints.JointHasSupportGlyph(num10))
 					{
-						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+						num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 						// The label sits 15 px up and left of the joint so it does not cover the
 						// marker.
 						plan.DrawString(num10.ToString(), font1, Brushes.Blue, num1 - 15f, num2 - 15f);
 					}
 					else if (Joint.UniqueNamesJshow == 1)
 					{
-						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+						num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 						plan.DrawString(num10.ToString(), font1, solidBrush1, num1 - 15f, num2 - 15f);
 					}
 
@@ -129,8 +129,8 @@ namespace MIBEZO
 					{
 						if (StructuralModelAnalysisBridge.GetMassNode(num10, 1) != 0d)
 						{
-							num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 							// Arrow of 24 px to the right with barbs back to (x+16, y±4). The
 							// value is printed 15 px above the tip.
 							num3 = num1 + 24f;
@@ -151,8 +151,8 @@ namespace MIBEZO
 						// the component 1 arrow.
 						if (StructuralModelAnalysisBridge.GetMassNode(num10, 3) != 0d)
 						{
-							num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 							num3 = num1 - 24f;
 							num4 = num2;
 							plan.DrawLine(pen5, num1, num2, num3, num4);
@@ -175,8 +175,8 @@ namespace MIBEZO
 
 						if (StructuralModelAnalysisBridge.GetMassNode(num10, 2) != 0d)
 						{
-							num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 							num3 = num1;
 							num4 = num2 - 24f;
 							plan.DrawLine(pen5, num1, num2, num3, num4);
@@ -195,8 +195,8 @@ namespace MIBEZO
 						// upward arrow.
 						if (StructuralModelAnalysisBridge.GetMassNode(num10, 4) != 0d)
 						{
-							num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 							num3 = num1;
 							num4 = num2 + 24f;
 							plan.DrawLine(pen5, num1, num2, num3, num4);
@@ -228,8 +228,8 @@ namespace MIBEZO
 							var springObj = SpringStoreAccess.EnsurePointSpring(springIndex);
 							var springName = springObj.Name; double num12 = springObj.TranslationX; double num13 = springObj.TranslationY; double num14 = springObj.TranslationZ; double num52 = springObj.RotationX; double num62 = springObj.RotationY; double num72 = springObj.RotationZ;
 
-							num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 							plan.DrawString(springName, font1, solidBrush1, num1, num2 - 15f);
 						}
 					}
@@ -246,16 +246,16 @@ namespace MIBEZO
 							var springObj = SpringStoreAccess.EnsurePointSpring(springIndex);
 							double num12 = springObj.TranslationX; double num13 = springObj.TranslationY; double num14 = springObj.TranslationZ; double num52 = springObj.RotationX; double num62 = springObj.RotationY; double num72 = springObj.RotationZ;
 
-							num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 
 							// TranslationX zigzag runs left. With a step of 5 it passes x-5, x-10
 							// (y-5), x-15 (y+5), x-20 and x-25, then ends in a bar from y-5 to y+5
 							// at x-25.
 							if (num12 != 0)
 							{
-								num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-								num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+								num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+								num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 								num3 = num1 - num5;
 								num4 = num2;
 								plan.DrawLine(pen5, num1, num2, num3, num4);
@@ -288,8 +288,8 @@ namespace MIBEZO
 							// RotationX uses the same zigzag mirrored to the right of the joint.
 							if (num52 != 0)
 							{
-								num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-								num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+								num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+								num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 								num3 = num1 + num5;
 								num4 = num2;
 								plan.DrawLine(pen5, num1, num2, num3, num4);
@@ -323,8 +323,8 @@ namespace MIBEZO
 							// wide.
 							if (num13 != 0)
 							{
-								num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-								num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+								num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+								num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 								num3 = num1;
 								num4 = num2 + num5;
 								plan.DrawLine(pen5, num1, num2, num3, num4);
@@ -356,8 +356,8 @@ namespace MIBEZO
 							// RotationY is the TranslationY zigzag mirrored upward.
 							if (num62 != 0)
 							{
-								num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-								num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+								num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+								num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 								num3 = num1;
 								num4 = num2 - num5;
 								plan.DrawLine(pen5, num1, num2, num3, num4);
@@ -425,8 +425,8 @@ namespace MIBEZO
 					// 5 gets the red square as well as the normal marker.
 					if (StructuralModelAnalysisBridge.GetSelected(num10) == 5 && !(Myglobals.DrawDiagram == 3))
 					{
-						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+						num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 						Color color = Color.FromName("Red");
 						Brush brush = new SolidBrush(color);
 						Pen pen = new Pen(Color.Black, 1f);
@@ -444,13 +444,13 @@ namespace MIBEZO
 					if (Myglobals.DrawDiagram != 2 && (StructuralModelAnalysisBridge.GetFixX(num10) != 0 || StructuralModelAnalysisBridge.GetFixY(num10) != 0 || StructuralModelAnalysisBridge.GetFixZ(num10) != 0 || StructuralModelAnalysisBridge.GetFixRx(num10) != 0 || StructuralModelAnalysisBridge.GetFixRy(num10) != 0 || StructuralModelAnalysisBridge.GetFixRz(num10) != 0))
 					{
 						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) - 6;
-						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 						num3 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) + 6;
-						num4 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						num4 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 						plan.DrawLine(pen5, num1, num2, num3, num4);
-						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+						num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
 						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) - 6;
-						num3 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+						num3 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
 						num4 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) + 6;
 						plan.DrawLine(pen5, num1, num2, num3, num4);
 					}
@@ -466,8 +466,8 @@ namespace MIBEZO
 						double num22 = StructuralModelAnalysisBridge.GetX(num10);
 						double num23 = StructuralModelAnalysisBridge.GetY(num10);
 						double num20 = StructuralModelAnalysisBridge.GetZ(num10);
-						float num19 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						float num18 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						float num19 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
+						float num18 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
 						double xAxisX;
 						double xAxisY;
 						double xAxisZ;
@@ -538,7 +538,7 @@ namespace MIBEZO
 					if (Math.Abs(StructuralModelAnalysisBridge.GetZ(num25) - levelValue[Myglobals.SelectedStory]) <= tollerance & StructuralModelAnalysisBridge.GetDiaphragmIndex(num25) > 0)
 					{
 						int diaphragmIndex = StructuralModelAnalysisBridge.GetDiaphragmIndex(num25);
-						plan.DrawLine(pen1, (float) StructuralModelAnalysisBridge.GetDisplay2dX(num25), (float) StructuralModelAnalysisBridge.GetDisplay2dY(num25), sumXDia[diaphragmIndex], sumYDia[diaphragmIndex]);
+						plan.DrawLine(pen1, StructuralModelAnalysisBridge.GetDisplay2dX(num25), StructuralModelAnalysisBridge.GetDisplay2dY(num25), sumXDia[diaphragmIndex], sumYDia[diaphragmIndex]);
 					}
 				}
 				// Names and red hubs are drawn after the dashed hooks so that they sit on top. The

@@ -14,7 +14,7 @@ namespace MIBEZO
         /// </summary>
         public void DrawLineObjectelev()
         {
-            MainForm F = (MainForm)this.F;
+            MainForm F = this.F;
             Graphics g = GraphicDrawStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(F).Image);
             var blackBrush = new SolidBrush(Color.Black);
             // Object arrays are 1-based, so index 0 is never read and each array must hold at
@@ -288,7 +288,7 @@ namespace MIBEZO
         /// </summary>
         public void CalculateCircleObject2d()
         {
-            MainForm F = (MainForm)this.F;
+            MainForm F = this.F;
             PlanViewportCache.Circles.EnsureCapacity(Myglobals.CircleObjectNumber);
             for (int i = 1; i <= Myglobals.CircleObjectNumber; i++)
             {
@@ -327,7 +327,7 @@ namespace MIBEZO
         /// </summary>
         public void DrawCircleObject2d()
         {
-            MainForm F = (MainForm)this.F;
+            MainForm F = this.F;
             Graphics g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             var blackBrush = new SolidBrush(Color.Black);
             for (int i = 1; i <= Myglobals.CircleObjectNumber; i++)
@@ -437,7 +437,7 @@ namespace MIBEZO
         /// </summary>
         public void CalculateCircleObjectelev()
         {
-            MainForm F = (MainForm)this.F;
+            MainForm F = this.F;
             ElevViewportCache.Circles.EnsureCapacity(Myglobals.CircleObjectNumberE);
             double X, Y, Z;
             float ALFA;
@@ -527,7 +527,7 @@ namespace MIBEZO
         /// </summary>
         public void DrawCircleObjectelev()
         {
-            MainForm F = (MainForm)this.F;
+            MainForm F = this.F;
             Graphics g = GraphicDrawStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(F).Image);
             var blackBrush = new SolidBrush(Color.Black);
             for (int j = 1; j <= Myglobals.CircleObjectNumberE; j++)
@@ -627,7 +627,7 @@ namespace MIBEZO
         /// </summary>
         public void CalculateArchObject2d()
         {
-            MainForm F = (MainForm)this.F;
+            MainForm F = this.F;
             PlanViewportCache.Arches.EnsureCapacity(Myglobals.ArchObjectNumber);
             for (int i = 1; i <= Myglobals.ArchObjectNumber; i++)
             {

@@ -75,7 +75,7 @@ namespace MIBEZO
         /// <summary>Outlines the mesh elements lying on the selected storey in the plan.</summary>
         public void DrawMeshShell2d()
         {
-            Graphics g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             using (var pen = new Pen(Color.DarkOrange, 1f))
             {
                 for (int k = 1; k <= ShellMesh.Number; k++)
@@ -103,7 +103,7 @@ namespace MIBEZO
         /// <summary>Outlines every shown mesh element in the 3D view.</summary>
         public void DrawMeshShell3d()
         {
-            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr(F).Image);
             using (var pen = new Pen(Color.DarkOrange, 1f))
             {
                 for (int k = 1; k <= ShellMesh.Number; k++)
@@ -132,7 +132,7 @@ namespace MIBEZO
         /// <summary>Outlines the mesh elements lying in the selected elevation plane.</summary>
         public void DrawMeshShellElev()
         {
-            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(F).Image);
             using (var pen = new Pen(Color.DarkOrange, 1f))
             {
                 for (int k = 1; k <= ShellMesh.Number; k++)
@@ -159,7 +159,7 @@ namespace MIBEZO
         /// <summary>Marks and numbers the mesh joints on the selected storey in the plan.</summary>
         public void DrawJointMesh2d()
         {
-            Graphics g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             for (int j = 1; j <= JointMesh.Number; j++)
             {
                 if (!MeshJointOnStorey(j)) continue;
@@ -171,7 +171,7 @@ namespace MIBEZO
         /// <summary>Marks and numbers every mesh joint in the 3D view.</summary>
         public void DrawJointMesh3d()
         {
-            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+            Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr(F).Image);
             int n = Math.Min(JointMesh.Number, meshJointX3d.Length - 1);
             for (int j = 1; j <= n; j++)
                 DrawMeshJointLabel(g, j, meshJointX3d[j], meshJointY3d[j]);
@@ -181,7 +181,7 @@ namespace MIBEZO
         /// <summary>Marks and numbers the mesh joints in the selected elevation plane.</summary>
         public void DrawJointMeshElev()
         {
-            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(F).Image);
             int n = Math.Min(JointMesh.Number, meshJointXElev.Length - 1);
             for (int j = 1; j <= n; j++)
             {

@@ -74,7 +74,7 @@ namespace MIBEZO
         /// </summary>
         public void CalculateLineObject2d()
         {
-            MainForm F = (MainForm)this.F;
+            MainForm F = this.F;
             PlanViewportCache.Lines.EnsureCapacity(Myglobals.LineObjectNumber);
             for (int i = 1; i <= Myglobals.LineObjectNumber; i++)
             {
@@ -90,7 +90,7 @@ namespace MIBEZO
         /// </summary>
         public void CalculateLineObjectelev()
         {
-            MainForm F = (MainForm)this.F;
+            MainForm F = this.F;
             ElevViewportCache.Lines.EnsureCapacity(Myglobals.LineObjectNumberE);
             for (int i = 1; i <= Myglobals.LineObjectNumberE; i++)
             {
@@ -112,7 +112,7 @@ namespace MIBEZO
         /// </summary>
         public void DrawLineObject2d()
         {
-            MainForm F = (MainForm)this.F;
+            MainForm F = this.F;
             Graphics g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             for (int i = 1; i <= Myglobals.LineObjectNumber; i++)
             {

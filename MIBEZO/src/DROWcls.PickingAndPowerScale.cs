@@ -309,7 +309,7 @@ namespace MIBEZO
             {
                 // Precondition: levelValue must hold SelectedStory, since it is indexed below
                 // without a bounds check.
-                Graphics Graph3 = Graphics.FromImage(ViewRenderTargets.View3DBaseOr((MainForm)F).Image);
+                Graphics Graph3 = Graphics.FromImage(ViewRenderTargets.View3DBaseOr(F).Image);
                 Point[] pionts = new Point[6];
                 for (int i = 1; i < 5; i++)
                 {

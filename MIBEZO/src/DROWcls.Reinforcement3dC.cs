@@ -18,7 +18,7 @@ namespace MIBEZO
                 return;
             if (Aamood.LReinforcementShow3D != 1 && Aamood.SReinforcementShow3D != 1)
                 return;
-            MainForm mf = (MainForm)F;
+            MainForm mf = F;
             Graphics g = Graphics.FromImage(Classes.ViewHosting.ViewRenderTargets.View3DBaseOr(mf).Image);
             for (int i = 1; i <= Aamood.Number; i++)
             {

@@ -22,7 +22,7 @@ namespace MIBEZO
             // before anything is drawn.
             if (levelValue == null || Myglobals.SelectedStory < 1 || Myglobals.SelectedStory >= levelValue.Length) return;
 
-            Graphics g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             Pen pen = new Pen(Color.FromArgb(90, 90, 100), 1.5f);
             Pen selPen = PlanVisualStyle.SelectionOutlinePen(2f);
             // Color.FromArgb rejects alpha outside 0..255, so transparencyDegreeS must stay within
@@ -77,7 +77,7 @@ namespace MIBEZO
             // Grips show only when TahreekMaskat2d is 0, toolStripButton1 is checked, and no
             // extend, trim or offset mode is active. They are drawn in a second pass so every grip
             // lands above all roof fills.
-            if (Myglobals.TahreekMaskat2d == 0 && ((MainForm)F).toolStripButton1.Checked &&
+            if (Myglobals.TahreekMaskat2d == 0 && F.toolStripButton1.Checked &&
                 Myglobals.ToExtendFactor == 0 && Myglobals.ToTrimFactor == 0 && Myglobals.ToOffsetFactor == 0)
             {
                 Color gripFill = PlanVisualStyle.Grip;
@@ -104,7 +104,7 @@ namespace MIBEZO
                                     float py = (float)(Myglobals.startY2d - roof.PointY[k] * Myglobals.Zoom2d);
                                     // Only state 2 asks the form which vertex is active. State 1
                                     // always shows plain grips.
-                                    bool active = roof.Selected == 2 && ((MainForm)F).IsRoofFootprintGripVertexActive(r, k);
+                                    bool active = roof.Selected == 2 && F.IsRoofFootprintGripVertexActive(r, k);
                                     using (Brush hb = new SolidBrush(active ? gripActiveFill : gripFill))
                                     {
                                         // hs is the half size, so each grip is a 10-pixel circle
@@ -145,10 +145,10 @@ namespace MIBEZO
         {
             if (Railing.Number < 1) return;
             if (Myglobals.TahreekMaskat2d != 0) return;
-            if (!((MainForm)F).toolStripButton1.Checked) return;
+            if (!F.toolStripButton1.Checked) return;
             if (Myglobals.ToExtendFactor != 0 || Myglobals.ToTrimFactor != 0 || Myglobals.ToOffsetFactor != 0) return;
 
-            Graphics g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             Color gripFill = PlanVisualStyle.Grip;
             Color gripActiveFill = PlanVisualStyle.GripActive;
             float hs = 5f;
@@ -168,7 +168,7 @@ namespace MIBEZO
                     {
                         float px = (float)(Myglobals.startX2d + rail.PointX[k] * Myglobals.Zoom2d);
                         float py = (float)(Myglobals.startY2d - rail.PointY[k] * Myglobals.Zoom2d);
-                        bool active = rail.Selected == 2 && ((MainForm)F).IsRailingPathGripVertexActive(r, k);
+                        bool active = rail.Selected == 2 && F.IsRailingPathGripVertexActive(r, k);
                         using (Brush hb = new SolidBrush(active ? gripActiveFill : gripFill))
                         {
                             g.FillEllipse(hb, px - hs, py - hs, 2f * hs, 2f * hs);
@@ -185,7 +185,7 @@ namespace MIBEZO
             if (Roof.Number > 0 && SurfaceRoof.Number <= 0) AmsDraw.MakeAllSurfaceRoofs();
             if (SurfaceRoof.Number <= 0) return;
 
-            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(F).Image);
             Pen pen = new Pen(Color.FromArgb(90, 90, 100), 1.5f);
             int fillAlpha = 35 + 25 * Myglobals.transparencyDegreeS;
             for (int s = 1; s <= SurfaceRoof.Number; s++)
@@ -435,7 +435,7 @@ namespace MIBEZO
                         return;
                     }
 
-                    Graphics g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+                    Graphics g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
                     Pen pen = new Pen(PlanVisualStyle.ArchWallEdge, 1f);
                     Pen redPen = new Pen(Color.Brown, 2.0F);
 
@@ -475,8 +475,8 @@ namespace MIBEZO
                             // Convert.ToInt32 rounds halves to even, so a zoomed coordinate of 2.5
                             // becomes 2 and 3.5 becomes 4. These cached screen points place the
                             // endpoint crosses drawn below.
-                            MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointX2d[1] = (int)(Myglobals.startX2d + Convert.ToInt32(MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointXReal[1] * Myglobals.Zoom2d));
-                            MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointY2d[1] = (int)(Myglobals.startY2d - Convert.ToInt32(MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointYReal[1] * Myglobals.Zoom2d));
+                            MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointX2d[1] = Myglobals.startX2d + Convert.ToInt32(MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointXReal[1] * Myglobals.Zoom2d);
+                            MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointY2d[1] = Myglobals.startY2d - Convert.ToInt32(MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointYReal[1] * Myglobals.Zoom2d);
                             MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointX2d[2] = Myglobals.startX2d + Convert.ToInt32(MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointXReal[2] * Myglobals.Zoom2d);
                             MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointY2d[2] = Myglobals.startY2d - Convert.ToInt32(MIBEZO.Core.Model.ShellArchStoreAccess.EnsureShellArch(iAW2).PointYReal[2] * Myglobals.Zoom2d);
 
@@ -504,7 +504,7 @@ namespace MIBEZO
                                     colR = GroupsElements.ColorR[iGroup];
                                     colG = GroupsElements.ColorG[iGroup];
                                     colB = GroupsElements.ColorB[iGroup];
-                                    using (Brush cellBrush = (Brush)new SolidBrush(Color.FromArgb(painttrans, (byte)colR, (byte)colG, (byte)colB)))
+                                    using (Brush cellBrush = new SolidBrush(Color.FromArgb(painttrans, (byte)colR, (byte)colG, (byte)colB)))
                                     {
                                         g.FillPolygon(cellBrush, pointsL);
                                     }
@@ -512,7 +512,7 @@ namespace MIBEZO
 
                                 else
                                 {
-                                    using (Brush cellBrush = (Brush)new SolidBrush(Color.FromArgb(painttrans, (byte)colR, (byte)colG, (byte)colB)))
+                                    using (Brush cellBrush = new SolidBrush(Color.FromArgb(painttrans, (byte)colR, (byte)colG, (byte)colB)))
                                     {
                                         g.FillPolygon(cellBrush, pointsL);
                                     }
@@ -554,7 +554,7 @@ namespace MIBEZO
                     // Endpoint crosses appear only for the first two points, only while
                     // toolStripButton59 is checked, and only for shells drawn in this pass. Each
                     // cross spans 10 pixels around its point.
-                    if (Myglobals.TahreekMaskat2d == 0 & ((MainForm)F).toolStripButton59.Checked)
+                    if (Myglobals.TahreekMaskat2d == 0 & F.toolStripButton59.Checked)
                     {
                         for (int AW = 1; AW <= ShellArch.Number; AW++)
                         {

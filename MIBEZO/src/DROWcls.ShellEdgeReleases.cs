@@ -31,18 +31,18 @@ namespace MIBEZO
                         if (!ShellEdgeReleaseStore.HasEdgeRelease(shell, a)) continue;
                         // Plan coordinates are shifted by the dx, dy offset, while the elevation
                         // version uses them unshifted.
-                        float x1 = (float)(StructuralModelAnalysisBridge.GetDisplay2dX(
-                            StructuralModelAnalysisBridge.GetShellJointNo(shell, a)) + dx);
-                        float y1 = (float)(StructuralModelAnalysisBridge.GetDisplay2dY(
-                            StructuralModelAnalysisBridge.GetShellJointNo(shell, a)) + dy);
+                        float x1 = StructuralModelAnalysisBridge.GetDisplay2dX(
+                            StructuralModelAnalysisBridge.GetShellJointNo(shell, a)) + dx;
+                        float y1 = StructuralModelAnalysisBridge.GetDisplay2dY(
+                            StructuralModelAnalysisBridge.GetShellJointNo(shell, a)) + dy;
                         // Edge a runs from point a to the next point, and the last edge wraps back
                         // to point 1, so n points give n edges. With n = 2, both edges join the
                         // same two joints.
                         int b = a == n ? 1 : a + 1;
-                        float x2 = (float)(StructuralModelAnalysisBridge.GetDisplay2dX(
-                            StructuralModelAnalysisBridge.GetShellJointNo(shell, b)) + dx);
-                        float y2 = (float)(StructuralModelAnalysisBridge.GetDisplay2dY(
-                            StructuralModelAnalysisBridge.GetShellJointNo(shell, b)) + dy);
+                        float x2 = StructuralModelAnalysisBridge.GetDisplay2dX(
+                            StructuralModelAnalysisBridge.GetShellJointNo(shell, b)) + dx;
+                        float y2 = StructuralModelAnalysisBridge.GetDisplay2dY(
+                            StructuralModelAnalysisBridge.GetShellJointNo(shell, b)) + dy;
                         g.DrawLine(pen, x1, y1, x2, y2);
                     }
                 }
@@ -56,15 +56,15 @@ namespace MIBEZO
                 for (int a = 1; a <= n; a++)
                 {
                     if (StructuralModelAnalysisBridge.GetShellSelectedLine(shell, a) != 1) continue;
-                    float x1 = (float)(StructuralModelAnalysisBridge.GetDisplay2dX(
-                        StructuralModelAnalysisBridge.GetShellJointNo(shell, a)) + dx);
-                    float y1 = (float)(StructuralModelAnalysisBridge.GetDisplay2dY(
-                        StructuralModelAnalysisBridge.GetShellJointNo(shell, a)) + dy);
+                    float x1 = StructuralModelAnalysisBridge.GetDisplay2dX(
+                        StructuralModelAnalysisBridge.GetShellJointNo(shell, a)) + dx;
+                    float y1 = StructuralModelAnalysisBridge.GetDisplay2dY(
+                        StructuralModelAnalysisBridge.GetShellJointNo(shell, a)) + dy;
                     int b = a == n ? 1 : a + 1;
-                    float x2 = (float)(StructuralModelAnalysisBridge.GetDisplay2dX(
-                        StructuralModelAnalysisBridge.GetShellJointNo(shell, b)) + dx);
-                    float y2 = (float)(StructuralModelAnalysisBridge.GetDisplay2dY(
-                        StructuralModelAnalysisBridge.GetShellJointNo(shell, b)) + dy);
+                    float x2 = StructuralModelAnalysisBridge.GetDisplay2dX(
+                        StructuralModelAnalysisBridge.GetShellJointNo(shell, b)) + dx;
+                    float y2 = StructuralModelAnalysisBridge.GetDisplay2dY(
+                        StructuralModelAnalysisBridge.GetShellJointNo(shell, b)) + dy;
                     g.DrawLine(pen, x1, y1, x2, y2);
                 }
             }

@@ -65,11 +65,11 @@ namespace MIBEZO
                 {
                     if (forFootingDesigner.VeiwFootingDetails == 1 || forFootingDesigner.VeiwFootingRebar == 1)
                     {
-                        Graphics g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+                        Graphics g = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
                         Pen RebarPen = new Pen(Color.Green, 1f);
                         Pen RebarPen1 = new Pen(Color.Black, 1.0f);
                         Pen RebarPen2 = new Pen(Color.Purple, 1.0f);
-                        Font F2 = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+                        Font F2 = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
                         SolidBrush F2B = new SolidBrush(Color.Black);
                         SolidBrush F2B1 = new SolidBrush(Color.Green);
                         SolidBrush F2B2 = new SolidBrush(Color.Purple);
@@ -98,7 +98,7 @@ namespace MIBEZO
                                     if (forFootingDesigner.VeiwFootingDetails == 1)
                                     {
                                         xf3 = (float)MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetDisplay2dX(TheJoint) + 10;
-                                        yf3 = (float)MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetDisplay2dY(TheJoint);
+                                        yf3 = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetDisplay2dY(TheJoint);
                                         g.DrawString(FootingNumber.ToString(), F2, F2B3, xf3, yf3);
                                         RoundedVal = Math.Round(forFootingDesigner.FootingBF[FootingNumber], Myglobals.RoundingL);
                                         yf3 = yf3 + 15;
@@ -717,7 +717,7 @@ namespace MIBEZO
             if (shellType == 7)
             {
                 int stair = memberIdx;
-                MainForm main = F as MainForm;
+                MainForm main = F;
                 return main != null && main.StairElement[stair].Selected == 1;
             }
             if (shellType == 8)

@@ -21,12 +21,12 @@ namespace MIBEZO
             //رسم نمادها و محورهای داخلی—شیل ۳bحoptimizing3dDrawing  
             if ((StructuralModelAnalysisBridge.GetShellLocalaxis() == 1) || (StructuralModelAnalysisBridge.GetShellShowPower() == 1)
                 || (StructuralModelAnalysisBridge.GetShellUniqueNameShow() == 1) || (StructuralModelAnalysisBridge.GetShellSectionsShow() == 1)
-                || (StructuralModelAnalysisBridge.GetShellMaterialShow() == 1) || (((MainForm)F).toolStripButton70.Checked))
+                || (StructuralModelAnalysisBridge.GetShellMaterialShow() == 1) || (F.toolStripButton70.Checked))
             {
                 // Reached only when a shell label toggle or toolStripButton70 is on. Text is drawn
                 // into the base image of the 3D view. Load markers have no toggle of their own and
                 // appear for any shell whose Selected flag is 5 while this block runs.
-                Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr((MainForm)F).Image); Pen myPen = new Pen(Color.Blue, 1); Font drawFontSAngels = new Font("Tahoma", 11, FontStyle.Regular, GraphicsUnit.Pixel);
+                Graphics g = Graphics.FromImage(ViewRenderTargets.View3DBaseOr(F).Image); Pen myPen = new Pen(Color.Blue, 1); Font drawFontSAngels = new Font("Tahoma", 11, FontStyle.Regular, GraphicsUnit.Pixel);
                 g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
                 int XX = 0; int YY = 0;
                 int LX = 0; int LY = 0;
@@ -126,15 +126,15 @@ namespace MIBEZO
 
                                 // Drawing reads the stored values back. Axis 1 is red, axis 2
                                 // green and axis 3 blue.
-                                XX = (int)StructuralModelAnalysisBridge.GetShellAxisX13d(SN, 1); YY = (int)MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY13d(SN, 1); LX = (int)StructuralModelAnalysisBridge.GetShellAxisX23d(SN, 1); LY = (int)MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY23d(SN, 1);
+                                XX = StructuralModelAnalysisBridge.GetShellAxisX13d(SN, 1); YY = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY13d(SN, 1); LX = StructuralModelAnalysisBridge.GetShellAxisX23d(SN, 1); LY = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY23d(SN, 1);
                                 myPen = new Pen(Color.Red, 1);
                                 g.DrawLine(myPen, XX, YY, LX, LY);
 
-                                XX = (int)StructuralModelAnalysisBridge.GetShellAxisX13d(SN, 2); YY = (int)MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY13d(SN, 2); LX = (int)StructuralModelAnalysisBridge.GetShellAxisX23d(SN, 2); LY = (int)MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY23d(SN, 2);
+                                XX = StructuralModelAnalysisBridge.GetShellAxisX13d(SN, 2); YY = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY13d(SN, 2); LX = StructuralModelAnalysisBridge.GetShellAxisX23d(SN, 2); LY = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY23d(SN, 2);
                                 myPen = new Pen(Color.Green, 1);
                                 g.DrawLine(myPen, XX, YY, LX, LY);
 
-                                XX = (int)StructuralModelAnalysisBridge.GetShellAxisX13d(SN, 3); YY = (int)MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY13d(SN, 3); LX = (int)StructuralModelAnalysisBridge.GetShellAxisX23d(SN, 3); LY = (int)MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY23d(SN, 3);
+                                XX = StructuralModelAnalysisBridge.GetShellAxisX13d(SN, 3); YY = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY13d(SN, 3); LX = StructuralModelAnalysisBridge.GetShellAxisX23d(SN, 3); LY = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellAxisY23d(SN, 3);
                                 myPen = new Pen(Color.Blue, 1);
                                 g.DrawLine(myPen, XX, YY, LX, LY);
                             }

@@ -14,7 +14,7 @@ namespace MIBEZO
         /// </summary>
         public void CalculatStairPoints2d()
         {
-            MainForm FF = (MainForm)F;
+            MainForm FF = F;
             if (Myglobals.NotInVeiwST != 0) return;
             for (int i = 1; i <= Stair.Number; ++i)
             {
@@ -38,7 +38,7 @@ namespace MIBEZO
         /// </summary>
         public void CalculatStairPointselev()
         {
-            MainForm FF = (MainForm)F;
+            MainForm FF = F;
             for (int i = 1; i <= Stair.Number; ++i)
             {
                 var st = FF.StairElement[i];
@@ -66,7 +66,7 @@ namespace MIBEZO
         /// </summary>
         public void DrawStairs2d()
         {
-            MainForm FF = (MainForm)F;
+            MainForm FF = F;
             if (Myglobals.NotInVeiwST != 0) return;
             double storyZ = levelValue[Myglobals.SelectedStory];
             Graphics g = GraphicDrawStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(FF).Image);
@@ -114,7 +114,7 @@ namespace MIBEZO
         /// </summary>
         public void DrawStairselev()
         {
-            MainForm FF = (MainForm)F;
+            MainForm FF = F;
             if (Myglobals.NotInVeiwST != 0) return;
             Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(FF).Image);
             using (var pen = new Pen(Color.SaddleBrown, 2f))

@@ -39,7 +39,7 @@ namespace MIBEZO
             {
                 return;
             }
-            Graphics MygGraphics = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics MygGraphics = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             Pen MyPen = new System.Drawing.Pen(System.Drawing.Color.Black, 1);
             Pen MyPen1 = new System.Drawing.Pen(System.Drawing.Color.Red, 2);
             Pen MyPen2 = new System.Drawing.Pen(System.Drawing.Color.Chocolate, 2);
@@ -201,16 +201,16 @@ namespace MIBEZO
 
                         if (Strip.ShowTopRebar == 1 || Strip.ShowBottomRebar == 1)
                         {
-                            if (((MainForm)F).StripElement[i].ReinforcementBarNumber != 0)
+                            if (F.StripElement[i].ReinforcementBarNumber != 0)
                             {
 
                                 // After this loop MyMaxY holds the smallest and MyMaxYY the
                                 // largest first-point Y of the bars. Both seeds assume the values
                                 // lie within ±1e6.
                                 Double MyMinY = 0; Double MyMaxY = 1e6; Double MyMaxYY = -1e6;
-                                for (int j = 1; j <= ((MainForm)F).StripElement[i].ReinforcementBarNumber; j++)
+                                for (int j = 1; j <= F.StripElement[i].ReinforcementBarNumber; j++)
                                 {
-                                    MyMinY = ((MainForm)F).StripElement[i].ReinforcementPointYR[j, 1];
+                                    MyMinY = F.StripElement[i].ReinforcementPointYR[j, 1];
                                     if (MyMaxY > MyMinY) MyMaxY = MyMinY;
                                     if (MyMaxYY < MyMinY) MyMaxYY = MyMinY;
 
@@ -243,17 +243,17 @@ namespace MIBEZO
                                 Single StartX2, StartY2;
                                 double StartYY;
                                 StartX2 = Strip.PointX2d[i, 1]; StartY2 = Strip.PointY2d[i, 1];
-                                StartYY = ((MainForm)F).StripElement[i].ReinforcementPointYR[1, 1];
+                                StartYY = F.StripElement[i].ReinforcementPointYR[1, 1];
                                 Double GG;
                                 GG = 0;
-                                for (int j = 1; j <= ((MainForm)F).StripElement[i].ReinforcementBarNumber; j++)
+                                for (int j = 1; j <= F.StripElement[i].ReinforcementBarNumber; j++)
                                 {
                                     // Kind 1 is top reinforcement and kind 2 is bottom. A kind
                                     // whose display is turned off is skipped.
-                                    if (Strip.ShowTopRebar == 0 && ((MainForm)F).StripElement[i].ReinforcementKind[j] == 1) continue;
-                                    if (Strip.ShowBottomRebar == 0 && ((MainForm)F).StripElement[i].ReinforcementKind[j] == 2) continue;
+                                    if (Strip.ShowTopRebar == 0 && F.StripElement[i].ReinforcementKind[j] == 1) continue;
+                                    if (Strip.ShowBottomRebar == 0 && F.StripElement[i].ReinforcementKind[j] == 2) continue;
                                     int NN1;
-                                    NN1 = ((MainForm)F).StripElement[i].ReinforcementPointNumbers[j];
+                                    NN1 = F.StripElement[i].ReinforcementPointNumbers[j];
 
                                     float[] RebarX = new float[NN1 + 1];
                                     float[] RebarY = new float[NN1 + 1];
@@ -261,40 +261,40 @@ namespace MIBEZO
 
                                     // Distance along the strip maps to the screen vector (cx,
                                     // -ss).
-                                    RebarX[1] = StartX2 + (Single)(((MainForm)F).StripElement[i].ReinforcementPointXR[j, 1] * Myglobals.Zoom2d * cx);
-                                    RebarX[2] = StartX2 + (Single)(((MainForm)F).StripElement[i].ReinforcementPointXR[j, 2] * Myglobals.Zoom2d * cx);
-                                    RebarY[1] = StartY2 - (Single)(((MainForm)F).StripElement[i].ReinforcementPointXR[j, 1] * Myglobals.Zoom2d * ss);
-                                    RebarY[2] = StartY2 - (Single)(((MainForm)F).StripElement[i].ReinforcementPointXR[j, 2] * Myglobals.Zoom2d * ss);
+                                    RebarX[1] = StartX2 + (Single)(F.StripElement[i].ReinforcementPointXR[j, 1] * Myglobals.Zoom2d * cx);
+                                    RebarX[2] = StartX2 + (Single)(F.StripElement[i].ReinforcementPointXR[j, 2] * Myglobals.Zoom2d * cx);
+                                    RebarY[1] = StartY2 - (Single)(F.StripElement[i].ReinforcementPointXR[j, 1] * Myglobals.Zoom2d * ss);
+                                    RebarY[2] = StartY2 - (Single)(F.StripElement[i].ReinforcementPointXR[j, 2] * Myglobals.Zoom2d * ss);
                                     GG = 0;
 
                                     // The offset from the middle Y maps to (ss, cx), which is
                                     // perpendicular to the strip on screen. Positive offsets land
                                     // on the right-hand side of the first segment.
-                                    RebarX[1] = RebarX[1] + (Single)((((MainForm)F).StripElement[i].ReinforcementPointYR[j, 1] - MyMaxY) * Myglobals.Zoom2d * ss);
-                                    RebarX[2] = RebarX[2] + (Single)((((MainForm)F).StripElement[i].ReinforcementPointYR[j, 2] - MyMaxY) * Myglobals.Zoom2d * ss);
+                                    RebarX[1] = RebarX[1] + (Single)((F.StripElement[i].ReinforcementPointYR[j, 1] - MyMaxY) * Myglobals.Zoom2d * ss);
+                                    RebarX[2] = RebarX[2] + (Single)((F.StripElement[i].ReinforcementPointYR[j, 2] - MyMaxY) * Myglobals.Zoom2d * ss);
 
-                                    RebarY[1] = RebarY[1] + (Single)((((MainForm)F).StripElement[i].ReinforcementPointYR[j, 1] - MyMaxY) * Myglobals.Zoom2d * cx);
-                                    RebarY[2] = RebarY[2] + (Single)((((MainForm)F).StripElement[i].ReinforcementPointYR[j, 2] - MyMaxY) * Myglobals.Zoom2d * cx);
+                                    RebarY[1] = RebarY[1] + (Single)((F.StripElement[i].ReinforcementPointYR[j, 1] - MyMaxY) * Myglobals.Zoom2d * cx);
+                                    RebarY[2] = RebarY[2] + (Single)((F.StripElement[i].ReinforcementPointYR[j, 2] - MyMaxY) * Myglobals.Zoom2d * cx);
                                     String MyStringT;
                                     MyStringT = "";
                                     {
-                                        MyStringT = ((MainForm)F).StripElement[i].ReinforcementNumber[j].ToString() + "D" + ((MainForm)F).StripElement[i].ReinforcementDiameter[j].ToString();
+                                        MyStringT = F.StripElement[i].ReinforcementNumber[j].ToString() + "D" + F.StripElement[i].ReinforcementDiameter[j].ToString();
                                     }
 
                                     // Top bars are purple and bottom bars green. Any other kind
                                     // reuses the pen and brush of the previous bar.
-                                    if (((MainForm)F).StripElement[i].ReinforcementKind[j] == 1)
+                                    if (F.StripElement[i].ReinforcementKind[j] == 1)
                                     {
                                         MyPen = new System.Drawing.Pen(System.Drawing.Color.Purple, 1);
                                         brush = new SolidBrush(System.Drawing.Color.Purple);
                                     }
-                                    if (((MainForm)F).StripElement[i].ReinforcementKind[j] == 2)
+                                    if (F.StripElement[i].ReinforcementKind[j] == 2)
                                     {
                                         MyPen = new System.Drawing.Pen(System.Drawing.Color.Green, 1);
                                         brush = new SolidBrush(System.Drawing.Color.Green);
                                     }
 
-                                    for (int jj = 1; jj < ((MainForm)F).StripElement[i].ReinforcementPointNumbers[j]; jj++)
+                                    for (int jj = 1; jj < F.StripElement[i].ReinforcementPointNumbers[j]; jj++)
                                     {
                                         X1 = RebarX[jj]; X2 = RebarX[jj + 1]; Y1 = RebarY[jj]; Y2 = RebarY[jj + 1];
                                         MygGraphics.DrawLine(MyPen, X1, Y1, X2, Y2);
@@ -304,7 +304,7 @@ namespace MIBEZO
                                             // Length is taken from the first two X values of the
                                             // bar and rounded to three decimals, so 3.14159 shows
                                             // as 3.142.
-                                            TheLength = Math.Round(((MainForm)F).StripElement[i].ReinforcementPointXR[j, 2] - ((MainForm)F).StripElement[i].ReinforcementPointXR[j, 1], 3);
+                                            TheLength = Math.Round(F.StripElement[i].ReinforcementPointXR[j, 2] - F.StripElement[i].ReinforcementPointXR[j, 1], 3);
                                             String MyString; MyString = "(" + j.ToString() + ")" + " " + MyStringT + " , L= " + TheLength.ToString() + " m";
                                             int StringWidth = Convert.ToInt32((MygGraphics.MeasureString(MyString, StyleNameFont).Width / 2));
 

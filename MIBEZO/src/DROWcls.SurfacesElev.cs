@@ -17,7 +17,7 @@ namespace MIBEZO
         {
             if (ArchOpeningSupport.SuppressArchGraphicsForDiagrams()) return;
             if (Myglobals.NotInVeiwAW != 0) return;
-            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr((MainForm)F).Image);
+            Graphics g = ElevVisualStyle.FromElevImage(ViewRenderTargets.ElevBaseOr(F).Image);
             int alpha = System.Math.Min(255, 10 + 30 * Myglobals.transparencyDegreeS);
             using (var pen = new Pen(PlanVisualStyle.ArchWallEdge, 1f))
             using (var selected = new Pen(Color.Black, 2f) { DashPattern = new float[] { 5, 3, 5, 3 } })

@@ -12,7 +12,7 @@ namespace MIBEZO
         /// <summary>
         /// Casting F to MainForm throws InvalidCastException if the owning form is of another type.
         /// </summary>
-        private MainForm Main => (MainForm)F;
+        private MainForm Main => F;
 
         /// <summary>
         /// Draws the plan text items of the selected storey on the plan image. It also refreshes
@@ -96,8 +96,8 @@ namespace MIBEZO
 
                     bool isselectedObject = Core.Model.GraphicDrawStyle.IsSelected(Main.TextObject[i].Selected);
                     Brush brushObject = isselectedObject
-                        ? (Brush)new SolidBrush(Core.Model.GraphicDrawStyle.Selection)
-                        : (Brush)objectBrush;
+                        ? new SolidBrush(Core.Model.GraphicDrawStyle.Selection)
+                        : objectBrush;
                     g.DrawString(Main.TextObject[i].Val, fontObject, brushObject, 0, 0);
                     if (isselectedObject)
                     {
@@ -216,8 +216,8 @@ namespace MIBEZO
 
                 bool isSelectedObject = Core.Model.GraphicDrawStyle.IsSelected(Main.TextObjectE[i].Selected);
                 Brush brushObject = isSelectedObject
-                    ? (Brush)new SolidBrush(Core.Model.GraphicDrawStyle.Selection)
-                    : (Brush)brush;
+                    ? new SolidBrush(Core.Model.GraphicDrawStyle.Selection)
+                    : brush;
                 g.DrawString(Main.TextObjectE[i].Val, font, brushObject, 0, 0);
                 if (isSelectedObject)
                 {

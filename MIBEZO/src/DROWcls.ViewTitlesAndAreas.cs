@@ -97,9 +97,9 @@ namespace MIBEZO
                 // empty.
                 if (Myglobals.ItIsPushOverResaults == 1)
                     PatternOrComp = ("PushOver Diagram " + Myglobals.SelectedLoadPatternPush.ToString());
-                    
 
-                ((MainForm)F).tabPageELEV.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
+
+                    F.tabPageELEV.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
 
 
 
@@ -148,7 +148,7 @@ namespace MIBEZO
 
                 }
 
-                ((MainForm)F).tabPageELEV.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
+                    F.tabPageELEV.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
 
 
             }
@@ -202,18 +202,18 @@ namespace MIBEZO
                     PatternOrComp = ("PushOver Diagram " + Myglobals.SelectedLoadPatternDPush.ToString());
 
 
-                ((MainForm)F).tabPageELEV.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
+                    F.tabPageELEV.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
 
             }
             // DrawDiagram 0 means no result is drawn, so only the elevation name is shown.
             if (Myglobals.DrawDiagram == 0)
-                ((MainForm)F).tabPageELEV.Text = "Elevation View - "+(GridStoreAccess.TryGetGridLine(Myglobals.SelectedelevN, out MIBEZO.Classes.StructuralGridLine elev) && elev != null ? elev.Name : string.Empty);
+                    F.tabPageELEV.Text = "Elevation View - "+(GridStoreAccess.TryGetGridLine(Myglobals.SelectedelevN, out MIBEZO.Classes.StructuralGridLine elev) && elev != null ? elev.Name : string.Empty);
               
             }
             else
             {
-           
-                ((MainForm)F).tabPageELEV.Text = "Elevation View - " + (GridStoreAccess.TryGetGridLine(Myglobals.SelectedelevN, out MIBEZO.Classes.StructuralGridLine elev) && elev != null ? elev.Name : string.Empty);
+
+                F.tabPageELEV.Text = "Elevation View - " + (GridStoreAccess.TryGetGridLine(Myglobals.SelectedelevN, out MIBEZO.Classes.StructuralGridLine elev) && elev != null ? elev.Name : string.Empty);
             }
             // This runs after every branch, so the load-display suffix is appended to whichever
             // title was just set. The resulting text is then passed on for syncing the elevation
@@ -287,7 +287,7 @@ namespace MIBEZO
                         PatternOrComp = ("PushOver Diagram " + Myglobals.SelectedLoadPatternPush.ToString());
 
 
-                    ((MainForm)F).tabPage3D.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
+                    F.tabPage3D.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
 
                 }
                 if (Myglobals.DrawDiagram == 2)
@@ -330,7 +330,7 @@ namespace MIBEZO
 
                     }
 
-                    ((MainForm)F).tabPage3D.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
+                    F.tabPage3D.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
 
 
                 }
@@ -356,7 +356,7 @@ namespace MIBEZO
                                 // The mode and period text here comes from ViewSession rather than
                                 // being built inline as in the other branches.
                                 PatternOrComp1 = ViewSession.ModalModePeriodSuffix(lc.IsAnyModal, Myglobals.SelectedLoadPatternD1);
-                                ((MainForm)F).tabPage3D.Text = Title + " (" + PatternOrComp + ")" + PatternOrComp1;
+                                F.tabPage3D.Text = Title + " (" + PatternOrComp + ")" + PatternOrComp1;
                                 modeShapeTitleSet = true;
                             }
                             if (lc.Type == 0)
@@ -391,16 +391,16 @@ namespace MIBEZO
                             PatternOrComp = ("PushOver Diagram " + Myglobals.SelectedLoadPatternDPush.ToString());
 
 
-                        ((MainForm)F).tabPage3D.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
+                        F.tabPage3D.Text = Title + " - (" + PatternOrComp + ")" + PatternOrComp1;
                     }
                 }
                 if (Myglobals.DrawDiagram == 0)
-                    ((MainForm)F).tabPage3D.Text = "3D View";
+                    F.tabPage3D.Text = "3D View";
             }
             else
             {
 
-                ((MainForm)F).tabPage3D.Text = "3D View ";
+                F.tabPage3D.Text = "3D View ";
             }
             // The suffix is appended after every branch, and then all 3D view titles are
             // refreshed.

@@ -15,7 +15,7 @@ namespace MIBEZO
 
         private void DrawSurfaces2dMergedCorners()
         {
-            Graphics ps = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+            Graphics ps = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
             Pen pen1 = new Pen(Color.Brown, 2);
             // T is the fill alpha. A transparency degree of 3 gives 10 + 90 = 100. Color.FromArgb
             // throws for alpha above 255, so degrees above 8 are out of range.
@@ -177,7 +177,7 @@ namespace MIBEZO
 
             // Length grips show only when the toolbar button is checked and no extend, trim or
             // offset mode is active.
-            if (Myglobals.TahreekMaskat2d == 0 && ((MainForm)F).toolStripButton1.Checked &&
+            if (Myglobals.TahreekMaskat2d == 0 && F.toolStripButton1.Checked &&
                 Myglobals.ToExtendFactor == 0 && Myglobals.ToTrimFactor == 0 && Myglobals.ToOffsetFactor == 0)
             {
                 Color gripFill = PlanVisualStyle.Grip;
@@ -191,7 +191,7 @@ namespace MIBEZO
                         // A null wall fails this test, because null compared with 0 is false.
                         if (!(wall?.Visible == 0 && wall.In2d == Myglobals.SelectedStory)) continue;
                         if (wall.Selected != 1 && wall.Selected != 2) continue;
-                        if (!((MainForm)F).ShouldDrawPlanArchWallLengthGrips(j)) continue;
+                        if (!F.ShouldDrawPlanArchWallLengthGrips(j)) continue;
 
                         for (int pt = 1; pt <= 2; pt++)
                         {
@@ -199,7 +199,7 @@ namespace MIBEZO
                             float py = wall.PointY2d[pt];
                             // The active grip colour is used only for walls with Selected == 2.
                             using (Brush gripBrush = new SolidBrush(
-                                wall.Selected == 2 && ((MainForm)F).IsArchWallLengthGripEndActive(j, pt)
+                                wall.Selected == 2 && F.IsArchWallLengthGripEndActive(j, pt)
                                     ? gripActive
                                     : gripFill))
                             {
@@ -213,7 +213,7 @@ namespace MIBEZO
                 }
             }
 
-            if (Myglobals.TahreekMaskat2d == 0 & ((MainForm)F).toolStripButton59.Checked)
+            if (Myglobals.TahreekMaskat2d == 0 & F.toolStripButton59.Checked)
             {
                 for (int j = 1; j <= ShellArch.Number; j++)
                 {

@@ -465,7 +465,7 @@ namespace MIBEZO {
     {
         try
         {
-            PictureBox planeBase = ViewRenderTargets.PlanBaseOr((MainForm)F);
+            PictureBox planeBase = ViewRenderTargets.PlanBaseOr(F);
             if (planeBase != null)
             {
                 int w = planeBase.ClientSize.Width;
@@ -531,7 +531,7 @@ namespace MIBEZO {
             if (Myglobals.TahreekMaskat3d != 1 && !DeferOrbitPivotUpdate)
                 UpdateOrbitPivot3d();
 
-            PictureBox view3dBase = ViewRenderTargets.View3DBaseOr((MainForm)F);
+            PictureBox view3dBase = ViewRenderTargets.View3DBaseOr(F);
             // The 3D bitmap is reused only while TahreekMaskat3d is 1. In every other state a new
             // bitmap replaces the old one on each call.
             if (Myglobals.TahreekMaskat3d == 1 && view3dBase.Image != null && view3dBase.Image.Width == Myglobals.BitampWidth3d && view3dBase.Image.Height == Myglobals.BitampHight3d)
@@ -640,7 +640,7 @@ namespace MIBEZO {
 
     public void PlaneAriaelev() {
         try {
-            PictureBox elevBase = ViewRenderTargets.ElevBaseOr((MainForm)F);
+            PictureBox elevBase = ViewRenderTargets.ElevBaseOr(F);
             // Same reuse rule as the 3D view: the bitmap is reused only while TahreekMaskatelev is
             // 1 and the size matches.
             if (Myglobals.TahreekMaskatelev == 1 && elevBase.Image != null && elevBase.Image.Width == Myglobals.BitampWidthelev && elevBase.Image.Height == Myglobals.BitampHightelev) {
@@ -845,8 +845,8 @@ namespace MIBEZO {
 
                 // Show Frame Loads of a temperature load: a tick and the value at each frame.
                 if (!planFastPan && Frame.WantsTemperatureLoads)
-                    using (Graphics gTemperature = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image))
-                    using (Font fontTemperature = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel))
+                    using (Graphics gTemperature = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image))
+                    using (Font fontTemperature = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel))
                         DrawFrameTemperatureLabelsPlan(gTemperature, fontTemperature, Brushes.Black);
 
                 try
@@ -905,13 +905,13 @@ namespace MIBEZO {
                 // story index is checked again here.
                 if (!planFastPan && levelValue != null && Myglobals.SelectedStory > 0 && Myglobals.SelectedStory < levelValue.Length)
                 {
-                    MIBEZO.Core.Model.PileFoundationDraw.DrawPlan(PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image), levelValue[Myglobals.SelectedStory]);
+                    MIBEZO.Core.Model.PileFoundationDraw.DrawPlan(PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image), levelValue[Myglobals.SelectedStory]);
                 }
                 if (!planFastPan && ArchOpeningSupport.HasAnyInstances())
                 {
                     if (levelValue != null && Myglobals.SelectedStory > 0 && Myglobals.SelectedStory < levelValue.Length)
                     {
-                        Graphics gPlanSym = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr((MainForm)F).Image);
+                        Graphics gPlanSym = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
                         ArchOpeningSupport.DrawPlanSymbols(gPlanSym, levelValue[Myglobals.SelectedStory]);
                     }
                 }

@@ -22,7 +22,7 @@ namespace MIBEZO
             if (!FVisible) return;
             System.Drawing.Color color = DXFConst.EntColor(this, Converter.FParams.Insert);
             if (color == DXFConst.clNone) color = System.Drawing.Color.Black;
-            MainForm mainForm = (MainForm)MainForm.TryGetMainForm();
+            MainForm mainForm = MainForm.TryGetMainForm();
             int layer = Myglobals.SelectedLayerToDraw;
             for (int i = 1; i <= LayerObject.Number; i++)
             {
@@ -65,7 +65,7 @@ namespace MIBEZO
                 oe.InLayer = layer;
                 oe.XReal = Math.Round(x1e + sign * Point1.X * Math.Cos(ang), roundme);
                 oe.YReal = Math.Round(y1e + sign * Point1.X * Math.Sin(ang), roundme);
-                oe.ZReal = Math.Round((double)Point1.Y, roundme);
+                oe.ZReal = Math.Round(Point1.Y, roundme);
                 oe.Diameter = Math.Round(radius * 2f, roundme);
                 oe.AtElevation = Myglobals.elevGridLine[Myglobals.CadAtElevation];
             }

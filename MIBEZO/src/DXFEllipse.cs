@@ -95,7 +95,7 @@ namespace MIBEZO
                 System.Drawing.Color color = DXFConst.EntColor(this, Converter.FParams.Insert);
                 // An entity with no resolvable colour is stored as black.
                 if (color == DXFConst.clNone) color = System.Drawing.Color.Black;
-                MainForm mainForm = (MainForm)MainForm.TryGetMainForm();
+                MainForm mainForm = MainForm.TryGetMainForm();
                 double levelValue = DROWcls.levelValue[Myglobals.CadAtLevel];
 
                 // No axis swaps the sizes, since rotation already carries the axis direction. With

@@ -127,7 +127,7 @@ namespace MIBEZO
             g.Clear(Color.White);
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 
-            int N = ((MainForm)F).AamoodElement[selectedAamood].SpanNumber;
+            int N = F.AamoodElement[selectedAamood].SpanNumber;
             if (N < 1) return;
 
             double AllLength = 0;
@@ -143,7 +143,7 @@ namespace MIBEZO
             // stays unused.
             for (int i = N; i >= 1; i--)
             {
-                int fid = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[i, 1];
+                int fid = F.AamoodElement[selectedAamood].SpanBeams[i, 1];
                 int a = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameFirstJoint(fid);
                 int b = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSecondJoint(fid);
                 double zA = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(a);
@@ -474,7 +474,7 @@ namespace MIBEZO
             selectedAamood = aamoodIndex;
             try
             {
-                var slot = ((MainForm)F).AamoodElement[selectedAamood];
+                var slot = F.AamoodElement[selectedAamood];
                 if (slot == null) return false;
                 // A group without a name is shown as "C" plus its index.
                 SetSelectedColumnName(!string.IsNullOrEmpty(slot.Name) ? slot.Name : "C" + selectedAamood.ToString());

@@ -107,9 +107,9 @@ namespace MIBEZO
             Array values = Enum.GetValues(typeof(KnownColor));
             KnownColor randomColorName = (KnownColor)values.GetValue(random.Next(values.Length));
             Color randomColor = Color.FromKnownColor(randomColorName);
-            int r = (int)randomColor.R;
-            int g = (int)randomColor.G;
-            int b = (int)randomColor.B;
+            int r = randomColor.R;
+            int g = randomColor.G;
+            int b = randomColor.B;
             // groupsN is raised before the colour is set because the new row's index equals the
             // new group number.
             this.groupsN++;

@@ -13,7 +13,7 @@ namespace MIBEZO
         /// </summary>
         public static void SaveBlock0(int hala)
         {
-            MainForm mainForm = (MainForm)MainForm.TryGetMainForm();
+            MainForm mainForm = MainForm.TryGetMainForm();
             // The model is prepared for persistence before anything is read. This way the counts
             // and values written below come from the prepared state rather than whatever the
             // editor holds mid-edit.

@@ -15,7 +15,7 @@ namespace MIBEZO
         /// </summary>
         public static void SaveArchBlock(int hala, double startX, double startY, double startZ)
         {
-            MainForm theMainFormReport = (MainForm)MainForm.TryGetMainForm();
+            MainForm theMainFormReport = MainForm.TryGetMainForm();
 
             // Selection is counted first so the index arrays below can be sized exactly; all
             // object arrays are 1-based, running from 1 to the matching Myglobals count.

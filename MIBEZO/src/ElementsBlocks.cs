@@ -537,7 +537,7 @@ namespace MIBEZO
       Form1Modules.PrepareModelForPersistence();
       Myglobals.TheFileIsChanged = 1;
 
-      ((MainForm)singApp).MakeTempFiles(true);
+            singApp.MakeTempFiles(true);
       drow.Render2d();
       drow.Renderelev();
       drow.Render3d();

@@ -205,7 +205,7 @@ namespace MIBEZO
 
                 Gl.glMatrixMode(Gl.GL_PROJECTION);
                 Gl.glLoadIdentity();
-                double aspect = (double)w / (double)h;
+                double aspect = w / (double)h;
                 // The near and far planes scale with the scene. For _fitRadius 3 they are near
                 // 0.06 and far 80. The near plane never drops below 0.05, which keeps depth
                 // precision usable.

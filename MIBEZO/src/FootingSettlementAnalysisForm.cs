@@ -102,13 +102,13 @@ namespace MIBEZO
             // saved as 20 if OK is pressed. Ranges are cycles 1–20, tolerance 0.001–50, cap 1–500
             // and differential warning 0–500.
             numMaxCycles.Value = ClampDecimal(forFootingDesigner.SettlementMaxCycles,
-                (decimal)numMaxCycles.Minimum, (decimal)numMaxCycles.Maximum);
+                numMaxCycles.Minimum, numMaxCycles.Maximum);
             numTolMm.Value = ClampDecimal((decimal)forFootingDesigner.SettlementTolMm,
-                (decimal)numTolMm.Minimum, (decimal)numTolMm.Maximum);
+                numTolMm.Minimum, numTolMm.Maximum);
             numCapMm.Value = ClampDecimal((decimal)forFootingDesigner.CapSettlementMm,
-                (decimal)numCapMm.Minimum, (decimal)numCapMm.Maximum);
+                numCapMm.Minimum, numCapMm.Maximum);
             numDiffWarnMm.Value = ClampDecimal((decimal)forFootingDesigner.WarnDifferentialMm,
-                (decimal)numDiffWarnMm.Minimum, (decimal)numDiffWarnMm.Maximum);
+                numDiffWarnMm.Minimum, numDiffWarnMm.Maximum);
 
             // This must come before UpdateIterativeEditorsEnabled and UpdateCapEditorsEnabled,
             // which read button1.Enabled to decide whether the spinners can be edited.

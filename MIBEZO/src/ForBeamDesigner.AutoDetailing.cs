@@ -180,7 +180,7 @@ namespace MIBEZO
 						// An interior support bar extends into both adjacent spans by the same
 						// length, based on the longer clear span. Example: for clear spans 4.2 and
 						// 5.6, 5.6 is used on both sides.
-						double num18 = BeamDetailingLengths.SupportHalfIntoSpanM(num13, (double)Jaez.IrsaaUpMiddle, BarsSuUpD[i, i2], fy, fc);
+						double num18 = BeamDetailingLengths.SupportHalfIntoSpanM(num13, Jaez.IrsaaUpMiddle, BarsSuUpD[i, i2], fy, fc);
 						reinforcementBars.PointXR[1] = num - num18 - SupportWeidth[i] / 2.0;
 						reinforcementBars.PointXR[2] = num + num18 + SupportWeidth[i] / 2.0;
 						// The support bar's ends are recorded as the left limit (array2) of the
@@ -221,7 +221,7 @@ namespace MIBEZO
 						reinforcementBars.Kind = 1;
 						reinforcementBars.Number = BarsSuUpNo[i, i2];
 						reinforcementBars.Diameter = BarsSuUpD[i, i2];
-						double diameter = (double)reinforcementBars.Diameter;
+						double diameter = reinforcementBars.Diameter;
 						reinforcementBars.PointYR[1] = num2;
 						reinforcementBars.PointYR[2] = reinforcementBars.PointYR[1];
 						if (i != Spans + 1)
@@ -313,8 +313,8 @@ namespace MIBEZO
 						}
 						// The span top bar overlaps the support bars by a lap length at each end.
 						// This is why it is placed after them.
-						double num26 = BeamDetailingLengths.LapOrEmbedM(num22, (double)Jaez.TarakobUp, fy2, fc2);
-						double num27 = BeamDetailingLengths.LapOrEmbedM(num23, (double)Jaez.TarakobUp, fy2, fc2);
+						double num26 = BeamDetailingLengths.LapOrEmbedM(num22, Jaez.TarakobUp, fy2, fc2);
+						double num27 = BeamDetailingLengths.LapOrEmbedM(num23, Jaez.TarakobUp, fy2, fc2);
 						num6 = num24 - num26;
 						num7 = num25 + num27;
 						ReinforcementBars reinforcementBars2 = new ReinforcementBars();
@@ -332,7 +332,7 @@ namespace MIBEZO
 						reinforcementBars2.Kind = 1;
 						reinforcementBars2.Number = BarsSpUpNo[i, i2];
 						reinforcementBars2.Diameter = BarsSpUpD[i, i2];
-						double diameter = (double)reinforcementBars2.Diameter;
+						double diameter = reinforcementBars2.Diameter;
 						reinforcementBars2.PointYR[1] = num2;
 						reinforcementBars2.PointYR[2] = reinforcementBars2.PointYR[1];
 						reinforcementBars2.PointZR[1] = ResolveLongBarZ(i, true, reinforcementBars2.Diameter);
@@ -394,13 +394,13 @@ namespace MIBEZO
 				{
 					if (BarsSpDnNo[i, i2] > 0)
 					{
-						double num31 = (double)BarsSpDnD[i, i2];
+						double num31 = BarsSpDnD[i, i2];
 						ReinforcementBars reinforcementBars3 = new ReinforcementBars();
 						reinforcementBars3.PointNumbers = 2;
 						// Span bottom bars run past each support face by TarakobDn bar diameters.
 						// Example: with TarakobDn 40 and a 16 mm bar, that is 0.64 m.
-						reinforcementBars3.PointXR[1] = num + SupportWeidth[i] / 2.0 - (double)Jaez.TarakobDn * num31 / 1000.0;
-						reinforcementBars3.PointXR[2] = num + BeamLength[i] - SupportWeidth[i + 1] / 2.0 + (double)Jaez.TarakobDn * num31 / 1000.0;
+						reinforcementBars3.PointXR[1] = num + SupportWeidth[i] / 2.0 - Jaez.TarakobDn * num31 / 1000.0;
+						reinforcementBars3.PointXR[2] = num + BeamLength[i] - SupportWeidth[i + 1] / 2.0 + Jaez.TarakobDn * num31 / 1000.0;
 						num2 = num10 + 1.0;
 						for (int j2 = 1; j2 <= ReinforcementBarNumber; j2++)
 						{
@@ -412,7 +412,7 @@ namespace MIBEZO
 						reinforcementBars3.Kind = 2;
 						reinforcementBars3.Number = BarsSpDnNo[i, i2];
 						reinforcementBars3.Diameter = BarsSpDnD[i, i2];
-						double diameter = (double)reinforcementBars3.Diameter;
+						double diameter = reinforcementBars3.Diameter;
 						reinforcementBars3.PointYR[1] = num2;
 						reinforcementBars3.PointYR[2] = reinforcementBars3.PointYR[1];
 						reinforcementBars3.PointZR[1] = ResolveLongBarZ(i, false, reinforcementBars3.Diameter);
@@ -530,7 +530,7 @@ namespace MIBEZO
 							reinforcementBars4.Kind = 2;
 							reinforcementBars4.Number = BarsSuDnNo[i, i2];
 							reinforcementBars4.Diameter = BarsSuDnD[i, i2];
-							double diameter2 = (double)reinforcementBars4.Diameter;
+							double diameter2 = reinforcementBars4.Diameter;
 							reinforcementBars4.PointYR[1] = num2;
 							reinforcementBars4.PointYR[2] = reinforcementBars4.PointYR[1];
 							if (i < Spans + 1)

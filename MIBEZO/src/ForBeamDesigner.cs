@@ -290,16 +290,16 @@ namespace MIBEZO
             ((JaezSectionForm)F1).pictureBox1.Image = FormSecton;
             var g = Graphics.FromImage(((JaezSectionForm)F1).pictureBox1.Image);
             var pen = new System.Drawing.Pen(Color.Black, 2);
-            var fontM = new System.Drawing.Font("Tahoma", (float)11, FontStyle.Regular, GraphicsUnit.Pixel);
+            var fontM = new System.Drawing.Font("Tahoma", 11, FontStyle.Regular, GraphicsUnit.Pixel);
             var solidBrushM = new SolidBrush(Color.Green);
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
             if (SEC == "R" || SEC == "")
             {
                 PointF[] Poin = new PointF[6];
                 Poin[1].X = (float)(StartY - widthReal / 2 * zoom);
-                Poin[1].Y = (float)StartZ;
+                Poin[1].Y = StartZ;
                 Poin[2].X = (float)(StartY + widthReal / 2 * zoom);
-                Poin[2].Y = (float)StartZ;
+                Poin[2].Y = StartZ;
                 Poin[3].X = (float)(StartY + widthReal / 2 * zoom);
                 Poin[3].Y = (float)(StartZ + hightReal * zoom);
                 Poin[4].X = (float)(StartY - widthReal / 2 * zoom);
@@ -606,7 +606,7 @@ namespace MIBEZO
                 var BSelectedLoadCompination = SelectedLoadCompination;
                 for (int i = 1; i <= Jaez.Number; i++)
                 {
-                    var n = (int)((MainForm)Fm).JaezElement[i].SpanBeams[1, 1];
+                    var n = ((MainForm)Fm).JaezElement[i].SpanBeams[1, 1];
                     {
                         if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSelected(n) == 1)
                         {
@@ -620,7 +620,7 @@ namespace MIBEZO
 
                 for (int i = 1; i <= Jaez.Number; i++)
                 {
-                    var n = (int)((MainForm)Fm).JaezElement[i].SpanBeams[1, 1];
+                    var n = ((MainForm)Fm).JaezElement[i].SpanBeams[1, 1];
                     if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSelected(n) == 1 || selectedcount == 0)
                     {
                         {
@@ -760,7 +760,7 @@ namespace MIBEZO
                                                         ji <= ((MainForm)Fm).JaezElement[i].SpanBeamsNumber[ij];
                                                         ji++)
                                                     {
-                                                        int n10 = (int)((MainForm)Fm).JaezElement[i].SpanBeams[ij, ji];
+                                                        int n10 = ((MainForm)Fm).JaezElement[i].SpanBeams[ij, ji];
                                                         AmsDraw.AddNewSectionWH(n10, Width, Height);
 
                                                     }

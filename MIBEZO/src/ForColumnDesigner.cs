@@ -1238,7 +1238,7 @@ namespace MIBEZO
                 }
             }
 
-            TIEDR = (int)(SectionStoreAccess.TryGetSection(theSection, out var _s2) && _s2 != null ? _s2.ConfinementBarSize : 0);
+            TIEDR = SectionStoreAccess.TryGetSection(theSection, out var _s2) && _s2 != null ? _s2.ConfinementBarSize : 0;
 
             // The tie size is the larger of the section's confinement bar and the tie implied by
             // the longitudinal bar.

@@ -439,7 +439,7 @@ namespace MIBEZO
                     // loaded instead.
                     GraphicDocument.RemovePlanStory(story);
                 }
-                SwitchPlanArchToStory(story, liveStory > 0 ? (int?)liveStory : null, userNavigation: false);
+                SwitchPlanArchToStory(story, liveStory > 0 ? liveStory : null, userNavigation: false);
                 GraphicDocument.CapturePlanFromLive(story);
             }
             catch { }

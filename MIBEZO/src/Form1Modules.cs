@@ -13,7 +13,7 @@ namespace MIBEZO
 
         public static int arcisdeleted2;
 
-        private MainForm F = MainForm.TryGetMainForm() as MainForm;
+        private MainForm F = MainForm.TryGetMainForm();
 
         public static void GetJointsConnectionsFrames()
         {
@@ -87,7 +87,7 @@ namespace MIBEZO
         /// </summary>
         public static void UpdateGroups()
         {
-            MainForm form = (MainForm)MainForm.TryGetMainForm();
+            MainForm form = MainForm.TryGetMainForm();
             int groupCount = 0;
             int oldGroup = 0;
             // oldGroups[n] holds the old id that now maps to n. Slot 0 is unused, so at most 499
@@ -213,7 +213,7 @@ namespace MIBEZO
         public static void RemoveGroups()
         {
             int changed = 0;
-            MainForm form = (MainForm)MainForm.TryGetMainForm();
+            MainForm form = MainForm.TryGetMainForm();
             for (int frame = 1; frame <= MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount(); frame++)
             {
                 if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSelected(frame) == 1 & MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameGroup(frame) != 0)
@@ -266,7 +266,7 @@ namespace MIBEZO
         public static void AddGroup()
         {
             int changed = 0;
-            MainForm form = (MainForm)MainForm.TryGetMainForm();
+            MainForm form = MainForm.TryGetMainForm();
             Groups.Number++;
             for (int frame = 1; frame <= MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount(); frame++)
             {
@@ -337,7 +337,7 @@ namespace MIBEZO
             // Active-sheet graphics take priority over structural deletion.
             try
             {
-                MainForm sheetTarget = this.F as MainForm;
+                MainForm sheetTarget = F;
                 if (sheetTarget != null && sheetTarget.TryDeleteActiveSheetGraphics())
                     return; // Sheet handled the delete; do NOT fall through.
             }

@@ -78,16 +78,16 @@ namespace MIBEZO
             num8 = num11;
             // Grid spacing. For example, a 400-unit wide box with LineNO1 = 10 gives a 40-unit
             // spacing.
-            num3 = num14 / (double)LineNO1;
-            num4 = num15 / (double)LineNO2;
+            num3 = num14 / LineNO1;
+            num4 = num15 / LineNO2;
             // Lines of constant local x run from the bottom of the box to its top. The loop makes
             // LineNO1 + 1 lines so that both outer edges are included.
             for (int i = 1; i <= LineNO1 + 1; i++)
             {
                 num2++;
-                array3[num2] = num5 + num3 * (double)(i - 1);
+                array3[num2] = num5 + num3 * (i - 1);
                 array4[num2] = num6;
-                array5[num2] = num5 + num3 * (double)(i - 1);
+                array5[num2] = num5 + num3 * (i - 1);
                 array6[num2] = num8;
             }
             // Lines of constant local y run from the left of the box to its right. They share the
@@ -96,9 +96,9 @@ namespace MIBEZO
             {
                 num2++;
                 array3[num2] = num5;
-                array4[num2] = num6 + num4 * (double)(i - 1);
+                array4[num2] = num6 + num4 * (i - 1);
                 array5[num2] = num7;
-                array6[num2] = num6 + num4 * (double)(i - 1);
+                array6[num2] = num6 + num4 * (i - 1);
             }
             // Rotates the grid back by +Angle into section coordinates. Indices 1..num2 here cover
             // only the grid lines, since the outline and tie lines are appended after this loop.
@@ -298,7 +298,7 @@ namespace MIBEZO
                     RecNet[j, 0] = SectionStoreAccess.EnsureSection(i).Designer.BarsXR[j + 1] - recShapesCenterX;
                     RecNet[j, 1] = SectionStoreAccess.EnsureSection(i).Designer.BarsYR[j + 1] - recShapesCenterY;
                     array2[j] = Math.PI * BarAreaR * BarAreaR / 4.0;
-                    array[j] = (int)SectionStoreAccess.EnsureSection(i).Designer.BarsMaterial[j + 1];
+                    array[j] = SectionStoreAccess.EnsureSection(i).Designer.BarsMaterial[j + 1];
                 }
                 int fibersNumber = SectionStoreAccess.EnsureSection(i).Fibers.FibersNumber;
                 // FiberR is reallocated for each section to match that section's own fiber count.
@@ -330,7 +330,7 @@ namespace MIBEZO
                         double[] array4 = new double[recBarsNumber + 1];
                         for (int k = 1; k <= recBarsNumber; k++)
                         {
-                            array3[k] = (int)SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIEDR[k];
+                            array3[k] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIEDR[k];
                             array4[k] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIESh[k];
                         }
                         double[] array5 = new double[barsNumber + 1];
@@ -429,7 +429,7 @@ namespace MIBEZO
                     RecNet[j, 0] = SectionStoreAccess.EnsureSection(i).Designer.BarsXR[j + 1] - recShapesCenterX;
                     RecNet[j, 1] = SectionStoreAccess.EnsureSection(i).Designer.BarsYR[j + 1] - recShapesCenterY;
                     array2[j] = Math.PI * BarAreaR * BarAreaR / 4.0;
-                    array[j] = (int)SectionStoreAccess.EnsureSection(i).Designer.BarsMaterial[j + 1];
+                    array[j] = SectionStoreAccess.EnsureSection(i).Designer.BarsMaterial[j + 1];
                 }
                 int fibersNumber = SectionStoreAccess.EnsureSection(i).Fibers.FibersNumber;
                 // A count of zero means the section was never meshed. Returning here leaves the
@@ -457,7 +457,7 @@ namespace MIBEZO
                         double[] array4 = new double[recBarsNumber + 1];
                         for (int k2 = 1; k2 <= recBarsNumber; k2++)
                         {
-                            array3[k2] = (int)SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIEDR[k2];
+                            array3[k2] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIEDR[k2];
                             array4[k2] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIESh[k2];
                         }
                         double[] array5 = new double[barsNumber + 1];

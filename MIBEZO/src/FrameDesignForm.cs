@@ -268,8 +268,8 @@ namespace MIBEZO
                         if (StructuralModelAnalysisBridge.FrameResults.ReinforcementAmount1[i] != -1 &&
                             SectionStoreAccess.EnsureSection(xm).DesignType == 1)
                         {
-                            double PP = (double)0, M2 = (double)0, M3 = (double)0, PP2 = (double)0, M22 = (double)0, M32 = (double)0, Pmax = 0;
-                            double PL = (double)0, PL2 = (double)0;
+                            double PP = 0, M2 = 0, M3 = 0, PP2 = 0, M22 = 0, M32 = 0, Pmax = 0;
+                            double PL = 0, PL2 = 0;
                             // Sums factored results at station 0 for the first set and at the last
                             // station, GetFrameAnalisesSecNumbers(i), for the second. Only the two
                             // ends of a column are designed.
@@ -432,7 +432,7 @@ namespace MIBEZO
                             {
                                 StructuralModelAnalysisBridge.FrameResults.ReinforcementAmount1[i] = -1;
                                 StructuralModelAnalysisBridge.FrameResults.ReinforcementCombo1[i] = Lc;
-                                StructuralModelAnalysisBridge.FrameResults.ReinforcementDistance1[i] = (double)0;
+                                StructuralModelAnalysisBridge.FrameResults.ReinforcementDistance1[i] = 0;
                                 StructuralModelAnalysisBridge.FrameResults.ReinforcementRatio1[i] = -1;
                                 R1 = -1;
                             }
@@ -458,11 +458,11 @@ namespace MIBEZO
                         // failure, so beams are designed for every combination.
                         if (SectionStoreAccess.EnsureSection(xm).DesignType == 2)
                         {
-                            double M3_POS = (double)0, V2_POS = (double)0;
-                            double M3_POSL = (double)0, M3_NEGL = (double)0, V2_NEGL = (double)0;
-                            double M3_POSR = (double)0, M3_NEGR = (double)0, V2_NEGR = (double)0;
-                            double M3_POSM = (double)0, M3_NEGM = (double)0, V2_NEGM = (double)0;
-                            double M3U = (double)0;
+                            double M3_POS = 0, V2_POS = 0;
+                            double M3_POSL = 0, M3_NEGL = 0, V2_NEGL = 0;
+                            double M3_POSR = 0, M3_NEGR = 0, V2_NEGR = 0;
+                            double M3_POSM = 0, M3_NEGM = 0, V2_NEGM = 0;
+                            double M3U = 0;
                             // Splits stations 0..NU234 into three zones by integer division, and
                             // the middle zone takes the remainder. Example: NU234 = 10 gives MAXN1
                             // = 3 and MAXN3 = 4, so the zones are 0..3, 3..7 and 7..10. Boundary
@@ -476,8 +476,8 @@ namespace MIBEZO
                             // Beam11/12 and S1.
                             for (int k = 0; k <= MAXN1; k++)
                             {
-                                M3_POS = (double)0;
-                                V2_POS = (double)0;
+                                M3_POS = 0;
+                                V2_POS = 0;
                                 for (int k1 = 1; k1 <= In[j]; k1++)
                                 {
                                     int Ln = Loadn[j, k1] - 1;
@@ -499,8 +499,8 @@ namespace MIBEZO
                             // The middle stations feed *M, which is stored as Beam31/32 and S3.
                             for (int k = MAXN1; k <= MAXN1 + MAXN3; k++)
                             {
-                                M3_POS = (double)0;
-                                V2_POS = (double)0;
+                                M3_POS = 0;
+                                V2_POS = 0;
                                 for (int k1 = 1; k1 <= In[j]; k1++)
                                 {
                                     int Ln = Loadn[j, k1] - 1;
@@ -517,8 +517,8 @@ namespace MIBEZO
                             // The last stations feed *L, which is stored as Beam21/22 and S2.
                             for (int k = MAXN1 + MAXN3; k <= NU234; k++)
                             {
-                                M3_POS = (double)0;
-                                V2_POS = (double)0;
+                                M3_POS = 0;
+                                V2_POS = 0;
                                 for (int k1 = 1; k1 <= In[j]; k1++)
                                 {
                                     int Ln = Loadn[j, k1] - 1;

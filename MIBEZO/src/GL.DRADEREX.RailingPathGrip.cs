@@ -491,7 +491,7 @@ namespace MIBEZO
             Gl.glDepthMask(Gl.GL_FALSE);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
             // Pattern 0x00FF at factor 1 gives a dash of 8 pixels on and 8 off.
-            Gl.glLineStipple(1, unchecked((short)0x00FF));
+            Gl.glLineStipple(1, unchecked(0x00FF));
             Gl.glLineWidth(1.6f);
             Gl.glColor4f(0.45f, 0.48f, 0.55f, 0.9f);
             Gl.glBegin(Gl.GL_LINE_STRIP);
@@ -585,7 +585,7 @@ namespace MIBEZO
             Gl.glDepthMask(Gl.GL_FALSE);
 
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(1, unchecked((short)0x00FF));
+            Gl.glLineStipple(1, unchecked(0x00FF));
             Gl.glLineWidth(2f);
             Gl.glColor4f(0.95f, 0.55f, 0.12f, 0.95f);
             Gl.glBegin(Gl.GL_LINE_STRIP);
@@ -796,7 +796,7 @@ namespace MIBEZO
             // first rim vertex; the line loop closes itself and stops one short.
             for (int i = 0; i <= CircleSegs; i++)
             {
-                double a = (Math.PI * 2.0) * (double)i / CircleSegs;
+                double a = (Math.PI * 2.0) * i / CircleSegs;
                 Gl.glVertex2f(sx + r * (float)Math.Cos(a), sy + r * (float)Math.Sin(a));
             }
             Gl.glEnd();
@@ -806,7 +806,7 @@ namespace MIBEZO
             Gl.glBegin(Gl.GL_LINE_LOOP);
             for (int i = 0; i < CircleSegs; i++)
             {
-                double a = (Math.PI * 2.0) * (double)i / CircleSegs;
+                double a = (Math.PI * 2.0) * i / CircleSegs;
                 Gl.glVertex2f(sx + r * (float)Math.Cos(a), sy + r * (float)Math.Sin(a));
             }
             Gl.glEnd();

@@ -410,7 +410,7 @@ namespace MIBEZO
                     closeThickness: true, wallProfile: true,
                     include: hasSlabMesh
                         ? (i => { int t = SurfaceShell.Type[i]; return t != 1 && t != 4; })
-                        : (Func<int, bool>)null);
+                        : null);
 
             if (!hasWallMesh && !slabLines && !EnhancedArchMeshCache.SkipSoupArchitecture)
                 CollectGrouped(fillsByKind[CapWall], faceStrokes,
@@ -1852,8 +1852,8 @@ namespace MIBEZO
             int cmp = Comparer(a, b);
             PKey lo = cmp <= 0 ? a : b;
             PKey hi = cmp <= 0 ? b : a;
-            long ha = (long)lo.X * 73856093L ^ (long)lo.Y * 19349663L ^ (long)lo.Z * 83492791L;
-            long hb = (long)hi.X * 73856093L ^ (long)hi.Y * 19349663L ^ (long)hi.Z * 83492791L;
+            long ha = lo.X * 73856093L ^ lo.Y * 19349663L ^ lo.Z * 83492791L;
+            long hb = hi.X * 73856093L ^ hi.Y * 19349663L ^ hi.Z * 83492791L;
             return ha * 31L + hb;
         }
 

@@ -702,7 +702,7 @@ namespace MIBEZO
                     Gl.glEnd();
 
                     Gl.glLineWidth(1f);
-                    Gl.glColor4ub(edgeR, edgeG, edgeB, (byte)220);
+                    Gl.glColor4ub(edgeR, edgeG, edgeB, 220);
                     Gl.glBegin(Gl.GL_LINE_LOOP);
                     VertexReal(x1, y1, z1);
                     VertexReal(x2, y2, z2);
@@ -838,7 +838,7 @@ namespace MIBEZO
         private static void EmitShellMedianEdges(int shellIndex, int np, byte r, byte g, byte b)
         {
             Gl.glLineWidth(1f);
-            Gl.glColor4ub(r, g, b, (byte)220);
+            Gl.glColor4ub(r, g, b, 220);
             Gl.glBegin(Gl.GL_LINE_LOOP);
             for (int s = 1; s <= np; s++)
             {
@@ -982,7 +982,7 @@ namespace MIBEZO
             Gl.glDisable(Gl.GL_DEPTH_TEST);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
             // The pattern 0x00FF with factor 1 gives 8-pixel dashes with 8-pixel gaps.
-            Gl.glLineStipple(1, (short)0x00FF);
+            Gl.glLineStipple(1, 0x00FF);
             Gl.glLineWidth(2.5f);
             Gl.glColor3ub(0, 220, 255);
             Gl.glDepthMask(Gl.GL_FALSE);
@@ -1057,7 +1057,7 @@ namespace MIBEZO
 
             Gl.glDisable(Gl.GL_DEPTH_TEST);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(1, (short)0x00FF);
+            Gl.glLineStipple(1, 0x00FF);
             Gl.glLineWidth(2.5f);
             Gl.glColor3ub(0, 220, 255);
             Gl.glDepthMask(Gl.GL_FALSE);

@@ -830,7 +830,7 @@ namespace MIBEZO
                 Gl.glDisable(Gl.GL_LINE_STIPPLE);
                 // The pattern is reset to all bits on in case a stipple is enabled elsewhere under
                 // this attribute push.
-                Gl.glLineStipple(1, unchecked((short)-1));
+                Gl.glLineStipple(1, unchecked(-1));
                 Gl.glEnable(Gl.GL_LINE_SMOOTH);
                 Gl.glEnable(Gl.GL_BLEND);
                 Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
@@ -877,7 +877,7 @@ namespace MIBEZO
         {
             Gl.glDisable(Gl.GL_LINE_SMOOTH);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(AxisStippleFactor, unchecked((short)AxisStipplePattern));
+            Gl.glLineStipple(AxisStippleFactor, unchecked(AxisStipplePattern));
             Gl.glLineWidth(AxisLineWidth);
         }
 
@@ -2068,7 +2068,7 @@ namespace MIBEZO
             Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glDisable(Gl.GL_LINE_SMOOTH);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(1, unchecked((short)0x0F0F));
+            Gl.glLineStipple(1, unchecked(0x0F0F));
             Gl.glLineWidth(1.2f);
             Gl.glColor4f(0.5f, 0.5f, 0.5f, 0.95f);
             AmsSeg(fx, fy, ox1, oy1);
@@ -2164,7 +2164,7 @@ namespace MIBEZO
                 if (_angleTexW != bmp.Width || _angleTexH != bmp.Height)
                 {
                     // GDI+ 32bpp ARGB is stored as BGRA in memory, hence the BGRA upload format.
-                    Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, (int)Gl.GL_RGBA, bmp.Width, bmp.Height, 0,
+                    Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, bmp.Width, bmp.Height, 0,
                         Gl.GL_BGRA_EXT, Gl.GL_UNSIGNED_BYTE, data.Scan0);
                     _angleTexW = bmp.Width;
                     _angleTexH = bmp.Height;
@@ -2293,7 +2293,7 @@ namespace MIBEZO
             Gl.glDisable(Gl.GL_DEPTH_TEST);
             Gl.glDepthMask(Gl.GL_FALSE);
             Gl.glDisable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(1, unchecked((short)-1));
+            Gl.glLineStipple(1, unchecked(-1));
             Gl.glDisable(Gl.GL_LINE_SMOOTH);
             Gl.glDisable(Gl.GL_POINT_SMOOTH);
             Gl.glDisable(Gl.GL_POLYGON_SMOOTH);

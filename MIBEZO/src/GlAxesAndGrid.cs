@@ -865,7 +865,7 @@ namespace MIBEZO
 
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
             // Pattern 0x00FF with factor 1 gives dashes of 8 pixels on and 8 off.
-            Gl.glLineStipple(1, (short)0x00FF);
+            Gl.glLineStipple(1, 0x00FF);
             Gl.glLineWidth(1.1f);
             Gl.glColor4f(0.48f, 0.48f, 0.52f, 0.9f);
             Gl.glBegin(Gl.GL_LINES);

@@ -521,7 +521,7 @@ namespace MIBEZO
                 Gl.glEnd();
 
                 Gl.glEnable(Gl.GL_LINE_STIPPLE);
-                Gl.glLineStipple(1, (short)0x0F0F);
+                Gl.glLineStipple(1, 0x0F0F);
                 Gl.glLineWidth(1.2f);
                 Gl.glColor4f(0.18f, 0.45f, 0.9f, 0.6f);
                 Gl.glBegin(Gl.GL_LINE_LOOP);

@@ -155,7 +155,7 @@ namespace MIBEZO
             Gl.glDisable(Gl.GL_LINE_SMOOTH);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
             // The 0x0F0F pattern gives dashes of 4 pixels on and 4 pixels off.
-            Gl.glLineStipple(1, unchecked((short)0x0F0F));
+            Gl.glLineStipple(1, unchecked(0x0F0F));
             Gl.glLineWidth(1.2f);
             Gl.glColor4f(0.5f, 0.5f, 0.5f, 0.95f);
 
@@ -417,7 +417,7 @@ namespace MIBEZO
 
                 // Texture row 0 is the top row of the bitmap, so t=0 goes on the top edge of the
                 // quad and the text is upright.
-                float qx = x, qy = y, qw = (float)(x + w), qh = (float)(y + h);
+                float qx = x, qy = y, qw = x + w, qh = y + h;
 
                 Gl.glBegin(Gl.GL_QUADS);
                 Gl.glTexCoord2f(0f, 0f); Gl.glVertex2f(qx, qy);

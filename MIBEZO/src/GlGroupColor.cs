@@ -82,7 +82,7 @@ namespace MIBEZO
         public static int Stamp()
         {
             if (!Active)
-                return unchecked((int)0x51C0);
+                return unchecked(0x51C0);
             // Arithmetic wraps on overflow; the hash only needs to change, not stay in range.
             unchecked
             {

@@ -274,7 +274,7 @@ namespace MIBEZO
 
             Gl.glLineWidth(2.5f);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(2, unchecked((short)0x00FF));
+            Gl.glLineStipple(2, unchecked(0x00FF));
             Gl.glColor4f(0.75f, 0.1f, 0.75f, 0.95f);
             Gl.glBegin(Gl.GL_LINES);
             // Model (x, y, z) maps to GL (x, z, -y): model Z is up, GL Y is up.

@@ -69,7 +69,7 @@ namespace MIBEZO
                 Gl.glDisable(Gl.GL_LIGHTING);
                 Gl.glDisable(Gl.GL_TEXTURE_2D);
                 Gl.glEnable(Gl.GL_DEPTH_TEST);
-                Gl.glDepthMask((byte)Gl.GL_TRUE);
+                Gl.glDepthMask(Gl.GL_TRUE);
                 Gl.glEnable(Gl.GL_LINE_SMOOTH);
                 Gl.glHint(Gl.GL_LINE_SMOOTH_HINT, Gl.GL_NICEST);
 
@@ -153,7 +153,7 @@ namespace MIBEZO
                 Gl.glHint(Gl.GL_LINE_SMOOTH_HINT, Gl.GL_NICEST);
                 // Loads do not write depth: nearer geometry still occludes them,
                 // but load arrows on the same plane stay visible.
-                Gl.glDepthMask((byte)Gl.GL_FALSE);
+                Gl.glDepthMask(Gl.GL_FALSE);
 
                 if (showFramePower)
                 {
@@ -185,7 +185,7 @@ namespace MIBEZO
             }
             finally
             {
-                Gl.glDepthMask((byte)Gl.GL_TRUE);
+                Gl.glDepthMask(Gl.GL_TRUE);
                 Gl.glPopAttrib();
             }
         }
@@ -268,7 +268,7 @@ namespace MIBEZO
                 {
                     // The source is BGRA because GDI+ Format32bppArgb is stored as B, G, R, A in
                     // memory on little-endian systems.
-                    Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, (int)Gl.GL_RGBA, bmp.Width, bmp.Height, 0,
+                    Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, bmp.Width, bmp.Height, 0,
                         Gl.GL_BGRA_EXT, Gl.GL_UNSIGNED_BYTE, data.Scan0);
                     _texW = bmp.Width; _texH = bmp.Height;
                 }

@@ -281,7 +281,7 @@ namespace MIBEZO
 
                 Gl.glEnable(Gl.GL_LINE_STIPPLE);
                 // The pattern 0x00FF draws 8 pixels on and 8 off, giving dashed reference axes.
-                Gl.glLineStipple(1, unchecked((short)0x00FF));
+                Gl.glLineStipple(1, unchecked(0x00FF));
                 Gl.glLineWidth(baseWidth);
                 // The dashed reference axes are 0.72 of the axis length and use muted colours, so
                 // the thick local axes stay on top and remain distinct.

@@ -1597,7 +1597,7 @@ namespace MIBEZO
                 // up = right × forward, with rightY = 0.
                 float upX = -rightZ * forwardY, upY = rightZ * forwardX - rightX * forwardZ, upZ = rightX * forwardY;
                 Normalize(ref upX, ref upY, ref upZ);
-                float nx = (float)viewW / (float)System.Math.Max(viewH, 1);
+                float nx = viewW / (float)System.Math.Max(viewH, 1);
                 float scale = (float)System.Math.Tan(Helper.DegreeToRad(25d));
                 float x = (2f * mouseX / viewW - 1f) * nx * scale;
                 float y = (1f - 2f * mouseY / viewH) * scale;
@@ -1627,7 +1627,7 @@ namespace MIBEZO
                 float upY = rightZ * fx - rightX * fz;
                 float upZ = rightX * fy - rightY * fx;
                 Normalize(ref upX, ref upY, ref upZ);
-                float nx = (float)viewW / (float)System.Math.Max(viewH, 1);
+                float nx = viewW / (float)System.Math.Max(viewH, 1);
                 float scale = (float)System.Math.Tan(Helper.DegreeToRad(25d));
                 float x = (2f * mouseX / viewW - 1f) * nx * scale;
                 float y = (1f - 2f * mouseY / viewH) * scale;

@@ -70,10 +70,10 @@ namespace MIBEZO
             if (mf == null || mf.IsDisposed || !mf.IsHandleCreated) return;
             try
             {
-                mf.BeginInvoke((Action)(() =>
+                mf.BeginInvoke(() =>
                 {
                     try { RenderForm.SoftRedrawAllOpenGlHosts(); } catch { }
-                }));
+                });
             }
             catch { }
         }

@@ -545,7 +545,7 @@ namespace MIBEZO
                 Tao.OpenGl.Gl.glBlendFunc(Tao.OpenGl.Gl.GL_SRC_ALPHA, Tao.OpenGl.Gl.GL_ONE_MINUS_SRC_ALPHA);
                 Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_LINE_STIPPLE);
                 // 0x00FF gives a dashed line: 8 pixels on, 8 off.
-                Tao.OpenGl.Gl.glLineStipple(1, (short)0x00FF);
+                Tao.OpenGl.Gl.glLineStipple(1, 0x00FF);
                 Tao.OpenGl.Gl.glLineWidth(1.8f);
                 Tao.OpenGl.Gl.glColor4f(EdgeR, EdgeG, EdgeB, 0.9f);
 

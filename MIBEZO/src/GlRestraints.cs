@@ -389,7 +389,7 @@ namespace MIBEZO
             // the same rule Draw uses.
             Gl.glDisable(Gl.GL_LIGHTING);
             Gl.glLineWidth(2.2f);
-            Gl.glColor3ub((byte)40, (byte)40, (byte)120);
+            Gl.glColor3ub(40, 40, 120);
 
             // Zig-zags along the AMS axes; under the joint triad when local axes are set.
             bool useJLoc = TryBeginJointLocalOrient(jointIndex, ox, oy, oz);

@@ -458,9 +458,9 @@ namespace MIBEZO
             Gl.glEnable(Gl.GL_BLEND);
             Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glDisable(Gl.GL_DEPTH_TEST);
-            Gl.glDepthMask((byte)Gl.GL_FALSE);
+            Gl.glDepthMask(Gl.GL_FALSE);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(1, (short)0x00FF);
+            Gl.glLineStipple(1, 0x00FF);
             Gl.glLineWidth(1.6f);
             Gl.glColor4f(0.2f, 0.55f, 0.3f, 0.85f);
             Gl.glBegin(Gl.GL_LINE_LOOP);
@@ -470,7 +470,7 @@ namespace MIBEZO
             Gl.glEnd();
             Gl.glDisable(Gl.GL_LINE_STIPPLE);
             Gl.glLineWidth(1f);
-            Gl.glDepthMask((byte)Gl.GL_TRUE);
+            Gl.glDepthMask(Gl.GL_TRUE);
             Gl.glEnable(Gl.GL_DEPTH_TEST);
             Gl.glPopAttrib();
 
@@ -525,13 +525,13 @@ namespace MIBEZO
             Gl.glEnable(Gl.GL_BLEND);
             Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glDisable(Gl.GL_DEPTH_TEST);
-            Gl.glDepthMask((byte)Gl.GL_FALSE);
+            Gl.glDepthMask(Gl.GL_FALSE);
 
             if (GlFrameOsnap.HasPolarOrthoAssist)
                 GlFrameOsnap.DrawPolarOrthoGuide();
 
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(1, (short)0x00FF);
+            Gl.glLineStipple(1, 0x00FF);
             Gl.glLineWidth(2f);
             Gl.glColor4f(0.05f, 0.35f, 0.95f, 0.95f);
             Gl.glBegin(Gl.GL_LINE_LOOP);
@@ -560,7 +560,7 @@ namespace MIBEZO
             if (_geomSnap && !string.IsNullOrEmpty(_snapType))
                 GlSnapMarkers.Draw(_previewX, _previewY, _baseZ, _snapType, true);
 
-            Gl.glDepthMask((byte)Gl.GL_TRUE);
+            Gl.glDepthMask(Gl.GL_TRUE);
             Gl.glEnable(Gl.GL_DEPTH_TEST);
             Gl.glPopAttrib();
 
@@ -803,7 +803,7 @@ namespace MIBEZO
             Gl.glLoadIdentity();
 
             Gl.glDisable(Gl.GL_DEPTH_TEST);
-            Gl.glDepthMask((byte)Gl.GL_FALSE);
+            Gl.glDepthMask(Gl.GL_FALSE);
             Gl.glDisable(Gl.GL_LIGHTING);
             Gl.glDisable(Gl.GL_TEXTURE_2D);
             Gl.glDisable(Gl.GL_CULL_FACE);
@@ -821,7 +821,7 @@ namespace MIBEZO
             Gl.glPopMatrix();
             Gl.glMatrixMode(Gl.GL_MODELVIEW);
             // The depth mask is restored to true explicitly, besides the attribute pop.
-            Gl.glDepthMask((byte)Gl.GL_TRUE);
+            Gl.glDepthMask(Gl.GL_TRUE);
             Gl.glPopAttrib();
         }
 

@@ -571,7 +571,7 @@ namespace MIBEZO
             Gl.glDisable(Gl.GL_LIGHTING);
             Gl.glDisable(Gl.GL_TEXTURE_2D);
             Gl.glEnable(Gl.GL_DEPTH_TEST);
-            Gl.glDepthMask((byte)Gl.GL_TRUE);
+            Gl.glDepthMask(Gl.GL_TRUE);
             Gl.glEnable(Gl.GL_BLEND);
             Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
 

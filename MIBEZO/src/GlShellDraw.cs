@@ -516,7 +516,7 @@ namespace MIBEZO
             {
                 Gl.glEnable(Gl.GL_LINE_STIPPLE);
                 // The stipple pattern gives a dashed line for this part of the preview.
-                Gl.glLineStipple(1, unchecked((short)0x00FF));
+                Gl.glLineStipple(1, unchecked(0x00FF));
                 Gl.glLineWidth(1.5f);
                 // The fill needs at least three points, counting the hover point as one of them.
                 if (_hasHover && n >= 2)

@@ -34,7 +34,7 @@ namespace MIBEZO
                 Tao.OpenGl.Gl.glDisable(Tao.OpenGl.Gl.GL_CULL_FACE);
                 // Coplanar with shell quads — enable depth if not already enabled.
                 Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_DEPTH_TEST);
-                Tao.OpenGl.Gl.glDepthMask((byte)1);
+                Tao.OpenGl.Gl.glDepthMask(1);
                 Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_LINE_SMOOTH);
                 Tao.OpenGl.Gl.glHint(Tao.OpenGl.Gl.GL_LINE_SMOOTH_HINT, Tao.OpenGl.Gl.GL_NICEST);
                 // The negative offset pulls the lines toward the viewer so they win the depth test
@@ -44,9 +44,9 @@ namespace MIBEZO
                 Tao.OpenGl.Gl.glLineWidth(1f);
                 // White is used on extruded real-shape solids, and brown on plain shells.
                 if (UseLightMeshColor())
-                    Tao.OpenGl.Gl.glColor3ub((byte)255, (byte)255, (byte)255);
+                    Tao.OpenGl.Gl.glColor3ub(255, 255, 255);
                 else
-                    Tao.OpenGl.Gl.glColor3ub((byte)139, (byte)69, (byte)19);
+                    Tao.OpenGl.Gl.glColor3ub(139, 69, 19);
 
                 // A single glBegin/glEnd wraps all shells. Any GL call other than a vertex or
                 // colour inside this span would be invalid.

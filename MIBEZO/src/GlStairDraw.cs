@@ -733,12 +733,12 @@ namespace MIBEZO
                 Gl.glDisable(Gl.GL_LIGHTING);
                 Gl.glDisable(Gl.GL_TEXTURE_2D);
                 Gl.glEnable(Gl.GL_DEPTH_TEST);
-                Gl.glDepthMask((byte)1);
+                Gl.glDepthMask(1);
                 Gl.glEnable(Gl.GL_BLEND);
                 Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
 
                 Gl.glEnable(Gl.GL_LINE_STIPPLE);
-                Gl.glLineStipple(1, unchecked((short)0x00FF));
+                Gl.glLineStipple(1, unchecked(0x00FF));
                 Gl.glLineWidth(2.2f);
                 Gl.glColor4f(EdgeR, EdgeG, EdgeB, 0.95f);
                 Gl.glBegin(Gl.GL_LINE_STRIP);
@@ -777,12 +777,12 @@ namespace MIBEZO
             // Existing stair guides are drawn with no depth test and no depth writes, so they show
             // through the model and do not occlude it.
             Gl.glDisable(Gl.GL_DEPTH_TEST);
-            Gl.glDepthMask((byte)0);
+            Gl.glDepthMask(0);
             Gl.glEnable(Gl.GL_BLEND);
             Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
 
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(1, unchecked((short)0x0F0F));
+            Gl.glLineStipple(1, unchecked(0x0F0F));
             Gl.glLineWidth(1.6f);
             Gl.glColor4f(EdgeR, EdgeG, EdgeB, 0.95f);
 
@@ -811,7 +811,7 @@ namespace MIBEZO
                 }
             }
 
-            Gl.glDepthMask((byte)1);
+            Gl.glDepthMask(1);
             Gl.glPopAttrib();
         }
 

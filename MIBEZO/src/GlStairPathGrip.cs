@@ -1108,7 +1108,7 @@ namespace MIBEZO
                     {
                         // View regeneration is queued onto the UI thread, and the form is checked
                         // again since it may close before the delegate runs.
-                        mf.BeginInvoke((Action)(() =>
+                        mf.BeginInvoke(() =>
                         {
                             try
                             {
@@ -1120,7 +1120,7 @@ namespace MIBEZO
                                 mf.MakeTempFilesIfNotYetThisTurn(false);
                             }
                             catch { }
-                        }));
+                        });
                     }
                 }
                 catch { }

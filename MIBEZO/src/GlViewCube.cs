@@ -435,7 +435,7 @@ namespace MIBEZO
                     Gl.glTexImage2D(
                         Gl.GL_TEXTURE_2D,
                         0,
-                        (int)Gl.GL_RGBA,
+                        Gl.GL_RGBA,
                         bmp.Width,
                         bmp.Height,
                         0,

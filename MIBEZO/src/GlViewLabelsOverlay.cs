@@ -233,7 +233,7 @@ namespace MIBEZO
                 // Storage is reallocated only when the viewport size changes.
                 if (texW != bmp.Width || texH != bmp.Height)
                 {
-                    Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, (int)Gl.GL_RGBA, bmp.Width, bmp.Height, 0,
+                    Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGBA, bmp.Width, bmp.Height, 0,
                         Gl.GL_BGRA_EXT, Gl.GL_UNSIGNED_BYTE, data.Scan0);
                     texW = bmp.Width; texH = bmp.Height;
                 }

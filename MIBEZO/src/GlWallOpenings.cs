@@ -29,7 +29,7 @@ namespace MIBEZO
                 Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_DEPTH_TEST);
                 // Depth writes are turned off so the outlines do not hide each other or later
                 // overlays. The mask is restored explicitly before the pop as well.
-                Tao.OpenGl.Gl.glDepthMask((byte)0);
+                Tao.OpenGl.Gl.glDepthMask(0);
                 Tao.OpenGl.Gl.glColor3f(0.78f, 0.12f, 0.12f);
                 Tao.OpenGl.Gl.glLineWidth(2f);
 
@@ -75,7 +75,7 @@ namespace MIBEZO
             {
                 if (attribPushed)
                 {
-                    try { Tao.OpenGl.Gl.glDepthMask((byte)1); } catch { }
+                    try { Tao.OpenGl.Gl.glDepthMask(1); } catch { }
                     try { Tao.OpenGl.Gl.glPopAttrib(); } catch { }
                 }
             }

@@ -166,7 +166,7 @@ namespace MIBEZO
             // Depth testing and depth writes are off so the translucent plane never hides members
             // behind it and never blocks later geometry in the depth buffer.
             Gl.glDisable(Gl.GL_DEPTH_TEST);
-            Gl.glDepthMask((byte)Gl.GL_FALSE);
+            Gl.glDepthMask(Gl.GL_FALSE);
             Gl.glEnable(Gl.GL_BLEND);
             Gl.glBlendFunc(Gl.GL_SRC_ALPHA, Gl.GL_ONE_MINUS_SRC_ALPHA);
             Gl.glDisable(Gl.GL_CULL_FACE);
@@ -256,7 +256,7 @@ namespace MIBEZO
             Gl.glPushMatrix();
             Gl.glLoadIdentity();
             Gl.glDisable(Gl.GL_DEPTH_TEST);
-            Gl.glDepthMask((byte)Gl.GL_FALSE);
+            Gl.glDepthMask(Gl.GL_FALSE);
             Gl.glDisable(Gl.GL_LIGHTING);
             Gl.glDisable(Gl.GL_TEXTURE_2D);
             Gl.glDisable(Gl.GL_CULL_FACE);
@@ -273,7 +273,7 @@ namespace MIBEZO
             Gl.glPopMatrix();
             Gl.glMatrixMode(Gl.GL_MODELVIEW);
             // Depth mask is restored explicitly as well as through the attribute pop.
-            Gl.glDepthMask((byte)Gl.GL_TRUE);
+            Gl.glDepthMask(Gl.GL_TRUE);
             Gl.glPopAttrib();
         }
 

@@ -392,7 +392,7 @@ namespace MIBEZO
 				}
 				cover /= 4d;
 
-				double barArea = Math.Pow((double)barDiameter, 2d) * Math.PI / 4d;
+				double barArea = Math.Pow(barDiameter, 2d) * Math.PI / 4d;
 				double tieAreaX = Math.Pow(tieDiameterX, 2d) * Math.PI / 4d;
 				double tieAreaY = Math.Pow(tieDiameterY, 2d) * Math.PI / 4d;
 				// Core dimensions subtract both covers and one tie diameter, in metres; a

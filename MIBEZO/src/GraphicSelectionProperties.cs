@@ -826,7 +826,7 @@ namespace MIBEZO
         {
             // The plan and elevation membership indices are separate, so polyline ids must be
             // looked up in the space they were collected from.
-            GraphicMembershipIndex gfx = elevSpace ? (GraphicMembershipIndex)host.ElevGfx() : host.PlanGfx();
+            GraphicMembershipIndex gfx = elevSpace ? host.ElevGfx() : host.PlanGfx();
             int[] li = gfx.LinesInPoly(pid);
             for (int k = 0; k < li.Length; k++) onLine(LineAt(li[k]));
             int[] ai = gfx.ArcsInPoly(pid);
@@ -886,7 +886,7 @@ namespace MIBEZO
         // ICustomTypeDescriptor
         // -----------------------------------------------------------------
 
-        public PropertyDescriptorCollection GetProperties() { return GetProperties((Attribute[])null); }
+        public PropertyDescriptorCollection GetProperties() { return GetProperties(null); }
 
         public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
         {

@@ -29,7 +29,7 @@ namespace MIBEZO
 
             Gl.glLineWidth(2.5f);
             Gl.glEnable(Gl.GL_LINE_STIPPLE);
-            Gl.glLineStipple(2, unchecked((short)0x00FF));
+            Gl.glLineStipple(2, unchecked(0x00FF));
 
             bool diagramWires = Myglobals.DrawDiagram == 3;
 

@@ -254,7 +254,7 @@ namespace MIBEZO
             DisposeBars();
             try
             {
-                if (F == null) F = MainForm.TryGetMainForm() as MainForm;
+                if (F == null) F = MainForm.TryGetMainForm();
                 if (F == null)
                     return;
 
@@ -765,7 +765,7 @@ namespace MIBEZO
         /// <summary>Sun elevation above horizon (degrees).</summary>
         public static float SunElevation = 55f;
         internal static int TransparencyDrawPass = -1;
-        MainForm F = MainForm.TryGetMainForm() as MainForm;
+        MainForm F = MainForm.TryGetMainForm();
 
     }
 

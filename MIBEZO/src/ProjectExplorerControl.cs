@@ -180,7 +180,7 @@ namespace MIBEZO
             {
                 // Skips events that arrive after the control has been disposed.
                 if (IsDisposed) return;
-                try { if (IsHandleCreated) BeginInvoke((Action)RefreshTree); else RefreshTree(); } catch { }
+                try { if (IsHandleCreated) BeginInvoke(RefreshTree); else RefreshTree(); } catch { }
             };
         }
 
@@ -804,7 +804,7 @@ namespace MIBEZO
             // Can be called from another thread. The work is queued back onto the UI thread, and
             // nothing happens once the control is disposed.
             if (IsDisposed) return;
-            if (InvokeRequired) { try { BeginInvoke((Action)ClearStaleViewSelection); } catch { } return; }
+            if (InvokeRequired) { try { BeginInvoke(ClearStaleViewSelection); } catch { } return; }
             try
             {
                 string tag = _tree.SelectedNode?.Tag as string;

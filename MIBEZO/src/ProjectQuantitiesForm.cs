@@ -366,7 +366,7 @@ namespace MIBEZO
             ApplyMultiplierToJaez(row);
             // The rebuild, which replaces every row and column, is queued to run after the edit event.
             // Code added after this line must not rely on e.RowIndex or the old cells.
-            BeginInvoke((Action)RebuildSchedule);
+            BeginInvoke(RebuildSchedule);
             // Flags the project as modified, because the beam element was changed.
             Myglobals.TheFileIsChanged = 1;
         }

@@ -677,7 +677,7 @@ namespace MIBEZO
 			// 
 			// button1
 			// 
-			this.button1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.button1.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
 			this.button1.Location = new System.Drawing.Point(640, 545);
 			this.button1.Name = "button1";
 			this.button1.Size = new System.Drawing.Size(75, 26);
@@ -843,8 +843,8 @@ namespace MIBEZO
 			// 
 			// labelPerfSummary
 			// 
-			this.labelPerfSummary.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
-						| System.Windows.Forms.AnchorStyles.Right)));
+			this.labelPerfSummary.Anchor = ((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
+                        | System.Windows.Forms.AnchorStyles.Right);
 			this.labelPerfSummary.AutoSize = true;
 			this.labelPerfSummary.Location = new System.Drawing.Point(12, 510);
 			this.labelPerfSummary.MaximumSize = new System.Drawing.Size(610, 40);

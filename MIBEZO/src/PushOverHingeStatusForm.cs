@@ -32,7 +32,7 @@ namespace MIBEZO
             // Apply the global font size, make sure pushover results are
             // available, then translate the visible texts according to
             // Myglobals.TheLanguage and populate the grid.
-            Font theFont = new Font("Tahoma", (float)Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+            Font theFont = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
             labelSummary.Font = theFont;
             foreach (DataGridViewColumn c in gridHinges.Columns)
             {

@@ -544,7 +544,7 @@ namespace MIBEZO
         private static PointF ElevPt(double x, double y, double z)
         {
             AmsDraw.getElevationPoint(x, y, z);
-            return new PointF((float)AmsDraw.Xint, (float)AmsDraw.Yint);
+            return new PointF(AmsDraw.Xint, AmsDraw.Yint);
         }
 
         /// <summary>

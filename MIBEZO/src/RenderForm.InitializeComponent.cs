@@ -92,7 +92,7 @@ namespace MIBEZO
             // label1
             // 
             label1.AutoSize = true;
-            label1.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            label1.Font = new System.Drawing.Font("Tahoma", 12F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, 0);
             label1.ForeColor = System.Drawing.Color.Red;
             label1.Location = new System.Drawing.Point(12, 12);
             label1.Name = "label1";
@@ -530,7 +530,7 @@ namespace MIBEZO
             // 
             AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(224)))), ((int)(((byte)(224)))), ((int)(((byte)(224)))));
+            BackColor = System.Drawing.Color.FromArgb(((byte)(224)), ((byte)(224)), ((byte)(224)));
             ClientSize = new System.Drawing.Size(1008, 750);
             Controls.Add(label2);
             Controls.Add(label1);
@@ -577,7 +577,7 @@ namespace MIBEZO
             callUpdate();
             // The notification is posted so it runs after this click finishes. If posting throws,
             // it runs synchronously instead, so it is never skipped.
-            try { this.BeginInvoke((Action)NotifyAuthoringViewsSelectionChanged); }
+            try { this.BeginInvoke(NotifyAuthoringViewsSelectionChanged); }
             catch { NotifyAuthoringViewsSelectionChanged(); }
             return true;
         }
@@ -613,7 +613,7 @@ namespace MIBEZO
             ShearWallDesigner.PierViewOptions.SetPierSelected(pier, 1);
             callUpdate();
             mf.OpenShearWallPierTab(pier);
-            try { this.BeginInvoke((Action)NotifyAuthoringViewsSelectionChanged); }
+            try { this.BeginInvoke(NotifyAuthoringViewsSelectionChanged); }
             catch { NotifyAuthoringViewsSelectionChanged(); }
             return true;
         }

@@ -736,7 +736,7 @@ namespace MIBEZO
         private void ApplyPreviewScopeFromUi()
         {
             var forms = MainForm.TryGetMainForm();
-            var mf = forms as MainForm;
+            var mf = forms;
             // Falls back to the full scope when the main form cannot be found, even if specific
             // beams are chosen.
             if (radioScopeAll.Checked || mf == null)
@@ -775,7 +775,7 @@ namespace MIBEZO
         private void btnScopeFromSel_Click(object sender, EventArgs e)
         {
             var forms = MainForm.TryGetMainForm();
-            var mf = forms as MainForm;
+            var mf = forms;
             if (mf == null) return;
             var idx = GlPreviewScope.ApplyFromModelSelection(mf);
             if (idx.Count == 0)

@@ -244,7 +244,7 @@ public partial class RenderForm : Form
             mf.OpenStairDesignerTab(hit.Index);
             // Defers the notification until after this handler returns. If BeginInvoke throws, it
             // is sent synchronously instead.
-            try { this.BeginInvoke((Action)NotifyAuthoringViewsSelectionChanged); }
+            try { this.BeginInvoke(NotifyAuthoringViewsSelectionChanged); }
             catch { NotifyAuthoringViewsSelectionChanged(); }
         }
         else if (hit.Kind == GlPick.Kind.Frame && Jaez.SelectByJawaez == 1 && Myglobals.NotInVeiwBeam == 0 && GlSelection.IsJaezGroupFrame(hit.Index))
@@ -259,7 +259,7 @@ public partial class RenderForm : Form
             Myglobals.ItIsStripDesigner = 0;
             callUpdate();
             mf.OpenBeamDetailingTabForCurrentSelection();
-            try { this.BeginInvoke((Action)NotifyAuthoringViewsSelectionChanged); }
+            try { this.BeginInvoke(NotifyAuthoringViewsSelectionChanged); }
             catch { NotifyAuthoringViewsSelectionChanged(); }
         }
         else if (hit.Kind == GlPick.Kind.Frame && Aamood.SelectByAamood == 1 && Myglobals.NotInVeiwColumn == 0 && GlSelection.IsAamoodGroupFrame(hit.Index))
@@ -271,7 +271,7 @@ public partial class RenderForm : Form
             Myglobals.ColumnsGroupDesigner = 1;
             callUpdate();
             mf.OpenColumnDetailingTabForCurrentSelection();
-            try { this.BeginInvoke((Action)NotifyAuthoringViewsSelectionChanged); }
+            try { this.BeginInvoke(NotifyAuthoringViewsSelectionChanged); }
             catch { NotifyAuthoringViewsSelectionChanged(); }
         }
     }
@@ -296,7 +296,7 @@ public partial class RenderForm : Form
         GlSelection.ClearAll();
         StructuralModelAnalysisBridge.SetShellSelected(hit.Index, 1);
         callUpdate();
-        try { this.BeginInvoke((Action)NotifyAuthoringViewsSelectionChanged); }
+        try { this.BeginInvoke(NotifyAuthoringViewsSelectionChanged); }
         catch { NotifyAuthoringViewsSelectionChanged(); }
         return true;
     }

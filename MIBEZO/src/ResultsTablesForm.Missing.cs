@@ -234,11 +234,11 @@ namespace MIBEZO
                 cmx += mx; cmy += my; cmxX += mxX; cmyY += myY;
                 MSFlex1.Rows.Add(StructuralModelAnalysisBridge.GetStoryName(s),
                     Math.Round(mx, 3), Math.Round(my, 3),
-                    mx > 0 ? (object)Math.Round(mxX / mx, 4) : "",
-                    my > 0 ? (object)Math.Round(myY / my, 4) : "",
+                    mx > 0 ? Math.Round(mxX / mx, 4) : "",
+                    my > 0 ? Math.Round(myY / my, 4) : "",
                     Math.Round(cmx, 3), Math.Round(cmy, 3),
-                    cmx > 0 ? (object)Math.Round(cmxX / cmx, 4) : "",
-                    cmy > 0 ? (object)Math.Round(cmyY / cmy, 4) : "");
+                    cmx > 0 ? Math.Round(cmxX / cmx, 4) : "",
+                    cmy > 0 ? Math.Round(cmyY / cmy, 4) : "");
             }
         }
 

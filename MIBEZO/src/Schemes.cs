@@ -13,7 +13,7 @@ namespace MIBEZO
         /// Reading the count also resets _number to the model's current scheme count, so the cached
         /// field follows the model rather than the last value set.
         /// </summary>
-        public static int Number { get => ((int)(_number = MIBEZO.Core.Model.StructuralModelStore.Instance.Model.Schemes.Count));
+        public static int Number { get => _number = MIBEZO.Core.Model.StructuralModelStore.Instance.Model.Schemes.Count;
             set
             {
                 // Negative requests are clamped to zero, so setting -3 behaves like setting 0.

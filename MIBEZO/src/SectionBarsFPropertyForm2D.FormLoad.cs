@@ -7,7 +7,7 @@ namespace MIBEZO
     {
         private void SectionBarsFPropertyForm2D_Load(object sender, EventArgs e)
         {
-            var mainForm = F as MainForm;
+            var mainForm = F;
             // Every guard condition must hold before any control is filled. If one fails, the
             // method returns before loaded is set, so the form never reaches its loaded state.
             // Because || short-circuits, the length check runs before the array is indexed, so an
@@ -37,48 +37,48 @@ namespace MIBEZO
             // The index is copied into this form's own field. From here on the shape is read
             // through that copy, which the guard above has already checked against the array
             // bounds.
-            SelectedFlangedWallShape = ((MainForm)F).SelectedFlangedWallShape;
+            SelectedFlangedWallShape = F.SelectedFlangedWallShape;
 
-            textBox1.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].CenterX.ToString();
-            textBox2.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].CenterY.ToString();
-            textBox3.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].Length.ToString();
-            textBox4.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].StemWidth.ToString();
-            textBox5.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].LeftFlangWidth.ToString();
-            textBox6.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].LeftFlangLength.ToString();
-            textBox7.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].LeftFlangEccen.ToString();
-            textBox8.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].RightFlangWidth.ToString();
-            textBox9.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].RightFlangLength.ToString();
-            textBox10.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].RightFlangEccen.ToString();
+            textBox1.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].CenterX.ToString();
+            textBox2.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].CenterY.ToString();
+            textBox3.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].Length.ToString();
+            textBox4.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].StemWidth.ToString();
+            textBox5.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].LeftFlangWidth.ToString();
+            textBox6.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].LeftFlangLength.ToString();
+            textBox7.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].LeftFlangEccen.ToString();
+            textBox8.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].RightFlangWidth.ToString();
+            textBox9.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].RightFlangLength.ToString();
+            textBox10.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].RightFlangEccen.ToString();
             // The stem covers are loaded into textBox47 to textBox50, the left flange covers into
             // textBox63, 57, 51 and 21, and the right flange covers into textBox92, 86, 80 and 74.
             // The control numbers are not in order, so check this mapping before moving any field.
-            textBox47.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED1CoverR.ToString(); 
-            textBox48.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED2CoverR.ToString(); 
-            textBox49.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED3CoverR.ToString();
-            textBox50.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED4CoverR.ToString();
+            textBox47.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED1CoverR.ToString(); 
+            textBox48.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED2CoverR.ToString(); 
+            textBox49.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED3CoverR.ToString();
+            textBox50.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED4CoverR.ToString();
 
-            textBox63.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED1LCoverR.ToString();
-            textBox57.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED2LCoverR.ToString();
-            textBox51.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED3LCoverR.ToString(); 
-            textBox21.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED4LCoverR.ToString();
+            textBox63.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED1LCoverR.ToString();
+            textBox57.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED2LCoverR.ToString();
+            textBox51.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED3LCoverR.ToString(); 
+            textBox21.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED4LCoverR.ToString();
 
-            textBox92.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED1RCoverR.ToString();
-            textBox86.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED2RCoverR.ToString();
-            textBox80.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED3RCoverR.ToString(); 
-            textBox74.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].ED4RCoverR.ToString();
+            textBox92.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED1RCoverR.ToString();
+            textBox86.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED2RCoverR.ToString();
+            textBox80.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED3RCoverR.ToString(); 
+            textBox74.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].ED4RCoverR.ToString();
 
-            ScaleTxt.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].Scale.ToString();
-            RotationTxt.Text = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].RotationAngle.ToString();
+            ScaleTxt.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].Scale.ToString();
+            RotationTxt.Text = F.FlangedWallShapeG[SelectedFlangedWallShape].RotationAngle.ToString();
 
             // HasReinforcment is used directly as an index into comboBox1, so index 0 must mean
             // unreinforced. If the stored value is out of the list's range, the assignment throws
             // during load.
-            comboBox1.SelectedIndex = ((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].HasReinforcment;
+            comboBox1.SelectedIndex = F.FlangedWallShapeG[SelectedFlangedWallShape].HasReinforcment;
             // The Surrounded flags are only ever set to checked when they equal 1. Any other value
             // leaves the designer default as it is, rather than clearing the box.
-            if(((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].StemSurrounded == 1) checkBox1.Checked = true;
-            if (((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].LeftFlangSurrounded == 1) checkBox2.Checked = true;
-            if (((MainForm)F).FlangedWallShapeG[SelectedFlangedWallShape].RightFlangSurrounded == 1) checkBox3.Checked = true;
+            if(F.FlangedWallShapeG[SelectedFlangedWallShape].StemSurrounded == 1) checkBox1.Checked = true;
+            if (F.FlangedWallShapeG[SelectedFlangedWallShape].LeftFlangSurrounded == 1) checkBox2.Checked = true;
+            if (F.FlangedWallShapeG[SelectedFlangedWallShape].RightFlangSurrounded == 1) checkBox3.Checked = true;
             // When the section is unreinforced, tabControl1 is not made visible here and none of
             // the bar fields below are filled.
             if (comboBox1.SelectedIndex != 0)
@@ -91,22 +91,22 @@ namespace MIBEZO
                 // temp, H, loop and G locals are reused for all three blocks, so every block must
                 // assign them again before it uses them. Unlike the wall shape checked at the top,
                 // these indices are not range-checked here.
-                int temp = ((MainForm)F).SelectedRecBar1;
-                double tr1 = ((MainForm)F).MultiLineBarsG[temp].TIEDR;
-                textBox19.Text = ((MainForm)F).MultiLineBarsG[temp].TIEDR.ToString();
+                int temp = F.SelectedRecBar1;
+                double tr1 = F.MultiLineBarsG[temp].TIEDR;
+                textBox19.Text = F.MultiLineBarsG[temp].TIEDR.ToString();
                 // CORDR, EDDR, EDDistance and EDBarsNumbers are read at indices 1 to 4 and index 0
                 // is never used. The arrays therefore need at least five elements, one for each
                 // side or corner numbered from 1.
-                textBox11.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[1].ToString();
-                textBox12.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[2].ToString();
-                textBox13.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[3].ToString();
-                textBox14.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[4].ToString();
-                textBox31.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[1].ToString();
-                textBox30.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[1].ToString();
-                textBox29.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[1].ToString(); 
-                textBox28.Text = ((MainForm)F).MultiLineBarsG[temp].Width.ToString(); 
-                H = ((MainForm)F).MultiLineBarsG[temp].Width;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[1];
+                textBox11.Text = F.MultiLineBarsG[temp].CORDR[1].ToString();
+                textBox12.Text = F.MultiLineBarsG[temp].CORDR[2].ToString();
+                textBox13.Text = F.MultiLineBarsG[temp].CORDR[3].ToString();
+                textBox14.Text = F.MultiLineBarsG[temp].CORDR[4].ToString();
+                textBox31.Text = F.MultiLineBarsG[temp].EDDR[1].ToString();
+                textBox30.Text = F.MultiLineBarsG[temp].EDDistance[1].ToString();
+                textBox29.Text = F.MultiLineBarsG[temp].EDBarsNumbers[1].ToString(); 
+                textBox28.Text = F.MultiLineBarsG[temp].Width.ToString(); 
+                H = F.MultiLineBarsG[temp].Width;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[1];
                 // Spacing between the edge bars along this side is the side length, less a tie
                 // diameter at each end, divided into loop + 1 gaps for loop bars. With a Width of
                 // 300, a tie of 10 and 4 bars, that is (300 - 20) / 5 = 56. When loop is 0 there
@@ -115,130 +115,130 @@ namespace MIBEZO
                 // infinity rather than throw. The result is rounded to three decimals for display
                 // only and is never stored back.
                 G = Math.Round((H - 2 * tr1) / (loop + 1), 3); textBox27.Text = G.ToString();
-                textBox36.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[2].ToString();
-                textBox35.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[2].ToString();
-                textBox34.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[2].ToString(); 
-                textBox33.Text = ((MainForm)F).MultiLineBarsG[temp].Height.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Height;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[2];
+                textBox36.Text = F.MultiLineBarsG[temp].EDDR[2].ToString();
+                textBox35.Text = F.MultiLineBarsG[temp].EDDistance[2].ToString();
+                textBox34.Text = F.MultiLineBarsG[temp].EDBarsNumbers[2].ToString(); 
+                textBox33.Text = F.MultiLineBarsG[temp].Height.ToString();
+                H = F.MultiLineBarsG[temp].Height;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[2];
                 // Side 2 uses Height where side 1 used Width, so sides 1 and 3 follow the width
                 // and sides 2 and 4 follow the height. The tie diameter tr1 is taken from the same
                 // bar set as the side length.
                 G = Math.Round((H - 2 * tr1) / (loop + 1), 3); textBox32.Text = G.ToString();
-                textBox41.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[3].ToString();
-                textBox40.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[3].ToString();
-                textBox39.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[3].ToString(); 
-                textBox38.Text = ((MainForm)F).MultiLineBarsG[temp].Width.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Width;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[3];
+                textBox41.Text = F.MultiLineBarsG[temp].EDDR[3].ToString();
+                textBox40.Text = F.MultiLineBarsG[temp].EDDistance[3].ToString();
+                textBox39.Text = F.MultiLineBarsG[temp].EDBarsNumbers[3].ToString(); 
+                textBox38.Text = F.MultiLineBarsG[temp].Width.ToString();
+                H = F.MultiLineBarsG[temp].Width;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[3];
                 G = Math.Round((H - 2 * tr1) / (loop + 1), 3); textBox37.Text = G.ToString();
-                textBox46.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[4].ToString(); 
-                textBox45.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[4].ToString(); 
-                textBox44.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[4].ToString(); 
-                textBox43.Text = ((MainForm)F).MultiLineBarsG[temp].Height.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Height;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[4];
+                textBox46.Text = F.MultiLineBarsG[temp].EDDR[4].ToString(); 
+                textBox45.Text = F.MultiLineBarsG[temp].EDDistance[4].ToString(); 
+                textBox44.Text = F.MultiLineBarsG[temp].EDBarsNumbers[4].ToString(); 
+                textBox43.Text = F.MultiLineBarsG[temp].Height.ToString();
+                H = F.MultiLineBarsG[temp].Height;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[4];
                 G = Math.Round((H - 2 * tr1) / (loop + 1), 3); textBox42.Text = G.ToString();
                 // AnyPoint is stored one-based and the combo box is zero-based, so 1 here selects
                 // the first entry. A stored value of 0, or one past the item count, would make
                 // SelectedIndex throw ArgumentOutOfRangeException while the form is loading. The
                 // reset to index 0 near the top of the method means the box still holds a valid
                 // choice if this line is never reached.
-                comboBox4.SelectedIndex = ((MainForm)F).MultiLineBarsG[temp].AnyPoint - 1;
-                textBox100.Text = ((MainForm)F).MultiLineBarsG[temp].StartAngle.ToString();
-                textBox101.Text = ((MainForm)F).MultiLineBarsG[temp].EndAngle.ToString();
-                textBox102.Text = ((MainForm)F).MultiLineBarsG[temp].StartL.ToString();
-                textBox103.Text = ((MainForm)F).MultiLineBarsG[temp].EndL.ToString();
+                comboBox4.SelectedIndex = F.MultiLineBarsG[temp].AnyPoint - 1;
+                textBox100.Text = F.MultiLineBarsG[temp].StartAngle.ToString();
+                textBox101.Text = F.MultiLineBarsG[temp].EndAngle.ToString();
+                textBox102.Text = F.MultiLineBarsG[temp].StartL.ToString();
+                textBox103.Text = F.MultiLineBarsG[temp].EndL.ToString();
 
-                temp = ((MainForm)F).SelectedRecBar2;
+                temp = F.SelectedRecBar2;
                 // The left flange spacings divide by its own tie diameter, tr2, not by the stem's.
                 // A bar set whose tie differs from the stem's therefore gives different gaps for
                 // the same side length and bar count.
-                double tr2 = ((MainForm)F).MultiLineBarsG[temp].TIEDR;
-                textBox15.Text = ((MainForm)F).MultiLineBarsG[temp].TIEDR.ToString();
-                textBox20.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[1].ToString();
-                textBox18.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[2].ToString();
-                textBox16.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[3].ToString();
-                textBox17.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[4].ToString();
-                textBox68.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[1].ToString();
-                textBox67.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[1].ToString();
-                textBox66.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[1].ToString(); 
-                textBox65.Text = ((MainForm)F).MultiLineBarsG[temp].Width.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Width;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[1];
+                double tr2 = F.MultiLineBarsG[temp].TIEDR;
+                textBox15.Text = F.MultiLineBarsG[temp].TIEDR.ToString();
+                textBox20.Text = F.MultiLineBarsG[temp].CORDR[1].ToString();
+                textBox18.Text = F.MultiLineBarsG[temp].CORDR[2].ToString();
+                textBox16.Text = F.MultiLineBarsG[temp].CORDR[3].ToString();
+                textBox17.Text = F.MultiLineBarsG[temp].CORDR[4].ToString();
+                textBox68.Text = F.MultiLineBarsG[temp].EDDR[1].ToString();
+                textBox67.Text = F.MultiLineBarsG[temp].EDDistance[1].ToString();
+                textBox66.Text = F.MultiLineBarsG[temp].EDBarsNumbers[1].ToString(); 
+                textBox65.Text = F.MultiLineBarsG[temp].Width.ToString();
+                H = F.MultiLineBarsG[temp].Width;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[1];
                 G = Math.Round((H - 2 * tr2) / (loop + 1), 3); textBox64.Text = G.ToString();
-                textBox62.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[2].ToString();
-                textBox61.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[2].ToString();
-                textBox60.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[2].ToString(); 
-                textBox59.Text = ((MainForm)F).MultiLineBarsG[temp].Height.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Height;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[2];
+                textBox62.Text = F.MultiLineBarsG[temp].EDDR[2].ToString();
+                textBox61.Text = F.MultiLineBarsG[temp].EDDistance[2].ToString();
+                textBox60.Text = F.MultiLineBarsG[temp].EDBarsNumbers[2].ToString(); 
+                textBox59.Text = F.MultiLineBarsG[temp].Height.ToString();
+                H = F.MultiLineBarsG[temp].Height;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[2];
                 G = Math.Round((H - 2 * tr2) / (loop + 1), 3); textBox58.Text = G.ToString();
-                textBox56.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[3].ToString();
-                textBox55.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[3].ToString();
-                textBox54.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[3].ToString(); 
-                textBox53.Text = ((MainForm)F).MultiLineBarsG[temp].Width.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Width;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[3];
+                textBox56.Text = F.MultiLineBarsG[temp].EDDR[3].ToString();
+                textBox55.Text = F.MultiLineBarsG[temp].EDDistance[3].ToString();
+                textBox54.Text = F.MultiLineBarsG[temp].EDBarsNumbers[3].ToString(); 
+                textBox53.Text = F.MultiLineBarsG[temp].Width.ToString();
+                H = F.MultiLineBarsG[temp].Width;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[3];
                 G = Math.Round((H - 2 * tr2) / (loop + 1), 3); textBox52.Text = G.ToString();
-                textBox26.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[4].ToString();
-                textBox25.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[4].ToString();
-                textBox24.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[4].ToString(); 
-                textBox23.Text = ((MainForm)F).MultiLineBarsG[temp].Height.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Height;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[4];
+                textBox26.Text = F.MultiLineBarsG[temp].EDDR[4].ToString();
+                textBox25.Text = F.MultiLineBarsG[temp].EDDistance[4].ToString();
+                textBox24.Text = F.MultiLineBarsG[temp].EDBarsNumbers[4].ToString(); 
+                textBox23.Text = F.MultiLineBarsG[temp].Height.ToString();
+                H = F.MultiLineBarsG[temp].Height;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[4];
                 G = Math.Round((H - 2 * tr2) / (loop + 1), 3); textBox22.Text = G.ToString();
                 // Here the left flange hook point fills comboBox2, while comboBox4 belongs to the
                 // stem and comboBox3 to the right flange. The combo box numbers do not follow the
                 // tab order, so keep this pairing if controls are renamed.
-                comboBox2.SelectedIndex = ((MainForm)F).MultiLineBarsG[temp].AnyPoint - 1;
-                textBox105.Text = ((MainForm)F).MultiLineBarsG[temp].StartAngle.ToString();
-                textBox104.Text = ((MainForm)F).MultiLineBarsG[temp].EndAngle.ToString();
-                textBox99.Text = ((MainForm)F).MultiLineBarsG[temp].StartL.ToString();
-                textBox98.Text = ((MainForm)F).MultiLineBarsG[temp].EndL.ToString();
+                comboBox2.SelectedIndex = F.MultiLineBarsG[temp].AnyPoint - 1;
+                textBox105.Text = F.MultiLineBarsG[temp].StartAngle.ToString();
+                textBox104.Text = F.MultiLineBarsG[temp].EndAngle.ToString();
+                textBox99.Text = F.MultiLineBarsG[temp].StartL.ToString();
+                textBox98.Text = F.MultiLineBarsG[temp].EndL.ToString();
 
-                temp = ((MainForm)F).SelectedRecBar3;
+                temp = F.SelectedRecBar3;
                 // The right flange spacings use tr3 in the same way, with this flange's own Width
                 // and Height as the side lengths.
-                double tr3 = ((MainForm)F).MultiLineBarsG[temp].TIEDR;
-                textBox69.Text = ((MainForm)F).MultiLineBarsG[temp].TIEDR.ToString();
-                textBox73.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[1].ToString();
-                textBox72.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[2].ToString();
-                textBox70.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[3].ToString();
-                textBox71.Text = ((MainForm)F).MultiLineBarsG[temp].CORDR[4].ToString();
-                textBox97.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[1].ToString();
-                textBox96.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[1].ToString();
-                textBox95.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[1].ToString(); 
-                textBox94.Text = ((MainForm)F).MultiLineBarsG[temp].Width.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Width;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[1];
+                double tr3 = F.MultiLineBarsG[temp].TIEDR;
+                textBox69.Text = F.MultiLineBarsG[temp].TIEDR.ToString();
+                textBox73.Text = F.MultiLineBarsG[temp].CORDR[1].ToString();
+                textBox72.Text = F.MultiLineBarsG[temp].CORDR[2].ToString();
+                textBox70.Text = F.MultiLineBarsG[temp].CORDR[3].ToString();
+                textBox71.Text = F.MultiLineBarsG[temp].CORDR[4].ToString();
+                textBox97.Text = F.MultiLineBarsG[temp].EDDR[1].ToString();
+                textBox96.Text = F.MultiLineBarsG[temp].EDDistance[1].ToString();
+                textBox95.Text = F.MultiLineBarsG[temp].EDBarsNumbers[1].ToString(); 
+                textBox94.Text = F.MultiLineBarsG[temp].Width.ToString();
+                H = F.MultiLineBarsG[temp].Width;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[1];
                 G = Math.Round((H - 2 * tr3) / (loop + 1), 3); textBox93.Text = G.ToString();
-                textBox91.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[2].ToString();
-                textBox90.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[2].ToString();
-                textBox89.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[2].ToString(); 
-                textBox88.Text = ((MainForm)F).MultiLineBarsG[temp].Height.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Height;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[2];
+                textBox91.Text = F.MultiLineBarsG[temp].EDDR[2].ToString();
+                textBox90.Text = F.MultiLineBarsG[temp].EDDistance[2].ToString();
+                textBox89.Text = F.MultiLineBarsG[temp].EDBarsNumbers[2].ToString(); 
+                textBox88.Text = F.MultiLineBarsG[temp].Height.ToString();
+                H = F.MultiLineBarsG[temp].Height;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[2];
                 G = Math.Round((H - 2 * tr3) / (loop + 1), 3); textBox87.Text = G.ToString();
-                textBox85.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[3].ToString();
-                textBox84.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[3].ToString();
-                textBox83.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[3].ToString(); 
-                textBox82.Text = ((MainForm)F).MultiLineBarsG[temp].Width.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Width;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[3];
+                textBox85.Text = F.MultiLineBarsG[temp].EDDR[3].ToString();
+                textBox84.Text = F.MultiLineBarsG[temp].EDDistance[3].ToString();
+                textBox83.Text = F.MultiLineBarsG[temp].EDBarsNumbers[3].ToString(); 
+                textBox82.Text = F.MultiLineBarsG[temp].Width.ToString();
+                H = F.MultiLineBarsG[temp].Width;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[3];
                 G = Math.Round((H - 2 * tr3) / (loop + 1), 3); textBox81.Text = G.ToString();
-                textBox79.Text = ((MainForm)F).MultiLineBarsG[temp].EDDR[4].ToString();
-                textBox78.Text = ((MainForm)F).MultiLineBarsG[temp].EDDistance[4].ToString();
-                textBox77.Text = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[4].ToString(); 
-                textBox76.Text = ((MainForm)F).MultiLineBarsG[temp].Height.ToString();
-                H = ((MainForm)F).MultiLineBarsG[temp].Height;
-                loop = ((MainForm)F).MultiLineBarsG[temp].EDBarsNumbers[4];
+                textBox79.Text = F.MultiLineBarsG[temp].EDDR[4].ToString();
+                textBox78.Text = F.MultiLineBarsG[temp].EDDistance[4].ToString();
+                textBox77.Text = F.MultiLineBarsG[temp].EDBarsNumbers[4].ToString(); 
+                textBox76.Text = F.MultiLineBarsG[temp].Height.ToString();
+                H = F.MultiLineBarsG[temp].Height;
+                loop = F.MultiLineBarsG[temp].EDBarsNumbers[4];
                 G = Math.Round((H - 2 * tr3) / (loop + 1), 3); textBox75.Text = G.ToString();
-                comboBox3.SelectedIndex = ((MainForm)F).MultiLineBarsG[temp].AnyPoint - 1;
-                textBox109.Text = ((MainForm)F).MultiLineBarsG[temp].StartAngle.ToString();
-                textBox108.Text = ((MainForm)F).MultiLineBarsG[temp].EndAngle.ToString();
-                textBox107.Text = ((MainForm)F).MultiLineBarsG[temp].StartL.ToString();
-                textBox106.Text = ((MainForm)F).MultiLineBarsG[temp].EndL.ToString();
+                comboBox3.SelectedIndex = F.MultiLineBarsG[temp].AnyPoint - 1;
+                textBox109.Text = F.MultiLineBarsG[temp].StartAngle.ToString();
+                textBox108.Text = F.MultiLineBarsG[temp].EndAngle.ToString();
+                textBox107.Text = F.MultiLineBarsG[temp].StartL.ToString();
+                textBox106.Text = F.MultiLineBarsG[temp].EndL.ToString();
             }
             // loaded is set only after every field has been filled. Any check on it therefore sees
             // 0 while the programmatic assignments above run.

@@ -796,7 +796,7 @@ namespace MIBEZO
             // over whatever else is in front.
             System.Windows.Forms.MessageBox.Show(this, "No section is selected or no model is loaded. Open this window from a selected section in the Section Designer.", "AMS", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
             // Close safe (وسط handlers)
-            this.BeginInvoke((System.Action)(() => this.Close()));
+            this.BeginInvoke(() => this.Close());
         }
     }
 

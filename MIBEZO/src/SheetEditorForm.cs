@@ -419,7 +419,7 @@ namespace MIBEZO
             }
             // Deferring to the message loop lets docking finish before the size is read. If
             // posting fails, the fit is tried right away.
-            try { BeginInvoke((Action)TryInitialFitPass); }
+            try { BeginInvoke(TryInitialFitPass); }
             catch { TryInitialFitPass(); }
         }
 
@@ -467,7 +467,7 @@ namespace MIBEZO
                 return;
             }
             if (!IsHandleCreated || IsDisposed) return;
-            try { BeginInvoke((Action)TryInitialFitPass); }
+            try { BeginInvoke(TryInitialFitPass); }
             catch { }
         }
 
@@ -735,7 +735,7 @@ namespace MIBEZO
             {
                 // Store events may be raised during another control's work, so the repaint is
                 // posted. A failed post, when no handle exists yet, repaints right away.
-                BeginInvoke((Action)(() => _canvas.Invalidate()));
+                BeginInvoke(() => _canvas.Invalidate());
             }
             catch { _canvas.Invalidate(); }
         }
@@ -1081,8 +1081,8 @@ namespace MIBEZO
             }
             // Fit the page into the canvas. Clamp only as a safety
             // net so the page is never zero-sized at startup.
-            float fw = Math.Max(1f, (float)cw - 48f);
-            float fh = Math.Max(1f, (float)ch - 48f);
+            float fw = Math.Max(1f, cw - 48f);
+            float fh = Math.Max(1f, ch - 48f);
             // The page is fitted with a 24 px margin on each side. Example: a 1000×700 canvas and
             // 420×297 mm paper give min(952/420, 652/297) = 2.195 px/mm, panX ≈ 39 and panY ≈ 24.
             // The 0.2 floor keeps the page visible on tiny canvases.
@@ -2260,12 +2260,12 @@ namespace MIBEZO
             _lengthCellPaintQueued = true;
             try
             {
-                BeginInvoke((Action)(() =>
+                BeginInvoke(() =>
                 {
                     _lengthCellPaintQueued = false;
                     if (IsDisposed || _canvas == null || _canvas.IsDisposed) return;
                     UpdateSheetLengthCell(Host, null);
-                }));
+                });
             }
             catch
             {
@@ -3502,7 +3502,7 @@ namespace MIBEZO
                 Math.Max(16, cw - 2), Math.Max(14, ch - 2));
             // Keep the inline editor a sane UI size scaled from the cell text height.
             float em = Math.Max(8f, (float)(g.TextHeight > 0.4 ? g.TextHeight : 3.0) * _ppm * 0.85f);
-            if (em > ch - 4) em = Math.Max(8f, (float)(ch - 4));
+            if (em > ch - 4) em = Math.Max(8f, ch - 4);
             string family = string.IsNullOrWhiteSpace(g.TableFontName) ? "Tahoma" : g.TableFontName;
             try
             {

@@ -290,7 +290,7 @@ namespace MIBEZO
                 if (!haveRange) v = 0;
                 else if (iBand == 0) v = min;
                 else if (iBand == NB - 1) v = max;
-                else v = min + ((double)iBand + 0.5) / NB * (max - min);
+                else v = min + (iBand + 0.5) / NB * (max - min);
                 string s = haveRange ? FormatValue(v) : "-";
                 SizeF sz = g.MeasureString(s, font);
                 // Labels are centred with unrounded band widths, while the swatches use rounded

@@ -98,7 +98,7 @@ namespace MIBEZO
             _barHud.Visible = false;
             // The label goes on the host's parent when there is one so it is not drawn under by
             // the GL surface; PlaceBarHud then offsets it by the host's position.
-            Control hudParent = _host.Parent != null ? _host.Parent : (Control)_host;
+            Control hudParent = _host.Parent != null ? _host.Parent : _host;
             hudParent.Controls.Add(_barHud);
             PlaceBarHud();
 

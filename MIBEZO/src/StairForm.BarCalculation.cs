@@ -331,17 +331,17 @@ namespace MIBEZO
                             // 0.3 × 0.15. The riser bar is inset by covTop horizontally, its top
                             // sits covTop below the step height, and the tread runs to the step's
                             // far edge.
-                            double xf = xprev + ((double)(k - 1)) * dx;
-                            double zf = zprev + ((double)(k - 1)) * dz;
+                            double xf = xprev + (k - 1) * dx;
+                            double zf = zprev + (k - 1) * dz;
                             StepsBarPoints[k] = 3;
                             StepsBarPointX[k, 1] = xf + covTop;
                             StepsBarPointY[k, 1] = zf;
                             StepsBarPointX[k, 2] = xf + covTop;
-                            StepsBarPointY[k, 2] = zprev + (double)k * dz - covTop;
-                            StepsBarPointX[k, 3] = xprev + (double)k * dx;
-                            StepsBarPointY[k, 3] = zprev + (double)k * dz - covTop;
-                            StepsBarTopRightX[k] = xprev + (double)k * dx;
-                            StepsBarTopRightY[k] = zprev + (double)k * dz - covTop;
+                            StepsBarPointY[k, 2] = zprev + k * dz - covTop;
+                            StepsBarPointX[k, 3] = xprev + k * dx;
+                            StepsBarPointY[k, 3] = zprev + k * dz - covTop;
+                            StepsBarTopRightX[k] = xprev + k * dx;
+                            StepsBarTopRightY[k] = zprev + k * dz - covTop;
                         }
                     }
                 }

@@ -193,7 +193,7 @@ namespace MIBEZO
                 // below.
                 typeof(Control).InvokeMember("SetStyle",
                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.InvokeMethod,
-                    (System.Reflection.Binder)null, pictureBox1, new object[] { ControlStyles.Selectable, true });
+                    null, pictureBox1, new object[] { ControlStyles.Selectable, true });
                 pictureBox1.TabStop = true;
             }
             catch {}

@@ -307,7 +307,7 @@ namespace MIBEZO
             {
                 // BeginInvoke also puts the refresh on the UI thread when this is called from
                 // another thread.
-                BeginInvoke((Action)(() =>
+                BeginInvoke(() =>
                 {
                     // Cleared before Refresh, so a change raised during the refresh can queue a
                     // new one.
@@ -316,7 +316,7 @@ namespace MIBEZO
                     {
                         _stairGrid.Refresh();
                     }
-                }));
+                });
             }
             catch
             {

@@ -196,11 +196,11 @@ namespace MIBEZO
 					int width = pictureBox1.Width;
 					int height = pictureBox1.Height;
 					int width2 = width;
-					int height2 = (int)((double)height / num3);
+					int height2 = (int)(height / num3);
 					if (num3 < 1.0)
 					{
 						height2 = height;
-						width2 = (int)((double)width * num3);
+						width2 = (int)(width * num3);
 					}
 					Bitmap bitmap2 = new Bitmap(bitmap, width2, height2);
 					pictureBox1.Image = bitmap2;

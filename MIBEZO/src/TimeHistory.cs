@@ -1272,7 +1272,7 @@ namespace MIBEZO
                 for (int j = 0; j < sub; j++)
                 {
                     // Ground acceleration is linearly interpolated to the end of each sub-step.
-                    double ai = a0 + (a1 - a0) * (double)(j + 1) / sub;
+                    double ai = a0 + (a1 - a0) * (j + 1) / sub;
                     double peffF = -ai + kh * u + mh * v + a + zk * (ch * u + v);
                     double un = peffF / peff;
                     double vn = ch * (un - u) - v;

@@ -89,11 +89,11 @@ public override void InsertValues()
 				    if (LayerObject.Name[k]==LayerName) {tt=k;break;};
 				}
 				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].InLayer = tt;
-				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].X1Real=Math.Round((double)Point1.X,roundme);
-				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].Y1Real=Math.Round((double)Point1.Y,roundme);
+				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].X1Real=Math.Round(Point1.X, roundme);
+				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].Y1Real=Math.Round(Point1.Y, roundme);
 				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].Z1Real=AtLevelValue;
-				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].X2Real=Math.Round((double)Point2.X,roundme);
-				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].Y2Real=Math.Round((double)Point2.Y,roundme);
+				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].X2Real=Math.Round(Point2.X, roundme);
+				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].Y2Real=Math.Round(Point2.Y, roundme);
 				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].Z2Real=AtLevelValue;
 				((MainForm)ParentsForm).LineObject[Myglobals.LineObjectNumber].InReinforcementLine = 0;
 				}

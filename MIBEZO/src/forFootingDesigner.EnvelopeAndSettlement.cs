@@ -351,8 +351,8 @@ namespace MIBEZO
                         {
                             // The sin² terms are zero for even D or E, so only odd harmonics add
                             // to the sum.
-                            R3 = Math.Pow(Math.Sin((double)D * pi / 2.0), 2.0) * Math.Pow(Math.Sin((double)E * pi / 2.0), 2.0);
-                            R4 = Math.Pow(pi, 4.0) * num * Math.Pow((double)(D * D) / (loadLength * loadLength) + (double)(E * E) / (loadWidth * loadWidth), 2.0) + R2;
+                            R3 = Math.Pow(Math.Sin(D * pi / 2.0), 2.0) * Math.Pow(Math.Sin(E * pi / 2.0), 2.0);
+                            R4 = Math.Pow(pi, 4.0) * num * Math.Pow(D * D / (loadLength * loadLength) + E * E / (loadWidth * loadWidth), 2.0) + R2;
                             RR += R3 / R4;
                         }
                     }

@@ -491,7 +491,7 @@ namespace MIBEZO.ShearWallDesigner
                 double coreLen = pv.BeLen - pv.Cover;
                 if (coreLen < ldhH) w.Add("Horizontal bars: boundary core length " + coreLen.ToString("0") + " mm < ldh = " + ldhH.ToString("0") + " mm (ACI 318-19 25.4.3.1; web bars anchored in the confined core, 18.10.2.3).");
                 // Tie notes are copied only when the tie check failed.
-                if (tie != null && !tie.Ok) w.AddRange((IEnumerable<string>)tie.Notes);
+                if (tie != null && !tie.Ok) w.AddRange(tie.Notes);
                 int gcols = SwSteel.BoundaryColumns(pv);
                 double bSpacing = gcols > 1 ? (pv.BeLen - 2.0 * g.Edge) / (gcols - 1) : 1e9;
                 if (gcols > 1 && bSpacing - pv.BeDia < Math.Max(40.0, 1.5 * pv.BeDia))

@@ -315,7 +315,7 @@ namespace MIBEZO.Core.Model
             {
                 // The concrete type is chosen by the plan flag so that a later restore builds the
                 // same plan or elevation subtype.
-                StructuralGraphicLine d = plan ? (StructuralGraphicLine)new LineObjects() : new LineObjectsE();
+                StructuralGraphicLine d = plan ? new LineObjects() : new LineObjectsE();
                 var s = src[i];
                 CopyLineFields(s, d);
                 d.Index = i;
@@ -328,7 +328,7 @@ namespace MIBEZO.Core.Model
             dest.Clear();
             for (int i = 1; i <= src.Count; i++)
             {
-                StructuralGraphicCircle d = plan ? (StructuralGraphicCircle)new CircleObjects() : new CircleObjectsE();
+                StructuralGraphicCircle d = plan ? new CircleObjects() : new CircleObjectsE();
                 var s = src[i];
                 CopyCircleFields(s, d);
                 d.Index = i;
@@ -341,7 +341,7 @@ namespace MIBEZO.Core.Model
             dest.Clear();
             for (int i = 1; i <= src.Count; i++)
             {
-                StructuralGraphicArch d = plan ? (StructuralGraphicArch)new ArchObjects() : new ArchObjectsE();
+                StructuralGraphicArch d = plan ? new ArchObjects() : new ArchObjectsE();
                 var s = src[i];
                 CopyArchFields(s, d);
                 d.Index = i;
@@ -354,7 +354,7 @@ namespace MIBEZO.Core.Model
             dest.Clear();
             for (int i = 1; i <= src.Count; i++)
             {
-                StructuralGraphicEllipse d = plan ? (StructuralGraphicEllipse)new EllipseObjects() : new EllipseObjectsE();
+                StructuralGraphicEllipse d = plan ? new EllipseObjects() : new EllipseObjectsE();
                 var s = src[i];
                 CopyEllipseFields(s, d);
                 d.Index = i;
@@ -367,7 +367,7 @@ namespace MIBEZO.Core.Model
             dest.Clear();
             for (int i = 1; i <= src.Count; i++)
             {
-                StructuralGraphicArchEllipse d = plan ? (StructuralGraphicArchEllipse)new ArchEllipseObjects() : new ArchEllipseObjectsE();
+                StructuralGraphicArchEllipse d = plan ? new ArchEllipseObjects() : new ArchEllipseObjectsE();
                 var s = src[i];
                 CopyArchEllipseFields(s, d);
                 d.Index = i;
@@ -380,7 +380,7 @@ namespace MIBEZO.Core.Model
             dest.Clear();
             for (int i = 1; i <= src.Count; i++)
             {
-                StructuralGraphicText d = plan ? (StructuralGraphicText)new TextObjects() : new TextObjectsE();
+                StructuralGraphicText d = plan ? new TextObjects() : new TextObjectsE();
                 var s = src[i];
                 CopyTextFields(s, d);
                 d.Index = i;
@@ -393,7 +393,7 @@ namespace MIBEZO.Core.Model
             dest.Clear();
             for (int i = 1; i <= src.Count; i++)
             {
-                StructuralGraphicDimension d = plan ? (StructuralGraphicDimension)new DimensionObjects() : new DimensionObjectsE();
+                StructuralGraphicDimension d = plan ? new DimensionObjects() : new DimensionObjectsE();
                 var s = src[i];
                 CopyDimensionFields(s, d);
                 d.Index = i;
@@ -406,7 +406,7 @@ namespace MIBEZO.Core.Model
             dest.Clear();
             for (int i = 1; i <= src.Count; i++)
             {
-                StructuralGraphicRegion d = plan ? (StructuralGraphicRegion)new RegionObjects() : new RegionObjectsE();
+                StructuralGraphicRegion d = plan ? new RegionObjects() : new RegionObjectsE();
                 var s = src[i];
                 CopyRegionFields(s, d);
                 d.Index = i;

@@ -52,7 +52,7 @@ namespace MIBEZO.Core.Model
             line.Selected = 0;
             // The cast requires the LineObjects instance to be a StructuralGraphicLine; any other
             // subtype throws InvalidCastException here.
-            col.Add((StructuralGraphicLine)line);
+            col.Add(line);
             StructuralModelStore.Instance.MarkDirty();
             // Adding changes polyline and block membership scans, so the membership index must be
             // invalidated as well as the model marked dirty.
@@ -69,7 +69,7 @@ namespace MIBEZO.Core.Model
             var col = StructuralModelStore.Instance.Model.GraphicLinesE;
             line.ViewSpace = GraphicViewSpace.Elevation;
             line.Selected = 0;
-            col.Add((StructuralGraphicLine)line);
+            col.Add(line);
             StructuralModelStore.Instance.MarkDirty();
             GraphicMembershipIndex.NoteChanged();
             return line.Index;

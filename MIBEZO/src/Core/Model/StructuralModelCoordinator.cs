@@ -1133,7 +1133,7 @@ namespace MIBEZO.Core.Model
 
             for (int i = 1; i <= jaezCount; i++)
             {
-                if (i > items.Count) items.Add((StructuralJaezElement)CreateEmptyStoreJaez(i));
+                if (i > items.Count) items.Add(CreateEmptyStoreJaez(i));
                 else if (replaceExisting) items.Replace(i, CreateEmptyStoreJaez(i));
             }
             StructuralModelStore.Instance.MarkDirty();
@@ -1150,7 +1150,7 @@ namespace MIBEZO.Core.Model
 
             for (int i = 1; i <= aamoodCount; i++)
             {
-                if (i > items.Count) items.Add((StructuralAamoodElement)CreateEmptyStoreAamood(i));
+                if (i > items.Count) items.Add(CreateEmptyStoreAamood(i));
                 else if (replaceExisting) items.Replace(i, CreateEmptyStoreAamood(i));
             }
             StructuralModelStore.Instance.MarkDirty();
@@ -1177,7 +1177,7 @@ namespace MIBEZO.Core.Model
 
             for (int i = 1; i <= stripCount; i++)
             {
-                if (i > items.Count) items.Add((StructuralStripElement)CreateEmptyStoreStrip(i));
+                if (i > items.Count) items.Add(CreateEmptyStoreStrip(i));
                 else if (replaceExisting) items.Replace(i, CreateEmptyStoreStrip(i));
             }
             StructuralModelStore.Instance.MarkDirty();

@@ -54,7 +54,7 @@ namespace MIBEZO.Core.Model
                 // Reading a strip that does not exist returns 0.0 and creates nothing. Only the
                 // setter creates storage.
                 return StripStoreAccess.TryGetStrip(index, out StripElements e)
-                    ? _get((StructuralStripElement)e, s)
+                    ? _get(e, s)
                     : 0.0;
             }
             set
@@ -62,7 +62,7 @@ namespace MIBEZO.Core.Model
                 int s = StripStoreAccess.ClampPoint(slot);
                 // Writing creates the strip on demand through EnsureStrip before the accessor
                 // runs, so a first write to a new index does not fail.
-                _set((StructuralStripElement)StripStoreAccess.EnsureStrip(index), s, value);
+                _set(StripStoreAccess.EnsureStrip(index), s, value);
                 // Every write flags the store as changed. Reads never do.
                 StripStoreAccess.MarkDirty();
             }
@@ -98,14 +98,14 @@ namespace MIBEZO.Core.Model
                 int s = StripStoreAccess.ClampPoint(slot);
                 // Null from the accessor becomes empty, so legacy string code never sees null.
                 return StripStoreAccess.TryGetStrip(index, out StripElements e)
-                    ? _get((StructuralStripElement)e, s) ?? string.Empty
+                    ? _get(e, s) ?? string.Empty
                     : string.Empty;
             }
             set
             {
                 int s = StripStoreAccess.ClampPoint(slot);
                 // A null value is stored as empty, so stored slots stay non-null.
-                _set((StructuralStripElement)StripStoreAccess.EnsureStrip(index), s, value ?? string.Empty);
+                _set(StripStoreAccess.EnsureStrip(index), s, value ?? string.Empty);
                 StripStoreAccess.MarkDirty();
             }
         }
@@ -147,14 +147,14 @@ namespace MIBEZO.Core.Model
                 // accept different ranges.
                 int sb = StripStoreAccess.ClampPartLoad(slotB);
                 return StripStoreAccess.TryGetStrip(index, out StripElements e)
-                    ? _get((StructuralStripElement)e, sa, sb)
+                    ? _get(e, sa, sb)
                     : 0.0;
             }
             set
             {
                 int sa = StripStoreAccess.ClampPoint(slotA);
                 int sb = StripStoreAccess.ClampPartLoad(slotB);
-                _set((StructuralStripElement)StripStoreAccess.EnsureStrip(index), sa, sb, value);
+                _set(StripStoreAccess.EnsureStrip(index), sa, sb, value);
                 StripStoreAccess.MarkDirty();
             }
         }
