@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using MIBEZO.Classes;
 using Autodesk.AutoCAD.Interop;
 using Autodesk.AutoCAD.Interop.Common;
-using MIBEZO.Classes;
 using System.Windows.Forms.DataVisualization.Charting;
 using Microsoft.Web.WebView2.Core;
 

@@ -1,7 +1,5 @@
 using MIBEZO.Classes; using MIBEZO.Core.Model;
 
-using MIBEZO.Core.Model;
-
 namespace MIBEZO
 {
     class StairSection
