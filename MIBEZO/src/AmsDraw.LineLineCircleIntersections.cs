@@ -977,7 +977,7 @@ namespace MIBEZO
                 double angle = Math.Atan2(Yresult - cy, (Xresult - cx));
                 if (hala == 1)
                     angle = Math.Atan2(cy - Yresult, (Xresult - cx));
-                double angleCheck = angle * 180 / 3.141592653589793;
+                double angleCheck = angle * 180 / Math.PI;
                 // Atan2 gives -180 to 180 degrees. Adding 360 maps this to 0 to 360, so -90
                 // becomes 270.
                 if (angleCheck < 0)
@@ -1043,7 +1043,7 @@ namespace MIBEZO
                 double angle = Math.Atan2(Yresult - cy, (Xresult - cx));
                 if (hala == 1)
                     angle = Math.Atan2(cy - Yresult, (Xresult - cx));
-                double angleCheck = angle * 180 / 3.141592653589793;
+                double angleCheck = angle * 180 / Math.PI;
                 if (angleCheck < 0)
                     angleCheck = 360 + angleCheck;
                 int checkannglein = 0;
@@ -1089,7 +1089,7 @@ namespace MIBEZO
                 angle = Math.Atan2(Yresult - cy, (Xresult - cx));
                 if (hala == 1)
                     angle = Math.Atan2(cy - Yresult, (Xresult - cx));
-                angleCheck = angle * 180 / 3.141592653589793;
+                angleCheck = angle * 180 / Math.PI;
                 if (angleCheck < 0)
                     angleCheck = 360 + angleCheck;
                 checkannglein = 0;

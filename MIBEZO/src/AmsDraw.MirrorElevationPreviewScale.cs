@@ -188,7 +188,7 @@ namespace MIBEZO
                         // becomes the new start while the sweep angle2 stays the same. Y is
                         // flipped in atan2 for the same downward-axis reason.
                         double Aa = Math.Atan2(Yy - Y2PP, X2PP - XX);
-                        double AA = (Aa * 180) / 3.141592653589793;
+                        double AA = (Aa * 180) / Math.PI;
                         // Atan2 returns values in (-180,180]. Negative results are moved into
                         // [0,360), e.g. -90 becomes 270.
                         if (AA < 0) AA = 360 + AA;
@@ -235,7 +235,7 @@ namespace MIBEZO
                         Y1P = Y1P + 2 * Thedistance * Math.Sin((90 - ang) * angee);
 
                         double Aa = Math.Atan2(Y1P - Y1PP, X1PP - X1P);
-                        double AA = (Aa * 180) / 3.141592653589793;
+                        double AA = (Aa * 180) / Math.PI;
                         if (AA < 0) AA = 360 + AA;
                         cangle = AA;
 
@@ -399,7 +399,7 @@ namespace MIBEZO
                         y11p = y11p + 2 * Thedistance * Math.Sin((90 - ang) * angee);
 
                         double Aa = Math.Atan2(y11p - Y1PP, X1PP - x11p);
-                        double AA = (Aa * 180) / 3.141592653589793;
+                        double AA = (Aa * 180) / Math.PI;
                         if (AA < 0) AA = 360 + AA;
                         Cangle = AA;
 
@@ -420,7 +420,7 @@ namespace MIBEZO
                         double Y2PP2 = thirdPointY + 2 * Thedistance * Math.Sin((90 - ang) * angee);
 
                         Aa = Math.Atan2(y11p - Y2PP2, X2PP2 - x11p);
-                        AA = (Aa * 180) / 3.141592653589793;
+                        AA = (Aa * 180) / Math.PI;
                         if (AA < 0) AA = 360 + AA;
                         angle1 = AA - Cangle;
                         // Keeps the relative start angle within [0,360]. Because both inputs lie

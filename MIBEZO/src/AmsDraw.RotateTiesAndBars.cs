@@ -16,7 +16,7 @@ namespace MIBEZO
 			// Converts degrees to radians. Every rotation below passes -Angle into x*cos + y*sin,
 			// -x*sin + y*cos, which turns a point counterclockwise by Angle about (CenterX,
 			// CenterY). For Angle 90 the offset (1,0) becomes (0,1).
-			double DrRad = 3.1415926535897931 / 180.0;
+			double DrRad = Math.PI / 180.0;
 			// The z of the first edge point is written to every rotated point and to the centre,
 			// so the result lies in that single plane.
 			double z = Tie.EDZ1R[1];
@@ -213,7 +213,7 @@ namespace MIBEZO
 		/// </summary>
 		public static void AddBarsToTieRotation(int i, double CenterX, double CenterY, double Angle, int InLine, int InREC, int InCircle, int hala)
 		{
-			double degToRad = 3.1415926535897931 / 180.0;
+			double degToRad = Math.PI / 180.0;
 			var frm = MainForm.TryGetMainForm();
 			// The offset is taken from the bar's position before any write, so the in-place move
 			// rotates from the original point.

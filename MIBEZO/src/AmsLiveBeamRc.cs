@@ -175,8 +175,8 @@ namespace MIBEZO
             {
                 double dx = outerH > 1 ? outerH : outerB;
                 double cx = Math.Max(1, dx - 2 * cover);
-                Ao = 3.141592653589793 * cx * cx / 4.0;
-                Ph = 3.141592653589793 * cx;
+                Ao = Math.PI * cx * cx / 4.0;
+                Ph = Math.PI * cx;
             }
             else
             {
@@ -325,12 +325,12 @@ namespace MIBEZO
                 if (st == "P" && wall > 1 && inner > 1)
                 {
                     acp = 0.7853981633974483 * (dx * dx - inner * inner);
-                    pcp = 3.141592653589793 * (dx + inner);
+                    pcp = Math.PI * (dx + inner);
                 }
                 else
                 {
-                    acp = 3.141592653589793 * dx * dx / 4.0;
-                    pcp = 3.141592653589793 * dx;
+                    acp = Math.PI * dx * dx / 4.0;
+                    pcp = Math.PI * dx;
                 }
 
                 return;
@@ -751,7 +751,7 @@ namespace MIBEZO
 
             if (a >= diameter - 1e-8)
             {
-                area = 3.141592653589793 * r * r;
+                area = Math.PI * r * r;
                 yFromTop = r;
                 return;
             }
@@ -1116,8 +1116,8 @@ namespace MIBEZO
             {
                 double dx = outerH > 1 ? outerH : outerB;
                 double cx = Math.Max(1, dx - 2 * cover);
-                aoh = 3.141592653589793 * cx * cx / 4.0;
-                ph = 3.141592653589793 * cx;
+                aoh = Math.PI * cx * cx / 4.0;
+                ph = Math.PI * cx;
                 boxB = cx;
                 boxH = cx;
             }

@@ -288,7 +288,7 @@ namespace MIBEZO
                 warning = "footing Poisson ratio near ±1";
                 return false;
             }
-            const double pi = 3.14159265358979323846;
+            const double pi = Math.PI;
             // Winkler-type modulus from soil shear modulus, short side and Poisson ratio. It feeds
             // the plate series g used below.
             double velam = 1.3 * gMod / (bShrt * (1 - poi));

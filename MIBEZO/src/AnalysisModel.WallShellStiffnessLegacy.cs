@@ -502,7 +502,7 @@ namespace MIBEZO
                         sideAngle1 = -1.5707963267948966;
                         sideAngle2 = 0.0;
                         sideAngle3 = -4.71238898038469;
-                        sideAngle4 = -3.141592653589793;
+                        sideAngle4 = -Math.PI;
 
                         sideCos1 = (double)System.Math.Cos(sideAngle1);
                         sideSin1 = (double)System.Math.Sin(sideAngle1);

@@ -298,7 +298,7 @@ namespace MIBEZO
             int diameter = 0;
             int numbet = 1;                 //Bar kind written to every Ki cell
 
-            double arae = 3.141592653589793 * Math.Pow((double)StirrupsDiameter, 2.0) / 4.0 * 2.0;
+            double arae = Math.PI * Math.Pow((double)StirrupsDiameter, 2.0) / 4.0 * 2.0;
             double bot = 0.0;
             int RevalD = 0;
             bool padMinTo15Area = AchieveMinimum == 1;
@@ -342,7 +342,7 @@ namespace MIBEZO
                         diameter = 0;
                         for (int i = 1; i <= 12; i++)
                         {
-                            arae = 3.141592653589793 * Math.Pow((double)Cstm[i], 2.0) / 4.0 * 2.0;
+                            arae = Math.PI * Math.Pow((double)Cstm[i], 2.0) / 4.0 * 2.0;
                             if (arae * (double)StirrupsNumberget >= need) { diameter = Cstm[i]; break; }
                         }
                         if (diameter == 0) AutoDesignWarnings.Add($"Span {val} mid shear: no stirrup Ø fits");
@@ -421,7 +421,7 @@ namespace MIBEZO
                         diameter = 0;
                         for (int i = 1; i <= 12; i++)
                         {
-                            arae = 3.141592653589793 * Math.Pow((double)Cstm[i], 2.0) / 4.0 * 2.0;
+                            arae = Math.PI * Math.Pow((double)Cstm[i], 2.0) / 4.0 * 2.0;
                             if (arae * (double)StirrupsNumberget >= value16) { diameter = Cstm[i]; break; }
                         }
                         int RDr3 = StirrupsNumberget;
@@ -441,7 +441,7 @@ namespace MIBEZO
                         diameter = 0;
                         for (int i = 1; i <= 12; i++)
                         {
-                            arae = 3.141592653589793 * Math.Pow((double)Cstm[i], 2.0) / 4.0 * 2.0;
+                            arae = Math.PI * Math.Pow((double)Cstm[i], 2.0) / 4.0 * 2.0;
                             if (arae * (double)StirrupsNumberget >= value16) { diameter = Cstm[i]; break; }
                         }
                         int RDr4 = StirrupsNumberget;

@@ -307,7 +307,7 @@ namespace MIBEZO
 					// and the pi shift below moves it into [pi/2, pi].
 					tanPhi = -Math.Sign(cubicQ) * Math.Sqrt(1 / Math.Pow(-(cubicQ / (2 * rootRadius)), 2) - 1); // Ren: (25-6-45-2)
 					phi = Math.Atan(tanPhi); // Ren: (25-6-45-2)
-					if (phi < 0) phi += 3.141592653589793;
+					if (phi < 0) phi += Math.PI;
 					negRadiusRoot = radiusRoot * -1; // Ren: (25-6-45-2)
 					cosThird = Math.Cos(phi / 3); // Ren: (25-6-45-2)
 					sinThird = Math.Sqrt(3) * Math.Sin(phi / 3); // Ren: (25-6-45-2)

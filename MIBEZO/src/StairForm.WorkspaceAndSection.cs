@@ -560,7 +560,7 @@ namespace MIBEZO
             float x1, float y1, float x2, float y2, string spec)
         {
             // Always render reinforcement "UP" — never upside-down text.
-            const double Deg = 180d / 3.141592653589793;
+            const double Deg = 180d / Math.PI;
             float a = (float)(Math.Atan2(y2 - y1, x2 - x1) * Deg);
             // The angle is folded into −90..90 so labels never read upside down. A bar drawn right
             // to left, at 180°, gets 0°.

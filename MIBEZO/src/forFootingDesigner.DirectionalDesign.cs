@@ -231,11 +231,11 @@ namespace MIBEZO
             As1 = Math.Abs(Penal) * 100000 / (Special_Short * dF * fySteel);
             As2 = Math.Abs(Weight) * 100000 / (Special_Short * dF * fySteel);
 
-            N1 = Convert.ToInt32(Math.Ceiling(As1 * 100 / (3.141592653589793 * D1 * D1 / 4)));
-            N2 = Convert.ToInt32(Math.Ceiling(As2 * 100 / (3.141592653589793 * D2 * D2 / 4)));
+            N1 = Convert.ToInt32(Math.Ceiling(As1 * 100 / (Math.PI * D1 * D1 / 4)));
+            N2 = Convert.ToInt32(Math.Ceiling(As2 * 100 / (Math.PI * D2 * D2 / 4)));
             double MiMax = 16;
-            double Area1 = 3.141592653589793 * D1 / 10 * N1;//طول p
-            double Area2 = 3.141592653589793 * D2 / 10 * N2;//طول p
+            double Area1 = Math.PI * D1 / 10 * N1;//طول p
+            double Area2 = Math.PI * D2 / 10 * N2;//طول p
             U1 = q3a * 1000;
             U1 = U1 / (Special_Short * dF * Area1);
             U2 = q5 * 1000;
@@ -255,8 +255,8 @@ namespace MIBEZO
                     if (D1 == 28) D1 = 25;
                     if (D1 == 30) D1 = 28;
                     if (D1 == 32) D1 = 30;
-                    N1 = Convert.ToInt32(Math.Ceiling(As1 * 100 / (3.141592653589793 * D1 * D1 / 4)));
-                    Area1 = 3.141592653589793 * D1 / 10 * N1;//طول p
+                    N1 = Convert.ToInt32(Math.Ceiling(As1 * 100 / (Math.PI * D1 * D1 / 4)));
+                    Area1 = Math.PI * D1 / 10 * N1;//طول p
                     U1 = q3a * 1000;
                     U1 = U1 / (Special_Short * dF * Area1);
                     if (U1 <= MiMax)
@@ -280,8 +280,8 @@ namespace MIBEZO
                     if (D2 == 28) D2 = 25;
                     if (D2 == 30) D2 = 28;
                     if (D2 == 32) D2 = 30;
-                    N2 = Convert.ToInt32(Math.Ceiling(As2 * 100 / (3.141592653589793 * D2 * D2 / 4)));
-                    Area2 = 3.141592653589793 * D2 / 10 * N2;//طول p
+                    N2 = Convert.ToInt32(Math.Ceiling(As2 * 100 / (Math.PI * D2 * D2 / 4)));
+                    Area2 = Math.PI * D2 / 10 * N2;//طول p
                     U2 = q5 * 1000;
                     U2 = U2 / (Special_Short * dF * Area2);
                     if (U2 <= MiMax)
@@ -290,8 +290,8 @@ namespace MIBEZO
                     }
                 }
             }
-            As1S = (3.141592653589793 * D1 * D1 / 4) * N1 / 100;
-            As2S = (3.141592653589793 * D2 * D2 / 4) * N2 / 100;
+            As1S = (Math.PI * D1 * D1 / 4) * N1 / 100;
+            As2S = (Math.PI * D2 * D2 / 4) * N2 / 100;
             dF = dF / 100;
             HF = dF + 0.05;
             LFl = (LF - lC) / 2;
@@ -605,14 +605,14 @@ namespace MIBEZO
 
             // The bar count is the area divided by one bar's area, π·D²/4 in mm² (hence ×100),
             // rounded up. For example, As = 10 cm² with D = 16 gives ceil(1000/201.06) = 5 bars.
-            N1 = Convert.ToInt32(Math.Ceiling(As1 * 100 / (3.141592653589793 * D1 * D1 / 4)));
-            N2 = Convert.ToInt32(Math.Ceiling(As2 * 100 / (3.141592653589793 * D2 * D2 / 4)));
+            N1 = Convert.ToInt32(Math.Ceiling(As1 * 100 / (Math.PI * D1 * D1 / 4)));
+            N2 = Convert.ToInt32(Math.Ceiling(As2 * 100 / (Math.PI * D2 * D2 / 4)));
             // Both branches give 160, so the bond-stress limit does not depend on the bar sizes.
             double MiMax = D1 == D2 ? 160 : 160;
             // Area1 and Area2 are the total bar perimeter in cm, πD/10 times N, used in the bond
             // stress U = shear/(0.9 d Σperimeter).
-            double Area1 = 3.141592653589793 * D1 / 10 * N1;//طول p
-            double Area2 = 3.141592653589793 * D2 / 10 * N2;//طول p
+            double Area1 = Math.PI * D1 / 10 * N1;//طول p
+            double Area2 = Math.PI * D2 / 10 * N2;//طول p
             U1 = q3a * 1000;
             U1 = U1 / (Special_Short * dF * Area1);
             U2 = q5 * 1000;
@@ -635,8 +635,8 @@ namespace MIBEZO
                     if (D1 == 28) D1 = 25;
                     if (D1 == 30) D1 = 28;
                     if (D1 == 32) D1 = 30;
-                    N1 = Convert.ToInt32(Math.Ceiling(As1 * 100 / (3.141592653589793 * D1 * D1 / 4)));
-                    Area1 = 3.141592653589793 * D1 / 10 * N1;//طول p
+                    N1 = Convert.ToInt32(Math.Ceiling(As1 * 100 / (Math.PI * D1 * D1 / 4)));
+                    Area1 = Math.PI * D1 / 10 * N1;//طول p
                     U1 = q3a * 1000;
                     U1 = U1 / (Special_Short * dF * Area1);
                     if (U1 <= MiMax)
@@ -660,8 +660,8 @@ namespace MIBEZO
                     if (D2 == 28) D2 = 25;
                     if (D2 == 30) D2 = 28;
                     if (D2 == 32) D2 = 30;
-                    N2 = Convert.ToInt32(Math.Ceiling(As2 * 100 / (3.141592653589793 * D2 * D2 / 4)));
-                    Area2 = 3.141592653589793 * D2 / 10 * N2;//طول p
+                    N2 = Convert.ToInt32(Math.Ceiling(As2 * 100 / (Math.PI * D2 * D2 / 4)));
+                    Area2 = Math.PI * D2 / 10 * N2;//طول p
                     U2 = q5 * 1000;
                     U2 = U2 / (Special_Short * dF * Area2);
                     if (U2 <= MiMax)
@@ -670,8 +670,8 @@ namespace MIBEZO
                     }
                 }
             }
-            As1S = (3.141592653589793 * D1 * D1 / 4) * N1 / 100;
-            As2S = (3.141592653589793 * D2 * D2 / 4) * N2 / 100;
+            As1S = (Math.PI * D1 * D1 / 4) * N1 / 100;
+            As2S = (Math.PI * D2 * D2 / 4) * N2 / 100;
             // dF goes from cm back to metres. HF adds 5 cm of cover below the bars, and the
             // overhangs split equally on both sides of the column.
             dF = dF / 100;
@@ -766,8 +766,8 @@ namespace MIBEZO
             DTop2 = D2 > 0 ? Math.Min(D2, 12) : 10;
             if (DTop1 < 8) DTop1 = 10;
             if (DTop2 < 8) DTop2 = 10;
-            double a1 = 3.141592653589793 * DTop1 * DTop1 / 4d;
-            double a2 = 3.141592653589793 * DTop2 * DTop2 / 4d;
+            double a1 = Math.PI * DTop1 * DTop1 / 4d;
+            double a2 = Math.PI * DTop2 * DTop2 / 4d;
             NTop1 = Math.Max(2, (int)Math.Ceiling(AsTop1 * 100d / a1));
             NTop2 = Math.Max(2, (int)Math.Ceiling(AsTop2 * 100d / a2));
             AsTop1S = a1 * NTop1 / 100d;

@@ -113,7 +113,7 @@ namespace MIBEZO.Core.Model
             int ny = GridCountY(item);
             double sx = item.Layout == 0 ? 0 : item.Sx;
             double sy = item.Layout == 0 ? 0 : item.Sy;
-            const double deg2rad = 3.14159265358979323846 / 180.0;
+            const double deg2rad = Math.PI / 180.0;
             double a = item.AngleDeg * deg2rad;
             double co = Math.Cos(a);
             double so = Math.Sin(a);
