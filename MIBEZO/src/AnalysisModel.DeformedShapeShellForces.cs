@@ -15,7 +15,7 @@ namespace MIBEZO
         public static void CalculateDeformedShape(int textBox2, int maxmin)
         {
             Form mainForm = MainForm.TryGetMainForm();
-            int num = 0;
+            int resultSlot = 0;
             EnterLinearResultsDisplay();
             Myglobals.AfterAnalyzeD = 1;
             // Targets are reallocated on every call, so combination sums start from zero and any
@@ -27,7 +27,7 @@ namespace MIBEZO
             StructuralModelAnalysisBridge.FrameResults.ResultValue7D = new double[StructuralModelAnalysisBridge.GetFrameCount() + 1, Frame.AnalisesSecNumbers + 1];
             StructuralModelAnalysisBridge.FrameResults.ResultValue8D = new double[StructuralModelAnalysisBridge.GetFrameCount() + 1, Frame.AnalisesSecNumbers + 1];
             StructuralModelAnalysisBridge.FrameResults.ResultValue9D = new double[StructuralModelAnalysisBridge.GetFrameCount() + 1, Frame.AnalisesSecNumbers + 1];
-            num = Myglobals.SelectedLoadPatternD;
+            resultSlot = Myglobals.SelectedLoadPatternD;
             // Switching between modal and static result sets reloads the result store, so
             // ItIsModalResaults records which set is currently loaded. It is flipped only after
             // the matching load call.
@@ -50,141 +50,141 @@ namespace MIBEZO
                 }
                 if (Myglobals.ItIsModalResaults == 1)
                 {
-                    int num2 = LoadsStoreAccess.EnsureLoadCase(1 + Myglobals.SelectedLoadPatternD).IsAnyModal;
-                    int num3 = textBox2;
-                    if (num3 < 1)
+                    int modalCaseNumber = LoadsStoreAccess.EnsureLoadCase(1 + Myglobals.SelectedLoadPatternD).IsAnyModal;
+                    int modeNumber = textBox2;
+                    if (modeNumber < 1)
                     {
-                        num3 = 1;
+                        modeNumber = 1;
                     }
-                    num = 0;
-                    int num4 = num2 - 1;
+                    resultSlot = 0;
+                    int num4 = modalCaseNumber - 1;
                     for (int i = 0; i <= num4; i++)
                     {
-                        num += Modals.ModesN[i];
+                        resultSlot += Modals.ModesN[i];
                     }
                     // Modal results for all modal cases are stored one after another, so the slot
                     // is the total mode count of earlier modal cases plus the chosen mode,
                     // 0-based. For example, earlier cases with 3 and 5 modes and mode 2 give slot
                     // 3 + 5 + 2 - 1 = 9.
-                    num = (num + num3) - 1;
+                    resultSlot = (resultSlot + modeNumber) - 1;
                 }
             }
             if (LoadsStoreAccess.EnsureLoadCase(1 + Myglobals.SelectedLoadPatternD).Type == 2)
             {
-                int num5 = LoadsStoreAccess.EnsureLoadCase(1 + Myglobals.SelectedLoadPatternD).IsAnyResponse;
+                int responseIndex = LoadsStoreAccess.EnsureLoadCase(1 + Myglobals.SelectedLoadPatternD).IsAnyResponse;
                 // Response results come after all pattern slots, so the slot is PatternsNumberAll
                 // plus the response index.
-                num = Globals.PatternsNumberAll + num5;
+                resultSlot = Globals.PatternsNumberAll + responseIndex;
             }
             if (LoadsStoreAccess.EnsureLoadCase(1 + Myglobals.SelectedLoadPatternD).Type == 0)
             {
-                int num6 = 1;
-                int num7 = 0;
-                int num8 = Loads.Number;
-                for (int i = 1; i <= num8; i++)
+                int patternNumber = 1;
+                int nonSeismicCount = 0;
+                int patternCount = Loads.Number;
+                for (int i = 1; i <= patternCount; i++)
                 {
                     if (LoadsStoreAccess.EnsureLoadCase(1 + Myglobals.SelectedLoadPatternD).AnyLoadPattern == LoadsStoreAccess.EnsureLoadPattern(i).Name)
                     {
-                        num6 = i;
+                        patternNumber = i;
                     }
                     if (LoadsStoreAccess.EnsureLoadPattern(i).Type != "Seismic")
                     {
-                        num7++;
+                        nonSeismicCount++;
                     }
                 }
-                int num9 = textBox2;
-                if (num9 < 1)
+                int stepNumber = textBox2;
+                if (stepNumber < 1)
                 {
-                    num9 = 1;
+                    stepNumber = 1;
                 }
-                int num10 = SeismicStepCount(num6);
-                if (num9 > num10)
+                int stepCount = SeismicStepCount(patternNumber);
+                if (stepNumber > stepCount)
                 {
-                    num9 = num10;
+                    stepNumber = stepCount;
                 }
-                int num11 = 0;
-                if (LoadsStoreAccess.EnsureLoadPattern(num6).Type != "Seismic")
+                int earlierSlotCount = 0;
+                if (LoadsStoreAccess.EnsureLoadPattern(patternNumber).Type != "Seismic")
                 {
                     int Caseindex = 1;
-                    int num12 = num6 - 1;
+                    int num12 = patternNumber - 1;
                     for (int i = Caseindex; i <= num12; i++)
                     {
                         if (LoadsStoreAccess.EnsureLoadPattern(i).Type != "Seismic")
                         {
-                            num11++;
+                            earlierSlotCount++;
                         }
                     }
                 }
-                if (LoadsStoreAccess.EnsureLoadPattern(num6).Type == "Seismic")
+                if (LoadsStoreAccess.EnsureLoadPattern(patternNumber).Type == "Seismic")
                 {
-                    num11 = num7;
-                    int num12 = num6 - 1;
+                    earlierSlotCount = nonSeismicCount;
+                    int num12 = patternNumber - 1;
                     for (int i = 1; i <= num12; i++)
                     {
                         if (LoadsStoreAccess.EnsureLoadPattern(i).Type == "Seismic")
                         {
-                            num11 += SeismicStepCount(i);
+                            earlierSlotCount += SeismicStepCount(i);
                         }
                     }
                 }
                 // Non-seismic patterns occupy one slot each, counted over earlier non-seismic
-                // patterns. Seismic patterns come after all num7 non-seismic patterns, plus the
+                // patterns. Seismic patterns come after all nonSeismicCount non-seismic patterns, plus the
                 // step counts of earlier seismic patterns. The step is clamped to
                 // 1..SeismicStepCount.
-                num = (num11 + num9) - 1;
+                resultSlot = (earlierSlotCount + stepNumber) - 1;
             }
             // For a single pattern, the chosen slot is copied directly with no scaling.
             if (Myglobals.PatternOrCompinationD == 1)
             {
-                int num13 = StructuralModelAnalysisBridge.GetFrameCount();
-                for (int x = 1; x <= num13; x++)
+                int frameCount = StructuralModelAnalysisBridge.GetFrameCount();
+                for (int x = 1; x <= frameCount; x++)
                 {
-                    int num14 = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(x);
-                    for (int i = 0; i <= num14; i++)
+                    int sectionCount = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(x);
+                    for (int i = 0; i <= sectionCount; i++)
                     {
-                        StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] = StructuralModelAnalysisBridge.FrameResults.ResultValue7[x, num, i];
-                        StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] = StructuralModelAnalysisBridge.FrameResults.ResultValue8[x, num, i];
-                        StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] = StructuralModelAnalysisBridge.FrameResults.ResultValue9[x, num, i];
+                        StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] = StructuralModelAnalysisBridge.FrameResults.ResultValue7[x, resultSlot, i];
+                        StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] = StructuralModelAnalysisBridge.FrameResults.ResultValue8[x, resultSlot, i];
+                        StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] = StructuralModelAnalysisBridge.FrameResults.ResultValue9[x, resultSlot, i];
                     }
                 }
-                int num15 = StructuralModelAnalysisBridge.GetJointCount();
-                for (int i = 0; i < num15; i++)
+                int jointCount = StructuralModelAnalysisBridge.GetJointCount();
+                for (int i = 0; i < jointCount; i++)
                 {
                     for (int y = 0; y < 6; y++)
                     {
-                        Globals.UDispAll[y, i] = Globals.UDispAllPattern[y, num, i];
+                        Globals.UDispAll[y, i] = Globals.UDispAllPattern[y, resultSlot, i];
                     }
                 }
-                int num16 = JointMesh.Number;
-                for (int i = 0; i < num16; i++)
+                int shellJointCount = JointMesh.Number;
+                for (int i = 0; i < shellJointCount; i++)
                 {
                     for (int y = 0; y < 6; y++)
                     {
-                        Globals.UDispAll_Shell[y, i] = Globals.UDispAllPattern_Shell[y, num, i];
+                        Globals.UDispAll_Shell[y, i] = Globals.UDispAllPattern_Shell[y, resultSlot, i];
                     }
                 }
             }
             else
             {
-                int num17 = 0;
+                int termCount = 0;
                 int[] Indx = new int[40];
                 int[] Indx_ = new int[40];
                 double[] Coef = new double[40];
                 double value = 0;
-                double value2 = 0;
+                double altValue = 0;
                 double altX = 0;
                 double altY = 0;
                 double altZ = 0;
-                double value3 = 0;
-                double value4 = 0;
-                double value5 = 0;
-                int flag10 = LoadsStoreAccess.EnsureLoadCombination(Myglobals.SelectedLoadCompinationD + 1).NumberRow;
+                double combinedX = 0;
+                double combinedY = 0;
+                double combinedZ = 0;
+                int comboRowCount = LoadsStoreAccess.EnsureLoadCombination(Myglobals.SelectedLoadCompinationD + 1).NumberRow;
                 int num19;
                 int num20;
                 
                 // A case name listed more than once in the combination adds one separate term per
                 // row.
-                for (int num18 = 1; num18 <= flag10; num18++)
+                for (int comboRow = 1; comboRow <= comboRowCount; comboRow++)
                 {
                     num19 = 0;
                     num20 = LoadsCase.Number;
@@ -194,22 +194,22 @@ namespace MIBEZO
                         {
                             num19++;
                         }
-                        if (LoadsStoreAccess.EnsureLoadCase(i).Name == LoadsStoreAccess.EnsureLoadCombination(Myglobals.SelectedLoadCompinationD + 1).LoadName[num18])
+                        if (LoadsStoreAccess.EnsureLoadCase(i).Name == LoadsStoreAccess.EnsureLoadCombination(Myglobals.SelectedLoadCompinationD + 1).LoadName[comboRow])
                         {
-                            num17++;
+                            termCount++;
                             // Indx counts only non-modal cases (Type 1 cases before i are
                             // subtracted), matching the slot numbering of the per-pattern result
                             // arrays. Indx_ keeps the raw case number so the case type can be
                             // checked again later. Both start at slot 1, and a combination with 40
                             // or more matching rows overruns the arrays.
-                            Indx[num17] = i - num19;
-                            Indx_[num17] = i;
-                            Coef[num17] = LoadsStoreAccess.EnsureLoadCombination(Myglobals.SelectedLoadCompinationD + 1).ScaleFactor[num18];
+                            Indx[termCount] = i - num19;
+                            Indx_[termCount] = i;
+                            Coef[termCount] = LoadsStoreAccess.EnsureLoadCombination(Myglobals.SelectedLoadCompinationD + 1).ScaleFactor[comboRow];
                             if ((LoadsStoreAccess.EnsureLoadCase(i).Type == 2) & (maxmin == 2))
                             {
                                 // With maxmin 2 a response case enters the combination with its
                                 // sign flipped, giving the opposite envelope side.
-                                Coef[num17] *= -1;
+                                Coef[termCount] *= -1;
                             }
                         }
                     }
@@ -217,7 +217,7 @@ namespace MIBEZO
 
                 // Hands the collected terms to TcGuiRedirect, which may change the term count
                 // through the ref argument.
-                TcGuiRedirect(Myglobals.SelectedLoadCompinationD + 1, 1, maxmin, ref num17, Indx, Indx_, Coef);
+                TcGuiRedirect(Myglobals.SelectedLoadCompinationD + 1, 1, maxmin, ref termCount, Indx, Indx_, Coef);
 
                 num19 = 0;
                 num20 = StructuralModelAnalysisBridge.GetJointCount();
@@ -227,29 +227,29 @@ namespace MIBEZO
                     for (int y = 0; y < 6; y++)
                     {
                         value = 0;
-                        value2 = 0;
-                        for (int x = 1; x <= num17; x++)
+                        altValue = 0;
+                        for (int x = 1; x <= termCount; x++)
                         {
-                            int num21 = Indx[x] - 1;
-                            value += Coef[x] * Globals.UDispAllPattern[y, num21, i];
+                            int jointTermSlot = Indx[x] - 1;
+                            value += Coef[x] * Globals.UDispAllPattern[y, jointTermSlot, i];
 
                             if ((LoadsStoreAccess.EnsureLoadCase(Indx_[x]).Type == 2) & (maxmin == 0))
                             {
-                                value2 -= Coef[x] * Globals.UDispAllPattern[y, num21, i];
+                                altValue -= Coef[x] * Globals.UDispAllPattern[y, jointTermSlot, i];
                                 num19 = 1;
                             }
                             else
                             {
-                                value2 += Coef[x] * Globals.UDispAllPattern[y, num21, i];
+                                altValue += Coef[x] * Globals.UDispAllPattern[y, jointTermSlot, i];
                             }
                         }
                         // num19 is set when any response case is combined with maxmin 0. Then the
                         // alternate sum, with that response term subtracted, replaces the plain
                         // sum whenever its magnitude is larger. This keeps the bigger-magnitude
                         // envelope value per degree of freedom.
-                        if (Math.Abs(value2) > Math.Abs(value) & num19 == 1)
+                        if (Math.Abs(altValue) > Math.Abs(value) & num19 == 1)
                         {
-                            value = value2;
+                            value = altValue;
                         }
                         Globals.UDispAll[y, i] = value;
 
@@ -264,28 +264,28 @@ namespace MIBEZO
                     int num22 = StructuralModelAnalysisBridge.GetFrameCount();
                     for (int x = 1; x <= num22; x++)
                     {
-                        int num23 = StructuralModelAnalysisBridge.GetFrameFirstJoint(x);
-                        int num24 = StructuralModelAnalysisBridge.GetFrameSecondJoint(x);
+                        int firstJoint = StructuralModelAnalysisBridge.GetFrameFirstJoint(x);
+                        int secondJoint = StructuralModelAnalysisBridge.GetFrameSecondJoint(x);
                         double REstm = StructuralModelAnalysisBridge.GetFrameLength(x);
                         // A frame with zero analysis sections divides by zero here and gives an
                         // infinite spacing.
-                        double num25 = REstm / StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(x);
-                        double num26 = Globals.UDispAll[0, num23 - 1];
-                        double num27 = Globals.UDispAll[1, num23 - 1];
-                        double num28 = Globals.UDispAll[2, num23 - 1];
-                        double num29 = Globals.UDispAll[0, num24 - 1];
-                        double num30 = Globals.UDispAll[1, num24 - 1];
-                        double num31 = Globals.UDispAll[2, num24 - 1];
-                        double num32 = (num29 - num26) / REstm;
-                        double num33 = (num30 - num27) / REstm;
-                        double num34 = (num31 - num28) / REstm;
+                        double stationSpacing = REstm / StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(x);
+                        double startUx = Globals.UDispAll[0, firstJoint - 1];
+                        double startUy = Globals.UDispAll[1, firstJoint - 1];
+                        double startUz = Globals.UDispAll[2, firstJoint - 1];
+                        double endUx = Globals.UDispAll[0, secondJoint - 1];
+                        double endUy = Globals.UDispAll[1, secondJoint - 1];
+                        double endUz = Globals.UDispAll[2, secondJoint - 1];
+                        double slopeUx = (endUx - startUx) / REstm;
+                        double slopeUy = (endUy - startUy) / REstm;
+                        double slopeUz = (endUz - startUz) / REstm;
                         int num35 = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(x);
                         
                         for (int i = 0; i <= num35; i++)
                         {
-                            StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] = num26 + num32 * i * num25;
-                            StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] = num27 + num33 * i * num25;
-                            StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] = num28 + num34 * i * num25;
+                            StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] = startUx + slopeUx * i * stationSpacing;
+                            StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] = startUy + slopeUy * i * stationSpacing;
+                            StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] = startUz + slopeUz * i * stationSpacing;
                         }
                     }
                 }
@@ -298,41 +298,41 @@ namespace MIBEZO
                         for (int i = 0; i <= num35; i++)
                         {
                            
-                            int num36 = 1;
+                            int frameTerm = 1;
                             // The frame and shell targets start at the zeros from their fresh
                             // allocation and build up term by term. For a response term with
                             // maxmin 0, the sign that gives the larger running magnitude is kept
                             // separately for each component.
-                            while (num36 <= num17)
+                            while (frameTerm <= termCount)
                             {
-                                int num37 = Indx[num36] - 1;
-                                value3 = StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] + (Coef[num36] * StructuralModelAnalysisBridge.FrameResults.ResultValue7[x, num37, i]);
-                                value4 = StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] + (Coef[num36] * StructuralModelAnalysisBridge.FrameResults.ResultValue8[x, num37, i]);
-                                value5 = StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] + (Coef[num36] * StructuralModelAnalysisBridge.FrameResults.ResultValue9[x, num37, i]);
-                                if ((LoadsStoreAccess.EnsureLoadCase(Indx_[num36]).Type == 2) & (maxmin == 0))
+                                int frameTermSlot = Indx[frameTerm] - 1;
+                                combinedX = StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] + (Coef[frameTerm] * StructuralModelAnalysisBridge.FrameResults.ResultValue7[x, frameTermSlot, i]);
+                                combinedY = StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] + (Coef[frameTerm] * StructuralModelAnalysisBridge.FrameResults.ResultValue8[x, frameTermSlot, i]);
+                                combinedZ = StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] + (Coef[frameTerm] * StructuralModelAnalysisBridge.FrameResults.ResultValue9[x, frameTermSlot, i]);
+                                if ((LoadsStoreAccess.EnsureLoadCase(Indx_[frameTerm]).Type == 2) & (maxmin == 0))
                                 {
-                                    altX = StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] - (Coef[num36] * StructuralModelAnalysisBridge.FrameResults.ResultValue7[x, num37, i]);
-                                    altY = StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] - (Coef[num36] * StructuralModelAnalysisBridge.FrameResults.ResultValue8[x, num37, i]);
-                                    altZ = StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] - (Coef[num36] * StructuralModelAnalysisBridge.FrameResults.ResultValue9[x, num37, i]);
-                                    if (Math.Abs(altX) > Math.Abs(value3))
+                                    altX = StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] - (Coef[frameTerm] * StructuralModelAnalysisBridge.FrameResults.ResultValue7[x, frameTermSlot, i]);
+                                    altY = StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] - (Coef[frameTerm] * StructuralModelAnalysisBridge.FrameResults.ResultValue8[x, frameTermSlot, i]);
+                                    altZ = StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] - (Coef[frameTerm] * StructuralModelAnalysisBridge.FrameResults.ResultValue9[x, frameTermSlot, i]);
+                                    if (Math.Abs(altX) > Math.Abs(combinedX))
                                     {
-                                        value3 = altX;
+                                        combinedX = altX;
                                     }
-                                    if (Math.Abs(altY) > Math.Abs(value4))
+                                    if (Math.Abs(altY) > Math.Abs(combinedY))
                                     {
-                                        value4 = altY;
+                                        combinedY = altY;
                                     }
-                                    if (Math.Abs(altZ) > Math.Abs(value5))
+                                    if (Math.Abs(altZ) > Math.Abs(combinedZ))
                                     {
-                                        value5 = altZ;
+                                        combinedZ = altZ;
                                     }
                                 }
                                
 
-                                StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] = value3;
-                                StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] = value4;
-                                StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] = value5;
-                                num36++;
+                                StructuralModelAnalysisBridge.FrameResults.ResultValue7D[x, i] = combinedX;
+                                StructuralModelAnalysisBridge.FrameResults.ResultValue8D[x, i] = combinedY;
+                                StructuralModelAnalysisBridge.FrameResults.ResultValue9D[x, i] = combinedZ;
+                                frameTerm++;
                             }
                         }
                         
@@ -345,21 +345,21 @@ namespace MIBEZO
                 {
                     for (int y = 0; y < 6; y++)
                     {
-                        int num36 = 1;
-                        while (num36 <= num17)
+                        int shellTerm = 1;
+                        while (shellTerm <= termCount)
                         {
-                            int num37 = Indx[num36] - 1;
-                            value = Globals.UDispAll_Shell[y, i] + (Coef[num36] * Globals.UDispAllPattern_Shell[y, num37, i]);
-                            if ((LoadsStoreAccess.EnsureLoadCase(Indx_[num36]).Type == 2) & (maxmin == 0))
+                            int shellTermSlot = Indx[shellTerm] - 1;
+                            value = Globals.UDispAll_Shell[y, i] + (Coef[shellTerm] * Globals.UDispAllPattern_Shell[y, shellTermSlot, i]);
+                            if ((LoadsStoreAccess.EnsureLoadCase(Indx_[shellTerm]).Type == 2) & (maxmin == 0))
                             {
-                                value2 = Globals.UDispAll_Shell[y, i] - (Coef[num36] * Globals.UDispAllPattern_Shell[y, num37, i]);
-                                if (Math.Abs(value2) > Math.Abs(value))
+                                altValue = Globals.UDispAll_Shell[y, i] - (Coef[shellTerm] * Globals.UDispAllPattern_Shell[y, shellTermSlot, i]);
+                                if (Math.Abs(altValue) > Math.Abs(value))
                                 {
-                                    value = value2;
+                                    value = altValue;
                                 }
                             }
                             Globals.UDispAll_Shell[y, i] = value;
-                            num36++;
+                            shellTerm++;
                         }
                     }
                 }
@@ -380,9 +380,9 @@ namespace MIBEZO
                     v = Math.Min(v, fa.ResultValue9D.GetLength(1)) - 1;
                 for (int i = 1; i <= nf0; i++)
                 {
-                    int num = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(i);
-                    if (num > v) { num = v; }
-                    for (int j = 0; j <= num; j++)
+                    int lastStation = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(i);
+                    if (lastStation > v) { lastStation = v; }
+                    for (int j = 0; j <= lastStation; j++)
                     {
                         double da1 = fa.ResultValue7D[i, j];
                         if (Math.Abs(da1) > maxAbs) { maxAbs = Math.Abs(da1); }

@@ -37,7 +37,7 @@ namespace MIBEZO
                     // stays zero from the allocation. Its trapezoid parts are still handled in the
                     // second loop.
                     if (Fx2 == 0) continue;
-                    int flag = 0;
+                    int uniformIsGlobal = 0;
                     double[] ValueUniformForcesSet = new double[4];
                     ValueUniformForcesSet[1] = Fx2;
                     Direction = LoadDDirection[i, k];
@@ -53,33 +53,33 @@ namespace MIBEZO
                         ValueUniformForcesSet[1] = Fx2 * Lxpos;
                         ValueUniformForcesSet[2] = Fx2 * Lxpos2;
                         ValueUniformForcesSet[3] = Fx2 * Lxpos3;
-                        flag = 1;
+                        uniformIsGlobal = 1;
                     }
                     else if (Direction == 4)
                     {
                         ValueUniformForcesSet[1] = Fx2 * Lypos;
                         ValueUniformForcesSet[2] = Fx2 * Lypos2;
                         ValueUniformForcesSet[3] = Fx2 * Lypos3;
-                        flag = 1;
+                        uniformIsGlobal = 1;
                     }
                     else if (Direction == 5)
                     {
                         ValueUniformForcesSet[1] = -Fx2 * Lzpos;
                         ValueUniformForcesSet[2] = -Fx2 * Lzpos2;
                         ValueUniformForcesSet[3] = -Fx2 * Lzpos3;
-                        flag = 1;
+                        uniformIsGlobal = 1;
                     }
 
-                    // For a global direction (flag 1), every nonzero local component is processed,
+                    // For a global direction (uniformIsGlobal 1), every nonzero local component is processed,
                     // and Direction is overwritten with that component's local axis 0..2. For a
-                    // local direction (flag 0), only the first pass runs, through the break at the
+                    // local direction (uniformIsGlobal 0), only the first pass runs, through the break at the
                     // bottom. Direction is re-read from LoadDDirection for each k, so the
                     // overwrite does not leak into the next load.
                     for (int indexLload = 1; indexLload <= 3; indexLload++)
                     {
                         if (ValueUniformForcesSet[indexLload] == 0) continue;
                         Fx2 = ValueUniformForcesSet[indexLload];
-                        if (flag == 1) Direction = indexLload - 1;
+                        if (uniformIsGlobal == 1) Direction = indexLload - 1;
 
                         if (Direction == 0)
                         {
@@ -232,7 +232,7 @@ namespace MIBEZO
                                 ELforceEXD[i - 1, k, 11] = Mz2;
                             }
                         }
-                        if (flag == 0) break;
+                        if (uniformIsGlobal == 0) break;
                     }
                 }
             }
@@ -279,7 +279,7 @@ namespace MIBEZO
                         LoadType = LoadDType[i, k];
 
                         double[,] ValueUniformForcesSet = new double[3, 4];
-                        int flag = 0;
+                        int trapezoidIsGlobal = 0;
                         ValueUniformForcesSet[1, 1] = ValueI1;
                         ValueUniformForcesSet[2, 1] = ValueI2;
 
@@ -291,7 +291,7 @@ namespace MIBEZO
                             ValueUniformForcesSet[2, 1] = ValueI2 * Lxpos;
                             ValueUniformForcesSet[2, 2] = ValueI2 * Lxpos2;
                             ValueUniformForcesSet[2, 3] = ValueI2 * Lxpos3;
-                            flag = 1;
+                            trapezoidIsGlobal = 1;
                         }
                         else if (Direction == 4)
                         {
@@ -301,7 +301,7 @@ namespace MIBEZO
                             ValueUniformForcesSet[2, 1] = ValueI2 * Lypos;
                             ValueUniformForcesSet[2, 2] = ValueI2 * Lypos2;
                             ValueUniformForcesSet[2, 3] = ValueI2 * Lypos3;
-                            flag = 1;
+                            trapezoidIsGlobal = 1;
                         }
                         else if (Direction == 5)
                         {
@@ -311,7 +311,7 @@ namespace MIBEZO
                             ValueUniformForcesSet[2, 1] = -ValueI2 * Lzpos;
                             ValueUniformForcesSet[2, 2] = -ValueI2 * Lzpos2;
                             ValueUniformForcesSet[2, 3] = -ValueI2 * Lzpos3;
-                            flag = 1;
+                            trapezoidIsGlobal = 1;
                         }
 
                         for (int indexLload = 1; indexLload <= 3; indexLload++)
@@ -319,7 +319,7 @@ namespace MIBEZO
                             // A component is skipped only when both end values are zero. A
                             // trapezoid that is zero at one end still contributes.
                             if (ValueUniformForcesSet[1, indexLload] == 0 && ValueUniformForcesSet[2, indexLload] == 0) continue;
-                            if (flag == 1) Direction = indexLload - 1;
+                            if (trapezoidIsGlobal == 1) Direction = indexLload - 1;
                             ValueI1 = ValueUniformForcesSet[1, indexLload];
                             ValueI2 = ValueUniformForcesSet[2, indexLload];
 
@@ -498,7 +498,7 @@ namespace MIBEZO
                                     ELforceEXD[i - 1, k, 11] += Mz2;
                                 }
                             }
-                            if (flag == 0) break;
+                            if (trapezoidIsGlobal == 0) break;
                         }
                     }
                 }

@@ -29,7 +29,7 @@ namespace MIBEZO
             ReactSupportDispKd = null;
             ReactSupportDispPattern = -1;
 
-            int flag = 0;
+            int anyAssignedDisplacement = 0;
             for (int i = 1; i <= JointNumber; i++)
             {
                 int jointIndex = JointOrder[i] - 1;
@@ -59,12 +59,12 @@ namespace MIBEZO
                     NodeAssignedD[jointIndex, 3] != 0 ||
                     NodeAssignedD[jointIndex, 4] != 0 ||
                     NodeAssignedD[jointIndex, 5] != 0)
-                    flag = 1;
+                    anyAssignedDisplacement = 1;
             }
 
             // If every assigned component is zero there is nothing to transfer, and the joint
             // loads are left untouched.
-            if (flag == 0) return;
+            if (anyAssignedDisplacement == 0) return;
 
             ReactSupportDispKd = new double[JointNumber + 1, 6];
             ReactSupportDispPattern = selectedLoadDPattern;
@@ -136,15 +136,15 @@ namespace MIBEZO
                     }
                 }
 
-                int num = 0;
+                int knownColumn = 0;
                 for (int k = 0; k < dofCount; k++)
                 {
                     // Only columns for known nonzero displacements are kept. negKdelta[k, c] is
                     // K(k, known c), giving a dofCount x numKnown block.
                     if (assignedD[k] != 0)
                     {
-                        negKdelta[ncid - 1, num] = total[k];
-                        num++;
+                        negKdelta[ncid - 1, knownColumn] = total[k];
+                        knownColumn++;
                     }
                 }
             }
@@ -154,13 +154,13 @@ namespace MIBEZO
             int column = -1;
             for (int k = 0; k < dofCount; k++)
             {
-                double num = 0d;
+                double knownDisplacementForce = 0d;
                 // delta[k] is the k-th entry of K times the known displacements. It is subtracted
                 // from the joint loads below, which moves the effect of the prescribed motion to
                 // the load side.
-                for (int i = 0; i < numKnown; i++) num += negKdelta[k, i] * Da[i];
+                for (int i = 0; i < numKnown; i++) knownDisplacementForce += negKdelta[k, i] * Da[i];
 
-                delta[k] = num;
+                delta[k] = knownDisplacementForce;
                 // column runs 0..5 and then rolls ij to the next joint. For example, k=0..5 fill
                 // NP[0,0..5] and k=6 fills NP[1,0]. This works because column starts at -1.
                 if (column < 5)

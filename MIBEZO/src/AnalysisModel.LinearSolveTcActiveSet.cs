@@ -597,9 +597,9 @@ namespace MIBEZO
                 {
                     int r = rowA[q];
                     double v = Math.Abs(probe[r]);
-                    bool flag = double.IsNaN(v) || double.IsInfinity(v)
+                    bool looksLikeMechanism = double.IsNaN(v) || double.IsInfinity(v)
                         || (v > TcProbeRatio * median && v > TcProbeRatio * Math.Abs(tcProbeBase[r]));
-                    if (!flag) continue;
+                    if (!looksLikeMechanism) continue;
                     // At most six DOFs are named; the rest are reported only as a count.
                     if (nFlag < 6)
                         sb.Append((nFlag > 0 ? ", " : "") + "joint " + (jointA[q] + 1) + " dof " + (dofA[q] + 1));
@@ -761,12 +761,12 @@ namespace MIBEZO
                 bool changed = false;
                 for (int i = 0; i < nMem; ++i)
                 {
-                    int flag = tcFlagStore[tcMembers[i]];
+                    int memberKind = tcFlagStore[tcMembers[i]];
                     // The relative tolerance plus an absolute floor keeps members with near-zero
                     // force from flipping on round-off; for example, with maxN = 1000 the
                     // tolerance is 1e-3 + TcAbsFloorN.
                     double tolN = 1e-6 * maxN + TcAbsFloorN;
-                    if (it == 1) DiagLog("TC_IT1 " + name + " frame " + tcMembers[i] + " N=" + pN[i].ToString("R", System.Globalization.CultureInfo.InvariantCulture) + " tolN=" + tolN.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + " flag=" + flag + " active=" + active[i]);
+                    if (it == 1) DiagLog("TC_IT1 " + name + " frame " + tcMembers[i] + " N=" + pN[i].ToString("R", System.Globalization.CultureInfo.InvariantCulture) + " tolN=" + tolN.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + " flag=" + memberKind + " active=" + active[i]);
                     double tolL = 1e-6 * maxL + 1e-15 * tcLen[i];
                     bool wants = active[i];
                     // Active members are judged by force sign (tension-only drops under
@@ -774,13 +774,13 @@ namespace MIBEZO
                     // because their force is zero or near zero.
                     if (active[i])
                     {
-                        if (flag == (int)TcKind.Tension && pN[i] < -tolN) wants = false;
-                        if (flag == (int)TcKind.Compression && pN[i] > tolN) wants = false;
+                        if (memberKind == (int)TcKind.Tension && pN[i] < -tolN) wants = false;
+                        if (memberKind == (int)TcKind.Compression && pN[i] > tolN) wants = false;
                     }
                     else
                     {
-                        if (flag == (int)TcKind.Tension && L[i] > tolL) wants = true;
-                        if (flag == (int)TcKind.Compression && L[i] < -tolL) wants = true;
+                        if (memberKind == (int)TcKind.Tension && L[i] > tolL) wants = true;
+                        if (memberKind == (int)TcKind.Compression && L[i] < -tolL) wants = true;
                     }
                     // A frozen member keeps its state for the rest of this case even when its
                     // force or elongation asks for a change.

@@ -624,9 +624,9 @@ namespace MIBEZO
             MSFlex1.Columns[6].HeaderText = "Y" + Environment.NewLine + "m";
             MSFlex1.Columns[7].HeaderText = "Z" + Environment.NewLine + "m";
 
-            int index1, num1, num2;
+            int index1, xDriftNode, yDriftNode;
             index1 = 0;
-            num1 = 0; num2 = 0;
+            xDriftNode = 0; yDriftNode = 0;
             for (int i = 1; i <= LoadsCase.Number; i++)
             {
                 if (MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCase(i).Type != 1)
@@ -642,21 +642,21 @@ namespace MIBEZO
                         {
                             // StoryDriftN holds the node number that governs each direction's
                             // drift. That number is passed straight to GetX, GetY and GetZ.
-                            num1 = Globals.StoryDriftN[index1, jj, 0];
-                            num2 = Globals.StoryDriftN[index1, jj, 1];
+                            xDriftNode = Globals.StoryDriftN[index1, jj, 0];
+                            yDriftNode = Globals.StoryDriftN[index1, jj, 1];
                             MSFlex1.Rows.Add(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetStoryName(jj),
                                                                MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCase(i).Name + sss, "X",
-                                                               Math.Round(Globals.StoryDrift[index1, jj, 0], 6), num1,
-                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(num1), 3),
-                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(num1), 3),
-                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(num1), 3));
+                                                               Math.Round(Globals.StoryDrift[index1, jj, 0], 6), xDriftNode,
+                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(xDriftNode), 3),
+                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(xDriftNode), 3),
+                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(xDriftNode), 3));
                             // Each story gets an X row followed by a Y row.
                             MSFlex1.Rows.Add(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetStoryName(jj),
                                                                MIBEZO.Core.Model.LoadsStoreAccess.EnsureLoadCase(i).Name + sss, "Y",
-                                                               Math.Round(Globals.StoryDrift[index1, jj, 1], 6), num2,
-                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(num2), 3),
-                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(num2), 3),
-                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(num2), 3));
+                                                               Math.Round(Globals.StoryDrift[index1, jj, 1], 6), yDriftNode,
+                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(yDriftNode), 3),
+                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(yDriftNode), 3),
+                                                               Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(yDriftNode), 3));
                         }
                     }
                 }
