@@ -89,15 +89,15 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 		// The array is 1-based: slot 0 is always null, and so is any index in 1..count that the
 		// bridge does not report as a live joint. Callers must null-check each slot rather than
 		// assume the array is dense.
-		MIBEZO.Classes.StructuralJoint[] array = new MIBEZO.Classes.StructuralJoint[jointCount + 1];
+		MIBEZO.Classes.StructuralJoint[] clonedJoints = new MIBEZO.Classes.StructuralJoint[jointCount + 1];
 		for (int i = 1; i <= jointCount; i++)
 		{
 			if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.TryGetJoint(i, out var _))
 			{
-				array[i] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.CloneStructuralJointForAnalysis(i);
+				clonedJoints[i] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.CloneStructuralJointForAnalysis(i);
 			}
 		}
-		return array;
+		return clonedJoints;
 	}
 
 	public MIBEZO.Classes.StructuralJoint GetJoint(int index)
@@ -188,15 +188,15 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 	{
 		int frameCount = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount();
 		// Same 1-based, possibly sparse layout as GetJoints: slot 0 and missing frames are null.
-		MIBEZO.Classes.StructuralFrameElement[] array = new MIBEZO.Classes.StructuralFrameElement[frameCount + 1];
+		MIBEZO.Classes.StructuralFrameElement[] clonedFrames = new MIBEZO.Classes.StructuralFrameElement[frameCount + 1];
 		for (int i = 1; i <= frameCount; i++)
 		{
 			if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.TryGetFrame(i, out var _))
 			{
-				array[i] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.CloneStructuralFrameForAnalysis(i);
+				clonedFrames[i] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.CloneStructuralFrameForAnalysis(i);
 			}
 		}
-		return array;
+		return clonedFrames;
 	}
 
 	public MIBEZO.Classes.StructuralFrameElement GetFrame(int index)
@@ -253,15 +253,15 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 	{
 		int shellCount = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetShellCount();
 		// Same 1-based, possibly sparse layout as GetJoints: slot 0 and missing shells are null.
-		MIBEZO.Classes.StructuralShellElement[] array = new MIBEZO.Classes.StructuralShellElement[shellCount + 1];
+		MIBEZO.Classes.StructuralShellElement[] clonedShells = new MIBEZO.Classes.StructuralShellElement[shellCount + 1];
 		for (int i = 1; i <= shellCount; i++)
 		{
 			if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.TryGetShell(i, out var _))
 			{
-				array[i] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.CloneStructuralShellForAnalysis(i);
+				clonedShells[i] = MIBEZO.Core.Model.StructuralModelAnalysisBridge.CloneStructuralShellForAnalysis(i);
 			}
 		}
-		return array;
+		return clonedShells;
 	}
 
 	public MIBEZO.Classes.StructuralShellElement GetShell(int index)
@@ -475,32 +475,32 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 		}
 		// Accepts 2 to 4 dot-separated parts, each 1 to 9 ASCII digits. Signs, spaces inside the
 		// text and empty parts such as "2..1" all return null.
-		string[] array = text.Trim().Split('.');
-		if (array.Length < 2 || array.Length > 4)
+		string[] versionParts = text.Trim().Split('.');
+		if (versionParts.Length < 2 || versionParts.Length > 4)
 		{
 			return null;
 		}
-		int[] array2 = new int[array.Length];
-		for (int i = 0; i < array.Length; i++)
+		int[] partValues = new int[versionParts.Length];
+		for (int i = 0; i < versionParts.Length; i++)
 		{
 			// Nine digits at most is 999,999,999, which is below int.MaxValue, so the int.Parse
 			// below can never overflow.
-			if (array[i].Length == 0 || array[i].Length > 9)
+			if (versionParts[i].Length == 0 || versionParts[i].Length > 9)
 			{
 				return null;
 			}
-			string text2 = array[i];
-			foreach (char c in text2)
+			string partText = versionParts[i];
+			foreach (char c in partText)
 			{
 				if (c < '0' || c > '9')
 				{
 					return null;
 				}
 			}
-			array2[i] = int.Parse(array[i], global::System.Globalization.NumberStyles.None, global::System.Globalization.CultureInfo.InvariantCulture);
+			partValues[i] = int.Parse(versionParts[i], global::System.Globalization.NumberStyles.None, global::System.Globalization.CultureInfo.InvariantCulture);
 		}
 		// Missing parts become 0, so "2.29" parses to 2.29.0.0.
-		return new Version(array2[0], array2[1], (array.Length > 2) ? array2[2] : 0, (array.Length > 3) ? array2[3] : 0);
+		return new Version(partValues[0], partValues[1], (versionParts.Length > 2) ? partValues[2] : 0, (versionParts.Length > 3) ? partValues[3] : 0);
 	}
 
 	private static Version ParseApiVersionOrThrow(string text)
@@ -651,15 +651,15 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 			int jointCount = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetJointCount();
 			// Joints that are missing are skipped, so a position in the list is not the joint
 			// index. Use the Index carried by each JointData.
-			List<JointData> list = new List<JointData>(jointCount);
+			List<JointData> jointDataList = new List<JointData>(jointCount);
 			for (int i = 1; i <= jointCount; i++)
 			{
 				if (JointExists(i))
 				{
-					list.Add(BuildJointData(i));
+					jointDataList.Add(BuildJointData(i));
 				}
 			}
-			return list;
+			return jointDataList;
 		});
 	}
 
@@ -668,15 +668,15 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 		return Invoke<IReadOnlyList<FrameData>>(delegate
 		{
 			int frameCount = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount();
-			List<FrameData> list = new List<FrameData>(frameCount);
+			List<FrameData> frameDataList = new List<FrameData>(frameCount);
 			for (int i = 1; i <= frameCount; i++)
 			{
 				if (FrameExists(i))
 				{
-					list.Add(BuildFrameData(i));
+					frameDataList.Add(BuildFrameData(i));
 				}
 			}
-			return list;
+			return frameDataList;
 		});
 	}
 
@@ -685,7 +685,7 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 		return Invoke<IReadOnlyList<SectionInfo>>(delegate
 		{
 			int sectionCount = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetSectionCount();
-			List<SectionInfo> list = new List<SectionInfo>(sectionCount);
+			List<SectionInfo> sectionInfos = new List<SectionInfo>(sectionCount);
 			// Sections that are null or missing are skipped, and each SectionInfo keeps its own
 			// 1-based index.
 			for (int i = 1; i <= sectionCount; i++)
@@ -694,7 +694,7 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 				{
 					continue;
 				}
-				list.Add(new SectionInfo
+				sectionInfos.Add(new SectionInfo
 				{
 					Index = i,
 					Name = (section.Name ?? string.Empty),
@@ -705,7 +705,7 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 					TorsionalConstant = section.TorsionalConstant
 				});
 			}
-			return list;
+			return sectionInfos;
 		});
 	}
 
@@ -718,13 +718,13 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 	{
 		return Invoke<IReadOnlyList<LoadPatternInfo>>(delegate
 		{
-			List<LoadPatternInfo> list = new List<LoadPatternInfo>();
+			List<LoadPatternInfo> patternInfos = new List<LoadPatternInfo>();
 			foreach (MIBEZO.Classes.StructuralLoadPattern loadPattern in MIBEZO.Core.Model.StructuralModelStore.Instance.Model.LoadPatterns)
 			{
 				// Patterns that are null or have an empty name are left out of the result.
 				if (loadPattern != null && !string.IsNullOrEmpty(loadPattern.Name))
 				{
-					list.Add(new LoadPatternInfo
+					patternInfos.Add(new LoadPatternInfo
 					{
 						Index = loadPattern.Index,
 						Name = loadPattern.Name,
@@ -733,7 +733,7 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 					});
 				}
 			}
-			return list;
+			return patternInfos;
 		});
 	}
 
@@ -741,15 +741,15 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 	{
 		return Invoke<IReadOnlyList<string>>(delegate
 		{
-			List<string> list = new List<string>();
+			List<string> groupNames = new List<string>();
 			foreach (MIBEZO.Classes.StructuralGroup group in MIBEZO.Core.Model.StructuralModelStore.Instance.Model.Groups)
 			{
 				if (group != null && !string.IsNullOrEmpty(group.Name))
 				{
-					list.Add(group.Name);
+					groupNames.Add(group.Name);
 				}
 			}
-			return list;
+			return groupNames;
 		});
 	}
 
@@ -768,42 +768,42 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 			{
 				if (JointExists(i))
 				{
-					double num = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(i);
-					double num2 = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(i);
-					double num3 = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(i);
+					double jointX = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(i);
+					double jointY = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(i);
+					double jointZ = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(i);
 					// The first live joint seeds all six bounds. After that each axis only widens.
 					if (result.IsEmpty)
 					{
-						result.MaxX = (result.MinX = num);
-						result.MaxY = (result.MinY = num2);
-						result.MaxZ = (result.MinZ = num3);
+						result.MaxX = (result.MinX = jointX);
+						result.MaxY = (result.MinY = jointY);
+						result.MaxZ = (result.MinZ = jointZ);
 						result.IsEmpty = false;
 					}
 					else
 					{
-						if (num < result.MinX)
+						if (jointX < result.MinX)
 						{
-							result.MinX = num;
+							result.MinX = jointX;
 						}
-						if (num > result.MaxX)
+						if (jointX > result.MaxX)
 						{
-							result.MaxX = num;
+							result.MaxX = jointX;
 						}
-						if (num2 < result.MinY)
+						if (jointY < result.MinY)
 						{
-							result.MinY = num2;
+							result.MinY = jointY;
 						}
-						if (num2 > result.MaxY)
+						if (jointY > result.MaxY)
 						{
-							result.MaxY = num2;
+							result.MaxY = jointY;
 						}
-						if (num3 < result.MinZ)
+						if (jointZ < result.MinZ)
 						{
-							result.MinZ = num3;
+							result.MinZ = jointZ;
 						}
-						if (num3 > result.MaxZ)
+						if (jointZ > result.MaxZ)
 						{
-							result.MaxZ = num3;
+							result.MaxZ = jointZ;
 						}
 					}
 				}
@@ -821,16 +821,16 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 	{
 		return Invoke<IReadOnlyList<int>>(delegate
 		{
-			List<int> list = new List<int>();
+			List<int> selectedJointIndices = new List<int>();
 			int jointCount = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetJointCount();
 			for (int i = 1; i <= jointCount; i++)
 			{
 				if (JointExists(i) && MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetSelected(i) == 1)
 				{
-					list.Add(i);
+					selectedJointIndices.Add(i);
 				}
 			}
-			return list;
+			return selectedJointIndices;
 		});
 	}
 
@@ -838,16 +838,16 @@ public partial class AMSAPI : IAMSApi, IAMSModelingApi, IAMSSectionApi, IAMSSect
 	{
 		return Invoke<IReadOnlyList<int>>(delegate
 		{
-			List<int> list = new List<int>();
+			List<int> selectedFrameIndices = new List<int>();
 			int frameCount = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount();
 			for (int i = 1; i <= frameCount; i++)
 			{
 				if (FrameExists(i) && MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSelected(i) == 1)
 				{
-					list.Add(i);
+					selectedFrameIndices.Add(i);
 				}
 			}
-			return list;
+			return selectedFrameIndices;
 		});
 	}
 

@@ -302,7 +302,7 @@ namespace MIBEZO
             double[] intersectionPointX3 = new double[numPoints + 1];
             double[] intersectionPointY3 = new double[numPoints + 1];
 
-            int[] num = new int[numPoints + 1];
+            int[] hitCountByChord = new int[numPoints + 1];
             // *************************************
             double x1 = 0, y1 = 0, x2 = 0, y2 = 0;
             int NN = 0;
@@ -355,7 +355,7 @@ namespace MIBEZO
                 {
                     // Lines and ellipse don't intersect
                     NN = 0;
-                    num[i] = 0;
+                    hitCountByChord[i] = 0;
                 }
                 if (discriminant == 0)
                 {
@@ -416,12 +416,12 @@ namespace MIBEZO
                     }
                     if (NN == 1)
                     {
-                        num[i] = 1;
+                        hitCountByChord[i] = 1;
                         intersectionPointX2[i] = xData11; intersectionPointY2[i] = yData11;
                     }
                     else
                     {
-                        num[i] = 0;
+                        hitCountByChord[i] = 0;
                     }
 
                 }
@@ -513,12 +513,12 @@ namespace MIBEZO
                     if (parameter1 == 0 & parameter2 == 0)
                     {
                         NN = 0;
-                        num[i] = 0;
+                        hitCountByChord[i] = 0;
                     }
                     if (parameter1 == 1 & parameter2 == 1)
                     {
                         NN = 2;
-                        num[i] = 2;
+                        hitCountByChord[i] = 2;
                         intersectionPointX2[i] = xData11;
                         intersectionPointY2[i] = yData11;
                         intersectionPointX3[i] = xData22;
@@ -527,13 +527,13 @@ namespace MIBEZO
                     if (parameter1 == 0 & parameter2 == 1)
                     {
                         NN = 1;
-                        num[i] = 1;
+                        hitCountByChord[i] = 1;
                         intersectionPointX2[i] = xData22;
                         intersectionPointY2[i] = yData22;
                     }
                     if (parameter1 == 1 & parameter2 == 0)
                     {
-                        num[i] = 1;
+                        hitCountByChord[i] = 1;
                         intersectionPointX2[i] = xData11;
                         intersectionPointY2[i] = yData11;
                     }
@@ -544,12 +544,12 @@ namespace MIBEZO
             int inter = 0;
             for (int i = 1; i <= numPoints; i++)
             {
-                if (num[i] == 1)
+                if (hitCountByChord[i] == 1)
                 {
                     inter = inter + 1;
                     intersectionPointX[inter] = intersectionPointX2[i]; intersectionPointY[inter] = intersectionPointY2[i];
                 }
-                if (num[i] == 2)
+                if (hitCountByChord[i] == 2)
                 {
                     inter = inter + 1;
 
@@ -585,7 +585,7 @@ namespace MIBEZO
             double[] intersectionPointX3 = new double[numPoints + 1];
             double[] intersectionPointY3 = new double[numPoints + 1];
 
-            int[] num = new int[numPoints + 1];
+            int[] chordIntersectionCounts = new int[numPoints + 1];
             // *************************************
             double x1 = 0, y1 = 0, x2 = 0, y2 = 0;
             int NN = 0;
@@ -635,7 +635,7 @@ namespace MIBEZO
                 {
                     // Lines and ellipse don't intersect
                     NN = 0;
-                    num[i] = 0;
+                    chordIntersectionCounts[i] = 0;
                 }
                 if (discriminant == 0)
                 {
@@ -687,12 +687,12 @@ namespace MIBEZO
 
                     if (NN == 1)
                     {
-                        num[i] = 1;
+                        chordIntersectionCounts[i] = 1;
                         intersectionPointX2[i] = xData11; intersectionPointY2[i] = yData11;
                     }
                     else
                     {
-                        num[i] = 0;
+                        chordIntersectionCounts[i] = 0;
                     }
 
                 }
@@ -776,12 +776,12 @@ namespace MIBEZO
                     if (parameter1 == 0 & parameter2 == 0)
                     {
                         NN = 0;
-                        num[i] = 0;
+                        chordIntersectionCounts[i] = 0;
                     }
                     if (parameter1 == 1 & parameter2 == 1)
                     {
                         NN = 2;
-                        num[i] = 2;
+                        chordIntersectionCounts[i] = 2;
                         intersectionPointX2[i] = xData11;
                         intersectionPointY2[i] = yData11;
                         intersectionPointX3[i] = xData22;
@@ -790,13 +790,13 @@ namespace MIBEZO
                     if (parameter1 == 0 & parameter2 == 1)
                     {
                         NN = 1;
-                        num[i] = 1;
+                        chordIntersectionCounts[i] = 1;
                         intersectionPointX2[i] = xData22;
                         intersectionPointY2[i] = yData22;
                     }
                     if (parameter1 == 1 & parameter2 == 0)
                     {
-                        num[i] = 1;
+                        chordIntersectionCounts[i] = 1;
                         intersectionPointX2[i] = xData11;
                         intersectionPointY2[i] = yData11;
                     }
@@ -807,12 +807,12 @@ namespace MIBEZO
             int inter = 0;
             for (int i = 1; i <= numPoints; i++)
             {
-                if (num[i] == 1)
+                if (chordIntersectionCounts[i] == 1)
                 {
                     inter = inter + 1;
                     intersectionPointX[inter] = intersectionPointX2[i]; intersectionPointY[inter] = intersectionPointY2[i];
                 }
-                if (num[i] == 2)
+                if (chordIntersectionCounts[i] == 2)
                 {
                     inter = inter + 1;
 

@@ -354,17 +354,17 @@ namespace MIBEZO
                                         // Reactions are indexed by point number minus one, so
                                         // point i reads its load from reaction row i - 1; only row
                                         // flo = 2 is read here.
-                                        double val = Globals.PNodeReactionsB[flo, col, (i - 1)];
+                                        double nodeReaction = Globals.PNodeReactionsB[flo, col, (i - 1)];
                                         // Load cases with a zero reaction are skipped, so they
                                         // neither add a load slot nor set TransfereChangeS.
-                                        if (val == 0) continue;
+                                        if (nodeReaction == 0) continue;
                                         TransfereChangeS = 1;
                                         // The reaction is divided by the summed contact length of
                                         // the whole group, not by this beam's own length. Example:
                                         // a reaction of 12 on two beams with contact 1.5 and 2.5
                                         // gives q = 12 / 4 = 3 on both, and 3 × 1.5 + 3 × 2.5 =
                                         // 12, so the total is kept.
-                                        double q = val / bestWt;
+                                        double q = nodeReaction / bestWt;
                                         // Each new load takes the slot after the frame's current
                                         // count, so the other loads and load cases on the same
                                         // beam are added to, not overwritten.

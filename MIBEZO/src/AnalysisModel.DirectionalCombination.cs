@@ -469,21 +469,21 @@ namespace MIBEZO
 			{
 				for (int i = 0; i < n; i++)
 				{
-					double num = 0.0;
+					double modeSquareSum = 0.0;
 					for (int j = 0; j < ModeNo; j++)
-						num += ModalU[i, j] * ModalU[i, j];
-					ModalUf[i] = Math.Sqrt(num);
+						modeSquareSum += ModalU[i, j] * ModalU[i, j];
+					ModalUf[i] = Math.Sqrt(modeSquareSum);
 				}
 			}
 			if (ModalEqComb == 2)
 			{
-				double num2 = 0.0;
+				double modeAbsSum = 0.0;
 				for (int k = 0; k < n; k++)
 				{
-					num2 = 0.0;
+					modeAbsSum = 0.0;
 					for (int l = 0; l < ModeNo; l++)
-						num2 += Math.Abs(ModalU[k, l]);
-					ModalUf[k] = num2;
+						modeAbsSum += Math.Abs(ModalU[k, l]);
+					ModalUf[k] = modeAbsSum;
 				}
 			}
 		}
@@ -498,21 +498,21 @@ namespace MIBEZO
 			{
 				for (int i = 0; i < n; i++)
 				{
-					double num = 0.0;
+					double directionSquareSum = 0.0;
 					for (int j = 0; j < DirNo; j++)
-						num += DirU[i, j] * DirU[i, j];
-					ModalUf[i] = Math.Sqrt(num);
+						directionSquareSum += DirU[i, j] * DirU[i, j];
+					ModalUf[i] = Math.Sqrt(directionSquareSum);
 				}
 			}
 			if (ModalEqComb == 2)
 			{
-				double num2 = 0.0;
+				double directionAbsSum = 0.0;
 				for (int k = 0; k < n; k++)
 				{
-					num2 = 0.0;
+					directionAbsSum = 0.0;
 					for (int l = 0; l < DirNo; l++)
-						num2 += Math.Abs(DirU[k, l]);
-					ModalUf[k] = num2;
+						directionAbsSum += Math.Abs(DirU[k, l]);
+					ModalUf[k] = directionAbsSum;
 				}
 			}
 		}
@@ -526,21 +526,21 @@ namespace MIBEZO
 		{
 			if (ModalEqComb == 1)
 			{
-				double num = 0.0;
+				double shearSquareSum = 0.0;
 				for (int i = 0; i < ModeNo; i++)
 				{
-					num += ModalF[i] * ModalF[i];
+					shearSquareSum += ModalF[i] * ModalF[i];
 				}
-				Baseshear = Math.Sqrt(num);
+				Baseshear = Math.Sqrt(shearSquareSum);
 			}
 			if (ModalEqComb == 2)
 			{
-				double num2 = 0.0;
+				double shearAbsSum = 0.0;
 				for (int j = 0; j < ModeNo; j++)
 				{
-					num2 += Math.Abs(ModalF[j]);
+					shearAbsSum += Math.Abs(ModalF[j]);
 				}
-				Baseshear = num2;
+				Baseshear = shearAbsSum;
 			}
 		}
 
@@ -554,28 +554,28 @@ namespace MIBEZO
 			{
 				for (int i = 0; i < 6; i++)
 				{
-					double num = 0.0;
+					double reactionSquareSum = 0.0;
 					int j = 0;
 					while (j < DirNo)
 					{
-						num += VReaction1[i, j] * VReaction1[i, j];
+						reactionSquareSum += VReaction1[i, j] * VReaction1[i, j];
 						j++;
 					}
-					Baseshear_D[i] = Math.Sqrt(num);
+					Baseshear_D[i] = Math.Sqrt(reactionSquareSum);
 				}
 			}
 			if (ModalEqComb == 2)
 			{
 				for (int k = 0; k < 6; k++)
 				{
-					double num2 = 0.0;
+					double reactionAbsSum = 0.0;
 					int l = 0;
 					while (l < DirNo)
 					{
-						num2 += Math.Abs(VReaction1[k, l]);
+						reactionAbsSum += Math.Abs(VReaction1[k, l]);
 						l++;
 					}
-					Baseshear_D[k] = num2;
+					Baseshear_D[k] = reactionAbsSum;
 				}
 			}
 		}

@@ -32,18 +32,18 @@ namespace MIBEZO
 				return 0.0;
 			}
 			double a = angleDeg * Math.PI / 180.0;
-			double num = Math.Cos(a);
-			double num2 = Math.Sin(a);
+			double cosAngle = Math.Cos(a);
+			double sinAngle = Math.Sin(a);
 			if (selectedDof == 0 || selectedDof == 3)
 			{
-				return gx * num + gy * num2;
+				return gx * cosAngle + gy * sinAngle;
 			}
 			if (selectedDof == 1 || selectedDof == 4)
 			{
 				// This is the second row of the rotation matrix, -gx*sin + gy*cos. The sign of the
 				// sin term must match the one in the DOF 0/3 branch, or the two rotated axes stop
 				// being orthogonal.
-				return (0.0 - gx) * num2 + gy * num;
+				return (0.0 - gx) * sinAngle + gy * cosAngle;
 			}
 			return 0.0;
 		}

@@ -20,8 +20,8 @@ namespace MIBEZO
 			string filename = Myglobals.TheFileName;
 			// The extension, dot included, is replaced by "Results", so "model.ddd" becomes
 			// "modelResults"; a name with no dot gives -1 here and Substring throws.
-			int num = filename.LastIndexOf(".");
-			string str = filename.Substring(num, filename.Length - num);
+			int extensionStart = filename.LastIndexOf(".");
+			string str = filename.Substring(extensionStart, filename.Length - extensionStart);
 			string str2 = "Results";
 			string filename2 = filename.Replace(str, str2);
 			if (System.IO.File.Exists(filename2))
@@ -70,56 +70,56 @@ namespace MIBEZO
 					{
 						Globals.UDriftAllPattern[0, n, m] = Convert.ToDouble(h.ReadLine());
 						Globals.UDriftAllPattern[1, n, m] = Convert.ToDouble(h.ReadLine());
-						for (int num3 = 0; num3 < 6; num3++)
+						for (int dispComponent = 0; dispComponent < 6; dispComponent++)
 						{
-							Globals.UDispAllPattern[num3, n, m] = Convert.ToDouble(h.ReadLine());
-							Globals.PNodeReactions[num3, n, m] = Convert.ToDouble(h.ReadLine());
+							Globals.UDispAllPattern[dispComponent, n, m] = Convert.ToDouble(h.ReadLine());
+							Globals.PNodeReactions[dispComponent, n, m] = Convert.ToDouble(h.ReadLine());
 						}
 					}
 					Engine.SetMassNodeR(m + 1, 0, Convert.ToDouble(h.ReadLine()));
 					Engine.SetMassNodeR(m + 1, 1, Convert.ToDouble(h.ReadLine()));
 					Engine.SetMassNodeR(m + 1, 2, Convert.ToDouble(h.ReadLine()));
 				}
-				int num4;
+				int meshJointCount;
 				string line = h.ReadLine();
 				// The mesh block header is optional: without it the line is pushed back so the
 				// next block still reads it, and the count falls back to JointMesh.Number.
 				if (line != null && line.StartsWith(MeshBlockTag, StringComparison.Ordinal))
-				num4 = Convert.ToInt32(line.Substring(MeshBlockTag.Length).Trim());
-                else { h.PushBack(line); num4 = JointMesh.Number; }
+				meshJointCount = Convert.ToInt32(line.Substring(MeshBlockTag.Length).Trim());
+                else { h.PushBack(line); meshJointCount = JointMesh.Number; }
                 // A file with more mesh joints than the model grows the joint mesh and the shell
                 // buffer first, so the reads below have room; the case dimension keeps at least
                 // CasesNumberAll + 1.
-                if (num4 > JointMesh.Number) {
-                    MIBEZO.Core.Model.LegacyJointMeshAllocator.EnsureCapacity(num4, true);
-                    Globals.UDispAllPattern_Shell = new double[6, Math.Max(Globals.UDispAllPattern_Shell.GetLength(1), Globals.CasesNumberAll + 1), num4 + 1];
+                if (meshJointCount > JointMesh.Number) {
+                    MIBEZO.Core.Model.LegacyJointMeshAllocator.EnsureCapacity(meshJointCount, true);
+                    Globals.UDispAllPattern_Shell = new double[6, Math.Max(Globals.UDispAllPattern_Shell.GetLength(1), Globals.CasesNumberAll + 1), meshJointCount + 1];
                 }
-                for (int i2 = 0; i2 < num4; i2++)
+                for (int i2 = 0; i2 < meshJointCount; i2++)
 				{
-					int num5 = Convert.ToInt32(h.ReadLine());
+					int globalJointIndex = Convert.ToInt32(h.ReadLine());
 					// Joints beyond JointMesh.Number are still read so the stream stays aligned,
 					// but their global index is dropped.
 					if (i2 + 1 <= JointMesh.Number)
-					JointMesh.InGlobal[i2 + 1] = num5;
+					JointMesh.InGlobal[i2 + 1] = globalJointIndex;
 					for (int n2 = 0; n2 < Globals.CasesNumberAll; n2++)
-						for (int num7 = 0; num7 < 6; num7++)
+						for (int shellDispComponent = 0; shellDispComponent < 6; shellDispComponent++)
 						{
 							double shellValue = Convert.ToDouble(h.ReadLine());
 							// Values outside the shell buffer are read and thrown away; the read
 							// itself must happen to keep the line position.
 							if (i2 < Globals.UDispAllPattern_Shell.GetLength(2) && n2 < Globals.UDispAllPattern_Shell.GetLength(1))
-								Globals.UDispAllPattern_Shell[num7, n2, i2] = shellValue;
+								Globals.UDispAllPattern_Shell[shellDispComponent, n2, i2] = shellValue;
 						}
 				}
 
-				int num8;
+				int diaphragmCount;
 				line = h.ReadLine();
 				// The diaphragm header is optional too; when it is absent the line is pushed back
 				// and the current Diaphragms.Number is used.
 				if (line != null && line.StartsWith(DiaphBlockTag, StringComparison.Ordinal))
-					num8 = Convert.ToInt32(line.Substring(DiaphBlockTag.Length).Trim());
-				else { h.PushBack(line); num8 = Diaphragms.Number; }
-				for (int i3 = 1; i3 <= num8; i3++)
+					diaphragmCount = Convert.ToInt32(line.Substring(DiaphBlockTag.Length).Trim());
+				else { h.PushBack(line); diaphragmCount = Diaphragms.Number; }
+				for (int i3 = 1; i3 <= diaphragmCount; i3++)
 				{
 					if (i3 <= Diaphragms.Number)
 					{
@@ -174,11 +174,11 @@ namespace MIBEZO
 						Globals.StoryDrift[n4, j3, 1] = Convert.ToDouble(h.ReadLine());
 						Globals.StoryAvgDrift[n4, j3, 0] = Convert.ToDouble(h.ReadLine());
 						Globals.StoryAvgDrift[n4, j3, 1] = Convert.ToDouble(h.ReadLine());
-						for (int num11 = 0; num11 < 6; num11++)
+						for (int storyDispComponent = 0; storyDispComponent < 6; storyDispComponent++)
 						{
-							Globals.StoryMaxDisN[n4, j3, num11] = Convert.ToInt32(h.ReadLine());
-							Globals.StoryMaxDis[n4, j3, num11] = Convert.ToDouble(h.ReadLine());
-							Globals.StoryAvgDis[n4, j3, num11] = Convert.ToDouble(h.ReadLine());
+							Globals.StoryMaxDisN[n4, j3, storyDispComponent] = Convert.ToInt32(h.ReadLine());
+							Globals.StoryMaxDis[n4, j3, storyDispComponent] = Convert.ToDouble(h.ReadLine());
+							Globals.StoryAvgDis[n4, j3, storyDispComponent] = Convert.ToDouble(h.ReadLine());
 						}
 					}
 				}
@@ -249,10 +249,10 @@ namespace MIBEZO
 		public static string GetPushOverResultsPath()
 		{
 			string fn = Myglobals.TheFileName ?? "";
-			int num = fn.LastIndexOf(".");
+			int lastDotIndex = fn.LastIndexOf(".");
 			// An empty or extension-less name yields "", which callers must treat as no file.
-			if (num < 0 || string.IsNullOrEmpty(fn)) return "";
-			string str = fn.Substring(num, fn.Length - num);
+			if (lastDotIndex < 0 || string.IsNullOrEmpty(fn)) return "";
+			string str = fn.Substring(lastDotIndex, fn.Length - lastDotIndex);
 			return fn.Replace(str, "ResultsPushOver");
 		}
 
@@ -406,8 +406,8 @@ namespace MIBEZO
 		private void SaveResaultsPushOver()
 		{
 			string filename = Myglobals.TheFileName;
-			int num = filename.LastIndexOf(".");
-			string str = filename.Substring(num, filename.Length - num);
+			int dotIndex = filename.LastIndexOf(".");
+			string str = filename.Substring(dotIndex, filename.Length - dotIndex);
 			string str2 = "ResultsPushOver";
 			string filename2 = filename.Replace(str, str2);
 			StreamWriter streamWriter = new StreamWriter(filename2);
@@ -444,24 +444,24 @@ namespace MIBEZO
 			{
 				for (int n = 0; n < PushOver.Steps; n++)
 				{
-					for (int num2 = 0; num2 < 6; num2++)
+					for (int pushDispComponent = 0; pushDispComponent < 6; pushDispComponent++)
 					{
-						streamWriter.WriteLine(Globals.UDispAllPattern[num2, n, m]);
-						streamWriter.WriteLine(Globals.PNodeReactions[num2, n, m]);
+						streamWriter.WriteLine(Globals.UDispAllPattern[pushDispComponent, n, m]);
+						streamWriter.WriteLine(Globals.PNodeReactions[pushDispComponent, n, m]);
 					}
 				}
 			}
-			for (int num3 = 0; num3 < PushOver.Steps; num3++)
+			for (int forceStep = 0; forceStep < PushOver.Steps; forceStep++)
 			{
-                streamWriter.WriteLine(Globals.ForcePush[num3]);
-				streamWriter.WriteLine(Globals.DispalcementPush[num3]);
+                streamWriter.WriteLine(Globals.ForcePush[forceStep]);
+				streamWriter.WriteLine(Globals.DispalcementPush[forceStep]);
 			}
 			// Text tags mark the later blocks so that a reader can stop at the last block it
 			// knows.
 			streamWriter.WriteLine("LFPUSH");
-			for (int num4 = 0; num4 < PushOver.Steps; num4++)
+			for (int loadFactorStep = 0; loadFactorStep < PushOver.Steps; loadFactorStep++)
 			{
-				double lf = (Globals.LoadFactorPush != null && num4 < Globals.LoadFactorPush.Length) ? Globals.LoadFactorPush[num4] : 0.0;
+				double lf = (Globals.LoadFactorPush != null && loadFactorStep < Globals.LoadFactorPush.Length) ? Globals.LoadFactorPush[loadFactorStep] : 0.0;
 				streamWriter.WriteLine(lf);
 			}
 			streamWriter.WriteLine("ASPERF");
