@@ -288,15 +288,15 @@ namespace MIBEZO
                         for (int k1 = 0, loopTo = IFrame0.Count - 1; k1 <= loopTo; k1++)
                         {
                             int frame2 = IFrame0[k1];
-                            int point11 = StructuralModelAnalysisBridge.GetFrameFirstJoint(frame2);
-                            int point21 = StructuralModelAnalysisBridge.GetFrameSecondJoint(frame2);
-                            double zz12 = StructuralModelAnalysisBridge.GetZ(point11);
+                            int beamFirstJoint = StructuralModelAnalysisBridge.GetFrameFirstJoint(frame2);
+                            int beamSecondJoint = StructuralModelAnalysisBridge.GetFrameSecondJoint(frame2);
+                            double zz12 = StructuralModelAnalysisBridge.GetZ(beamFirstJoint);
                             // The supporting beam for span k is the widest horizontal frame that
                             // meets the span's top joint. Its width is the section D, or 0 when no
                             // section is found.
                             if (zz12 == Z2)
                             {
-                                if (point2 == point11 || point2 == point21)
+                                if (point2 == beamFirstJoint || point2 == beamSecondJoint)
                                 {
                                     if (KoofWidth < (SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(frame2), out var _byIndexSec) && _byIndexSec != null ? _byIndexSec.D : 0d))
                                     {
@@ -322,10 +322,10 @@ namespace MIBEZO
 
                     // Position is judged at the top joint of the whole stack, from the directions
                     // of the beams that leave it.
-                    int point12 = StructuralModelAnalysisBridge.GetFrameSecondJoint(Iframe1[i1]);
-                    double X0 = StructuralModelAnalysisBridge.GetX(point12);
-                    double Y0 = StructuralModelAnalysisBridge.GetY(point12);
-                    double Z0 = StructuralModelAnalysisBridge.GetZ(point12);
+                    int stackTopJoint = StructuralModelAnalysisBridge.GetFrameSecondJoint(Iframe1[i1]);
+                    double X0 = StructuralModelAnalysisBridge.GetX(stackTopJoint);
+                    double Y0 = StructuralModelAnalysisBridge.GetY(stackTopJoint);
+                    double Z0 = StructuralModelAnalysisBridge.GetZ(stackTopJoint);
                     List<double> Alfa0 = new List<double>();
                     int Location = 0;
                     for (int k = 1; k <= StructuralModelAnalysisBridge.GetFrameCount(); k++)
@@ -336,7 +336,7 @@ namespace MIBEZO
                         X2 = StructuralModelAnalysisBridge.GetX(point2); Y2 = StructuralModelAnalysisBridge.GetY(point2); Z2 = StructuralModelAnalysisBridge.GetZ(point2);
                         if (Z1 == Z2 & Z1 == Z0)
                         {
-                            if (point12 == point1)
+                            if (stackTopJoint == point1)
                             {
                                 // A beam is counted only when its far joint connects to more than
                                 // one beam.
@@ -351,7 +351,7 @@ namespace MIBEZO
                                 }
                             }
 
-                            if (point12 == point2)
+                            if (stackTopJoint == point2)
                             {
                                 if (StructuralModelAnalysisBridge.GetBeamConnectionCount(point1) > 1)
                                 {

@@ -21,15 +21,15 @@ namespace MIBEZO
 			// The extension, dot included, is replaced by "Results", so "model.ddd" becomes
 			// "modelResults"; a name with no dot gives -1 here and Substring throws.
 			int extensionStart = filename.LastIndexOf(".");
-			string str = filename.Substring(extensionStart, filename.Length - extensionStart);
-			string str2 = "Results";
-			string filename2 = filename.Replace(str, str2);
-			if (System.IO.File.Exists(filename2))
+			string dottedExtension = filename.Substring(extensionStart, filename.Length - extensionStart);
+			string resultsSuffix = "Results";
+			string resultsFilePath = filename.Replace(dottedExtension, resultsSuffix);
+			if (System.IO.File.Exists(resultsFilePath))
 			{
 				// The wall mesh must exist before the mesh block is read, because that block
 				// indexes JointMesh arrays.
 				EnsureWallMeshExistsStatic();
-                PushBackLineReader h = new PushBackLineReader(new StreamReader(filename2));
+                PushBackLineReader h = new PushBackLineReader(new StreamReader(resultsFilePath));
 				Globals.CasesNumberAll = Convert.ToInt32(h.ReadLine());
 				Globals.PatternsNumberAll = Convert.ToInt32(h.ReadLine());
 				// Result arrays are sized from the case count just read, so both header lines must
@@ -252,8 +252,8 @@ namespace MIBEZO
 			int lastDotIndex = fn.LastIndexOf(".");
 			// An empty or extension-less name yields "", which callers must treat as no file.
 			if (lastDotIndex < 0 || string.IsNullOrEmpty(fn)) return "";
-			string str = fn.Substring(lastDotIndex, fn.Length - lastDotIndex);
-			return fn.Replace(str, "ResultsPushOver");
+			string modelExtension = fn.Substring(lastDotIndex, fn.Length - lastDotIndex);
+			return fn.Replace(modelExtension, "ResultsPushOver");
 		}
 
 		/// <summary>
@@ -407,10 +407,10 @@ namespace MIBEZO
 		{
 			string filename = Myglobals.TheFileName;
 			int dotIndex = filename.LastIndexOf(".");
-			string str = filename.Substring(dotIndex, filename.Length - dotIndex);
-			string str2 = "ResultsPushOver";
-			string filename2 = filename.Replace(str, str2);
-			StreamWriter streamWriter = new StreamWriter(filename2);
+			string fileExtension = filename.Substring(dotIndex, filename.Length - dotIndex);
+			string pushOverSuffix = "ResultsPushOver";
+			string pushOverFilePath = filename.Replace(fileExtension, pushOverSuffix);
+			StreamWriter streamWriter = new StreamWriter(pushOverFilePath);
 			for (int i = 1; i <= Engine.GetFrameCount(); i++)
 			{
 				streamWriter.WriteLine(Engine.GetFrameAnalisesSecNumbers(i));
