@@ -214,15 +214,15 @@ namespace MIBEZO
 
             int AamoodFirstBeam = F.AamoodElement[selectedAamood].SpanBeams[1, 1];
             int AamoodFirstJoint = StructuralModelAnalysisBridge.GetFrameFirstJoint(AamoodFirstBeam);
-            double value1 = StructuralModelAnalysisBridge.GetZ(AamoodFirstJoint);
-            Z[0] = value1;
+            double baseZ = StructuralModelAnalysisBridge.GetZ(AamoodFirstJoint);
+            Z[0] = baseZ;
             int AamoodFirstJoint2 = 0;
             for (int i = 1; i <= sx; i++)
             {
                 AamoodFirstBeam = F.AamoodElement[selectedAamood].SpanBeams[i, 1];
                 AamoodFirstJoint2 = StructuralModelAnalysisBridge.GetFrameSecondJoint(AamoodFirstBeam);
-                double value2 = StructuralModelAnalysisBridge.GetZ(AamoodFirstJoint2);
-                Z[i] = value2;
+                double spanTopZ = StructuralModelAnalysisBridge.GetZ(AamoodFirstJoint2);
+                Z[i] = spanTopZ;
             }
 
             System.Drawing.Pen penOrange = new System.Drawing.Pen(System.Drawing.Color.DarkGray, 1);
@@ -505,18 +505,18 @@ namespace MIBEZO
                 int VisibleNumber = ReinforcementBarNumberD;
                 bool isGraph3D = (anySide == 2 | anySide == 4);
 
-                for (int c1 = 1; c1 <= VisibleNumber; c1++)
+                for (int barIndex = 1; barIndex <= VisibleNumber; barIndex++)
                 {
                     // A bar counts as visible when the hidden-flag array is missing or too short
                     // to reach it.
-                    if (ReinforcementHiddenD != null && c1 < ReinforcementHiddenD.Length && ReinforcementHiddenD[c1] == 1)
+                    if (ReinforcementHiddenD != null && barIndex < ReinforcementHiddenD.Length && ReinforcementHiddenD[barIndex] == 1)
                         continue;
 
-                    int pointNumber = ReinforcementPointNumbersD[c1];
+                    int pointNumber = ReinforcementPointNumbersD[barIndex];
                     // A path needs at least two points to form a segment.
                     if (pointNumber < 2) continue;
 
-                    int Int1 = ReinforcementInGroupD[c1];
+                    int Int1 = ReinforcementInGroupD[barIndex];
                     // Groups outside 1..sx are skipped because SpanBeams is read at sx - Int1 + 1,
                     // which would leave the span range.
                     if (Int1 < 1 || Int1 > sx) continue;
@@ -530,25 +530,25 @@ namespace MIBEZO
 
                     // Check if this bar is selected
                     bool isSelected = ReinforcementSelectedD != null
-                        && c1 < ReinforcementSelectedD.Length
-                        && ReinforcementSelectedD[c1] == 1;
+                        && barIndex < ReinforcementSelectedD.Length
+                        && ReinforcementSelectedD[barIndex] == 1;
 
                     Pen activePen = isSelected ? penBarR : penGreen;
                     // Unselected bars of kind above 8 use the 2 px green pen; selection overrides
                     // kind.
-                    if (!isSelected && ReinforcementKindD[c1] > 8)
+                    if (!isSelected && ReinforcementKindD[barIndex] > 8)
                         activePen = penGreen2;
 
                     for (int i = 1; i < pointNumber; i++)
                     {
 
-                        double tx = ReinforcementPointXRD[c1, i];
-                        double ty = ReinforcementPointYRD[c1, i];
+                        double tx = ReinforcementPointXRD[barIndex, i];
+                        double ty = ReinforcementPointYRD[barIndex, i];
                         double X1Kern = tx * ca - ty * sa;
                         double Y1Kern = tx * sa + ty * ca;
 
-                        tx = ReinforcementPointXRD[c1, i + 1];
-                        ty = ReinforcementPointYRD[c1, i + 1];
+                        tx = ReinforcementPointXRD[barIndex, i + 1];
+                        ty = ReinforcementPointYRD[barIndex, i + 1];
                         double X2Kern = tx * ca - ty * sa;
                         double Y2Kern = tx * sa + ty * ca;
 
@@ -560,17 +560,17 @@ namespace MIBEZO
                         {
 
                             X1 = (float)(valX + Math.Round(directXRight * (X1Kern + FrameDeltaY2[sx - Int1 + 1]), 3) * Zoom2d);
-                            Y1 = valY - (float)(Math.Round(ReinforcementPointZRD[c1, i], 3) * Zoom2d);
+                            Y1 = valY - (float)(Math.Round(ReinforcementPointZRD[barIndex, i], 3) * Zoom2d);
 
                             X2 = (float)(valX + Math.Round(directXRight * (X2Kern + FrameDeltaY2[sx - Int1 + 1]), 3) * Zoom2d);
-                            Y2 = valY - (float)(Math.Round(ReinforcementPointZRD[c1, i + 1], 3) * Zoom2d);
+                            Y2 = valY - (float)(Math.Round(ReinforcementPointZRD[barIndex, i + 1], 3) * Zoom2d);
                         }
                         else
                         {
                             X1 = (float)(valX + Math.Round(directXRight * (Y1Kern + FrameDeltaX2[sx - Int1 + 1]), 3) * Zoom2d);
-                            Y1 = valY - (float)(Math.Round(ReinforcementPointZRD[c1, i], 3) * Zoom2d);
+                            Y1 = valY - (float)(Math.Round(ReinforcementPointZRD[barIndex, i], 3) * Zoom2d);
                             X2 = (float)(valX + Math.Round(directXRight * (Y2Kern + FrameDeltaX2[sx - Int1 + 1]), 3) * Zoom2d);
-                            Y2 = valY - (float)(Math.Round(ReinforcementPointZRD[c1, i + 1], 3) * Zoom2d);
+                            Y2 = valY - (float)(Math.Round(ReinforcementPointZRD[barIndex, i + 1], 3) * Zoom2d);
                         }
 
                         g.DrawLine(activePen, X1, Y1, X2, Y2);
@@ -608,9 +608,9 @@ namespace MIBEZO
             if (veiwRenforcementShear == 1)
             {
 
-                for (int c1 = 1; c1 <= stirrupsNumber; c1++)
+                for (int stirrupIndex = 1; stirrupIndex <= stirrupsNumber; stirrupIndex++)
                 {
-                    int stirrupIsSpan = stirrupInSpan[c1];
+                    int stirrupIsSpan = stirrupInSpan[stirrupIndex];
                     // Stirrup spans map to SpanBeams in reverse order, as bar groups do.
                     // stirrupInSpan must lie in 1..sx for this index to exist.
                     AamoodFirstBeam = F.AamoodElement[selectedAamood].SpanBeams[(sx - stirrupIsSpan) + 1, 1];
@@ -618,19 +618,19 @@ namespace MIBEZO
                     double ca = Math.Cos(angle);
                     double sa = Math.Sin(angle);
 
-                    double tx = stirrupPointXR[c1, 1];
-                    double ty = stirrupPointYR[c1, 1];
+                    double tx = stirrupPointXR[stirrupIndex, 1];
+                    double ty = stirrupPointYR[stirrupIndex, 1];
                     double X1Kern = tx * ca - ty * sa;
                     double Y1Kern = tx * sa + ty * ca;
 
-                    tx = stirrupPointXR[c1, 2];
-                    ty = stirrupPointYR[c1, 2];
+                    tx = stirrupPointXR[stirrupIndex, 2];
+                    ty = stirrupPointYR[stirrupIndex, 2];
                     double X2Kern = tx * ca - ty * sa;
                     double Y2Kern = tx * sa + ty * ca;
 
 
-                    tx = stirrupPointXR[c1, 4];
-                    ty = stirrupPointYR[c1, 4];
+                    tx = stirrupPointXR[stirrupIndex, 4];
+                    ty = stirrupPointYR[stirrupIndex, 4];
                     double X4Kern = tx * ca - ty * sa;
                     double Y4Kern = tx * sa + ty * ca;
 
@@ -640,17 +640,17 @@ namespace MIBEZO
                     if (anySide == 2 | anySide == 4)
                     {
                         X1 = (float)(valX + Math.Round(directXRight * (X1Kern + FrameDeltaY2[(sx - stirrupIsSpan) + 1]), 3) * Zoom2d);
-                        Y1 = valY - (float)(Math.Round(stirrupPointZR[c1, 1], 3) * Zoom2d);
+                        Y1 = valY - (float)(Math.Round(stirrupPointZR[stirrupIndex, 1], 3) * Zoom2d);
                         X2 = (float)(valX + Math.Round(directXRight * (X2Kern + FrameDeltaY2[(sx - stirrupIsSpan) + 1]), 3) * Zoom2d);
-                        Y2 = valY - (float)(Math.Round(stirrupPointZR[c1, 2], 3) * Zoom2d);
+                        Y2 = valY - (float)(Math.Round(stirrupPointZR[stirrupIndex, 2], 3) * Zoom2d);
                         g.DrawLine(penGreen, X1, Y1, X2, Y2);
                     }
                     else
                     {
                         X1 = (float)(valX + Math.Round(directXRight * (Y1Kern + FrameDeltaX2[(sx - stirrupIsSpan) + 1]), 3) * Zoom2d);
-                        Y1 = valY - (float)(Math.Round(stirrupPointZR[c1, 1], 3) * Zoom2d);
+                        Y1 = valY - (float)(Math.Round(stirrupPointZR[stirrupIndex, 1], 3) * Zoom2d);
                         X2 = (float)(valX + Math.Round(directXRight * (Y4Kern + FrameDeltaX2[(sx - stirrupIsSpan) + 1]), 3) * Zoom2d);
-                        Y2 = valY - (float)(Math.Round(stirrupPointZR[c1, 4], 3) * Zoom2d);
+                        Y2 = valY - (float)(Math.Round(stirrupPointZR[stirrupIndex, 4], 3) * Zoom2d);
                         g.DrawLine(penGreen, X1, Y1, X2, Y2);
                     }
 
@@ -855,7 +855,7 @@ namespace MIBEZO
                 bool barLinkedSel = IsSectionBarLinkedSelected(segment);
                 if (barLinkedSel) this.BarG[segment].Selected = 1;
 
-                System.Drawing.Pen pen1 = new System.Drawing.Pen(System.Drawing.Color.Red, 1);
+                System.Drawing.Pen markPen = new System.Drawing.Pen(System.Drawing.Color.Red, 1);
 
                 X1 = this.BarG[segment].X2D;
                 Y1 = this.BarG[segment].Y2D;
@@ -868,14 +868,14 @@ namespace MIBEZO
                 float DD = this.BarG[segment].D2D;
 
                 // The crosshair spans twice the bar diameter; selected bars also get an orange X.
-                g.DrawLine(pen1, X1 - DD, Y1, X1 + DD, Y1);
-                g.DrawLine(pen1, X1, Y1 - DD, X1, Y1 + DD);
+                g.DrawLine(markPen, X1 - DD, Y1, X1 + DD, Y1);
+                g.DrawLine(markPen, X1, Y1 - DD, X1, Y1 + DD);
 
                 if (this.BarG[segment].Selected == 1 | barLinkedSel)
                 {
-                    pen1 = new System.Drawing.Pen(System.Drawing.Color.OrangeRed, 2);
-                    g.DrawLine(pen1, X1 - DD, Y1 - DD, X1 + DD, Y1 + DD);
-                    g.DrawLine(pen1, X1 + DD, Y1 - DD, X1 - DD, Y1 + DD);
+                    markPen = new System.Drawing.Pen(System.Drawing.Color.OrangeRed, 2);
+                    g.DrawLine(markPen, X1 - DD, Y1 - DD, X1 + DD, Y1 + DD);
+                    g.DrawLine(markPen, X1 + DD, Y1 - DD, X1 - DD, Y1 + DD);
                 }
             }
             // Axes are drawn last so they sit on top of sections and bars.

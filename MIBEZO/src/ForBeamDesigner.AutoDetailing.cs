@@ -26,11 +26,11 @@ namespace MIBEZO
 			// The top-bar drawing rows start above the deepest span, plus a 2.0 margin, so the bar
 			// diagram never overlaps the section outline.
 			MAXExtendS = MAXExtendS + 1.0 + 1.0;
-			double num = 0.0;
+			double supportX = 0.0;
 			ReinforcementBarNumber = 0;
 			ReinforcementBarNumberD = 0;
 			stirrupsNumber = 0;
-			double num2 = MAXExtendS + 1.0;
+			double barRowY = MAXExtendS + 1.0;
 			double num3 = 0.0;
 			for (int j = 1; j <= Spans; j++)
 			{
@@ -58,8 +58,8 @@ namespace MIBEZO
 				}
 				// This is the clear length available for stirrups. Example: with L=5.0, supports
 				// 0.4 and 0.4, and both gaps 0.05, the result is 5.0-0.2-0.2-0.1=4.5.
-				double num4 = BeamLength[k] - SupportWeidth[k] / 2.0 - SupportWeidth[k + 1] / 2.0 - SpanShearX[k, 1] - SpanShearX[k, 2];
-				double num5 = num4 / 3.0;
+				double clearLength = BeamLength[k] - SupportWeidth[k] / 2.0 - SupportWeidth[k + 1] / 2.0 - SpanShearX[k, 1] - SpanShearX[k, 2];
+				double num5 = clearLength / 3.0;
 				// With no support, or with concentration mode 2, the dense end zone is twice the
 				// effective depth. Otherwise it is a third of the clear span.
 				if (SupportWeidth[k] == 0.0 || StirrupsConcentration == 2)
@@ -80,7 +80,7 @@ namespace MIBEZO
 				}
 				// The middle zone takes the remainder, so the three zones always add up to the
 				// clear length.
-				SpanShearDis[k, 2] = Math.Round(num4 - SpanShearDis[k, 1] - SpanShearDis[k, 3], 3);
+				SpanShearDis[k, 2] = Math.Round(clearLength - SpanShearDis[k, 1] - SpanShearDis[k, 3], 3);
 				// Two 2d zones can exceed a short span. In that case both ends fall back to
 				// clear/3, which leaves a middle zone of about minus the two gaps. That value can
 				// still be slightly negative; it is not clamped here.
@@ -88,91 +88,91 @@ namespace MIBEZO
 				{
 					SpanShearDis[k, 1] = Math.Round((BeamLength[k] - SupportWeidth[k] / 2.0 - SupportWeidth[k + 1] / 2.0) / 3.0, 3);
 					SpanShearDis[k, 3] = Math.Round((BeamLength[k] - SupportWeidth[k] / 2.0 - SupportWeidth[k + 1] / 2.0) / 3.0, 3);
-					SpanShearDis[k, 2] = Math.Round(num4 - SpanShearDis[k, 1] - SpanShearDis[k, 3], 3);
+					SpanShearDis[k, 2] = Math.Round(clearLength - SpanShearDis[k, 1] - SpanShearDis[k, 3], 3);
 				}
 			}
 			// The stirrup count must be computed after the zone lengths are final.
 			CalculatStirrupsNumber();
-			double[] array = new double[Spans + 1];
-			double[] array2 = new double[Spans + 1];
+			double[] leftSupportBarReachX = new double[Spans + 1];
+			double[] rightSupportBarReachX = new double[Spans + 1];
 			// This holds the smallest top-bar diameter per support, starting from the 1000
-			// sentinel. It is sized Spans+2 because the span loop below reads array3[i+1].
-			double[] array3 = new double[Spans + 2];
-			double num6 = 0.0;
-			double num7 = 0.0;
-			num = 0.0;
-			// Top bars over supports. Here num is the x of support i's centerline, and it advances
+			// sentinel. It is sized Spans+2 because the span loop below reads minSupportBarDiameter[i+1].
+			double[] minSupportBarDiameter = new double[Spans + 2];
+			double barStartX = 0.0;
+			double barEndX = 0.0;
+			supportX = 0.0;
+			// Top bars over supports. Here supportX is the x of support i's centerline, and it advances
 			// by BeamLength at the end of each pass.
 			for (int i = 1; i < Spans + 2; i++)
 			{
-				double num8 = 0.0;
-				double num9;
+				double sectionWidthY = 0.0;
+				double defaultBarY;
 				if (i != Spans + 1)
 				{
 					num3 = SpanWidth[i];
-					ResolveLongBarWidthY(i, out num9, out num8);
+					ResolveLongBarWidthY(i, out defaultBarY, out sectionWidthY);
 				}
 				else
 				{
 					num3 = SpanWidth[i - 1];
-					ResolveLongBarWidthY(i - 1, out num9, out num8);
+					ResolveLongBarWidthY(i - 1, out defaultBarY, out sectionWidthY);
 				}
-				int num11 = 0;
+				int supportTopBarCount = 0;
 				for (int l = 1; l <= BarsSuUpGR[i]; l++)
 				{
-					num11 += BarsSuUpNo[i, l];
+					supportTopBarCount += BarsSuUpNo[i, l];
 				}
 				// The last support has no span to its right, so it borrows the section of span
 				// Spans.
-				int num12 = i != Spans + 1 ? i : (i - 1);
-				bool[] array4;
-				double[] array5 = BuildLongBarSectionYPositions(num12, num11, null, out array4);
-				int[] array6 = BuildWidthDiameterRow(BarsSuUpGR[i], BarsSuUpNo, BarsSuUpD, i, true, array4);
-				bool[] array7 = new bool[num11 > 0 ? num11 : 1];
-				array3[i] = 1000.0;
+				int sectionSpan = i != Spans + 1 ? i : (i - 1);
+				bool[] isCorner;
+				double[] slotY = BuildLongBarSectionYPositions(sectionSpan, supportTopBarCount, null, out isCorner);
+				int[] slotDiameters = BuildWidthDiameterRow(BarsSuUpGR[i], BarsSuUpNo, BarsSuUpD, i, true, isCorner);
+				bool[] slotUsed = new bool[supportTopBarCount > 0 ? supportTopBarCount : 1];
+				minSupportBarDiameter[i] = 1000.0;
 				for (int i2 = 1; i2 <= BarsSuUpGR[i]; i2++)
 				{
-					double num13 = BeamLength[i];
+					double clearSpan = BeamLength[i];
 					if (i > 1 && i <= Spans)
 					{
-						double num14 = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
-						double num15 = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
-						num13 = num14;
-						if (num15 > num14)
+						double leftClearSpan = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
+						double rightClearSpan = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
+						clearSpan = leftClearSpan;
+						if (rightClearSpan > leftClearSpan)
 						{
-							num13 = num15;
+							clearSpan = rightClearSpan;
 						}
-						// These assignments to num6/num7 are overwritten below and never read
+						// These assignments to barStartX/barEndX are overwritten below and never read
 						// before then.
-						num6 = num - num13 / Jaez.IrsaaUpMiddle - SupportWeidth[i] / 2.0;
-						num7 = num + num13 / Jaez.IrsaaUpMiddle + SupportWeidth[i] / 2.0;
+						barStartX = supportX - clearSpan / Jaez.IrsaaUpMiddle - SupportWeidth[i] / 2.0;
+						barEndX = supportX + clearSpan / Jaez.IrsaaUpMiddle + SupportWeidth[i] / 2.0;
 					}
 					if (i == 1)
 					{
-						num13 = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
-						num6 = num - SupportWeidth[i] / 2.0 + SpanCoverTop[i];
-						num7 = num + num13 / Jaez.IrsaaUpEdge + SupportWeidth[i] / 2.0;
+						clearSpan = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
+						barStartX = supportX - SupportWeidth[i] / 2.0 + SpanCoverTop[i];
+						barEndX = supportX + clearSpan / Jaez.IrsaaUpEdge + SupportWeidth[i] / 2.0;
 					}
 					if (i == Spans + 1)
 					{
-						num13 = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
-						num6 = num - num13 / Jaez.IrsaaUpEdge - SupportWeidth[i] / 2.0;
-						num7 = num + SupportWeidth[i] / 2.0 - SpanCoverTop[i - 1];
+						clearSpan = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
+						barStartX = supportX - clearSpan / Jaez.IrsaaUpEdge - SupportWeidth[i] / 2.0;
+						barEndX = supportX + SupportWeidth[i] / 2.0 - SpanCoverTop[i - 1];
 					}
 					ReinforcementBars reinforcementBars = new ReinforcementBars();
 					reinforcementBars.PointNumbers = 2;
-					if (BarsSuUpD[i, i2] < array3[i])
+					if (BarsSuUpD[i, i2] < minSupportBarDiameter[i])
 					{
-						array3[i] = BarsSuUpD[i, i2];
+						minSupportBarDiameter[i] = BarsSuUpD[i, i2];
 					}
 					if (i > 1 && i <= Spans)
 					{
-						double num16 = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
-						double num17 = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
-						num13 = num16;
-						if (num17 > num16)
+						double leftClearSpan = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
+						double rightClearSpan = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
+						clearSpan = leftClearSpan;
+						if (rightClearSpan > leftClearSpan)
 						{
-							num13 = num17;
+							clearSpan = rightClearSpan;
 						}
 						double fy;
 						double fc;
@@ -180,49 +180,49 @@ namespace MIBEZO
 						// An interior support bar extends into both adjacent spans by the same
 						// length, based on the longer clear span. Example: for clear spans 4.2 and
 						// 5.6, 5.6 is used on both sides.
-						double num18 = BeamDetailingLengths.SupportHalfIntoSpanM(num13, Jaez.IrsaaUpMiddle, BarsSuUpD[i, i2], fy, fc);
-						reinforcementBars.PointXR[1] = num - num18 - SupportWeidth[i] / 2.0;
-						reinforcementBars.PointXR[2] = num + num18 + SupportWeidth[i] / 2.0;
-						// The support bar's ends are recorded as the left limit (array2) of the
-						// previous span and the right limit (array) of the next one. The span top
+						double supportBarExtension = BeamDetailingLengths.SupportHalfIntoSpanM(clearSpan, Jaez.IrsaaUpMiddle, BarsSuUpD[i, i2], fy, fc);
+						reinforcementBars.PointXR[1] = supportX - supportBarExtension - SupportWeidth[i] / 2.0;
+						reinforcementBars.PointXR[2] = supportX + supportBarExtension + SupportWeidth[i] / 2.0;
+						// The support bar's ends are recorded as the left limit (rightSupportBarReachX) of the
+						// previous span and the right limit (leftSupportBarReachX) of the next one. The span top
 						// bars then lap onto these.
-						array2[i - 1] = reinforcementBars.PointXR[1];
-						array[i] = reinforcementBars.PointXR[2];
+						rightSupportBarReachX[i - 1] = reinforcementBars.PointXR[1];
+						leftSupportBarReachX[i] = reinforcementBars.PointXR[2];
 					}
 					if (i == 1)
 					{
-						num13 = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
+						clearSpan = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
 						// At the outer ends the bar stops at the support edge minus the top cover,
 						// instead of running past it.
-						reinforcementBars.PointXR[1] = num - SupportWeidth[i] / 2.0 + SpanCoverTop[i];
-						reinforcementBars.PointXR[2] = num + num13 / Jaez.IrsaaUpEdge + SupportWeidth[i] / 2.0;
-						array[i] = reinforcementBars.PointXR[2];
+						reinforcementBars.PointXR[1] = supportX - SupportWeidth[i] / 2.0 + SpanCoverTop[i];
+						reinforcementBars.PointXR[2] = supportX + clearSpan / Jaez.IrsaaUpEdge + SupportWeidth[i] / 2.0;
+						leftSupportBarReachX[i] = reinforcementBars.PointXR[2];
 					}
 					if (i == Spans + 1)
 					{
-						num13 = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
-						reinforcementBars.PointXR[1] = num - num13 / Jaez.IrsaaUpEdge - SupportWeidth[i] / 2.0;
-						reinforcementBars.PointXR[2] = num + SupportWeidth[i] / 2.0 - SpanCoverTop[i - 1];
-						array2[i - 1] = reinforcementBars.PointXR[1];
+						clearSpan = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
+						reinforcementBars.PointXR[1] = supportX - clearSpan / Jaez.IrsaaUpEdge - SupportWeidth[i] / 2.0;
+						reinforcementBars.PointXR[2] = supportX + SupportWeidth[i] / 2.0 - SpanCoverTop[i - 1];
+						rightSupportBarReachX[i - 1] = reinforcementBars.PointXR[1];
 					}
 					if (BarsSuUpNo[i, i2] > 0)
 					{
 						// Each group starts on the first row 0.3 above the top zone and moves up
 						// one row per overlapping kind-1 group. The scan goes in insertion order,
 						// so groups are stacked rather than searched for free gaps.
-						num2 = MAXExtendS + 1.0 + 0.3;
+						barRowY = MAXExtendS + 1.0 + 0.3;
 						for (int j2 = 1; j2 <= ReinforcementBarNumber; j2++)
 						{
-							if (ReinforcementBar[j2].PointXR[2] >= reinforcementBars.PointXR[1] && ReinforcementBar[j2].Kind == 1 && ReinforcementBar[j2].PointYR[1] == num2)
+							if (ReinforcementBar[j2].PointXR[2] >= reinforcementBars.PointXR[1] && ReinforcementBar[j2].Kind == 1 && ReinforcementBar[j2].PointYR[1] == barRowY)
 							{
-								num2 = ReinforcementBar[j2].PointYR[1] + 0.3;
+								barRowY = ReinforcementBar[j2].PointYR[1] + 0.3;
 							}
 						}
 						reinforcementBars.Kind = 1;
 						reinforcementBars.Number = BarsSuUpNo[i, i2];
 						reinforcementBars.Diameter = BarsSuUpD[i, i2];
 						double diameter = reinforcementBars.Diameter;
-						reinforcementBars.PointYR[1] = num2;
+						reinforcementBars.PointYR[1] = barRowY;
 						reinforcementBars.PointYR[2] = reinforcementBars.PointYR[1];
 						if (i != Spans + 1)
 						{
@@ -250,90 +250,90 @@ namespace MIBEZO
 							// ClaimSlot hands out a cross-section position matched by diameter. An
 							// out-of-range result falls back to slot 0, and an empty slot array
 							// falls back to the default Y from ResolveLongBarWidthY.
-							int num19 = BeamBarWidthLayout.ClaimSlot(array6, array7, reinforcementBars.Diameter);
-							if (num19 < 0 || num19 >= array5.Length)
+							int slotIndex = BeamBarWidthLayout.ClaimSlot(slotDiameters, slotUsed, reinforcementBars.Diameter);
+							if (slotIndex < 0 || slotIndex >= slotY.Length)
 							{
-								num19 = 0;
+								slotIndex = 0;
 							}
-							reinforcementBarsD.PointYR[1] = (array5.Length > 0 ? array5[num19] : num9);
+							reinforcementBarsD.PointYR[1] = (slotY.Length > 0 ? slotY[slotIndex] : defaultBarY);
 							reinforcementBarsD.PointYR[2] = reinforcementBarsD.PointYR[1];
 							ReinforcementBarD[ReinforcementBarNumberD] = reinforcementBarsD;
 						}
 					}
 				}
-				num += BeamLength[i];
+				supportX += BeamLength[i];
 			}
-			num = 0.0;
+			supportX = 0.0;
 			for (int i = 1; i < Spans + 1; i++)
 			{
 				num3 = SpanWidth[i];
-				double num9;
-				double num20;
-				ResolveLongBarWidthY(i, out num20, out num9);
-				int num21 = 0;
+				double sectionWidthY;
+				double defaultBarY;
+				ResolveLongBarWidthY(i, out defaultBarY, out sectionWidthY);
+				int spanTopBarCount = 0;
 				for (int m = 1; m <= BarsSpUpGR[i]; m++)
 				{
-					num21 += BarsSpUpNo[i, m];
+					spanTopBarCount += BarsSpUpNo[i, m];
 				}
-				bool[] array8;
-				double[] array9 = BuildLongBarSectionYPositions(i, num21, null, out array8);
-				int[] array10 = BuildWidthDiameterRow(BarsSpUpGR[i], BarsSpUpNo, BarsSpUpD, i, true, array8);
-				bool[] array11 = new bool[num21 > 0 ? num21 : 1];
+				bool[] isCorner;
+				double[] slotY = BuildLongBarSectionYPositions(i, spanTopBarCount, null, out isCorner);
+				int[] slotDiameters = BuildWidthDiameterRow(BarsSpUpGR[i], BarsSpUpNo, BarsSpUpD, i, true, isCorner);
+				bool[] slotUsed = new bool[spanTopBarCount > 0 ? spanTopBarCount : 1];
 				for (int i2 = 1; i2 <= BarsSpUpGR[i]; i2++)
 				{
 					if (BarsSpUpNo[i, i2] > 0)
 					{
-						double num13 = BeamLength[i];
-						double num22 = BarsSpUpD[i, i2];
-						double num23 = BarsSpUpD[i, i2];
+						double clearSpan = BeamLength[i];
+						double leftLapDiameter = BarsSpUpD[i, i2];
+						double rightLapDiameter = BarsSpUpD[i, i2];
 						// The lap is sized on the smaller of this bar and the thinnest support bar
 						// it meets at that end.
-						if (num22 > array3[i])
+						if (leftLapDiameter > minSupportBarDiameter[i])
 						{
-							num22 = array3[i];
+							leftLapDiameter = minSupportBarDiameter[i];
 						}
-						if (num23 > array3[i + 1])
+						if (rightLapDiameter > minSupportBarDiameter[i + 1])
 						{
-							num23 = array3[i + 1];
+							rightLapDiameter = minSupportBarDiameter[i + 1];
 						}
 						double fy2;
 						double fc2;
 						ResolveSpanFyFc(i, out fy2, out fc2);
-						double num24 = array[i];
-						double num25 = array2[i];
+						double leftLimitX = leftSupportBarReachX[i];
+						double rightLimitX = rightSupportBarReachX[i];
 						// A limit of zero means no support top bar was placed at that end, so the
 						// span bar starts at the support face instead.
-						if (num24 <= 1E-09)
+						if (leftLimitX <= 1E-09)
 						{
-							num24 = num + SupportWeidth[i] / 2.0;
+							leftLimitX = supportX + SupportWeidth[i] / 2.0;
 						}
-						if (num25 <= 1E-09)
+						if (rightLimitX <= 1E-09)
 						{
-							num25 = num + BeamLength[i] - SupportWeidth[i + 1] / 2.0;
+							rightLimitX = supportX + BeamLength[i] - SupportWeidth[i + 1] / 2.0;
 						}
 						// The span top bar overlaps the support bars by a lap length at each end.
 						// This is why it is placed after them.
-						double num26 = BeamDetailingLengths.LapOrEmbedM(num22, Jaez.TarakobUp, fy2, fc2);
-						double num27 = BeamDetailingLengths.LapOrEmbedM(num23, Jaez.TarakobUp, fy2, fc2);
-						num6 = num24 - num26;
-						num7 = num25 + num27;
+						double leftLapLength = BeamDetailingLengths.LapOrEmbedM(leftLapDiameter, Jaez.TarakobUp, fy2, fc2);
+						double rightLapLength = BeamDetailingLengths.LapOrEmbedM(rightLapDiameter, Jaez.TarakobUp, fy2, fc2);
+						barStartX = leftLimitX - leftLapLength;
+						barEndX = rightLimitX + rightLapLength;
 						ReinforcementBars reinforcementBars2 = new ReinforcementBars();
 						reinforcementBars2.PointNumbers = 2;
-						reinforcementBars2.PointXR[1] = num6;
-						reinforcementBars2.PointXR[2] = num7;
-						num2 = MAXExtendS + 1.0 + 0.3;
+						reinforcementBars2.PointXR[1] = barStartX;
+						reinforcementBars2.PointXR[2] = barEndX;
+						barRowY = MAXExtendS + 1.0 + 0.3;
 						for (int j2 = 1; j2 <= ReinforcementBarNumber; j2++)
 						{
-							if (ReinforcementBar[j2].PointXR[2] >= reinforcementBars2.PointXR[1] && ReinforcementBar[j2].Kind == 1 && ReinforcementBar[j2].PointYR[1] == num2)
+							if (ReinforcementBar[j2].PointXR[2] >= reinforcementBars2.PointXR[1] && ReinforcementBar[j2].Kind == 1 && ReinforcementBar[j2].PointYR[1] == barRowY)
 							{
-								num2 = ReinforcementBar[j2].PointYR[1] + 0.3;
+								barRowY = ReinforcementBar[j2].PointYR[1] + 0.3;
 							}
 						}
 						reinforcementBars2.Kind = 1;
 						reinforcementBars2.Number = BarsSpUpNo[i, i2];
 						reinforcementBars2.Diameter = BarsSpUpD[i, i2];
 						double diameter = reinforcementBars2.Diameter;
-						reinforcementBars2.PointYR[1] = num2;
+						reinforcementBars2.PointYR[1] = barRowY;
 						reinforcementBars2.PointYR[2] = reinforcementBars2.PointYR[1];
 						reinforcementBars2.PointZR[1] = ResolveLongBarZ(i, true, reinforcementBars2.Diameter);
 						reinforcementBars2.PointZR[2] = reinforcementBars2.PointZR[1];
@@ -351,69 +351,69 @@ namespace MIBEZO
 							reinforcementBarsD.PointZR[1] = reinforcementBars2.PointZR[1];
 							reinforcementBarsD.PointXR[2] = reinforcementBars2.PointXR[2];
 							reinforcementBarsD.PointZR[2] = reinforcementBars2.PointZR[2];
-							int num19 = BeamBarWidthLayout.ClaimSlot(array10, array11, reinforcementBars2.Diameter);
-							if (num19 < 0 || num19 >= array9.Length)
+							int slotIndex = BeamBarWidthLayout.ClaimSlot(slotDiameters, slotUsed, reinforcementBars2.Diameter);
+							if (slotIndex < 0 || slotIndex >= slotY.Length)
 							{
-								num19 = 0;
+								slotIndex = 0;
 							}
-							reinforcementBarsD.PointYR[1] = (array9.Length > 0 ? array9[num19] : num20);
+							reinforcementBarsD.PointYR[1] = (slotY.Length > 0 ? slotY[slotIndex] : defaultBarY);
 							reinforcementBarsD.PointYR[2] = reinforcementBarsD.PointYR[1];
 							ReinforcementBarD[ReinforcementBarNumberD] = reinforcementBarsD;
 						}
 					}
 				}
-				num += BeamLength[i];
+				supportX += BeamLength[i];
 			}
 			// Bottom-bar rows start 1.0 below the highest top-bar row, so the two families never
 			// share a row.
-			double num10 = -1000000.0;
+			double highestTopRowY = -1000000.0;
 			for (int i = 1; i <= ReinforcementBarNumber; i++)
 			{
-				if (ReinforcementBar[i].PointYR[1] > num10 && ReinforcementBar[i].Kind == 1)
+				if (ReinforcementBar[i].PointYR[1] > highestTopRowY && ReinforcementBar[i].Kind == 1)
 				{
-					num10 = ReinforcementBar[i].PointYR[1];
+					highestTopRowY = ReinforcementBar[i].PointYR[1];
 				}
 			}
-			num = 0.0;
+			supportX = 0.0;
 			for (int i = 1; i <= Spans; i++)
 			{
 				num3 = SpanWidth[i];
-				double num28;
-				double num29;
-				ResolveLongBarWidthY(i, out num29, out num28);
-				int num30 = 0;
+				double sectionWidthY;
+				double defaultBarY;
+				ResolveLongBarWidthY(i, out defaultBarY, out sectionWidthY);
+				int spanBottomBarCount = 0;
 				for (int j3 = 1; j3 <= BarsSpDnGR[i]; j3++)
 				{
-					num30 += BarsSpDnNo[i, j3];
+					spanBottomBarCount += BarsSpDnNo[i, j3];
 				}
-				bool[] array12;
-				double[] array13 = BuildLongBarSectionYPositions(i, num30, null, out array12);
-				int[] array14 = BuildWidthDiameterRow(BarsSpDnGR[i], BarsSpDnNo, BarsSpDnD, i, false, array12);
-				bool[] array15 = new bool[num30 > 0 ? num30 : 1];
+				bool[] isCorner;
+				double[] slotY = BuildLongBarSectionYPositions(i, spanBottomBarCount, null, out isCorner);
+				int[] slotDiameters = BuildWidthDiameterRow(BarsSpDnGR[i], BarsSpDnNo, BarsSpDnD, i, false, isCorner);
+				bool[] slotUsed = new bool[spanBottomBarCount > 0 ? spanBottomBarCount : 1];
 				for (int i2 = 1; i2 <= BarsSpDnGR[i]; i2++)
 				{
 					if (BarsSpDnNo[i, i2] > 0)
 					{
-						double num31 = BarsSpDnD[i, i2];
+						double bottomBarDiameter = BarsSpDnD[i, i2];
 						ReinforcementBars reinforcementBars3 = new ReinforcementBars();
 						reinforcementBars3.PointNumbers = 2;
 						// Span bottom bars run past each support face by TarakobDn bar diameters.
 						// Example: with TarakobDn 40 and a 16 mm bar, that is 0.64 m.
-						reinforcementBars3.PointXR[1] = num + SupportWeidth[i] / 2.0 - Jaez.TarakobDn * num31 / 1000.0;
-						reinforcementBars3.PointXR[2] = num + BeamLength[i] - SupportWeidth[i + 1] / 2.0 + Jaez.TarakobDn * num31 / 1000.0;
-						num2 = num10 + 1.0;
+						reinforcementBars3.PointXR[1] = supportX + SupportWeidth[i] / 2.0 - Jaez.TarakobDn * bottomBarDiameter / 1000.0;
+						reinforcementBars3.PointXR[2] = supportX + BeamLength[i] - SupportWeidth[i + 1] / 2.0 + Jaez.TarakobDn * bottomBarDiameter / 1000.0;
+						barRowY = highestTopRowY + 1.0;
 						for (int j2 = 1; j2 <= ReinforcementBarNumber; j2++)
 						{
-							if (ReinforcementBar[j2].PointXR[2] >= reinforcementBars3.PointXR[1] && ReinforcementBar[j2].Kind == 2 && ReinforcementBar[j2].PointYR[1] == num2)
+							if (ReinforcementBar[j2].PointXR[2] >= reinforcementBars3.PointXR[1] && ReinforcementBar[j2].Kind == 2 && ReinforcementBar[j2].PointYR[1] == barRowY)
 							{
-								num2 = ReinforcementBar[j2].PointYR[1] + 0.3;
+								barRowY = ReinforcementBar[j2].PointYR[1] + 0.3;
 							}
 						}
 						reinforcementBars3.Kind = 2;
 						reinforcementBars3.Number = BarsSpDnNo[i, i2];
 						reinforcementBars3.Diameter = BarsSpDnD[i, i2];
 						double diameter = reinforcementBars3.Diameter;
-						reinforcementBars3.PointYR[1] = num2;
+						reinforcementBars3.PointYR[1] = barRowY;
 						reinforcementBars3.PointYR[2] = reinforcementBars3.PointYR[1];
 						reinforcementBars3.PointZR[1] = ResolveLongBarZ(i, false, reinforcementBars3.Diameter);
 						reinforcementBars3.PointZR[2] = reinforcementBars3.PointZR[1];
@@ -431,107 +431,107 @@ namespace MIBEZO
 							reinforcementBarsD.PointZR[1] = reinforcementBars3.PointZR[1];
 							reinforcementBarsD.PointXR[2] = reinforcementBars3.PointXR[2];
 							reinforcementBarsD.PointZR[2] = reinforcementBars3.PointZR[2];
-							int num19 = BeamBarWidthLayout.ClaimSlot(array14, array15, reinforcementBars3.Diameter);
-							if (num19 < 0 || num19 >= array13.Length)
+							int slotIndex = BeamBarWidthLayout.ClaimSlot(slotDiameters, slotUsed, reinforcementBars3.Diameter);
+							if (slotIndex < 0 || slotIndex >= slotY.Length)
 							{
-								num19 = 0;
+								slotIndex = 0;
 							}
-							reinforcementBarsD.PointYR[1] = (array13.Length > 0 ? array13[num19] : num29);
+							reinforcementBarsD.PointYR[1] = (slotY.Length > 0 ? slotY[slotIndex] : defaultBarY);
 							reinforcementBarsD.PointYR[2] = reinforcementBarsD.PointYR[1];
 							ReinforcementBarD[ReinforcementBarNumberD] = reinforcementBarsD;
 						}
 					}
 				}
-				num += BeamLength[i];
+				supportX += BeamLength[i];
 			}
-			num = 0.0;
+			supportX = 0.0;
 			for (int i = 1; i <= Spans + 1; i++)
 			{
-				int num32 = 0;
+				int addSupportBottomBars = 0;
 				// Bottom bars over a support are added only where the support's bottom moment
 				// exceeds the bottom moment of every adjacent span.
 				if (MomentDnSu[i] > MomentDnSp[i] && i == 1)
 				{
-					num32 = 1;
+					addSupportBottomBars = 1;
 				}
 				if (MomentDnSu[i] > MomentDnSp[i - 1] && i == Spans + 1)
 				{
-					num32 = 1;
+					addSupportBottomBars = 1;
 				}
 				if (MomentDnSu[i] > MomentDnSp[i - 1] && MomentDnSu[i] > MomentDnSp[i] && i != 1 && i != Spans + 1)
 				{
-					num32 = 1;
+					addSupportBottomBars = 1;
 				}
-				if (num32 == 1)
+				if (addSupportBottomBars == 1)
 				{
-					double num33 = 0.0;
-					double num34;
+					double sectionWidthY = 0.0;
+					double defaultBarY;
 					if (i != Spans + 1)
 					{
 						num3 = SpanWidth[i];
-						ResolveLongBarWidthY(i, out num34, out num33);
+						ResolveLongBarWidthY(i, out defaultBarY, out sectionWidthY);
 					}
 					else
 					{
 						num3 = SpanWidth[i - 1];
-						ResolveLongBarWidthY(i - 1, out num34, out num33);
+						ResolveLongBarWidthY(i - 1, out defaultBarY, out sectionWidthY);
 					}
-					int num35 = 0;
+					int supportBottomBarCount = 0;
 					for (int l = 1; l <= BarsSuDnGR[i]; l++)
 					{
-						num35 += BarsSuDnNo[i, l];
+						supportBottomBarCount += BarsSuDnNo[i, l];
 					}
-					int num36 = i != Spans + 1 ? i : (i - 1);
-					bool[] array16;
-					double[] array17 = BuildLongBarSectionYPositions(num36, num35, null, out array16);
-					int[] array18 = BuildWidthDiameterRow(BarsSuDnGR[i], BarsSuDnNo, BarsSuDnD, i, false, array16);
-					bool[] array19 = new bool[num35 > 0 ? num35 : 1];
+					int sectionSpan = i != Spans + 1 ? i : (i - 1);
+					bool[] isCorner;
+					double[] slotY = BuildLongBarSectionYPositions(sectionSpan, supportBottomBarCount, null, out isCorner);
+					int[] slotDiameters = BuildWidthDiameterRow(BarsSuDnGR[i], BarsSuDnNo, BarsSuDnD, i, false, isCorner);
+					bool[] slotUsed = new bool[supportBottomBarCount > 0 ? supportBottomBarCount : 1];
 					for (int i2 = 1; i2 <= BarsSuDnGR[i]; i2++)
 					{
 						if (BarsSuDnNo[i, i2] > 0)
 						{
 							ReinforcementBars reinforcementBars4 = new ReinforcementBars();
 							reinforcementBars4.PointNumbers = 2;
-							double num13 = BeamLength[i];
+							double clearSpan = BeamLength[i];
 							if (i > 1 && i <= Spans)
 							{
-								double num37 = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
-								double num38 = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
-								num13 = num37;
-								if (num38 > num37)
+								double leftClearSpan = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
+								double rightClearSpan = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
+								clearSpan = leftClearSpan;
+								if (rightClearSpan > leftClearSpan)
 								{
-									num13 = num38;
+									clearSpan = rightClearSpan;
 								}
-								reinforcementBars4.PointXR[1] = num - num13 / Jaez.IrsaaDnMiddle - SupportWeidth[i] / 2.0;
-								reinforcementBars4.PointXR[2] = num + num13 / Jaez.IrsaaDnMiddle + SupportWeidth[i] / 2.0;
+								reinforcementBars4.PointXR[1] = supportX - clearSpan / Jaez.IrsaaDnMiddle - SupportWeidth[i] / 2.0;
+								reinforcementBars4.PointXR[2] = supportX + clearSpan / Jaez.IrsaaDnMiddle + SupportWeidth[i] / 2.0;
 							}
 							if (i == 1)
 							{
-								num13 = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
+								clearSpan = BeamLength[i] - SupportWeidth[i + 1] / 2.0 - SupportWeidth[i] / 2.0;
 								// At the outer ends, the bottom support bars keep a fixed 0.025
 								// end cover rather than the span cover.
-								reinforcementBars4.PointXR[1] = num - SupportWeidth[i] / 2.0 + 0.025;
-								reinforcementBars4.PointXR[2] = num + num13 / Jaez.IrsaaDnEdge + SupportWeidth[i] / 2.0;
+								reinforcementBars4.PointXR[1] = supportX - SupportWeidth[i] / 2.0 + 0.025;
+								reinforcementBars4.PointXR[2] = supportX + clearSpan / Jaez.IrsaaDnEdge + SupportWeidth[i] / 2.0;
 							}
 							if (i == Spans + 1)
 							{
-								num13 = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
-								reinforcementBars4.PointXR[1] = num - num13 / Jaez.IrsaaDnEdge - SupportWeidth[i] / 2.0;
-								reinforcementBars4.PointXR[2] = num + SupportWeidth[i] / 2.0 - 0.025;
+								clearSpan = BeamLength[i - 1] - SupportWeidth[i - 1] / 2.0 - SupportWeidth[i] / 2.0;
+								reinforcementBars4.PointXR[1] = supportX - clearSpan / Jaez.IrsaaDnEdge - SupportWeidth[i] / 2.0;
+								reinforcementBars4.PointXR[2] = supportX + SupportWeidth[i] / 2.0 - 0.025;
 							}
-							num2 = num10 + 1.0;
+							barRowY = highestTopRowY + 1.0;
 							for (int j2 = 1; j2 <= ReinforcementBarNumber; j2++)
 							{
-								if (ReinforcementBar[j2].PointXR[2] >= reinforcementBars4.PointXR[1] && ReinforcementBar[j2].Kind == 2 && ReinforcementBar[j2].PointYR[1] == num2)
+								if (ReinforcementBar[j2].PointXR[2] >= reinforcementBars4.PointXR[1] && ReinforcementBar[j2].Kind == 2 && ReinforcementBar[j2].PointYR[1] == barRowY)
 								{
-									num2 = ReinforcementBar[j2].PointYR[1] + 0.3;
+									barRowY = ReinforcementBar[j2].PointYR[1] + 0.3;
 								}
 							}
 							reinforcementBars4.Kind = 2;
 							reinforcementBars4.Number = BarsSuDnNo[i, i2];
 							reinforcementBars4.Diameter = BarsSuDnD[i, i2];
 							double diameter2 = reinforcementBars4.Diameter;
-							reinforcementBars4.PointYR[1] = num2;
+							reinforcementBars4.PointYR[1] = barRowY;
 							reinforcementBars4.PointYR[2] = reinforcementBars4.PointYR[1];
 							if (i < Spans + 1)
 							{
@@ -556,19 +556,19 @@ namespace MIBEZO
 								reinforcementBarsD.PointZR[1] = reinforcementBars4.PointZR[1];
 								reinforcementBarsD.PointXR[2] = reinforcementBars4.PointXR[2];
 								reinforcementBarsD.PointZR[2] = reinforcementBars4.PointZR[2];
-								int num19 = BeamBarWidthLayout.ClaimSlot(array18, array19, reinforcementBars4.Diameter);
-								if (num19 < 0 || num19 >= array17.Length)
+								int slotIndex = BeamBarWidthLayout.ClaimSlot(slotDiameters, slotUsed, reinforcementBars4.Diameter);
+								if (slotIndex < 0 || slotIndex >= slotY.Length)
 								{
-									num19 = 0;
+									slotIndex = 0;
 								}
-								reinforcementBarsD.PointYR[1] = (array17.Length > 0 ? array17[num19] : num34);
+								reinforcementBarsD.PointYR[1] = (slotY.Length > 0 ? slotY[slotIndex] : defaultBarY);
 								reinforcementBarsD.PointYR[2] = reinforcementBarsD.PointYR[1];
 								ReinforcementBarD[ReinforcementBarNumberD] = reinforcementBarsD;
 							}
 						}
 					}
 				}
-				num += BeamLength[i];
+				supportX += BeamLength[i];
 			}
 			// Order matters here. Skin bars are added first, then merging, then the end clamp,
 			// then the first detailing pass. Hooks and bent-up bars are applied to the clamped
@@ -609,32 +609,32 @@ namespace MIBEZO
 			{
 				return;
 			}
-			double num = 0.0;
+			double totalLength = 0.0;
 			for (int j = 1; j <= Spans; j++)
 			{
-				num += BeamLength[j];
+				totalLength += BeamLength[j];
 			}
 			// Missing cover values default to 0.025 m.
-			double num2 = SpanCoverTop[1] > 0.0 ? SpanCoverTop[1] : 0.025;
-			double num3 = SpanCoverTop[Spans] > 0.0 ? SpanCoverTop[Spans] : 0.025;
-			double num4 = -SupportWeidth[1] / 2.0 + num2;
-			double num5 = num + SupportWeidth[Spans + 1] / 2.0 - num3;
+			double leftCover = SpanCoverTop[1] > 0.0 ? SpanCoverTop[1] : 0.025;
+			double rightCover = SpanCoverTop[Spans] > 0.0 ? SpanCoverTop[Spans] : 0.025;
+			double minX = -SupportWeidth[1] / 2.0 + leftCover;
+			double maxX = totalLength + SupportWeidth[Spans + 1] / 2.0 - rightCover;
 			// If the beam is shorter than both covers plus 0.05, the clamp is skipped so the ends
 			// cannot cross.
-			if (num5 <= num4 + 0.05)
+			if (maxX <= minX + 0.05)
 			{
 				return;
 			}
-			double num6 = SpanHeight[1];
+			double maxHeight = SpanHeight[1];
 			for (int m = 2; m <= Spans; m++)
 			{
-				if (SpanHeight[m] > num6)
+				if (SpanHeight[m] > maxHeight)
 				{
-					num6 = SpanHeight[m];
+					maxHeight = SpanHeight[m];
 				}
 			}
 			double lb = SpanCoverTop[1] > 0.0 ? SpanCoverTop[1] : 0.025;
-			double num7 = SpanCoverBottom[1] > 0.0 ? SpanCoverBottom[1] : 0.025;
+			double bottomCover = SpanCoverBottom[1] > 0.0 ? SpanCoverBottom[1] : 0.025;
 			for (int i = 1; i <= ReinforcementBarNumber; i++)
 			{
 				if (ReinforcementBar[i] == null)
@@ -649,20 +649,20 @@ namespace MIBEZO
 				bool changed = false;
 				if (kind != 3 && ReinforcementBar[i].PointNumbers == 2)
 				{
-					double num8 = ReinforcementBar[i].PointZR[1];
+					double barZ = ReinforcementBar[i].PointZR[1];
 					double cGroupRel;
 					if (kind == 1)
 					{
 						// The hook length available for a top bar is the height down to the bottom
 						// cover. For a bottom bar it is the height up to the top cover. In both
 						// cases the minimum is 0.05 and 0.01 is left as clearance.
-						cGroupRel = Math.Max(0.05, num6 - num7 - num8 - 0.01);
+						cGroupRel = Math.Max(0.05, maxHeight - bottomCover - barZ - 0.01);
 					}
 					else
 					{
-						cGroupRel = Math.Max(0.05, num8 - lb - 0.01);
+						cGroupRel = Math.Max(0.05, barZ - lb - 0.01);
 					}
-					if (!BeamBentBarGeometry.ClampOutsideEndsToHooks90(ReinforcementBar[i], num4, num5, cGroupRel))
+					if (!BeamBentBarGeometry.ClampOutsideEndsToHooks90(ReinforcementBar[i], minX, maxX, cGroupRel))
 					{
 						continue;
 					}
@@ -675,14 +675,14 @@ namespace MIBEZO
 					for (int j2 = 1; j2 <= pts; j2++)
 					{
 						double x = ReinforcementBar[i].PointXR[j2];
-						if (x < num4)
+						if (x < minX)
 						{
-							ReinforcementBar[i].PointXR[j2] = num4;
+							ReinforcementBar[i].PointXR[j2] = minX;
 							changed = true;
 						}
-						else if (x > num5)
+						else if (x > maxX)
 						{
-							ReinforcementBar[i].PointXR[j2] = num5;
+							ReinforcementBar[i].PointXR[j2] = maxX;
 							changed = true;
 						}
 					}

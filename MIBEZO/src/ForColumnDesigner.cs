@@ -168,9 +168,9 @@ namespace MIBEZO
             int caseNo = 1;
             maxmin = 0;
             int number;
-            int j1;
-            int j2;
-            int j3;
+            int spanFrame;
+            int firstJoint;
+            int secondJoint;
             double hei1;
             double area0;
             double unw0;
@@ -211,7 +211,7 @@ namespace MIBEZO
 
             AxialForce[0] = 0;
             int i;
-            j1 = 0; j2 = 0; j3 = 0;
+            spanFrame = 0; firstJoint = 0; secondJoint = 0;
 
             area0 = 0;
             unw0 = 0;
@@ -220,14 +220,14 @@ namespace MIBEZO
             // and heights are stored at the mirrored index number - i + 1.
             for (i = number; i >= 1; i--)
             {
-                j1 = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[i, 1];
+                spanFrame = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[i, 1];
 
-                j2 = StructuralModelAnalysisBridge.GetFrameFirstJoint(j1);
+                firstJoint = StructuralModelAnalysisBridge.GetFrameFirstJoint(spanFrame);
 
-                j3 = StructuralModelAnalysisBridge.GetFrameSecondJoint(j1);
+                secondJoint = StructuralModelAnalysisBridge.GetFrameSecondJoint(spanFrame);
 
-                hei1 = Math.Abs(StructuralModelAnalysisBridge.GetZ(j3) - StructuralModelAnalysisBridge.GetZ(j2));
-                section0 = StructuralModelAnalysisBridge.GetFrameSection(j1);
+                hei1 = Math.Abs(StructuralModelAnalysisBridge.GetZ(secondJoint) - StructuralModelAnalysisBridge.GetZ(firstJoint));
+                section0 = StructuralModelAnalysisBridge.GetFrameSection(spanFrame);
 
                 SpanLength[i] = hei1;
                 SpanSec[i] = section0;
@@ -237,10 +237,10 @@ namespace MIBEZO
                 WidthSec[(number - i + 1)] = SectionStoreAccess.TryGetSection(section0, out var _sw) && _sw != null ? _sw.B : 0;
                 HeightSec[(number - i + 1)] = SectionStoreAccess.TryGetSection(section0, out var _sh) && _sh != null ? _sh.D : 0;
 
-                area0 = (SectionStoreAccess.TryGetSection(section0, out var _sa) && _sa != null ? _sa.A : 0) * StructuralModelAnalysisBridge.GetFrameModifiersArea(j1);
+                area0 = (SectionStoreAccess.TryGetSection(section0, out var _sa) && _sa != null ? _sa.A : 0) * StructuralModelAnalysisBridge.GetFrameModifiersArea(spanFrame);
 
                 int material0 = SectionStoreAccess.TryGetSection(section0, out var _ss) && _ss != null ? _ss.Material : 0;
-                unw0 = (MaterialStoreAccess.TryGetMaterial(material0, out var _mr) && _mr != null ? _mr.WperV : 0) * StructuralModelAnalysisBridge.GetFrameModifiersWeight(j1);
+                unw0 = (MaterialStoreAccess.TryGetMaterial(material0, out var _mr) && _mr != null ? _mr.WperV : 0) * StructuralModelAnalysisBridge.GetFrameModifiersWeight(spanFrame);
 
                 // Column self-weight = area x unit weight x story height, with the frame area and
                 // weight modifiers applied. Only half is kept here. The other half is added once
@@ -285,14 +285,14 @@ namespace MIBEZO
                     return;
                 }
 
-                // Maps the selected load case to a column of the result arrays (j4). Type 2 cases
+                // Maps the selected load case to a column of the result arrays (resultColumn). Type 2 cases
                 // are stored after all patterns, offset by IsAnyResponse. Type 0 cases use one
                 // column per direction of each earlier pattern.
-                int j4 = SelectedLoadPattern;
+                int resultColumn = SelectedLoadPattern;
                 if (LoadsStoreAccess.EnsureLoadCase((SelectedLoadPattern + 1)).Type == 2)
                 {
                     int IsAnyResponse = LoadsStoreAccess.EnsureLoadCase((SelectedLoadPattern + 1)).IsAnyResponse;
-                    j4 = Globals.PatternsNumberAll + IsAnyResponse;
+                    resultColumn = Globals.PatternsNumberAll + IsAnyResponse;
                 }
 
                 if (LoadsStoreAccess.EnsureLoadCase((SelectedLoadPattern + 1)).Type == 0)
@@ -321,7 +321,7 @@ namespace MIBEZO
                     int numberC = 0;
                     for (int ci = 1; ci < patternIndex; ci++)
                         numberC = numberC + LoadsStoreAccess.EnsureLoadPattern(ci).Asce.DirNum;
-                    j4 = numberC + dirIndexForPattern - 1;
+                    resultColumn = numberC + dirIndexForPattern - 1;
                 }
 
                 // Released-column mode: the axial force is built from joint reactions (only JR0
@@ -349,18 +349,18 @@ namespace MIBEZO
                                         // components are scaled.
                                         if (ReducableLoadFactors.AxialOnly == 1)
                                         {
-                                            JR0[0, ju] = Globals.PNodeReactions[0, j4, ju];
-                                            JR0[1, ju] = Globals.PNodeReactions[1, j4, ju];
-                                            JR0[2, ju] = Globals.PNodeReactions[2, j4, ju] * LoadsStoreAccess.ReducibleLoadFactors.Factor[number - si];
-                                            JR0[3, ju] = Globals.PNodeReactions[3, j4, ju];
-                                            JR0[4, ju] = Globals.PNodeReactions[4, j4, ju];
-                                            JR0[5, ju] = Globals.PNodeReactions[5, j4, ju];
+                                            JR0[0, ju] = Globals.PNodeReactions[0, resultColumn, ju];
+                                            JR0[1, ju] = Globals.PNodeReactions[1, resultColumn, ju];
+                                            JR0[2, ju] = Globals.PNodeReactions[2, resultColumn, ju] * LoadsStoreAccess.ReducibleLoadFactors.Factor[number - si];
+                                            JR0[3, ju] = Globals.PNodeReactions[3, resultColumn, ju];
+                                            JR0[4, ju] = Globals.PNodeReactions[4, resultColumn, ju];
+                                            JR0[5, ju] = Globals.PNodeReactions[5, resultColumn, ju];
                                         }
                                         else
                                         {
                                             for (int jur = 0; jur < 6; jur++)
                                             {
-                                                JR0[jur, ju] = Globals.PNodeReactions[jur, j4, ju] * LoadsStoreAccess.ReducibleLoadFactors.Factor[(number - si)];
+                                                JR0[jur, ju] = Globals.PNodeReactions[jur, resultColumn, ju] * LoadsStoreAccess.ReducibleLoadFactors.Factor[(number - si)];
                                             }
                                         }
                                     }
@@ -370,16 +370,16 @@ namespace MIBEZO
                             {
                                 for (int jur = 0; jur < 6; jur++)
                                 {
-                                    JR0[jur, ju] = Globals.PNodeReactions[jur, j4, ju];
+                                    JR0[jur, ju] = Globals.PNodeReactions[jur, resultColumn, ju];
                                 }
                             }
                         }
 
                         for (i = 1; i <= number; i++)
                         {
-                            // The j4 + 1 column is used because ForAxD columns are numbered from 1
-                            // while j4 is zero-based.
-                            ForAx[i] = ForAxD[i, j4 + 1];
+                            // The resultColumn + 1 column is used because ForAxD columns are numbered from 1
+                            // while resultColumn is zero-based.
+                            ForAx[i] = ForAxD[i, resultColumn + 1];
                         }
                     }
                     else
@@ -475,7 +475,7 @@ namespace MIBEZO
                                 int caseIndex = lcase1[cj];
 
                                 // lcase1 is 1-based here and indexes ForAxD directly, matching the
-                                // j4 + 1 offset used in pattern mode.
+                                // resultColumn + 1 offset used in pattern mode.
                                 ForAx[i] = ForAx[i] + lcasefac[cj] * ForAxD[i, caseIndex];
                             }
                         }
@@ -488,20 +488,20 @@ namespace MIBEZO
                     counter = 0;
                     for (int story = number; story >= 1; story--)
                     {
-                        j1 = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[story, 1];
+                        spanFrame = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[story, 1];
 
                         if (story == number)
                         {
                             // Joint numbers are 1-based and JR0 columns are 0-based, hence the -
                             // 1.
-                            j2 = StructuralModelAnalysisBridge.GetFrameSecondJoint(j1) - 1;
-                            area0 = JR0[2, j2] / 1000;
+                            firstJoint = StructuralModelAnalysisBridge.GetFrameSecondJoint(spanFrame) - 1;
+                            area0 = JR0[2, firstJoint] / 1000;
                             counter = counter + 1;
                             AxialForce[counter] = AxialForce[(counter - 1)] + area0;
                         }
 
-                        j2 = StructuralModelAnalysisBridge.GetFrameFirstJoint(j1) - 1;
-                        area0 = JR0[2, j2] / 1000;
+                        firstJoint = StructuralModelAnalysisBridge.GetFrameFirstJoint(spanFrame) - 1;
+                        area0 = JR0[2, firstJoint] / 1000;
                         counter = counter + 1;
                         AxialForce[counter] = AxialForce[(counter - 1)] + area0;
                     }
@@ -530,8 +530,8 @@ namespace MIBEZO
                         // stations are divided by 1000.
                         for (i = 1; i <= number; i++)
                         {
-                            j1 = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[(number - i + 1), 1];
-                            int analysesSec = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j1);
+                            spanFrame = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[(number - i + 1), 1];
+                            int analysesSec = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(spanFrame);
 
                             // The reducible-live factor for story i is Factor[i - 1], indexed from
                             // the bottom here. The reaction path above indexes it from the top;
@@ -544,10 +544,10 @@ namespace MIBEZO
                                 if (ReducableLoadFactors.AxialOnly == 0) moFactor = axFactor;
                             }
 
-                            int stationHigher = FrameDesignAnalysisStationMap.StationAtHigherEnd(j1, analysesSec);
-                            int stationLower = FrameDesignAnalysisStationMap.StationAtLowerEnd(j1, analysesSec);
-                            double p1 = StructuralModelAnalysisBridge.FrameResults.ResultValue1[j1, j4, stationHigher] / 1000;
-                            double p0 = StructuralModelAnalysisBridge.FrameResults.ResultValue1[j1, j4, stationLower] / 1000;
+                            int stationHigher = FrameDesignAnalysisStationMap.StationAtHigherEnd(spanFrame, analysesSec);
+                            int stationLower = FrameDesignAnalysisStationMap.StationAtLowerEnd(spanFrame, analysesSec);
+                            double p1 = StructuralModelAnalysisBridge.FrameResults.ResultValue1[spanFrame, resultColumn, stationHigher] / 1000;
+                            double p0 = StructuralModelAnalysisBridge.FrameResults.ResultValue1[spanFrame, resultColumn, stationLower] / 1000;
 
                             // Each story stores the previous story's value plus this story's
                             // scaled increment over the story below, so each story's factor
@@ -560,16 +560,16 @@ namespace MIBEZO
                             p30 = p1;
                             p31 = p0;
 
-                            double pp1 = StructuralModelAnalysisBridge.FrameResults.ResultValue3[j1, j4, stationHigher] / 1000;
-                            double pp0 = StructuralModelAnalysisBridge.FrameResults.ResultValue3[j1, j4, stationLower] / 1000;
+                            double pp1 = StructuralModelAnalysisBridge.FrameResults.ResultValue3[spanFrame, resultColumn, stationHigher] / 1000;
+                            double pp0 = StructuralModelAnalysisBridge.FrameResults.ResultValue3[spanFrame, resultColumn, stationLower] / 1000;
 
                             M3UP[i] = (pp1 - m30) * moFactor + M3UP[(i - 1)];
                             M3DN[i] = (pp0 - m31) * moFactor + M3DN[(i - 1)];
                             m30 = pp1;
                             m31 = pp0;
 
-                            double ppp1 = StructuralModelAnalysisBridge.FrameResults.ResultValue5[j1, j4, stationHigher] / 1000;
-                            double ppp0 = StructuralModelAnalysisBridge.FrameResults.ResultValue5[j1, j4, stationLower] / 1000;
+                            double ppp1 = StructuralModelAnalysisBridge.FrameResults.ResultValue5[spanFrame, resultColumn, stationHigher] / 1000;
+                            double ppp0 = StructuralModelAnalysisBridge.FrameResults.ResultValue5[spanFrame, resultColumn, stationLower] / 1000;
 
                             M2UP[i] = (ppp1 - m20) * moFactor + M2UP[(i - 1)];
                             M2DN[i] = (ppp0 - m21) * moFactor + M2DN[(i - 1)];
@@ -580,8 +580,8 @@ namespace MIBEZO
                             // those result sets. Otherwise they keep the zeros from allocation.
                             if (hasV2)
                             {
-                                double s1 = frVP1.ResultValue2[j1, j4, stationHigher] / 1000;
-                                double s0 = frVP1.ResultValue2[j1, j4, stationLower] / 1000;
+                                double s1 = frVP1.ResultValue2[spanFrame, resultColumn, stationHigher] / 1000;
+                                double s0 = frVP1.ResultValue2[spanFrame, resultColumn, stationLower] / 1000;
                                 V2UP[i] = (s1 - v20) * moFactor + V2UP[(i - 1)];
                                 V2DN[i] = (s0 - v21) * moFactor + V2DN[(i - 1)];
                                 v20 = s1;
@@ -589,8 +589,8 @@ namespace MIBEZO
                             }
                             if (hasV3)
                             {
-                                double s1 = frVP1.ResultValue4[j1, j4, stationHigher] / 1000;
-                                double s0 = frVP1.ResultValue4[j1, j4, stationLower] / 1000;
+                                double s1 = frVP1.ResultValue4[spanFrame, resultColumn, stationHigher] / 1000;
+                                double s0 = frVP1.ResultValue4[spanFrame, resultColumn, stationLower] / 1000;
                                 V3UP[i] = (s1 - v30) * moFactor + V3UP[(i - 1)];
                                 V3DN[i] = (s0 - v31) * moFactor + V3DN[(i - 1)];
                                 v30 = s1;
@@ -599,8 +599,8 @@ namespace MIBEZO
                             if (hasU2)
                             {
                                 // U2/U3 are not divided by 1000, unlike forces and moments.
-                                double s1 = frVP1.ResultValue8[j1, j4, stationHigher];
-                                double s0 = frVP1.ResultValue8[j1, j4, stationLower];
+                                double s1 = frVP1.ResultValue8[spanFrame, resultColumn, stationHigher];
+                                double s0 = frVP1.ResultValue8[spanFrame, resultColumn, stationLower];
                                 U2UP[i] = (s1 - u20) * moFactor + U2UP[(i - 1)];
                                 U2DN[i] = (s0 - u21) * moFactor + U2DN[(i - 1)];
                                 u20 = s1;
@@ -608,8 +608,8 @@ namespace MIBEZO
                             }
                             if (hasU3)
                             {
-                                double s1 = frVP1.ResultValue9[j1, j4, stationHigher];
-                                double s0 = frVP1.ResultValue9[j1, j4, stationLower];
+                                double s1 = frVP1.ResultValue9[spanFrame, resultColumn, stationHigher];
+                                double s0 = frVP1.ResultValue9[spanFrame, resultColumn, stationLower];
                                 U3UP[i] = (s1 - u30) * moFactor + U3UP[(i - 1)];
                                 U3DN[i] = (s0 - u31) * moFactor + U3DN[(i - 1)];
                                 u30 = s1;
@@ -681,10 +681,10 @@ namespace MIBEZO
 
                             for (i = 1; i <= number; i++)
                             {
-                                j1 = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[(number - i + 1), 1];
-                                int analysesSec = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j1);
-                                int stationHigher = FrameDesignAnalysisStationMap.StationAtHigherEnd(j1, analysesSec);
-                                int stationLower = FrameDesignAnalysisStationMap.StationAtLowerEnd(j1, analysesSec);
+                                spanFrame = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[(number - i + 1), 1];
+                                int analysesSec = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(spanFrame);
+                                int stationHigher = FrameDesignAnalysisStationMap.StationAtHigherEnd(spanFrame, analysesSec);
+                                int stationLower = FrameDesignAnalysisStationMap.StationAtLowerEnd(spanFrame, analysesSec);
 
                                 int patternIndexc = 0;
                                 for (int pi = 1; pi <= Loads.Number; pi++)
@@ -705,8 +705,8 @@ namespace MIBEZO
                                     double moFactor = 1;
                                     axFactor = LoadsStoreAccess.ReducibleLoadFactors.Factor[i - 1];
                                     if (ReducableLoadFactors.AxialOnly == 0) moFactor = axFactor;
-                                    double p1 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue1[j1, j4k, stationHigher] / 1000);
-                                    double p0 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue1[j1, j4k, stationLower] / 1000);
+                                    double p1 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue1[spanFrame, j4k, stationHigher] / 1000);
+                                    double p0 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue1[spanFrame, j4k, stationLower] / 1000);
                                     PForceUP[i] = (p1 - p30) * axFactor + PForceUP[(i - 1)];
                                     PForceDN[i] = (p0 - p31) * axFactor + PForceDN[(i - 1)];
                                     p30 = p1;
@@ -714,8 +714,8 @@ namespace MIBEZO
                                     AxialForceUP[i] = AxialForceUP[i] + PForceUP[i];
                                     AxialForceDN[i] = AxialForceDN[i] + PForceDN[i];
 
-                                    double pp1 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue3[j1, j4k, stationHigher] / 1000);
-                                    double pp0 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue3[j1, j4k, stationLower] / 1000);
+                                    double pp1 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue3[spanFrame, j4k, stationHigher] / 1000);
+                                    double pp0 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue3[spanFrame, j4k, stationLower] / 1000);
                                     M3ForceUP[i] = (pp1 - m30) * moFactor + M3ForceUP[(i - 1)];
                                     M3ForceDN[i] = (pp0 - m31) * moFactor + M3ForceDN[(i - 1)];
                                     m30 = pp1;
@@ -723,8 +723,8 @@ namespace MIBEZO
                                     M3UP[i] = M3UP[i] + M3ForceUP[i];
                                     M3DN[i] = M3DN[i] + M3ForceDN[i];
 
-                                    double ppp1 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue5[j1, j4k, stationHigher] / 1000);
-                                    double ppp0 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue5[j1, j4k, stationLower] / 1000);
+                                    double ppp1 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue5[spanFrame, j4k, stationHigher] / 1000);
+                                    double ppp0 = (lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue5[spanFrame, j4k, stationLower] / 1000);
                                     M2ForceUP[i] = (ppp1 - m20) * moFactor + M2ForceUP[(i - 1)];
                                     M2ForceDN[i] = (ppp0 - m21) * moFactor + M2ForceDN[(i - 1)];
                                     m20 = ppp1;
@@ -734,8 +734,8 @@ namespace MIBEZO
 
                                     if (hasV2)
                                     {
-                                        double s1 = (lcasefac[j] * frVP.ResultValue2[j1, j4k, stationHigher] / 1000);
-                                        double s0 = (lcasefac[j] * frVP.ResultValue2[j1, j4k, stationLower] / 1000);
+                                        double s1 = (lcasefac[j] * frVP.ResultValue2[spanFrame, j4k, stationHigher] / 1000);
+                                        double s0 = (lcasefac[j] * frVP.ResultValue2[spanFrame, j4k, stationLower] / 1000);
                                         V2ForceUP[i] = (s1 - v20) * moFactor + V2ForceUP[(i - 1)];
                                         V2ForceDN[i] = (s0 - v21) * moFactor + V2ForceDN[(i - 1)];
                                         v20 = s1;
@@ -745,8 +745,8 @@ namespace MIBEZO
                                     }
                                     if (hasV3)
                                     {
-                                        double s1 = (lcasefac[j] * frVP.ResultValue4[j1, j4k, stationHigher] / 1000);
-                                        double s0 = (lcasefac[j] * frVP.ResultValue4[j1, j4k, stationLower] / 1000);
+                                        double s1 = (lcasefac[j] * frVP.ResultValue4[spanFrame, j4k, stationHigher] / 1000);
+                                        double s0 = (lcasefac[j] * frVP.ResultValue4[spanFrame, j4k, stationLower] / 1000);
                                         V3ForceUP[i] = (s1 - v30) * moFactor + V3ForceUP[(i - 1)];
                                         V3ForceDN[i] = (s0 - v31) * moFactor + V3ForceDN[(i - 1)];
                                         v30 = s1;
@@ -756,8 +756,8 @@ namespace MIBEZO
                                     }
                                     if (hasU2)
                                     {
-                                        double s1 = (lcasefac[j] * frVP.ResultValue8[j1, j4k, stationHigher]);
-                                        double s0 = (lcasefac[j] * frVP.ResultValue8[j1, j4k, stationLower]);
+                                        double s1 = (lcasefac[j] * frVP.ResultValue8[spanFrame, j4k, stationHigher]);
+                                        double s0 = (lcasefac[j] * frVP.ResultValue8[spanFrame, j4k, stationLower]);
                                         U2ForceUP[i] = (s1 - u20) * moFactor + U2ForceUP[(i - 1)];
                                         U2ForceDN[i] = (s0 - u21) * moFactor + U2ForceDN[(i - 1)];
                                         u20 = s1;
@@ -767,8 +767,8 @@ namespace MIBEZO
                                     }
                                     if (hasU3)
                                     {
-                                        double s1 = (lcasefac[j] * frVP.ResultValue9[j1, j4k, stationHigher]);
-                                        double s0 = (lcasefac[j] * frVP.ResultValue9[j1, j4k, stationLower]);
+                                        double s1 = (lcasefac[j] * frVP.ResultValue9[spanFrame, j4k, stationHigher]);
+                                        double s0 = (lcasefac[j] * frVP.ResultValue9[spanFrame, j4k, stationLower]);
                                         U3ForceUP[i] = (s1 - u30) * moFactor + U3ForceUP[(i - 1)];
                                         U3ForceDN[i] = (s0 - u31) * moFactor + U3ForceDN[(i - 1)];
                                         u30 = s1;
@@ -779,32 +779,32 @@ namespace MIBEZO
                                 }
                                 else
                                 {
-                                    AxialForceUP[i] = AxialForceUP[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue1[j1, j4k, stationHigher] / 1000;
-                                    AxialForceDN[i] = AxialForceDN[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue1[j1, j4k, stationLower] / 1000;
-                                    M3UP[i] = M3UP[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue3[j1, j4k, stationHigher] / 1000;
-                                    M3DN[i] = M3DN[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue3[j1, j4k, stationLower] / 1000;
-                                    M2UP[i] = M2UP[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue5[j1, j4k, stationHigher] / 1000;
-                                    M2DN[i] = M2DN[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue5[j1, j4k, stationLower] / 1000;
+                                    AxialForceUP[i] = AxialForceUP[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue1[spanFrame, j4k, stationHigher] / 1000;
+                                    AxialForceDN[i] = AxialForceDN[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue1[spanFrame, j4k, stationLower] / 1000;
+                                    M3UP[i] = M3UP[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue3[spanFrame, j4k, stationHigher] / 1000;
+                                    M3DN[i] = M3DN[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue3[spanFrame, j4k, stationLower] / 1000;
+                                    M2UP[i] = M2UP[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue5[spanFrame, j4k, stationHigher] / 1000;
+                                    M2DN[i] = M2DN[i] + lcasefac[j] * StructuralModelAnalysisBridge.FrameResults.ResultValue5[spanFrame, j4k, stationLower] / 1000;
 
                                     if (hasV2)
                                     {
-                                        V2UP[i] = V2UP[i] + lcasefac[j] * frVP.ResultValue2[j1, j4k, stationHigher] / 1000;
-                                        V2DN[i] = V2DN[i] + lcasefac[j] * frVP.ResultValue2[j1, j4k, stationLower] / 1000;
+                                        V2UP[i] = V2UP[i] + lcasefac[j] * frVP.ResultValue2[spanFrame, j4k, stationHigher] / 1000;
+                                        V2DN[i] = V2DN[i] + lcasefac[j] * frVP.ResultValue2[spanFrame, j4k, stationLower] / 1000;
                                     }
                                     if (hasV3)
                                     {
-                                        V3UP[i] = V3UP[i] + lcasefac[j] * frVP.ResultValue4[j1, j4k, stationHigher] / 1000;
-                                        V3DN[i] = V3DN[i] + lcasefac[j] * frVP.ResultValue4[j1, j4k, stationLower] / 1000;
+                                        V3UP[i] = V3UP[i] + lcasefac[j] * frVP.ResultValue4[spanFrame, j4k, stationHigher] / 1000;
+                                        V3DN[i] = V3DN[i] + lcasefac[j] * frVP.ResultValue4[spanFrame, j4k, stationLower] / 1000;
                                     }
                                     if (hasU2)
                                     {
-                                        U2UP[i] = U2UP[i] + lcasefac[j] * frVP.ResultValue8[j1, j4k, stationHigher];
-                                        U2DN[i] = U2DN[i] + lcasefac[j] * frVP.ResultValue8[j1, j4k, stationLower];
+                                        U2UP[i] = U2UP[i] + lcasefac[j] * frVP.ResultValue8[spanFrame, j4k, stationHigher];
+                                        U2DN[i] = U2DN[i] + lcasefac[j] * frVP.ResultValue8[spanFrame, j4k, stationLower];
                                     }
                                     if (hasU3)
                                     {
-                                        U3UP[i] = U3UP[i] + lcasefac[j] * frVP.ResultValue9[j1, j4k, stationHigher];
-                                        U3DN[i] = U3DN[i] + lcasefac[j] * frVP.ResultValue9[j1, j4k, stationLower];
+                                        U3UP[i] = U3UP[i] + lcasefac[j] * frVP.ResultValue9[spanFrame, j4k, stationHigher];
+                                        U3DN[i] = U3DN[i] + lcasefac[j] * frVP.ResultValue9[spanFrame, j4k, stationLower];
                                     }
 
                                 }
@@ -826,35 +826,35 @@ namespace MIBEZO
                             int combDispI = SelectedLoadCompination + 1;
                             for (int zi = 1; zi <= number; zi++)
                             {
-                                j1 = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[(number - zi + 1), 1];
-                                int analysesSec = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j1);
-                                int stationHigher = FrameDesignAnalysisStationMap.StationAtHigherEnd(j1, analysesSec);
-                                int stationLower = FrameDesignAnalysisStationMap.StationAtLowerEnd(j1, analysesSec);
-                                AxialForceUP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue1", j1, stationHigher) / 1000;
-                                AxialForceDN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue1", j1, stationLower) / 1000;
-                                M3UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue3", j1, stationHigher) / 1000;
-                                M3DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue3", j1, stationLower) / 1000;
-                                M2UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue5", j1, stationHigher) / 1000;
-                                M2DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue5", j1, stationLower) / 1000;
+                                spanFrame = ((MainForm)F).AamoodElement[selectedAamood].SpanBeams[(number - zi + 1), 1];
+                                int analysesSec = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(spanFrame);
+                                int stationHigher = FrameDesignAnalysisStationMap.StationAtHigherEnd(spanFrame, analysesSec);
+                                int stationLower = FrameDesignAnalysisStationMap.StationAtLowerEnd(spanFrame, analysesSec);
+                                AxialForceUP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue1", spanFrame, stationHigher) / 1000;
+                                AxialForceDN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue1", spanFrame, stationLower) / 1000;
+                                M3UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue3", spanFrame, stationHigher) / 1000;
+                                M3DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue3", spanFrame, stationLower) / 1000;
+                                M2UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue5", spanFrame, stationHigher) / 1000;
+                                M2DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue5", spanFrame, stationLower) / 1000;
                                 if (hasV2)
                                 {
-                                    V2UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue2", j1, stationHigher) / 1000;
-                                    V2DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue2", j1, stationLower) / 1000;
+                                    V2UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue2", spanFrame, stationHigher) / 1000;
+                                    V2DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue2", spanFrame, stationLower) / 1000;
                                 }
                                 if (hasV3)
                                 {
-                                    V3UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue4", j1, stationHigher) / 1000;
-                                    V3DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue4", j1, stationLower) / 1000;
+                                    V3UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue4", spanFrame, stationHigher) / 1000;
+                                    V3DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue4", spanFrame, stationLower) / 1000;
                                 }
                                 if (hasU2)
                                 {
-                                    U2UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue8", j1, stationHigher);
-                                    U2DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue8", j1, stationLower);
+                                    U2UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue8", spanFrame, stationHigher);
+                                    U2DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue8", spanFrame, stationLower);
                                 }
                                 if (hasU3)
                                 {
-                                    U3UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue9", j1, stationHigher);
-                                    U3DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue9", j1, stationLower);
+                                    U3UP[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue9", spanFrame, stationHigher);
+                                    U3DN[zi] = AnalysisModel.TcDesignValue(combDispI, maxmin, "F:ResultValue9", spanFrame, stationLower);
                                 }
                                 AxialForce[zi] = (AxialForceUP[zi] + AxialForceDN[zi]) / 2;
                             }
@@ -1219,7 +1219,7 @@ namespace MIBEZO
             FrameConcreteDesignModel.WithtPhi = 1;
 
             NMaterials = Material.Number;
-            int[] num = new int[NMaterials + 1];
+            int[] steelMaterialNumbers = new int[NMaterials + 1];
 
             int j = 0;
 
@@ -1227,14 +1227,14 @@ namespace MIBEZO
 
             int TIEDR;
 
-            // num[n] is the material number of the n-th material with MType 0. The section's rebar
-            // indices count within that list, and an index of 0 gives num[0] = 0.
+            // steelMaterialNumbers[n] is the material number of the n-th material with MType 0. The section's rebar
+            // indices count within that list, and an index of 0 gives steelMaterialNumbers[0] = 0.
             for (int k = 1; k <= NMaterials; k++)
             {
                 if (MaterialStoreAccess.EnsureMaterial(k).MType == 0)
                 {
                     j = j + 1;
-                    num[j] = k;
+                    steelMaterialNumbers[j] = k;
                 }
             }
 
@@ -1248,8 +1248,8 @@ namespace MIBEZO
 
             ConcretMaterial = SectionStoreAccess.TryGetSection(theSection, out var _s4) && _s4 != null ? _s4.Material : 0;
 
-            BarMaterial = num[SectionStoreAccess.TryGetSection(theSection, out var _s5) && _s5 != null ? _s5.RebarMaterial1 : 0];
-            int BarMaterial2 = num[SectionStoreAccess.TryGetSection(theSection, out var _s6) && _s6 != null ? _s6.RebarMaterial2 : 0];
+            BarMaterial = steelMaterialNumbers[SectionStoreAccess.TryGetSection(theSection, out var _s5) && _s5 != null ? _s5.RebarMaterial1 : 0];
+            int BarMaterial2 = steelMaterialNumbers[SectionStoreAccess.TryGetSection(theSection, out var _s6) && _s6 != null ? _s6.RebarMaterial2 : 0];
 
             FrameConcreteDesignModel.TIEDR = TIEDR;
 

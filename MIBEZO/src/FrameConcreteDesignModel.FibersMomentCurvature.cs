@@ -17,110 +17,110 @@ namespace MIBEZO
             meshclass.AllLine = 0;
             // Angle is in degrees. The outline is rotated by this angle into a local frame, the
             // grid lines are laid out in that frame, and then they are rotated back.
-            double num = Angle * Math.PI / 180.0;
-            int num2 = 0;
+            double angleRad = Angle * Math.PI / 180.0;
+            int lineCount = 0;
             // These seeds are replaced below before they are read, so the grid depends only on the
             // rotated outline and the line counts.
-            double num3 = 200.0;
-            double num4 = 200.0;
-            double num5 = 0.0;
-            double num6 = 0.0;
-            double num7 = 1000.0;
-            double num8 = 1000.0;
-            double[] array = new double[33];
-            double[] array2 = new double[33];
+            double lineSpacingX = 200.0;
+            double lineSpacingY = 200.0;
+            double gridMinX = 0.0;
+            double gridMinY = 0.0;
+            double gridMaxX = 1000.0;
+            double gridMaxY = 1000.0;
+            double[] rotatedX = new double[33];
+            double[] rotatedY = new double[33];
             // Scratch storage for grid line endpoints in the rotated frame, indexed from 1. It
             // holds (LineNO1 + 1) + (LineNO2 + 1) lines, so for example 10 and 10 give 22 lines.
-            double[] array3 = new double[10000];
-            double[] array4 = new double[10000];
-            double[] array5 = new double[10000];
-            double[] array6 = new double[10000];
+            double[] lineStartX = new double[10000];
+            double[] lineStartY = new double[10000];
+            double[] lineEndX = new double[10000];
+            double[] lineEndY = new double[10000];
             // array7 and array8 are never read below.
             int[] array7 = new int[10000];
             int[] array8 = new int[10000];
-            int num9 = 1;
+            int shapeNumber = 1;
             // The running max and min start at minus and plus one million. Any outline coordinate
             // whose magnitude stays below that will replace them on the first corner.
-            double num10 = -1000000.0;
-            double num11 = -1000000.0;
-            double num12 = 1000000.0;
-            double num13 = 1000000.0;
+            double rotatedMaxX = -1000000.0;
+            double rotatedMaxY = -1000000.0;
+            double rotatedMinX = 1000000.0;
+            double rotatedMinY = 1000000.0;
             for (int i = 1; i <= 4; i++)
             {
                 // This is a standard 2-D rotation by -Angle, giving x' = x cos + y sin and y' = -x
                 // sin + y cos. At Angle = 0 the points stay where they are.
-                array[i] = EDX1[i] * Math.Cos(num) + EDY1[i] * Math.Sin(num);
-                array2[i] = (0.0 - EDX1[i]) * Math.Sin(num) + EDY1[i] * Math.Cos(num);
-                if (array[i] > num10)
+                rotatedX[i] = EDX1[i] * Math.Cos(angleRad) + EDY1[i] * Math.Sin(angleRad);
+                rotatedY[i] = (0.0 - EDX1[i]) * Math.Sin(angleRad) + EDY1[i] * Math.Cos(angleRad);
+                if (rotatedX[i] > rotatedMaxX)
                 {
-                    num10 = array[i];
+                    rotatedMaxX = rotatedX[i];
                 }
-                if (array2[i] > num11)
+                if (rotatedY[i] > rotatedMaxY)
                 {
-                    num11 = array2[i];
+                    rotatedMaxY = rotatedY[i];
                 }
-                if (array[i] < num12)
+                if (rotatedX[i] < rotatedMinX)
                 {
-                    num12 = array[i];
+                    rotatedMinX = rotatedX[i];
                 }
-                if (array2[i] < num13)
+                if (rotatedY[i] < rotatedMinY)
                 {
-                    num13 = array2[i];
+                    rotatedMinY = rotatedY[i];
                 }
             }
             // Extent of the rotated bounding box. A zero width or height gives a zero spacing, so
             // every grid line in that direction collapses onto one edge.
-            double num14 = num10 - num12;
-            double num15 = num11 - num13;
-            num5 = num12;
-            num6 = num13;
-            num7 = num10;
-            num8 = num11;
+            double rotatedWidth = rotatedMaxX - rotatedMinX;
+            double rotatedHeight = rotatedMaxY - rotatedMinY;
+            gridMinX = rotatedMinX;
+            gridMinY = rotatedMinY;
+            gridMaxX = rotatedMaxX;
+            gridMaxY = rotatedMaxY;
             // Grid spacing. For example, a 400-unit wide box with LineNO1 = 10 gives a 40-unit
             // spacing.
-            num3 = num14 / LineNO1;
-            num4 = num15 / LineNO2;
+            lineSpacingX = rotatedWidth / LineNO1;
+            lineSpacingY = rotatedHeight / LineNO2;
             // Lines of constant local x run from the bottom of the box to its top. The loop makes
             // LineNO1 + 1 lines so that both outer edges are included.
             for (int i = 1; i <= LineNO1 + 1; i++)
             {
-                num2++;
-                array3[num2] = num5 + num3 * (i - 1);
-                array4[num2] = num6;
-                array5[num2] = num5 + num3 * (i - 1);
-                array6[num2] = num8;
+                lineCount++;
+                lineStartX[lineCount] = gridMinX + lineSpacingX * (i - 1);
+                lineStartY[lineCount] = gridMinY;
+                lineEndX[lineCount] = gridMinX + lineSpacingX * (i - 1);
+                lineEndY[lineCount] = gridMaxY;
             }
             // Lines of constant local y run from the left of the box to its right. They share the
-            // same running counter num2, so they are numbered after the first set.
+            // same running counter lineCount, so they are numbered after the first set.
             for (int i = 1; i <= LineNO2 + 1; i++)
             {
-                num2++;
-                array3[num2] = num5;
-                array4[num2] = num6 + num4 * (i - 1);
-                array5[num2] = num7;
-                array6[num2] = num6 + num4 * (i - 1);
+                lineCount++;
+                lineStartX[lineCount] = gridMinX;
+                lineStartY[lineCount] = gridMinY + lineSpacingY * (i - 1);
+                lineEndX[lineCount] = gridMaxX;
+                lineEndY[lineCount] = gridMinY + lineSpacingY * (i - 1);
             }
-            // Rotates the grid back by +Angle into section coordinates. Indices 1..num2 here cover
+            // Rotates the grid back by +Angle into section coordinates. Indices 1..lineCount here cover
             // only the grid lines, since the outline and tie lines are appended after this loop.
-            for (int i = 1; i <= num2; i++)
+            for (int i = 1; i <= lineCount; i++)
             {
-                meshclass.LineX1Real[i] = array3[i] * Math.Cos(0.0 - num) + array4[i] * Math.Sin(0.0 - num);
-                meshclass.LineY1Real[i] = (0.0 - array3[i]) * Math.Sin(0.0 - num) + array4[i] * Math.Cos(0.0 - num);
-                meshclass.LineX2Real[i] = array5[i] * Math.Cos(0.0 - num) + array6[i] * Math.Sin(0.0 - num);
-                meshclass.LineY2Real[i] = (0.0 - array5[i]) * Math.Sin(0.0 - num) + array6[i] * Math.Cos(0.0 - num);
+                meshclass.LineX1Real[i] = lineStartX[i] * Math.Cos(0.0 - angleRad) + lineStartY[i] * Math.Sin(0.0 - angleRad);
+                meshclass.LineY1Real[i] = (0.0 - lineStartX[i]) * Math.Sin(0.0 - angleRad) + lineStartY[i] * Math.Cos(0.0 - angleRad);
+                meshclass.LineX2Real[i] = lineEndX[i] * Math.Cos(0.0 - angleRad) + lineEndY[i] * Math.Sin(0.0 - angleRad);
+                meshclass.LineY2Real[i] = (0.0 - lineEndX[i]) * Math.Sin(0.0 - angleRad) + lineEndY[i] * Math.Cos(0.0 - angleRad);
             }
-            // There is one outline shape (num9 = 1), registered as shape type 1. Its four corner
+            // There is one outline shape (shapeNumber = 1), registered as shape type 1. Its four corner
             // points are also stored as four separate boundary lines.
             meshclass.ShapeType[1] = 1.0;
             for (int i = 1; i <= 4; i++)
             {
-                num2++;
-                meshclass.ShapePointX[num9, i] = EDX1[i];
-                meshclass.ShapePointY[num9, i] = EDY1[i];
-                meshclass.LineX1Real[num2] = EDX1[i];
-                meshclass.LineY1Real[num2] = EDY1[i];
-                meshclass.LineX2Real[num2] = EDX2[i];
-                meshclass.LineY2Real[num2] = EDY2[i];
+                lineCount++;
+                meshclass.ShapePointX[shapeNumber, i] = EDX1[i];
+                meshclass.ShapePointY[shapeNumber, i] = EDY1[i];
+                meshclass.LineX1Real[lineCount] = EDX1[i];
+                meshclass.LineY1Real[lineCount] = EDY1[i];
+                meshclass.LineX2Real[lineCount] = EDX2[i];
+                meshclass.LineY2Real[lineCount] = EDY2[i];
             }
             // Each tie contributes four lines, one per side. The endpoints are pushed inward by
             // half of TIED[i], and the sign for each side depends on j. Because of this, corner
@@ -130,52 +130,52 @@ namespace MIBEZO
                 meshclass.TieType[i] = 1.0;
                 for (int j = 1; j <= 4; j++)
                 {
-                    num2++;
+                    lineCount++;
                     // This is a half-offset. For example, TIED = 10 shifts each tie line by 5
                     // units along each axis.
-                    double num16 = TIED[i] / 2.0;
+                    double halfTieDiameter = TIED[i] / 2.0;
                     if (j == 1)
                     {
-                        meshclass.TiePointX[i, j] = EDX1T[i, j] + num16;
-                        meshclass.TiePointY[i, j] = EDY1T[i, j] - num16;
-                        meshclass.LineX1Real[num2] = EDX1T[i, j] + num16;
-                        meshclass.LineY1Real[num2] = EDY1T[i, j] - num16;
-                        meshclass.LineX2Real[num2] = EDX2T[i, j] - num16;
-                        meshclass.LineY2Real[num2] = EDY2T[i, j] - num16;
+                        meshclass.TiePointX[i, j] = EDX1T[i, j] + halfTieDiameter;
+                        meshclass.TiePointY[i, j] = EDY1T[i, j] - halfTieDiameter;
+                        meshclass.LineX1Real[lineCount] = EDX1T[i, j] + halfTieDiameter;
+                        meshclass.LineY1Real[lineCount] = EDY1T[i, j] - halfTieDiameter;
+                        meshclass.LineX2Real[lineCount] = EDX2T[i, j] - halfTieDiameter;
+                        meshclass.LineY2Real[lineCount] = EDY2T[i, j] - halfTieDiameter;
                     }
                     if (j == 2)
                     {
-                        meshclass.TiePointX[i, j] = EDX1T[i, j] - num16;
-                        meshclass.TiePointY[i, j] = EDY1T[i, j] - num16;
-                        meshclass.LineX1Real[num2] = EDX1T[i, j] - num16;
-                        meshclass.LineY1Real[num2] = EDY1T[i, j] - num16;
-                        meshclass.LineX2Real[num2] = EDX2T[i, j] - num16;
-                        meshclass.LineY2Real[num2] = EDY2T[i, j] + num16;
+                        meshclass.TiePointX[i, j] = EDX1T[i, j] - halfTieDiameter;
+                        meshclass.TiePointY[i, j] = EDY1T[i, j] - halfTieDiameter;
+                        meshclass.LineX1Real[lineCount] = EDX1T[i, j] - halfTieDiameter;
+                        meshclass.LineY1Real[lineCount] = EDY1T[i, j] - halfTieDiameter;
+                        meshclass.LineX2Real[lineCount] = EDX2T[i, j] - halfTieDiameter;
+                        meshclass.LineY2Real[lineCount] = EDY2T[i, j] + halfTieDiameter;
                     }
                     if (j == 3)
                     {
-                        meshclass.TiePointX[i, j] = EDX1T[i, j] - num16;
-                        meshclass.TiePointY[i, j] = EDY1T[i, j] + num16;
-                        meshclass.LineX1Real[num2] = EDX1T[i, j] - num16;
-                        meshclass.LineY1Real[num2] = EDY1T[i, j] + num16;
-                        meshclass.LineX2Real[num2] = EDX2T[i, j] + num16;
-                        meshclass.LineY2Real[num2] = EDY2T[i, j] + num16;
+                        meshclass.TiePointX[i, j] = EDX1T[i, j] - halfTieDiameter;
+                        meshclass.TiePointY[i, j] = EDY1T[i, j] + halfTieDiameter;
+                        meshclass.LineX1Real[lineCount] = EDX1T[i, j] - halfTieDiameter;
+                        meshclass.LineY1Real[lineCount] = EDY1T[i, j] + halfTieDiameter;
+                        meshclass.LineX2Real[lineCount] = EDX2T[i, j] + halfTieDiameter;
+                        meshclass.LineY2Real[lineCount] = EDY2T[i, j] + halfTieDiameter;
                     }
                     if (j == 4)
                     {
-                        meshclass.TiePointX[i, j] = EDX1T[i, j] + num16;
-                        meshclass.TiePointY[i, j] = EDY1T[i, j] + num16;
-                        meshclass.LineX1Real[num2] = EDX1T[i, j] + num16;
-                        meshclass.LineY1Real[num2] = EDY1T[i, j] + num16;
-                        meshclass.LineX2Real[num2] = EDX2T[i, j] + num16;
-                        meshclass.LineY2Real[num2] = EDY2T[i, j] - num16;
+                        meshclass.TiePointX[i, j] = EDX1T[i, j] + halfTieDiameter;
+                        meshclass.TiePointY[i, j] = EDY1T[i, j] + halfTieDiameter;
+                        meshclass.LineX1Real[lineCount] = EDX1T[i, j] + halfTieDiameter;
+                        meshclass.LineY1Real[lineCount] = EDY1T[i, j] + halfTieDiameter;
+                        meshclass.LineX2Real[lineCount] = EDX2T[i, j] + halfTieDiameter;
+                        meshclass.LineY2Real[lineCount] = EDY2T[i, j] - halfTieDiameter;
                     }
                 }
             }
             // AllLine must count every line, that is grid, outline and tie lines, before the
             // mesher runs. Assigning it earlier would leave the appended lines out of the mesh.
-            meshclass.AllLine = num2;
-            meshclass.ShapeNumbers = num9;
+            meshclass.AllLine = lineCount;
+            meshclass.ShapeNumbers = shapeNumber;
             meshclass.TieNumbers = RecBarsNumber;
             // The fiber result comes back through Globals.FIBER, which the callers then read.
             meshclass.DoMeshPlease();
@@ -193,10 +193,10 @@ namespace MIBEZO
             double angle = 0.0;
             // These buffers are sized 5 so that 1-based indices 1..4 fit. The tie buffers allow
             // rows up to 99, so RecBarsNumber must stay below 100.
-            double[] array = new double[5];
-            double[] array2 = new double[5];
-            double[] array3 = new double[5];
-            double[] array4 = new double[5];
+            double[] cornerX1 = new double[5];
+            double[] cornerY1 = new double[5];
+            double[] cornerX2 = new double[5];
+            double[] cornerY2 = new double[5];
             int recBarsNumber = 1;
             double[] tIED = new double[100];
             double[,] eDX1T = new double[100, 5];
@@ -214,10 +214,10 @@ namespace MIBEZO
                     SectionStoreAccess.EnsureSection(i).Designer.CopyFrom(SectionStoreAccess.EnsureSection(i).DraftDesigner);
                 for (int j = 1; j <= 4; j++)
                 {
-                    array[j] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDX1R[1, j];
-                    array2[j] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDY1R[1, j];
-                    array3[j] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDX2R[1, j];
-                    array4[j] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDY2R[1, j];
+                    cornerX1[j] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDX1R[1, j];
+                    cornerY1[j] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDY1R[1, j];
+                    cornerX2[j] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDX2R[1, j];
+                    cornerY2[j] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDY2R[1, j];
                 }
                 recBarsNumber = SectionStoreAccess.EnsureSection(i).Designer.RecBarsNumber;
                 for (int k = 1; k <= recBarsNumber; k++)
@@ -231,7 +231,7 @@ namespace MIBEZO
                         eDY2T[k, l] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsEDY2R[k, l];
                     }
                 }
-                CalculateSectionFibers(linenO, linenO2, angle, array, array2, array3, array4, recBarsNumber, tIED, eDX1T, eDY1T, eDX2T, eDY2T);
+                CalculateSectionFibers(linenO, linenO2, angle, cornerX1, cornerY1, cornerX2, cornerY2, recBarsNumber, tIED, eDX1T, eDY1T, eDX2T, eDY2T);
                 // Globals.FIBER has four columns per fiber, so dividing its total length by 4
                 // gives the row count. For example, a length of 400 means 100 fibers.
                 int fibersNumber = Globals.FIBER.Length / 4;
@@ -263,8 +263,8 @@ namespace MIBEZO
             // Fixed buffers with room for 100 bars. BarsNumber must not exceed 100, or the bar
             // loop writes out of range.
             double[,] RecNet = new double[100, 2];
-            int[] array = new int[100];
-            double[] array2 = new double[100];
+            int[] barMaterials = new int[100];
+            double[] barAreas = new double[100];
             double[,] FiberR = new double[1000, 4];
             int wallDncPnts = 4;
             // Corner coordinates relative to the section center, divided by 1000. For example, a
@@ -297,8 +297,8 @@ namespace MIBEZO
                     BarAreaR = SectionStoreAccess.EnsureSection(i).Designer.BarsDR[j + 1];
                     RecNet[j, 0] = SectionStoreAccess.EnsureSection(i).Designer.BarsXR[j + 1] - recShapesCenterX;
                     RecNet[j, 1] = SectionStoreAccess.EnsureSection(i).Designer.BarsYR[j + 1] - recShapesCenterY;
-                    array2[j] = Math.PI * BarAreaR * BarAreaR / 4.0;
-                    array[j] = SectionStoreAccess.EnsureSection(i).Designer.BarsMaterial[j + 1];
+                    barAreas[j] = Math.PI * BarAreaR * BarAreaR / 4.0;
+                    barMaterials[j] = SectionStoreAccess.EnsureSection(i).Designer.BarsMaterial[j + 1];
                 }
                 int fibersNumber = SectionStoreAccess.EnsureSection(i).Fibers.FibersNumber;
                 // FiberR is reallocated for each section to match that section's own fiber count.
@@ -326,30 +326,30 @@ namespace MIBEZO
                         double recShapesWidth = SectionStoreAccess.EnsureSection(i).Designer.RecShapesWidth[1];
                         // These arrays are 1-based and sized count + 1. Tie values are truncated
                         // to int here, so any fractional part is lost.
-                        int[] array3 = new int[recBarsNumber + 1];
-                        double[] array4 = new double[recBarsNumber + 1];
+                        int[] tieDiameters = new int[recBarsNumber + 1];
+                        double[] tieSpacings = new double[recBarsNumber + 1];
                         for (int k = 1; k <= recBarsNumber; k++)
                         {
-                            array3[k] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIEDR[k];
-                            array4[k] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIESh[k];
+                            tieDiameters[k] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIEDR[k];
+                            tieSpacings[k] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIESh[k];
                         }
-                        double[] array5 = new double[barsNumber + 1];
+                        double[] barDiameters = new double[barsNumber + 1];
                         for (int k = 1; k <= barsNumber; k++)
                         {
-                            array5[k] = SectionStoreAccess.EnsureSection(i).Designer.BarsDR[k];
+                            barDiameters[k] = SectionStoreAccess.EnsureSection(i).Designer.BarsDR[k];
                         }
-                        double[,] array6 = new double[2, 5];
+                        double[,] edgeCovers = new double[2, 5];
                         for (int k = 1; k <= 4; k++)
                         {
-                            array6[1, k] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDCoverR[1, k];
+                            edgeCovers[1, k] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDCoverR[1, k];
                         }
-                        Globals.ConfinedRectangularSection(1, recBarsNumber, barsNumber, recShapesConcreteMaterial2, recShapesSteelMaterial, recShapesHeight, recShapesWidth, array3, array4, array5, array6);
+                        Globals.ConfinedRectangularSection(1, recBarsNumber, barsNumber, recShapesConcreteMaterial2, recShapesSteelMaterial, recShapesHeight, recShapesWidth, tieDiameters, tieSpacings, barDiameters, edgeCovers);
                     }
                 }
                 // The call at 180 degrees fills the primary fields, which include the cracking
                 // (Concrete*) and steel values.
                 double momCurvAxialLoad = 180.0;
-                CalculateMomentCurvature(lineNO, momCurvAxialLoad, nLt, wallFrpLine, barsNumber, RecNet, array, array2, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, axialR);
+                CalculateMomentCurvature(lineNO, momCurvAxialLoad, nLt, wallFrpLine, barsNumber, RecNet, barMaterials, barAreas, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, axialR);
                 SectionStoreAccess.EnsureSection(i).Fibers.ConcreteMoment = ConcreteMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.ConcreteFai = ConcreteFai;
                 SectionStoreAccess.EnsureSection(i).Fibers.SteelMoment = SteelMoment;
@@ -362,7 +362,7 @@ namespace MIBEZO
                 SectionStoreAccess.EnsureSection(i).Fibers.FAIMax = maxMomentFai;
                 // The call at 0 degrees fills the fields ending in Neg.
                 momCurvAxialLoad = 0.0;
-                CalculateMomentCurvature(lineNO, momCurvAxialLoad, nLt, wallFrpLine, barsNumber, RecNet, array, array2, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, axialR);
+                CalculateMomentCurvature(lineNO, momCurvAxialLoad, nLt, wallFrpLine, barsNumber, RecNet, barMaterials, barAreas, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, axialR);
                 SectionStoreAccess.EnsureSection(i).Fibers.ConcreteMomentNeg = ConcreteMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.ConcreteFaiNeg = ConcreteFai;
                 SectionStoreAccess.EnsureSection(i).Fibers.SteelMomentNeg = SteelMoment;
@@ -376,7 +376,7 @@ namespace MIBEZO
                 // The calls at 90 and 270 degrees store only the yield, plastic and maximum
                 // values, in the fields ending in 22.
                 momCurvAxialLoad = 90.0;
-                CalculateMomentCurvature(lineNO, momCurvAxialLoad, nLt, wallFrpLine, barsNumber, RecNet, array, array2, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, axialR);
+                CalculateMomentCurvature(lineNO, momCurvAxialLoad, nLt, wallFrpLine, barsNumber, RecNet, barMaterials, barAreas, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, axialR);
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildMoment22 = YeildMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildFai22 = YeildFai;
                 SectionStoreAccess.EnsureSection(i).Fibers.MomP22 = MomP;
@@ -384,7 +384,7 @@ namespace MIBEZO
                 SectionStoreAccess.EnsureSection(i).Fibers.MomMax22 = maxMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.FAIMax22 = maxMomentFai;
                 momCurvAxialLoad = 270.0;
-                CalculateMomentCurvature(lineNO, momCurvAxialLoad, nLt, wallFrpLine, barsNumber, RecNet, array, array2, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, axialR);
+                CalculateMomentCurvature(lineNO, momCurvAxialLoad, nLt, wallFrpLine, barsNumber, RecNet, barMaterials, barAreas, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, axialR);
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildMoment22Neg = YeildMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildFai22Neg = YeildFai;
                 SectionStoreAccess.EnsureSection(i).Fibers.MomP22Neg = MomP;
@@ -421,15 +421,15 @@ namespace MIBEZO
                 int barsNumber = SectionStoreAccess.EnsureSection(i).Designer.BarsNumber;
                 // These buffers also allow 100 bars, so BarsNumber must be 100 or fewer.
                 double[,] RecNet = new double[100, 2];
-                int[] array = new int[100];
-                double[] array2 = new double[100];
+                int[] barMaterials = new int[100];
+                double[] barAreas = new double[100];
                 for (int j = 0; j < barsNumber; j++)
                 {
                     double BarAreaR = SectionStoreAccess.EnsureSection(i).Designer.BarsDR[j + 1];
                     RecNet[j, 0] = SectionStoreAccess.EnsureSection(i).Designer.BarsXR[j + 1] - recShapesCenterX;
                     RecNet[j, 1] = SectionStoreAccess.EnsureSection(i).Designer.BarsYR[j + 1] - recShapesCenterY;
-                    array2[j] = Math.PI * BarAreaR * BarAreaR / 4.0;
-                    array[j] = SectionStoreAccess.EnsureSection(i).Designer.BarsMaterial[j + 1];
+                    barAreas[j] = Math.PI * BarAreaR * BarAreaR / 4.0;
+                    barMaterials[j] = SectionStoreAccess.EnsureSection(i).Designer.BarsMaterial[j + 1];
                 }
                 int fibersNumber = SectionStoreAccess.EnsureSection(i).Fibers.FibersNumber;
                 // A count of zero means the section was never meshed. Returning here leaves the
@@ -453,24 +453,24 @@ namespace MIBEZO
                         int rsm = SectionStoreAccess.EnsureSection(i).Designer.RecShapesSteelMaterial[1];
                         double rh = SectionStoreAccess.EnsureSection(i).Designer.RecShapesHeight[1];
                         double rw = SectionStoreAccess.EnsureSection(i).Designer.RecShapesWidth[1];
-                        int[] array3 = new int[recBarsNumber + 1];
-                        double[] array4 = new double[recBarsNumber + 1];
+                        int[] tieDiameters = new int[recBarsNumber + 1];
+                        double[] tieSpacings = new double[recBarsNumber + 1];
                         for (int k2 = 1; k2 <= recBarsNumber; k2++)
                         {
-                            array3[k2] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIEDR[k2];
-                            array4[k2] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIESh[k2];
+                            tieDiameters[k2] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIEDR[k2];
+                            tieSpacings[k2] = SectionStoreAccess.EnsureSection(i).Designer.RecLineBarsTIESh[k2];
                         }
-                        double[] array5 = new double[barsNumber + 1];
-                        for (int k2 = 1; k2 <= barsNumber; k2++) array5[k2] = SectionStoreAccess.EnsureSection(i).Designer.BarsDR[k2];
-                        double[,] array6 = new double[2, 5];
-                        for (int k2 = 1; k2 <= 4; k2++) array6[1, k2] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDCoverR[1, k2];
-                        Globals.ConfinedRectangularSection(1, recBarsNumber, barsNumber, rcm, rsm, rh, rw, array3, array4, array5, array6);
+                        double[] barDiameters = new double[barsNumber + 1];
+                        for (int k2 = 1; k2 <= barsNumber; k2++) barDiameters[k2] = SectionStoreAccess.EnsureSection(i).Designer.BarsDR[k2];
+                        double[,] edgeCovers = new double[2, 5];
+                        for (int k2 = 1; k2 <= 4; k2++) edgeCovers[1, k2] = SectionStoreAccess.EnsureSection(i).Designer.RecShapesEDCoverR[1, k2];
+                        Globals.ConfinedRectangularSection(1, recBarsNumber, barsNumber, rcm, rsm, rh, rw, tieDiameters, tieSpacings, barDiameters, edgeCovers);
                     }
                 }
                 double mca = 180.0;
                 // Only the yield, plastic and maximum fields are updated here. The cracking and
                 // steel fields keep their earlier values from CalculateAllSectionsMomentCurvature.
-                CalculateMomentCurvature(lineNO, mca, Paxial, wallFrpLine, barsNumber, RecNet, array, array2, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, cR);
+                CalculateMomentCurvature(lineNO, mca, Paxial, wallFrpLine, barsNumber, RecNet, barMaterials, barAreas, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, cR);
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildMoment = YeildMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildFai = YeildFai;
                 SectionStoreAccess.EnsureSection(i).Fibers.MomP = MomP;
@@ -478,7 +478,7 @@ namespace MIBEZO
                 SectionStoreAccess.EnsureSection(i).Fibers.MomMax = maxMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.FAIMax = maxMomentFai;
                 mca = 0.0;
-                CalculateMomentCurvature(lineNO, mca, Paxial, wallFrpLine, barsNumber, RecNet, array, array2, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, cR);
+                CalculateMomentCurvature(lineNO, mca, Paxial, wallFrpLine, barsNumber, RecNet, barMaterials, barAreas, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, cR);
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildMomentNeg = YeildMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildFaiNeg = YeildFai;
                 SectionStoreAccess.EnsureSection(i).Fibers.MomPNeg = MomP;
@@ -486,7 +486,7 @@ namespace MIBEZO
                 SectionStoreAccess.EnsureSection(i).Fibers.MomMaxNeg = maxMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.FAIMaxNeg = maxMomentFai;
                 mca = 90.0;
-                CalculateMomentCurvature(lineNO, mca, Paxial, wallFrpLine, barsNumber, RecNet, array, array2, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, cR);
+                CalculateMomentCurvature(lineNO, mca, Paxial, wallFrpLine, barsNumber, RecNet, barMaterials, barAreas, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, cR);
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildMoment22 = YeildMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildFai22 = YeildFai;
                 SectionStoreAccess.EnsureSection(i).Fibers.MomP22 = MomP;
@@ -494,7 +494,7 @@ namespace MIBEZO
                 SectionStoreAccess.EnsureSection(i).Fibers.MomMax22 = maxMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.FAIMax22 = maxMomentFai;
                 mca = 270.0;
-                CalculateMomentCurvature(lineNO, mca, Paxial, wallFrpLine, barsNumber, RecNet, array, array2, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, cR);
+                CalculateMomentCurvature(lineNO, mca, Paxial, wallFrpLine, barsNumber, RecNet, barMaterials, barAreas, fibersNumber, FiberR, wallDncPnts, wlaldncpnts, recShapesConcreteMaterial, cR);
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildMoment22Neg = YeildMoment;
                 SectionStoreAccess.EnsureSection(i).Fibers.YeildFai22Neg = YeildFai;
                 SectionStoreAccess.EnsureSection(i).Fibers.MomP22Neg = MomP;

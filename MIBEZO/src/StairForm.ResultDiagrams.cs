@@ -36,17 +36,17 @@ namespace MIBEZO
             int heightPic = pictureBox1.Height;
 
             // A fresh bitmap on each call; everything drawn earlier is discarded.
-            Bitmap b = new Bitmap(widthPic, heightPic);
+            Bitmap diagramBitmap = new Bitmap(widthPic, heightPic);
             if (pictureBox1.Image != null)
             {
                 pictureBox1.Image = null;
             }
-            pictureBox1.Image = b;
+            pictureBox1.Image = diagramBitmap;
 
             Graphics gf = Graphics.FromImage(pictureBox1.Image);
 
-            Pen pen6 = new Pen(Color.Black, 2);
-            Pen pen4 = new Pen(Color.LightGray, 1);
+            Pen outlinePen = new Pen(Color.Black, 2);
+            Pen guidePen = new Pen(Color.LightGray, 1);
 
             Pen pBlue = new Pen(Color.Blue, 1);
 
@@ -99,7 +99,7 @@ namespace MIBEZO
             {
                 float h3 = hLines + (float)(resM * sAUX);
                 resM += SpanLength2d[i];
-                gf.DrawLine(pen4, h3, 0, h3, wHei);
+                gf.DrawLine(guidePen, h3, 0, h3, wHei);
             }
             #endregion
 
@@ -132,10 +132,10 @@ namespace MIBEZO
                     resM += SpanLength2d[i];
                     h2 = hLines + (float)(resM * sAUX);
                     v2 = vLines - (float)((Myglobals.PointZTemp[i + 1] - MinZ) * sAUX);
-                    gf.DrawLine(pen6, h1, v1, h2, v2);
+                    gf.DrawLine(outlinePen, h1, v1, h2, v2);
                     if (i == PNum - 1)
                     {
-                        gf.DrawLine(pen4, h2, 0, h2, wHei);
+                        gf.DrawLine(guidePen, h2, 0, h2, wHei);
                     }
                     #endregion
                 }
@@ -161,7 +161,7 @@ namespace MIBEZO
                 // A 10 px tick under the joint marks a support fixed in Z.
                 if (Stair.FixZ[i] != 0) // Fix Z
                 {
-                    gf.DrawLine(pen6, h5, v5, h5, v5 + 10);
+                    gf.DrawLine(outlinePen, h5, v5, h5, v5 + 10);
                 }
                 #region Draw Joint Number
                 gf.DrawString(i.ToString(), f2, myBrush9, h5, v5);
@@ -263,17 +263,17 @@ namespace MIBEZO
             int widthPic = pictureBox1.Width;
             int heightPic = pictureBox1.Height;
 
-            Bitmap b = new Bitmap(widthPic, heightPic);
+            Bitmap diagramBitmap = new Bitmap(widthPic, heightPic);
             if (pictureBox1.Image != null)
             {
                 pictureBox1.Image = null;
             }
-            pictureBox1.Image = b;
+            pictureBox1.Image = diagramBitmap;
 
             Graphics gf = Graphics.FromImage(pictureBox1.Image);
 
-            Pen pen6 = new Pen(Color.Black, 2);
-            Pen pen4 = new Pen(Color.LightGray, 1);
+            Pen outlinePen = new Pen(Color.Black, 2);
+            Pen guidePen = new Pen(Color.LightGray, 1);
 
             Pen pBlue = new Pen(Color.Red, 1);
             Pen pBlueW = new Pen(Color.Red, 2); // بار متمرکز
@@ -376,7 +376,7 @@ namespace MIBEZO
             {
                 float h3 = hLines + (float)(resM * sAUX);
                 resM += SpanLength2d[i];
-                gf.DrawLine(pen4, h3, 0, h3, wHei);
+                gf.DrawLine(guidePen, h3, 0, h3, wHei);
             }
             // resM3 is the total of SpanLength2d and resMJ3 the total of SpanLength3d. If
             // SpanLength3d sums to practically nothing, the 2D total stands in, so load positions
@@ -416,10 +416,10 @@ namespace MIBEZO
                 resM2B += SpanLength3d[i];
                 float h2 = hLines + (float)(resM * sAUX);
                 float v2 = vLines - (float)((Myglobals.PointZTemp[i + 1] - MinZ) * sAUX);
-                gf.DrawLine(pen6, h1, v1, h2, v2);
+                gf.DrawLine(outlinePen, h1, v1, h2, v2);
                 if (i == PNum - 1)
                 {
-                    gf.DrawLine(pen4, h2, 0, h2, wHei);
+                    gf.DrawLine(guidePen, h2, 0, h2, wHei);
                 }
                 #endregion
 
@@ -545,11 +545,11 @@ namespace MIBEZO
                 // pass.
                 if (Stair.FixZ[i] != 0) // Fix Z
                 {
-                    gf.DrawLine(pen6, h1, v1, h1, v1 + 10); // Fix Z
+                    gf.DrawLine(outlinePen, h1, v1, h1, v1 + 10); // Fix Z
                 }
                 if (i == PNum - 1 && Stair.FixZ[i + 1] != 0) // Fix Z
                 {
-                    gf.DrawLine(pen6, h2, v2, h2, v2 + 10); // Fix Z
+                    gf.DrawLine(outlinePen, h2, v2, h2, v2 + 10); // Fix Z
                 }
                 #endregion
                 #endregion
@@ -704,17 +704,17 @@ namespace MIBEZO
             int widthPic = pictureBox1.Width;
             int heightPic = pictureBox1.Height;
 
-            Bitmap b = new Bitmap(widthPic, heightPic);
+            Bitmap diagramBitmap = new Bitmap(widthPic, heightPic);
             if (pictureBox1.Image != null)
             {
                 pictureBox1.Image = null;
             }
-            pictureBox1.Image = b;
+            pictureBox1.Image = diagramBitmap;
 
             Graphics gf = Graphics.FromImage(pictureBox1.Image);
 
-            Pen pen6 = new Pen(Color.Black, 2);
-            Pen pen4 = new Pen(Color.LightGray, 1);
+            Pen outlinePen = new Pen(Color.Black, 2);
+            Pen guidePen = new Pen(Color.LightGray, 1);
 
             Pen pBlue = new Pen(Color.Blue, 1);
 
@@ -789,7 +789,7 @@ namespace MIBEZO
                     resM += SpanLength2d[i];
                     h2 = hLines + (float)(resM * sAUX);
                     v2 = vLines - (float)((Myglobals.PointZTemp[i + 1] - this.MinZ) * sAUX);
-                    gf.DrawLine(pen6, h1, v1, h2, v2);
+                    gf.DrawLine(outlinePen, h1, v1, h2, v2);
                     #endregion
 
                     #region 'Rectangels Span
@@ -903,7 +903,7 @@ namespace MIBEZO
 
                 if (Stair.FixZ[i] != 0) // Fix
                 {
-                    gf.DrawLine(pen6, h5, v5, h5, v5 + 10); // Fix Load Y
+                    gf.DrawLine(outlinePen, h5, v5, h5, v5 + 10); // Fix Load Y
                 }
             }
             #endregion

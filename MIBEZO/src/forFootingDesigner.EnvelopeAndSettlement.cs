@@ -341,7 +341,7 @@ namespace MIBEZO
                     // R is a soil-to-plate stiffness ratio from a 5x5 double sine series; when it
                     // is below 0.03 the immediate settlement is reduced by the 0.93 factor.
                     double R2 = 1.3 * SoilG / (loadWidth * (1.0 - SoilVS));
-                    double num = MaterialE * Math.Pow(HF, 3.0) / 12.0 / (1.0 - MaterialVS * MaterialVS);
+                    double plateRigidity = MaterialE * Math.Pow(HF, 3.0) / 12.0 / (1.0 - MaterialVS * MaterialVS);
                     double R3 = 0.0;
                     double R4 = 0.0;
                     double RR = 0.0;
@@ -352,7 +352,7 @@ namespace MIBEZO
                             // The sin² terms are zero for even D or E, so only odd harmonics add
                             // to the sum.
                             R3 = Math.Pow(Math.Sin(D * pi / 2.0), 2.0) * Math.Pow(Math.Sin(E * pi / 2.0), 2.0);
-                            R4 = Math.Pow(pi, 4.0) * num * Math.Pow(D * D / (loadLength * loadLength) + E * E / (loadWidth * loadWidth), 2.0) + R2;
+                            R4 = Math.Pow(pi, 4.0) * plateRigidity * Math.Pow(D * D / (loadLength * loadLength) + E * E / (loadWidth * loadWidth), 2.0) + R2;
                             RR += R3 / R4;
                         }
                     }
@@ -423,7 +423,7 @@ namespace MIBEZO
                         double baseInfluence = (ck3 + ck5) / pi;
                         double depthInfluence = ck2 / (2.0 * pi) * Math.Atan(ck7);
                         double influence = baseInfluence + (1.0 - 2.0 * SoilVS) / (1.0 - SoilVS) * depthInfluence;
-                        double num2 = 0.78;
+                        double embedmentFactor = 0.78;
                         double[,] ck13 = new double[3, 3];
                         if (HB <= 0.2)
                         {
@@ -491,15 +491,15 @@ namespace MIBEZO
                         // between breakpoints are interpolated through ms_If.
                         if (SoilVS <= 0.3)
                         {
-                            num2 = ck15[0];
+                            embedmentFactor = ck15[0];
                         }
                         else if (SoilVS == 0.4)
                         {
-                            num2 = ck15[1];
+                            embedmentFactor = ck15[1];
                         }
                         else if (SoilVS >= 0.5)
                         {
-                            num2 = ck15[2];
+                            embedmentFactor = ck15[2];
                         }
                         else
                         {
@@ -508,14 +508,14 @@ namespace MIBEZO
                                 if (SoilVS >= ms_If[i] & SoilVS < ms_If[i + 1])
                                 {
                                     double cm = (SoilVS - ms_If[i]) / (ms_If[i + 1] - ms_If[i]);
-                                    num2 = ck15[i] + (ck15[i + 1] - ck15[i]) * cm;
+                                    embedmentFactor = ck15[i] + (ck15[i + 1] - ck15[i]) * cm;
                                     break;
                                 }
                             }
                         }
                         // The factor 4 × (loadWidth/2) sums the four quarter-rectangles that meet
                         // at the centre.
-                        s = qMax * 10.0 * 4.0 * (loadWidth / 2.0) * (1.0 - SoilVS * SoilVS) / SoilEModule * influence * num2 * HO;
+                        s = qMax * 10.0 * 4.0 * (loadWidth / 2.0) * (1.0 - SoilVS * SoilVS) / SoilEModule * influence * embedmentFactor * HO;
                     }
                 }
                 if (CaculateSc == 1 & ((hala == 0) | (hala >= 2)))
@@ -572,12 +572,12 @@ namespace MIBEZO
                             }
                         }
                     }
-                    double num3 = qMax * OC * 10.0;
-                    // num4 is the diameter of a circle with the same area as the footing. Example:
+                    double stressIncrease = qMax * OC * 10.0;
+                    // equivalentDiameter is the diameter of a circle with the same area as the footing. Example:
                     // a 2 × 2 footing gives √(16/π) ≈ 2.26.
-                    double num4 = Math.Sqrt(4.0 * loadLength * loadWidth / pi);
-                    double num5 = HW / num4;
-                    double num6 = 1.0;
+                    double equivalentDiameter = Math.Sqrt(4.0 * loadLength * loadWidth / pi);
+                    double depthRatio = HW / equivalentDiameter;
+                    double depthCorrection = 1.0;
                     double num7 = SoilA;
                     double[] CK7 = new double[7]
                     {
@@ -589,34 +589,34 @@ namespace MIBEZO
                         0.225 + num7 * 0.8072,
                         0.196 + num7 * 0.8148
                     };
-                    // num6 is a correction that depends on layer depth over that diameter; each
+                    // depthCorrection is a correction that depends on layer depth over that diameter; each
                     // tabulated value is linear in SoilA.
-                    if (num5 <= 0.25)
+                    if (depthRatio <= 0.25)
                     {
-                        num6 = CK7[0];
+                        depthCorrection = CK7[0];
                     }
-                    else if (num5 >= 4.0)
+                    else if (depthRatio >= 4.0)
                     {
-                        num6 = CK7[6];
+                        depthCorrection = CK7[6];
                     }
                     else
                     {
                         for (int i = 0; i <= 5; i++)
                         {
-                            if (num5 >= HCBb[i] & num5 <= HCBb[i + 1])
+                            if (depthRatio >= HCBb[i] & depthRatio <= HCBb[i + 1])
                             {
-                                num6 = CK7[i] + (CK7[i + 1] - CK7[i]) * (num5 - HCBb[i]) / (HCBb[i + 1] - HCBb[i]);
+                                depthCorrection = CK7[i] + (CK7[i + 1] - CK7[i]) * (depthRatio - HCBb[i]) / (HCBb[i + 1] - HCBb[i]);
                                 break;
                             }
                         }
                     }
-                    // num8 is the effective overburden at mid-layer: soil weight down to the
+                    // overburdenStress is the effective overburden at mid-layer: soil weight down to the
                     // footing depth plus the submerged weight over half the layer, with water at
                     // 9.81.
-                    double num8 = DF * gamaS * 10.0 + HW / 2.0 * (gamaS * 10.0 - 9.81);
+                    double overburdenStress = DF * gamaS * 10.0 + HW / 2.0 * (gamaS * 10.0 - 9.81);
                     // This is the usual e-log-p consolidation: the stress increase is added to
-                    // num8, and the result is multiplied by 1000 to give millimetres.
-                    sc = Cc * HW / (1.0 + e0) * Math.Log10((num3 + num8) / num8) * num6 * 1000.0;
+                    // overburdenStress, and the result is multiplied by 1000 to give millimetres.
+                    sc = Cc * HW / (1.0 + e0) * Math.Log10((stressIncrease + overburdenStress) / overburdenStress) * depthCorrection * 1000.0;
                 }
                 // The stored arrays are indexed from 1 to FootingNumber and grow to at least 500
                 // slots, so growth is rare; Array.Resize keeps existing entries.

@@ -608,10 +608,10 @@ namespace MIBEZO
             // Sized as the footing designer does, one slot per shell beyond the footing count.
             SizeFootingArrays(StructuralModelAnalysisBridge.GetShellCount());
             var list1 = new double[index + 1];
-            var list3 = new int[index + 1];
-            var list4 = new int[index + 1];
+            var insideJoints = new int[index + 1];
+            var slotOrder = new int[index + 1];
             for (var i = 1; i <= index; i++)
-                list4[i] = i;
+                slotOrder[i] = i;
             for (var i = 1; i <= StructuralModelAnalysisBridge.GetShellCount(); i++)
             {
                 if (StructuralModelAnalysisBridge.GetShellType(i) != 4)
@@ -637,31 +637,31 @@ namespace MIBEZO
                         // The +1 makes shellPointNumber one past the last vertex index, which the
                         // fill loop and the ray-cast loop both treat as an exclusive upper bound.
                         var shellPointNumber = StructuralModelAnalysisBridge.GetShellPointNumbers(i) + 1;
-                        var z = new PointF[shellPointNumber + 1];
-                        for (var i1 = 1; i1 < shellPointNumber; i1++)
+                        var shellOutline = new PointF[shellPointNumber + 1];
+                        for (var vertexIndex = 1; vertexIndex < shellPointNumber; vertexIndex++)
                         {
-                            z[i1].X = (float)StructuralModelAnalysisBridge.GetX(StructuralModelAnalysisBridge.GetShellJointNo(i, i1));
-                            z[i1].Y = (float)StructuralModelAnalysisBridge.GetY(StructuralModelAnalysisBridge.GetShellJointNo(i, i1));
+                            shellOutline[vertexIndex].X = (float)StructuralModelAnalysisBridge.GetX(StructuralModelAnalysisBridge.GetShellJointNo(i, vertexIndex));
+                            shellOutline[vertexIndex].Y = (float)StructuralModelAnalysisBridge.GetY(StructuralModelAnalysisBridge.GetShellJointNo(i, vertexIndex));
                         }
                         // Vertex slots run 1..shellPointNumber-1; the extra slot repeats vertex 1
                         // so the outline is closed.
-                        z[shellPointNumber] = z[1];
+                        shellOutline[shellPointNumber] = shellOutline[1];
                         var colide = 0; int num1 = shellPointNumber;
                         // prev starts at the last real vertex (num1 - 1), so the first edge tested
                         // is the closing edge from the last vertex back to vertex 1.
-                        for (int i5 = 1, prev = num1 - 1; i5 < num1; prev = i5++)
+                        for (int vertexIndex = 1, prev = num1 - 1; vertexIndex < num1; prev = vertexIndex++)
                         {
                             // Even-odd ray cast: each polygon edge that straddles the joint's Y
                             // and lies to the right of the joint flips colide, so colide ends at 1
                             // only when the joint is strictly inside the shell outline.
-                            if (z[i5].Y > yj != z[prev].Y > yj
-                            && xj < (z[prev].X - z[i5].X) * (yj - z[i5].Y) / (z[prev].Y - z[i5].Y) + z[i5].X)
+                            if (shellOutline[vertexIndex].Y > yj != shellOutline[prev].Y > yj
+                            && xj < (shellOutline[prev].X - shellOutline[vertexIndex].X) * (yj - shellOutline[vertexIndex].Y) / (shellOutline[prev].Y - shellOutline[vertexIndex].Y) + shellOutline[vertexIndex].X)
                                 colide = 1 - colide;
                         }
                         if (colide == 1)
                         {
                             numberIn++;
-                            list3[numberIn] = jointNumber1;
+                            insideJoints[numberIn] = jointNumber1;
                             list1[numberIn] = AmsDraw.Length2D(NXFooting, NYFooting, xj, yj);
                         }
                     }
@@ -670,12 +670,12 @@ namespace MIBEZO
                 // it had for this footing, so validation only flags it if that value is 0 or less.
                 if (numberIn > 0)
                 {
-                    // list4 holds slots 1..index, and unused slots keep the 1000.0 distance, so the
+                    // slotOrder holds slots 1..index, and unused slots keep the 1000.0 distance, so the
                     // first item is the inside joint nearest the shell centre. Slot 0 is left out,
                     // and every support joint has a slot.
-                    var data = list4.OrderBy((j => list1[j])).ToList<int>();
+                    var data = slotOrder.OrderBy((j => list1[j])).ToList<int>();
                     var index2 = data[0];
-                    JointInFooting[footingFootingNumber] = list3[index2];
+                    JointInFooting[footingFootingNumber] = insideJoints[index2];
                 }
             }
             // FootingNumber is set only after the loop, so an exception partway through leaves the
@@ -756,13 +756,13 @@ namespace MIBEZO
                 var last = LoadsStoreAccess.EnsureLoadCombination(SelectedLoadCompination + 1).NumberRow;
                 // Pattern indices and scale factors go into fixed 40-slot arrays, so a combination
                 // that resolves to 40 or more matched patterns overruns them.
-                for (var i4 = 1; i4 <= last; i4++)
-                    for (var num = 1; num <= Loads.Number; num++)
-                        if (LoadsStoreAccess.EnsureLoadPattern(num).Name == LoadsStoreAccess.EnsureLoadCombination(SelectedLoadCompination + 1).LoadName[i4])
+                for (var comboRow = 1; comboRow <= last; comboRow++)
+                    for (var patternIndex = 1; patternIndex <= Loads.Number; patternIndex++)
+                        if (LoadsStoreAccess.EnsureLoadPattern(patternIndex).Name == LoadsStoreAccess.EnsureLoadCombination(SelectedLoadCompination + 1).LoadName[comboRow])
                         {
                             NumberOfLoadComponationPattern++;
-                            LoadComponationNumberPattern[NumberOfLoadComponationPattern] = num;
-                            ScaleFactorPattern[NumberOfLoadComponationPattern] = LoadsStoreAccess.EnsureLoadCombination(SelectedLoadCompination + 1).ScaleFactor[i4];
+                            LoadComponationNumberPattern[NumberOfLoadComponationPattern] = patternIndex;
+                            ScaleFactorPattern[NumberOfLoadComponationPattern] = LoadsStoreAccess.EnsureLoadCombination(SelectedLoadCompination + 1).ScaleFactor[comboRow];
                         }
                 // The pattern list and count are passed by reference and may be rewritten before
                 // the summation uses them.
