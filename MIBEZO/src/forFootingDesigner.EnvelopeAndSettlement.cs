@@ -281,7 +281,7 @@ namespace MIBEZO
         public static void CalculateAllForDisplacements(int anyLoad, int hala)
         {
             Filllll();
-            double pi = 3.141592653589793;
+            double pi = Math.PI;
             Form mainForm = MainForm.TryGetMainForm();
             findFootings();
             // The pattern chosen by anyLoad is applied once here; all footings are then evaluated
@@ -674,7 +674,7 @@ namespace MIBEZO
             double R = M1 * N1 / Math.Sqrt(1.0 + M1 * M1 + N1 * N1);
             R = R * (1.0 + M1 * M1 + 2.0 * N1 * N1) / ((1.0 + N1 * N1) * (M1 * M1 + N1 * N1));
             R += Math.Asin(M1 / Math.Sqrt((M1 * M1 + N1 * N1) * (1.0 + N1 * N1)));
-            R = 2.0 * R / 3.141592653589793;
+            R = 2.0 * R / Math.PI;
             return R;
         }
     }
