@@ -10,49 +10,49 @@ namespace MIBEZO
     {
         private void GetElevationVariants(int Selectedelev)
         {
-            double num1 = Myglobals.elevPointX[Selectedelev, 1];
-            double num2 = Myglobals.elevPointY[Selectedelev, 1];
-            double num3 = Myglobals.elevPointZ[Selectedelev, 1];
-            double num4 = Myglobals.elevPointX[Selectedelev, 2];
-            double num5 = Myglobals.elevPointY[Selectedelev, 2];
-            double num6 = Myglobals.elevPointZ[Selectedelev, 2];
-            double num7 = 0.0;
-            double num8 = 0.0;
-            double num9 = 0.0;
-            double num10;
-            double num11;
-            double num12;
-            double num13;
-            double num14;
-            double num15;
+            double firstX = Myglobals.elevPointX[Selectedelev, 1];
+            double firstY = Myglobals.elevPointY[Selectedelev, 1];
+            double firstZ = Myglobals.elevPointZ[Selectedelev, 1];
+            double secondX = Myglobals.elevPointX[Selectedelev, 2];
+            double secondY = Myglobals.elevPointY[Selectedelev, 2];
+            double secondZ = Myglobals.elevPointZ[Selectedelev, 2];
+            double thirdX = 0.0;
+            double thirdY = 0.0;
+            double thirdZ = 0.0;
+            double firstEdgeX;
+            double secondEdgeX;
+            double firstEdgeY;
+            double secondEdgeY;
+            double firstEdgeZ;
+            double secondEdgeZ;
             // This looks for a third point on the section. Its XY must differ from point 1, none
             // of its coordinates may be exactly zero, and it must lie at least 1.0 from point 2 in
             // plan. If no point qualifies, the last point whose XY differed from point 1 is used,
             // or zeros if there was none.
             for (int index = 3; index <= Myglobals.elevPointNumbers[Selectedelev]; ++index)
             {
-                if (Myglobals.elevPointX[Selectedelev, index] != num1 || Myglobals.elevPointY[Selectedelev, index] != num2)
+                if (Myglobals.elevPointX[Selectedelev, index] != firstX || Myglobals.elevPointY[Selectedelev, index] != firstY)
                 {
-                    num7 = Myglobals.elevPointX[Selectedelev, index];
-                    num8 = Myglobals.elevPointY[Selectedelev, index];
-                    num9 = Myglobals.elevPointZ[Selectedelev, index];
-                    if (num7 != 0.0 & num8 != 0.0 & num9 != 0.0 && Math.Sqrt(Math.Pow(num7 - num4, 2.0) + Math.Pow(num8 - num5, 2.0)) >= 1.0)
+                    thirdX = Myglobals.elevPointX[Selectedelev, index];
+                    thirdY = Myglobals.elevPointY[Selectedelev, index];
+                    thirdZ = Myglobals.elevPointZ[Selectedelev, index];
+                    if (thirdX != 0.0 & thirdY != 0.0 & thirdZ != 0.0 && Math.Sqrt(Math.Pow(thirdX - secondX, 2.0) + Math.Pow(thirdY - secondY, 2.0)) >= 1.0)
                         break;
                 }
             }
-            num10 = num4 - num1;
-            num11 = num7 - num1;
-            num12 = num5 - num2;
-            num13 = num8 - num2;
-            num14 = num6 - num3;
-            num15 = num9 - num3;
+            firstEdgeX = secondX - firstX;
+            secondEdgeX = thirdX - firstX;
+            firstEdgeY = secondY - firstY;
+            secondEdgeY = thirdY - firstY;
+            firstEdgeZ = secondZ - firstZ;
+            secondEdgeZ = thirdZ - firstZ;
             // The normal (A,B,C) of the section plane is the cross product of P2-P1 and P3-P1. D
             // puts P1 on the plane A·x+B·y+C·z+D=0. Example: P1 at the origin, P2-P1=(10,0,0) and
             // P3-P1=(0,0,3) give A=0, B=-30, C=0, D=0, which is the plane y=0.
-            VarA = num12 * num15 - num14 * num13;
-            VarB = num14 * num11 - num10 * num15;
-            VarC = num10 * num13 - num12 * num11;
-            VarD = -VarA * num1 - VarB * num2 - VarC * num3;
+            VarA = firstEdgeY * secondEdgeZ - firstEdgeZ * secondEdgeY;
+            VarB = firstEdgeZ * secondEdgeX - firstEdgeX * secondEdgeZ;
+            VarC = firstEdgeX * secondEdgeY - firstEdgeY * secondEdgeX;
+            VarD = -VarA * firstX - VarB * firstY - VarC * firstZ;
             for (int index = 1; index <= StructuralModelAnalysisBridge.GetJointCount(); ++index)
             {
                 double X = StructuralModelAnalysisBridge.GetX(index);
@@ -70,16 +70,16 @@ namespace MIBEZO
         public void CalculateFrameShapeRealHECAD(int i, int Selectedelev)
         {
             double FrameRotateAngle = StructuralModelAnalysisBridge.GetFrameRotateAngle(i);
-            double num1 = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection1) && structuralSection1 != null ? structuralSection1.D : 0.0;
-            if (num1 == 0.0)
-                num1 = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection2) && structuralSection2 != null ? structuralSection2.HT : 0.0;
+            double sectionDepth = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection1) && structuralSection1 != null ? structuralSection1.D : 0.0;
+            if (sectionDepth == 0.0)
+                sectionDepth = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection2) && structuralSection2 != null ? structuralSection2.HT : 0.0;
             // Width falls back from BF to B, and then below to the depth, so a section with no
             // width is drawn square. A section missing from the store gives zero for every
             // dimension.
-            double num2 = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection3) && structuralSection3 != null ? structuralSection3.BF : 0.0;
+            double sectionWidth = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection3) && structuralSection3 != null ? structuralSection3.BF : 0.0;
             double A = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection4) && structuralSection4 != null ? structuralSection4.B : 0.0;
-            if (num2 == 0.0)
-                num2 = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection5) && structuralSection5 != null ? structuralSection5.B : 0.0;
+            if (sectionWidth == 0.0)
+                sectionWidth = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection5) && structuralSection5 != null ? structuralSection5.B : 0.0;
             double BFB = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection6) && structuralSection6 != null ? structuralSection6.BFB : 0.0;
             double TF = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection7) && structuralSection7 != null ? structuralSection7.TF : 0.0;
             double TFB = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection8) && structuralSection8 != null ? structuralSection8.TFB : 0.0;
@@ -87,133 +87,133 @@ namespace MIBEZO
             double X1 = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection10) && structuralSection10 != null ? structuralSection10.X : 0.0;
             double Y1 = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection11) && structuralSection11 != null ? structuralSection11.Y : 0.0;
             string Designation = SectionStoreAccess.TryGetSection(StructuralModelAnalysisBridge.GetFrameSection(i), out StructuralSection structuralSection12) && structuralSection12 != null ? structuralSection12.Designation : string.Empty;
-            if (num2 == 0.0)
-                num2 = num1;
+            if (sectionWidth == 0.0)
+                sectionWidth = sectionDepth;
             // Compound sections work as follows. 2L spans two leg widths B plus the gap BFB, so
             // B=100 and BFB=10 give 210. L and R use B alone. 2C doubles the flange width and adds
             // BFB.
             if (Designation == "2L")
-                num2 = 2.0 * A + BFB;
+                sectionWidth = 2.0 * A + BFB;
             if (Designation == "L" | Designation == "R")
-                num2 = A;
+                sectionWidth = A;
             if (Designation == "2C")
-                num2 = 2.0 * num2 + BFB;
+                sectionWidth = 2.0 * sectionWidth + BFB;
             int joint1 = StructuralModelAnalysisBridge.GetFrameFirstJoint(i);
             int joint2 = StructuralModelAnalysisBridge.GetFrameSecondJoint(i);
-            double num3 = JointXelev[joint1];
-            double num4 = JointYelev[joint1];
-            double num5 = JointXelev[joint2];
-            double num6 = JointYelev[joint2];
-            double angle1 = Math.Atan2(num4 - num6, num5 - num3);
-            double num7 = 0.0;
-            double num8 = Myglobals.elevPointX[Selectedelev, 1];
-            double num9 = Myglobals.elevPointY[Selectedelev, 1];
-            double num10 = Myglobals.elevPointZ[Selectedelev, 1];
-            double num11 = Myglobals.elevPointX[Selectedelev, 1 + DROWcls.AllLevels];
-            double num12 = Myglobals.elevPointY[Selectedelev, 1 + DROWcls.AllLevels];
+            double firstEndX = JointXelev[joint1];
+            double firstEndY = JointYelev[joint1];
+            double secondEndX = JointXelev[joint2];
+            double secondEndY = JointYelev[joint2];
+            double angle1 = Math.Atan2(firstEndY - secondEndY, secondEndX - firstEndX);
+            double drawnThickness = 0.0;
+            double sectionStartX = Myglobals.elevPointX[Selectedelev, 1];
+            double sectionStartY = Myglobals.elevPointY[Selectedelev, 1];
+            double sectionStartZ = Myglobals.elevPointZ[Selectedelev, 1];
+            double sectionEndX = Myglobals.elevPointX[Selectedelev, 1 + DROWcls.AllLevels];
+            double sectionEndY = Myglobals.elevPointY[Selectedelev, 1 + DROWcls.AllLevels];
             // This is the section direction in plan, from point 1 to point 1+AllLevels, in degrees
             // within [0, 360).
-            double num13 = Math.Atan2(num12 - num9, num11 - num8) * 180.0 / Math.PI;
-            if (num13 < 0.0)
-                num13 += 360.0;
+            double sectionAngle = Math.Atan2(sectionEndY - sectionStartY, sectionEndX - sectionStartX) * 180.0 / Math.PI;
+            if (sectionAngle < 0.0)
+                sectionAngle += 360.0;
             // The sum is wrapped only once, so it stays within [0, 360] only for frame rotations
             // between 0 and 360.
-            double num14 = num13 + FrameRotateAngle;
-            if (num14 > 360.0)
-                num14 -= 360.0;
+            double rotatedAngle = sectionAngle + FrameRotateAngle;
+            if (rotatedAngle > 360.0)
+                rotatedAngle -= 360.0;
             // This is cleared first; either branch then fills corners 1 to 4 in drawing order.
             ShapePointNumberE = 0;
-            double num15 = 1.0;
+            double offsetScale = 1.0;
             // Projected end heights within 0.01 of each other mean a level member in this view. It
             // is drawn hanging below its joint line, while any other member is drawn centred on
             // its axis.
-            if (Math.Abs(num4 - num6) < 0.01)
+            if (Math.Abs(firstEndY - secondEndY) < 0.01)
             {
-                double val1 = 0.0;
-                double val2 = 0.0;
+                double firstOffset = 0.0;
+                double secondOffset = 0.0;
                 double FrameDeltaZ1 = StructuralModelAnalysisBridge.GetFrameDeltaZ1(i);
                 double FrameDeltaZ2 = StructuralModelAnalysisBridge.GetFrameDeltaZ2(i);
                 // For a level member the drawn thickness depends only on the frame's own rotation.
                 // The end offsets below depend on that rotation added to the section direction.
                 if (FrameRotateAngle > 45.0 & FrameRotateAngle < 135.0 || FrameRotateAngle > 225.0 & FrameRotateAngle < 315.0)
-                    num7 = num2;
+                    drawnThickness = sectionWidth;
                 else
-                    num7 = num1;
+                    drawnThickness = sectionDepth;
                 // In the 45–135° and 225–315° bands the Y end offsets apply; elsewhere the X
                 // offsets apply.
-                if (num14 > 45.0 & num14 < 135.0 || num14 > 225.0 & num14 < 315.0)
+                if (rotatedAngle > 45.0 & rotatedAngle < 135.0 || rotatedAngle > 225.0 & rotatedAngle < 315.0)
                 {
-                    val1 = StructuralModelAnalysisBridge.GetFrameDeltaY1(i);
-                    val2 = StructuralModelAnalysisBridge.GetFrameDeltaY2(i);
+                    firstOffset = StructuralModelAnalysisBridge.GetFrameDeltaY1(i);
+                    secondOffset = StructuralModelAnalysisBridge.GetFrameDeltaY2(i);
                 }
                 else
                 {
-                    val1 = StructuralModelAnalysisBridge.GetFrameDeltaX1(i);
-                    val2 = StructuralModelAnalysisBridge.GetFrameDeltaX2(i);
+                    firstOffset = StructuralModelAnalysisBridge.GetFrameDeltaX1(i);
+                    secondOffset = StructuralModelAnalysisBridge.GetFrameDeltaX2(i);
                 }
-                double num16 = num3 + val1 * num15;
-                double num17 = num5 + val2 * num15;
-                // Z offsets are subtracted, which lowers each end. num15 is a scale of 1.0 applied
+                double shapeStartX = firstEndX + firstOffset * offsetScale;
+                double shapeEndX = secondEndX + secondOffset * offsetScale;
+                // Z offsets are subtracted, which lowers each end. offsetScale is a scale of 1.0 applied
                 // to every offset.
-                double num18 = num4 - FrameDeltaZ1 * num15;
-                double num19 = num6 - FrameDeltaZ2 * num15;
-                double angle2 = Math.Atan2(num18 - num19, num17 - num16);
-                double num20 = num7 * Math.Sin(angle2);
-                double num21 = num7 * Math.Cos(angle2);
-                double num22 = Math.Abs(num20 * num15);
-                double num23 = Math.Abs(num21 * num15);
+                double shapeStartY = firstEndY - FrameDeltaZ1 * offsetScale;
+                double shapeEndY = secondEndY - FrameDeltaZ2 * offsetScale;
+                double angle2 = Math.Atan2(shapeStartY - shapeEndY, shapeEndX - shapeStartX);
+                double sinPart = drawnThickness * Math.Sin(angle2);
+                double cosPart = drawnThickness * Math.Cos(angle2);
+                double shiftX = Math.Abs(sinPart * offsetScale);
+                double shiftY = Math.Abs(cosPart * offsetScale);
                 ShapePointNumberE = 4;
-                ShapePointX2DE[1] = (float)num16;
-                ShapePointY2DE[1] = (float)num18;
-                ShapePointX2DE[2] = (float)num17;
-                ShapePointY2DE[2] = (float)num19;
-                ShapePointX2DE[3] = (float)num17;
-                // Points 1 and 2 are the top edge at the offset ends, and points 3 and 4 lie num23
-                // lower. For a level member cos(angle2)=1, so num23 is the full depth: a depth of
+                ShapePointX2DE[1] = (float)shapeStartX;
+                ShapePointY2DE[1] = (float)shapeStartY;
+                ShapePointX2DE[2] = (float)shapeEndX;
+                ShapePointY2DE[2] = (float)shapeEndY;
+                ShapePointX2DE[3] = (float)shapeEndX;
+                // Points 1 and 2 are the top edge at the offset ends, and points 3 and 4 lie shiftY
+                // lower. For a level member cos(angle2)=1, so shiftY is the full depth: a depth of
                 // 0.5 below a line at 3.0 puts the bottom at 2.5.
-                ShapePointY2DE[3] = (float)(num19 - num23);
-                ShapePointX2DE[4] = (float)num16;
-                ShapePointY2DE[4] = (float)(num18 - num23);
+                ShapePointY2DE[3] = (float)(shapeEndY - shiftY);
+                ShapePointX2DE[4] = (float)shapeStartX;
+                ShapePointY2DE[4] = (float)(shapeStartY - shiftY);
             }
             else
             {
-                double val1 = 0.0;
-                double val2 = 0.0;
+                double firstOffset = 0.0;
+                double secondOffset = 0.0;
                 double FrameDeltaZ1 = StructuralModelAnalysisBridge.GetFrameDeltaZ1(i);
                 double FrameDeltaZ2 = StructuralModelAnalysisBridge.GetFrameDeltaZ2(i);
-                if (num14 > 45.0 & num14 < 135.0 || num14 > 225.0 & num14 < 315.0)
+                if (rotatedAngle > 45.0 & rotatedAngle < 135.0 || rotatedAngle > 225.0 & rotatedAngle < 315.0)
                 {
-                    num7 = num2;
-                    val1 = StructuralModelAnalysisBridge.GetFrameDeltaY1(i);
-                    val2 = StructuralModelAnalysisBridge.GetFrameDeltaY2(i);
+                    drawnThickness = sectionWidth;
+                    firstOffset = StructuralModelAnalysisBridge.GetFrameDeltaY1(i);
+                    secondOffset = StructuralModelAnalysisBridge.GetFrameDeltaY2(i);
                 }
                 else
                 {
-                    num7 = num1;
-                    val1 = StructuralModelAnalysisBridge.GetFrameDeltaX1(i);
-                    val2 = StructuralModelAnalysisBridge.GetFrameDeltaX2(i);
+                    drawnThickness = sectionDepth;
+                    firstOffset = StructuralModelAnalysisBridge.GetFrameDeltaX1(i);
+                    secondOffset = StructuralModelAnalysisBridge.GetFrameDeltaX2(i);
                 }
-                double num16 = num3 + val1 * num15;
-                double num17 = num5 + val2 * num15;
-                double num18 = num4 - FrameDeltaZ1 * num15;
-                double num19 = num6 - FrameDeltaZ2 * num15;
-                double angle2 = Math.Atan2(num18 - num19, num17 - num16);
-                // These are half-width offsets (sin, cos)·num7/2 applied either side of each end.
+                double shapeStartX = firstEndX + firstOffset * offsetScale;
+                double shapeEndX = secondEndX + secondOffset * offsetScale;
+                double shapeStartY = firstEndY - FrameDeltaZ1 * offsetScale;
+                double shapeEndY = secondEndY - FrameDeltaZ2 * offsetScale;
+                double angle2 = Math.Atan2(shapeStartY - shapeEndY, shapeEndX - shapeStartX);
+                // These are half-width offsets (sin, cos)·drawnThickness/2 applied either side of each end.
                 // For a vertical member angle2 is ±90°, so a width of 0.4 puts the corners 0.2 to
                 // each side with no vertical shift.
-                double num20 = num7 * Math.Sin(angle2) / 2.0;
-                double num21 = num7 * Math.Cos(angle2) / 2.0;
-                double num22 = num20 * num15;
-                double num23 = num21 * num15;
+                double sinPart = drawnThickness * Math.Sin(angle2) / 2.0;
+                double cosPart = drawnThickness * Math.Cos(angle2) / 2.0;
+                double shiftX = sinPart * offsetScale;
+                double shiftY = cosPart * offsetScale;
                 ShapePointNumberE = 4;
-                ShapePointX2DE[1] = (float)(num16 - num22);
-                ShapePointY2DE[1] = (float)(num18 - num23);
-                ShapePointX2DE[2] = (float)(num16 + num22);
-                ShapePointY2DE[2] = (float)(num18 + num23);
-                ShapePointX2DE[3] = (float)(num17 + num22);
-                ShapePointY2DE[3] = (float)(num19 + num23);
-                ShapePointX2DE[4] = (float)(num17 - num22);
-                ShapePointY2DE[4] = (float)(num19 - num23);
+                ShapePointX2DE[1] = (float)(shapeStartX - shiftX);
+                ShapePointY2DE[1] = (float)(shapeStartY - shiftY);
+                ShapePointX2DE[2] = (float)(shapeStartX + shiftX);
+                ShapePointY2DE[2] = (float)(shapeStartY + shiftY);
+                ShapePointX2DE[3] = (float)(shapeEndX + shiftX);
+                ShapePointY2DE[3] = (float)(shapeEndY + shiftY);
+                ShapePointX2DE[4] = (float)(shapeEndX - shiftX);
+                ShapePointY2DE[4] = (float)(shapeEndY - shiftY);
             }
         }
 

@@ -188,7 +188,7 @@ namespace MIBEZO
             int r = 0;
             int g = 0;
             int b = 0;
-            int num = 255;
+            int opacity = 255;
             // The loop runs through groupsN inclusive, so group 0 gets row 0 and each row index
             // matches its group number.
             for (int i = 0; i <= groupsN; i++)
@@ -200,7 +200,7 @@ namespace MIBEZO
                 alpha = groupsR[i];
                 r = groupsG[i];
                 g = groupsB[i];
-                num = 255;
+                opacity = 255;
                 this.dataGridView2.Rows.Add(new object[]
                 {
                     i,
@@ -208,7 +208,7 @@ namespace MIBEZO
                 });
                 // The stored R, G and B are shown as an opaque colour. The local names alpha, r
                 // and g hold R, G and B here.
-                this.dataGridView2.Rows[i].Cells[2].Style.BackColor = Color.FromArgb(num, alpha, r, g);
+                this.dataGridView2.Rows[i].Cells[2].Style.BackColor = Color.FromArgb(opacity, alpha, r, g);
             }
             for (int i = 1; i <= StructuralModelAnalysisBridge.GetFrameCount(); i++)
             {
@@ -375,16 +375,16 @@ namespace MIBEZO
                         // the group is appended in the next slot.
                         if (radioButton1.Checked == true)
                         {
-                            int num = StructuralModelAnalysisBridge.GetFrameGroupNUM(i);
-                            for (int j = 1; j <= num; j++)
+                            int memberCount = StructuralModelAnalysisBridge.GetFrameGroupNUM(i);
+                            for (int j = 1; j <= memberCount; j++)
                             {
                                 // The goto skips the later commit for this element, because
                                 // nothing changed.
                                 if (StructuralModelAnalysisBridge.GetFrameGroupIN(i, j) == groupNUMB) goto Cont1;
                             }
-                            num++;
-                            StructuralModelAnalysisBridge.SetFrameGroupNUM(i, num);
-                            StructuralModelAnalysisBridge.SetFrameGroupIN(i, num, groupNUMB);
+                            memberCount++;
+                            StructuralModelAnalysisBridge.SetFrameGroupNUM(i, memberCount);
+                            StructuralModelAnalysisBridge.SetFrameGroupIN(i, memberCount, groupNUMB);
                         }
                         // Replace Group: the membership list becomes this one group only, whatever
                         // it held before.
@@ -398,16 +398,16 @@ namespace MIBEZO
                         // of 2.
                         if (radioButton3.Checked == true)
                         {
-                            int num = StructuralModelAnalysisBridge.GetFrameGroupNUM(i);
-                            for (int j = 1; j <= num; j++)
+                            int memberCount = StructuralModelAnalysisBridge.GetFrameGroupNUM(i);
+                            for (int j = 1; j <= memberCount; j++)
                             {
                                 if (StructuralModelAnalysisBridge.GetFrameGroupIN(i, j) == groupNUMB)
                                 {
-                                    for (int k = j; k < num; k++)
+                                    for (int k = j; k < memberCount; k++)
                                     {
                                         StructuralModelAnalysisBridge.SetFrameGroupIN(i, k, StructuralModelAnalysisBridge.GetFrameGroupIN(i, k + 1));
                                     }
-                                    StructuralModelAnalysisBridge.SetFrameGroupNUM(i, num - 1);
+                                    StructuralModelAnalysisBridge.SetFrameGroupNUM(i, memberCount - 1);
                                     StructuralModelMutationService.CommitFrame(i);
                                     // The element is already committed, so the goto skips the
                                     // second commit at the end of the block.
@@ -472,9 +472,9 @@ namespace MIBEZO
                             {
                                 if (StructuralModelAnalysisBridge.GetShellGroupIN(i, j) == groupNUMB) goto Cont3;
                             }
-                            int num = StructuralModelAnalysisBridge.GetShellGroupNUM(i) + 1;
-                            StructuralModelAnalysisBridge.SetShellGroupNUM(i, num);
-                            StructuralModelAnalysisBridge.SetShellGroupIN(i, num, groupNUMB);
+                            int memberCount = StructuralModelAnalysisBridge.GetShellGroupNUM(i) + 1;
+                            StructuralModelAnalysisBridge.SetShellGroupNUM(i, memberCount);
+                            StructuralModelAnalysisBridge.SetShellGroupIN(i, memberCount, groupNUMB);
                         }
                         if (radioButton2.Checked == true)
                         {
@@ -487,12 +487,12 @@ namespace MIBEZO
                             {
                                 if (StructuralModelAnalysisBridge.GetShellGroupIN(i, j) == groupNUMB)
                                 {
-                                    int num = StructuralModelAnalysisBridge.GetShellGroupNUM(i);
-                                    for (int k = j; k < num; k++)
+                                    int memberCount = StructuralModelAnalysisBridge.GetShellGroupNUM(i);
+                                    for (int k = j; k < memberCount; k++)
                                     {
                                         StructuralModelAnalysisBridge.SetShellGroupIN(i, k, StructuralModelAnalysisBridge.GetShellGroupIN(i, k + 1));
                                     }
-                                    StructuralModelAnalysisBridge.SetShellGroupNUM(i, num - 1);
+                                    StructuralModelAnalysisBridge.SetShellGroupNUM(i, memberCount - 1);
                                     StructuralModelMutationService.CommitShell(i);
                                     goto Cont3;
                                 }
@@ -581,9 +581,9 @@ namespace MIBEZO
                     {
                         for (int i = 1; i <= StructuralModelAnalysisBridge.GetFrameCount(); i++)
                         {
-                            int num = FrameElementsGroupNUM[i];
+                            int memberCount = FrameElementsGroupNUM[i];
                             int xx = 0;
-                            for (int j = 1; j <= num; j++)
+                            for (int j = 1; j <= memberCount; j++)
                             {
                                 if (FrameElementsGroupIN[i, j] == groupNUMB) { xx++; continue; }
                                 // Every membership number above the deleted group is lowered by
@@ -596,9 +596,9 @@ namespace MIBEZO
                         }
                         for (int i = 1; i <= Stair.Number; i++)
                         {
-                            int num = StairElementsGroupNUM[i];
+                            int memberCount = StairElementsGroupNUM[i];
                             int xx = 0;
-                            for (int j = 1; j <= num; j++)
+                            for (int j = 1; j <= memberCount; j++)
                             {
                                 if (StairElementsGroupIN[i, j] == groupNUMB) { xx++; continue; }
                                 if (StairElementsGroupIN[i, j] > groupNUMB) StairElementsGroupIN[i, j] = StairElementsGroupIN[i, j] - 1;
@@ -608,9 +608,9 @@ namespace MIBEZO
                         }
                         for (int i = 1; i <= StructuralModelAnalysisBridge.GetShellCount(); i++)
                         {
-                            int num = ShellGroupNUM[i];
+                            int memberCount = ShellGroupNUM[i];
                             int xx = 0;
-                            for (int j = 1; j <= num; j++)
+                            for (int j = 1; j <= memberCount; j++)
                             {
                                 if (ShellGroupIN[i, j] == groupNUMB) { xx++; continue; }
                                 if (ShellGroupIN[i, j] > groupNUMB) ShellGroupIN[i, j] = ShellGroupIN[i, j] - 1;
@@ -620,9 +620,9 @@ namespace MIBEZO
                         }
                         for (int i = 1; i <= ShellArch.Number; i++)
                         {
-                            int num = ShellArchGroupNUM[i];
+                            int memberCount = ShellArchGroupNUM[i];
                             int xx = 0;
-                            for (int j = 1; j <= num; j++)
+                            for (int j = 1; j <= memberCount; j++)
                             {
                                 if (ShellArchGroupIN[i, j] == groupNUMB) { xx++; continue; }
                                 if (ShellArchGroupIN[i, j] > groupNUMB) ShellArchGroupIN[i, j] = ShellArchGroupIN[i, j] - 1;
@@ -671,12 +671,12 @@ namespace MIBEZO
                 if (cColumn == 1)
                 {
                     int groupNUMB = (int)this.dataGridView2.Rows[SelectedRow].Cells[0].Value;
-                    string text = this.dataGridView2.Rows[SelectedRow].Cells[1].Value.ToString();
+                    string newName = this.dataGridView2.Rows[SelectedRow].Cells[1].Value.ToString();
                     for (int i = 1; i <= groupsN; i++)
                     {
                         // A name equal to any other group's name is refused and the old name from
                         // name0 is restored. Matching its own current name is allowed.
-                        if (groupsName[i] == text & (i != groupNUMB))
+                        if (groupsName[i] == newName & (i != groupNUMB))
                         {
                             string text_message = "The name is duplicated";
                             string caption = "AMS";
@@ -685,7 +685,7 @@ namespace MIBEZO
                             return;
                         }
                     }
-                    groupsName[groupNUMB] = text;
+                    groupsName[groupNUMB] = newName;
                 }
             }
 

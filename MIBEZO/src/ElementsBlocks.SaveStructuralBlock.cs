@@ -22,19 +22,19 @@ namespace MIBEZO
             int ret=0;
 
             Form f1 = MainForm.TryGetMainForm();
-            int num = 0;
+            int selectedFrameCount = 0;
             // All these lists are 1-based: slot 0 is never filled, so each array is sized count +
             // 1.
             int[] ei = new int[Model.StructuralModelAnalysisBridge.GetFrameCount() + 1];
             int[] j1 = new int[Model.StructuralModelAnalysisBridge.GetFrameCount() + 1];
             int[] j2 = new int[Model.StructuralModelAnalysisBridge.GetFrameCount() + 1];
-            int num2 = 0;
+            int selectedShellCount = 0;
             int[] en = new int[Model.StructuralModelAnalysisBridge.GetShellCount() + 1];
             // Each shell row holds up to 199 corner slots (indices 1..199). A shell with more
             // points would index past the end and throw.
             int[,] jn = new int[Model.StructuralModelAnalysisBridge.GetShellCount() + 1,200];
-            int num3 = 0;
-            // jt maps a block-local joint number (1..num3) to the model joint number. Frames and
+            int blockJointCount = 0;
+            // jt maps a block-local joint number (1..blockJointCount) to the model joint number. Frames and
             // shells refer to joints by these local numbers in the file, so a shared joint is
             // written once.
             int[] jt = new int[Model.StructuralModelAnalysisBridge.GetJointCount() + 1];
@@ -63,43 +63,43 @@ namespace MIBEZO
                 if (Model.StructuralModelAnalysisBridge.GetFrameSelected(n) == 1)
                 {
                     
-                    num++;
-                    ei[num] = n;
+                    selectedFrameCount++;
+                    ei[selectedFrameCount] = n;
                     pt = Model.StructuralModelAnalysisBridge.GetFrameFirstJoint(n);
                     numP = Model.StructuralModelAnalysisBridge.GetFrameSecondJoint(n);
                     int found = 0;
                     // j1/j2 store local joint numbers, not model numbers. For example, if joint 57
                     // was the second joint registered, j1 holds 2.
-                    for (int i = 1; i <= num3; i++)
+                    for (int i = 1; i <= blockJointCount; i++)
                     {
                         if (jt[i] == pt)
                         {
-                            j1[num] = i;
+                            j1[selectedFrameCount] = i;
                             found = 1;
                             break;
                         }
                     }
                     if (found == 0)
                     {
-                        num3++;
-                        jt[num3] = pt;
-                        j1[num] = num3;
+                        blockJointCount++;
+                        jt[blockJointCount] = pt;
+                        j1[selectedFrameCount] = blockJointCount;
                     }
                     found = 0;
-                    for (int i = 1; i <= num3; i++)
+                    for (int i = 1; i <= blockJointCount; i++)
                     {
                         if (jt[i] == numP)
                         {
-                            j2[num] = i;
+                            j2[selectedFrameCount] = i;
                             found = 1;
                             break;
                         }
                     }
                     if (found == 0)
                     {
-                        num3++;
-                        jt[num3] = numP;
-                        j2[num] = num3;
+                        blockJointCount++;
+                        jt[blockJointCount] = numP;
+                        j2[selectedFrameCount] = blockJointCount;
                     }
                 }
             }
@@ -110,26 +110,26 @@ namespace MIBEZO
                 if (Model.StructuralModelAnalysisBridge.GetShellSelected(m) == 1)
                 {
 
-                    num2++;
-                    en[num2] = m;
+                    selectedShellCount++;
+                    en[selectedShellCount] = m;
                     for (int m2 = 1; m2 <= Model.StructuralModelAnalysisBridge.GetShellPointNumbers(m); m2++)
                     {
                         pt = Model.StructuralModelAnalysisBridge.GetShellJointNo(m, m2);
                         int found = 0;
-                        for (int i = 1; i <= num3; i++)
+                        for (int i = 1; i <= blockJointCount; i++)
                         {
                             if (jt[i] == pt)
                             {
-                                jn[num2, m2] = i;
+                                jn[selectedShellCount, m2] = i;
                                 found = 1;
                                 break;
                             }
                         }
                         if (found == 0)
                         {
-                            num3++;
-                            jt[num3] = pt;
-                            jn[num2, m2] = num3;
+                            blockJointCount++;
+                            jt[blockJointCount] = pt;
+                            jn[selectedShellCount, m2] = blockJointCount;
                         }
                     }
                 }
@@ -149,7 +149,7 @@ namespace MIBEZO
             }
             // This returns before the file is opened when there are no joints, no selected curved
             // wall and no selected stair.
-            if(num3 ==0 & ArchSelectWalHast==0 & !StructuralCopyPasteExtras.HasSelectedStairs()) return ret;
+            if(blockJointCount ==0 & ArchSelectWalHast==0 & !StructuralCopyPasteExtras.HasSelectedStairs()) return ret;
             // Without a name the block goes to a fixed copy file under Blocks. With a name it goes
             // to Blocks/<name>.abf. Directory.GetParent is applied to a path with a trailing
             // slash, which only drops that slash, so the result is the file path itself.
@@ -167,8 +167,8 @@ namespace MIBEZO
             sw.WriteLine(startY);
             sw.WriteLine(startZ);
             // The joint count comes first, followed by X, Y, Z for each joint in local order.
-            sw.WriteLine(num3);
-            for (int i = 1; i <= num3; i++)
+            sw.WriteLine(blockJointCount);
+            for (int i = 1; i <= blockJointCount; i++)
             {
 
                 int q = jt[i];
@@ -187,7 +187,7 @@ namespace MIBEZO
                 startX = 1000000;
                 startY = 1000000;
                 startZ = 1000000;
-                for (int i = 1; i <= num3; i++)
+                for (int i = 1; i <= blockJointCount; i++)
                 {
                     int q = jt[i];
                     if (Model.StructuralModelAnalysisBridge.GetX(q) < startX) startX = Model.StructuralModelAnalysisBridge.GetX(q);
@@ -223,7 +223,7 @@ namespace MIBEZO
             }
             // -------------------- END of internal stairs boundary ---------------------------
 
-            for (int i = 1; i <= num3; i++)
+            for (int i = 1; i <= blockJointCount; i++)
             {
                 int q = jt[i];
                 
@@ -235,8 +235,8 @@ namespace MIBEZO
             int sectionNumber = 0;
             // Frame section: the count, then one record per frame. Its field order must match the
             // reader exactly.
-            sw.WriteLine(num);
-            for (int i = 1; i <= num; i++)
+            sw.WriteLine(selectedFrameCount);
+            for (int i = 1; i <= selectedFrameCount; i++)
             {
 
                 int q = ei[i];
@@ -278,12 +278,12 @@ namespace MIBEZO
                 sw.WriteLine(Model.StructuralModelAnalysisBridge.GetFrameModifiersI3(q));
                 sw.WriteLine(Model.StructuralModelAnalysisBridge.GetFrameModifiersMass(q));
                 sw.WriteLine(Model.StructuralModelAnalysisBridge.GetFrameModifiersWeight(q));
-                int num4 = Model.StructuralModelAnalysisBridge.GetFrameLoadDNumber(q);
-                int num5 = Model.StructuralModelAnalysisBridge.GetFrameLoadPNumber(q);
+                int distributedLoadCount = Model.StructuralModelAnalysisBridge.GetFrameLoadDNumber(q);
+                int pointLoadCount = Model.StructuralModelAnalysisBridge.GetFrameLoadPNumber(q);
                 // Distributed loads: a count followed by 13 values each. Point loads then follow:
                 // a count and 6 values each.
-                sw.WriteLine(num4);
-                for (int j = 1; j <= num4; j++)
+                sw.WriteLine(distributedLoadCount);
+                for (int j = 1; j <= distributedLoadCount; j++)
                 {
                     sw.WriteLine(Model.StructuralModelAnalysisBridge.GetFrameLoadDValue1(q, j));
                     sw.WriteLine(Model.StructuralModelAnalysisBridge.GetFrameLoadDValue2(q, j));
@@ -299,8 +299,8 @@ namespace MIBEZO
                     sw.WriteLine(Model.StructuralModelAnalysisBridge.GetFrameLoadDPattern(q, j));
                     sw.WriteLine(Model.StructuralModelAnalysisBridge.GetFrameLoadDStyle(q, j));
                 }
-                sw.WriteLine(num5);
-                for (int jp = 1; jp <= num5; jp++)
+                sw.WriteLine(pointLoadCount);
+                for (int jp = 1; jp <= pointLoadCount; jp++)
                 {
                     sw.WriteLine(Model.StructuralModelAnalysisBridge.GetFrameLoadPValue(q, jp));
                     sw.WriteLine(Model.StructuralModelAnalysisBridge.GetFrameLoadPDistance(q, jp));
@@ -330,8 +330,8 @@ namespace MIBEZO
             }
 
             // Shell section: the count, then one record per shell.
-            sw.WriteLine(num2);
-            for (int i = 1; i <= num2; i++)
+            sw.WriteLine(selectedShellCount);
+            for (int i = 1; i <= selectedShellCount; i++)
             {
 
 
@@ -547,7 +547,7 @@ namespace MIBEZO
 
             // After the section table, each frame's block-local section index is written in frame
             // order, parallel to the frame records.
-            for (int i = 1; i <= num; i++)
+            for (int i = 1; i <= selectedFrameCount; i++)
             {
 
                 int q = ei[i];
@@ -661,7 +661,7 @@ namespace MIBEZO
 
             // After the definitions, each shell's block-local definition index is written in shell
             // order. Shells of other types write nothing here.
-            for (int i = 1; i <= num2; i++)
+            for (int i = 1; i <= selectedShellCount; i++)
             {
 
                 int q = en[i];

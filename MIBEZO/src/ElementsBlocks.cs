@@ -14,37 +14,37 @@ namespace MIBEZO
       // per line. PasteBlock1 reads the same order, so any field added here has to be read back at
       // the same position.
       var singApp = MainForm.TryGetMainForm();
-      var num1 = 0;
+      var selectedFrameCount = 0;
       // The frame, shell and joint arrays are 1-based with slot 0 unused, so each is sized count +
       // 1. The joint table can never hold more entries than the model has joints, because
       // duplicates are folded.
-      var numArray1 = new int[StructuralModelAnalysisBridge.GetFrameCount() + 1];
-      var numArray2 = new int[StructuralModelAnalysisBridge.GetFrameCount() + 1];
-      var numArray3 = new int[StructuralModelAnalysisBridge.GetFrameCount() + 1];
-      var num2 = 0;
-      var numArray4 = new int[StructuralModelAnalysisBridge.GetShellCount() + 1];
+      var selectedFrames = new int[StructuralModelAnalysisBridge.GetFrameCount() + 1];
+      var frameFirstLocalJoint = new int[StructuralModelAnalysisBridge.GetFrameCount() + 1];
+      var frameSecondLocalJoint = new int[StructuralModelAnalysisBridge.GetFrameCount() + 1];
+      var selectedShellCount = 0;
+      var selectedShells = new int[StructuralModelAnalysisBridge.GetShellCount() + 1];
       // A selected shell's corner k is stored at column k. Columns run from 0 to 199, so this
       // assumes every shell has at most 199 corner points.
-      var numArray5 = new int[StructuralModelAnalysisBridge.GetShellCount() + 1, 200];
-      var num3 = 0;
-      var numArray6 = new int[StructuralModelAnalysisBridge.GetJointCount() + 1];
-      var num4 = 0;
-      var num5 = 0;
+      var shellLocalJoints = new int[StructuralModelAnalysisBridge.GetShellCount() + 1, 200];
+      var localJointCount = 0;
+      var localJointModelNumbers = new int[StructuralModelAnalysisBridge.GetJointCount() + 1];
+      var modelJoint = 0;
+      var secondModelJoint = 0;
       for (var index = 1; index <= StructuralModelAnalysisBridge.GetFrameCount(); ++index)
       {
         if (StructuralModelAnalysisBridge.GetFrameSelected(index) == 1)
         {
-          ++num1;
-          numArray1[num1] = index;
-          num4 = StructuralModelAnalysisBridge.GetFrameFirstJoint(index);
-          num5 = StructuralModelAnalysisBridge.GetFrameSecondJoint(index);
+          ++selectedFrameCount;
+          selectedFrames[selectedFrameCount] = index;
+          modelJoint = StructuralModelAnalysisBridge.GetFrameFirstJoint(index);
+          secondModelJoint = StructuralModelAnalysisBridge.GetFrameSecondJoint(index);
           // Looks up the frame's first joint in the local joint table. A joint already taken from
           // an earlier frame or shell reuses its local number, so elements that share a joint in
           // the model still share it when pasted.
           var found1 = 0;
-          for (var index1 = 1; index1 <= num3; ++index1)
+          for (var index1 = 1; index1 <= localJointCount; ++index1)
           {
-            if (numArray6[index1] == num4)
+            if (localJointModelNumbers[index1] == modelJoint)
             {
               found1 = index1;
               break;
@@ -55,18 +55,18 @@ namespace MIBEZO
           // never be a valid match.
           if (found1 == 0)
           {
-            ++num3;
-            numArray6[num3] = num4;
-            found1 = num3;
+            ++localJointCount;
+            localJointModelNumbers[localJointCount] = modelJoint;
+            found1 = localJointCount;
           }
           // Frames record local table numbers rather than model joint numbers. The paste maps
           // these back through its own joint-number table.
-          numArray2[num1] = found1;
+          frameFirstLocalJoint[selectedFrameCount] = found1;
 
           var found2 = 0;
-          for (var index2 = 1; index2 <= num3; ++index2)
+          for (var index2 = 1; index2 <= localJointCount; ++index2)
           {
-            if (numArray6[index2] == num5)
+            if (localJointModelNumbers[index2] == secondModelJoint)
             {
               found2 = index2;
               break;
@@ -75,11 +75,11 @@ namespace MIBEZO
 
           if (found2 == 0)
           {
-            ++num3;
-            numArray6[num3] = num5;
-            found2 = num3;
+            ++localJointCount;
+            localJointModelNumbers[localJointCount] = secondModelJoint;
+            found2 = localJointCount;
           }
-          numArray3[num1] = found2;
+          frameSecondLocalJoint[selectedFrameCount] = found2;
         }
       }
 
@@ -87,15 +87,15 @@ namespace MIBEZO
       {
         if (StructuralModelAnalysisBridge.GetShellSelected(index3) == 1)
         {
-          ++num2;
-          numArray4[num2] = index3;
+          ++selectedShellCount;
+          selectedShells[selectedShellCount] = index3;
           for (var index4 = 1; index4 <= StructuralModelAnalysisBridge.GetShellPointNumbers(index3); ++index4)
           {
-            num4 = StructuralModelAnalysisBridge.GetShellJointNo(index3, index4);
+            modelJoint = StructuralModelAnalysisBridge.GetShellJointNo(index3, index4);
             var found = 0;
-            for (var index5 = 1; index5 <= num3; ++index5)
+            for (var index5 = 1; index5 <= localJointCount; ++index5)
             {
-              if (numArray6[index5] == num4)
+              if (localJointModelNumbers[index5] == modelJoint)
               {
                 found = index5;
                 break;
@@ -104,53 +104,53 @@ namespace MIBEZO
 
             if (found == 0)
             {
-              ++num3;
-              numArray6[num3] = num4;
-              found = num3;
+              ++localJointCount;
+              localJointModelNumbers[localJointCount] = modelJoint;
+              found = localJointCount;
             }
-            numArray5[num2, index4] = found;
+            shellLocalJoints[selectedShellCount, index4] = found;
           }
         }
       }
 
-      var num6 = 0;
+      var hasSelectedArchWall = 0;
       for (var index = 1; index <= ShellArch.Number; ++index)
       {
         if (ShellArchStoreAccess.EnsureShellArch(index).Selected == 1)
         {
-          num6 = 1;
+          hasSelectedArchWall = 1;
           break;
         }
       }
 
       // Nothing is written when the selection has no joints, no architectural walls and no stairs.
       // In that case any existing block file is left unchanged.
-      if (num3 == 0 & num6 == 0 & !StructuralCopyPasteExtras.HasSelectedStairs())
+      if (localJointCount == 0 & hasSelectedArchWall == 0 & !StructuralCopyPasteExtras.HasSelectedStairs())
       {
         return;
       }
       // Directory.GetParent on a path that ends in a separator gives the path without that final
       // separator. Here that is the file ".../Blocks/FileToCopy", and with a name it is
       // ".../Blocks/<name>.abf".
-      var path2 = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/FileToCopy/"));
-      var num7 = 0;
+      var savePath = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/FileToCopy/"));
+      var usesCopyFile = 0;
       if (string.IsNullOrWhiteSpace(theName))
-        num7 = 1;
-      if (num7 == 0)
-        path2 = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/" + theName + ".abf/"));
-      var text1 = new StreamWriter(path2);
+        usesCopyFile = 1;
+      if (usesCopyFile == 0)
+        savePath = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/" + theName + ".abf/"));
+      var blockWriter = new StreamWriter(savePath);
       // The base point is written before the hala == 0 branch below changes it. With hala == 0 the
       // file therefore keeps the caller's point, not the minimum corner.
-      text1.WriteLine(startX);
-      text1.WriteLine(startY);
-      text1.WriteLine(startZ);
-      text1.WriteLine(num3);
-      for (var index6 = 1; index6 <= num3; ++index6)
+      blockWriter.WriteLine(startX);
+      blockWriter.WriteLine(startY);
+      blockWriter.WriteLine(startZ);
+      blockWriter.WriteLine(localJointCount);
+      for (var index6 = 1; index6 <= localJointCount; ++index6)
       {
-        var index7 = numArray6[index6];
-        text1.WriteLine(StructuralModelAnalysisBridge.GetX(index7));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetY(index7));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetZ(index7));
+        var index7 = localJointModelNumbers[index6];
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetX(index7));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetY(index7));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetZ(index7));
       }
 
       // Finds the minimum corner over the joints, arch wall points and stair points. For example,
@@ -162,9 +162,9 @@ namespace MIBEZO
         startX = 1000000.0;
         startY = 1000000.0;
         startZ = 1000000.0;
-        for (var index8 = 1; index8 <= num3; ++index8)
+        for (var index8 = 1; index8 <= localJointCount; ++index8)
         {
-          var index9 = numArray6[index8];
+          var index9 = localJointModelNumbers[index8];
           if (StructuralModelAnalysisBridge.GetX(index9) < startX)
             startX = StructuralModelAnalysisBridge.GetX(index9);
           if (StructuralModelAnalysisBridge.GetY(index9) < startY)
@@ -208,144 +208,144 @@ namespace MIBEZO
         }
       }
 
-      for (var index11 = 1; index11 <= num3; ++index11)
+      for (var index11 = 1; index11 <= localJointCount; ++index11)
       {
-        var index12 = numArray6[index11];
+        var index12 = localJointModelNumbers[index11];
         // Each joint's assignment record is written in the same order as the coordinate table. The
         // paste reads them back one joint at a time, in that same order.
-        StructuralModelAnalysisBridge.WriteJointBlockAssignmentRecord(text1, index12, Loads.Number);
+        StructuralModelAnalysisBridge.WriteJointBlockAssignmentRecord(blockWriter, index12, Loads.Number);
       }
 
       // Every frame record has a fixed field order. The distributed-load and point-load lists are
       // each preceded by their own count, and PasteBlock1 replays the body in this exact order.
-      text1.WriteLine(num1);
-      for (var index13 = 1; index13 <= num1; ++index13)
+      blockWriter.WriteLine(selectedFrameCount);
+      for (var index13 = 1; index13 <= selectedFrameCount; ++index13)
       {
-        var index14 = numArray1[index13];
-        text1.WriteLine(numArray2[index13]);
-        text1.WriteLine(numArray3[index13]);
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLength(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameType(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameSecondary(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaX1(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaY1(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaZ1(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaX2(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaY2(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaZ2(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameSection(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameRotateAngle(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseAxialI(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseShear2I(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseShear3I(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseTorsionI(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseMoment22I(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseMoment33I(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseAxialJ(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseShear2J(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseShear3J(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseTorsionJ(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseMoment22J(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseMoment33J(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersArea(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersShear2(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersShear3(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersTorsional(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersI2(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersI3(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersMass(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersWeight(index14));
-        var frameLoadDnumber = StructuralModelAnalysisBridge.GetFrameLoadDNumber(index14);
-        var frameLoadPnumber = StructuralModelAnalysisBridge.GetFrameLoadPNumber(index14);
+        var frameNo = selectedFrames[index13];
+        blockWriter.WriteLine(frameFirstLocalJoint[index13]);
+        blockWriter.WriteLine(frameSecondLocalJoint[index13]);
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLength(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameType(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameSecondary(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaX1(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaY1(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaZ1(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaX2(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaY2(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameDeltaZ2(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameSection(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameRotateAngle(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseAxialI(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseShear2I(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseShear3I(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseTorsionI(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseMoment22I(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseMoment33I(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseAxialJ(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseShear2J(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseShear3J(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseTorsionJ(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseMoment22J(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameReleaseMoment33J(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersArea(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersShear2(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersShear3(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersTorsional(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersI2(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersI3(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersMass(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameModifiersWeight(frameNo));
+        var frameLoadDnumber = StructuralModelAnalysisBridge.GetFrameLoadDNumber(frameNo);
+        var frameLoadPnumber = StructuralModelAnalysisBridge.GetFrameLoadPNumber(frameNo);
         // A count of zero writes no load lines, and the next field follows straight after it.
-        text1.WriteLine(frameLoadDnumber);
+        blockWriter.WriteLine(frameLoadDnumber);
         for (var index15 = 1; index15 <= frameLoadDnumber; ++index15)
         {
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDValue1(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDValue2(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDValue3(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDValue4(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDistance1(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDistance2(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDistance3(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDistance4(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDType(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDUniform(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDirection(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDPattern(index14, index15));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDStyle(index14, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDValue1(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDValue2(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDValue3(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDValue4(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDistance1(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDistance2(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDistance3(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDistance4(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDType(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDUniform(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDDirection(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDPattern(frameNo, index15));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadDStyle(frameNo, index15));
         }
 
-        text1.WriteLine(frameLoadPnumber);
+        blockWriter.WriteLine(frameLoadPnumber);
         for (var index16 = 1; index16 <= frameLoadPnumber; ++index16)
         {
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPValue(index14, index16));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPDistance(index14, index16));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPType(index14, index16));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPDirection(index14, index16));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPPattern(index14, index16));
-          text1.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPStyle(index14, index16));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPValue(frameNo, index16));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPDistance(frameNo, index16));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPType(frameNo, index16));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPDirection(frameNo, index16));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPPattern(frameNo, index16));
+          blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameLoadPStyle(frameNo, index16));
         }
 
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameSpring(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameSlabMesh(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameAutoMesh(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshAtJoints(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshAtFrames(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshMinN(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshMinNValue(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshMaxL(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshMaxLValue(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameEndOffsetAlongLength(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameEndOffsetI(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameEndOffsetJ(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameRigidzonefactor(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameSelfWeightOption(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameStationsType(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameMaxStationSpacingV(index14));
-        text1.WriteLine(StructuralModelAnalysisBridge.GetFrameMinNumberStationsV(index14));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameSpring(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameSlabMesh(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameAutoMesh(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshAtJoints(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshAtFrames(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshMinN(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshMinNValue(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshMaxL(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameMeshMaxLValue(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameEndOffsetAlongLength(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameEndOffsetI(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameEndOffsetJ(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameRigidzonefactor(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameSelfWeightOption(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameStationsType(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameMaxStationSpacingV(frameNo));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetFrameMinNumberStationsV(frameNo));
       }
 
-      text1.WriteLine(num2);
-      for (var index17 = 1; index17 <= num2; ++index17)
+      blockWriter.WriteLine(selectedShellCount);
+      for (var index17 = 1; index17 <= selectedShellCount; ++index17)
       {
-        var shellIndex = numArray4[index17];
+        var shellIndex = selectedShells[index17];
         // The shell writer receives the local joint numbers gathered above, indexed by the shell's
         // position in the selection.
-        StructuralModelAnalysisBridge.WriteShellRecordForBlockSave(text1, shellIndex, index17, numArray5);
+        StructuralModelAnalysisBridge.WriteShellRecordForBlockSave(blockWriter, shellIndex, index17, shellLocalJoints);
       }
 
-      var num11 = 0;
-      var numArray7 = new int[ShellArch.Number + 1];
+      var selectedArchWallCount = 0;
+      var selectedArchWalls = new int[ShellArch.Number + 1];
       for (var index18 = 1; index18 <= ShellArch.Number; ++index18)
       {
         if (ShellArchStoreAccess.EnsureShellArch(index18).Selected == 1)
         {
-          ++num11;
-          numArray7[num11] = index18;
+          ++selectedArchWallCount;
+          selectedArchWalls[selectedArchWallCount] = index18;
         }
       }
 
       // Architectural walls are saved with absolute point coordinates and no joint references. The
       // paste shifts each point by the offset on its own.
-      text1.WriteLine(num11);
-      for (var index19 = 1; index19 <= num11; ++index19)
+      blockWriter.WriteLine(selectedArchWallCount);
+      for (var index19 = 1; index19 <= selectedArchWallCount; ++index19)
       {
-        var index20 = numArray7[index19];
-        text1.WriteLine(ShellArchStoreAccess.EnsureShellArch(index20).SectionIndex);
-        text1.WriteLine(ShellArchStoreAccess.EnsureShellArch(index20).Inversed);
-        text1.WriteLine(ShellArchStoreAccess.EnsureShellArch(index20).PointNumbers);
+        var archWallNo = selectedArchWalls[index19];
+        blockWriter.WriteLine(ShellArchStoreAccess.EnsureShellArch(archWallNo).SectionIndex);
+        blockWriter.WriteLine(ShellArchStoreAccess.EnsureShellArch(archWallNo).Inversed);
+        blockWriter.WriteLine(ShellArchStoreAccess.EnsureShellArch(archWallNo).PointNumbers);
         for (var pointNumbers = 1;
-             pointNumbers <= ShellArchStoreAccess.EnsureShellArch(index20).PointNumbers;
+             pointNumbers <= ShellArchStoreAccess.EnsureShellArch(archWallNo).PointNumbers;
              ++pointNumbers)
         {
-          text1.WriteLine(ShellArchStoreAccess.EnsureShellArch(index20).PointXReal[pointNumbers]);
-          text1.WriteLine(ShellArchStoreAccess.EnsureShellArch(index20).PointYReal[pointNumbers]);
-          text1.WriteLine(ShellArchStoreAccess.EnsureShellArch(index20).PointZReal[pointNumbers]);
+          blockWriter.WriteLine(ShellArchStoreAccess.EnsureShellArch(archWallNo).PointXReal[pointNumbers]);
+          blockWriter.WriteLine(ShellArchStoreAccess.EnsureShellArch(archWallNo).PointYReal[pointNumbers]);
+          blockWriter.WriteLine(ShellArchStoreAccess.EnsureShellArch(archWallNo).PointZReal[pointNumbers]);
         }
       }
 
-      text1.Close();
+      blockWriter.Close();
     }
 
     /// <summary>
@@ -357,54 +357,54 @@ namespace MIBEZO
     {
       var drow = new DROWcls();
       var singApp = MainForm.TryGetMainForm();
-      var path2 = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/FileToCopy/"));
-      var num1 = 0;
+      var loadPath = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/FileToCopy/"));
+      var isUnnamed = 0;
       if (string.IsNullOrWhiteSpace(theName))
-        num1 = 1;
-      if (num1 == 0)
+        isUnnamed = 1;
+      if (isUnnamed == 0)
       {
         // A named block is read from ".../Blocks/<name>" with no ".abf" added here. Any extension
         // has to come in with the name.
-        path2 = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/" + theName + "/"));
+        loadPath = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/" + theName + "/"));
         // Each named paste with grouping on opens a new group, and every new frame, shell and wall
         // below is put into it.
         if (Myglobals.Groupelements == 1)
           ++Groups.Number;
       }
 
-      var text1 = new StreamReader(path2);
-      var startX = Convert.ToDouble(text1.ReadLine());
-      var startY = Convert.ToDouble(text1.ReadLine());
-      var startZ = Convert.ToDouble(text1.ReadLine());
-      var jointCount = Convert.ToInt32(text1.ReadLine());
+      var blockReader = new StreamReader(loadPath);
+      var startX = Convert.ToDouble(blockReader.ReadLine());
+      var startY = Convert.ToDouble(blockReader.ReadLine());
+      var startZ = Convert.ToDouble(blockReader.ReadLine());
+      var jointCount = Convert.ToInt32(blockReader.ReadLine());
       var jointX = new double[jointCount + 1];
       var jointY = new double[jointCount + 1];
       var jointZ = new double[jointCount + 1];
-      // Numbersofjoint2 marks the joints that were newly created. numArray3 maps each local joint
+      // Numbersofjoint2 marks the joints that were newly created. modelJointOfLocal maps each local joint
       // number to its joint number in the model.
       var Numbersofjoint2 = new int[jointCount + 1];
-      var numArray3 = new int[jointCount + 1];
+      var modelJointOfLocal = new int[jointCount + 1];
       for (var index = 1; index <= jointCount; ++index)
       {
-        jointX[index] = Convert.ToDouble(text1.ReadLine());
-        jointY[index] = Convert.ToDouble(text1.ReadLine());
-        jointZ[index] = Convert.ToDouble(text1.ReadLine());
+        jointX[index] = Convert.ToDouble(blockReader.ReadLine());
+        jointY[index] = Convert.ToDouble(blockReader.ReadLine());
+        jointZ[index] = Convert.ToDouble(blockReader.ReadLine());
       }
 
-      var num9 = endX - startX;
-      var num10 = endY - startY;
-      var num11 = endZ - startZ;
+      var offsetX = endX - startX;
+      var offsetY = endY - startY;
+      var offsetZ = endZ - startZ;
       for (var index = 1; index <= jointCount; ++index)
       {
-        jointX[index] += num9;
-        jointY[index] += num10;
-        jointZ[index] += num11;
+        jointX[index] += offsetX;
+        jointY[index] += offsetY;
+        jointZ[index] += offsetZ;
       }
 
       for (var index = 1; index <= jointCount; ++index)
       {
         var Numbersofjoint1 = 0;
-        bool flag;
+        bool isNewJoint;
         // Joints within 0.001 of an existing joint are merged into it rather than duplicated. If
         // the lookup fails, the paste stops at this point, and elements already added by this
         // paste stay in the model.
@@ -413,124 +413,124 @@ namespace MIBEZO
               jointY[index],
               jointZ[index],
               out Numbersofjoint1,
-              out flag,
+              out isNewJoint,
               out _,
               out _,
               out _,
               null,
               0.001))
         {
-          text1.Close();
+          blockReader.Close();
           return;
         }
 
-        numArray3[index] = Numbersofjoint1;
-        if (flag)
+        modelJointOfLocal[index] = Numbersofjoint1;
+        if (isNewJoint)
           Numbersofjoint2[index] = 1;
         // Only new joints get their coordinates set. A merged joint keeps its own position.
-        if (flag)
+        if (isNewJoint)
           StructuralModelAnalysisBridge.SetCoordinates(Numbersofjoint1, jointX[index], jointY[index], jointZ[index]);
         // The assignment record is read even for merged joints. Skipping it would misalign every
         // line read after it, and the block's assignments are applied to the existing joint.
-        StructuralModelAnalysisBridge.ReadJointBlockAssignmentRecord(text1, Numbersofjoint1, Loads.Number);
+        StructuralModelAnalysisBridge.ReadJointBlockAssignmentRecord(blockReader, Numbersofjoint1, Loads.Number);
       }
 
-      var frameCount = Convert.ToInt32(text1.ReadLine());
+      var frameCount = Convert.ToInt32(blockReader.ReadLine());
       for (var index = 0; index < frameCount; ++index)
       {
-        var firstJoint = Convert.ToInt32(text1.ReadLine());
-        var secondJoint = Convert.ToInt32(text1.ReadLine());
+        var firstJoint = Convert.ToInt32(blockReader.ReadLine());
+        var secondJoint = Convert.ToInt32(blockReader.ReadLine());
         int frameIndex;
         // A frame that cannot be started still has its record body consumed. This keeps the reader
         // aligned with the next frame.
-        if (!StructuralModelMutationService.TryBeginFrame(numArray3[firstJoint], numArray3[secondJoint], out frameIndex))
+        if (!StructuralModelMutationService.TryBeginFrame(modelJointOfLocal[firstJoint], modelJointOfLocal[secondJoint], out frameIndex))
         {
-          SkipFrameBlockRecordBody(text1);
+          SkipFrameBlockRecordBody(blockReader);
         }
         else
         {
-          StructuralModelMutationService.RegisterFrameConnection(numArray3[firstJoint], frameIndex);
-          StructuralModelMutationService.RegisterFrameConnection(numArray3[secondJoint], frameIndex);
-          if (num1 == 0 & Myglobals.Groupelements == 1)
+          StructuralModelMutationService.RegisterFrameConnection(modelJointOfLocal[firstJoint], frameIndex);
+          StructuralModelMutationService.RegisterFrameConnection(modelJointOfLocal[secondJoint], frameIndex);
+          if (isUnnamed == 0 & Myglobals.Groupelements == 1)
             StructuralModelAnalysisBridge.SetFrameGroup(frameIndex, Groups.Number);
-          StructuralModelAnalysisBridge.ApplyFrameRecordBodyFromBlockFile(text1, frameIndex, numArray3[firstJoint], numArray3[secondJoint]);
+          StructuralModelAnalysisBridge.ApplyFrameRecordBodyFromBlockFile(blockReader, frameIndex, modelJointOfLocal[firstJoint], modelJointOfLocal[secondJoint]);
           AmsDraw.MakeSurfaceFrames(frameIndex);
           AmsDraw.CalculateFrameLocalAxis(frameIndex, 0);
           StructuralModelMutationService.CommitFrame(frameIndex);
         }
       }
 
-      var num6 = Convert.ToInt32(text1.ReadLine());
+      var addedCount = Convert.ToInt32(blockReader.ReadLine());
       var shellCount = StructuralModelAnalysisBridge.GetShellCount();
       // The shell count is raised first, and the new slots are then filled in order straight from
       // the file.
-      StructuralModelAnalysisBridge.AppendShellCount(num6);
+      StructuralModelAnalysisBridge.AppendShellCount(addedCount);
       var num8 = shellCount + 1;
-      var num13 = num8;
-      while (num13 <= StructuralModelAnalysisBridge.GetShellCount())
+      var shellNo = num8;
+      while (shellNo <= StructuralModelAnalysisBridge.GetShellCount())
       {
-        if (num1 == 0 & Myglobals.Groupelements == 1)
-          StructuralModelAnalysisBridge.SetShellGroup(num13, Groups.Number);
-        StructuralModelAnalysisBridge.ReadShellRecordFromBlockFile(text1, num13, numArray3);
+        if (isUnnamed == 0 & Myglobals.Groupelements == 1)
+          StructuralModelAnalysisBridge.SetShellGroup(shellNo, Groups.Number);
+        StructuralModelAnalysisBridge.ReadShellRecordFromBlockFile(blockReader, shellNo, modelJointOfLocal);
         // When the paste moves vertically by more than 0.001, shells of type 1 or 4 get their DZ
         // reset to 0.
-        if (Math.Abs(num11) > 0.001)
+        if (Math.Abs(offsetZ) > 0.001)
         {
-          var num14 = StructuralModelAnalysisBridge.GetShellType(num13);
-          if (num14 == 1 || num14 == 4)
+          var shellType = StructuralModelAnalysisBridge.GetShellType(shellNo);
+          if (shellType == 1 || shellType == 4)
           {
-            StructuralModelAnalysisBridge.SetShellDZ(num13, 0.0);
+            StructuralModelAnalysisBridge.SetShellDZ(shellNo, 0.0);
           }
         }
 
-        drow.CalculateShellMeshLines(num13, 1);
-        drow.CalculateMeshJoints(num13);
-        AmsDraw.MakeSurfaceShells(num13);
-        AmsDraw.CalculatePropertiesShell(num13);
-        StructuralModelMutationService.CommitShell(num13);
-        ++num13;
+        drow.CalculateShellMeshLines(shellNo, 1);
+        drow.CalculateMeshJoints(shellNo);
+        AmsDraw.MakeSurfaceShells(shellNo);
+        AmsDraw.CalculatePropertiesShell(shellNo);
+        StructuralModelMutationService.CommitShell(shellNo);
+        ++shellNo;
       }
 
       // This runs once, after all new shells have been committed.
       LegacyModelBridge.ReimportShellsFromLegacy();
 
-      num6 = Convert.ToInt32(text1.ReadLine());
-      var num15 = ShellArch.Number;
-      ShellArch.Number += num6;
-      num8 = num15 + 1;
-      var num16 = num8;
-      while (num16 <= ShellArch.Number)
+      addedCount = Convert.ToInt32(blockReader.ReadLine());
+      var oldArchWallCount = ShellArch.Number;
+      ShellArch.Number += addedCount;
+      num8 = oldArchWallCount + 1;
+      var archWallIndex = num8;
+      while (archWallIndex <= ShellArch.Number)
       {
-        if (num1 == 0 & Myglobals.Groupelements == 1)
-          ShellArchStoreAccess.EnsureShellArch(num16).GroupIndex = Groups.Number;
-        ShellArchStoreAccess.EnsureShellArch(num16).Visible = 0;
-        ShellArchStoreAccess.EnsureShellArch(num16).Selected = 0;
-        ShellArchStoreAccess.EnsureShellArch(num16).SectionIndex = Convert.ToInt32(text1.ReadLine());
-        ShellArchStoreAccess.EnsureShellArch(num16).Inversed = Convert.ToInt32(text1.ReadLine());
-        ShellArchStoreAccess.EnsureShellArch(num16).PointNumbers = Convert.ToInt32(text1.ReadLine());
+        if (isUnnamed == 0 & Myglobals.Groupelements == 1)
+          ShellArchStoreAccess.EnsureShellArch(archWallIndex).GroupIndex = Groups.Number;
+        ShellArchStoreAccess.EnsureShellArch(archWallIndex).Visible = 0;
+        ShellArchStoreAccess.EnsureShellArch(archWallIndex).Selected = 0;
+        ShellArchStoreAccess.EnsureShellArch(archWallIndex).SectionIndex = Convert.ToInt32(blockReader.ReadLine());
+        ShellArchStoreAccess.EnsureShellArch(archWallIndex).Inversed = Convert.ToInt32(blockReader.ReadLine());
+        ShellArchStoreAccess.EnsureShellArch(archWallIndex).PointNumbers = Convert.ToInt32(blockReader.ReadLine());
         // Point indices are 1-based, matching the save loop.
         num8 = 1;
-        var num17 = num8;
-        while (num17 <= ShellArchStoreAccess.EnsureShellArch(num16).PointNumbers)
+        var pointNo = num8;
+        while (pointNo <= ShellArchStoreAccess.EnsureShellArch(archWallIndex).PointNumbers)
         {
-          ShellArchStoreAccess.EnsureShellArch(num16).PointXReal[num17] =
-            Convert.ToDouble(text1.ReadLine()) + num9;
-          ShellArchStoreAccess.EnsureShellArch(num16).PointYReal[num17] =
-            Convert.ToDouble(text1.ReadLine()) + num10;
-          ShellArchStoreAccess.EnsureShellArch(num16).PointZReal[num17] =
-            Convert.ToDouble(text1.ReadLine()) + num11;
-          ++num17;
+          ShellArchStoreAccess.EnsureShellArch(archWallIndex).PointXReal[pointNo] =
+            Convert.ToDouble(blockReader.ReadLine()) + offsetX;
+          ShellArchStoreAccess.EnsureShellArch(archWallIndex).PointYReal[pointNo] =
+            Convert.ToDouble(blockReader.ReadLine()) + offsetY;
+          ShellArchStoreAccess.EnsureShellArch(archWallIndex).PointZReal[pointNo] =
+            Convert.ToDouble(blockReader.ReadLine()) + offsetZ;
+          ++pointNo;
         }
         // The wall's level binding is worked out from its already shifted coordinates, so it must
         // come after the points are set.
-        ArchWallLevelBinding.BindFromGeometry(ShellArchStoreAccess.EnsureShellArch(num16));
-        AmsDraw.MakeSurfaceArchWalls(num16);
-        ++num16;
+        ArchWallLevelBinding.BindFromGeometry(ShellArchStoreAccess.EnsureShellArch(archWallIndex));
+        AmsDraw.MakeSurfaceArchWalls(archWallIndex);
+        ++archWallIndex;
       }
 
       // Connections are rebuilt only after every element exists, then joint cleanup runs before
       // the model is prepared for saving and the views are redrawn.
-      text1.Close();
+      blockReader.Close();
       Form1Modules.GetJointsConnectionsFrames();
       Form1Modules.GetJointsConnectionsShells();
       Form1Modules.DeleteJoints();

@@ -49,7 +49,7 @@ namespace MIBEZO
 
         private void button8_Click(object sender, EventArgs e)
         {
-            int num2 = (Footing.Selected = listBox1.SelectedIndex + 1);
+            int selectedFooting = (Footing.Selected = listBox1.SelectedIndex + 1);
             Myglobals.EditOrNew = 3;
             FootingPropertiesDataForm FootingPropertiesDataForm = new FootingPropertiesDataForm();
             FootingPropertiesDataForm.ShowDialog();
@@ -57,7 +57,7 @@ namespace MIBEZO
 
         private void button2_Click(object sender, EventArgs e)
         {
-            int num2 = (Footing.Selected = listBox1.SelectedIndex + 1);
+            int selectedFooting = (Footing.Selected = listBox1.SelectedIndex + 1);
             Myglobals.EditOrNew = 2;
             FootingPropertiesDataForm FootingPropertiesDataForm = new FootingPropertiesDataForm();
             FootingPropertiesDataForm.ShowDialog();
@@ -101,26 +101,26 @@ namespace MIBEZO
         {
             if (Footing.Numberd > 1)
             {
-                int num2 = listBox1.SelectedIndex + 1;
+                int deletedFooting = listBox1.SelectedIndex + 1;
                 for (int i = 1; i <= StructuralModelAnalysisBridge.GetShellCount(); i++)
                 {
-                    if (ShellSection[i] == num2 && StructuralModelAnalysisBridge.GetShellType(i) == 4)
+                    if (ShellSection[i] == deletedFooting && StructuralModelAnalysisBridge.GetShellType(i) == 4)
                     {
                         return;
                     }
                 }
                 for (int k = 1; k <= StructuralModelAnalysisBridge.GetShellCount(); k++)
                 {
-                    if (ShellSection[k] > num2 && StructuralModelAnalysisBridge.GetShellType(k) == 4)
+                    if (ShellSection[k] > deletedFooting && StructuralModelAnalysisBridge.GetShellType(k) == 4)
                     {
                         ShellSection[k]--;
                     }
                 }
                 Footing.Numberd--;
-                for (int num10 = num2; num10 <= Footing.Numberd; num10++)
+                for (int footingSlot = deletedFooting; footingSlot <= Footing.Numberd; footingSlot++)
                 {
-                    var dest = FootingStoreAccess.EnsureFooting(num10);
-                    if (FootingStoreAccess.TryGetFooting(num10 + 1, out var nextF) && nextF != null)
+                    var dest = FootingStoreAccess.EnsureFooting(footingSlot);
+                    if (FootingStoreAccess.TryGetFooting(footingSlot + 1, out var nextF) && nextF != null)
                         dest.CopyDraftFrom(nextF);
                 }
                 Footing.Selected = listBox1.SelectedIndex;
@@ -139,9 +139,9 @@ namespace MIBEZO
         private void button5_Click(object sender, EventArgs e)
         {
             Footing.Number = Footing.Numberd;
-            for (int num2 = 1; num2 <= Footing.Number; num2++)
+            for (int footingNo = 1; footingNo <= Footing.Number; footingNo++)
             {
-                var f = FootingStoreAccess.EnsureFooting(num2);
+                var f = FootingStoreAccess.EnsureFooting(footingNo);
                 f.CopyDraftToLive();
             }
             if (Myglobals.PropertyGridchoice == 3)
@@ -182,9 +182,9 @@ namespace MIBEZO
                 string path = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Property Libraries/MyFootings/"));
                 StreamWriter streamWriter = new StreamWriter(path);
                 streamWriter.WriteLine(Footing.Numberd);
-                for (int num2 = 1; num2 <= Footing.Numberd; num2++)
+                for (int footingNo = 1; footingNo <= Footing.Numberd; footingNo++)
                 {
-                    if (!FootingStoreAccess.TryGetFooting(num2, out var f) || f == null)
+                    if (!FootingStoreAccess.TryGetFooting(footingNo, out var f) || f == null)
                         continue;
                     streamWriter.WriteLine(f.Draft.Name);
                     streamWriter.WriteLine(f.Draft.MaterialIndex);
@@ -262,9 +262,9 @@ namespace MIBEZO
                 button3.Enabled = false;
             }
             Footing.Numberd = Footing.Number;
-            for (int num2 = 1; num2 <= Footing.Number; num2++)
+            for (int footingNo = 1; footingNo <= Footing.Number; footingNo++)
             {
-                if (FootingStoreAccess.TryGetFooting(num2, out var f) && f != null)
+                if (FootingStoreAccess.TryGetFooting(footingNo, out var f) && f != null)
                 {
                     f.CopyLiveToDraft();
                     listBox1.Items.Add(f.Name);

@@ -35,58 +35,58 @@ namespace MIBEZO
 
         private void setthevalue()
         {
-            Form form = mainForm;
+            Form mainWindow = mainForm;
             // The previous storey is captured here, before SelectedStory is overwritten below, so
             // OnForm1Plan receives the old storey rather than the new one.
             int selectedStory = Myglobals.SelectedStory;
             // The list shows the top floor first, so the row index counts down from AllLevels.
             // With AllLevels = 5, row 0 is storey 5 and row 4 is storey 1.
-            int num = DROWcls.AllLevels - this.listBox1.SelectedIndex;
+            int chosenStory = DROWcls.AllLevels - this.listBox1.SelectedIndex;
             // When document views are on, that service owns the layout and redraw, so all pane
             // sizing below is skipped.
             if (DocumentViewService.DocumentViewsEnabled)
             {
-                ((MainForm)form).ActivateOrShowPlanStory(num);
-                ((MainForm)form).CloseButtons();
+                ((MainForm)mainWindow).ActivateOrShowPlanStory(chosenStory);
+                ((MainForm)mainWindow).CloseButtons();
                 return;
             }
             // Each pane gets half the main form's width after an 80-pixel margin. A 1280-wide form
             // gives 600-pixel panes.
-            int num2 = (((MainForm)form).Width - 80) / 2;
-            ((MainForm)form).tabControlELEV.Width = num2;
-            ((MainForm)form).pictureBox5.Width = num2;
-            ((MainForm)form).pictureBox6.Width = num2;
-            ((MainForm)form).panelELEV.Width = num2;
-            ((MainForm)form).tabControlPlan.Width = num2;
-            ((MainForm)form).pictureBox1.Width = num2;
-            ((MainForm)form).pictureBox3.Width = num2;
-            ((MainForm)form).panelPlan.Width = num2;
-            ((MainForm)form).tabControl3D.Width = num2;
-            ((MainForm)form).pictureBox2.Width = num2;
-            ((MainForm)form).pictureBox4.Width = num2;
-            ((MainForm)form).panel3D.Width = num2;
+            int paneWidth = (((MainForm)mainWindow).Width - 80) / 2;
+            ((MainForm)mainWindow).tabControlELEV.Width = paneWidth;
+            ((MainForm)mainWindow).pictureBox5.Width = paneWidth;
+            ((MainForm)mainWindow).pictureBox6.Width = paneWidth;
+            ((MainForm)mainWindow).panelELEV.Width = paneWidth;
+            ((MainForm)mainWindow).tabControlPlan.Width = paneWidth;
+            ((MainForm)mainWindow).pictureBox1.Width = paneWidth;
+            ((MainForm)mainWindow).pictureBox3.Width = paneWidth;
+            ((MainForm)mainWindow).panelPlan.Width = paneWidth;
+            ((MainForm)mainWindow).tabControl3D.Width = paneWidth;
+            ((MainForm)mainWindow).pictureBox2.Width = paneWidth;
+            ((MainForm)mainWindow).pictureBox4.Width = paneWidth;
+            ((MainForm)mainWindow).panel3D.Width = paneWidth;
             // The off-screen bitmaps are 50 pixels larger than their panes, so 650 for a 600-pixel
             // pane.
-            Myglobals.BitampWidth3d = num2 + 50;
-            Myglobals.BitampWidth2d = num2 + 50;
-            Myglobals.BitampWidthelev = num2 + 50;
+            Myglobals.BitampWidth3d = paneWidth + 50;
+            Myglobals.BitampWidth2d = paneWidth + 50;
+            Myglobals.BitampWidthelev = paneWidth + 50;
             // A 900-high form gives 730-pixel panes and 780-pixel bitmaps.
-            int num3 = ((MainForm)form).Height - 170;
-            ((MainForm)form).tabControlELEV.Height = num3;
-            ((MainForm)form).pictureBox5.Height = num3;
-            ((MainForm)form).pictureBox6.Height = num3;
-            ((MainForm)form).panelELEV.Height = num3;
-            ((MainForm)form).tabControlPlan.Height = num3;
-            ((MainForm)form).pictureBox1.Height = num3;
-            ((MainForm)form).pictureBox3.Height = num3;
-            ((MainForm)form).panelPlan.Height = num3;
-            ((MainForm)form).tabControl3D.Height = num3;
-            ((MainForm)form).pictureBox2.Height = num3;
-            ((MainForm)form).pictureBox4.Height = num3;
-            ((MainForm)form).panel3D.Height = num3;
-            Myglobals.BitampHight2d = num3 + 50;
-            Myglobals.BitampHight3d = num3 + 50;
-            Myglobals.BitampHightelev = num3 + 50;
+            int paneHeight = ((MainForm)mainWindow).Height - 170;
+            ((MainForm)mainWindow).tabControlELEV.Height = paneHeight;
+            ((MainForm)mainWindow).pictureBox5.Height = paneHeight;
+            ((MainForm)mainWindow).pictureBox6.Height = paneHeight;
+            ((MainForm)mainWindow).panelELEV.Height = paneHeight;
+            ((MainForm)mainWindow).tabControlPlan.Height = paneHeight;
+            ((MainForm)mainWindow).pictureBox1.Height = paneHeight;
+            ((MainForm)mainWindow).pictureBox3.Height = paneHeight;
+            ((MainForm)mainWindow).panelPlan.Height = paneHeight;
+            ((MainForm)mainWindow).tabControl3D.Height = paneHeight;
+            ((MainForm)mainWindow).pictureBox2.Height = paneHeight;
+            ((MainForm)mainWindow).pictureBox4.Height = paneHeight;
+            ((MainForm)mainWindow).panel3D.Height = paneHeight;
+            Myglobals.BitampHight2d = paneHeight + 50;
+            Myglobals.BitampHight3d = paneHeight + 50;
+            Myglobals.BitampHightelev = paneHeight + 50;
 
             if (Myglobals.All3DorPlan == 0)
             {
@@ -98,29 +98,29 @@ namespace MIBEZO
                     {
                         Myglobals.ShowPlaneWindow = 1;
                         Myglobals.Show3DWindow = 0;
-                        ((MainForm)form).tabControlPlan.Location = new Point(((MainForm)form).tabControl3D.Left, ((MainForm)form).tabControl3D.Top);
-                        ((MainForm)form).tabControl3D.Visible = false;
-                        ((MainForm)form).tabControlPlan.Visible = true;
+                        ((MainForm)mainWindow).tabControlPlan.Location = new Point(((MainForm)mainWindow).tabControl3D.Left, ((MainForm)mainWindow).tabControl3D.Top);
+                        ((MainForm)mainWindow).tabControl3D.Visible = false;
+                        ((MainForm)mainWindow).tabControlPlan.Visible = true;
                         Myglobals.SelectedPlan = "Plan";
-                        ((MainForm)form).tabPagePlan.BorderStyle = BorderStyle.FixedSingle;
-                        ((MainForm)form).tabPage3D.BorderStyle = BorderStyle.None;
-                        ((MainForm)form).tabPageELEV.BorderStyle = BorderStyle.None;
+                        ((MainForm)mainWindow).tabPagePlan.BorderStyle = BorderStyle.FixedSingle;
+                        ((MainForm)mainWindow).tabPage3D.BorderStyle = BorderStyle.None;
+                        ((MainForm)mainWindow).tabPageELEV.BorderStyle = BorderStyle.None;
                         Myglobals.ElivationOrPlane = 1;
-                        ((MainForm)form).MakeViewAtCenter(0);
+                        ((MainForm)mainWindow).MakeViewAtCenter(0);
                     }
                     else if (Myglobals.SelectedPlan == "ELEV")
                     {
                         Myglobals.ShowPlaneWindow = 1;
                         Myglobals.ShowEleveWindow = 0;
-                        ((MainForm)form).tabControlPlan.Location = new Point(((MainForm)form).tabControlELEV.Left, ((MainForm)form).tabControlELEV.Top);
-                        ((MainForm)form).tabControlELEV.Visible = false;
-                        ((MainForm)form).tabControlPlan.Visible = true;
+                        ((MainForm)mainWindow).tabControlPlan.Location = new Point(((MainForm)mainWindow).tabControlELEV.Left, ((MainForm)mainWindow).tabControlELEV.Top);
+                        ((MainForm)mainWindow).tabControlELEV.Visible = false;
+                        ((MainForm)mainWindow).tabControlPlan.Visible = true;
                         Myglobals.SelectedPlan = "Plan";
-                        ((MainForm)form).tabPagePlan.BorderStyle = BorderStyle.FixedSingle;
-                        ((MainForm)form).tabPage3D.BorderStyle = BorderStyle.None;
-                        ((MainForm)form).tabPageELEV.BorderStyle = BorderStyle.None;
+                        ((MainForm)mainWindow).tabPagePlan.BorderStyle = BorderStyle.FixedSingle;
+                        ((MainForm)mainWindow).tabPage3D.BorderStyle = BorderStyle.None;
+                        ((MainForm)mainWindow).tabPageELEV.BorderStyle = BorderStyle.None;
                         Myglobals.ElivationOrPlane = 1;
-                        ((MainForm)form).MakeViewAtCenter(0);
+                        ((MainForm)mainWindow).MakeViewAtCenter(0);
                     }
                 }
             }
@@ -135,31 +135,31 @@ namespace MIBEZO
                 // With language 1 the plan starts at the left edge; otherwise it starts at 60.
                 if (Myglobals.TheLanguage != 1)
                 {
-                    ((MainForm)form).tabControlPlan.Left = 60;
+                    ((MainForm)mainWindow).tabControlPlan.Left = 60;
                 }
                 else
                 {
-                    ((MainForm)form).tabControlPlan.Left = 0;
+                    ((MainForm)mainWindow).tabControlPlan.Left = 0;
                 }
-                ((MainForm)form).tabControl3D.Left = ((MainForm)form).tabControlPlan.Left + ((MainForm)form).tabControlPlan.Width;
-                ((MainForm)form).tabControlPlan.Visible = true;
-                ((MainForm)form).tabControl3D.Visible = true;
-                ((MainForm)form).tabControlELEV.Visible = false;
+                ((MainForm)mainWindow).tabControl3D.Left = ((MainForm)mainWindow).tabControlPlan.Left + ((MainForm)mainWindow).tabControlPlan.Width;
+                ((MainForm)mainWindow).tabControlPlan.Visible = true;
+                ((MainForm)mainWindow).tabControl3D.Visible = true;
+                ((MainForm)mainWindow).tabControlELEV.Visible = false;
                 Myglobals.SelectedPlan = "Plan";
-                ((MainForm)form).tabPagePlan.BorderStyle = BorderStyle.FixedSingle;
-                ((MainForm)form).tabPage3D.BorderStyle = BorderStyle.None;
-                ((MainForm)form).tabPageELEV.BorderStyle = BorderStyle.None;
+                ((MainForm)mainWindow).tabPagePlan.BorderStyle = BorderStyle.FixedSingle;
+                ((MainForm)mainWindow).tabPage3D.BorderStyle = BorderStyle.None;
+                ((MainForm)mainWindow).tabPageELEV.BorderStyle = BorderStyle.None;
                 Myglobals.ElivationOrPlane = 1;
-                ((MainForm)form).MakeViewAtCenter(11);
-                ((MainForm)form).MakeViewAtCenter(22);
+                ((MainForm)mainWindow).MakeViewAtCenter(11);
+                ((MainForm)mainWindow).MakeViewAtCenter(22);
             }
 
             // The storey-dependent redraw runs only when the storey actually changes, so pressing
             // Apply again on the same row redraws nothing.
-            if (num != Myglobals.SelectedStory)
+            if (chosenStory != Myglobals.SelectedStory)
             {
-                Myglobals.SelectedStory = num;
-                ((MainForm)form).MakeViewAtCenter(2);
+                Myglobals.SelectedStory = chosenStory;
+                ((MainForm)mainWindow).MakeViewAtCenter(2);
                 if (Myglobals.DrawDiagram == 11)
                 {
                     FrameConcreteDesignModel.InsertElements();
@@ -182,7 +182,7 @@ namespace MIBEZO
                     dROWcls.Render3d();
                 }
             }
-            ((MainForm)form).CloseButtons();
+            ((MainForm)mainWindow).CloseButtons();
 
         }
 

@@ -110,10 +110,10 @@ namespace MIBEZO
 			{
                 try
                 {
-                    string text = openFileDialog.FileName;
+                    string chosenFile = openFileDialog.FileName;
                     Textures.Numberd++;
-                    Textures.Sourced[Textures.Numberd] = text;
-                    Textures.Named[Textures.Numberd] = Path.GetFileName(text);
+                    Textures.Sourced[Textures.Numberd] = chosenFile;
+                    Textures.Named[Textures.Numberd] = Path.GetFileName(chosenFile);
                     listBox1.Items.Add(Textures.Named[Textures.Numberd]);
                     Textures.Selected = Textures.Numberd;
                     // Set before LoadTexture so the new entry's real-world size starts equal to
@@ -171,17 +171,17 @@ namespace MIBEZO
 				if (Textures.Selected > 0)
 				{
 					
-					string text = Textures.Sourced[Textures.Selected];
+					string sourcePath = Textures.Sourced[Textures.Selected];
 					pictureBox1.SizeMode = PictureBoxSizeMode.CenterImage;
-					Bitmap bitmap = new Bitmap(text);
-					double num = bitmap.Width;
-					double num2 = bitmap.Height;
-					Textures.WidthPixd[Textures.Selected] = (int)num;
-					Textures.HeightPixd[Textures.Selected] = (int)num2;
+					Bitmap bitmap = new Bitmap(sourcePath);
+					double pixelWidth = bitmap.Width;
+					double pixelHeight = bitmap.Height;
+					Textures.WidthPixd[Textures.Selected] = (int)pixelWidth;
+					Textures.HeightPixd[Textures.Selected] = (int)pixelHeight;
 					if (addnew == 1)
 					{
-						Textures.Widthd[Textures.Selected] = (int)num;
-						Textures.Heightd[Textures.Selected] = (int)num2;
+						Textures.Widthd[Textures.Selected] = (int)pixelWidth;
+						Textures.Heightd[Textures.Selected] = (int)pixelHeight;
 					}
 					textBox1.Text = Textures.Named[Textures.Selected];
 					textBox2.Text = Textures.Sourced[Textures.Selected];
@@ -192,18 +192,18 @@ namespace MIBEZO
 					// Fits the image into the picture box and keeps its shape. For a 500x250 image
 					// in the 250x250 box, the ratio is 2 and the preview is 250x125. For a 200x400
 					// image, the ratio is 0.5 and the preview is 125x250.
-					double num3 = num / num2;
+					double aspectRatio = pixelWidth / pixelHeight;
 					int width = pictureBox1.Width;
 					int height = pictureBox1.Height;
-					int width2 = width;
-					int height2 = (int)(height / num3);
-					if (num3 < 1.0)
+					int previewWidth = width;
+					int previewHeight = (int)(height / aspectRatio);
+					if (aspectRatio < 1.0)
 					{
-						height2 = height;
-						width2 = (int)(width * num3);
+						previewHeight = height;
+						previewWidth = (int)(width * aspectRatio);
 					}
-					Bitmap bitmap2 = new Bitmap(bitmap, width2, height2);
-					pictureBox1.Image = bitmap2;
+					Bitmap previewBitmap = new Bitmap(bitmap, previewWidth, previewHeight);
+					pictureBox1.Image = previewBitmap;
 				}
 			}
 			catch
@@ -267,17 +267,17 @@ namespace MIBEZO
 		}
 
         /// <summary>
-        /// Entries are shifted down one slot over the removed one. The check on num means the first
+        /// Entries are shifted down one slot over the removed one. The check on removedSlot means the first
         /// entry can never be deleted. The same list index is reselected unless the last entry was
         /// removed, in which case the entry before it is selected.
         /// </summary>
         private void button4_Click(object sender, EventArgs e)
         {
-            int num = listBox1.SelectedIndex + 1;
-            if (num > 1)
+            int removedSlot = listBox1.SelectedIndex + 1;
+            if (removedSlot > 1)
             {
                 Textures.Numberd--;
-                for (int i = num; i <= Textures.Numberd; i++)
+                for (int i = removedSlot; i <= Textures.Numberd; i++)
                 {
                     Textures.Named[i] = Textures.Named[i + 1];
                     Textures.Sourced[i] = Textures.Sourced[i + 1];
