@@ -41,11 +41,11 @@ namespace MIBEZO
             for (i = 1; i <= MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameCount(); i++)
                 if ((((Myglobals.NotInVeiwBeam == 0) & (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameType(i) == 1)) | ((Myglobals.NotInVeiwColumn == 0) & (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameType(i) == 2)) | ((Myglobals.NotInVeiwBrace == 0) & (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameType(i) == 3))) && MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameVisible(i) == 0)
                 {
-                    int s1; s1 = 0; int s2; s2 = 0; int s3; s3 = 0; double x; double y; double z; double xx; double yy; double zzz; double zmamad;
-                    int k = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameFirstJoint(i);
-                    x = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(k);
-                    y = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(k);
-                    z = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(k);
+                    int startOnPlane; startOnPlane = 0; int endOnPlane; endOnPlane = 0; int frameOnPlane; frameOnPlane = 0; double x; double y; double z; double xx; double yy; double zzz; double zmamad;
+                    int frameJoint = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameFirstJoint(i);
+                    x = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(frameJoint);
+                    y = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(frameJoint);
+                    z = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(frameJoint);
 
                     xx = VarA * x;
                     yy = VarB * y;
@@ -56,21 +56,21 @@ namespace MIBEZO
                     // joint at x = 5.0004 passes with a tolerance of 0.001. The tolerance is a
                     // true distance only when (VarA, VarB, VarC) has length 1; otherwise it scales
                     // with that length.
-                    if (Math.Abs(zmamad + VarD) <= Myglobals.ElevationTollerance) s1 = 1;
-                    k = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSecondJoint(i);
-                    x = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(k);
-                    y = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(k);
-                    z = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(k);
+                    if (Math.Abs(zmamad + VarD) <= Myglobals.ElevationTollerance) startOnPlane = 1;
+                    frameJoint = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameSecondJoint(i);
+                    x = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetX(frameJoint);
+                    y = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetY(frameJoint);
+                    z = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetZ(frameJoint);
 
                     xx = VarA * x;
                     yy = VarB * y;
                     zzz = VarC * z;
                     zmamad = xx + yy + zzz;
-                    if (Math.Abs(zmamad + VarD) <= Myglobals.ElevationTollerance) s2 = 1;
+                    if (Math.Abs(zmamad + VarD) <= Myglobals.ElevationTollerance) endOnPlane = 1;
                     // Both end joints must be on the plane. A member that only touches or crosses
                     // the elevation at one end is left out of zz and is not drawn at all.
-                    if ((s1 == 1) & (s2 == 1)) s3 = 1;
-                    if (s3 == 1) zz.Add(i);
+                    if ((startOnPlane == 1) & (endOnPlane == 1)) frameOnPlane = 1;
+                    if (frameOnPlane == 1) zz.Add(i);
                 }
             double PointX;
             double PointY;
@@ -443,14 +443,14 @@ namespace MIBEZO
                                 Y1 = (Y1 + Y2) / 2;
                                 // The stored ratio is multiplied by 100 and rounded to 2 decimals,
                                 // so 0.0123 shows as 1.23 %.
-                                double a = Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.FrameResults.ReinforcementRatio1[RRm] * 100, 2);
-                                double b = MIBEZO.Core.Model.StructuralModelAnalysisBridge.FrameResults.ReinforcementRatio1[RRm];
-                                int Xp = Convert.ToInt32(g.MeasureString(a.ToString() + " %", drawFont).Width / 2);
-                                if (b != 0)
+                                double ratioPercent = Math.Round(MIBEZO.Core.Model.StructuralModelAnalysisBridge.FrameResults.ReinforcementRatio1[RRm] * 100, 2);
+                                double storedRatio = MIBEZO.Core.Model.StructuralModelAnalysisBridge.FrameResults.ReinforcementRatio1[RRm];
+                                int Xp = Convert.ToInt32(g.MeasureString(ratioPercent.ToString() + " %", drawFont).Width / 2);
+                                if (storedRatio != 0)
                                 {
-                                    if (b != -1)
-                                        g.DrawString((a).ToString() + " %", drawFont, drawBrush, X1 - Xp, Y1 - 20);
-                                    if (b == -1)
+                                    if (storedRatio != -1)
+                                        g.DrawString((ratioPercent).ToString() + " %", drawFont, drawBrush, X1 - Xp, Y1 - 20);
+                                    if (storedRatio == -1)
                                         g.DrawString(("O/S"), drawFont, drawBrush, X1 - 5, Y1 - 20);
 
                                 }
@@ -734,7 +734,7 @@ namespace MIBEZO
                             {
                                 double loadValue = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPValue(RRm, j);
                                 // Sign of the load as +1 or -1. A zero load counts as +1.
-                                double a = (loadValue == 0) ? 1 : (int)(loadValue / Math.Abs(loadValue));
+                                double pointLoadSign = (loadValue == 0) ? 1 : (int)(loadValue / Math.Abs(loadValue));
                                 // The load distance is treated as a fraction of the member. For
                                 // example, 0.25 on a member from (0,0,0) to (8,0,4) gives (2,0,1).
                                 double X1_main = (Aref1X + (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDistance(RRm, j) * (Aref2X - Aref1X)));
@@ -752,7 +752,7 @@ namespace MIBEZO
                                 float LY2 = 0;
                                 // Shown divided by 1000 and rounded to 3 decimals, so 12500 shows
                                 // as 12.5.
-                                string S1 = Math.Round(loadValue / 1000, 3).ToString();
+                                string pointLoadLabel = Math.Round(loadValue / 1000, 3).ToString();
 
                                 // curver picks the glyph. 0 is perpendicular to the member
                                 // (Local2, Local3 or any code not matched below), 1 is horizontal
@@ -761,30 +761,30 @@ namespace MIBEZO
                                 int curver = 0;
                                 if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDirection(RRm, j) == 0)
                                 {
-                                    S1 = S1 + " Local1"; curver = 3;
+                                    pointLoadLabel = pointLoadLabel + " Local1"; curver = 3;
                                 }
                                 if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDirection(RRm, j) == 1)
                                 {
-                                    S1 = S1 + " Local2";
+                                    pointLoadLabel = pointLoadLabel + " Local2";
                                 }
                                 if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDirection(RRm, j) == 2)
                                 {
-                                    S1 = S1 + " Local3";
+                                    pointLoadLabel = pointLoadLabel + " Local3";
                                 }
                                 // These checks run one after another on the code returned by
                                 // ToAnalysisDirection, so a later match replaces an earlier suffix
                                 // and glyph.
                                 if (FrameLoadDirections.ToAnalysisDirection(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDirection(RRm, j)) == 3)
                                 {
-                                    S1 = S1 + " Global X"; curver = 1;
+                                    pointLoadLabel = pointLoadLabel + " Global X"; curver = 1;
                                 }
                                 if (FrameLoadDirections.ToAnalysisDirection(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDirection(RRm, j)) == 4)
                                 {
-                                    S1 = S1 + " Global Y"; curver = 1;
+                                    pointLoadLabel = pointLoadLabel + " Global Y"; curver = 1;
                                 }
                                 if (FrameLoadDirections.ToAnalysisDirection(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDirection(RRm, j)) == 5)
                                 {
-                                    S1 = S1 + " Gravity"; curver = 2;
+                                    pointLoadLabel = pointLoadLabel + " Gravity"; curver = 2;
                                 }
                                 // Projected directions keep the glyph chosen above but swap the
                                 // suffix for the direction's own name.
@@ -792,9 +792,9 @@ namespace MIBEZO
                                 {
                                     // Keeps only the number in front of the first space. If there
                                     // is no space, the whole string is the number.
-                                    int sp = S1.IndexOf(' ');
-                                    string num = sp < 0 ? S1 : S1.Substring(0, sp);
-                                    S1 = num + " " + FrameLoadDirections.Name(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDirection(RRm, j));
+                                    int sp = pointLoadLabel.IndexOf(' ');
+                                    string valueText = sp < 0 ? pointLoadLabel : pointLoadLabel.Substring(0, sp);
+                                    pointLoadLabel = valueText + " " + FrameLoadDirections.Name(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadPDirection(RRm, j));
                                 }
 
                                 // Shaft length grows with the absolute load, PowerScaleElev and
@@ -810,52 +810,52 @@ namespace MIBEZO
                                         // Which side counts as positive flips at azav = 90. The
                                         // head lines start at LX1, LY1, so the arrow points at the
                                         // member while the shaft and the value sit away from it.
-                                        LX2 = (float)(LX1 + a * spy * Math.Sin(azav * Math.PI / 180));
-                                        LY2 = (float)(LY1 - a * spy * Math.Cos(azav * Math.PI / 180));
+                                        LX2 = (float)(LX1 + pointLoadSign * spy * Math.Sin(azav * Math.PI / 180));
+                                        LY2 = (float)(LY1 - pointLoadSign * spy * Math.Cos(azav * Math.PI / 180));
 
                                         g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                         if (Frame.ShowPowerValue == 1)
-                                            g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                            g.DrawString(pointLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
-                                        LX2 = (float)(LX1 + a * head * Math.Sin(azav * Math.PI / 180));
-                                        LY2 = (float)(LY1 - a * head * Math.Cos(azav * Math.PI / 180));
+                                        LX2 = (float)(LX1 + pointLoadSign * head * Math.Sin(azav * Math.PI / 180));
+                                        LY2 = (float)(LY1 - pointLoadSign * head * Math.Cos(azav * Math.PI / 180));
                                         g.DrawLine(myPen_Load, LX1, LY1,
-                                            (float)(LX2 + a * half * Math.Cos(zavie)),
-                                            (float)(LY2 + a * half * Math.Sin(zavie)));
+                                            (float)(LX2 + pointLoadSign * half * Math.Cos(zavie)),
+                                            (float)(LY2 + pointLoadSign * half * Math.Sin(zavie)));
                                         g.DrawLine(myPen_Load, LX1, LY1,
-                                            (float)(LX2 - a * half * Math.Cos(zavie)),
-                                            (float)(LY2 - a * half * Math.Sin(zavie)));
+                                            (float)(LX2 - pointLoadSign * half * Math.Cos(zavie)),
+                                            (float)(LY2 - pointLoadSign * half * Math.Sin(zavie)));
                                     }
                                     else
                                     {
-                                        LX2 = (float)(LX1 - a * spy * Math.Sin(azav * Math.PI / 180));
-                                        LY2 = (float)(LY1 + a * spy * Math.Cos(azav * Math.PI / 180));
+                                        LX2 = (float)(LX1 - pointLoadSign * spy * Math.Sin(azav * Math.PI / 180));
+                                        LY2 = (float)(LY1 + pointLoadSign * spy * Math.Cos(azav * Math.PI / 180));
 
                                         g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                         if (Frame.ShowPowerValue == 1)
-                                            g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                            g.DrawString(pointLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
-                                        LX2 = (float)(LX1 - a * head * Math.Sin(azav * Math.PI / 180));
-                                        LY2 = (float)(LY1 + a * head * Math.Cos(azav * Math.PI / 180));
+                                        LX2 = (float)(LX1 - pointLoadSign * head * Math.Sin(azav * Math.PI / 180));
+                                        LY2 = (float)(LY1 + pointLoadSign * head * Math.Cos(azav * Math.PI / 180));
                                         g.DrawLine(myPen_Load, LX1, LY1,
-                                            (float)(LX2 + a * half * Math.Cos(zavie)),
-                                            (float)(LY2 + a * half * Math.Sin(zavie)));
+                                            (float)(LX2 + pointLoadSign * half * Math.Cos(zavie)),
+                                            (float)(LY2 + pointLoadSign * half * Math.Sin(zavie)));
                                         g.DrawLine(myPen_Load, LX1, LY1,
-                                            (float)(LX2 - a * half * Math.Cos(zavie)),
-                                            (float)(LY2 - a * half * Math.Sin(zavie)));
+                                            (float)(LX2 - pointLoadSign * half * Math.Cos(zavie)),
+                                            (float)(LY2 - pointLoadSign * half * Math.Sin(zavie)));
                                     }
                                 if (curver == 1)
                                 {
                                     // Global X and Y loads are drawn horizontally. A positive
                                     // value puts the shaft to the left of the member point, with
                                     // the head pointing right.
-                                    LX2 = (float)(LX1 - a * spy);
+                                    LX2 = (float)(LX1 - pointLoadSign * spy);
                                     LY2 = LY1;
                                     g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                     if (Frame.ShowPowerValue == 1)
-                                        g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                        g.DrawString(pointLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
-                                    LX2 = (float)(LX1 - a * head);
+                                    LX2 = (float)(LX1 - pointLoadSign * head);
                                     LY2 = LY1;
                                     float X22 = LX2;
                                     float Y22 = (float)(LY2 + half);
@@ -873,13 +873,13 @@ namespace MIBEZO
                                     // A positive gravity value puts the shaft above the point,
                                     // which makes the head point down because screen y grows
                                     // downward.
-                                    LY2 = (float)(LY1 - a * spy);
+                                    LY2 = (float)(LY1 - pointLoadSign * spy);
                                     g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                     if (Frame.ShowPowerValue == 1)
-                                        g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                        g.DrawString(pointLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
                                     LX2 = LX1;
-                                    LY2 = (float)(LY1 - a * head);
+                                    LY2 = (float)(LY1 - pointLoadSign * head);
                                     float X22 = (float)(LX2 + half);
                                     float Y22 = LY2;
                                     g.DrawLine(myPen_Load, LX1, LY1, X22, Y22);
@@ -893,22 +893,22 @@ namespace MIBEZO
                                     // Local1 loads lie along the member. The shaft runs back
                                     // toward the first joint and the head points toward the second
                                     // joint.
-                                    LX2 = (float)(LX1 - a * spy * Math.Cos(zavie));
-                                    LY2 = (float)(LY1 - a * spy * Math.Sin(zavie));
+                                    LX2 = (float)(LX1 - pointLoadSign * spy * Math.Cos(zavie));
+                                    LY2 = (float)(LY1 - pointLoadSign * spy * Math.Sin(zavie));
                                     g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                     if (Frame.ShowPowerValue == 1)
-                                        g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                        g.DrawString(pointLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
-                                    LX2 = (float)(LX1 - a * head * Math.Cos(zavie));
-                                    LY2 = (float)(LY1 - a * head * Math.Sin(zavie));
+                                    LX2 = (float)(LX1 - pointLoadSign * head * Math.Cos(zavie));
+                                    LY2 = (float)(LY1 - pointLoadSign * head * Math.Sin(zavie));
 
                                     // The head wings are offset perpendicular to the member using
                                     // azav, while the shaft used zavie.
-                                    float X22 = (float)(LX2 + a * half* Math.Sin(azav * Math.PI / 180));
-                                    float Y22 = (float)(LY2 - a * half * Math.Cos(azav * Math.PI / 180));
+                                    float X22 = (float)(LX2 + pointLoadSign * half* Math.Sin(azav * Math.PI / 180));
+                                    float Y22 = (float)(LY2 - pointLoadSign * half * Math.Cos(azav * Math.PI / 180));
                                     g.DrawLine(myPen_Load, LX1, LY1, X22, Y22);
-                                    X22 = (float)(LX2 - a * half * Math.Sin(azav * Math.PI / 180));
-                                    Y22 = (float)(LY2 + a * half * Math.Cos(azav * Math.PI / 180));
+                                    X22 = (float)(LX2 - pointLoadSign * half * Math.Sin(azav * Math.PI / 180));
+                                    Y22 = (float)(LY2 + pointLoadSign * half * Math.Cos(azav * Math.PI / 180));
                                     g.DrawLine(myPen_Load, LX1, LY1, X22, Y22);
 
                                 }
@@ -968,7 +968,7 @@ namespace MIBEZO
                                     double SpLoac = arrow[jj];
                                     // Sign of the station value as +1 or -1. A zero value counts
                                     // as +1 so the arrow direction stays defined.
-                                    int FX2 = (SpLoac == 0) ? 1 : (int)(SpLoac / Math.Abs(SpLoac));
+                                    int distLoadSign = (SpLoac == 0) ? 1 : (int)(SpLoac / Math.Abs(SpLoac));
                                     PointX = Aref1X + (stations[jj] * (Aref2X - Aref1X));
                                     PointY = Aref1Y + (stations[jj] * (Aref2Y - Aref1Y));
                                     double PointZ = Aref1Z + (stations[jj] * (Aref2Z - Aref1Z));
@@ -978,38 +978,38 @@ namespace MIBEZO
                                     P[jj].X = LX1;
                                     P[jj].Y = LY1;
 
-                                    string S1 = Math.Round(SpLoac / 1000, 3).ToString();
+                                    string distLoadLabel = Math.Round(SpLoac / 1000, 3).ToString();
 
                                     int curver = 0;
                                     if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(RRm, j) == 0)
                                     {
-                                        S1 = S1 + " Local1"; curver = 3;
+                                        distLoadLabel = distLoadLabel + " Local1"; curver = 3;
                                     }
                                     if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(RRm, j) == 1)
                                     {
-                                        S1 = S1 + " Local2";
+                                        distLoadLabel = distLoadLabel + " Local2";
                                     }
                                     if (MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(RRm, j) == 2)
                                     {
-                                        S1 = S1 + " Local3";
+                                        distLoadLabel = distLoadLabel + " Local3";
                                     }
                                     if (FrameLoadDirections.ToAnalysisDirection(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(RRm, j)) == 3)
                                     {
-                                        S1 = S1 + " Global X"; curver = 1;
+                                        distLoadLabel = distLoadLabel + " Global X"; curver = 1;
                                     }
                                     if (FrameLoadDirections.ToAnalysisDirection(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(RRm, j)) == 4)
                                     {
-                                        S1 = S1 + " Global Y"; curver = 1;
+                                        distLoadLabel = distLoadLabel + " Global Y"; curver = 1;
                                     }
                                     if (FrameLoadDirections.ToAnalysisDirection(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(RRm, j)) == 5)
                                     {
-                                        S1 = S1 + " Gravity"; curver = 2;
+                                        distLoadLabel = distLoadLabel + " Gravity"; curver = 2;
                                     }
                                     if (FrameLoadDirections.IsProjected(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(RRm, j)))
                                     {
-                                        int sp = S1.IndexOf(' ');
-                                        string num = sp < 0 ? S1 : S1.Substring(0, sp);
-                                        S1 = num + " " + FrameLoadDirections.Name(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(RRm, j));
+                                        int sp = distLoadLabel.IndexOf(' ');
+                                        string valueText = sp < 0 ? distLoadLabel : distLoadLabel.Substring(0, sp);
+                                        distLoadLabel = valueText + " " + FrameLoadDirections.Name(MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLoadDDirection(RRm, j));
                                     }
 
                                     // Values are printed only at the first and last station so
@@ -1024,51 +1024,51 @@ namespace MIBEZO
                                     if (curver == 0)
                                         if (azav > 90)
                                         {
-                                            LX2 = (float)(LX1 + FX2 * SPL * Math.Sin(azav * Math.PI / 180));
-                                            LY2 = (float)(LY1 - FX2 * SPL * Math.Cos(azav * Math.PI / 180));
+                                            LX2 = (float)(LX1 + distLoadSign * SPL * Math.Sin(azav * Math.PI / 180));
+                                            LY2 = (float)(LY1 - distLoadSign * SPL * Math.Cos(azav * Math.PI / 180));
                                             PP[jj].X = LX2;
                                             PP[jj].Y = LY2;
                                             if (SpLoac != 0)
                                             {
                                                 g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                                 if (showVal)
-                                                    g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                                    g.DrawString(distLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
-                                                LX2 = (float)(LX1 + FX2 * head * Math.Sin(azav * Math.PI / 180));
-                                                LY2 = (float)(LY1 - FX2 * head * Math.Cos(azav * Math.PI / 180));
+                                                LX2 = (float)(LX1 + distLoadSign * head * Math.Sin(azav * Math.PI / 180));
+                                                LY2 = (float)(LY1 - distLoadSign * head * Math.Cos(azav * Math.PI / 180));
                                                 g.DrawLine(myPen_Load, LX1, LY1,
-                                                    (float)(LX2 + FX2 * half * Math.Cos(zavie)),
-                                                    (float)(LY2 + FX2 * half * Math.Sin(zavie)));
+                                                    (float)(LX2 + distLoadSign * half * Math.Cos(zavie)),
+                                                    (float)(LY2 + distLoadSign * half * Math.Sin(zavie)));
                                                 g.DrawLine(myPen_Load, LX1, LY1,
-                                                    (float)(LX2 - FX2 * half * Math.Cos(zavie)),
-                                                    (float)(LY2 - FX2 * half * Math.Sin(zavie)));
+                                                    (float)(LX2 - distLoadSign * half * Math.Cos(zavie)),
+                                                    (float)(LY2 - distLoadSign * half * Math.Sin(zavie)));
                                             }
                                         }
                                         else
                                         {
-                                            LX2 = (float)(LX1 - FX2 * SPL * Math.Sin(azav * Math.PI / 180));
-                                            LY2 = (float)(LY1 + FX2 * SPL * Math.Cos(azav * Math.PI / 180));
+                                            LX2 = (float)(LX1 - distLoadSign * SPL * Math.Sin(azav * Math.PI / 180));
+                                            LY2 = (float)(LY1 + distLoadSign * SPL * Math.Cos(azav * Math.PI / 180));
                                             PP[jj].X = LX2;
                                             PP[jj].Y = LY2;
                                             if (SpLoac != 0)
                                             {
                                                 g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                                 if (showVal)
-                                                    g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                                    g.DrawString(distLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
-                                                LX2 = (float)(LX1 - FX2 * head * Math.Sin(azav * Math.PI / 180));
-                                                LY2 = (float)(LY1 + FX2 * head * Math.Cos(azav * Math.PI / 180));
+                                                LX2 = (float)(LX1 - distLoadSign * head * Math.Sin(azav * Math.PI / 180));
+                                                LY2 = (float)(LY1 + distLoadSign * head * Math.Cos(azav * Math.PI / 180));
                                                 g.DrawLine(myPen_Load, LX1, LY1,
-                                                    (float)(LX2 + FX2 * half * Math.Cos(zavie)),
-                                                    (float)(LY2 + FX2 * half * Math.Sin(zavie)));
+                                                    (float)(LX2 + distLoadSign * half * Math.Cos(zavie)),
+                                                    (float)(LY2 + distLoadSign * half * Math.Sin(zavie)));
                                                 g.DrawLine(myPen_Load, LX1, LY1,
-                                                    (float)(LX2 - FX2 * half * Math.Cos(zavie)),
-                                                    (float)(LY2 - FX2 * half * Math.Sin(zavie)));
+                                                    (float)(LX2 - distLoadSign * half * Math.Cos(zavie)),
+                                                    (float)(LY2 - distLoadSign * half * Math.Sin(zavie)));
                                             }
                                         }
                                     if (curver == 1)
                                     {
-                                        LX2 = (float)(LX1 - FX2 * SPL);
+                                        LX2 = (float)(LX1 - distLoadSign * SPL);
 
                                         LY2 = LY1;
                                         PP[jj].X = LX2;
@@ -1077,9 +1077,9 @@ namespace MIBEZO
                                         {
                                             g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                             if (showVal)
-                                                g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                                g.DrawString(distLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
-                                            LX2 = (float)(LX1 - FX2 * head);
+                                            LX2 = (float)(LX1 - distLoadSign * head);
                                             LY2 = LY1;
                                             float X22 = LX2;
                                             float Y22 = (float)(LY2 + half);
@@ -1094,7 +1094,7 @@ namespace MIBEZO
                                     if (curver == 2)
                                     {
                                         LX2 = (float)(LX1);
-                                        LY2 = (float)(LY1 - FX2 * SPL);
+                                        LY2 = (float)(LY1 - distLoadSign * SPL);
 
                                         PP[jj].X = LX2;
                                         PP[jj].Y = LY2;
@@ -1102,10 +1102,10 @@ namespace MIBEZO
                                         {
                                             g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                             if (showVal)
-                                                g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                                g.DrawString(distLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
                                             LX2 = LX1;
-                                            LY2 = (float)(LY1 - FX2 * head);
+                                            LY2 = (float)(LY1 - distLoadSign * head);
                                             float X22 = (float)(LX2 + half);
                                             float Y22 = LY2;
                                             g.DrawLine(myPen_Load, LX1, LY1, X22, Y22);
@@ -1116,8 +1116,8 @@ namespace MIBEZO
                                     }
                                     if (curver == 3)
                                     {
-                                        LX2 = (float)(LX1 - FX2 * SPL * Math.Cos(zavie));
-                                        LY2 = (float)(LY1 - FX2 * SPL * Math.Sin(zavie));
+                                        LX2 = (float)(LX1 - distLoadSign * SPL * Math.Cos(zavie));
+                                        LY2 = (float)(LY1 - distLoadSign * SPL * Math.Sin(zavie));
 
                                         PP[jj].X = LX2;
                                         PP[jj].Y = LY2;
@@ -1125,16 +1125,16 @@ namespace MIBEZO
                                         {
                                             g.DrawLine(myPen_Load, LX1, LY1, LX2, LY2);
                                             if (showVal)
-                                                g.DrawString(S1, drawFont, drawBrush, LX2 + 5, LY2 + 5);
+                                                g.DrawString(distLoadLabel, drawFont, drawBrush, LX2 + 5, LY2 + 5);
 
-                                            LX2 = (float)(LX1 - FX2 * head * Math.Cos(zavie));
-                                            LY2 = (float)(LY1 - FX2 * head * Math.Sin(zavie));
+                                            LX2 = (float)(LX1 - distLoadSign * head * Math.Cos(zavie));
+                                            LY2 = (float)(LY1 - distLoadSign * head * Math.Sin(zavie));
 
-                                            float X22 = (float)(LX2 + FX2 * half * Math.Sin(azav * Math.PI / 180));
-                                            float Y22 = (float)(LY2 - FX2 * half * Math.Cos(azav * Math.PI / 180));
+                                            float X22 = (float)(LX2 + distLoadSign * half * Math.Sin(azav * Math.PI / 180));
+                                            float Y22 = (float)(LY2 - distLoadSign * half * Math.Cos(azav * Math.PI / 180));
                                             g.DrawLine(myPen_Load, LX1, LY1, X22, Y22);
-                                            X22 = (float)(LX2 - FX2 * half * Math.Sin(azav * Math.PI / 180));
-                                            Y22 = (float)(LY2 + FX2 * half * Math.Cos(azav * Math.PI / 180));
+                                            X22 = (float)(LX2 - distLoadSign * half * Math.Sin(azav * Math.PI / 180));
+                                            Y22 = (float)(LY2 + distLoadSign * half * Math.Cos(azav * Math.PI / 180));
                                             g.DrawLine(myPen_Load, LX1, LY1, X22, Y22);
                                         }
                                     }

@@ -14,79 +14,79 @@ namespace MIBEZO
         /// </summary>
         private void TwoLinesIntersection2D(double X1, double Y1, double X2, double Y2, double X3, double Y3, double X4, double Y4)
         {
-            int num = 0;
-            double num2 = 0.0d;
-            double num3 = 0.0d;
+            int intersects = 0;
+            double crossX = 0.0d;
+            double crossY = 0.0d;
             // This case covers a vertical first segment and a horizontal second one. A degenerate
             // second segment (a single point) also lands here.
             if (X2 == X1 & Y3 == Y4)
             {
-                int num4 = 0;
+                int rangesMiss = 0;
                 if ((X1 < X3) & (X1 < X4))
-                    num4 = 1;
+                    rangesMiss = 1;
                 if ((X1 > X3) & (X1 > X4))
-                    num4 = 1;
+                    rangesMiss = 1;
                 if ((Y3 < Y1) & (Y3 < Y2))
-                    num4 = 1;
+                    rangesMiss = 1;
                 if ((Y3 > Y1) & (Y3 > Y2))
-                    num4 = 1;
-                if (num4 != 1)
+                    rangesMiss = 1;
+                if (rangesMiss != 1)
                 {
-                    num2 = X1;
-                    num3 = Y3;
+                    crossX = X1;
+                    crossY = Y3;
                     // The point is rounded to 3 decimals before the range test, so a crossing that
                     // is only a rounding error outside a segment end still counts.
-                    num2 = System.Math.Round(num2, 3);
-                    num3 = System.Math.Round(num3, 3);
-                    bool outside = ((num2 > X3) & (num2 > X4)) | ((num2 < X3) & (num2 < X4)) |
-                        ((num3 > System.Math.Round(Y3, 3)) & (num3 > System.Math.Round(Y4, 3))) | ((num3 < System.Math.Round(Y3, 3)) & (num3 < System.Math.Round(Y4, 3))) |
-                        ((num2 > System.Math.Round(X1, 3)) & (num2 > System.Math.Round(X2, 3))) | ((num2 < System.Math.Round(X1, 3)) & (num2 < System.Math.Round(X2, 3))) |
-                        ((num3 > Y1) & (num3 > Y2)) | ((num3 < Y1) & (num3 < Y2));
+                    crossX = System.Math.Round(crossX, 3);
+                    crossY = System.Math.Round(crossY, 3);
+                    bool outside = ((crossX > X3) & (crossX > X4)) | ((crossX < X3) & (crossX < X4)) |
+                        ((crossY > System.Math.Round(Y3, 3)) & (crossY > System.Math.Round(Y4, 3))) | ((crossY < System.Math.Round(Y3, 3)) & (crossY < System.Math.Round(Y4, 3))) |
+                        ((crossX > System.Math.Round(X1, 3)) & (crossX > System.Math.Round(X2, 3))) | ((crossX < System.Math.Round(X1, 3)) & (crossX < System.Math.Round(X2, 3))) |
+                        ((crossY > Y1) & (crossY > Y2)) | ((crossY < Y1) & (crossY < Y2));
                     if (!outside)
-                        num = 1;
+                        intersects = 1;
                 }
             }
             else if (X2 == X1 & (!(Y3 == Y4)) & (!(X4 == X3)))
             {
-                num2 = X1;
-                num3 = ((num2 - X3) / (X4 - X3)) * (Y4 - Y3) + Y3;
-                int num5 = 0;
-                if ((num3 < Y1) & (num3 < Y2))
-                    num5 = 1;
-                if ((num3 > Y1) & (num3 > Y2))
-                    num5 = 1;
+                crossX = X1;
+                crossY = ((crossX - X3) / (X4 - X3)) * (Y4 - Y3) + Y3;
+                int crossOutsideFirst = 0;
+                if ((crossY < Y1) & (crossY < Y2))
+                    crossOutsideFirst = 1;
+                if ((crossY > Y1) & (crossY > Y2))
+                    crossOutsideFirst = 1;
 
-                if (num5 != 1)
+                if (crossOutsideFirst != 1)
                 {
-                    num2 = System.Math.Round(num2, 3);
-                    num3 = System.Math.Round(num3, 3);
-                    bool outside = ((num2 > X3) & (num2 > X4)) | ((num2 < X3) & (num2 < X4)) |
-                        ((num3 > Y3) & (num3 > Y4)) | ((num3 < Y3) & (num3 < Y4)) |
-                        ((num2 > System.Math.Round(X1, 3)) & (num2 > System.Math.Round(X2, 3))) | ((num2 < System.Math.Round(X1, 3)) & (num2 < System.Math.Round(X2, 3))) |
-                        ((num3 > Y1) & (num3 > Y2)) | ((num3 < Y1) & (num3 < Y2));
+                    crossX = System.Math.Round(crossX, 3);
+                    crossY = System.Math.Round(crossY, 3);
+                    bool outside = ((crossX > X3) & (crossX > X4)) | ((crossX < X3) & (crossX < X4)) |
+                        ((crossY > Y3) & (crossY > Y4)) | ((crossY < Y3) & (crossY < Y4)) |
+                        ((crossX > System.Math.Round(X1, 3)) & (crossX > System.Math.Round(X2, 3))) | ((crossX < System.Math.Round(X1, 3)) & (crossX < System.Math.Round(X2, 3))) |
+                        ((crossY > Y1) & (crossY > Y2)) | ((crossY < Y1) & (crossY < Y2));
                     if (!outside)
-                        num = 1;
+                        intersects = 1;
                 }
             }
             else
             {
-                double num6 = ((Y3 - Y1) * (X4 - X3)) * (X2 - X1);
-                num6 += (X1 * (Y2 - Y1)) * (X4 - X3);
-                num6 -= (X3 * (Y4 - Y3)) * (X2 - X1);
-                double num7 = (Y2 - Y1) * (X4 - X3);
-                num7 -= (Y4 - Y3) * (X2 - X1);
-                if (!(num7 == 0.0d))
+                double xNumerator = ((Y3 - Y1) * (X4 - X3)) * (X2 - X1);
+                xNumerator += (X1 * (Y2 - Y1)) * (X4 - X3);
+                xNumerator -= (X3 * (Y4 - Y3)) * (X2 - X1);
+                double denominator = (Y2 - Y1) * (X4 - X3);
+                denominator -= (Y4 - Y3) * (X2 - X1);
+                if (!(denominator == 0.0d))
                 {
-                    num2 = num6 / num7;
-                    num3 = ((Y2 - Y1) / (X2 - X1) * (num2 - X1) + Y1);
-                    num2 = System.Math.Round(num2, 3);
-                    num3 = System.Math.Round(num3, 3);
-                    bool outside = ((num2 > X3) & (num2 > X4)) | ((num2 < X3) & (num2 < X4)) |
-                        ((num3 > Y3) & (num3 > Y4)) | ((num3 < Y3) & (num3 < Y4)) |
-                        ((num2 > X1) & (num2 > X2)) | ((num2 < X1) & (num2 < X2)) |
-                        ((num3 > Y1) & (num3 > Y2)) | ((num3 < Y1) & (num3 < Y2));
+                    crossX = xNumerator / denominator;
+                    crossY = ((Y2 - Y1) / (X2 - X1) * (crossX - X1) + Y1);
+                    crossX = System.Math.Round(crossX, 3);
+                    crossY = System.Math.Round(crossY, 3);
+                    bool outside = ((crossX > X3) & (crossX > X4)) | ((crossX < X3) & (crossX < X4)) |
+                        ((crossY > Y3) & (crossY > Y4)) | ((crossY < Y3) & (crossY < Y4)) |
+                        ((crossX > X1) & (crossX > X2)) | ((crossX < X1) & (crossX < X2)) |
+                        ((crossY > Y1) & (crossY > Y2)) | ((crossY < Y1) & (crossY < Y2));
                     if (!outside)
-                        num = 1;
+                        intersects = 1;
                 }
             }
 
@@ -94,28 +94,28 @@ namespace MIBEZO
             // forarias 2 drops crossings near any of the four ends.
             if (forarias == 1)
             {
-                if ((System.Math.Abs(X1 - num2) < 0.008d) & (System.Math.Abs(Y1 - num3) < 0.008d))
-                    num = 0;
-                if ((System.Math.Abs(X2 - num2) < 0.008d) & (System.Math.Abs(Y2 - num3) < 0.008d))
-                    num = 0;
+                if ((System.Math.Abs(X1 - crossX) < 0.008d) & (System.Math.Abs(Y1 - crossY) < 0.008d))
+                    intersects = 0;
+                if ((System.Math.Abs(X2 - crossX) < 0.008d) & (System.Math.Abs(Y2 - crossY) < 0.008d))
+                    intersects = 0;
             }
 
             if (forarias == 2)
             {
-                if ((System.Math.Abs(X1 - num2) < 0.008d) & (System.Math.Abs(Y1 - num3) < 0.008d))
-                    num = 0;
-                if ((System.Math.Abs(X2 - num2) < 0.008d) & (System.Math.Abs(Y2 - num3) < 0.008d))
-                    num = 0;
-                if ((System.Math.Abs(X3 - num2) < 0.008d) & (System.Math.Abs(Y3 - num3) < 0.008d))
-                    num = 0;
-                if ((System.Math.Abs(X4 - num2) < 0.008d) & (System.Math.Abs(Y4 - num3) < 0.008d))
-                    num = 0;
+                if ((System.Math.Abs(X1 - crossX) < 0.008d) & (System.Math.Abs(Y1 - crossY) < 0.008d))
+                    intersects = 0;
+                if ((System.Math.Abs(X2 - crossX) < 0.008d) & (System.Math.Abs(Y2 - crossY) < 0.008d))
+                    intersects = 0;
+                if ((System.Math.Abs(X3 - crossX) < 0.008d) & (System.Math.Abs(Y3 - crossY) < 0.008d))
+                    intersects = 0;
+                if ((System.Math.Abs(X4 - crossX) < 0.008d) & (System.Math.Abs(Y4 - crossY) < 0.008d))
+                    intersects = 0;
             }
 
 
-            INTERSECTION = num;
-            TheX0 = num2;
-            TheY0 = num3;
+            INTERSECTION = intersects;
+            TheX0 = crossX;
+            TheY0 = crossY;
         }
 
         /// <summary>
@@ -130,14 +130,14 @@ namespace MIBEZO
             double deltaX2 = X4 - X3;
             double deltaY2 = Y4 - Y3;
             double deltaZ2 = Z4 - Z3;
-            var num1 = 0.0d;
-            var num2 = 0.0d;
-            var num3 = 0.0d;
-            var num4 = 0.0d;
-            // If all three projections are parallel, num8 stays 100 and num9 stays 0. The test
+            var tFirst = 0.0d;
+            var tSecond = 0.0d;
+            var tNumerator = 0.0d;
+            var projDeterminant = 0.0d;
+            // If all three projections are parallel, firstLineCoord stays 100 and secondLineCoord stays 0. The test
             // below then fails unless the tolerance exceeds 100.
-            double num8 = 100.0d;
-            double num9 = 0.0d;
+            double firstLineCoord = 100.0d;
+            double secondLineCoord = 0.0d;
             // Zero deltas become 1E-07 so the later division by deltaX2 never divides by zero.
             if (deltaX1 == 0.0d)
                 deltaX1 = 1E-07d;
@@ -151,49 +151,49 @@ namespace MIBEZO
                 deltaY2 = 1E-07d;
             if (deltaZ2 == 0.0d)
                 deltaZ2 = 1E-07d;
-            num4 = deltaY1 * deltaX2 - deltaX1 * deltaY2;
-            if (System.Math.Abs(System.Math.Round(num4, 4)) != 0.0d)
+            projDeterminant = deltaY1 * deltaX2 - deltaX1 * deltaY2;
+            if (System.Math.Abs(System.Math.Round(projDeterminant, 4)) != 0.0d)
             {
-                num3 = Y3 * deltaX2 + X1 * deltaY2 - X3 * deltaY2 - Y1 * deltaX2;
-                num1 = (num3 / num4);
-                num2 = (X1 + num1 * deltaX1 - X3) / deltaX2;
-                num8 = Z1 + num1 * deltaZ1;
-                num9 = Z3 + num2 * deltaZ2;
+                tNumerator = Y3 * deltaX2 + X1 * deltaY2 - X3 * deltaY2 - Y1 * deltaX2;
+                tFirst = (tNumerator / projDeterminant);
+                tSecond = (X1 + tFirst * deltaX1 - X3) / deltaX2;
+                firstLineCoord = Z1 + tFirst * deltaZ1;
+                secondLineCoord = Z3 + tSecond * deltaZ2;
             }
             else
             {
-                num4 = deltaZ1 * deltaX2 - deltaX1 * deltaZ2;
-                if (System.Math.Abs(System.Math.Round(num4, 4)) != 0.0d)
+                projDeterminant = deltaZ1 * deltaX2 - deltaX1 * deltaZ2;
+                if (System.Math.Abs(System.Math.Round(projDeterminant, 4)) != 0.0d)
                 {
-                    num3 = Z3 * deltaX2 + X1 * deltaZ2 - X3 * deltaZ2 - Z1 * deltaX2;
-                    num1 = num3 / num4;
-                    num2 = (X1 + num1 * deltaX1 - X3) / deltaX2;
-                    num8 = Y1 + num1 * deltaY1;
-                    num9 = Y3 + num2 * deltaY2;
+                    tNumerator = Z3 * deltaX2 + X1 * deltaZ2 - X3 * deltaZ2 - Z1 * deltaX2;
+                    tFirst = tNumerator / projDeterminant;
+                    tSecond = (X1 + tFirst * deltaX1 - X3) / deltaX2;
+                    firstLineCoord = Y1 + tFirst * deltaY1;
+                    secondLineCoord = Y3 + tSecond * deltaY2;
                 }
                 else
                 {
-                    num4 = (deltaZ1 * deltaY2 - deltaY1 * deltaZ2);
-                    if (System.Math.Abs(System.Math.Round(num4, 4)) != 0.0d)
+                    projDeterminant = (deltaZ1 * deltaY2 - deltaY1 * deltaZ2);
+                    if (System.Math.Abs(System.Math.Round(projDeterminant, 4)) != 0.0d)
                     {
-                        num3 = Z3 * deltaY2 + Y1 * deltaZ2 - Y3 * deltaZ2 - Z1 * deltaY2;
-                        num1 = num3 / num4;
-                        num2 = (Y1 + num1 * deltaY1 - Y3) / deltaY2;
-                        num8 = X1 + num1 * deltaX1;
-                        num9 = X3 + num2 * deltaX2;
+                        tNumerator = Z3 * deltaY2 + Y1 * deltaZ2 - Y3 * deltaZ2 - Z1 * deltaY2;
+                        tFirst = tNumerator / projDeterminant;
+                        tSecond = (Y1 + tFirst * deltaY1 - Y3) / deltaY2;
+                        firstLineCoord = X1 + tFirst * deltaX1;
+                        secondLineCoord = X3 + tSecond * deltaX2;
                     }
                 }
             }
 
-            // num8 and num9 are the remaining coordinate on each line. The lines count as meeting
+            // firstLineCoord and secondLineCoord are the remaining coordinate on each line. The lines count as meeting
             // when these agree within DistLoadArrowHeadHalfW. If they do not, INTERSECTION and the
             // point fields keep their earlier values.
-            if (System.Math.Abs((num8 - num9)) < DistLoadArrowHeadHalfW)
+            if (System.Math.Abs((firstLineCoord - secondLineCoord)) < DistLoadArrowHeadHalfW)
             {
                 INTERSECTION = 1;
-                TheX0 = System.Math.Round(X1 + num1 * deltaX1, 3);
-                TheY0 = System.Math.Round(Y1 + num1 * deltaY1, 3);
-                TheZ0 = System.Math.Round(Z1 + num1 * deltaZ1, 3);
+                TheX0 = System.Math.Round(X1 + tFirst * deltaX1, 3);
+                TheY0 = System.Math.Round(Y1 + tFirst * deltaY1, 3);
+                TheZ0 = System.Math.Round(Z1 + tFirst * deltaZ1, 3);
                 // Only the Z range of the first segment clips the result. The X and Y extents are
                 // not checked.
                 if (TheZ0 < Z1 & TheZ0 < Z2) INTERSECTION = 0;

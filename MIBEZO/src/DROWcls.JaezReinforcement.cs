@@ -96,9 +96,9 @@ namespace MIBEZO
                     for (int jj = 1; jj <= F.JaezElement[i].SpanBeamsNumber[j]; jj++)
                     {
 
-                        int bb = 0;
-                        int cc = 0;
-                        int dd = 0;
+                        int startOnPlane = 0;
+                        int endOnPlane = 0;
+                        int beamOnPlane = 0;
 
                         int Beam = F.JaezElement[i].SpanBeams[j, jj];
 
@@ -114,7 +114,7 @@ namespace MIBEZO
                         // times normal length. In the y = 1 example a joint at y = 1.1 gives
                         // |-13.2 + 12| = 1.2, not 0.1.
                         if (Math.Abs(d4 + dpo) <= Myglobals.ElevationTollerance)
-                            bb = 1;
+                            startOnPlane = 1;
 
                         x3d = StructuralModelAnalysisBridge.GetX(StructuralModelAnalysisBridge.GetFrameSecondJoint(Beam));
                         y3d = StructuralModelAnalysisBridge.GetY(StructuralModelAnalysisBridge.GetFrameSecondJoint(Beam));
@@ -124,13 +124,13 @@ namespace MIBEZO
                         d3 = zpo * z3d;
                         d4 = d1 + d2 + d3;
                         if (Math.Abs(d4 + dpo) <= Myglobals.ElevationTollerance)
-                            cc = 1;
+                            endOnPlane = 1;
 
-                        if (bb == 1 && cc == 1)
-                            dd = 1;
+                        if (startOnPlane == 1 && endOnPlane == 1)
+                            beamOnPlane = 1;
 
                         // اگر یکی از کلیه اعضا قابل نمایش نباشند این دستور اجرا می شود
-                        if (StructuralModelAnalysisBridge.GetFrameVisible(Beam) == 0 && dd == 1)
+                        if (StructuralModelAnalysisBridge.GetFrameVisible(Beam) == 0 && beamOnPlane == 1)
                         {
                             // The drawing origin is always the first beam of the first span, not
                             // the beam that matched. aheam is read only when checkerror is 0, so
@@ -204,21 +204,21 @@ namespace MIBEZO
 
                         double deltax = 0;
                         double len = 0;
-                        double d1 = 0;
-                        double d2 = 0;
-                        int num = 0;
+                        double storedSpacing = 0;
+                        double stirrupSpacing = 0;
+                        int barsInGroup = 0;
                         double diameter = 0;
                         int numbars = 0;
 
                         // Screen origin for every position below: the first joint of aheam, or its
                         // second joint when anystart[1] is 2.
-                        float i2 = StructuralModelAnalysisBridge.GetDisplayElevX(StructuralModelAnalysisBridge.GetFrameFirstJoint(aheam));
-                        float j2 = StructuralModelAnalysisBridge.GetDisplayElevY(StructuralModelAnalysisBridge.GetFrameFirstJoint(aheam));
+                        float originX = StructuralModelAnalysisBridge.GetDisplayElevX(StructuralModelAnalysisBridge.GetFrameFirstJoint(aheam));
+                        float originY = StructuralModelAnalysisBridge.GetDisplayElevY(StructuralModelAnalysisBridge.GetFrameFirstJoint(aheam));
 
                         if (F.JaezElement[i].anystart[1] == 2)
                         {
-                            i2 = StructuralModelAnalysisBridge.GetDisplayElevX(StructuralModelAnalysisBridge.GetFrameSecondJoint(aheam));
-                            j2 = StructuralModelAnalysisBridge.GetDisplayElevY(StructuralModelAnalysisBridge.GetFrameSecondJoint(aheam));
+                            originX = StructuralModelAnalysisBridge.GetDisplayElevX(StructuralModelAnalysisBridge.GetFrameSecondJoint(aheam));
+                            originY = StructuralModelAnalysisBridge.GetDisplayElevY(StructuralModelAnalysisBridge.GetFrameSecondJoint(aheam));
                         }
 
                         if (Jaez.SReinforcementShow == 1 | Jaez.SubReinforcementSShow == 1)
@@ -264,21 +264,21 @@ namespace MIBEZO
 
                                             if (jj == 1)
                                             {
-                                                d1 = F.JaezElement[i].ShearBarsSuRDis[j, count];
+                                                storedSpacing = F.JaezElement[i].ShearBarsSuRDis[j, count];
                                                 diameter = F.JaezElement[i].ShearBarsSuRD[j, count];
-                                                num = F.JaezElement[i].ShearBarsSuRNo[j, count];
+                                                barsInGroup = F.JaezElement[i].ShearBarsSuRNo[j, count];
                                             }
                                             if (jj == 2)
                                             {
-                                                d1 = F.JaezElement[i].ShearBarsSpDis[j, count];
+                                                storedSpacing = F.JaezElement[i].ShearBarsSpDis[j, count];
                                                 diameter = F.JaezElement[i].ShearBarsSpD[j, count];
-                                                num = F.JaezElement[i].ShearBarsSpNo[j, count];
+                                                barsInGroup = F.JaezElement[i].ShearBarsSpNo[j, count];
                                             }
                                             if (jj == 3)
                                             {
-                                                d1 = F.JaezElement[i].ShearBarsSuLDis[j + 1, count];
+                                                storedSpacing = F.JaezElement[i].ShearBarsSuLDis[j + 1, count];
                                                 diameter = F.JaezElement[i].ShearBarsSuLD[j + 1, count];
-                                                num = F.JaezElement[i].ShearBarsSuLNo[j + 1, count];
+                                                barsInGroup = F.JaezElement[i].ShearBarsSuLNo[j + 1, count];
                                             }
 
                                             // Groups are joined with " + " and nothing follows the
@@ -286,11 +286,11 @@ namespace MIBEZO
                                             // the band is still drawn.
                                             if (count != numbars)
                                             {
-                                                stg = stg + num.ToString() + "C" + diameter.ToString() + "/" + d1.ToString() + " + ";
+                                                stg = stg + barsInGroup.ToString() + "C" + diameter.ToString() + "/" + storedSpacing.ToString() + " + ";
                                             }
                                             else
                                             {
-                                                stg = stg + num.ToString() + "C" + diameter.ToString() + "/" + d1.ToString();
+                                                stg = stg + barsInGroup.ToString() + "C" + diameter.ToString() + "/" + storedSpacing.ToString();
                                             }
 
                                             // Stirrup lines are drawn inside the group loop, so
@@ -302,14 +302,14 @@ namespace MIBEZO
                                                 // Spacing is stored 100 times larger than the zone
                                                 // length unit. The count is rounded up and the
                                                 // spacing spread evenly, so it never exceeds the
-                                                // nominal value. len 1.0 and d1 15 give ceil(6.67) =
+                                                // nominal value. len 1.0 and storedSpacing 15 give ceil(6.67) =
                                                 // 7 gaps of about 0.143.
-                                                d2 = d1 / 100;
+                                                stirrupSpacing = storedSpacing / 100;
 
-                                                if (d2 > 0)
+                                                if (stirrupSpacing > 0)
                                                 {
-                                                    int stirrupCount = Convert.ToInt32(Math.Ceiling(len / d2));
-                                                    d2 = len / stirrupCount;
+                                                    int stirrupCount = Convert.ToInt32(Math.Ceiling(len / stirrupSpacing));
+                                                    stirrupSpacing = len / stirrupCount;
                                                     int startnum = 0;
                                                     // Zone 1 skips its last line and zone 3 its first,
                                                     // so boundary lines are drawn once, by the middle
@@ -322,11 +322,11 @@ namespace MIBEZO
                                                     for (int k = startnum; k <= stirrupCount; k++)
                                                     {
 
-                                                        xi = i2 + (float)((deltax + k * d2) * Myglobals.Zoomelev);
-                                                        yi = j2 + (float)(((double)F.JaezElement[i].SpanShearZ1[j, jj] * Myglobals.Zoomelev));
+                                                        xi = originX + (float)((deltax + k * stirrupSpacing) * Myglobals.Zoomelev);
+                                                        yi = originY + (float)(((double)F.JaezElement[i].SpanShearZ1[j, jj] * Myglobals.Zoomelev));
 
                                                         xj = xi;
-                                                        yj = j2 + (float)(F.JaezElement[i].SpanShearZ2[j, jj] * Myglobals.Zoomelev);
+                                                        yj = originY + (float)(F.JaezElement[i].SpanShearZ2[j, jj] * Myglobals.Zoomelev);
 
                                                         g.DrawLine(p1, xi, yi, xj, yj);
 
@@ -344,12 +344,12 @@ namespace MIBEZO
 
                                         // The band sits ymax + 0.2 down from the origin, since
                                         // screen y grows downward.
-                                        xi = i2 + (float)((x) * Myglobals.Zoomelev);
-                                        yi = j2 + (float)((ymax + 0.2) * Myglobals.Zoomelev);
+                                        xi = originX + (float)((x) * Myglobals.Zoomelev);
+                                        yi = originY + (float)((ymax + 0.2) * Myglobals.Zoomelev);
                                         // x advances even when the band is hidden, so later zones
                                         // keep their positions.
                                         x = x + F.JaezElement[i].SpanShearDis[j, jj];
-                                        xj = i2 + (float)((x) * Myglobals.Zoomelev);
+                                        xj = originX + (float)((x) * Myglobals.Zoomelev);
                                         yj = yi;
 
                                         if (Jaez.SubReinforcementSShow == 1)
@@ -414,9 +414,9 @@ namespace MIBEZO
 
                                 for (int jj = 1; jj <= PointNumbers; jj++)
                                 {
-                                    px[jj] = i2 + (float)((F.JaezElement[i].ReinforcementPointXR[ii, jj]) * Myglobals.Zoomelev);
-                                    pz[jj] = j2 + (float)((F.JaezElement[i].ReinforcementPointZR[ii, jj]) * Myglobals.Zoomelev);
-                                    py[jj] = j2 + (float)((F.JaezElement[i].ReinforcementPointYR[ii, jj] + overHeight2) * Myglobals.Zoomelev);
+                                    px[jj] = originX + (float)((F.JaezElement[i].ReinforcementPointXR[ii, jj]) * Myglobals.Zoomelev);
+                                    pz[jj] = originY + (float)((F.JaezElement[i].ReinforcementPointZR[ii, jj]) * Myglobals.Zoomelev);
+                                    py[jj] = originY + (float)((F.JaezElement[i].ReinforcementPointYR[ii, jj] + overHeight2) * Myglobals.Zoomelev);
 
                                 }
 

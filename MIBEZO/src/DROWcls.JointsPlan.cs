@@ -21,19 +21,19 @@ namespace MIBEZO
 			Pen spriftGreenPen = new Pen(Color.Green, 2);
 			Pen brownPen2dDepan = new Pen(Color.Brown, 2);
 			Pen rplPen = new Pen(Color.Red, 1f);
-			Pen pen5 = new Pen(Color.Black, 1f);
-			Font font1 = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
-			SolidBrush solidBrush1 = new SolidBrush(Color.Black);
+			Pen blackPen = new Pen(Color.Black, 1f);
+			Font labelFont = new Font("Tahoma", Myglobals.TheFontSize, FontStyle.Regular, GraphicsUnit.Pixel);
+			SolidBrush blackBrush = new SolidBrush(Color.Black);
 			// Anti-aliasing affects only the joint, spring, mass and diaphragm labels drawn with
 			// DrawString.
 			plan.TextRenderingHint = TextRenderingHint.AntiAlias;
-			float num1 = 0f;
-			float num2 = 0f;
-			float num3 = 0f;
-			float num4 = 0f;
+			float xStart = 0f;
+			float yStart = 0f;
+			float xEnd = 0f;
+			float yEnd = 0f;
 			// Step size for the spring zigzags, which are five steps long and end in a bar two
 			// steps tall.
-			float num5 = 5f;
+			float springStep = 5f;
 			// Diaphragm and joint indices start at 1, so slot 0 stays unused and every diaphragm
 			// index read below must not exceed Diaphragms.Number.
 			float[] sumXDia = new float[Diaphragms.Number + 1];
@@ -41,7 +41,7 @@ namespace MIBEZO
 			int[] countDia = new int[Diaphragms.Number + 1];
 			// Read once so that collecting joint positions and drawing the diaphragm hooks are
 			// switched on or off together.
-			int num7 = Myglobals.ShowDiapram;
+			int showDiaphragms = Myglobals.ShowDiapram;
 
 			if (Myglobals.DrawJointPlan == 1)
 			{
@@ -49,16 +49,16 @@ namespace MIBEZO
 				// to Number.
 				for (int i = 1; i <= JointPlan.Number; i++)
 				{
-					num1 = JointPlan.X2d[i] - 4;
-					num2 = JointPlan.Y2d[i] - 4;
-					num3 = JointPlan.X2d[i] + 4;
-					num4 = JointPlan.Y2d[i] + 4;
-					plan.DrawLine(rplPen, num1, num2, num3, num4);
-					num1 = JointPlan.X2d[i] + 4;
-					num2 = JointPlan.Y2d[i] - 4;
-					num3 = JointPlan.X2d[i] - 4;
-					num4 = JointPlan.Y2d[i] + 4;
-					plan.DrawLine(rplPen, num1, num2, num3, num4);
+					xStart = JointPlan.X2d[i] - 4;
+					yStart = JointPlan.Y2d[i] - 4;
+					xEnd = JointPlan.X2d[i] + 4;
+					yEnd = JointPlan.Y2d[i] + 4;
+					plan.DrawLine(rplPen, xStart, yStart, xEnd, yEnd);
+					xStart = JointPlan.X2d[i] + 4;
+					yStart = JointPlan.Y2d[i] - 4;
+					xEnd = JointPlan.X2d[i] - 4;
+					yEnd = JointPlan.Y2d[i] + 4;
+					plan.DrawLine(rplPen, xStart, yStart, xEnd, yEnd);
 				}
 			}
 
@@ -73,148 +73,148 @@ namespace MIBEZO
 					// storey level still count as on it.
 					if (Math.Abs(JointSEC.ZReal[i] - levelValue[Myglobals.SelectedStory]) <= tollerance)
 					{
-						num1 = JointSEC.X2d[i] - 4;
-						num2 = JointSEC.Y2d[i] - 4;
-						num3 = JointSEC.X2d[i] + 4;
-						num4 = JointSEC.Y2d[i] + 4;
-						plan.DrawLine(rplPen, num1, num2, num3, num4);
-						num1 = JointSEC.X2d[i] + 4;
-						num2 = JointSEC.Y2d[i] - 4;
-						num3 = JointSEC.X2d[i] - 4;
-						num4 = JointSEC.Y2d[i] + 4;
-						plan.DrawLine(rplPen, num1, num2, num3, num4);
+						xStart = JointSEC.X2d[i] - 4;
+						yStart = JointSEC.Y2d[i] - 4;
+						xEnd = JointSEC.X2d[i] + 4;
+						yEnd = JointSEC.Y2d[i] + 4;
+						plan.DrawLine(rplPen, xStart, yStart, xEnd, yEnd);
+						xStart = JointSEC.X2d[i] + 4;
+						yStart = JointSEC.Y2d[i] - 4;
+						xEnd = JointSEC.X2d[i] - 4;
+						yEnd = JointSEC.Y2d[i] + 4;
+						plan.DrawLine(rplPen, xStart, yStart, xEnd, yEnd);
 					}
 				}
 			}
 
-			for (int num10 = 1; num10 <= StructuralModelAnalysisBridge.GetJointCount(); num10++)
+			for (int jointIndex = 1; jointIndex <= StructuralModelAnalysisBridge.GetJointCount(); jointIndex++)
 			{
 				// Joints whose visible flag is nonzero are skipped here and in the hook loop
 				// below, so both loops see the same set of joints.
-				if (StructuralModelAnalysisBridge.GetVisible(num10) != 0)
+				if (StructuralModelAnalysisBridge.GetVisible(jointIndex) != 0)
 				{
 					continue;
 				}
 
-				if (Math.Abs(StructuralModelAnalysisBridge.GetZ(num10) - levelValue[Myglobals.SelectedStory]) <= tollerance)
+				if (Math.Abs(StructuralModelAnalysisBridge.GetZ(jointIndex) - levelValue[Myglobals.SelectedStory]) <= tollerance)
 				{
 					// These sums become the diaphragm centres further down when no analysis has
 					// been run.
-					if (StructuralModelAnalysisBridge.GetDiaphragmIndex(num10) > 0 & num7 == 1)
+					if (StructuralModelAnalysisBridge.GetDiaphragmIndex(jointIndex) > 0 & showDiaphragms == 1)
 					{
-						int num11 = StructuralModelAnalysisBridge.GetDiaphragmIndex(num10);
-						sumXDia[num11] += StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						sumYDia[num11] += StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-						countDia[num11]++;
+						int jointDiaphragm = StructuralModelAnalysisBridge.GetDiaphragmIndex(jointIndex);
+						sumXDia[jointDiaphragm] += StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+						sumYDia[jointDiaphragm] += StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+						countDia[jointDiaphragm]++;
 					}
 					// With diagram mode 2, joints that have a support glyph get a blue number even
 					// when joint names are hidden.
-					if (Myglobals.DrawDiagram == 2 && GlRestraints.JointHasSupportGlyph(num10))
+					if (Myglobals.DrawDiagram == 2 && GlRestraints.JointHasSupportGlyph(jointIndex))
 					{
-						num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+						yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
 						// The label sits 15 px up and left of the joint so it does not cover the
 						// marker.
-						plan.DrawString(num10.ToString(), font1, Brushes.Blue, num1 - 15f, num2 - 15f);
+						plan.DrawString(jointIndex.ToString(), labelFont, Brushes.Blue, xStart - 15f, yStart - 15f);
 					}
 					else if (Joint.UniqueNamesJshow == 1)
 					{
-						num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-						plan.DrawString(num10.ToString(), font1, solidBrush1, num1 - 15f, num2 - 15f);
+						xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+						yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+						plan.DrawString(jointIndex.ToString(), labelFont, blackBrush, xStart - 15f, yStart - 15f);
 					}
 
 					#region Draw Mass
 					if (Joint.ShowMass == 1)
 					{
-						if (StructuralModelAnalysisBridge.GetMassNode(num10, 1) != 0d)
+						if (StructuralModelAnalysisBridge.GetMassNode(jointIndex, 1) != 0d)
 						{
-							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+							xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+							yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
 							// Arrow of 24 px to the right with barbs back to (x+16, y±4). The
 							// value is printed 15 px above the tip.
-							num3 = num1 + 24f;
-							num4 = num2;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num1 = num3;
-							num2 = num4;
-							num3 = num1 - 8f;
-							num4 = num2 - 4f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num3 = num1 - 8f;
-							num4 = num2 + 4f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(num10, 1).ToString(), font1, solidBrush1, num1, num2 - 15f);
+							xEnd = xStart + 24f;
+							yEnd = yStart;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xStart = xEnd;
+							yStart = yEnd;
+							xEnd = xStart - 8f;
+							yEnd = yStart - 4f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xEnd = xStart - 8f;
+							yEnd = yStart + 4f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(jointIndex, 1).ToString(), labelFont, blackBrush, xStart, yStart - 15f);
 						}
 
 						// Component 3 points left, and its head has four barbs so it differs from
 						// the component 1 arrow.
-						if (StructuralModelAnalysisBridge.GetMassNode(num10, 3) != 0d)
+						if (StructuralModelAnalysisBridge.GetMassNode(jointIndex, 3) != 0d)
 						{
-							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-							num3 = num1 - 24f;
-							num4 = num2;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num1 = num3;
-							num2 = num4;
-							num3 = num1 + 8f;
-							num4 = num2 - 4f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num3 = num1 + 8f;
-							num4 = num2 - 2f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num3 = num1 + 8f;
-							num4 = num2 + 4f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num3 = num1 + 8f;
-							num4 = num2 + 2f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(num10, 3).ToString(), font1, solidBrush1, num1, num2 - 15f);
+							xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+							yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+							xEnd = xStart - 24f;
+							yEnd = yStart;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xStart = xEnd;
+							yStart = yEnd;
+							xEnd = xStart + 8f;
+							yEnd = yStart - 4f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xEnd = xStart + 8f;
+							yEnd = yStart - 2f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xEnd = xStart + 8f;
+							yEnd = yStart + 4f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xEnd = xStart + 8f;
+							yEnd = yStart + 2f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(jointIndex, 3).ToString(), labelFont, blackBrush, xStart, yStart - 15f);
 						}
 
-						if (StructuralModelAnalysisBridge.GetMassNode(num10, 2) != 0d)
+						if (StructuralModelAnalysisBridge.GetMassNode(jointIndex, 2) != 0d)
 						{
-							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-							num3 = num1;
-							num4 = num2 - 24f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num1 = num3;
-							num2 = num4;
-							num3 = num1 - 4f;
-							num4 = num2 + 8f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num3 = num1 + 4f;
-							num4 = num2 + 8f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(num10, 2).ToString(), font1, solidBrush1, num1, num2 - 15f);
+							xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+							yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+							xEnd = xStart;
+							yEnd = yStart - 24f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xStart = xEnd;
+							yStart = yEnd;
+							xEnd = xStart - 4f;
+							yEnd = yStart + 8f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xEnd = xStart + 4f;
+							yEnd = yStart + 8f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(jointIndex, 2).ToString(), labelFont, blackBrush, xStart, yStart - 15f);
 						}
 
 						// Component 4 points down with a four-barb head, so it differs from the
 						// upward arrow.
-						if (StructuralModelAnalysisBridge.GetMassNode(num10, 4) != 0d)
+						if (StructuralModelAnalysisBridge.GetMassNode(jointIndex, 4) != 0d)
 						{
-							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-							num3 = num1;
-							num4 = num2 + 24f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num1 = num3;
-							num2 = num4;
-							num3 = num1 - 4f;
-							num4 = num2 - 8f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num3 = num1 - 2f;
-							num4 = num2 - 8f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num3 = num1 + 4f;
-							num4 = num2 - 8f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							num3 = num1 + 2f;
-							num4 = num2 - 8f;
-							plan.DrawLine(pen5, num1, num2, num3, num4);
-							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(num10, 4).ToString(), font1, solidBrush1, num1, num2 - 15f);
+							xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+							yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+							xEnd = xStart;
+							yEnd = yStart + 24f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xStart = xEnd;
+							yStart = yEnd;
+							xEnd = xStart - 4f;
+							yEnd = yStart - 8f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xEnd = xStart - 2f;
+							yEnd = yStart - 8f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xEnd = xStart + 4f;
+							yEnd = yStart - 8f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							xEnd = xStart + 2f;
+							yEnd = yStart - 8f;
+							plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+							plan.DrawString(StructuralModelAnalysisBridge.GetMassNode(jointIndex, 4).ToString(), labelFont, blackBrush, xStart, yStart - 15f);
 						}
 					}
 					#endregion
@@ -222,15 +222,15 @@ namespace MIBEZO
 					#region Draw Spring
 					if (Joint.ShowSpring == 1)
 					{
-						if (StructuralModelAnalysisBridge.GetSpringIndex(num10) != 0)
+						if (StructuralModelAnalysisBridge.GetSpringIndex(jointIndex) != 0)
 						{
-							var springIndex = StructuralModelAnalysisBridge.GetSpringIndex(num10);
+							var springIndex = StructuralModelAnalysisBridge.GetSpringIndex(jointIndex);
 							var springObj = SpringStoreAccess.EnsurePointSpring(springIndex);
-							var springName = springObj.Name; double num12 = springObj.TranslationX; double num13 = springObj.TranslationY; double num14 = springObj.TranslationZ; double num52 = springObj.RotationX; double num62 = springObj.RotationY; double num72 = springObj.RotationZ;
+							var springName = springObj.Name; double translationX = springObj.TranslationX; double translationY = springObj.TranslationY; double translationZ = springObj.TranslationZ; double rotationX = springObj.RotationX; double rotationY = springObj.RotationY; double rotationZ = springObj.RotationZ;
 
-							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-							plan.DrawString(springName, font1, solidBrush1, num1, num2 - 15f);
+							xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+							yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+							plan.DrawString(springName, labelFont, blackBrush, xStart, yStart - 15f);
 						}
 					}
 					#endregion
@@ -240,151 +240,151 @@ namespace MIBEZO
 					// and rotation values get a symbol.
 					if (Joint.DrawRestrainsandSprings == 1 && !(Myglobals.DrawDiagram == 2))
 					{
-						if (StructuralModelAnalysisBridge.GetSpringIndex(num10) != 0)
+						if (StructuralModelAnalysisBridge.GetSpringIndex(jointIndex) != 0)
 						{
-							var springIndex = StructuralModelAnalysisBridge.GetSpringIndex(num10);
+							var springIndex = StructuralModelAnalysisBridge.GetSpringIndex(jointIndex);
 							var springObj = SpringStoreAccess.EnsurePointSpring(springIndex);
-							double num12 = springObj.TranslationX; double num13 = springObj.TranslationY; double num14 = springObj.TranslationZ; double num52 = springObj.RotationX; double num62 = springObj.RotationY; double num72 = springObj.RotationZ;
+							double translationX = springObj.TranslationX; double translationY = springObj.TranslationY; double translationZ = springObj.TranslationZ; double rotationX = springObj.RotationX; double rotationY = springObj.RotationY; double rotationZ = springObj.RotationZ;
 
-							num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-							num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+							xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+							yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
 
 							// TranslationX zigzag runs left. With a step of 5 it passes x-5, x-10
 							// (y-5), x-15 (y+5), x-20 and x-25, then ends in a bar from y-5 to y+5
 							// at x-25.
-							if (num12 != 0)
+							if (translationX != 0)
 							{
-								num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-								num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-								num3 = num1 - num5;
-								num4 = num2;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 - num5;
-								num4 = num2 - num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 - num5;
-								num4 = num2 + 2f * num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 - num5;
-								num4 = num2 - num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 - num5;
-								num4 = num2;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4 - num5;
-								num3 = num1;
-								num4 = num4 + num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
+								xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+								yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+								xEnd = xStart - springStep;
+								yEnd = yStart;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart - springStep;
+								yEnd = yStart - springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart - springStep;
+								yEnd = yStart + 2f * springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart - springStep;
+								yEnd = yStart - springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart - springStep;
+								yEnd = yStart;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd - springStep;
+								xEnd = xStart;
+								yEnd = yEnd + springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
 							}
 							// RotationX uses the same zigzag mirrored to the right of the joint.
-							if (num52 != 0)
+							if (rotationX != 0)
 							{
-								num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-								num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-								num3 = num1 + num5;
-								num4 = num2;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 + num5;
-								num4 = num2 - num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 + num5;
-								num4 = num2 + 2f * num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 + num5;
-								num4 = num2 - num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 + num5;
-								num4 = num2;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4 - num5;
-								num3 = num1;
-								num4 = num4 + num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
+								xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+								yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+								xEnd = xStart + springStep;
+								yEnd = yStart;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart + springStep;
+								yEnd = yStart - springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart + springStep;
+								yEnd = yStart + 2f * springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart + springStep;
+								yEnd = yStart - springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart + springStep;
+								yEnd = yStart;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd - springStep;
+								xEnd = xStart;
+								yEnd = yEnd + springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
 							}
 							// TranslationY zigzag runs downward and ends in a horizontal bar 10 px
 							// wide.
-							if (num13 != 0)
+							if (translationY != 0)
 							{
-								num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-								num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-								num3 = num1;
-								num4 = num2 + num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 - num5;
-								num4 = num2 + num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 + 2f * num5;
-								num4 = num2 + num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 - num5;
-								num4 = num2 + num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1;
-								num4 = num2 + num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3 - num5;
-								num2 = num4;
-								num3 = num3 + num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
+								xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+								yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+								xEnd = xStart;
+								yEnd = yStart + springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart - springStep;
+								yEnd = yStart + springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart + 2f * springStep;
+								yEnd = yStart + springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart - springStep;
+								yEnd = yStart + springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart;
+								yEnd = yStart + springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd - springStep;
+								yStart = yEnd;
+								xEnd = xEnd + springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
 							}
 							// RotationY is the TranslationY zigzag mirrored upward.
-							if (num62 != 0)
+							if (rotationY != 0)
 							{
-								num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-								num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-								num3 = num1;
-								num4 = num2 - num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 - num5;
-								num4 = num2 - num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 + 2f * num5;
-								num4 = num2 - num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1 - num5;
-								num4 = num2 - num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3;
-								num2 = num4;
-								num3 = num1;
-								num4 = num2 - num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
-								num1 = num3 - num5;
-								num2 = num4;
-								num3 = num3 + num5;
-								plan.DrawLine(pen5, num1, num2, num3, num4);
+								xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+								yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+								xEnd = xStart;
+								yEnd = yStart - springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart - springStep;
+								yEnd = yStart - springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart + 2f * springStep;
+								yEnd = yStart - springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart - springStep;
+								yEnd = yStart - springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd;
+								yStart = yEnd;
+								xEnd = xStart;
+								yEnd = yStart - springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+								xStart = xEnd - springStep;
+								yStart = yEnd;
+								xEnd = xEnd + springStep;
+								plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
 							}
 						}
 					}
@@ -394,65 +394,65 @@ namespace MIBEZO
 					// A selected joint gets a green 2 px cross 10 px wide in place of the normal
 					// marker. In diagram mode 3 the selection highlight is suppressed, and the
 					// plain marker still depends on ShowJoints.
-					if (StructuralModelAnalysisBridge.GetSelected(num10) == 1 && !(Myglobals.DrawDiagram == 3))
+					if (StructuralModelAnalysisBridge.GetSelected(jointIndex) == 1 && !(Myglobals.DrawDiagram == 3))
 					{
 						Pen penGreen = spriftGreenPen;
-						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) - 5;
-						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) - 5;
-						num3 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) + 5;
-						num4 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) + 5;
-						plan.DrawLine(penGreen, num1, num2, num3, num4);
-						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) + 5;
-						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) - 5;
-						num3 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) - 5;
-						num4 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) + 5;
-						plan.DrawLine(penGreen, num1, num2, num3, num4);
+						xStart = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) - 5;
+						yStart = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) - 5;
+						xEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) + 5;
+						yEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) + 5;
+						plan.DrawLine(penGreen, xStart, yStart, xEnd, yEnd);
+						xStart = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) + 5;
+						yStart = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) - 5;
+						xEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) - 5;
+						yEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) + 5;
+						plan.DrawLine(penGreen, xStart, yStart, xEnd, yEnd);
 					}
-					else if ((StructuralModelAnalysisBridge.GetSelected(num10) != 1 || Myglobals.DrawDiagram == 3) & (Myglobals.ShowJoints == 1))
+					else if ((StructuralModelAnalysisBridge.GetSelected(jointIndex) != 1 || Myglobals.DrawDiagram == 3) & (Myglobals.ShowJoints == 1))
 					{
-						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) - 4;
-						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) - 4;
-						num3 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) + 4;
-						num4 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) + 4;
-						plan.DrawLine(pen5, num1, num2, num3, num4);
-						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) + 4;
-						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) - 4;
-						num3 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) - 4;
-						num4 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) + 4;
-						plan.DrawLine(pen5, num1, num2, num3, num4);
+						xStart = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) - 4;
+						yStart = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) - 4;
+						xEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) + 4;
+						yEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) + 4;
+						plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+						xStart = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) + 4;
+						yStart = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) - 4;
+						xEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) - 4;
+						yEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) + 4;
+						plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
 					}
 					// This test is separate from the one above, so a joint whose selected value is
 					// 5 gets the red square as well as the normal marker.
-					if (StructuralModelAnalysisBridge.GetSelected(num10) == 5 && !(Myglobals.DrawDiagram == 3))
+					if (StructuralModelAnalysisBridge.GetSelected(jointIndex) == 5 && !(Myglobals.DrawDiagram == 3))
 					{
-						num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+						yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
 						Color color = Color.FromName("Red");
 						Brush brush = new SolidBrush(color);
 						Pen pen = new Pen(Color.Black, 1f);
-						int num20 = 6;
-						// num20 / 2 is integer division, giving 3, so the 6 px square is centred
+						int markerSize = 6;
+						// markerSize / 2 is integer division, giving 3, so the 6 px square is centred
 						// on the joint.
-						plan.FillRectangle(brush, num1 - num20 / 2, num2 - num20 / 2, num20, num20);
-						plan.DrawRectangle(pen, num1 - num20 / 2, num2 - num20 / 2, num20, num20);
+						plan.FillRectangle(brush, xStart - markerSize / 2, yStart - markerSize / 2, markerSize, markerSize);
+						plan.DrawRectangle(pen, xStart - markerSize / 2, yStart - markerSize / 2, markerSize, markerSize);
 					}
 					#endregion
 
 					#region Draw Fixed Joints
 					// A nonzero value in any of the six fix flags gives a plus sign 12 px across.
 					// In diagram mode 2 this is replaced by the blue support number drawn earlier.
-					if (Myglobals.DrawDiagram != 2 && (StructuralModelAnalysisBridge.GetFixX(num10) != 0 || StructuralModelAnalysisBridge.GetFixY(num10) != 0 || StructuralModelAnalysisBridge.GetFixZ(num10) != 0 || StructuralModelAnalysisBridge.GetFixRx(num10) != 0 || StructuralModelAnalysisBridge.GetFixRy(num10) != 0 || StructuralModelAnalysisBridge.GetFixRz(num10) != 0))
+					if (Myglobals.DrawDiagram != 2 && (StructuralModelAnalysisBridge.GetFixX(jointIndex) != 0 || StructuralModelAnalysisBridge.GetFixY(jointIndex) != 0 || StructuralModelAnalysisBridge.GetFixZ(jointIndex) != 0 || StructuralModelAnalysisBridge.GetFixRx(jointIndex) != 0 || StructuralModelAnalysisBridge.GetFixRy(jointIndex) != 0 || StructuralModelAnalysisBridge.GetFixRz(jointIndex) != 0))
 					{
-						num1 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) - 6;
-						num2 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-						num3 = (float) StructuralModelAnalysisBridge.GetDisplay2dX(num10) + 6;
-						num4 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
-						plan.DrawLine(pen5, num1, num2, num3, num4);
-						num1 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						num2 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) - 6;
-						num3 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						num4 = (float) StructuralModelAnalysisBridge.GetDisplay2dY(num10) + 6;
-						plan.DrawLine(pen5, num1, num2, num3, num4);
+						xStart = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) - 6;
+						yStart = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+						xEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex) + 6;
+						yEnd = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
+						plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
+						xStart = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+						yStart = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) - 6;
+						xEnd = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+						yEnd = (float) StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex) + 6;
+						plan.DrawLine(blackPen, xStart, yStart, xEnd, yEnd);
 					}
 					#endregion
 
@@ -462,12 +462,12 @@ namespace MIBEZO
 					if (Joint.ShowPower == 1 & Myglobals.TahreekMaskat2d == 0d & !(Myglobals.DrawDiagram == 3))
 					{
 						pen1 = new Pen(Color.DarkCyan, 1f);
-						int num21 = Myglobals.SelectedLoadPatterntoShow;
-						double num22 = StructuralModelAnalysisBridge.GetX(num10);
-						double num23 = StructuralModelAnalysisBridge.GetY(num10);
-						double num20 = StructuralModelAnalysisBridge.GetZ(num10);
-						float num19 = StructuralModelAnalysisBridge.GetDisplay2dX(num10);
-						float num18 = StructuralModelAnalysisBridge.GetDisplay2dY(num10);
+						int loadPattern = Myglobals.SelectedLoadPatterntoShow;
+						double jointX = StructuralModelAnalysisBridge.GetX(jointIndex);
+						double jointY = StructuralModelAnalysisBridge.GetY(jointIndex);
+						double jointZ = StructuralModelAnalysisBridge.GetZ(jointIndex);
+						float xScreen = StructuralModelAnalysisBridge.GetDisplay2dX(jointIndex);
+						float yScreen = StructuralModelAnalysisBridge.GetDisplay2dY(jointIndex);
 						double xAxisX;
 						double xAxisY;
 						double xAxisZ;
@@ -479,17 +479,17 @@ namespace MIBEZO
 						double zAxisZ;
 						// The axes depend on both the joint and the pattern. Moments reuse the
 						// same axis vectors as the forces along the same direction.
-						ResolveJointLoadDrawAxes(num10, num21, out xAxisX, out xAxisY, out xAxisZ, out yAxisX, out yAxisY, out yAxisZ, out zAxisX, out zAxisY, out zAxisZ);
+						ResolveJointLoadDrawAxes(jointIndex, loadPattern, out xAxisX, out xAxisY, out xAxisZ, out yAxisX, out yAxisY, out yAxisZ, out zAxisX, out zAxisY, out zAxisZ);
 						// A coordinate-system value of 1 switches the labels from global (G) to
 						// local (L).
-						bool isLocal = StructuralModelAnalysisBridge.GetLoadCoordinateSystem(num10, num21) == 1;
+						bool isLocal = StructuralModelAnalysisBridge.GetLoadCoordinateSystem(jointIndex, loadPattern) == 1;
 
-						DrawGdiJointLoadComponentPlan(plan, pen1, font1, solidBrush1, num19, num18, num22, num23, num20, xAxisX, xAxisY, xAxisZ, StructuralModelAnalysisBridge.GetPowerX(num10, num21), PowerScale2d, isLocal ? "P LX" : "P GX");
-						DrawGdiJointLoadComponentPlan(plan, pen1, font1, solidBrush1, num19, num18, num22, num23, num20, yAxisX, yAxisY, yAxisZ, StructuralModelAnalysisBridge.GetPowerY(num10, num21), PowerScale2d, isLocal ? "P LY" : "P GY");
-						DrawGdiJointLoadComponentPlan(plan, pen1, font1, solidBrush1, num19, num18, num22, num23, num20, zAxisX, zAxisY, zAxisZ, StructuralModelAnalysisBridge.GetPowerZ(num10, num21), PowerScale2d, isLocal ? "P LZ" : "P GZ");
-						DrawGdiJointLoadComponentPlan(plan, pen1, font1, solidBrush1, num19, num18, num22, num23, num20, xAxisX, xAxisY, xAxisZ, StructuralModelAnalysisBridge.GetMomentXx(num10, num21), PowerScale2d, isLocal ? "M LXX" : "M GXX");
-						DrawGdiJointLoadComponentPlan(plan, pen1, font1, solidBrush1, num19, num18, num22, num23, num20, yAxisX, yAxisY, yAxisZ, StructuralModelAnalysisBridge.GetMomentYy(num10, num21), PowerScale2d, isLocal ? "M LYY" : "M GYY");
-						DrawGdiJointLoadComponentPlan(plan, pen1, font1, solidBrush1, num19, num18, num22, num23, num20, zAxisX, zAxisY, zAxisZ, StructuralModelAnalysisBridge.GetMomentZz(num10, num21), PowerScale2d, isLocal ? "M LZZ" : "M GZZ");
+						DrawGdiJointLoadComponentPlan(plan, pen1, labelFont, blackBrush, xScreen, yScreen, jointX, jointY, jointZ, xAxisX, xAxisY, xAxisZ, StructuralModelAnalysisBridge.GetPowerX(jointIndex, loadPattern), PowerScale2d, isLocal ? "P LX" : "P GX");
+						DrawGdiJointLoadComponentPlan(plan, pen1, labelFont, blackBrush, xScreen, yScreen, jointX, jointY, jointZ, yAxisX, yAxisY, yAxisZ, StructuralModelAnalysisBridge.GetPowerY(jointIndex, loadPattern), PowerScale2d, isLocal ? "P LY" : "P GY");
+						DrawGdiJointLoadComponentPlan(plan, pen1, labelFont, blackBrush, xScreen, yScreen, jointX, jointY, jointZ, zAxisX, zAxisY, zAxisZ, StructuralModelAnalysisBridge.GetPowerZ(jointIndex, loadPattern), PowerScale2d, isLocal ? "P LZ" : "P GZ");
+						DrawGdiJointLoadComponentPlan(plan, pen1, labelFont, blackBrush, xScreen, yScreen, jointX, jointY, jointZ, xAxisX, xAxisY, xAxisZ, StructuralModelAnalysisBridge.GetMomentXx(jointIndex, loadPattern), PowerScale2d, isLocal ? "M LXX" : "M GXX");
+						DrawGdiJointLoadComponentPlan(plan, pen1, labelFont, blackBrush, xScreen, yScreen, jointX, jointY, jointZ, yAxisX, yAxisY, yAxisZ, StructuralModelAnalysisBridge.GetMomentYy(jointIndex, loadPattern), PowerScale2d, isLocal ? "M LYY" : "M GYY");
+						DrawGdiJointLoadComponentPlan(plan, pen1, labelFont, blackBrush, xScreen, yScreen, jointX, jointY, jointZ, zAxisX, zAxisY, zAxisZ, StructuralModelAnalysisBridge.GetMomentZz(jointIndex, loadPattern), PowerScale2d, isLocal ? "M LZZ" : "M GZZ");
 					}
 					#endregion
 				}
@@ -498,47 +498,47 @@ namespace MIBEZO
 			#region Draw Diaphragms
 			// This runs after the joint loop because it needs the per-diaphragm sums and counts
 			// gathered there.
-			if (num7 == 1 & Myglobals.TahreekMaskat2d == 0d & !(Myglobals.DrawDiagram == 3))
+			if (showDiaphragms == 1 & Myglobals.TahreekMaskat2d == 0d & !(Myglobals.DrawDiagram == 3))
 			{
-				float[] array2 = new float[4] { 5f, 3f, 5f, 3f };
+				float[] dashPattern = new float[4] { 5f, 3f, 5f, 3f };
 				pen1 = new Pen(Color.Gray, 1f);
-				pen1.DashPattern = array2;
+				pen1.DashPattern = dashPattern;
 				SolidBrush diaphragmHub = new SolidBrush(Color.Red);
 
-				for (int num24 = 1; num24 <= Diaphragms.Number; num24++)
+				for (int diaphragmNo = 1; diaphragmNo <= Diaphragms.Number; diaphragmNo++)
 				{
 					// Diaphragms with no joints on this storey are skipped, which also keeps the
 					// average below from dividing by zero.
-					if (countDia[num24] > 0)
+					if (countDia[diaphragmNo] > 0)
 					{
 						// After analysis the centre is the diaphragm's own point projected to the
 						// plan. Otherwise it is the mean screen position of its joints, so joints
 						// at (100,200) and (140,260) give (120,230).
 						if (Myglobals.IfAnalysis == 1)
 						{
-							AmsDraw.Get2DCoordinate(Diaphragms.X[num24], Diaphragms.Y[num24], Diaphragms.Z[num24]);
-							sumXDia[num24] = AmsDraw.Xint;
-							sumYDia[num24] = AmsDraw.Yint;
+							AmsDraw.Get2DCoordinate(Diaphragms.X[diaphragmNo], Diaphragms.Y[diaphragmNo], Diaphragms.Z[diaphragmNo]);
+							sumXDia[diaphragmNo] = AmsDraw.Xint;
+							sumYDia[diaphragmNo] = AmsDraw.Yint;
 						}
 						else
 						{
-							sumXDia[num24] /= countDia[num24];
-							sumYDia[num24] /= countDia[num24];
+							sumXDia[diaphragmNo] /= countDia[diaphragmNo];
+							sumYDia[diaphragmNo] /= countDia[diaphragmNo];
 						}
 					}
 				}
-				for (int num25 = 1; num25 <= StructuralModelAnalysisBridge.GetJointCount(); num25++)
+				for (int hookJoint = 1; hookJoint <= StructuralModelAnalysisBridge.GetJointCount(); hookJoint++)
 				{
-					if (StructuralModelAnalysisBridge.GetVisible(num25) != 0)
+					if (StructuralModelAnalysisBridge.GetVisible(hookJoint) != 0)
 					{
 						continue;
 					}
 					// Uses the same visibility, level and index tests as the collecting loop, so
 					// every hook ends at a centre that has been computed.
-					if (Math.Abs(StructuralModelAnalysisBridge.GetZ(num25) - levelValue[Myglobals.SelectedStory]) <= tollerance & StructuralModelAnalysisBridge.GetDiaphragmIndex(num25) > 0)
+					if (Math.Abs(StructuralModelAnalysisBridge.GetZ(hookJoint) - levelValue[Myglobals.SelectedStory]) <= tollerance & StructuralModelAnalysisBridge.GetDiaphragmIndex(hookJoint) > 0)
 					{
-						int diaphragmIndex = StructuralModelAnalysisBridge.GetDiaphragmIndex(num25);
-						plan.DrawLine(pen1, StructuralModelAnalysisBridge.GetDisplay2dX(num25), StructuralModelAnalysisBridge.GetDisplay2dY(num25), sumXDia[diaphragmIndex], sumYDia[diaphragmIndex]);
+						int diaphragmIndex = StructuralModelAnalysisBridge.GetDiaphragmIndex(hookJoint);
+						plan.DrawLine(pen1, StructuralModelAnalysisBridge.GetDisplay2dX(hookJoint), StructuralModelAnalysisBridge.GetDisplay2dY(hookJoint), sumXDia[diaphragmIndex], sumYDia[diaphragmIndex]);
 					}
 				}
 				// Names and red hubs are drawn after the dashed hooks so that they sit on top. The
@@ -547,7 +547,7 @@ namespace MIBEZO
 				{
 					if (countDia[i] > 0)
 					{
-						plan.DrawString(Diaphragms.Name[i], font1, solidBrush1, sumXDia[i] + 5f, sumYDia[i] - 10f);
+						plan.DrawString(Diaphragms.Name[i], labelFont, blackBrush, sumXDia[i] + 5f, sumYDia[i] - 10f);
 						plan.FillEllipse(diaphragmHub, sumXDia[i] - 6f, sumYDia[i] - 6f, 12f, 12f);
 					}
 				}

@@ -45,7 +45,7 @@ namespace MIBEZO
             Pen MyPen2 = new System.Drawing.Pen(System.Drawing.Color.Chocolate, 2);
             System.Drawing.Font StyleNameFont = new System.Drawing.Font("Tahoma", Myglobals.TheFontSize, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
             SolidBrush brush = new SolidBrush(System.Drawing.Color.Black);
-            SolidBrush brush1 = new SolidBrush(System.Drawing.Color.Black);
+            SolidBrush stripNameBrush = new SolidBrush(System.Drawing.Color.Black);
 
             Single[] dashPattern = { 5, 3, 5, 3 };
             Pen dotted = new Pen(System.Drawing.Color.Black, 1);
@@ -103,7 +103,7 @@ namespace MIBEZO
                                 // This is the integer screen midpoint of the segment. The division
                                 // truncates, so 101 and 110 give 105.
                                 xx = (Strip.PointX2d[i, jj] + Strip.PointX2d[i, jj + 1]) / 2; yy = (Strip.PointY2d[i, jj] + Strip.PointY2d[i, jj + 1]) / 2;
-                                MygGraphics.DrawString("ST " + i.ToString(), StyleNameFont, brush1, xx, yy);
+                                MygGraphics.DrawString("ST " + i.ToString(), StyleNameFont, stripNameBrush, xx, yy);
                             }
                             if (Strip.Selected[i] == 1)
                             {
@@ -764,17 +764,17 @@ namespace MIBEZO
             {
                 for (int ii = 1; ii <= GridPoint.Number2d; ii++)
                 {
-                    StructuralGridPoint gp2 = GridStoreAccess.EnsureGridPoint(ii);
+                    StructuralGridPoint planGridPoint = GridStoreAccess.EnsureGridPoint(ii);
                     PointNumber = PointNumber + 1;
-                    var gp3 = GridStoreAccess.EnsureGridPoint(PointNumber);
-                    gp3.XReal = gp2.XReal;
-                    gp3.YReal = gp2.YReal;
-                    gp3.ZReal = levelValue[kk];
-                    string a = gp2.Name2d ?? string.Empty;
+                    var levelGridPoint = GridStoreAccess.EnsureGridPoint(PointNumber);
+                    levelGridPoint.XReal = planGridPoint.XReal;
+                    levelGridPoint.YReal = planGridPoint.YReal;
+                    levelGridPoint.ZReal = levelValue[kk];
+                    string planName = planGridPoint.Name2d ?? string.Empty;
                     // Guards against a missing or too short levelName. The plan name is used alone
                     // when the level name is empty.
-                    string b = (levelName != null && kk < levelName.Length) ? (levelName[kk] ?? string.Empty) : string.Empty;
-                    gp3.Name3d = string.IsNullOrEmpty(b) ? a : a + "  " + b;
+                    string levelLabel = (levelName != null && kk < levelName.Length) ? (levelName[kk] ?? string.Empty) : string.Empty;
+                    levelGridPoint.Name3d = string.IsNullOrEmpty(levelLabel) ? planName : planName + "  " + levelLabel;
 
                 }
             }
@@ -880,15 +880,15 @@ namespace MIBEZO
             {
                 for (int ii = 1; ii <= GridPoint.Number2d; ii++)
                 {
-                    StructuralGridPoint gp2 = GridStoreAccess.EnsureGridPoint(ii);
+                    StructuralGridPoint planGridPoint = GridStoreAccess.EnsureGridPoint(ii);
                     PointNumber = PointNumber + 1;
-                    var gp3 = GridStoreAccess.EnsureGridPoint(PointNumber);
-                    double x = gp2.XReal; double y = -1 * gp2.YReal; double z = -1 * levelValue[kk];
+                    var levelGridPoint = GridStoreAccess.EnsureGridPoint(PointNumber);
+                    double x = planGridPoint.XReal; double y = -1 * planGridPoint.YReal; double z = -1 * levelValue[kk];
                     var pG = new Math3DP.PointG(x, y, z);
                     pG.RotateX = Myglobals.tXValue; pG.RotateY = Myglobals.tYValue; pG.RotateZ = Myglobals.tZValue; pG.DrawPoint();
-                    gp3.X3d = Myglobals.TheX3d;
-                    gp3.Y3d = Myglobals.TheY3d;
-                    gp3.Name3d = gp2.Name2d + "  " + levelName[kk];
+                    levelGridPoint.X3d = Myglobals.TheX3d;
+                    levelGridPoint.Y3d = Myglobals.TheY3d;
+                    levelGridPoint.Name3d = planGridPoint.Name2d + "  " + levelName[kk];
 
                 }
             }

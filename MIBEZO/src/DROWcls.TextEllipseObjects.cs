@@ -40,8 +40,8 @@ namespace MIBEZO
                     // The font height is the item's size scaled by the plan zoom, in pixels. For
                     // example, Size 0.25 at Zoom2d 40 gives 10 px. A size or zoom of zero makes
                     // the Font constructor throw.
-                    float dFont1 = (float)(Main.TextObject[i].Size * Myglobals.Zoom2d);
-                    System.Drawing.Font fontObject = new System.Drawing.Font(Main.TextObject[i].FontName, dFont1, FontStyle.Regular, GraphicsUnit.Pixel);
+                    float fontHeight = (float)(Main.TextObject[i].Size * Myglobals.Zoom2d);
+                    System.Drawing.Font fontObject = new System.Drawing.Font(Main.TextObject[i].FontName, fontHeight, FontStyle.Regular, GraphicsUnit.Pixel);
                     // A null Val throws here.
                     String strObject = Main.TextObject[i].Val.ToString();
                     // Width and height are rounded to whole pixels. The same rounded values build
@@ -172,12 +172,12 @@ namespace MIBEZO
                 SolidBrush brush = Core.Model.GraphicDrawStyle.CreateFill(Main.TextObjectE[i].Color, Main.TextObjectE[i].InLayer);
 
                 // The font height scales with Zoomelev here, not Zoom2d.
-                float dFont1 = (float)(Main.TextObjectE[i].Size * Myglobals.Zoomelev);
-                System.Drawing.Font font = new System.Drawing.Font(Main.TextObjectE[i].FontName, dFont1, FontStyle.Regular, GraphicsUnit.Pixel);
+                float fontHeight = (float)(Main.TextObjectE[i].Size * Myglobals.Zoomelev);
+                System.Drawing.Font font = new System.Drawing.Font(Main.TextObjectE[i].FontName, fontHeight, FontStyle.Regular, GraphicsUnit.Pixel);
 
-                String str = Main.TextObjectE[i].Val.ToString();
-                int Width = Convert.ToInt32(g.MeasureString(str, font).Width);
-                int Height = Convert.ToInt32(g.MeasureString(str, font).Height);
+                String labelText = Main.TextObjectE[i].Val.ToString();
+                int Width = Convert.ToInt32(g.MeasureString(labelText, font).Width);
+                int Height = Convert.ToInt32(g.MeasureString(labelText, font).Height);
                 Main.TextObjectE[i].Width = Width;
                 Main.TextObjectE[i].Height = Height;
                 Main.TextObjectE[i].WidthHeight = Width;
@@ -351,7 +351,7 @@ namespace MIBEZO
 
                                 // Grip squares are a fixed 6 px on screen and have a 1 px black
                                 // border.
-                                Pen pen1 = new Pen(Color.Black, 1);
+                                Pen gripPen = new Pen(Color.Black, 1);
                                 float dSized = (float)(4 * Myglobals.Zoom2d);
                                 dSized = 6;
                                 Brush brushsub = new SolidBrush(ColorSub1);
@@ -365,7 +365,7 @@ namespace MIBEZO
                                     // The centre grip is drawn before the loop because the loop
                                     // overwrites x2d and y2d with each axis grip's position.
                                     g.FillRectangle(brushsub, x2d-dSized/2, y2d-dSized/2, dSized, dSized);
-                                    g.DrawRectangle(pen1, x2d-dSized/2, y2d-dSized / 2, dSized, dSized);
+                                    g.DrawRectangle(gripPen, x2d-dSized/2, y2d-dSized / 2, dSized, dSized);
 
                                     // All four axis grips share the normal grip colour when the
                                     // ellipse is only selected.
@@ -375,7 +375,7 @@ namespace MIBEZO
                                         x2d =Main.EllipseObject[i].X2dsub[j];
                                         y2d =Main.EllipseObject[i].Y2dsub[j];
                                         g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                        g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                        g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                     }
 
                                
@@ -390,7 +390,7 @@ namespace MIBEZO
                                         brushsub = new SolidBrush(ColorSub2);
                                         g.ResetTransform(); 
                                         g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                        g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                        g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                         brushsub = new SolidBrush(ColorSub1);
                                         for (int j = 1; j <= 4; j++)
                                         {
@@ -398,7 +398,7 @@ namespace MIBEZO
                                             x2d = Main.EllipseObject[i].X2dsub[j];
                                             y2d = Main.EllipseObject[i].Y2dsub[j];
                                             g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                            g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                            g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                         }
                                     }
                                     else
@@ -406,7 +406,7 @@ namespace MIBEZO
                                         brushsub = new SolidBrush(ColorSub1);
                                         g.ResetTransform(); 
                                         g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                        g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                        g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                         for (int j = 1; j <= 4; j++)
                                         {
                                             brushsub = new SolidBrush(ColorSub1);
@@ -416,7 +416,7 @@ namespace MIBEZO
                                             x2d = Main.EllipseObject[i].X2dsub[j];
                                             y2d = Main.EllipseObject[i].Y2dsub[j];
                                             g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                            g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                            g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                         }
                                     }
 
@@ -542,7 +542,7 @@ namespace MIBEZO
                                 Color ColorSub1 = Classes.PlanView.PlanVisualStyle.Grip;
                                 Color ColorSub2 = Classes.PlanView.PlanVisualStyle.GripActive;
 
-                                Pen pen1 = new Pen(Color.Black, 1);
+                                Pen gripPen = new Pen(Color.Black, 1);
                                 float dSized = (float)(4 * Myglobals.Zoomelev);
                                 dSized = 6;
                                 Brush brushsub = new SolidBrush(ColorSub1);
@@ -551,14 +551,14 @@ namespace MIBEZO
                                 {
                                     g.ResetTransform();
                                     g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                    g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                    g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
 
                                     for (int j = 1; j <= 4; j++)
                                     {
                                         x2d = Main.EllipseObjectE[i].X2dsub[j];
                                         y2d = Main.EllipseObjectE[i].Y2dsub[j];
                                         g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                        g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                        g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                     }
                                 }
                                 if (Main.EllipseObjectE[i].Selected == 2)
@@ -568,14 +568,14 @@ namespace MIBEZO
                                         brushsub = new SolidBrush(ColorSub2);
                                         g.ResetTransform();
                                         g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                        g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                        g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                         brushsub = new SolidBrush(ColorSub1);
                                         for (int j = 1; j <= 4; j++)
                                         {
                                             x2d = Main.EllipseObjectE[i].X2dsub[j];
                                             y2d = Main.EllipseObjectE[i].Y2dsub[j];
                                             g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                            g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                            g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                         }
                                     }
                                     else
@@ -583,7 +583,7 @@ namespace MIBEZO
                                         brushsub = new SolidBrush(ColorSub1);
                                         g.ResetTransform();
                                         g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                        g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                        g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                         for (int j = 1; j <= 4; j++)
                                         {
                                             brushsub = new SolidBrush(ColorSub1);
@@ -591,7 +591,7 @@ namespace MIBEZO
                                             x2d = Main.EllipseObjectE[i].X2dsub[j];
                                             y2d = Main.EllipseObjectE[i].Y2dsub[j];
                                             g.FillRectangle(brushsub, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
-                                            g.DrawRectangle(pen1, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
+                                            g.DrawRectangle(gripPen, x2d - dSized / 2, y2d - dSized / 2, dSized, dSized);
                                         }
                                     }
                                 }

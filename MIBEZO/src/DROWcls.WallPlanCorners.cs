@@ -16,7 +16,7 @@ namespace MIBEZO
         private void DrawSurfaces2dMergedCorners()
         {
             Graphics ps = PlanVisualStyle.FromPlanImage(ViewRenderTargets.PlanBaseOr(F).Image);
-            Pen pen1 = new Pen(Color.Brown, 2);
+            Pen selectedEndPen = new Pen(Color.Brown, 2);
             // T is the fill alpha. A transparency degree of 3 gives 10 + 90 = 100. Color.FromArgb
             // throws for alpha above 255, so degrees above 8 are out of range.
             var bmd = new { g = ps, T = 10 + 30 * Myglobals.transparencyDegreeS };
@@ -228,19 +228,19 @@ namespace MIBEZO
                                 int y = ShellArchStoreAccess.EnsureShellArch(j).PointY2d[pt] - 5;
                                 int x2 = ShellArchStoreAccess.EnsureShellArch(j).PointX2d[pt] + 5;
                                 int y2 = ShellArchStoreAccess.EnsureShellArch(j).PointY2d[pt] + 5;
-                                bmd.g.DrawLine(pen1, x, y, x2, y2);
+                                bmd.g.DrawLine(selectedEndPen, x, y, x2, y2);
                                 x = ShellArchStoreAccess.EnsureShellArch(j).PointX2d[pt] + 5;
                                 y = ShellArchStoreAccess.EnsureShellArch(j).PointY2d[pt] - 5;
                                 x2 = ShellArchStoreAccess.EnsureShellArch(j).PointX2d[pt] - 5;
                                 y2 = ShellArchStoreAccess.EnsureShellArch(j).PointY2d[pt] + 5;
-                                bmd.g.DrawLine(pen1, x, y, x2, y2);
+                                bmd.g.DrawLine(selectedEndPen, x, y, x2, y2);
                             }
                         }
                     }
                 }
             }
 
-            pen1.Dispose();
+            selectedEndPen.Dispose();
         }
 
         private static Point PlanToScreen(double x, double y)
