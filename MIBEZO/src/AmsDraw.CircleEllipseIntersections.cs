@@ -74,7 +74,7 @@ namespace MIBEZO
             double[] intersectionPointX3 = new double[numPoints + 1];
             double[] intersectionPointY3 = new double[numPoints + 1];
 
-            int[] num = new int[numPoints + 1];
+            int[] chordHitCounts = new int[numPoints + 1];
             // *************************************
             double x1 = 0, y1 = 0, x2 = 0, y2 = 0;
             int NN = 0;
@@ -137,7 +137,7 @@ namespace MIBEZO
                 {
                     // Lines and ellipse don't intersect
                     NN = 0;
-                    num[i] = 0;
+                    chordHitCounts[i] = 0;
                 }
                 // An exact zero discriminant is a tangent touch. In floating point this seldom
                 // occurs, so almost every crossing goes through the two-root branch.
@@ -170,12 +170,12 @@ namespace MIBEZO
 
                     if (NN == 1)
                     {
-                        num[i] = 1;
+                        chordHitCounts[i] = 1;
                         intersectionPointX2[i] = xData11; intersectionPointY2[i] = yData11;
                     }
                     else
                     {
-                        num[i] = 0;
+                        chordHitCounts[i] = 0;
                     }
 
                 }
@@ -223,30 +223,30 @@ namespace MIBEZO
                     if (parameter1 == 0 & parameter2 == 0)
                     {
                         NN = 0;
-                        num[i] = 0;
+                        chordHitCounts[i] = 0;
                     }
                     // When both roots are kept, the t1 point is stored first, then the t2 point.
                     if (parameter1 == 1 & parameter2 == 1)
                     {
                         NN = 2;
-                        num[i] = 2;
+                        chordHitCounts[i] = 2;
                         intersectionPointX2[i] = xData11;
                         intersectionPointY2[i] = yData11;
                         intersectionPointX3[i] = xData22;
                         intersectionPointY3[i] = yData22;
                     }
                     // With only one survivor it always goes into the X2/Y2 slot, because the
-                    // packing loop reads X3/Y3 only when num is 2.
+                    // packing loop reads X3/Y3 only when chordHitCounts is 2.
                     if (parameter1 == 0 & parameter2 == 1)
                     {
                         NN = 1;
-                        num[i] = 1;
+                        chordHitCounts[i] = 1;
                         intersectionPointX2[i] = xData22;
                         intersectionPointY2[i] = yData22;
                     }
                     if (parameter1 == 1 & parameter2 == 0)
                     {
-                        num[i] = 1;
+                        chordHitCounts[i] = 1;
                         intersectionPointX2[i] = xData11;
                         intersectionPointY2[i] = yData11;
                     }
@@ -261,12 +261,12 @@ namespace MIBEZO
             // count, which is 0 when nothing crosses.
             for (int i = 1; i <= numPoints; i++)
             {
-                if (num[i] == 1)
+                if (chordHitCounts[i] == 1)
                 {
                     inter = inter + 1;
                     intersectionPointX[inter] = intersectionPointX2[i]; intersectionPointY[inter] = intersectionPointY2[i];
                 }
-                if (num[i] == 2)
+                if (chordHitCounts[i] == 2)
                 {
                     inter = inter + 1;
 

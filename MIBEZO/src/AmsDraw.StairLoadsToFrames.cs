@@ -147,31 +147,31 @@ namespace MIBEZO
                                         // CheckIfPointInAria2D and the k loops below.
                                         var PlanePolyP2x = new System.Collections.Generic.List<double> { 0.0, addDeltaX - dy2, addDeltaX + dy2, cx + dy2, cx - dy2 };
                                         var PlanePolyP2y = new System.Collections.Generic.List<double> { 0.0, addDeltaY - dx2, addDeltaY + dx2, cy + dx2, cy - dx2 };
-                                        int flag1 = 0, flag2 = 0;
+                                        int firstEndOnBeam = 0, secondEndOnBeam = 0;
 
                                         // Flags mark which edge end lies inside the beam's plan
                                         // rectangle. A result from CheckIfPointInAria2D is read
                                         // back through the shared INTERSECTION field right after
                                         // each call, before any other call can overwrite it.
                                         CheckIfPointInAria2D(Px1, Py1, 4, PlanePolyP2x, PlanePolyP2y, 0);
-                                        if (INTERSECTION == 1) flag1 = 1;
+                                        if (INTERSECTION == 1) firstEndOnBeam = 1;
                                         CheckIfPointInAria2D(Px2, Py2, 4, PlanePolyP2x, PlanePolyP2y, 0);
-                                        if (INTERSECTION == 1) flag2 = 1;
+                                        if (INTERSECTION == 1) secondEndOnBeam = 1;
 
                                         // An end that falls within kPlan of either beam joint also
                                         // counts as resting on the beam. This covers an edge that
                                         // ends exactly at a column or joint.
-                                        if (Math.Abs(ax - Px1) <= kPlan && Math.Abs(ay - Py1) <= kPlan) flag1 = 1;
-                                        if (Math.Abs(bx - Px1) <= kPlan && Math.Abs(by - Py1) <= kPlan) flag1 = 1;
-                                        if (Math.Abs(ax - Px2) <= kPlan && Math.Abs(ay - Py2) <= kPlan) flag2 = 1;
-                                        if (Math.Abs(bx - Px2) <= kPlan && Math.Abs(by - Py2) <= kPlan) flag2 = 1;
+                                        if (Math.Abs(ax - Px1) <= kPlan && Math.Abs(ay - Py1) <= kPlan) firstEndOnBeam = 1;
+                                        if (Math.Abs(bx - Px1) <= kPlan && Math.Abs(by - Py1) <= kPlan) firstEndOnBeam = 1;
+                                        if (Math.Abs(ax - Px2) <= kPlan && Math.Abs(ay - Py2) <= kPlan) secondEndOnBeam = 1;
+                                        if (Math.Abs(bx - Px2) <= kPlan && Math.Abs(by - Py2) <= kPlan) secondEndOnBeam = 1;
 
                                         // With only one end on the beam, the other end is moved to
                                         // where the edge crosses the rectangle's outline. A
                                         // crossing within kPlan of the end already inside is
                                         // skipped, so the moved end never lands on that same
                                         // point.
-                                        if ((flag1 == 1) && (flag2 != 1))
+                                        if ((firstEndOnBeam == 1) && (secondEndOnBeam != 1))
                                         {
                                             for (int k = 1; k <= 4; k++)
                                             {
@@ -183,12 +183,12 @@ namespace MIBEZO
                                                 TwoLinesIntersection2DTrim(0, runX1, runY1, runX2, runY2, px1, py1, px2, py2);
                                                 if (INTERSECTION == 1 && (Math.Abs(Xdouble - Px1) > kPlan || Math.Abs(Ydouble - Py1) > kPlan))
                                                 {
-                                                    flag2 = 1; Px2 = Xdouble; Py2 = Ydouble; break;
+                                                    secondEndOnBeam = 1; Px2 = Xdouble; Py2 = Ydouble; break;
                                                 }
                                             }
                                         }
 
-                                        if ((flag1 != 1) && (flag2 == 1))
+                                        if ((firstEndOnBeam != 1) && (secondEndOnBeam == 1))
                                         {
                                             for (int k = 1; k <= 4; k++)
                                             {
@@ -200,7 +200,7 @@ namespace MIBEZO
                                                 TwoLinesIntersection2DTrim(0, runX1, runY1, runX2, runY2, px1, py1, px2, py2);
                                                 if (INTERSECTION == 1 && (Math.Abs(Xdouble - Px2) > kPlan || Math.Abs(Ydouble - Py2) > kPlan))
                                                 {
-                                                    flag1 = 1; Px1 = Xdouble; Py1 = Ydouble; break;
+                                                    firstEndOnBeam = 1; Px1 = Xdouble; Py1 = Ydouble; break;
                                                 }
                                             }
                                         }
@@ -209,7 +209,7 @@ namespace MIBEZO
                                         // 1 and the next becomes end 2. INTERSECTION is reset
                                         // after the first crossing, so that crossing cannot also
                                         // set end 2.
-                                        if ((flag1 != 1) && (flag2 != 1))
+                                        if ((firstEndOnBeam != 1) && (secondEndOnBeam != 1))
                                         {
                                             for (int k = 1; k <= 4; k++)
                                             {
@@ -219,22 +219,22 @@ namespace MIBEZO
                                                 if (k != 4) { px2 = PlanePolyP2x[k + 1]; py2 = PlanePolyP2y[k + 1]; }
                                                 else { px2 = PlanePolyP2x[1]; py2 = PlanePolyP2y[1]; }
                                                 TwoLinesIntersection2DTrim(0, runX1, runY1, runX2, runY2, px1, py1, px2, py2);
-                                                if (INTERSECTION == 1 && flag1 == 0)
+                                                if (INTERSECTION == 1 && firstEndOnBeam == 0)
                                                 {
-                                                    flag1 = 1; Px1 = Xdouble; Py1 = Ydouble; INTERSECTION = 0;
+                                                    firstEndOnBeam = 1; Px1 = Xdouble; Py1 = Ydouble; INTERSECTION = 0;
                                                 }
-                                                if (INTERSECTION == 1 && flag1 == 1)
+                                                if (INTERSECTION == 1 && firstEndOnBeam == 1)
                                                 {
-                                                    flag2 = 1; Px2 = Xdouble; Py2 = Ydouble;
+                                                    secondEndOnBeam = 1; Px2 = Xdouble; Py2 = Ydouble;
                                                 }
                                             }
                                         }
 
                                         // Two ends within kPlan of each other are a touch, not a
-                                        // span. Clearing flag1 drops this beam.
-                                        if (Math.Abs(Px2 - Px1) <= kPlan && Math.Abs(Py2 - Py1) <= kPlan) flag1 = 0;
+                                        // span. Clearing firstEndOnBeam drops this beam.
+                                        if (Math.Abs(Px2 - Px1) <= kPlan && Math.Abs(Py2 - Py1) <= kPlan) firstEndOnBeam = 0;
 
-                                        if (flag1 == 1 && flag2 == 1)
+                                        if (firstEndOnBeam == 1 && secondEndOnBeam == 1)
                                         {
                                             double beamLen = MIBEZO.Core.Model.StructuralModelAnalysisBridge.GetFrameLength(j);
                                             // Distances are measured from the beam's first joint,

@@ -95,20 +95,20 @@ namespace MIBEZO
 					return;
 				}
 				// The story arrays are indexed by story number starting at 1, so each gets length
-				// stories + 1 and slot 0 is never used. Even numbers (array, array3, ...) hold
+				// stories + 1 and slot 0 is never used. Even numbers (pTopSums, vxTopSums, ...) hold
 				// top-of-story sums and the others hold bottom-of-story sums.
-				double[] array = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array2 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array3 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array4 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array5 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array6 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array7 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array8 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array9 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array10 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array11 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
-				double[] array12 = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] pTopSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] pBottomSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] vxTopSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] vxBottomSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] vyTopSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] vyBottomSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] tTopSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] tBottomSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] mxTopSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] mxBottomSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] myTopSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
+				double[] myBottomSums = new double[StructuralModelAnalysisBridge.GetStoryNumbers() + 1];
 				if (ModalEqComb == 1)
 				{
 					int num = ModeNo - 1;
@@ -116,26 +116,26 @@ namespace MIBEZO
 					{
 						// The joint, frame and story counts come back from the bridge on every
 						// mode. They are assumed to stay fixed for the whole combination.
-						int num2 = StructuralModelAnalysisBridge.GetJointCount() - 1;
-						for (int j = 0; j <= num2; j++)
+						int lastJoint = StructuralModelAnalysisBridge.GetJointCount() - 1;
+						for (int j = 0; j <= lastJoint; j++)
 						{
 							JDDa[j, 0] += JDD[j, i, 0] * JDD[j, i, 0];
 							JDDa[j, 1] += JDD[j, i, 1] * JDD[j, i, 1];
-							int num3 = 5;
-							for (int k = 0; k <= num3; k++)
+							int lastDof = 5;
+							for (int k = 0; k <= lastDof; k++)
 							{
 								JDa[j, k] += JD[j, i, k] * JD[j, i, k];
 								JRa[j, k] += JR[j, i, k] * JR[j, i, k];
 							}
 						}
-						int num4 = StructuralModelAnalysisBridge.GetFrameCount() - 1;
-						for (int j = 0; j <= num4; j++)
+						int lastFrame = StructuralModelAnalysisBridge.GetFrameCount() - 1;
+						for (int j = 0; j <= lastFrame; j++)
 						{
 							// Frames are numbered from 1 at the bridge, so the call takes j + 1.
 							// The section loop uses <= and so visits count + 1 stations (indices 0
 							// to count).
-							int num5 = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j + 1);
-							for (int k = 0; k <= num5; k++)
+							int sectionCount = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j + 1);
+							for (int k = 0; k <= sectionCount; k++)
 							{
 								FD1a[j, k] += FD1[j, i, k] * FD1[j, i, k];
 								FD2a[j, k] += FD2[j, i, k] * FD2[j, i, k];
@@ -151,21 +151,21 @@ namespace MIBEZO
 								FD9La[j, k] += FD9L[j, i, k] * FD9L[j, i, k];
 							}
 						}
-						int num6 = StructuralModelAnalysisBridge.GetStoryNumbers();
-						for (int l = 1; l <= num6; l++)
+						int storyCount = StructuralModelAnalysisBridge.GetStoryNumbers();
+						for (int l = 1; l <= storyCount; l++)
 						{
-							array[l] += PStoryForcesT[i, l] * PStoryForcesT[i, l];
-							array3[l] += VxStoryForcesT[i, l] * VxStoryForcesT[i, l];
-							array5[l] += VyStoryForcesT[i, l] * VyStoryForcesT[i, l];
-							array7[l] += TStoryForcesT[i, l] * TStoryForcesT[i, l];
-							array9[l] += MxStoryForcesT[i, l] * MxStoryForcesT[i, l];
-							array11[l] += MyStoryForcesT[i, l] * MyStoryForcesT[i, l];
-							array2[l] += PStoryForcesB[i, l] * PStoryForcesB[i, l];
-							array4[l] += VxStoryForcesB[i, l] * VxStoryForcesB[i, l];
-							array6[l] += VyStoryForcesB[i, l] * VyStoryForcesB[i, l];
-							array8[l] += TStoryForcesB[i, l] * TStoryForcesB[i, l];
-							array10[l] += MxStoryForcesB[i, l] * MxStoryForcesB[i, l];
-							array12[l] += MyStoryForcesB[i, l] * MyStoryForcesB[i, l];
+							pTopSums[l] += PStoryForcesT[i, l] * PStoryForcesT[i, l];
+							vxTopSums[l] += VxStoryForcesT[i, l] * VxStoryForcesT[i, l];
+							vyTopSums[l] += VyStoryForcesT[i, l] * VyStoryForcesT[i, l];
+							tTopSums[l] += TStoryForcesT[i, l] * TStoryForcesT[i, l];
+							mxTopSums[l] += MxStoryForcesT[i, l] * MxStoryForcesT[i, l];
+							myTopSums[l] += MyStoryForcesT[i, l] * MyStoryForcesT[i, l];
+							pBottomSums[l] += PStoryForcesB[i, l] * PStoryForcesB[i, l];
+							vxBottomSums[l] += VxStoryForcesB[i, l] * VxStoryForcesB[i, l];
+							vyBottomSums[l] += VyStoryForcesB[i, l] * VyStoryForcesB[i, l];
+							tBottomSums[l] += TStoryForcesB[i, l] * TStoryForcesB[i, l];
+							mxBottomSums[l] += MxStoryForcesB[i, l] * MxStoryForcesB[i, l];
+							myBottomSums[l] += MyStoryForcesB[i, l] * MyStoryForcesB[i, l];
 						}
 					}
 					int num7 = StructuralModelAnalysisBridge.GetJointCount() - 1;
@@ -180,8 +180,8 @@ namespace MIBEZO
 						// They are assumed to be 0 on entry as well.
 						JDDa[j, 0] = 0.0;
 						JDDa[j, 1] = 0.0;
-						int num8 = 5;
-						for (int k = 0; k <= num8; k++)
+						int lastDof = 5;
+						for (int k = 0; k <= lastDof; k++)
 						{
 							JDdir[j, SelectedDOF, k] = Math.Sqrt(JDa[j, k]);
 							JRdir[j, SelectedDOF, k] = Math.Sqrt(JRa[j, k]);
@@ -192,8 +192,8 @@ namespace MIBEZO
 					int num9 = StructuralModelAnalysisBridge.GetFrameCount() - 1;
 					for (int j = 0; j <= num9; j++)
 					{
-						int num10 = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j + 1);
-						for (int k = 0; k <= num10; k++)
+						int sectionCount = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j + 1);
+						for (int k = 0; k <= sectionCount; k++)
 						{
 							FD1dir[j, SelectedDOF, k] = Math.Sqrt(FD1a[j, k]);
 							FD2dir[j, SelectedDOF, k] = Math.Sqrt(FD2a[j, k]);
@@ -224,18 +224,18 @@ namespace MIBEZO
 					int num11 = StructuralModelAnalysisBridge.GetStoryNumbers();
 					for (int l = 1; l <= num11; l++)
 					{
-						PTdir[l, SelectedDOF] = Math.Sqrt(array[l]);
-						VxTdir[l, SelectedDOF] = Math.Sqrt(array3[l]);
-						VyTdir[l, SelectedDOF] = Math.Sqrt(array5[l]);
-						TTdir[l, SelectedDOF] = Math.Sqrt(array7[l]);
-						MxTdir[l, SelectedDOF] = Math.Sqrt(array9[l]);
-						MyTdir[l, SelectedDOF] = Math.Sqrt(array11[l]);
-						PBdir[l, SelectedDOF] = Math.Sqrt(array2[l]);
-						VxBdir[l, SelectedDOF] = Math.Sqrt(array4[l]);
-						VyBdir[l, SelectedDOF] = Math.Sqrt(array6[l]);
-						TBdir[l, SelectedDOF] = Math.Sqrt(array8[l]);
-						MxBdir[l, SelectedDOF] = Math.Sqrt(array10[l]);
-						MyBdir[l, SelectedDOF] = Math.Sqrt(array12[l]);
+						PTdir[l, SelectedDOF] = Math.Sqrt(pTopSums[l]);
+						VxTdir[l, SelectedDOF] = Math.Sqrt(vxTopSums[l]);
+						VyTdir[l, SelectedDOF] = Math.Sqrt(vyTopSums[l]);
+						TTdir[l, SelectedDOF] = Math.Sqrt(tTopSums[l]);
+						MxTdir[l, SelectedDOF] = Math.Sqrt(mxTopSums[l]);
+						MyTdir[l, SelectedDOF] = Math.Sqrt(myTopSums[l]);
+						PBdir[l, SelectedDOF] = Math.Sqrt(pBottomSums[l]);
+						VxBdir[l, SelectedDOF] = Math.Sqrt(vxBottomSums[l]);
+						VyBdir[l, SelectedDOF] = Math.Sqrt(vyBottomSums[l]);
+						TBdir[l, SelectedDOF] = Math.Sqrt(tBottomSums[l]);
+						MxBdir[l, SelectedDOF] = Math.Sqrt(mxBottomSums[l]);
+						MyBdir[l, SelectedDOF] = Math.Sqrt(myBottomSums[l]);
 					}
 				}
 				// Code 1 has already written its results, so only code 2 goes on. Any other code
@@ -247,25 +247,25 @@ namespace MIBEZO
 				int num12 = ModeNo - 1;
 				for (int i = 0; i <= num12; i++)
 				{
-					int num13 = StructuralModelAnalysisBridge.GetJointCount() - 1;
-					for (int j = 0; j <= num13; j++)
+					int lastJoint = StructuralModelAnalysisBridge.GetJointCount() - 1;
+					for (int j = 0; j <= lastJoint; j++)
 					{
 						// Absolute sum adds up |value| for each mode with no square root. Example:
 						// 3 and -4 give 7, which is never less than the SRSS result of 5.
 						JDDa[j, 0] += Math.Abs(JDD[j, i, 0]);
 						JDDa[j, 1] += Math.Abs(JDD[j, i, 1]);
-						int num14 = 5;
-						for (int k = 0; k <= num14; k++)
+						int lastDof = 5;
+						for (int k = 0; k <= lastDof; k++)
 						{
 							JDa[j, k] += Math.Abs(JD[j, i, k]);
 							JRa[j, k] += Math.Abs(JR[j, i, k]);
 						}
 					}
-					int num15 = StructuralModelAnalysisBridge.GetFrameCount() - 1;
-					for (int j = 0; j <= num15; j++)
+					int lastFrame = StructuralModelAnalysisBridge.GetFrameCount() - 1;
+					for (int j = 0; j <= lastFrame; j++)
 					{
-						int num16 = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j + 1);
-						for (int k = 0; k <= num16; k++)
+						int sectionCount = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j + 1);
+						for (int k = 0; k <= sectionCount; k++)
 						{
 							FD1a[j, k] += Math.Abs(FD1[j, i, k]);
 							FD2a[j, k] += Math.Abs(FD2[j, i, k]);
@@ -281,21 +281,21 @@ namespace MIBEZO
 							FD9La[j, k] += Math.Abs(FD9L[j, i, k]);
 						}
 					}
-					int num17 = StructuralModelAnalysisBridge.GetStoryNumbers();
-					for (int l = 1; l <= num17; l++)
+					int storyCount = StructuralModelAnalysisBridge.GetStoryNumbers();
+					for (int l = 1; l <= storyCount; l++)
 					{
-						array[l] += Math.Abs(PStoryForcesT[i, l]);
-						array3[l] += Math.Abs(VxStoryForcesT[i, l]);
-						array5[l] += Math.Abs(VyStoryForcesT[i, l]);
-						array7[l] += Math.Abs(TStoryForcesT[i, l]);
-						array9[l] += Math.Abs(MxStoryForcesT[i, l]);
-						array11[l] += Math.Abs(MyStoryForcesT[i, l]);
-						array2[l] += Math.Abs(PStoryForcesB[i, l]);
-						array4[l] += Math.Abs(VxStoryForcesB[i, l]);
-						array6[l] += Math.Abs(VyStoryForcesB[i, l]);
-						array8[l] += Math.Abs(TStoryForcesB[i, l]);
-						array10[l] += Math.Abs(MxStoryForcesB[i, l]);
-						array12[l] += Math.Abs(MyStoryForcesB[i, l]);
+						pTopSums[l] += Math.Abs(PStoryForcesT[i, l]);
+						vxTopSums[l] += Math.Abs(VxStoryForcesT[i, l]);
+						vyTopSums[l] += Math.Abs(VyStoryForcesT[i, l]);
+						tTopSums[l] += Math.Abs(TStoryForcesT[i, l]);
+						mxTopSums[l] += Math.Abs(MxStoryForcesT[i, l]);
+						myTopSums[l] += Math.Abs(MyStoryForcesT[i, l]);
+						pBottomSums[l] += Math.Abs(PStoryForcesB[i, l]);
+						vxBottomSums[l] += Math.Abs(VxStoryForcesB[i, l]);
+						vyBottomSums[l] += Math.Abs(VyStoryForcesB[i, l]);
+						tBottomSums[l] += Math.Abs(TStoryForcesB[i, l]);
+						mxBottomSums[l] += Math.Abs(MxStoryForcesB[i, l]);
+						myBottomSums[l] += Math.Abs(MyStoryForcesB[i, l]);
 					}
 				}
 				int num18 = StructuralModelAnalysisBridge.GetJointCount() - 1;
@@ -307,8 +307,8 @@ namespace MIBEZO
 					JDDdir[j, SelectedDOF, 1] = JDDa[j, 1];
 					JDDa[j, 0] = 0.0;
 					JDDa[j, 1] = 0.0;
-					int num19 = 5;
-					for (int k = 0; k <= num19; k++)
+					int lastDof = 5;
+					for (int k = 0; k <= lastDof; k++)
 					{
 						JDdir[j, SelectedDOF, k] = JDa[j, k];
 						JRdir[j, SelectedDOF, k] = JRa[j, k];
@@ -319,8 +319,8 @@ namespace MIBEZO
 				int num20 = StructuralModelAnalysisBridge.GetFrameCount() - 1;
 				for (int j = 0; j <= num20; j++)
 				{
-					int num21 = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j + 1);
-					for (int k = 0; k <= num21; k++)
+					int sectionCount = StructuralModelAnalysisBridge.GetFrameAnalisesSecNumbers(j + 1);
+					for (int k = 0; k <= sectionCount; k++)
 					{
 						FD1dir[j, SelectedDOF, k] = FD1a[j, k];
 						FD2dir[j, SelectedDOF, k] = FD2a[j, k];
@@ -351,18 +351,18 @@ namespace MIBEZO
 				int num22 = StructuralModelAnalysisBridge.GetStoryNumbers();
 				for (int l = 1; l <= num22; l++)
 				{
-					PTdir[l, SelectedDOF] = array[l];
-					VxTdir[l, SelectedDOF] = array3[l];
-					VyTdir[l, SelectedDOF] = array5[l];
-					TTdir[l, SelectedDOF] = array7[l];
-					MxTdir[l, SelectedDOF] = array9[l];
-					MyTdir[l, SelectedDOF] = array11[l];
-					PBdir[l, SelectedDOF] = array2[l];
-					VxBdir[l, SelectedDOF] = array4[l];
-					VyBdir[l, SelectedDOF] = array6[l];
-					TBdir[l, SelectedDOF] = array8[l];
-					MxBdir[l, SelectedDOF] = array10[l];
-					MyBdir[l, SelectedDOF] = array12[l];
+					PTdir[l, SelectedDOF] = pTopSums[l];
+					VxTdir[l, SelectedDOF] = vxTopSums[l];
+					VyTdir[l, SelectedDOF] = vyTopSums[l];
+					TTdir[l, SelectedDOF] = tTopSums[l];
+					MxTdir[l, SelectedDOF] = mxTopSums[l];
+					MyTdir[l, SelectedDOF] = myTopSums[l];
+					PBdir[l, SelectedDOF] = pBottomSums[l];
+					VxBdir[l, SelectedDOF] = vxBottomSums[l];
+					VyBdir[l, SelectedDOF] = vyBottomSums[l];
+					TBdir[l, SelectedDOF] = tBottomSums[l];
+					MxBdir[l, SelectedDOF] = mxBottomSums[l];
+					MyBdir[l, SelectedDOF] = myBottomSums[l];
 				}
 			}
 		}

@@ -578,16 +578,16 @@ namespace MIBEZO
                     double equivalentDiameter = Math.Sqrt(4.0 * loadLength * loadWidth / pi);
                     double depthRatio = HW / equivalentDiameter;
                     double depthCorrection = 1.0;
-                    double num7 = SoilA;
+                    double soilA = SoilA;
                     double[] CK7 = new double[7]
                     {
-                        0.666 + num7 * 0.3519,
-                        0.496 + num7 * 0.5295,
-                        0.356 + num7 * 0.6735,
-                        0.3033 + num7 * 0.7328,
-                        0.2625 + num7 * 0.7583,
-                        0.225 + num7 * 0.8072,
-                        0.196 + num7 * 0.8148
+                        0.666 + soilA * 0.3519,
+                        0.496 + soilA * 0.5295,
+                        0.356 + soilA * 0.6735,
+                        0.3033 + soilA * 0.7328,
+                        0.2625 + soilA * 0.7583,
+                        0.225 + soilA * 0.8072,
+                        0.196 + soilA * 0.8148
                     };
                     // depthCorrection is a correction that depends on layer depth over that diameter; each
                     // tabulated value is linear in SoilA.

@@ -607,7 +607,7 @@ namespace MIBEZO
             var footingFootingNumber = 0;
             // Sized as the footing designer does, one slot per shell beyond the footing count.
             SizeFootingArrays(StructuralModelAnalysisBridge.GetShellCount());
-            var list1 = new double[index + 1];
+            var insideDistances = new double[index + 1];
             var insideJoints = new int[index + 1];
             var slotOrder = new int[index + 1];
             for (var i = 1; i <= index; i++)
@@ -623,8 +623,8 @@ namespace MIBEZO
                 var numberIn = 0;
                 // Reset every slot to 1000.0 so distances from the previous shell can't win the
                 // sort. A real distance above 1000 would tie or lose against empty slots.
-                for (var j = 0; j < list1.Length; j++)
-                    list1[j] = 1000.0;
+                for (var j = 0; j < insideDistances.Length; j++)
+                    insideDistances[j] = 1000.0;
                 for (var ii = 1; ii <= index; ii++)
                 {
                     var jointNumber1 = List1[ii];
@@ -646,10 +646,10 @@ namespace MIBEZO
                         // Vertex slots run 1..shellPointNumber-1; the extra slot repeats vertex 1
                         // so the outline is closed.
                         shellOutline[shellPointNumber] = shellOutline[1];
-                        var colide = 0; int num1 = shellPointNumber;
-                        // prev starts at the last real vertex (num1 - 1), so the first edge tested
+                        var colide = 0; int closingSlot = shellPointNumber;
+                        // prev starts at the last real vertex (closingSlot - 1), so the first edge tested
                         // is the closing edge from the last vertex back to vertex 1.
-                        for (int vertexIndex = 1, prev = num1 - 1; vertexIndex < num1; prev = vertexIndex++)
+                        for (int vertexIndex = 1, prev = closingSlot - 1; vertexIndex < closingSlot; prev = vertexIndex++)
                         {
                             // Even-odd ray cast: each polygon edge that straddles the joint's Y
                             // and lies to the right of the joint flips colide, so colide ends at 1
@@ -662,7 +662,7 @@ namespace MIBEZO
                         {
                             numberIn++;
                             insideJoints[numberIn] = jointNumber1;
-                            list1[numberIn] = AmsDraw.Length2D(NXFooting, NYFooting, xj, yj);
+                            insideDistances[numberIn] = AmsDraw.Length2D(NXFooting, NYFooting, xj, yj);
                         }
                     }
                 }
@@ -673,7 +673,7 @@ namespace MIBEZO
                     // slotOrder holds slots 1..index, and unused slots keep the 1000.0 distance, so the
                     // first item is the inside joint nearest the shell centre. Slot 0 is left out,
                     // and every support joint has a slot.
-                    var data = slotOrder.OrderBy((j => list1[j])).ToList<int>();
+                    var data = slotOrder.OrderBy((j => insideDistances[j])).ToList<int>();
                     var index2 = data[0];
                     JointInFooting[footingFootingNumber] = insideJoints[index2];
                 }

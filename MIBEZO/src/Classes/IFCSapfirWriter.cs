@@ -1008,13 +1008,13 @@ namespace MIBEZO.Classes
 
         private void AddContained(int spatialId, int productId)
         {
-            List<int> list;
-            if (!_contained.TryGetValue(spatialId, out list))
+            List<int> productIds;
+            if (!_contained.TryGetValue(spatialId, out productIds))
             {
-                list = new List<int>();
-                _contained[spatialId] = list;
+                productIds = new List<int>();
+                _contained[spatialId] = productIds;
             }
-            list.Add(productId);
+            productIds.Add(productId);
         }
 
         // ================================================================
@@ -1538,25 +1538,25 @@ namespace MIBEZO.Classes
         /// </summary>
         private static string ToIfcGuid(Guid guid)
         {
-            byte[] b = guid.ToByteArray();
-            uint[] num = new uint[6];
-            // The first uint is split as its top 8 bits (num[0]) and its low 24 bits (num[1]), so
+            byte[] guidBytes = guid.ToByteArray();
+            uint[] guidGroups = new uint[6];
+            // The first uint is split as its top 8 bits (guidGroups[0]) and its low 24 bits (guidGroups[1]), so
             // every group fits in its character count.
-            num[0] = BitConverter.ToUInt32(b, 0) / 16777216u;
-            num[1] = BitConverter.ToUInt32(b, 0) % 16777216u;
-            // Two bytes from the 16-bit word plus b[6] form 24 bits: max 65535 * 256 + 255 =
+            guidGroups[0] = BitConverter.ToUInt32(guidBytes, 0) / 16777216u;
+            guidGroups[1] = BitConverter.ToUInt32(guidBytes, 0) % 16777216u;
+            // Two bytes from the 16-bit word plus guidBytes[6] form 24 bits: max 65535 * 256 + 255 =
             // 16777215.
-            num[2] = BitConverter.ToUInt16(b, 4) * 256u + b[6];
-            num[3] = (uint)(b[7] * 65536 + b[8] * 256 + b[9]);
-            num[4] = (uint)(b[10] * 65536 + b[11] * 256 + b[12]);
-            num[5] = (uint)(b[13] * 65536 + b[14] * 256 + b[15]);
+            guidGroups[2] = BitConverter.ToUInt16(guidBytes, 4) * 256u + guidBytes[6];
+            guidGroups[3] = (uint)(guidBytes[7] * 65536 + guidBytes[8] * 256 + guidBytes[9]);
+            guidGroups[4] = (uint)(guidBytes[10] * 65536 + guidBytes[11] * 256 + guidBytes[12]);
+            guidGroups[5] = (uint)(guidBytes[13] * 65536 + guidBytes[14] * 256 + guidBytes[15]);
 
             char[] chars = new char[22];
             int length = 2;
             int offset = 0;
             for (int i = 0; i < 6; i++)
             {
-                CvTo64(num[i], chars, offset, length);
+                CvTo64(guidGroups[i], chars, offset, length);
                 offset += length;
                 length = 4;
             }
