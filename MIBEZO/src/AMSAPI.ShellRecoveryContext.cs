@@ -116,8 +116,8 @@ namespace MIBEZO
 			{
 				// Packs slot and element into one key; pairs stay distinct while el is below
 				// 1000000007, e.g. slot 2, element 15 gives 2000000029.
-				long num = slot * 1000000007L + el;
-				if (nodalCache.TryGetValue(num, out var value))
+				long cacheKey = slot * 1000000007L + el;
+				if (nodalCache.TryGetValue(cacheKey, out var value))
 				{
 					return value;
 				}
@@ -133,7 +133,7 @@ namespace MIBEZO
 					// must skip null.
 					value = null;
 				}
-				nodalCache[num] = value;
+				nodalCache[cacheKey] = value;
 				return value;
 			}
 
@@ -154,14 +154,14 @@ namespace MIBEZO
 						}
 						for (int k = 1; k <= 4; k++)
 						{
-							int num = ShellMesh.JointNo[i, k];
-							if (num > 0 && num <= NJoint)
+							int cornerJoint = ShellMesh.JointNo[i, k];
+							if (cornerJoint > 0 && cornerJoint <= NJoint)
 							{
-								if (jointElems[num] == null)
+								if (jointElems[cornerJoint] == null)
 								{
-									jointElems[num] = new List<int>();
+									jointElems[cornerJoint] = new List<int>();
 								}
-								jointElems[num].Add(i);
+								jointElems[cornerJoint].Add(i);
 							}
 						}
 					}

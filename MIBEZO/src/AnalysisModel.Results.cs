@@ -416,10 +416,10 @@ namespace MIBEZO
                         for (int planeCornerIndex = 1; planeCornerIndex <= cornerCount; planeCornerIndex++)
                         {
                             int planeCornerJoint = ShellMesh.JointNo[shellIndex, planeCornerIndex];
-                            double num68 = normalX * JointMesh.XReal[planeCornerJoint];
-                            double num69 = normalY * JointMesh.YReal[planeCornerJoint];
-                            double num70 = normalZ * JointMesh.ZReal[planeCornerJoint];
-                            double normalDotJoint = num68 + num69 + num70;
+                            double dotTermX = normalX * JointMesh.XReal[planeCornerJoint];
+                            double dotTermY = normalY * JointMesh.YReal[planeCornerJoint];
+                            double dotTermZ = normalZ * JointMesh.ZReal[planeCornerJoint];
+                            double normalDotJoint = dotTermX + dotTermY + dotTermZ;
                             if (Math.Abs(normalDotJoint + planeOffset) / planeNormalLength > Myglobals.ElevationTollerance)
                             {
                                 onPlane = false;

@@ -37,17 +37,17 @@ namespace MIBEZO
 				AllocateGlobalsResultArrays(Globals.CasesNumberAll);
 				for (int i = 1; i <= Engine.GetFrameCount(); i++)
 				{
-					int num2 = Convert.ToInt32(h.ReadLine());
-					Engine.SetFrameAnalisesSecNumbers(i, num2);
-					// Stations run from 0 to num2 inclusive, so each frame holds num2 + 1 values
+					int lastStation = Convert.ToInt32(h.ReadLine());
+					Engine.SetFrameAnalisesSecNumbers(i, lastStation);
+					// Stations run from 0 to lastStation inclusive, so each frame holds lastStation + 1 values
 					// per series.
-					for (int j = 0; j <= num2; j++)
+					for (int j = 0; j <= lastStation; j++)
 					{
 						Engine.FrameResults.ResultL[i, j] = Convert.ToDouble(h.ReadLine());
 					}
 					for (int k = 0; k < Globals.CasesNumberAll; k++)
 					{
-						for (int l = 0; l <= num2; l++)
+						for (int l = 0; l <= lastStation; l++)
 						{
 							Engine.FrameResults.ResultValue1[i, k, l] = Convert.ToDouble(h.ReadLine());
 							Engine.FrameResults.ResultValue2[i, k, l] = Convert.ToDouble(h.ReadLine());

@@ -465,8 +465,8 @@ namespace MIBEZO
       // The shell count is raised first, and the new slots are then filled in order straight from
       // the file.
       StructuralModelAnalysisBridge.AppendShellCount(addedCount);
-      var num8 = shellCount + 1;
-      var shellNo = num8;
+      var startIndex = shellCount + 1;
+      var shellNo = startIndex;
       while (shellNo <= StructuralModelAnalysisBridge.GetShellCount())
       {
         if (isUnnamed == 0 & Myglobals.Groupelements == 1)
@@ -497,8 +497,8 @@ namespace MIBEZO
       addedCount = Convert.ToInt32(blockReader.ReadLine());
       var oldArchWallCount = ShellArch.Number;
       ShellArch.Number += addedCount;
-      num8 = oldArchWallCount + 1;
-      var archWallIndex = num8;
+      startIndex = oldArchWallCount + 1;
+      var archWallIndex = startIndex;
       while (archWallIndex <= ShellArch.Number)
       {
         if (isUnnamed == 0 & Myglobals.Groupelements == 1)
@@ -509,8 +509,8 @@ namespace MIBEZO
         ShellArchStoreAccess.EnsureShellArch(archWallIndex).Inversed = Convert.ToInt32(blockReader.ReadLine());
         ShellArchStoreAccess.EnsureShellArch(archWallIndex).PointNumbers = Convert.ToInt32(blockReader.ReadLine());
         // Point indices are 1-based, matching the save loop.
-        num8 = 1;
-        var pointNo = num8;
+        startIndex = 1;
+        var pointNo = startIndex;
         while (pointNo <= ShellArchStoreAccess.EnsureShellArch(archWallIndex).PointNumbers)
         {
           ShellArchStoreAccess.EnsureShellArch(archWallIndex).PointXReal[pointNo] =

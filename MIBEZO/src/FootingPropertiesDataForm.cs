@@ -55,7 +55,7 @@ namespace MIBEZO
         /// </summary>
         private void button5_Click(object sender, EventArgs e)
         {
-            int num;
+            int footingNumber;
             MIBEZO.Classes.StructuralFooting sel;
             // Footing numbers run from 1 to Footing.Numberd. Empty slots are skipped rather than
             // treated as an end.
@@ -101,15 +101,15 @@ namespace MIBEZO
 
             // The new footing takes the next number and becomes the selection. Its list row,
             // Selected - 1, then lines up with the row that Items.Add appends.
-            num = Footing.Selected;
+            footingNumber = Footing.Selected;
             if (Myglobals.EditOrNew == 1 || Myglobals.EditOrNew == 3)
             {
                 Footing.Numberd++;
                 Footing.Selected = Footing.Numberd;
-                num = Footing.Numberd;
+                footingNumber = Footing.Numberd;
             }
 
-            sel = MIBEZO.Core.Model.FootingStoreAccess.EnsureFooting(num);
+            sel = MIBEZO.Core.Model.FootingStoreAccess.EnsureFooting(footingNumber);
             sel.Draft.Name = Nametxt.Text;
             // The stored value is the material's store index from the row's tag, not the combo
             // position, because each combo lists only a filtered subset. With no selection it
@@ -213,8 +213,8 @@ namespace MIBEZO
             }
 
             // If the selected slot holds no footing, every field keeps its designer default.
-            int num = Footing.Selected;
-            if (MIBEZO.Core.Model.FootingStoreAccess.TryGetFooting(num, out MIBEZO.Classes.StructuralFooting init) && init != null)
+            int footingNumber = Footing.Selected;
+            if (MIBEZO.Core.Model.FootingStoreAccess.TryGetFooting(footingNumber, out MIBEZO.Classes.StructuralFooting init) && init != null)
             {
                 Nametxt.Text = init.Draft.Name;
                 // The copy mode (3) keeps the source values but appends "_1" to the name so that
@@ -265,7 +265,7 @@ namespace MIBEZO
             // valid row selected.
             MTypetxt.SelectedIndex = 0;
             ProTypetxt.SelectedIndex = 0;
-            if (MIBEZO.Core.Model.FootingStoreAccess.TryGetFooting(num, out MIBEZO.Classes.StructuralFooting find) && find != null)
+            if (MIBEZO.Core.Model.FootingStoreAccess.TryGetFooting(footingNumber, out MIBEZO.Classes.StructuralFooting find) && find != null)
             {
                 if (find.Draft.MType > 0 && find.Draft.MType <= MTypetxt.Items.Count)
                     MTypetxt.SelectedIndex = find.Draft.MType - 1;

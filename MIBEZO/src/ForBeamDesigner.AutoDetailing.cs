@@ -31,7 +31,7 @@ namespace MIBEZO
 			ReinforcementBarNumberD = 0;
 			stirrupsNumber = 0;
 			double barRowY = MAXExtendS + 1.0;
-			double num3 = 0.0;
+			double layoutSpanWidth = 0.0;
 			for (int j = 1; j <= Spans; j++)
 			{
 				if (SpanSEC[j] == "T" || SpanSEC[j] == "L")
@@ -59,7 +59,7 @@ namespace MIBEZO
 				// This is the clear length available for stirrups. Example: with L=5.0, supports
 				// 0.4 and 0.4, and both gaps 0.05, the result is 5.0-0.2-0.2-0.1=4.5.
 				double clearLength = BeamLength[k] - SupportWeidth[k] / 2.0 - SupportWeidth[k + 1] / 2.0 - SpanShearX[k, 1] - SpanShearX[k, 2];
-				double num5 = clearLength / 3.0;
+				double clearLengthThird = clearLength / 3.0;
 				// With no support, or with concentration mode 2, the dense end zone is twice the
 				// effective depth. Otherwise it is a third of the clear span.
 				if (SupportWeidth[k] == 0.0 || StirrupsConcentration == 2)
@@ -109,12 +109,12 @@ namespace MIBEZO
 				double defaultBarY;
 				if (i != Spans + 1)
 				{
-					num3 = SpanWidth[i];
+					layoutSpanWidth = SpanWidth[i];
 					ResolveLongBarWidthY(i, out defaultBarY, out sectionWidthY);
 				}
 				else
 				{
-					num3 = SpanWidth[i - 1];
+					layoutSpanWidth = SpanWidth[i - 1];
 					ResolveLongBarWidthY(i - 1, out defaultBarY, out sectionWidthY);
 				}
 				int supportTopBarCount = 0;
@@ -266,7 +266,7 @@ namespace MIBEZO
 			supportX = 0.0;
 			for (int i = 1; i < Spans + 1; i++)
 			{
-				num3 = SpanWidth[i];
+				layoutSpanWidth = SpanWidth[i];
 				double sectionWidthY;
 				double defaultBarY;
 				ResolveLongBarWidthY(i, out defaultBarY, out sectionWidthY);
@@ -377,7 +377,7 @@ namespace MIBEZO
 			supportX = 0.0;
 			for (int i = 1; i <= Spans; i++)
 			{
-				num3 = SpanWidth[i];
+				layoutSpanWidth = SpanWidth[i];
 				double sectionWidthY;
 				double defaultBarY;
 				ResolveLongBarWidthY(i, out defaultBarY, out sectionWidthY);
@@ -468,12 +468,12 @@ namespace MIBEZO
 					double defaultBarY;
 					if (i != Spans + 1)
 					{
-						num3 = SpanWidth[i];
+						layoutSpanWidth = SpanWidth[i];
 						ResolveLongBarWidthY(i, out defaultBarY, out sectionWidthY);
 					}
 					else
 					{
-						num3 = SpanWidth[i - 1];
+						layoutSpanWidth = SpanWidth[i - 1];
 						ResolveLongBarWidthY(i - 1, out defaultBarY, out sectionWidthY);
 					}
 					int supportBottomBarCount = 0;

@@ -28,8 +28,8 @@ namespace MIBEZO
             double CenterY = EDY1R[1] - EDCoverR[1] - HeightCover / 2;
 
             // Init secKoor
-            int num = 4;
-            secCoor1 = new double[num, 2];
+            int cornerCount = 4;
+            secCoor1 = new double[cornerCount, 2];
             secCoor1[0, 0] = EDX1R[1] / 1000; secCoor1[0, 1] = EDY1R[1] / 1000;
             secCoor1[1, 0] = EDX1R[2] / 1000; secCoor1[1, 1] = EDY1R[2] / 1000;
             secCoor1[2, 0] = EDX1R[3] / 1000; secCoor1[2, 1] = EDY1R[3] / 1000;
@@ -410,8 +410,8 @@ namespace MIBEZO
             double CenterY = EDY1R[1] - EDCoverR[1] - HeightCover / 2;
 
             // Init secKoor
-            int num = 4;
-            secCoor1 = new double[num, 2];
+            int cornerCount = 4;
+            secCoor1 = new double[cornerCount, 2];
 
             secCoor1[0, 0] = EDX1R[1] / 1000;
             secCoor1[0, 1] = EDY1R[1] / 1000;

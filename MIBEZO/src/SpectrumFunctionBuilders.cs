@@ -596,10 +596,10 @@ namespace MIBEZO
                 if (T < tPlus)
                 {
                     double x = T / tPlus;                // normalized short period
-                    double num = alpha * phi * A0 * (1.0 + x * (beta - 1.0));
+                    double numerator = alpha * phi * A0 * (1.0 + x * (beta - 1.0));
                     double den = 1.0 + System.Math.Pow(x, c) * (R - 1.0);
                     if (den < 1e-8) den = 1.0;
-                    return num / den;
+                    return numerator / den;
                 }
                 if (T <= tStar) return plat;             // flat platform
                 return plat * System.Math.Pow(tStar / T, pp);
@@ -622,9 +622,9 @@ namespace MIBEZO
                 double r = T / T0;
                 // The peak ratio is about 4.5 at large r when expP = 3. The curve is a smooth
                 // ratio with no explicit plateau, so T0 is the only mark.
-                double num = 1.0 + 4.5 * System.Math.Pow(r, expP);
+                double numerator = 1.0 + 4.5 * System.Math.Pow(r, expP);
                 double den = 1.0 + r * r * r;
-                return scale * (num / den);
+                return scale * (numerator / den);
             }, new[] { T0 }, 8.0, 0.05, out t, out sa, out n);
         }
 

@@ -99,20 +99,20 @@ namespace MIBEZO.Classes
             double m_x = 0, m_y = 0, m_z = 0, m_x1st = 0, m_y1st = 0, m_z1st = 0;
             int number = 0, number1 = 0, number2 = 0;
             double m_x1 = 0, m_y1 = 0, m_z1 = 0, m_x1st1 = 0, m_y1st1 = 0, m_z1st1 = 0;
-            int tmp = 0, flag = 0, nextnumber = 0;
+            int tmp = 0, nameMatched = 0, nextnumber = 0;
             i = 0;
             foreach (StructuralMaterial mat in _structuralModel.Materials)
             {
-                flag = 0;
+                nameMatched = 0;
                 for (int k = 1; k <= Material.Number; k++)
                 {
                     if (MIBEZO.Core.Model.MaterialStoreAccess.EnsureMaterial(k).Name == mat.Name)
                     {
                         nextnumber = k;
-                        flag = 1; break;
+                        nameMatched = 1; break;
                     }
                 }
-                if (flag == 0)
+                if (nameMatched == 0)
                 {
                     tmp = tmp + 1;
                     nextnumber = tmp + Material.Number;
