@@ -110,7 +110,9 @@ namespace MIBEZO
             double asBot = input.AsBotMm2;
             double mAbs = Math.Abs(input.MomentKNm);
             if (hH < 50.0 || bW < 20.0 || asBot < 1.0 || mAbs < 1e-6) return r;
-            double d = hH - (input.CoverBotMm > 0.0 ? input.CoverBotMm : 50.0);
+            // An unset cover takes 50 mm for the depth, the bar spacing and dc alike.
+            double cover = input.CoverBotMm > 0.0 ? input.CoverBotMm : 50.0;
+            double d = hH - cover;
             if (d < 1.0) return r;
 
             double jd = 0.9 * d;
@@ -123,12 +125,12 @@ namespace MIBEZO
             // Without a bar count it is derived from area and diameter, at least one.
             double barCount = input.BarCount > 0.0 ? input.BarCount
                 : Math.Max(1.0, asBot / (Math.PI * barD * barD / 4.0));
-            double sE = (bW - 2.0 * input.CoverBotMm) / Math.Max(1.0, barCount - 1.0);
+            double sE = (bW - 2.0 * cover) / Math.Max(1.0, barCount - 1.0);
             // If the computed spacing is under one bar diameter, width per bar is used instead.
             if (sE < barD) sE = bW / Math.Max(1.0, barCount);
             r.SpacingMm = sE;
 
-            double dc = input.CoverBotMm + 0.5 * barD;
+            double dc = cover + 0.5 * barD;
             // Example: dc = 47, bw = 300, 3 bars gives A = 9400 mm², dc·A ≈ 441800, cube root ≈
             // 76.
             double a = 2.0 * dc * bW / Math.Max(1.0, barCount);

@@ -119,6 +119,23 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void CrackWidthWithNoCoverSetTakesTheDefaultCoverThroughout()
+        {
+            // An unset bottom cover is 50 mm for the depth, so the bar spacing and dc take 50 too.
+            var input = new AmsLiveBeamCrackInput
+            {
+                WidthMm = 300, HeightMm = 500, AsBotMm2 = 616, BarDiamMm = 14, MomentKNm = 80,
+                FyMPa = 400, EsMPa = 200000, WmaxMm = 0.3
+            };
+            AmsLiveBeamCrackResult unset = AmsLiveBeamServiceability.CrackWidth(input);
+            input.CoverBotMm = 50;
+            AmsLiveBeamCrackResult set = AmsLiveBeamServiceability.CrackWidth(input);
+            Assert.True(unset.Computed);
+            Assert.Equal(set.SpacingMm, unset.SpacingMm, 9);
+            Assert.Equal(set.Wmm, unset.Wmm, 9);
+        }
+
+        [Fact]
         public void BeamDetailingShowsTheBarsTheBeamDesignerStored()
         {
             using (var window = AnalysedPortal())
