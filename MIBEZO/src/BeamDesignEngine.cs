@@ -101,8 +101,10 @@ namespace MIBEZO
                 }
                 catch
                 {
-                    // Combination may not be analyzed yet or may be incompatible.
-                    continue;
+                    // A combination that cannot be designed (e.g. not analyzed yet) fails the
+                    // envelope as it fails a design of that combination alone; left out, the
+                    // envelope would pass without its forces or keep the last design.
+                    throw;
                 }
 
                 // The first successful combination becomes the envelope itself, and later ones are
