@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace MIBEZO
 {
@@ -48,6 +49,7 @@ namespace MIBEZO
 					}
 				}
 				int failed = 0;
+				int drawn = 0;
 				if (acadApp != null)
 				{
 					try
@@ -57,6 +59,7 @@ namespace MIBEZO
 							SwitchLayer = (Autodesk.AutoCAD.Interop.Common.AcadLayer)acadApp.ActiveDocument.Layers.Add(layerNames[k]);
 							SwitchLayer.color = Autodesk.AutoCAD.Interop.Common.AcColor.acWhite;
 						}
+						drawn = 1;
 						// A scale of 1 draws model units directly as drawing units. Every offset
 						// below is multiplied by it.
 						float scale = 1f;
@@ -751,16 +754,22 @@ namespace MIBEZO
 							Circle.color = Autodesk.AutoCAD.Interop.Common.ACAD_COLOR.acRed;
 						}
 					}
-					catch
+					catch (Exception ex)
 					{
 						// Any exception during drawing lands here, including COM errors and
 						// out-of-range array reads. Geometry drawn before the failure stays in the
-						// document, and the retry draws everything again from the start.
+						// document, so once drawing has begun it is not tried again over it; that
+						// error, or the one of the last attempt, is shown.
 						failed = 1;
+						if (drawn == 1 || retryCount == storyCount)
+						{
+							MessageBox.Show(this, ex.Message, "AMS", MessageBoxButtons.OK, MessageBoxIcon.Error);
+							break;
+						}
 					}
 				}
-				// A failed attach or an exception anywhere in the drawing waits five seconds and
-				// retries. The limit reuses storyCount, so there are at most four attempts and
+				// A failed attach or an exception while setting up the layers waits five seconds
+				// and retries. The limit reuses storyCount, so there are at most four attempts and
 				// about fifteen seconds of waiting. After the last failure the loop ends without
 				// showing the application.
 				if (acadApp == null || failed == 1)

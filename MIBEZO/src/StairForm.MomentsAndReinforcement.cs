@@ -437,7 +437,7 @@ namespace MIBEZO
             LayersName[7] = "Shear Sub Reinforcement";
 
             // This counts retries, not minutes. A failed attempt waits 5 s, so after 4 attempts
-            // (about 20 s) the export stops without a message.
+            // (about 20 s) without AutoCAD the export stops without a message.
             int MaxMinutes = 3;
             int Counter = 0;
 
@@ -464,6 +464,7 @@ namespace MIBEZO
                 }
 
                 int Failed = 0;
+                int Drawn = 0;
                 if (Acad != null)
                 {
                     try
@@ -474,13 +475,21 @@ namespace MIBEZO
                             SwitchLayer.color = AcColor.acWhite;
                         }
 
-                        // An exception in the layer setup or the export marks the attempt as
-                        // failed, and the whole sequence runs again from the connect step.
+                        // An exception in the layer setup marks the attempt as failed, and the
+                        // whole sequence runs again from the connect step. Once the export has
+                        // begun, what it drew stays in the document, so it is not run again over
+                        // it; that error, or the one of the last attempt, is shown.
+                        Drawn = 1;
                         ExportStairToAutocad(Acad.ActiveDocument.ModelSpace);
                     }
-                    catch
+                    catch (Exception ex)
                     {
                         Failed = 1;
+                        if (Drawn == 1 || Counter == MaxMinutes)
+                        {
+                            MessageBox.Show(ex.Message, "AMS");
+                            break;
+                        }
                     }
                 }
 
