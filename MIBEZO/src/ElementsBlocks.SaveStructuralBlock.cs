@@ -161,23 +161,6 @@ namespace MIBEZO
             // StreamWriter creates the file or overwrites an existing one. It is not wrapped in a
             // using block, so an exception while writing leaves the file open and partly written.
             StreamWriter sw = new StreamWriter(address);
-            // The three start values are written before hala is checked. The minimum-corner search
-            // below replaces only the local copies, and they are not written again afterwards.
-            sw.WriteLine(startX);
-            sw.WriteLine(startY);
-            sw.WriteLine(startZ);
-            // The joint count comes first, followed by X, Y, Z for each joint in local order.
-            sw.WriteLine(blockJointCount);
-            for (int i = 1; i <= blockJointCount; i++)
-            {
-
-                int q = jt[i];
-                sw.WriteLine(Model.StructuralModelAnalysisBridge.GetX(q));
-                sw.WriteLine(Model.StructuralModelAnalysisBridge.GetY(q));
-                sw.WriteLine(Model.StructuralModelAnalysisBridge.GetZ(q));
-
-            }
-
             // When hala is 0, the start point is recomputed as the smallest X, Y and Z over all
             // joints, curved-wall points and stair points. The seed of 1,000,000 assumes real
             // coordinates are below that. The result is a per-axis minimum, which need not be an
@@ -222,6 +205,22 @@ namespace MIBEZO
                 }
             }
             // -------------------- END of internal stairs boundary ---------------------------
+            // The three start values are written after the hala check, so with hala 0 the file holds
+            // the minimum corner.
+            sw.WriteLine(startX);
+            sw.WriteLine(startY);
+            sw.WriteLine(startZ);
+            // The joint count comes first, followed by X, Y, Z for each joint in local order.
+            sw.WriteLine(blockJointCount);
+            for (int i = 1; i <= blockJointCount; i++)
+            {
+
+                int q = jt[i];
+                sw.WriteLine(Model.StructuralModelAnalysisBridge.GetX(q));
+                sw.WriteLine(Model.StructuralModelAnalysisBridge.GetY(q));
+                sw.WriteLine(Model.StructuralModelAnalysisBridge.GetZ(q));
+
+            }
 
             for (int i = 1; i <= blockJointCount; i++)
             {

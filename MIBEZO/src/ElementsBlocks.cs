@@ -139,20 +139,6 @@ namespace MIBEZO
       if (usesCopyFile == 0)
         savePath = Convert.ToString(Directory.GetParent(Myglobals.theApplicationData + "/Blocks/" + theName + ".abf/"));
       var blockWriter = new StreamWriter(savePath);
-      // The base point is written before the hala == 0 branch below changes it. With hala == 0 the
-      // file therefore keeps the caller's point, not the minimum corner.
-      blockWriter.WriteLine(startX);
-      blockWriter.WriteLine(startY);
-      blockWriter.WriteLine(startZ);
-      blockWriter.WriteLine(localJointCount);
-      for (var index6 = 1; index6 <= localJointCount; ++index6)
-      {
-        var index7 = localJointModelNumbers[index6];
-        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetX(index7));
-        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetY(index7));
-        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetZ(index7));
-      }
-
       // Finds the minimum corner over the joints, arch wall points and stair points. For example,
       // joints at (2,5,0) and (4,1,3) give (2,1,0).
       if (hala == 0)
@@ -206,6 +192,19 @@ namespace MIBEZO
             if (localStairElements.PointZR[point] < startZ) startZ = localStairElements.PointZR[point];
           }
         }
+      }
+      // The base point is written after the hala == 0 branch above, so with hala == 0 the file
+      // holds the minimum corner.
+      blockWriter.WriteLine(startX);
+      blockWriter.WriteLine(startY);
+      blockWriter.WriteLine(startZ);
+      blockWriter.WriteLine(localJointCount);
+      for (var index6 = 1; index6 <= localJointCount; ++index6)
+      {
+        var index7 = localJointModelNumbers[index6];
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetX(index7));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetY(index7));
+        blockWriter.WriteLine(StructuralModelAnalysisBridge.GetZ(index7));
       }
 
       for (var index11 = 1; index11 <= localJointCount; ++index11)

@@ -170,6 +170,27 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void BlockSavedWithoutABasePointStartsAtTheSelectionsLowestCorner()
+        {
+            using (var main = PlanMouseTests.ProjectAtLevel3())
+            {
+                string data = Myglobals.theApplicationData;
+                Myglobals.theApplicationData = Environment.GetEnvironmentVariable("AMS_APPDATA");
+                var api = new AMSAPI(main);
+                int mat = api.EnsureMaterial("C30-E", 30000, 0.2, 2.5, 30, 30);
+                int sec = api.EnsureFrameSection("R30-E", FrameSectionShape.Rect, new FrameSectionDimensions { Depth = 0.3, Width = 0.3 }, mat);
+                StructuralModelAnalysisBridge.SetFrameSelected(api.AddFrame(api.AddJoint(2, 5, 3), api.AddJoint(4, 1, 0), sec), 1);
+
+                // hala 0 replaces the passed point by the per-axis minimum of the selection, (2, 1, 0).
+                Assert.Equal(1, ElementsBlocks.SaveBlock(0, 9, 9, 9, "Low"));
+                ElementsBlocks.SaveBlock1(0, 9, 9, 9, "Low1");
+                foreach (string name in new[] { "Low", "Low1" })
+                    Assert.Equal(new[] { 2.0, 1, 0 }, System.IO.File.ReadLines(System.IO.Path.Combine(Myglobals.theApplicationData, "Blocks", name + ".abf")).Take(3).Select(v => Convert.ToDouble(v)));
+                Myglobals.theApplicationData = data;
+            }
+        }
+
+        [Fact]
         public void InsertBlockWithNoBlockSavedTellsSoAndChangesNothing()
         {
             using (var main = PlanMouseTests.ProjectAtLevel3())
