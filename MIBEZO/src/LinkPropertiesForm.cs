@@ -256,7 +256,15 @@ namespace MIBEZO
         private void OkClick(object sender, EventArgs e)
         {
             // Drafts are written to slots 1..Count in list order, so after a delete the later
-            // drafts move down one slot.
+            // drafts move down one slot; links and the drawn selection follow their property there.
+            for (int k = 1; k <= LinkElementStoreAccess.Count; k++)
+            {
+                if (!LinkElementStoreAccess.TryGet(k, out StructuralLinkElement link) || link == null) continue;
+                int slot = _drafts.FindIndex(d => d.Index == (link.PropertyIndex > 0 ? link.PropertyIndex : 1));
+                if (slot >= 0) link.PropertyIndex = slot + 1;
+            }
+            int drawn = _drafts.FindIndex(d => d.Index == LinkProperty.SelectedToDraw);
+            if (drawn >= 0) LinkProperty.SelectedToDraw = drawn + 1;
             StructuralModelCoordinator.EnsureLegacyLinkPropertySlots(_drafts.Count);
             for (int i = 0; i < _drafts.Count; i++)
                 LinkStoreAccess.EnsureLinkProperty(i + 1).CopyFrom(_drafts[i]);

@@ -312,6 +312,34 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void DeletingALinkPropertyKeepsTheLinksOnTheirPropertiesThatMoveDown()
+        {
+            using (var main = TestEnvironment.NewProject())
+            {
+                var api = new AMSAPI(main);
+                LinkStoreAccess.EnsureDefaultLinkProperty();
+                LinkStoreAccess.EnsureLinkProperty(2).CopyFrom(StructuralLinkProperty.CreateDefault("Link2"));
+                LinkStoreAccess.EnsureLinkProperty(3).CopyFrom(StructuralLinkProperty.CreateDefault("Link3"));
+                LinkProperty.Number = 3;
+                LinkProperty.SelectedToDraw = 3;
+                StructuralLinkElement link = LinkElementStoreAccess.Add(3, api.AddJoint(0, 0, 0), api.AddJoint(1, 0, 0), 0);
+
+                // Link2 is unused, so it goes; Link3 moves down to slot 2 and the link and the drawn
+                // selection go with it.
+                WithDialog<LinkPropertiesForm>(() => Menu(main, "Define", "Link Properties..."), f =>
+                {
+                    f.Controls.OfType<ListBox>().Single().SelectedIndex = 1;
+                    Click(f, "Delete Property");
+                    Click(f, "OK");
+                });
+                Assert.Equal(2, LinkProperty.Number);
+                Assert.Equal("Link3", LinkStoreAccess.EnsureLinkProperty(2).Name);
+                Assert.Equal(2, link.PropertyIndex);
+                Assert.Equal(2, LinkProperty.SelectedToDraw);
+            }
+        }
+
+        [Fact]
         public void RightClickOnARoofEditsItsEdgeSlopes()
         {
             using (var main = TestEnvironment.NewProject())
