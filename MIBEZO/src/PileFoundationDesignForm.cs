@@ -53,13 +53,13 @@ namespace MIBEZO
             Field(T("qp (طن/م²)", "qp (t/m²)", "qp (т/м²)"), _qp, 12, ref y);
             Field(T("fs (طن/م²)", "fs (t/m²)", "fs (т/м²)"), _fs, 250, y - 28);
             // y is reset to the row's start before each pair.
-            y = 80;
+            y = 112;
             Field(T("طول الاحتكاك (م)", "Friction length (m)", "Длина трения (м)"), _friction, 12, ref y);
             Field(T("نسبة التسليح", "Steel ratio", "Процент армирования"), _ratio, 250, y - 28);
-            y = 112;
+            y = 144;
             Field(T("fc (MPa)", "fc (MPa)", "fc (МПа)"), _fc, 12, ref y);
             Field(T("fy (MPa)", "fy (MPa)", "fy (МПа)"), _fy, 250, y - 28);
-            y = 144;
+            y = 176;
             Field(T("الغطاء (م)", "Cover (m)", "Защитный слой (м)"), _cover, 12, ref y);
             Field(T("قطر القضيب (مم)", "Bar diameter (mm)", "Диаметр стержня (мм)"), _bar, 250, y - 28);
 
@@ -70,8 +70,8 @@ namespace MIBEZO
             _report.ReadOnly = true;
             _report.ScrollBars = ScrollBars.Both;
             _report.Font = new Font("Consolas", 9);
-            _report.Location = new Point(12, 184);
-            _report.Size = new Size(688, 360);
+            _report.Location = new Point(12, 216);
+            _report.Size = new Size(688, 328);
             _report.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             Controls.Add(_report);
 

@@ -576,6 +576,20 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void PileFoundationDesignInputBoxesEachHaveTheirOwnPlace()
+        {
+            using (var main = TestEnvironment.NewProject())
+            using (var form = new PileFoundationDesignForm())
+            {
+                // The eight input boxes and the report: no two of them overlap.
+                TextBox[] boxes = form.Controls.OfType<TextBox>().ToArray();
+                Assert.Equal(9, boxes.Length);
+                foreach (TextBox a in boxes)
+                    Assert.DoesNotContain(boxes, b => b != a && a.Bounds.IntersectsWith(b.Bounds));
+            }
+        }
+
+        [Fact]
         public void AssigningAPileCapDefinitionLeavesTheOtherCapsOfTheOldDefinitionAsTheyWere()
         {
             using (var window = new DesignWindow())
