@@ -208,6 +208,38 @@ namespace MIBEZO.Tests
             }
         }
 
+        /// <summary>
+        /// A corner triangle reaches all four edges of the floor but covers only half of it: drawn,
+        /// or made by dragging a corner of a smaller one, it is kept and not refused as covering the whole slab.
+        /// </summary>
+        [Fact]
+        public void ASlabOpeningTriangleOverHalfTheFloorIsNotTakenForTheWholeSlab()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                FloorOnTheSquareAndTheSlabOpeningTool(main);
+                Assert.Null(AnswerMessageBox(() => Clicks(main, 0, 0, 4, 0, 0, 4, 0, 0)));
+                Assert.Null(AnswerMessageBox(() => Clicks(main, 4, 4, 4, 0, 0.5, 4, 4, 4)));
+                Assert.Equal(2, SlabOpeningStore.Items.Count);
+
+                // The second triangle's corner (0.5,4) dragged to the floor's corner (0,4).
+                Menu(main, "Select", "Select Tool");
+                PlanClick(main, 0.3, 4.2, MouseButtons.Left, null, 4.2, -0.2);
+                Assert.Equal(new[] { false, true }, SlabOpeningStore.Items.Select(o => o.Selected));
+                int sx, sy;
+                PlanSelectionRect.WorldToScreen(0.5, 4, out sx, out sy);
+                Assert.Null(AnswerMessageBox(() =>
+                {
+                    main.DocumentView_PlanMouseDown(null, new MouseEventArgs(MouseButtons.Left, 1, sx, sy, 0));
+                    PlanMove(main, 0, 4, MouseButtons.Left);
+                    PlanSelectionRect.WorldToScreen(0, 4, out sx, out sy);
+                    main.DocumentView_PlanMouseUp(null, new MouseEventArgs(MouseButtons.Left, 1, sx, sy, 0));
+                }));
+                var moved = SlabOpeningStore.Items[1];
+                Assert.True(moved.U0 < 1e-4 && moved.V0 < 1e-4 && moved.U1 > 0.9999 && moved.V1 > 0.9999, moved.U0 + " " + moved.V0 + " " + moved.U1 + " " + moved.V1);
+            }
+        }
+
         /// <summary>The colour the plan's overlay paint leaves at a world point (white where it draws nothing).</summary>
         static Color OverlayAt(MainForm main, double x, double y)
         {

@@ -247,8 +247,8 @@ namespace MIBEZO.Core.Model
                 return false;
             }
             // Shoelace2 returns twice the signed area, so this value is doubled. The full unit
-            // square gives 2, so the 1e-6 limit means a true area below 5e-7, and the 0.98 limit
-            // below means a true area above 0.49.
+            // square gives 2, so the 1e-6 limit means a true area below 5e-7, and the 1.96 limit
+            // below means a true area above 0.98.
             double area = Math.Abs(Shoelace2(pu, pv));
             if (area < 1e-6)
             {
@@ -256,9 +256,9 @@ namespace MIBEZO.Core.Model
                 return false;
             }
             // A polygon only counts as covering the whole slab if its bounding box touches all
-            // four edges and it also fills about half the square. An L shape that reaches every
-            // edge can still pass.
-            if (uMin <= EdgeTol && uMax >= 0.9999 && vMin <= EdgeTol && vMax >= 0.9999 && area > 0.98)
+            // four edges and it also fills nearly all of the square. An L shape or a corner
+            // triangle that reaches every edge can still pass.
+            if (uMin <= EdgeTol && uMax >= 0.9999 && vMin <= EdgeTol && vMax >= 0.9999 && area > 1.96)
             {
                 error = "Opening covers the whole slab.";
                 return false;
@@ -422,7 +422,7 @@ namespace MIBEZO.Core.Model
                 error = "Opening is too small.";
                 return false;
             }
-            if (uMin <= EdgeTol && uMax >= 0.9999 && vMin <= EdgeTol && vMax >= 0.9999 && area > 0.98)
+            if (uMin <= EdgeTol && uMax >= 0.9999 && vMin <= EdgeTol && vMax >= 0.9999 && area > 1.96)
             {
                 error = "Opening covers the whole slab.";
                 return false;
