@@ -348,13 +348,13 @@ namespace MIBEZO.Core.Model
                 Wall.Number = safe;
         }
 
+        /// <summary>
+        /// Arch walls: blank-fills the store to the clamped count and sets ArchWallS.Number to
+        /// match, so a zero count clears them like the other Ensure methods.
+        /// </summary>
         public static void EnsureLegacyArchWallSlots(int archWallCount)
         {
             int safe = archWallCount < 0 ? 0 : archWallCount;
-            // With a zero or negative count this returns at once. The store's arch-wall list and
-            // ArchWallS.Number are then left exactly as they were, unlike the other Ensure
-            // methods, which reset them to zero.
-            if (safe == 0) return;
             ReserveStoreArchWalls(safe, replaceExisting: true);
             ArchWallS.Number = safe;
         }
