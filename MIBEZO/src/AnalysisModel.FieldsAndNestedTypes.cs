@@ -237,6 +237,11 @@ namespace MIBEZO
             public double[][] PG2 = new double[101][];
             public double[] G1Tot = new double[12];
             public double[] G2Tot = new double[12];
+            /// <summary>
+            /// K_II^{-1}·f_I of the gap chain for the combined loads, kept for the internal DOF
+            /// recovery in GapChain.Expand.
+            /// </summary>
+            public double[] UILoad;
         }
 
         private sealed class SpanDefReplay

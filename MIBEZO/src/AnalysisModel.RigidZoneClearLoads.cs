@@ -497,7 +497,7 @@ namespace MIBEZO
             FrameLocalStiffness.GapChain chain;
             bool hasChain = RLChain.TryGetValue(k, out chain);
             if (hasChain)
-                forces = chain.CombineLoads(forces, chain.CondGap1(fef.G1Tot), chain.CondGap2(fef.G2Tot));
+                forces = chain.CombineLoads(forces, chain.CondGap1(fef.G1Tot), chain.CondGap2(fef.G2Tot), fef.UILoad = new double[chain.Int.Length]);
             FrameLocalStiffness.TransformLoadThroughRigidArms(forces, armI, armJ);
             for (int n = 0; n < 12; n++)
                 ELforceEX[k, n] = forces[n] + fef.Tot[n];
@@ -635,7 +635,9 @@ namespace MIBEZO
             if (RLChain.TryGetValue(k, out chain))
             {
                 double[] clearDisp, gapDisp1, gapDisp2;
-                chain.Expand(faceDisp, out clearDisp, out gapDisp1, out gapDisp2);
+                RLFefData fef;
+                RLFef.TryGetValue(k, out fef);
+                chain.Expand(faceDisp, fef != null ? fef.UILoad : null, out clearDisp, out gapDisp1, out gapDisp2);
                 for (int n = 0; n < 12; n++)
                     ucOut[n] = Math.Round(clearDisp[n], 15);
                 rlGapU1 = gapDisp1;

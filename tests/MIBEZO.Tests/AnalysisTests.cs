@@ -265,6 +265,38 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void AGappedMembersSpanLoadMovesTheInnerGapEndsWithTheJointsHeld()
+        {
+            // A 6 m member with 0.2 m rigid arms and its hinges 0.5 m in: a 0.3 m gap at each end
+            // and a 5 m main span, nothing released, so between the arm ends it is one 5.6 m
+            // fixed-fixed beam. Under w = -1000 along local 2 the inner gap ends (x = 0.3) deflect
+            // w x^2 (L-x)^2 / 24EI + w x (L-x) / 2GAs and turn w x (L-x)(L-2x) / 12EI.
+            double e = 3e10, g = 1.25e10, a = 0.15, j = 0.0028, i22 = 0.001125, i33 = 0.003125, sa = 0.125, q = -1000;
+            var kMain = new double[12, 12];
+            double fy, fz;
+            MIBEZO.Analysis.FrameLocalStiffness.FillTimoshenko(kMain, e, a, g, j, i22, i33, sa, sa, 5.0, out fy, out fz);
+            double[] rel = Enumerable.Repeat(-1.0, 12).ToArray();
+            var chain = MIBEZO.Analysis.FrameLocalStiffness.BuildGapChain(e, a, g, j, i22, i33, sa, sa, 6.0, 0.2, 0.2, 0.5, 0.5, kMain, rel);
+            double[] comps = { 0, 1, 0 }, fMain = new double[12], fg1 = new double[12], fg2 = new double[12];
+            MIBEZO.Analysis.FrameLocalStiffness.GapDistLoad(fMain, 5.0, fy, fz, comps, 0, 5.0, q, q);
+            MIBEZO.Analysis.FrameLocalStiffness.GapDistLoad(fg1, 0.3, chain.FaiYg1, chain.FaiZg1, comps, 0, 0.3, q, q);
+            MIBEZO.Analysis.FrameLocalStiffness.GapDistLoad(fg2, 0.3, chain.FaiYg2, chain.FaiZg2, comps, 0, 0.3, q, q);
+            double[] uILoad = new double[chain.Int.Length];
+            double[] fStar = chain.CombineLoads(fMain, chain.CondGap1(fg1), chain.CondGap2(fg2), uILoad);
+            Assert.Equal(q * 5.6 / 2, fStar[1], 6);
+            double[] uMain, uG1, uG2;
+            chain.Expand(new double[12], uILoad, out uMain, out uG1, out uG2);
+            double x = 0.3, l = 5.6;
+            double w = q * x * x * (l - x) * (l - x) / (24 * e * i33) + q * x * (l - x) / (2 * g * sa);
+            double r = q * x * (l - x) * (l - 2 * x) / (12 * e * i33);
+            Assert.Equal(1.0, uMain[1] / w, 6);
+            Assert.Equal(1.0, uMain[7] / w, 6);
+            Assert.Equal(1.0, uG1[7] / w, 6);
+            Assert.Equal(1.0, uMain[5] / r, 6);
+            Assert.Equal(1.0, -uMain[11] / r, 6);
+        }
+
+        [Fact]
         public void HeadlessAnalysisIsRefusedWithoutALicence()
         {
             string appData = TestEnvironment.FreshAppData();

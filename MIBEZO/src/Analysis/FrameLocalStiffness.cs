@@ -798,6 +798,7 @@ namespace MIBEZO.Analysis
 
             c.KeiKiiInv = new double[12, mInt];
             c.PhiI = new double[mInt, 12];
+            c.KiiInv = new double[mInt, mInt];
 
             if (mInt == 0)
             {
@@ -827,6 +828,7 @@ namespace MIBEZO.Analysis
             // caller to drop the gap model.
             try { KiiInv = Invert(Kii, mInt); }
             catch (InvalidOperationException) { return null; }
+            c.KiiInv = KiiInv;
 
             // K_EI · K_II^{-1} (12 × mInt).
             Multiply(12, mInt, mInt, Kei, KiiInv, c.KeiKiiInv);
@@ -1030,6 +1032,7 @@ namespace MIBEZO.Analysis
             public int[] Int;                // internal DOFs, extended-frame index
             public double[,] KeiKiiInv;      // (12 × mInt) = K_EI · K_II^{-1}
             public double[,] PhiI;           // (mInt × 12) = −K_II^{-1} · K_IE
+            public double[,] KiiInv;         // (mInt × mInt) = K_II^{-1}
             // element stiffness K_e = K_EE − K_EI·K_II^{-1}·K_IE
             public double[,] Kab = new double[12, 12];
 
@@ -1062,8 +1065,10 @@ namespace MIBEZO.Analysis
             }
 
             /// <summary>Assembles the extended load vector and condenses it:
-            /// f*_e = f_E − K_EI K_II^{-1} f_I.</summary>
-            public double[] CombineLoads(double[] fMain, double[] fg1, double[] fg2)
+            /// f*_e = f_E − K_EI K_II^{-1} f_I. When uILoad is given it receives
+            /// K_II^{-1} f_I, the internal displacements these loads cause with
+            /// the external DOFs held, for Expand.</summary>
+            public double[] CombineLoads(double[] fMain, double[] fg1, double[] fg2, double[] uILoad = null)
             {
                 double[] fExt = new double[24];
                 int iMainEE = GapI ? 6 : 0;
@@ -1084,23 +1089,29 @@ namespace MIBEZO.Analysis
                     for (int n = 0; n < Int.Length; n++) v -= KeiKiiInv[t, n] * fExt[Int[n]];
                     fStar[t] = v;
                 }
+                if (uILoad != null)
+                    for (int k = 0; k < Int.Length; k++)
+                    {
+                        double v = 0;
+                        for (int n = 0; n < Int.Length; n++) v += KiiInv[k, n] * fExt[Int[n]];
+                        uILoad[k] = v;
+                    }
                 return fStar;
             }
 
             /// <summary>Expands the external-DOF solution to the extended
-            /// DOFs, recovers the internal DOFs (u_I = Φ_I u_E), then maps
-            /// the main span and each gap portion through its condensation.</summary>
-            public void Expand(double[] uE, out double[] uMain, out double[] uG1, out double[] uG2)
+            /// DOFs, recovers the internal DOFs (u_I = Φ_I u_E + K_II^{-1} f_I,
+            /// the second term from CombineLoads' uILoad, none when null), then
+            /// maps the main span and each gap portion through its condensation.</summary>
+            public void Expand(double[] uE, double[] uILoad, out double[] uMain, out double[] uG1, out double[] uG2)
             {
                 double[] uExt = new double[24];
                 for (int t = 0; t < 12; t++) uExt[ExtIdx(t)] = uE[t];
-                // Recover the internal DOFs: u_I = PhiI · u_E.
+                // Recover the internal DOFs: u_I = PhiI · u_E + K_II^{-1} · f_I.
                 for (int k = 0; k < Int.Length; k++)
                 {
-                    double v = 0;
+                    double v = uILoad != null ? uILoad[k] : 0;
                     for (int t = 0; t < 12; t++) v += PhiI[k, t] * uE[t];
-                    // Internal DOFs are recovered from uE alone, so a load applied on internal
-                    // DOFs is not included in this recovery.
                     uExt[Int[k]] = v;
                 }
                 int iMainEE = GapI ? 6 : 0;
