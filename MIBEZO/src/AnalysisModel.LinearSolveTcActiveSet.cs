@@ -261,7 +261,7 @@ namespace MIBEZO
                 PDeltaKgAssembled = true;
                 AssembleFactorLinearStiffness();
                 PDeltaPatternFilter = 1;
-                ArrangeLoads();
+                ArrangeLoads(anyPDeltaOff);
             }
 
             // The stiffness left assembled at the end must match the modal/response spectrum
@@ -284,12 +284,14 @@ namespace MIBEZO
             if (!StaticLinearOnly)
                 ResponseSpectrumVariables();
         }
-        private void ArrangeLoads()
+        /// <param name="keepResults">true for the second branch pass of a run, which adds to the
+        /// tension/compression and cable results the first pass stored.</param>
+        private void ArrangeLoads(bool keepResults = false)
         {
             // A pre-assigned tcPDeltaResult is consumed here exactly once.
             FrameTcCaseResult pdeltaResult = tcPDeltaResult;
             tcPDeltaResult = null;
-            TcBeginRun();
+            TcBeginRun(keepResults);
             if (!tcOn)
             {
                 ArrangeLoadsCore();
@@ -329,14 +331,17 @@ namespace MIBEZO
                 if (lKept != null) ELforce = lKept;
             }
         }
-        private void TcBeginRun()
+        private void TcBeginRun(bool keepResults = false)
         {
             TcStiffFactor = null;
             tcOn = false;
             tcPatternLoads = null;
             tcProbeBase = null;
-            FrameTcResults.Clear();
-            CableResults.Clear();
+            if (!keepResults)
+            {
+                FrameTcResults.Clear();
+                CableResults.Clear();
+            }
             cbOn = false;
             cbUseKt = false;
             nTcStore = StructuralModelAnalysisBridge.GetFrameCount();
@@ -392,8 +397,9 @@ namespace MIBEZO
             tcPatU = new Dictionary<int, double[,]>();
             tcPatSlot = new Dictionary<int, int>();
             tcLastPat = -1;
-            FrameTcResults.Begin(nTcStore);
-            if (nMem > 0)
+            if (!keepResults)
+                FrameTcResults.Begin(nTcStore);
+            if (nMem > 0 && !keepResults)
                 FrameTcResults.AddGlobalWarning("TC: " + nMem + " tension/compression-only frame(s). " +
                     "Modal and response spectrum use the initial all-active K. " +
                     "Load-based P-Delta: Kg is built from the converged active set of the P-Delta " +

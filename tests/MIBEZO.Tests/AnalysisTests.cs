@@ -265,6 +265,43 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void ARunWithElasticAndPDeltaPatternsKeepsTheTensionOnlyResultsOfBoth()
+        {
+            string done = window.Do(() =>
+            {
+                var api = new AMSAPI(window.Main);
+                api.CleanModel();
+                int sec = Section(api);
+                // A braced portal with a tension-only diagonal. The pattern pushed one way is
+                // solved with P-Delta, the one pushed the other way on the elastic branch, so the
+                // run arranges the loads once per branch.
+                int on = api.EnsureLoadPattern("PD-ON-T", "Other"), off = api.EnsureLoadPattern("PD-OFF-T", "Other");
+                int j1 = api.AddJoint(0, 0, 0, 0.01, false), j2 = api.AddJoint(0, 0, 4, 0.01, false);
+                int j3 = api.AddJoint(6, 0, 4, 0.01, false), j4 = api.AddJoint(6, 0, 0, 0.01, false);
+                api.AddFrame(j1, j2, sec); api.AddFrame(j2, j3, sec); api.AddFrame(j4, j3, sec);
+                int brace = api.AddFrame(j1, j3, sec);
+                api.SetSupport(j1, SupportType.Fixed);
+                api.SetSupport(j4, SupportType.Fixed);
+                NoRigidZones(api);
+                FrameTcFlags.Set(brace, 1);
+                api.SetJointForce(j2, on - 1, 10, 0, -20);
+                api.SetJointForce(j2, off - 1, -10, 0, -20);
+                for (int i = 1; i <= LoadsCase.Number; i++)
+                {
+                    MIBEZO.Classes.StructuralLoadCase lc;
+                    if (LoadsStoreAccess.TryGetLoadCase(i, out lc) && lc != null && lc.AnyLoadPattern == "PD-OFF-T") lc.UsePDelta = 0;
+                }
+                Pdelta.Do = 1;
+                try { Assert.Equal(1, window.Main.ApiRunAnalysis()); }
+                finally { Pdelta.Do = 0; }
+                Assert.NotNull(FrameTcResults.Get("PD-ON-T", false));
+                Assert.NotNull(FrameTcResults.Get("PD-OFF-T", false));
+                return "ok";
+            });
+            Assert.Equal("ok", done);
+        }
+
+        [Fact]
         public void AGappedMembersSpanLoadMovesTheInnerGapEndsWithTheJointsHeld()
         {
             // A 6 m member with 0.2 m rigid arms and its hinges 0.5 m in: a 0.3 m gap at each end
