@@ -409,9 +409,9 @@ namespace MIBEZO
                                         // empty.
                                         if ((pos1 - pos2) != 0)
                                         {
-                                            // The first segment interpolates with Z rather than Z
-                                            // - pos1. It is exact only when pos1 is 0.
-                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + Z * (load2 - load1) / (pos2 - pos1); axialLoad += (load1 + loadAtZ) * Z / 2; }
+                                            // The first segment starts at pos1, so it
+                                            // interpolates and integrates over Z - pos1.
+                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + (Z - pos1) * (load2 - load1) / (pos2 - pos1); axialLoad += (load1 + loadAtZ) * (Z - pos1) / 2; }
                                             if ((Z > pos2) & ((pos3 - pos2) == 0) & ((pos4 - pos3) == 0)) { loadAtZ = load2; axialLoad += (load1 + loadAtZ) * (pos2 - pos1) / 2; }
                                         }
                                         if ((pos3 - pos2) != 0)
@@ -430,7 +430,7 @@ namespace MIBEZO
                                         torsionLoad = uniformLoad * Z;
                                         if ((pos1 - pos2) != 0)
                                         {
-                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + Z * (load2 - load1) / (pos2 - pos1); torsionLoad += (load1 + loadAtZ) * Z / 2; }
+                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + (Z - pos1) * (load2 - load1) / (pos2 - pos1); torsionLoad += (load1 + loadAtZ) * (Z - pos1) / 2; }
                                             if ((Z > pos2) & ((pos3 - pos2) == 0) & ((pos4 - pos3) == 0)) { loadAtZ = load2; torsionLoad += (load1 + loadAtZ) * (pos2 - pos1) / 2; }
                                         }
                                         if ((pos3 - pos2) != 0)
@@ -455,28 +455,28 @@ namespace MIBEZO
                                         shear2Moment = uniformLoad * Z * Z / 2;
                                         if ((pos1 - pos2) != 0)
                                         {
-                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + Z * (load2 - load1) / (pos2 - pos1); shear2Load += (load1 + loadAtZ) * Z / 2; shear2Moment = shear2Moment + load1 * Z * Z / 2 + (loadAtZ - load1) * Z * Z / 6; }
+                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + (Z - pos1) * (load2 - load1) / (pos2 - pos1); shear2Load += (load1 + loadAtZ) * (Z - pos1) / 2; shear2Moment = shear2Moment + load1 * (Z - pos1) * (Z - pos1) / 2 + (loadAtZ - load1) * (Z - pos1) * (Z - pos1) / 6; }
                                             if ((Z > pos2) & ((pos3 - pos2) == 0) & ((pos4 - pos3) == 0))
                                             {
-                                                loadAtZ = load2; shear2Load += (load1 + loadAtZ) * (pos2 - pos1) / 2; shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (loadAtZ - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2;
+                                                loadAtZ = load2; shear2Load += (load1 + loadAtZ) * (pos2 - pos1) / 2; shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (loadAtZ - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2;
                                             }
                                         }
                                         if ((pos3 - pos2) != 0)
                                         {
-                                            if ((pos2 < Z) & (Z <= pos3)) { loadAtZ = load2 + (Z - pos2) * (load3 - load2) / (pos3 - pos2); shear2Load = shear2Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + loadAtZ) * (Z - pos2) / 2; shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2 + load2 * (Z - pos2) * (Z - pos2) / 2 + (loadAtZ - load2) * (Z - pos2) * (Z - pos2) / 6; }
+                                            if ((pos2 < Z) & (Z <= pos3)) { loadAtZ = load2 + (Z - pos2) * (load3 - load2) / (pos3 - pos2); shear2Load = shear2Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + loadAtZ) * (Z - pos2) / 2; shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2 + load2 * (Z - pos2) * (Z - pos2) / 2 + (loadAtZ - load2) * (Z - pos2) * (Z - pos2) / 6; }
                                             if ((Z > pos3) & ((pos4 - pos3) == 0))
                                             {
                                                 loadAtZ = load3; shear2Load = shear2Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + loadAtZ) * (pos3 - pos2) / 2;
-                                                shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (loadAtZ - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2;
+                                                shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (loadAtZ - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2;
                                             }
                                         }
                                         if ((pos4 - pos3) != 0)
                                         {
-                                            if ((pos3 < Z) & (Z <= pos4)) { loadAtZ = load3 + (Z - pos3) * (load4 - load3) / (pos4 - pos3); shear2Load = shear2Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + load3) * (pos3 - pos2) / 2 + (load3 + loadAtZ) * (Z - pos3) / 2; shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (load3 - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2 + load3 * (Z - pos3) * (Z - pos3) / 2 + (loadAtZ - load3) * (Z - pos3) * (Z - pos3) / 6; }
+                                            if ((pos3 < Z) & (Z <= pos4)) { loadAtZ = load3 + (Z - pos3) * (load4 - load3) / (pos4 - pos3); shear2Load = shear2Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + load3) * (pos3 - pos2) / 2 + (load3 + loadAtZ) * (Z - pos3) / 2; shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (load3 - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2 + load3 * (Z - pos3) * (Z - pos3) / 2 + (loadAtZ - load3) * (Z - pos3) * (Z - pos3) / 6; }
                                             if ((Z > pos4))
                                             {
                                                 loadAtZ = load4; shear2Load = shear2Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + load3) * (pos3 - pos2) / 2 + (load3 + loadAtZ) * (pos4 - pos3) / 2;
-                                                shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (load3 - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2 + load3 * (pos4 - pos3) * (Z - (pos4 - pos3) / 2 - pos3) + (loadAtZ - load3) * (pos4 - pos3) * (Z - 2 * (pos4 - pos3) / 3 - pos3) / 2;
+                                                shear2Moment = shear2Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (load3 - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2 + load3 * (pos4 - pos3) * (Z - (pos4 - pos3) / 2 - pos3) + (loadAtZ - load3) * (pos4 - pos3) * (Z - 2 * (pos4 - pos3) / 3 - pos3) / 2;
                                             }
                                         }
                                     }
@@ -485,7 +485,7 @@ namespace MIBEZO
                                         moment2Load = uniformLoad * Z;
                                         if ((pos1 - pos2) != 0)
                                         {
-                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + Z * (load2 - load1) / (pos2 - pos1); moment2Load += (load1 + loadAtZ) * Z / 2; }
+                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + (Z - pos1) * (load2 - load1) / (pos2 - pos1); moment2Load += (load1 + loadAtZ) * (Z - pos1) / 2; }
                                             if ((Z > pos2) & ((pos3 - pos2) == 0) & ((pos4 - pos3) == 0)) { loadAtZ = load2; moment2Load += (load1 + loadAtZ) * (pos2 - pos1) / 2; }
                                         }
                                         if ((pos3 - pos2) != 0)
@@ -505,28 +505,28 @@ namespace MIBEZO
                                         shear3Moment = uniformLoad * Z * Z / 2;
                                         if ((pos1 - pos2) != 0)
                                         {
-                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + Z * (load2 - load1) / (pos2 - pos1); shear3Load += (load1 + loadAtZ) * Z / 2; shear3Moment = shear3Moment + load1 * Z * Z / 2 + (loadAtZ - load1) * Z * Z / 6; }
+                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + (Z - pos1) * (load2 - load1) / (pos2 - pos1); shear3Load += (load1 + loadAtZ) * (Z - pos1) / 2; shear3Moment = shear3Moment + load1 * (Z - pos1) * (Z - pos1) / 2 + (loadAtZ - load1) * (Z - pos1) * (Z - pos1) / 6; }
                                             if ((Z > pos2) & ((pos3 - pos2) == 0) & ((pos4 - pos3) == 0))
                                             {
-                                                loadAtZ = load2; shear3Load += (load1 + loadAtZ) * (pos2 - pos1) / 2; shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (loadAtZ - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2;
+                                                loadAtZ = load2; shear3Load += (load1 + loadAtZ) * (pos2 - pos1) / 2; shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (loadAtZ - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2;
                                             }
                                         }
                                         if ((pos3 - pos2) != 0)
                                         {
-                                            if ((pos2 < Z) & (Z <= pos3)) { loadAtZ = load2 + (Z - pos2) * (load3 - load2) / (pos3 - pos2); shear3Load = shear3Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + loadAtZ) * (Z - pos2) / 2; shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2 + load2 * (Z - pos2) * (Z - pos2) / 2 + (loadAtZ - load2) * (Z - pos2) * (Z - pos2) / 6; }
+                                            if ((pos2 < Z) & (Z <= pos3)) { loadAtZ = load2 + (Z - pos2) * (load3 - load2) / (pos3 - pos2); shear3Load = shear3Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + loadAtZ) * (Z - pos2) / 2; shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2 + load2 * (Z - pos2) * (Z - pos2) / 2 + (loadAtZ - load2) * (Z - pos2) * (Z - pos2) / 6; }
                                             if ((Z > pos3) & ((pos4 - pos3) == 0))
                                             {
                                                 loadAtZ = load3; shear3Load = shear3Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + loadAtZ) * (pos3 - pos2) / 2;
-                                                shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (loadAtZ - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2;
+                                                shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (loadAtZ - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2;
                                             }
                                         }
                                         if ((pos4 - pos3) != 0)
                                         {
-                                            if ((pos3 < Z) & (Z <= pos4)) { loadAtZ = load3 + (Z - pos3) * (load4 - load3) / (pos4 - pos3); shear3Load = shear3Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + load3) * (pos3 - pos2) / 2 + (load3 + loadAtZ) * (Z - pos3) / 2; shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (load3 - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2 + load3 * (Z - pos3) * (Z - pos3) / 2 + (loadAtZ - load3) * (Z - pos3) * (Z - pos3) / 6; }
+                                            if ((pos3 < Z) & (Z <= pos4)) { loadAtZ = load3 + (Z - pos3) * (load4 - load3) / (pos4 - pos3); shear3Load = shear3Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + load3) * (pos3 - pos2) / 2 + (load3 + loadAtZ) * (Z - pos3) / 2; shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (load3 - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2 + load3 * (Z - pos3) * (Z - pos3) / 2 + (loadAtZ - load3) * (Z - pos3) * (Z - pos3) / 6; }
                                             if ((Z > pos4))
                                             {
                                                 loadAtZ = load4; shear3Load = shear3Load + (load1 + load2) * (pos2 - pos1) / 2 + (load2 + load3) * (pos3 - pos2) / 2 + (load3 + loadAtZ) * (pos4 - pos3) / 2;
-                                                shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (load3 - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2 + load3 * (pos4 - pos3) * (Z - (pos4 - pos3) / 2 - pos3) + (loadAtZ - load3) * (pos4 - pos3) * (Z - 2 * (pos4 - pos3) / 3 - pos3) / 2;
+                                                shear3Moment = shear3Moment + load1 * (pos2 - pos1) * (Z - (pos2 - pos1) / 2 - pos1) + (load2 - load1) * (pos2 - pos1) * (Z - 2 * (pos2 - pos1) / 3 - pos1) / 2 + load2 * (pos3 - pos2) * (Z - (pos3 - pos2) / 2 - pos2) + (load3 - load2) * (pos3 - pos2) * (Z - 2 * (pos3 - pos2) / 3 - pos2) / 2 + load3 * (pos4 - pos3) * (Z - (pos4 - pos3) / 2 - pos3) + (loadAtZ - load3) * (pos4 - pos3) * (Z - 2 * (pos4 - pos3) / 3 - pos3) / 2;
                                             }
                                         }
                                     }
@@ -535,7 +535,7 @@ namespace MIBEZO
                                         moment3Load = uniformLoad * Z;
                                         if ((pos1 - pos2) != 0)
                                         {
-                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + Z * (load2 - load1) / (pos2 - pos1); moment3Load += (load1 + loadAtZ) * Z / 2; }
+                                            if ((pos1 <= Z) & (Z <= pos2)) { loadAtZ = load1 + (Z - pos1) * (load2 - load1) / (pos2 - pos1); moment3Load += (load1 + loadAtZ) * (Z - pos1) / 2; }
                                             if ((Z > pos2) & ((pos3 - pos2) == 0) & ((pos4 - pos3) == 0)) { loadAtZ = load2; moment3Load += (load1 + loadAtZ) * (pos2 - pos1) / 2; }
                                         }
                                         if ((pos3 - pos2) != 0)
