@@ -293,7 +293,14 @@ namespace MIBEZO.Tests
                 }
                 Pdelta.Do = 1;
                 try { Assert.Equal(1, window.Main.ApiRunAnalysis()); }
-                finally { Pdelta.Do = 0; }
+                finally
+                {
+                    // The P-Delta run pads the pattern list to its scratch slot; trim it back as
+                    // the model sync does, so later tests add their patterns within the limit.
+                    Pdelta.Do = 0;
+                    var patterns = StructuralModelStore.Instance.Model.LoadPatterns;
+                    while (patterns.Count > Loads.Number) patterns.RemoveAt(patterns.Count);
+                }
                 Assert.NotNull(FrameTcResults.Get("PD-ON-T", false));
                 Assert.NotNull(FrameTcResults.Get("PD-OFF-T", false));
                 return "ok";
