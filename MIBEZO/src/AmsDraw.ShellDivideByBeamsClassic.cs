@@ -427,16 +427,16 @@ namespace MIBEZO
                         y3 = edgeY1[edge];
                         x4 = edgeX2[edge];
                         y4 = edgeY2[edge];
-                        // Edge ends are matched to nodes with exact equality, not with the
-                        // tolerance. This relies on the rounding applied earlier to make shared
-                        // points bit-identical. nodeEdges holds at most 49 edges per node.
-                        if (x2 == x3 & y2 == y3)
+                        // Edge ends are matched to nodes within the tolerance, as the nodes were
+                        // found. Crossings on the slab edges and its corners are not rounded,
+                        // while beam ends are. nodeEdges holds at most 49 edges per node.
+                        if (global::System.Math.Abs(x2 - x3) <= tolerance & global::System.Math.Abs(y2 - y3) <= tolerance)
                         {
                             edgeStartNode[edge] = node;
                             nodeEdgeCounts[node]++;
                             nodeEdges[node, nodeEdgeCounts[node]] = edge;
                         }
-                        if (x2 == x4 & y2 == y4)
+                        if (global::System.Math.Abs(x2 - x4) <= tolerance & global::System.Math.Abs(y2 - y4) <= tolerance)
                         {
                             edgeEndNode[edge] = node;
                             nodeEdgeCounts[node]++;

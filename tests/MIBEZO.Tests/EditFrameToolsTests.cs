@@ -233,6 +233,40 @@ namespace MIBEZO.Tests
         }
 
         [Fact]
+        public void TheClassicDivisionSplitsASlabWhoseEdgesAreNotRoundNumbers()
+        {
+            using (var main = ProjectAtLevel3())
+            {
+                // A 4 m slab from y = 1/3 to 10/3 and a beam across it at x = 2. The beam's ends,
+                // rounded to (2, 0.3333) and (2, 3.3333), meet the slab edges within the tolerance.
+                double low = 1.0 / 3, high = 10.0 / 3;
+                Beams(main, 3, 2, low, 2, high);
+                var api = new AMSAPI(main);
+                var slab = SlabStoreAccess.EnsureSlab(1);
+                slab.Name = "S20-E"; slab.Thickness = 0.2; slab.SlabThickness = 0.2;
+                Slab.Number = Math.Max(Slab.Number, 1);
+                var corners = new[] { 0, low, 4, low, 4, high, 0, high };
+                int shell = api.AddShell(Enumerable.Range(0, 4).Select(k => api.AddJoint(corners[2 * k], corners[2 * k + 1], 3, 0.01, false)).ToArray(), ShellKind.Slab, 1);
+                // Its envelope, which keeps the beam pieces that reach the slab, is its corners.
+                for (int k = 0; k < 4; k++)
+                {
+                    StructuralModelAnalysisBridge.SetShellEnvelpoX(shell, k + 1, corners[2 * k]);
+                    StructuralModelAnalysisBridge.SetShellEnvelpoY(shell, k + 1, corners[2 * k + 1]);
+                }
+
+                AmsDraw.DivideCollectRingsOnly = true;
+                AmsDraw.DivideCollectedRings = new System.Collections.Generic.List<double[][]>();
+                try
+                {
+                    AmsDraw.DivideShellsByBeams01(shell, 1);
+                    var xs = AmsDraw.DivideCollectedRings.Select(r => string.Join(",", r.Select(p => Math.Round(p[0], 6)).Distinct().OrderBy(x => x))).OrderBy(x => x);
+                    Assert.Equal(new[] { "0,2", "2,4" }, xs);
+                }
+                finally { AmsDraw.DivideCollectRingsOnly = false; AmsDraw.DivideCollectedRings = null; }
+            }
+        }
+
+        [Fact]
         public void ASlabDrawnOnAllStoriesOfAThreeStoryModel()
         {
             using (var main = NewProject())
