@@ -379,6 +379,59 @@ namespace MIBEZO.Tests
             finally { w.Do(() => form.Close()); }
         }
 
+        /// <summary>Member <paramref name="id"/> placed at point <paramref name="at"/> along direction <paramref name="axis"/> (0: up), shown by item <paramref name="item"/>.</summary>
+        static void Member(IFCDataModel data, IFCStructuralElement member, int id, int at, int axis, int item)
+        {
+            data.LocalPlacements.Add(new IFCLocalPlacement { Id = id + 1, RelativePlacementRef = id + 2 });
+            data.Placements.Add(new IFCAxis2Placement3D { Id = id + 2, LocationRef = at, AxisRef = axis });
+            data.ProductDefinitionShapes.Add(new IFCProductDefinitionShape { Id = id + 3, RepresentationRef = id + 4 });
+            data.ShapeRepresentations.Add(new IFCShapeRepresentation { Id = id + 4, ItemsRef = new List<int> { item } });
+            member.Id = id; member.Name = "M" + id; member.ObjectPlacementRef = id + 1; member.RepresentationRef = id + 3;
+            if (member is IFCColumn column) data.Columns.Add(column); else data.Beams.Add((IFCBeam)member);
+        }
+
+        [Fact]
+        public void TheIfcModelBuilderFindsAMergedSectionAndABrepBeamsLength()
+        {
+            var data = new IFCDataModel();
+            // Section 11 has the same shape as 10, so the builder keeps 10 for both.
+            data.Sections.Add(new IFCSection { Id = 10, Name = "B30x50", Width = 0.3, Depth = 0.5 });
+            data.Sections.Add(new IFCSection { Id = 11, Name = "B30x50-2", Width = 0.3, Depth = 0.5 });
+            data.Points.Add(new IFCPoint { Id = 1, X = 0, Y = 0, Z = 0 });
+            data.Points.Add(new IFCPoint { Id = 2, X = 0, Y = 0, Z = 3 });
+            data.Points.Add(new IFCPoint { Id = 3, X = 0, Y = 5, Z = 3 });
+            data.Directions.Add(new IFCDirection { Id = 4, X = 1, Y = 0, Z = 0 });
+            data.ExtrudedAreaSolids.Add(new IFCExtrudedAreaSolid { Id = 105, SweptAreaRef = 10, Depth = 3 });
+            Member(data, new IFCColumn(), 100, 1, 0, 105);
+            data.ExtrudedAreaSolids.Add(new IFCExtrudedAreaSolid { Id = 205, SweptAreaRef = 11, Depth = 6 });
+            Member(data, new IFCBeam(), 200, 2, 4, 205);
+
+            // A 6 m beam along x given only as a faceted box 0.3 wide and 0.5 deep under its axis,
+            // each face a loop round its four corners.
+            for (int k = 0; k < 8; k++)
+                data.Points.Add(new IFCPoint { Id = 400 + k, X = 6 * (k / 4), Y = 4.85 + 0.3 * (k / 2 % 2), Z = 2.5 + 0.5 * (k % 2) });
+            var shell = new IFCClosedShell { Id = 306 };
+            int[] bit = { 4, 2, 1 };
+            for (int axis = 0, face = 0; axis < 3; axis++)
+                for (int side = 0; side < 2; side++, face++)
+                {
+                    int a = bit[(axis + 1) % 3], b = bit[(axis + 2) % 3], c = side * bit[axis];
+                    data.PolyLoops.Add(new IFCPolyLoop { Id = 500 + face, PointRefs = new List<int> { 400 + c, 400 + c + a, 400 + c + a + b, 400 + c + b } });
+                    data.FaceOuterBounds.Add(new IFCFaceOuterBound { Id = 510 + face, PolyLoopRef = 500 + face });
+                    data.Faces.Add(new IFCFace { Id = 520 + face, BoundRef = 510 + face });
+                    shell.FaceRefs.Add(520 + face);
+                }
+            data.ClosedShells.Add(shell);
+            data.FacetedBreps.Add(new IFCFacetedBrep { Id = 305, OuterBoundRef = 306 });
+            Member(data, new IFCBeam(), 300, 3, 4, 305);
+
+            StructuralModel model = new StructuralModelBuilder(data, new ImportOptions()).Build();
+            List<StructuralFrameElement> frames = model.FrameElements.ToList();
+            Assert.Single(model.Sections);
+            Assert.Equal(new[] { 1, 1 }, frames.Take(2).Select(f => f.SectionIndex));
+            Assert.Equal(6.0, frames[2].Length, 6);
+        }
+
         [Fact]
         public void ASheetWithAViewportIsWrittenToDxf()
         {

@@ -519,9 +519,9 @@ namespace MIBEZO.Classes
                         var derivedProfile = dataModel.DerivedProfileDefs.FirstOrDefault(dp => dp.Id == extrusion.SweptAreaRef);
                         if (derivedProfile != null)
                         {
-                            // Parents are looked up in the unified section list, so a parent that
-                            // was merged away is not found here.
-                            var parentSection = dataModel.Sections.FirstOrDefault(s => s.Id == derivedProfile.ParentProfileRef);
+                            // Parents are looked up among all parsed profiles, so a parent that
+                            // was merged away is found too and resolves through its name.
+                            var parentSection = _parsedSections.FirstOrDefault(s => s.Id == derivedProfile.ParentProfileRef);
                             if (parentSection != null)
                             {
                                 return parentSection.Name;
@@ -530,7 +530,7 @@ namespace MIBEZO.Classes
                         else
                         {
                             // بررسی مقطع ساده بدون Derived
-                            var directSec = dataModel.Sections.FirstOrDefault(s => s.Id == extrusion.SweptAreaRef);
+                            var directSec = _parsedSections.FirstOrDefault(s => s.Id == extrusion.SweptAreaRef);
                             if (directSec != null)
                             {
                                 return directSec.Name;
@@ -737,10 +737,10 @@ namespace MIBEZO.Classes
             return extrusion;
         }
         /// <summary>
-        /// For each face, all point-pair distances are sorted in descending order and w is the
-        /// smaller of the two largest, which equals the second largest. For a 3 by 4 rectangle the
-        /// distances are 5, 5, 4, 4, 3, 3, so w = 5. Across faces the largest w becomes the
-        /// extrusion Depth.
+        /// For each face, the distances between neighbouring corners are sorted in descending
+        /// order and w is the smaller of the two largest, which equals the second largest. For a 3
+        /// by 4 rectangle the sides are 4, 4, 3, 3, so w = 4. Across faces the largest w becomes
+        /// the extrusion Depth.
         /// </summary>
         private IFCExtrudedAreaSolid ConvertFacetedBrepToExtrusion(IFCFacetedBrep facetedBrep)
         {
@@ -784,6 +784,9 @@ namespace MIBEZO.Classes
                 {
                     for (int j = i + 1; j < allPoints.Count; j++)
                     {
+                        // Only neighbouring corners of the loop are paired, so every distance is
+                        // a side of the face and never a diagonal.
+                        if (j != i + 1 && !(i == 0 && j == allPoints.Count - 1)) continue;
                         double dx = allPoints[i].X - allPoints[j].X;
                         double dy = allPoints[i].Y - allPoints[j].Y;
                         double dz = allPoints[i].Z - allPoints[j].Z;
