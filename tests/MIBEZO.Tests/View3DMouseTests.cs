@@ -406,6 +406,34 @@ namespace MIBEZO.Tests
             }
         }
 
+        /// <summary>
+        /// A 4 by 3 m wall 0.2 thick with a 2.4 by 1.5 m opening, as the Rendered 3D View builds
+        /// it: its faces, the opening's sides among them, all face out of the wall, so together
+        /// they enclose its (12 - 3.6) x 0.2 of concrete.
+        /// </summary>
+        [Fact]
+        public void AWallWithAnOpeningIsBuiltFacingOutOfItsMaterial()
+        {
+            using (var main = NewProject())
+            {
+                var api = new AMSAPI(main);
+                MIBEZO.Classes.StructuralWall section = WallStoreAccess.EnsureWall(1);
+                section.Name = "W20-V"; section.Thickness = 0.2;
+                int a = api.AddJoint(0, 0, 0, 0.01, false), b = api.AddJoint(4, 0, 0, 0.01, false);
+                int c = api.AddJoint(4, 0, 3, 0.01, false), d = api.AddJoint(0, 0, 3, 0.01, false);
+                int wall = api.AddShell(new[] { a, b, c, d }, ShellKind.Wall, 1);
+                string error;
+                Assert.True(WallOpeningStore.TryAdd(wall, 0.25, 0.2, 0.75, 0.8, out error), error);
+                try
+                {
+                    var mesh = new MIBEZO.OpenGL.Enhanced.EnhancedArchMesh();
+                    MIBEZO.OpenGL.Enhanced.EnhancedShearWallSolidBuilder.EmitOne(mesh, wall);
+                    Assert.Equal(1.68, mesh.SignedVolume, 4);
+                }
+                finally { WallOpeningStore.Clear(); }
+            }
+        }
+
         [Fact]
         public void CameraModeOfTheRendered3DViewPutsThePointerBackOnTheViewCentre()
         {

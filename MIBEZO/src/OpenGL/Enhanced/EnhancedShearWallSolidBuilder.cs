@@ -237,16 +237,16 @@ namespace MIBEZO.OpenGL.Enhanced
             {
                 if (opening == null) continue;
                 // Each opening side gets a jamb quad spanning the thickness, with its normal
-                // pointing into the opening: +h at the bottom edge (V0), -h at the top (V1), -e at
-                // the left (U0), +e at the right (U1).
+                // pointing into the opening: +h at the bottom edge (V0), -h at the top (V1), +e at
+                // the left (U0), -e at the right (U1).
                 EmitJamb(mesh, shell, opening.U0, opening.V0, opening.U1, opening.V0,
                     dx, dy, dz, nx, ny, nz, half, +hx, +hy, +hz);
                 EmitJamb(mesh, shell, opening.U1, opening.V1, opening.U0, opening.V1,
                     dx, dy, dz, nx, ny, nz, half, -hx, -hy, -hz);
                 EmitJamb(mesh, shell, opening.U0, opening.V1, opening.U0, opening.V0,
-                    dx, dy, dz, nx, ny, nz, half, -ex, -ey, -ez);
-                EmitJamb(mesh, shell, opening.U1, opening.V0, opening.U1, opening.V1,
                     dx, dy, dz, nx, ny, nz, half, +ex, +ey, +ez);
+                EmitJamb(mesh, shell, opening.U1, opening.V0, opening.U1, opening.V1,
+                    dx, dy, dz, nx, ny, nz, half, -ex, -ey, -ez);
             }
             // Outer border jambs face outward, which is opposite to the opening jambs: -h at v=0,
             // +h at v=1, -e at u=0, +e at u=1.
