@@ -94,18 +94,11 @@ namespace MIBEZO
                 // 0-based index, so entry 3 selects index 2.
                 current.SelectedLoadCompination = combinationIndex - 1; // LoadCompination index is 0-based
 
-                try
-                {
-                    current.CalculateValues();
-                    current.CalculateReinforcement(designer.SelectedJaezForDesign, 1);
-                }
-                catch
-                {
-                    // A combination that cannot be designed (e.g. not analyzed yet) fails the
-                    // envelope as it fails a design of that combination alone; left out, the
-                    // envelope would pass without its forces or keep the last design.
-                    throw;
-                }
+                // A combination that cannot be designed (e.g. not analyzed yet) fails the envelope
+                // as it fails a design of that combination alone; left out, the envelope would
+                // pass without its forces or keep the last design.
+                current.CalculateValues();
+                current.CalculateReinforcement(designer.SelectedJaezForDesign, 1);
 
                 // The first successful combination becomes the envelope itself, and later ones are
                 // merged into it in place.
