@@ -173,12 +173,20 @@ namespace MIBEZO.Tests
                     answered.Add(f);
                     f.BeginInvoke(new Action(() =>
                     {
-                        if (!TestEnvironment.IsMessageBox(f))
-                            f.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle != ComboBoxStyle.DropDownList).Text = path;
-                        else lock (texts) texts.Add(TestEnvironment.BoxText(f));
                         string press = TestEnvironment.IsMessageBox(f) ? button : "Open";
                         Button[] buttons = f.Controls.OfType<Button>().ToArray();
-                        (buttons.FirstOrDefault(b => b.Text.Replace("&", "") == press) ?? buttons.Single()).PerformClick();
+                        Button pressed = buttons.FirstOrDefault(b => b.Text.Replace("&", "") == press) ?? buttons.Single();
+                        if (!TestEnvironment.IsMessageBox(f))
+                        {
+                            // The file's folder first, as a user goes to it: Mono's dialog opens nothing while
+                            // the folder it shows (by default the desktop) does not exist.
+                            ComboBox name = f.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle != ComboBoxStyle.DropDownList);
+                            name.Text = Path.GetDirectoryName(path);
+                            pressed.PerformClick();
+                            name.Text = path;
+                        }
+                        else lock (texts) texts.Add(TestEnvironment.BoxText(f));
+                        pressed.PerformClick();
                     }));
                 }
             });
