@@ -156,6 +156,9 @@ namespace MIBEZO.Tests
 
                 Menu(main, "Select", "Select All");
                 Assert.Equal(1, StructuralModelAnalysisBridge.GetFrameSelected(1));
+                // A load on the first pattern (index 0) goes with the frame to its new joint.
+                api.EnsureLoadPattern("DEAD-M", "Dead");
+                StructuralModelAnalysisBridge.SetPowerZ(api.GetFrameList().Single().StartJoint, 0, -10);
 
                 Menu(main, "Edit", "Move");
                 Assert.Equal(1, Myglobals.MoveElements);
@@ -165,6 +168,7 @@ namespace MIBEZO.Tests
                 Application.DoEvents();
                 Myglobals.MoveElements = 0;
                 Assert.Equal(x0 + 2, startX(), 6);
+                Assert.Equal(-10, StructuralModelAnalysisBridge.GetPowerZ(api.GetFrameList().Single().StartJoint, 0));
 
                 Menu(main, "Select", "Select All");
                 Menu(main, "Edit", "Delete");

@@ -278,8 +278,7 @@ namespace MIBEZO.Core.Model
             // Six mass components, indexed from 0 to 5.
             for (mi = 0; mi <= 5; mi++)
                 SetMassNode(targetIndex, mi, GetMassNode(sourceIndex, mi));
-            // This copy walks load indices from 0 to Loads.Number - 1. The copy method below walks
-            // from 1 to Loads.Number.
+            // Load patterns are 0-based, so this copy and the one below walk 0 to Loads.Number - 1.
             for (int li = 0; li < Loads.Number; li++)
             {
                 SetPowerX(targetIndex, li, GetPowerX(sourceIndex, li));
@@ -310,7 +309,7 @@ namespace MIBEZO.Core.Model
         /// </summary>
         public static void CopyJointRestraintsAndForces(int sourceIndex, int targetIndex)
         {
-            for (int li = 1; li <= Loads.Number; li++)
+            for (int li = 0; li < Loads.Number; li++)
             {
                 SetPowerX(targetIndex, li, GetPowerX(sourceIndex, li));
                 SetPowerY(targetIndex, li, GetPowerY(sourceIndex, li));
