@@ -886,6 +886,10 @@ namespace MIBEZO
                         // replacing any typed text.
                         g.Text = dr.Label;
                     }
+                    // The drawn label is the stored text, so an anchor drag stores the new
+                    // measurement as the knob drag does.
+                    if (index == 0 || index == 1)
+                        g.Text = SheetDimGeom.BuildFromOffset(g.X[0], g.Y[0], g.X[1], g.Y[1], g.Radius, g.TextHeight, -1).Label;
                     break;
                 case SheetGraphicKind.Table:
                     SheetTableGeom.ApplyGrip(g, index, x, y);

@@ -158,6 +158,23 @@ namespace MIBEZO.Tests
             }
         }
         [Fact]
+        public void ADimensionsLabelFollowsItsAnchorAfterItsKnobIsDragged()
+        {
+            using (var main = NewProject())
+            {
+                AnswerDialog<NewSheetForm>(() => Menu(main, "View", "New Sheet..."), f => f.AcceptButton.PerformClick(), true);
+                SheetEditorForm editor = ProjectFileTests.AllControls(main).OfType<SheetEditorForm>().Single();
+                editor.CaptureDimension(10, 10, 60, 10, 35, 20, 2.5);
+                SheetGraphic dimension = editor.CurrentSheet.Graphics.Last();
+                Assert.Equal("50", dimension.Text);
+                // The editor's grip drag: the knob moves the line out, then the right anchor
+                // moves 20 on.
+                SheetGraphics.ApplyGrip(dimension, 2, 35, 30);
+                SheetGraphics.ApplyGrip(dimension, 1, 80, 10);
+                Assert.Equal("70", dimension.Text);
+            }
+        }
+        [Fact]
         public void FileNewLeavesNoneOfTheClosedProjectsSheets()
         {
             using (var main = NewProject())
