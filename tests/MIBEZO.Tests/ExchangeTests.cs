@@ -395,11 +395,13 @@ namespace MIBEZO.Tests
             data.ProductDefinitionShapes.Add(new IFCProductDefinitionShape { Id = id + 3, RepresentationRef = id + 4 });
             data.ShapeRepresentations.Add(new IFCShapeRepresentation { Id = id + 4, ItemsRef = new List<int> { item } });
             member.Id = id; member.Name = "M" + id; member.ObjectPlacementRef = id + 1; member.RepresentationRef = id + 3;
-            if (member is IFCColumn column) data.Columns.Add(column); else data.Beams.Add((IFCBeam)member);
+            if (member is IFCColumn column) data.Columns.Add(column);
+            else if (member is IFCWall wall) data.Walls.Add(wall);
+            else data.Beams.Add((IFCBeam)member);
         }
 
         [Fact]
-        public void TheIfcModelBuilderFindsAMergedSectionAndABrepBeamsLength()
+        public void TheIfcModelBuilderFindsAMergedSectionABrepBeamsLengthAndAPolygonWallsSize()
         {
             var data = new IFCDataModel();
             // Section 11 has the same shape as 10, so the builder keeps 10 for both.
@@ -433,11 +435,21 @@ namespace MIBEZO.Tests
             data.FacetedBreps.Add(new IFCFacetedBrep { Id = 305, OuterBoundRef = 306 });
             Member(data, new IFCBeam(), 300, 3, 4, 305);
 
+            // A wall swept from a 4 m x 0.2 m outline centred on its placement, with no section.
+            data.PolylineSections.Add(new IFCPolylineSection { Id = 600, Points = new List<IFCPoint> {
+                new IFCPoint { X = -2, Y = -0.1 }, new IFCPoint { X = 2, Y = -0.1 }, new IFCPoint { X = 2, Y = 0.1 }, new IFCPoint { X = -2, Y = 0.1 } } });
+            data.ExtrudedAreaSolids.Add(new IFCExtrudedAreaSolid { Id = 605, SweptAreaRef = 600, Depth = 3 });
+            Member(data, new IFCWall(), 700, 1, 0, 605);
+
             StructuralModel model = new StructuralModelBuilder(data, new ImportOptions()).Build();
             List<StructuralFrameElement> frames = model.FrameElements.ToList();
             Assert.Single(model.Sections);
             Assert.Equal(new[] { 1, 1 }, frames.Take(2).Select(f => f.SectionIndex));
             Assert.Equal(6.0, frames[2].Length, 6);
+            StructuralShellElement wall = model.ShellElements.Single();
+            double[] xs = wall.JointIndices.Select(j => model.Joints.Single(p => p.Index == j).X).ToArray();
+            Assert.Equal(4.0, xs.Max() - xs.Min(), 6);
+            Assert.Equal(0.2, wall.Thickness, 6);
         }
 
         [Fact]

@@ -1299,10 +1299,10 @@ namespace MIBEZO.Classes
                 // محاسبه نقاط ابتدا و انتهای wall
                 if (width == 0 && sweptAreaPolygon.Count > 0)
                 {
-                    // Fallback: the first polygon vertex's X and Y are read as width and
+                    // Fallback: the polygon's extents along X and Y are read as width and
                     // thickness.
-                    width = sweptAreaPolygon[0].X;
-                    height = sweptAreaPolygon[0].Y;
+                    width = sweptAreaPolygon.Max(p => p.X) - sweptAreaPolygon.Min(p => p.X);
+                    height = sweptAreaPolygon.Max(p => p.Y) - sweptAreaPolygon.Min(p => p.Y);
                 }
 
                 // Walls with no positive width get no joints, but are still returned and added.
