@@ -95,6 +95,8 @@ namespace MIBEZO
             double[] pGov = new double[spanNumber + 2];
             double[] m2Gov = new double[spanNumber + 2];
             double[] m3Gov = new double[spanNumber + 2];
+            // The governing combination's top and bottom P, M2 and M3, by storey.
+            double[,] endsGov = new double[spanNumber + 2, 6];
             double[,] barXBest = new double[spanNumber + 2, 200];
             double[,] barYBest = new double[spanNumber + 2, 200];
             int[,] barDiaBest = new int[spanNumber + 2, 200];
@@ -167,6 +169,8 @@ namespace MIBEZO
                             pGov[i] = designer.AxialForceUP[i];
                             m2Gov[i] = designer.M2UP[i];
                             m3Gov[i] = designer.M3UP[i];
+                            double[] ends = { designer.AxialForceUP[i], designer.AxialForceDN[i], designer.M2UP[i], designer.M2DN[i], designer.M3UP[i], designer.M3DN[i] };
+                            for (int e = 0; e < 6; e++) endsGov[i, e] = ends[e];
                             if (Math.Abs(designer.AxialForceDN[i]) > Math.Abs(designer.AxialForceUP[i])
                                 || (Math.Abs(designer.M2DN[i]) + Math.Abs(designer.M3DN[i]))
                                     > (Math.Abs(designer.M2UP[i]) + Math.Abs(designer.M3UP[i])))
@@ -187,6 +191,15 @@ namespace MIBEZO
                             }
                         }
                     }
+                }
+
+                // The end forces and checks below read the governing combination's forces, not
+                // the last one's; the finally block loads the form's own selection again.
+                for (int i = 1; i <= spanNumber; i++)
+                {
+                    designer.AxialForceUP[i] = endsGov[i, 0]; designer.AxialForceDN[i] = endsGov[i, 1];
+                    designer.M2UP[i] = endsGov[i, 2]; designer.M2DN[i] = endsGov[i, 3];
+                    designer.M3UP[i] = endsGov[i, 4]; designer.M3DN[i] = endsGov[i, 5];
                 }
 
                 // LoadReinforcement runs before the envelope values are written, so the per-storey

@@ -198,6 +198,9 @@ namespace MIBEZO.Tests
                 Assert.True(envelope.Stories.Single().DesignFailed);
                 Assert.Equal(1, envelope.FailedStories);
                 Assert.Equal("NG", envelope.Message);
+                // The storey's end forces are the governing combination 1's, not the last one's.
+                ColumnStorySummaryRow storey = envelope.Stories.Single();
+                Assert.Contains(storey.P_kN, new[] { storey.P_Up_kN, storey.P_Dn_kN });
             }
             Myglobals.ColumnsGroupDesigner = 0;
         }
