@@ -382,10 +382,10 @@ namespace MIBEZO
             // Supports: Spans + 1 lines, including both ends.
             for (int spp = 1; spp <= Spans + 1; spp++)
             {
+                // The support's own stirrup legs, as for a span, also when only shear is refreshed.
+                if (AutoStirrups == 1) StirrupsNumberget = StirrupLegsAtSupport(spp);
                 if (RefreshLongitudinal == 1)
                 {
-                    if (AutoStirrups == 1) StirrupsNumberget = StirrupLegsAtSupport(spp);
-
                     double supClearW = ClearWidthAtSupport(spp);
 
                     bot = MomentUpSu[spp];
