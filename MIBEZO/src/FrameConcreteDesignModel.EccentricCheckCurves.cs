@@ -381,16 +381,16 @@ namespace MIBEZO
 
             if (capacityFound)
             {
-                // The section is flagged as needing structural reinforcement when the applied
-                // force (divided by 1000, same scale as NR) exceeds NR or steelEcc exceeds
-                // limitEcc; otherwise it is flagged as needing a larger section.
+                // The section is flagged as needing a larger section when the applied force
+                // (divided by 1000, same scale as NR) exceeds NR or steelEcc exceeds limitEcc;
+                // otherwise its reinforcement is flagged as structural.
                 if (nu / 1000 > NR | steelEcc > limitEcc)
                 {
-                    reinforcementState = 1;
+                    sectionState = 1;
                 }
                 else
                 {
-                    sectionState = 1;
+                    reinforcementState = 1;
                 }
             }
 
