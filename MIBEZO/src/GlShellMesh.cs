@@ -25,9 +25,9 @@ namespace MIBEZO
             bool attribPushed = false;
             try
             {
-                // State is pushed so the lighting, depth, offset and line changes below do not
+                // State is pushed so the lighting, depth and line changes below do not
                 // leak into later passes. The flag makes sure the pop runs only when the push did.
-                Tao.OpenGl.Gl.glPushAttrib(Tao.OpenGl.Gl.GL_COLOR_BUFFER_BIT | Tao.OpenGl.Gl.GL_ENABLE_BIT | Tao.OpenGl.Gl.GL_DEPTH_BUFFER_BIT | Tao.OpenGl.Gl.GL_POLYGON_BIT | Tao.OpenGl.Gl.GL_LINE_BIT);
+                Tao.OpenGl.Gl.glPushAttrib(Tao.OpenGl.Gl.GL_COLOR_BUFFER_BIT | Tao.OpenGl.Gl.GL_ENABLE_BIT | Tao.OpenGl.Gl.GL_DEPTH_BUFFER_BIT | Tao.OpenGl.Gl.GL_POLYGON_BIT | Tao.OpenGl.Gl.GL_LINE_BIT | Tao.OpenGl.Gl.GL_VIEWPORT_BIT);
                 attribPushed = true;
                 Tao.OpenGl.Gl.glDisable(Tao.OpenGl.Gl.GL_LIGHTING);
                 Tao.OpenGl.Gl.glDisable(Tao.OpenGl.Gl.GL_TEXTURE_2D);
@@ -37,10 +37,10 @@ namespace MIBEZO
                 Tao.OpenGl.Gl.glDepthMask(1);
                 Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_LINE_SMOOTH);
                 Tao.OpenGl.Gl.glHint(Tao.OpenGl.Gl.GL_LINE_SMOOTH_HINT, Tao.OpenGl.Gl.GL_NICEST);
-                // The negative offset pulls the lines toward the viewer so they win the depth test
+                // Polygon offset does not act on GL_LINES, so a slightly narrowed depth range (kept
+                // by GL_VIEWPORT_BIT) pulls the lines toward the viewer; they win the depth test
                 // against the coplanar shell faces instead of z-fighting with them.
-                Tao.OpenGl.Gl.glEnable(Tao.OpenGl.Gl.GL_POLYGON_OFFSET_LINE);
-                Tao.OpenGl.Gl.glPolygonOffset(-1.5f, -1.5f);
+                Tao.OpenGl.Gl.glDepthRange(0.0, 0.99999);
                 Tao.OpenGl.Gl.glLineWidth(1f);
                 // White is used on extruded real-shape solids, and brown on plain shells.
                 if (UseLightMeshColor())

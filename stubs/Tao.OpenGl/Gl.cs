@@ -643,6 +643,7 @@ namespace Tao.OpenGl
         public static void glClipPlane(int plane, double[] equation) { }
         public static void glColorMaterial(int face, int mode) { }
         public static void glDepthFunc(int func) { }
+        public static void glDepthRange(double zNear, double zFar) { }
         public static void glHint(int target, int mode) { }
         public static void glLightModelfv(int pname, float[] @params) { }
         public static void glLightModeli(int pname, int param) { }
